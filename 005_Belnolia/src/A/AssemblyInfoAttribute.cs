@@ -1,0 +1,4 @@
+namespace A
+{
+    internal class AssemblyInfoAttribute : System.Attribute { public AssemblyInfoAttribute(string str) { } };
+}

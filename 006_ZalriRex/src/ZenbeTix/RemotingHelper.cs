@@ -1,0 +1,18 @@
+using System;
+
+namespace ZenbeTix
+{
+    /// <summary>
+    /// Used to allow creating isolated instances in other AppDomains.
+    /// </summary>
+    public class RemotingHelper : MarshalByRefObject
+    {
+        public object CreateInstance(string strAssembly, string strType)
+        {
+            // This runs inside the isolated domain, so the assembly loads there. Types that are
+            // not MarshalByRefObject come back as null.
+            var result = AppDomain.CurrentDomain.CreateInstanceAndUnwrap(strAssembly, strType) as MarshalByRefObject;
+            return result;
+        }
+    }
+}

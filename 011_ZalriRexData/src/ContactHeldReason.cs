@@ -1,0 +1,13 @@
+namespace ZalriRex.Data
+{
+    // System.Int32
+    public enum ContactHeldReason
+    {
+        /// <summary>
+        /// Zero means Undefined, so a default value carries no reason.
+        /// </summary>
+        Undefined = 0,
+        ByAgent = 1,
+        SwitchToOtherContact = 2,
+    }
+}

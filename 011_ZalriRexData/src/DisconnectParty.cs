@@ -1,0 +1,15 @@
+namespace ZalriRex.Data
+{
+    // System.Int32
+    public enum DisconnectParty
+    {
+        /// <summary>
+        /// Zero is Undefined, so an unset value names no party.
+        /// </summary>
+        Undefined = 0,
+        Agent = 1,
+        Customer = 2,
+        System = 3,
+    }
+
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace Common.Tools
+{
+    public static class DateTimeTools
+    {
+        /// <summary>
+        /// Milliseconds and DateTime.Kind are dropped, and no field is zero-padded.
+        /// </summary>
+        public static string ToArrayString(DateTime dateTime)
+        {
+            return $"{{ {dateTime.Year},{dateTime.Month},{dateTime.Day},{dateTime.Hour},{dateTime.Minute},{dateTime.Second} }}";
+        }
+    }
+}

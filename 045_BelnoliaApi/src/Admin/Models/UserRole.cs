@@ -1,0 +1,79 @@
+namespace Belnolia.Api.Admin.Models
+{
+    using System;
+    using System.Runtime.Serialization;
+    using System.ComponentModel.DataAnnotations;
+    using System.ComponentModel;
+    using ExtensionMethods;
+
+    /// <summary>
+    /// Represents a user/role link summary
+    /// </summary>
+    [Serializable]
+    [DataContract]
+    public class UserRoleSummary : Summary
+    {
+    }
+
+    /// <summary>
+    /// Represents the link between a user and a role
+    /// </summary>
+    [Serializable]
+    [DataContract]
+    [Description("Represents the link between a user and a role")]
+    public class UserRole : IAdministeredObject
+    {
+        #region Data members
+
+        /// <summary>
+        /// The related role
+        /// </summary>
+        [DataMember(Order = 1, IsRequired = true)]
+        [Description("The related role")]
+        public RoleSummary Role { get; set; }
+
+        /// <summary>
+        /// The user role's state
+        /// </summary>
+        [DataMember(Order = 2, IsRequired = true)]
+        [Description("The user role's state")]
+        public AdminObjectState State { get; set; }
+
+        /// <summary>
+        /// The user role's timestamp
+        /// </summary>
+        [DataMember(Order = 4, IsRequired = true)]
+        [Description("The user role's timestamp")]
+        public byte[] TimeStamp { get; set; }
+
+        /// <summary>
+        /// The user role's creator
+        /// </summary>
+        [DataMember(Order = 200, IsRequired = true)]
+        [Description("The user role's creator")]
+        public UserSummary CreatedBy { get; set; }
+
+        /// <summary>
+        /// The user role's creation time
+        /// </summary>
+        [DataMember(Order = 201, IsRequired = true)]
+        [Description("The user role's creation time")]
+        public DateTime Created { get; set; }
+
+        /// <summary>
+        /// The user role's last modificator
+        /// </summary>
+        [DataMember(Order = 202, IsRequired = true)]
+        [Description("The user role's last modificator")]
+        public UserSummary ModifiedBy { get; set; }
+
+        /// <summary>
+        /// The user role's last modification time
+        /// </summary>
+        [DataMember(Order = 203, IsRequired = true)]
+        [Description("The user role's last modification time")]
+        public DateTime Modified { get; set; }
+
+        #endregion // Data members
+    }
+}

@@ -1,0 +1,65 @@
+using ZalriRex.Admin;
+
+namespace Belnolia.Applications
+{
+    /// <summary>
+    /// Members take their value from their position, so inserting one shifts every later value; add
+    /// new counters at the end.
+    /// </summary>
+    enum SupProduction
+    {
+        PositiveCount,
+        PositiveSum,
+        NegativeCount,
+        NegativeSum,
+        ArguedCount,
+        QualifiedCount,
+        NotQualifiedCount,
+        DialingActionTime,
+        DialingActionPosTime,
+        DialingActionNegTime,
+        DialingActionArgTime,
+        OnlineActionTime,
+        OnlineActionPosTime,
+        OnlineActionNegTime,
+        OnlineActionArgTime,
+        OnHoldActionTime,
+        OnHoldActionPosTime,
+        OnHoldActionNegTime,
+        OnHoldActionArgTime,
+        WrapUpActionTime,
+        WrapUpActionPosTime,
+        WrapUpActionNegTime,
+        WrapUpActionArgTime,
+        CompletedContacts,
+        CompletedContactsTime,
+        cal_CommunicationActionTime,
+        cal_CommunicationActionPosTime,
+        cal_CommunicationActionNegTime,
+        cal_CommunicationActionArgTime,
+        cal_WorkActionTime,
+        cal_WorkActionPosTime,
+        cal_WorkActionNegTime,
+        cal_WorkActionArgTime,
+        cal_AvgArgComTime,
+        cal_AvgArgWorkTime,
+        cal_AvgPosComTime,
+        cal_AvgPosWorkTime,
+        cal_AvgNegComTime,
+        cal_AvgNegWorkTime,
+        cal_RatioTotQual_Tot,
+        cal_RatioArg_Tot,
+        cal_RatioArg_TotQual,
+        cal_RatioPos_Tot,
+        cal_RatioPos_TotQual,
+        cal_RationPos_Arg,
+        cal_RatioNeg_Tot,
+        cal_RatioNeg_TotQual,
+        cal_RationNeg_Arg,
+        cal_AvgPosValue,
+        cal_AvgNegValue,
+        sys_Reset,
+        AgentHandledCount,
+        cal_AvgComTime,
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Belnolia.Applications
+{
+	[Flags]
+	enum DebugFlags
+	{
+		/// <summary>
+		/// Single bit so it can be masked together with other debug flags.
+		/// </summary>
+		SystemDataUpdates = 0x00000100,
+	}
+}

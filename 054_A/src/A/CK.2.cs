@@ -1,0 +1,859 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Text;
+using System.Security.AccessControl;
+using System.Runtime.CompilerServices;
+
+using ZalriRex.Admin;
+using ZalriRex.Data;
+using ZalriRex.AgendaServer;
+using ZalriRex.ApplicationServer;
+
+namespace A
+{
+    partial class CK : BaseApplication, ILegacyAuthorization
+    {
+        #region ActualTable methods
+
+        private static string EncodeJsString(string value)
+        {
+            if (value == null) { return string.Empty; }
+
+            StringBuilder sbEncoded = new StringBuilder(value.Length);
+            foreach (char c in value)
+            {
+                if (c == '\\')
+                {
+                    sbEncoded.Append("\\\\");
+                }
+                else if (c < 0x20 || c == '\'' || c == '"' || c == '<' || c == '>' || c == '&' || c == '\u2028' || c == '\u2029')
+                {
+                    sbEncoded.AppendFormat("\\u{0:x4}", (int)c);
+                }
+                else
+                {
+                    sbEncoded.Append(c);
+                }
+            }
+            return sbEncoded.ToString();
+        }
+
+        private void G(IHttpRequest A, bool B, AppointmentsMember C, SortedDictionary<string, string> D)
+        {
+            // Build a table of requested data
+            StringBuilder adData = new StringBuilder();
+
+            AppointmentsContext asContext = null;
+            AppointmentsMember atMember = null;
+            string auId = null;
+
+            #region Parameters
+
+
+            try
+            {
+                if (D.ContainsKey("appointment")) { auId = D["appointment"]; }
+
+                if (D.ContainsKey("context"))
+                {
+                    asContext = o.GetAppointmentsContext(D["context"]);
+                }
+                if (D.ContainsKey("member"))
+                {
+                    atMember = o.GetAppointmentsMember(D["member"]);
+                }
+
+                if (asContext == null && atMember == null)
+                {
+                    A.Reject(400, "Parameters \"Context\" and \"Member\" are missing.");
+                }
+            }
+            catch (Exception ex)
+            {
+                Monitoring.Log("Timeslot/appointmentData: Parameter initializing failed. " + ex);
+                A.Reject(500, "ERROR");
+            }
+
+            #endregion
+
+            try
+            {
+                // Validate coordinates
+                adData.AppendLine(@"function validCoords(x, y) {{");
+                adData.AppendLine(@"  if (x < 0 || y < 0) {{ return false; }}");
+                adData.AppendLine(@"  return true;");
+                adData.AppendLine(@"}}");
+
+                // Build a table of requested data - Some initilisations
+                adData.AppendLine(@"var appointment;");
+                adData.AppendLine(@"AppData = {{ }};");
+                adData.AppendLine(@"AppData.Data = [];");
+                adData.AppendLine(@"AppData.Appointments = [];");
+                adData.AppendLine(@"AppData.Timeslots = [];");
+
+                adData.AppendLine(@"AppData.SortCollumn = 0");
+                adData.AppendLine(@"AppData.SortDirection = 0");
+                adData.AppendLine(@"AppData.Update = false");
+                adData.AppendLine(@"AppData.RefreshAgendas = true");
+
+                adData.AppendFormat(@"AppData.Appointment = '{0}';", EncodeJsString(auId));
+                adData.AppendFormat(@"AppData.Context = '{0}';", asContext.Id);
+                adData.AppendFormat(@"AppData.Member = '{0}';", atMember.Id);
+
+                adData.AppendLine(@"function ActualAppointment(TimeslotId) {{");
+
+                // Build a table of requested data - the table
+                adData.AppendFormat("  document.getElementById('SideAppointment').innerHTML = '';\r\n" +
+                    "  document.getElementById('SideTimeslot').innerHTML = '';\r\n" +
+                    "  var win = window.open({2}?context={0}&member={1}&appointment={2} + TimeslotId, '_top');\r\n" +
+                    "  win.focus();\r\n", asContext.Id, atMember.Id, '"');
+                adData.AppendLine(@"}}");
+                adData.AppendLine();
+
+                A.Response.SendText(adData.ToString(), "text/html");
+            }
+            catch (Exception ex)
+            {
+                Monitoring.Log("Action/tables: Failed. " + ex);
+                adData = adData.AppendLine("alert('No Data');");
+                A.Response.SendText(adData.ToString(), "text/html");
+            }
+        }
+
+        private void H(IHttpRequest A, bool B, AppointmentsMember C, SortedDictionary<string, string> D)
+        {
+            // Build a table of requested data
+            StringBuilder atData = new StringBuilder();
+
+
+            AppointmentsContext asContext = null;
+            string auAppointmentId = null;
+            #region Parameters
+
+            try
+            {
+                if (D == null)
+                {
+                    A.Reject(404, "Parameters are empty!");
+                }
+
+                #region Member
+
+                try
+                {
+                    if (C == null)
+                    {
+                        if (D.ContainsKey("member"))
+                        {
+                            C = o.GetAppointmentsMember(D["member"]);
+
+                            if (C == null)
+                            {
+                                A.Reject(404, "Member not found!");
+                            }
+                        }
+                        else
+                        {
+                            A.Reject(404, "Member is empty!");
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Monitoring.Log("Action/Delete. Parameter member: " + ex);
+                    A.Reject(404, "Member is empty!");
+                }
+
+                #endregion
+
+                #region context
+
+                try
+                {
+                    if (D.ContainsKey("context"))
+                    {
+                        asContext = o.GetAppointmentsContext(D["context"]);
+                        if (asContext == null)
+                        {
+                            A.Reject(404, "Parameter \"Context\" is empty!");
+                        }
+                    }
+                    else
+                    {
+                        A.Reject(404, "Parameter \"Context\" not found!");
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Monitoring.Log("Action/Delete. Context: " + ex);
+                    A.Reject(404, "Context is empty!");
+                }
+
+                #endregion
+
+                #region appointment
+
+                try
+                {
+                    if (D.ContainsKey("appointment"))
+                    {
+                        auAppointmentId = D["appointment"];
+                        if (auAppointmentId == null)
+                        {
+                            A.Reject(404, "Parameter \"Context\" is empty!");
+                        }
+                    }
+                    else
+                    {
+                        A.Reject(404, "Parameter \"Appointment\" not found!");
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Monitoring.Log("Action/Delete. Appointment: " + ex);
+                    A.Reject(404, "Member is empty!");
+                }
+
+                #endregion
+            }
+            catch (Exception ex)
+            {
+                Monitoring.Log("Action/Delete. Parameters: " + ex);
+                A.Reject(404, "Parameters are wrong.");
+            }
+
+
+            #endregion
+
+            // open connection
+            SqlConnection sqlcTarget = n.CreateConnectionNoInitialCatalog(asContext.Id);
+            sqlcTarget.MonitorConnection();
+            sqlcTarget.Open();
+
+            try
+            {
+                sqlcTarget.ChangeDatabase(n.GetInitialCatalog(asContext.Id));
+
+                // Build a table of requested data
+                atData.AppendLine(@"function validCoords(x, y) {{");
+                atData.AppendLine(@"  if (x < 0 || y < 0) {{ return false; }}");
+                atData.AppendLine(@"  return true;");
+                atData.AppendLine(@"}}");
+                atData.AppendLine();
+
+                atData.AppendLine(@"AppData = {{");
+                atData.AppendLine(@"   Timeslots: [], Appointments: [],");
+                atData.AppendLine(@"   SortCollumn: 0, SortDirection:0,");
+                atData.AppendLine(@"   Update: false }};");
+                atData.AppendLine();
+                atData.AppendLine();
+
+                SqlCommand sqlcmdAppointment = sqlcTarget.CreateCommand();
+                sqlcmdAppointment.CommandType = System.Data.CommandType.StoredProcedure;
+                sqlcmdAppointment.CommandText = "p_Crappointment_delete";
+
+                SqlParameter sqlpAppointmentId = sqlcmdAppointment.Parameters.AddWithValue("P_StCrAppointmentId", auAppointmentId);
+
+                int Check = sqlcmdAppointment.ExecuteNonQuery();
+
+                atData.AppendLine(@"   AppData.Update = true; ");
+                atData.AppendLine();
+                atData.AppendFormat(@"   setTimeout({2}location.href = '?appointment=&amp;context={0}&amp;member={1}';{2},150); ", asContext.Id, C.Id, '"');
+                atData.AppendLine();
+                atData.AppendLine();
+                atData.AppendLine();
+
+                A.Response.SendText(atData.ToString(), "text/html");
+            }
+            catch (Exception ex)
+            {
+                Monitoring.Log("Action/Delete Appointment " + ex);
+                A.Reject(500, "Appointment could not be deleted.");
+
+                atData.AppendLine();
+                atData.AppendLine();
+                atData.AppendFormat(@"   setTimeout({2}location.href = '?appointment=&amp;context={0}&amp;member={1}';{2},150); ", asContext.Id, C.Id, '"');
+                atData.AppendLine();
+                atData.AppendLine();
+                atData.AppendLine();
+
+                A.Response.SendText(atData.ToString(), "text/html");
+            }
+            finally //Sluit connection
+            {
+                sqlcTarget.Close();
+            }
+
+        }
+
+        private void I(IHttpRequest A, bool B, AppointmentsMember C, SortedDictionary<string, string> D)
+        {
+            // Build a table of requested data
+            StringBuilder atData = new StringBuilder();
+
+            atData.AppendLine(@"<div class='c_NTCRQXEA'/>");
+
+            if (null == C && B)
+            {
+                // Look for all members
+                A.Response.SendText(@"No context");
+                foreach (AppointmentsContext asContext in o.AppointmentsContexts)
+                {
+                    A.Response.SendText(" - " + asContext.Description);
+                }
+                return;
+            }
+
+            SqlConnection sqlcTarget = n.CreateConnectionNoInitialCatalog(C.Context);
+            sqlcTarget.MonitorConnection();
+            sqlcTarget.Open();
+
+            try
+            {
+                sqlcTarget.ChangeDatabase(n.GetInitialCatalog(C.Context));
+
+                SqlCommand cmd = sqlcTarget.CreateCommand();
+                cmd.CommandText = "AgendaPlanning_ListToBeFollowUps";
+
+                SqlParameter prId = cmd.Parameters.AddWithValue("@id", C.Id);
+
+                using (SqlDataReader SDr = cmd.ExecuteReader())
+                {
+                    atData = atData.AppendLine(@"<table class=""TableGridStyle"">");
+                    atData.AppendLine("<tr><td><input id=\"FollowUps\" type=\"Button\" value=\"Refresh\" onClick=\"ReNewAllCallBack();\"/></td></tr>");
+                    atData.AppendLine("<tr><td>From date</td><td>To date</td><td>Name</td><td>Who</td></tr>");
+                    while (SDr.Read())
+                    {
+                        atData.AppendFormat(@"<tr id='' class='ClassField' data-href='' ><td>{0}" +
+                                            @"</td><td>{1}</td><td>{2}</td><td>{3}</td></tr>",
+                            ((DateTime)SDr["DtmStart"]).ToString(),
+                            ((DateTime)SDr["DtmEnd"]).ToString(),
+                            SDr["StFirstName"].ToString(),
+                            SDr["Description"].ToString()
+                            );
+                        atData.AppendLine();
+                    }
+                    atData = atData.AppendLine(@"</table>");
+                }
+            }
+            finally //Sluit connection
+            {
+                sqlcTarget.Close();
+            }
+
+            atData = atData.AppendLine(@"</div>");
+
+            A.Response.SendText(atData.ToString(), "text/html");
+        }
+
+        #endregion
+
+        #region VSA4Seat Methods and Properties
+
+        private void A(string A, IHttpRequest B, bool C, AppointmentsMember D, SortedDictionary<string, string> E)
+        {
+            g = new AgendaManagerInfo();
+
+            try
+            {
+                if (E.ContainsKey("context"))
+                {
+                    g.Context = o.GetAppointmentsContext(E["context"]);
+                }
+
+                if (E.ContainsKey("member"))
+                {
+                    g.Member = o.GetAppointmentsMember(E["member"]);
+                }
+
+                if (E.ContainsKey("appointment"))
+                {
+                    try
+                    {
+                        g.System.AppointmentIds = new string[] { E["appointment"] };
+                    }
+                    catch { }
+                }
+
+                if (E.ContainsKey("Appointments"))
+                {
+                    try
+                    {
+                        g.System.AppointmentIds = E["Appointments"].Split(new char[] { h });
+                    }
+                    catch { }
+                }
+            }
+            catch { }
+
+            
+
+            g.System.UrlCommands = E;
+
+            if (g.System.UrlCommands == null) { g.System.UrlCommands = new SortedDictionary<string, string>(); }
+            if (!g.System.UrlCommands.ContainsKey("Action"))
+                g.System.UrlCommands.Add("Action", "default");
+
+            if (g.System.UrlCommands.ContainsKey("selectionFrom"))
+            {
+                g.System.FilterOnDate = true;
+
+                DateTime dtDateTime = DateTime.MinValue;
+                try
+                {
+                    dtDateTime = i.AddMilliseconds(double.Parse(g.System.UrlCommands["selectionFrom"]));
+
+                }
+                catch (Exception _ex) { Monitoring.Log("selectionFrom: " + _ex.ToString()); }
+
+                g.System.SelectionFromDate = dtDateTime.Date;
+                g.System.SelectionToDate = dtDateTime.Date.AddDays(1);
+            }
+
+            if (g.System.UrlCommands.ContainsKey("selectionFromShort"))
+            {
+                g.System.FilterOnDate = true;
+
+                DateTime dtDateTime = DateTime.MinValue;
+                try
+                {
+                    dtDateTime = i.AddMilliseconds(double.Parse(g.System.UrlCommands["selectionFromShort"]));
+
+                }
+                catch (Exception _ex) { Monitoring.Log("selectionFrom: " + _ex.ToString()); }
+
+                g.System.SelectionFromDate = dtDateTime.Date;
+            }
+
+            if (g.System.UrlCommands.ContainsKey("selectionTo"))
+            {
+                g.System.FilterOnDate = true;
+
+                DateTime dtDateTime = DateTime.MinValue;
+                try
+                {
+                    dtDateTime = i.AddMilliseconds(double.Parse(g.System.UrlCommands["selectionTo"]));
+                }
+                catch (Exception _ex) { Monitoring.Log("selectionTo: " + _ex.ToString()); }
+
+                g.System.SelectionToDate = dtDateTime.Date.AddDays(1);
+            }
+
+            g.User.IsAdmin = C;
+
+            if (g.Context == null)
+            {
+                if (!g.User.IsAdmin)
+                {
+                    if (g.Member == null)
+                    {
+                        g.Member = D;
+                        g.Context = o.GetAppointmentsContext(D.Context);
+                    }
+                    else
+                    {
+                        // Same context as member
+                        g.Context = o.GetAppointmentsContext(D.Context);
+                    }
+                }
+            }
+
+            // Get current user
+            string CurrentLocation = g.System.BaseLocation;
+            if (B.Session.ContainsKey("User")) { g.User.Name = B.Session["User"].ToString(); }
+
+
+            // Create complete URL
+            if (g.Member != null)
+            {
+                if (g.Member != null)
+                {
+                    CurrentLocation += "?member=" + g.Member.Description;
+                }
+
+                if (g.System.UrlCommands["Action"].ToLower() == "default")
+                { CurrentLocation += "&Action=default"; }
+                else if (g.System.UrlCommands["Action"].ToLower() == "preview")
+                { CurrentLocation += "&Action=Preview"; }
+                else if (g.System.UrlCommands["Action"].ToLower() == "-preview")
+                { CurrentLocation += "&Action=-Preview"; }
+                else if (g.System.UrlCommands["Action"].ToLower() == "appwizard")
+                { CurrentLocation += "&Action=AppWizard"; }
+            }
+
+            g.System.CurrentLocation = CurrentLocation;
+        }
+
+        private void B(string A, IHttpRequest B, bool C, AppointmentsMember D, SortedDictionary<string, string> E)
+        {
+            // Dispatch Agenda parameters to Appointment/plugin & build a context menu structure
+
+            this.A(A, B, C, D, E);
+
+            string epoch;
+
+            DateTime dtUTCNow = DateTime.UtcNow;
+            epoch = dtUTCNow.ToString("r");//Sat, 29 Oct 1994 19:43:31 GMT
+
+            B.Response.Headers.Add("Date", epoch);
+            B.Response.Headers.Add("Cache-Control", "no-cache, no-store, must-revalidate");
+            B.Response.Headers.Add("Expires", epoch);
+            B.Response.Headers.Add("Content-Security-Policy",
+                "default-src 'self';" +
+                "img-src 'self'; media-src 'self';" +
+                "script-src 'self' 'unsafe-inline';" +
+                "style-src 'self'  'unsafe-inline';");
+
+            B.Response.SendText(this.A(A), "text/html");
+        }
+
+        private string A(string A)
+        {
+            string sResult = A;
+            string _content = string.Empty;
+
+            // Build dynamic content i.e. menus han list
+
+            try
+            {
+                // Get user
+                sResult = sResult.Replace("<!-- |$BELNOLIA_USER_ID$| -->", g.User.Name);
+                sResult = sResult.Replace("<!-- |$BELNOLIA_LOCATION$| -->", g.System.CurrentLocation);
+                sResult = sResult.Replace("<!-- |$BELNOLIA_TITLE$| -->", g.System.Title);
+
+                sResult = sResult.Replace("<!-- |$OPEN_MENU$| -->", OpenedMenu());
+                sResult = sResult.Replace("<!-- |$CONFIGURATION$| -->", Configuration());
+                sResult = sResult.Replace("<!-- |$LEFT_MENUS$| -->", MemberMenu((string)null));
+                sResult = sResult.Replace("<!-- |$CONTEXT_MENUS$| -->", Menus());
+                _content = I();
+                sResult = sResult.Replace("<!-- |$BELNOLIA_CONTENT$| -->", _content);
+
+            }
+            catch (Exception _ex)
+            {
+                ZalriRex.AgendaServer.Tools.Log("VSA4Seat::Build: Error occured - " + _ex, ZalriRex.AgendaServer.Tools.LogType.Info);
+            }
+
+            return sResult;
+        }
+
+        private string Configuration()
+        {
+            StringBuilder sbResult = new StringBuilder();
+
+            try
+            {
+                sbResult.Append("<h1 class=\"menuConfiguration\">Configuration</h1>");
+                sbResult.Append("<div class=\"menu menuItem\">");
+                sbResult.Append("<h2 class=\"menuitem opened\">Configuration<span></span></h2>");
+                sbResult.AppendFormat("<div class=\"menuitemContent\" data-context=\"{0}\"", (g.Context != null ? g.Context.Id : ""));
+                sbResult.AppendFormat(" data-member=\"{0}\">", (g.Member == null ? "" : g.Member.Id));
+                sbResult.Append("</div>");
+            }
+            catch (Exception ex)
+            {
+                ZalriRex.AgendaServer.Tools.Log("VSA4Seat::Configuration: Error occured - " + ex, ZalriRex.AgendaServer.Tools.LogType.Info);
+            }
+
+            return sbResult.ToString();
+        }
+
+        private string MemberMenu(string A)
+        {
+            StringBuilder sbResult = new StringBuilder();
+
+            try
+            {
+                string letContext = (!string.IsNullOrEmpty(A) ? A : string.Empty);
+
+                sbResult.AppendFormat("<h1 id='{0}' class=\"menuMembers\">Appointments</h1>", letContext);
+                sbResult.Append("<div class=\"menu menuItem\">");
+                sbResult.AppendFormat("<h2 id='{0}' class=\"menuitem opened\"><span></span></h2>", letContext);
+                sbResult.AppendFormat("<div class=\"menuitemContent\" data-context=\"{0}\"", (g.Context == null ? "" : g.Context.Id));
+                sbResult.AppendFormat(" data-member=\"{0}\">", (g.Member == null ? "" : g.Member.Id));
+                sbResult.AppendFormat("<div id='{0}'/></div>", letContext);
+                sbResult.Append("</div>");
+            }
+            catch (Exception ex)
+            {
+                ZalriRex.AgendaServer.Tools.Log("VSA4Seat::MemberMenu: Error occured - " + ex, ZalriRex.AgendaServer.Tools.LogType.Info);
+            }
+
+            return sbResult.ToString();
+        }
+
+        private string Menus()
+        {
+            StringBuilder sbResult = new StringBuilder();
+
+            try
+            {
+                sbResult.Append("<h1 class=\"menuContext\">Member</h1>");
+                sbResult.Append("<div class=\"menu menuItem\">");
+                sbResult.Append("<h2 class=\"menuitem opened selectMemberContext\"><span></span></h2>");
+                sbResult.AppendFormat("<div class=\"menuitemContent\" data-context=\"{0}\"", (g.Context != null ? g.Context.Id : ""));
+                sbResult.AppendFormat(" data-member=\"{0}\">", (g.Member == null ? "" : g.Member.Id));
+                sbResult.AppendFormat("<div class=\"contextMenu\"/></div>");
+                sbResult.Append("</div>");
+            }
+            catch (Exception ex)
+            {
+                ZalriRex.AgendaServer.Tools.Log("VSA4Seat::Menus: Error occured - " + ex, ZalriRex.AgendaServer.Tools.LogType.Info);
+            }
+
+            return sbResult.ToString();
+        }
+
+        private string Tabs(string A)
+        {
+            return Tabs(A, true);
+        }
+
+        private string Tabs(string A, bool _isDefaultProperty)
+        {
+            StringBuilder sbResult = new StringBuilder();
+
+            try
+            {
+                string letContext = (!string.IsNullOrEmpty(A) ? A : string.Empty);
+                bool bDefault = _isDefaultProperty;
+
+                try
+                {
+                    if (Settings["MultipleContextsDefault"].ToLower() == "true")
+                    {
+                        bDefault = true;
+                    }
+                    else if (Settings["MultipleContexts"].ToLower() == "false")
+                    {
+                        bDefault = false;
+                    }
+                }
+                catch
+                {
+                    // Nothing
+                }
+
+                if (bDefault)
+                {
+                    sbResult.AppendFormat("<h1 id='{0}' class=\"menuContext\">Context</h1>", letContext);
+                    sbResult.Append("<div class=\"menu menuItem\">");
+                    sbResult.AppendFormat("<h2 id='{0}' class=\"menuitem opened\"><span></span></h2>", letContext);
+                    sbResult.AppendFormat("<div class=\"menuitemContent\" data-context=\"{0}\"", (g.Context == null ? "" : g.Context.Id));
+                    sbResult.AppendFormat(" data-member=\"{0}\">", (g.Member == null ? "" : g.Member.Id));
+                    sbResult.AppendFormat("<div id='{0}'/></div>", letContext);
+                    sbResult.Append("</div>");
+                }
+                else
+                {
+                    sbResult.AppendFormat(
+                        "<div class=\"menu contextCollection\"><h2 id='{0}' data-context='CONTEXTVALUE' class=\"menuitem active dfContext\">Change context<span></span></h2></div>",
+                        letContext);
+                }
+            }
+            catch (Exception ex)
+            {
+                ZalriRex.AgendaServer.Tools.Log("VSA4Seat::Tabs: Error occured - " + ex, ZalriRex.AgendaServer.Tools.LogType.Info);
+            }
+
+            return sbResult.ToString();
+        }
+
+        private string MemberTabs(string A)
+        {
+            return MemberTabs(A, true);
+        }
+
+        private string MemberTabs(string A, bool _isDefaultProperty)
+        {
+            StringBuilder sbResult = new StringBuilder();
+
+            try
+            {
+                string letContext = (!string.IsNullOrEmpty(A) ? A : string.Empty);
+                bool bDefault = _isDefaultProperty;
+
+                try
+                {
+                    if (Settings["MultipleContexts"].ToLower() == "true")
+                    {
+                        bDefault = true;
+                    }
+                    else if (Settings["MultipleContexts"].ToLower() == "false")
+                    {
+                        bDefault = false;
+                    }
+                }
+                catch
+                {
+                    // Nothing
+                }
+
+                if (bDefault)
+                {
+                    sbResult.AppendFormat("<h1 id='{0}' class=\"menuMembers\">Member</h1>", letContext);
+                    sbResult.Append("<div class=\"menu menuItem\">");
+                    sbResult.AppendFormat("<h2 id='{0}' class=\"menuitem opened\">Change member<span></span></h2>", letContext);
+                    sbResult.AppendFormat("<div class=\"menuitemContent\" data-context=\"{0}\"", (g.Context == null ? "" : g.Context.Id));
+                    sbResult.AppendFormat(" data-member=\"{0}\">", (g.Member == null ? "" : g.Member.Id));
+                    sbResult.AppendFormat("<div id='{0}'/></div>", letContext);
+                    sbResult.Append("</div>");
+                }
+                else
+                {
+                    sbResult.AppendFormat(
+                        "<div class=\"menu memberCollection\"><h2 id='{0}' data-member='MEMBERVALUE' class=\"menuitem active dfMember\">Change member<span></span></h2></div>",
+                        letContext);
+                }
+            }
+            catch (Exception ex)
+            {
+                ZalriRex.AgendaServer.Tools.Log("VSA4Seat::Menus: Error occured - " + ex, ZalriRex.AgendaServer.Tools.LogType.Info);
+            }
+
+            return sbResult.ToString();
+        }
+
+        private string OpenedMenu()
+        {
+            StringBuilder sbResult = new StringBuilder();
+
+            try
+            {
+                if (this.g.User.IsAdmin)
+                {
+                    sbResult.Append(MenusOptions());
+                }
+
+                sbResult.Append(ContactHistory());
+
+                sbResult.Append(H());
+            }
+            catch (Exception _ex)
+            {
+                ZalriRex.AgendaServer.Tools.Log("VSA4Seat::OpenedMenu: Error occured - " + _ex, ZalriRex.AgendaServer.Tools.LogType.Info);
+            }
+
+            return sbResult.ToString();
+        }
+
+        private string MenusOptions()
+        {
+            StringBuilder sbResult = new StringBuilder();
+
+            try
+            {
+                // Options part
+                sbResult.Append("<h1 class='menuOptions'>Options</h1>");
+                sbResult.Append("<div class='menu menuOptions'>");
+                sbResult.Append("<h2 class='menuitem opened'>Context<span></span></h2>");
+                sbResult.Append("<div class='menuitemContent'>");
+                sbResult.Append("<div>");
+                sbResult.Append("<label for=\"selectcontext\">Context</label>");
+                sbResult.Append(GetContextsOptionSelect());
+                sbResult.Append("</div></div>");
+                sbResult.Append("<h2 class='menuitem opened'>Agenda<span></span></h2><div class='menuitemContent'><div>");
+                sbResult.Append(GetMembersOptionSelect());
+                sbResult.Append("<br/>");
+                sbResult.Append("</div></div>");
+                sbResult.Append("</div>");
+            }
+            catch (Exception ex)
+            {
+                ZalriRex.AgendaServer.Tools.Log("VSA4Seat::MenusOptions: Error occured - " + ex, ZalriRex.AgendaServer.Tools.LogType.Info);
+            }
+
+            return sbResult.ToString();
+        }
+
+        private string GetContextsOptionSelect()
+        {
+            StringBuilder sbResult = new StringBuilder();
+
+            sbResult.AppendLine("<SELECT ID='Member:context' class='context'>");
+            foreach (AppointmentsContext asContext in this.o.AppointmentsContexts)
+            {
+                if (this.g.Context == null)
+                    this.g.Context = asContext;
+
+                string letSelected = "";
+
+                if (this.g.Context.Id == asContext.Id)
+                {
+                    letSelected = "selected";
+                }
+
+                sbResult.AppendLine(string.Format("<OPTION VALUE={0} {1} >{2}</OPTION>", asContext.Id, letSelected, asContext.Description));
+            }
+            sbResult.AppendLine("</SELECT>");
+            sbResult.AppendLine();
+
+            return sbResult.ToString();
+        }
+
+        private string GetMembersOptionSelect()
+        {
+            StringBuilder sbResult = new StringBuilder();
+
+            if (this.g.Context.Members.Count > 0)
+            {
+                sbResult.AppendLine("<label for=\"selectmember\">Member</label><SELECT ID='Member:member' class='member'>");
+                foreach (AppointmentsMember amMember in this.g.Context.Members)
+                {
+                    string letSelected = "";
+
+                    if (this.g.Member == null)
+                        this.g.Member = amMember;
+
+                    if (this.g.Member != null)
+                    {
+                        if (this.g.Member.Id == amMember.Id)
+                        {
+                            letSelected = "selected";
+                        }
+                    }
+
+                    sbResult.AppendLine(string.Format("<OPTION VALUE={0} {1} >{2}</OPTION>", amMember.Id, letSelected, amMember.Description));
+                }
+                sbResult.AppendLine("</SELECT>");
+                sbResult.AppendLine();
+            }
+            else
+            {
+                sbResult.AppendLine(@"<h1>No contexts linked</h1>");
+            }
+
+            return sbResult.ToString();
+        }
+
+        private string ContactHistory()
+        {
+            StringBuilder sbResult = new StringBuilder();
+
+            try
+            {
+                sbResult.Append("<h1 class=\"menuContactHistory\">Contacts</h1>");
+                sbResult.Append("<div class=\"menu menuContactHistory\">");
+                sbResult.Append("<h2 class=\"menuitem opened\">Action</h2>");
+                sbResult.Append("<div class=\"menuitemContent\">");
+                sbResult.Append("<div>");
+                sbResult.AppendFormat("<li id='SHOW_INTERACTIONS' data-OPENING_DTM={0}", ((TimeSpan)(g.System.SelectionFromDate - i)).TotalMilliseconds);
+                sbResult.AppendFormat(" data-context='{0}'", (g.Context == null ? "" : g.Context.Id));
+                sbResult.AppendFormat(" data-member='{0}' class=\"filterProject\">Toggle Contacts</li>", (g.Member != null ? g.Member.Id : ""));
+                sbResult.Append("</div>");
+                sbResult.Append("</div></div>");
+            }
+            catch (Exception _ex)
+            {
+                ZalriRex.AgendaServer.Tools.Log("VSA4Seat::MemberMenu: Error occured - " + _ex, ZalriRex.AgendaServer.Tools.LogType.Info);
+            }
+
+            return sbResult.ToString();
+        }
+
+        #endregion
+
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+using System.Resources;
+using System.Runtime.CompilerServices;
+
+namespace A
+{
+	internal class AssemblyInfoAttribute : Attribute { public AssemblyInfoAttribute(string str) {} }
+}

@@ -1,0 +1,969 @@
+namespace ZalriRex.Admin {
+    using NCS;
+    using NCS.Rules;
+    using NCS.Security;
+    using NCS.Server;
+    using System;
+    using System.Collections.Generic;
+    using System.Data;
+    using System.Data.SqlClient;
+    using System.Diagnostics;
+    using ZalriRex;
+    using System.Xml.Serialization;
+    using System.Threading;
+    using System.Configuration;
+    using System.Linq;
+    using System.Runtime.Serialization.Formatters.Binary;
+
+    /// <summary>
+    /// This class manages synchronization of data between the NCS application and the NCS database.
+    /// </summary>
+    public partial class AdminAccess {
+        /// <summary>
+        /// Synchronously update all data in the AdminAccess with the database.
+        /// </summary>
+        private void sj() {
+            // Throttles sk() to at most once a minute; mw holds the last run time, so repeated
+            // calls inside that minute skip it.
+            if (DateTime.Now.Subtract(mw).TotalMinutes > 1) {
+                mw = DateTime.Now;
+                sk();
+            }
+            // an is a one-shot request flag, cleared before the work starts so a request raised
+            // while this pass runs is kept for the next call rather than lost.
+            if (this.an) {
+                this.an = false;
+                bool flag = false;
+                // flag records that this pass is the first load (al still false); only that pass
+                // runs the campaign field refresh and the qa callback further down.
+                if (!this.al) {
+                    flag = true;
+                    this.si();
+                }
+                Monitoring.Log(string.Format("Updating data {0}", this.ae), "AdminAccess");
+                // TryEnter rather than lock: if SyncUpdate or another pass already holds av, this
+                // whole update is skipped instead of waiting, and an has already been cleared.
+                if (Monitor.TryEnter(this.av)) {
+                    try {
+                        // When aa is set, a forced collection before each reading makes the two
+                        // logged private-memory figures comparable across one loop.
+                        if (this.aa)
+                        {
+                            System.GC.Collect();
+                            Monitoring.Log(string.Format("*** Memory tracking loop start {0}", Process.GetCurrentProcess().PrivateMemorySize64), "AdminAccess");
+                        }
+                        // u keeps the previous value of t, so a change in the AppDomain slot
+                        // between passes can be detected below.
+                        this.u = this.t;
+                        this.t = AppDomain.CurrentDomain.GetData("6829ac25-11a3-47ee-8911-9000b0719775") as int?;
+                        // The && chain short-circuits: the first loader that returns false stops
+                        // every loader after it, so order matters. sh() runs when every loader
+                        // returns true, or, whatever they return, when the AppDomain value has
+                        // changed since the last pass.
+                        if ((this.R() && this.S() && this.FC() && this.YB() && this.ZB() && this.AC() && this.BC() && this.CC() && this.DC() && this.EC() && this.XB() && this.B() && this.C() && this.D() && this.E() && this.F() && this.G() && this.H() && this.I() && this.J() && this.K() && this.M() && this.L() && this.N() && this.O() && this.P() && this.T() && this.LB() && this.MB() && this.X() && this.Y() && this.W() && this.U() && this.V() && this.Z() && this.AB() && this.KB() && this.NB() && this.OB() && this.RB() && this.PB() && this.QB() && this.SB() && this.TB() && this.UB() && this.VB() && this.WB() && this.GC() && this.HC() && this.IC() && this.JC() && this.LC() && this.KC() && this.se() && this.BB() && this.CB() && this.IB() && this.DB() && this.JB() && this.EB() && this.FB() && this.GB() && this.HB()) || this.t != this.u)
+                        {
+                            this.sh();
+                        }
+                        if (this.aa) {
+                            System.GC.Collect();
+                            Monitoring.Log(string.Format("*** Memory tracking loop end {0}", Process.GetCurrentProcess().PrivateMemorySize64), "AdminAccess");
+                        }
+                    }
+                    catch (Exception exception) {
+                        Monitoring.Log(exception, "AdminAccess");
+                        try
+                        {
+                            this.A();
+                        }
+                        catch (Exception exception2)
+                        {
+                            Monitoring.Log(exception2, "AdminAccess");
+                        }
+                    }
+                    finally {
+                        // Reached only when TryEnter succeeded, so Exit always pairs with a held
+                        // lock.
+                        Monitor.Exit(this.av);
+                    }
+                }
+                // This block runs outside the lock, and runs on the first load even if the guarded
+                // update above was skipped or threw.
+                if (flag) {
+                    if (this.aj) {
+                        // Entries in bm may be null; only non-null, active campaigns get G() and
+                        // A() with their system, user and quotas tables.
+                        for (int i = 0; i < this.bm.Length; i++) {
+                            Campaign campaign = this.bm[i];
+                            if ((campaign != null) && campaign.Active) {
+                                this.G(campaign.Id, campaign.SystemTable, campaign.UserTable, campaign.QuotasTable);
+                                this.A(campaign);
+                            }
+                        }
+                        // A no-op update that rewrites every Description with its own value, so
+                        // every Campaigns row is touched once.
+                        this.hc.ExecuteCommand("Update Campaigns set Description = Description");
+                        // For each inactive campaign whose database exists and whose UserTable is
+                        // set, regenerates FieldsConfig through GenerateFieldsConfig. Errors are
+                        // caught per row and only printed, so one bad campaign does not stop the
+                        // cursor.
+                        this.hc.ExecuteCommand("declare @id char(32)    \r\ndeclare @userTable nvarchar(250)\r\ndeclare @dbName nvarchar(250)\r\ndeclare @xmlval xml\r\n\r\ndeclare dblist2 cursor STATIC FORWARD_ONLY for select c.UserTable, c.DatabaseName, c.id from Campaigns c where c.Active = 0\r\n\r\n\r\nopen dblist2\r\nfetch next from dblist2 into @userTable, @dbName, @id\r\nwhile @@FETCH_STATUS = 0\r\nbegin\r\n    begin try\r\n        if DB_ID(@dbName) > 0 and @userTable is not null\r\n        begin\r\n            EXEC GenerateFieldsConfig @dbName, @userTable, @xmlval output\r\n\r\n            update Campaigns set FieldsConfig = @xmlval where id = @id\r\n\r\n        end\r\n    end try\r\n    begin catch\r\n        print ERROR_MESSAGE()\r\n    end catch\r\n    fetch next from dblist2 into @userTable, @dbName, @id\r\nend\r\n\r\nclose dblist2\r\ndeallocate dblist2");
+                    }
+                    // qa is raised once, after the first completed load, and al then blocks any
+                    // repeat from here or from SyncUpdate.
+                    if (this.qa != null) {
+                        this.qa();
+                    }
+                    this.al = true;
+                }
+            }
+        }
+
+        /// <summary>
+        /// This method synchronously polls the database for changes.
+        /// </summary>
+        public void SyncUpdate() {
+            // Unlike sj(), this blocks until av is free, so callers always get a full pass. There
+            // is no an check and no throttled sk() call.
+            lock (this.av) {
+                try {
+                    if (this.aa)
+                    {
+                        System.GC.Collect();
+                        Monitoring.Log(string.Format("*** Memory tracking sync update start {0}", Process.GetCurrentProcess().PrivateMemorySize64), "AdminAccess");
+                    }
+                    // The same loaders as sj() but in a different order, and the short-circuit
+                    // stops at the first false. There is no AppDomain-value check here, so only
+                    // the loaders' results decide whether sh() runs.
+                    if (this.R() && this.S() && this.FC() && this.YB() && this.ZB() && this.AC() && this.BC() && this.CC() && this.DC() && this.EC() && this.XB() && this.B() && this.OB() && this.RB() && this.PB() && this.QB() && this.SB() && this.TB() && this.UB() && this.VB() && this.WB() && this.GC() && this.HC() && this.IC() && this.JC() && this.LC() && this.KC() && this.se() && this.C() && this.D() && this.E() && this.F() && this.G() && this.H() && this.I() && this.J() && this.K() && this.M() && this.L() && this.N() && this.O() && this.P() && this.T() && this.LB() && this.MB() && this.U() && this.V() && this.X() && this.Y() && this.W() && this.Z() && this.AB() && this.KB() && this.BB() && this.CB() && this.IB() && this.DB() && this.JB() && this.EB() && this.FB() && this.GB() && this.HB())
+                        this.sh();
+                    if (this.aa)
+                    {
+                        System.GC.Collect();
+                        Monitoring.Log(string.Format("*** Memory tracking sync update end {0}", Process.GetCurrentProcess().PrivateMemorySize64), "AdminAccess");
+                    }
+                } catch (Exception exception) {
+                    Monitoring.Log(exception, "AdminAccess");
+                }
+            }
+            // If SyncUpdate finishes the first load, qa fires here instead of in sj(). Campaign
+            // field configurations are not refreshed on this path.
+            if (!this.al && this.qa != null) {
+                this.qa();
+                this.al = true;
+            }
+        }
+
+        #region update delegate callers
+        /// <summary>
+        /// Compares two campaign snapshots by Id. Every current item whose Id matches a previous
+        /// one and is not Equal raises nc(current, previous). Every current item with no match
+        /// raises nd. Every previous Id left over raises nb, in SortedList key order. Returns true
+        /// if any of these happened.
+        /// </summary>
+        private bool NC(Campaign[] current, Campaign[] previous) {
+            bool flag = false;
+            // Ids must be unique within previous, because SortedList.Add throws on a duplicate
+            // key. A duplicate Id in current would be matched twice and the second time reported
+            // as a change, since the first match has already been removed from list.
+            SortedList<string, Campaign> list = new SortedList<string, Campaign>();
+            for (int j = 0; j < previous.Length; j++) {
+                list.Add(previous[j].Id, previous[j]);
+            }
+            for (int i = 0; i < current.Length; i++) {
+                bool flag2 = false;
+                // Linear search per item, so a pass costs about current × previous comparisons;
+                // for example 500 × 500 gives 250,000 Id checks.
+                for (int k = 0; k < previous.Length; k++) {
+                    if (previous[k].Id.Equals(current[i].Id)) {
+                        list.Remove(previous[k].Id);
+                        flag2 = true;
+                        if (!previous[k].Equals(current[i])) {
+                            flag = true;
+                            if (this.nc != null) {
+                                this.nc(current[i], previous[k]);
+                            }
+                        }
+                        break;
+                    }
+                }
+                if (!flag2) {
+                    flag = true;
+                    if (this.nd != null) {
+                        this.nd(current[i]);
+                    }
+                }
+            }
+            // What is still in list had no counterpart in current, so those items were removed.
+            for (int i = 0; i < list.Count; i++) {
+                flag = true;
+                if (this.nb != null) {
+                    this.nb(list.Values[i]);
+                }
+            }
+            return flag;
+        }
+        /// <summary>
+        /// The same diff for queues: nf on change, ng on add, ne on remove.
+        /// </summary>
+        private bool OC(Queue[] current, Queue[] previous) {
+            bool flag = false;
+            SortedList<string, Queue> list = new SortedList<string, Queue>();
+            for (int j = 0; j < previous.Length; j++) {
+                list.Add(previous[j].Id, previous[j]);
+            }
+            for (int i = 0; i < current.Length; i++) {
+                bool flag2 = false;
+                for (int k = 0; k < previous.Length; k++) {
+                    if (previous[k].Id.Equals(current[i].Id)) {
+                        list.Remove(previous[k].Id);
+                        flag2 = true;
+                        if (!previous[k].Equals(current[i])) {
+                            flag = true;
+                            if (this.nf != null) {
+                                this.nf(current[i], previous[k]);
+                            }
+                        }
+                        break;
+                    }
+                }
+                if (!flag2) {
+                    flag = true;
+                    if (this.ng != null) {
+                        this.ng(current[i]);
+                    }
+                }
+            }
+            for (int i = 0; i < list.Count; i++) {
+                flag = true;
+                if (this.ne != null) {
+                    this.ne(list.Values[i]);
+                }
+            }
+            return flag;
+        }
+        /// <summary>
+        /// The same diff for pauses: ni on change, nj on add, nh on remove.
+        /// </summary>
+        private bool PC(Pause[] current, Pause[] previous) {
+            bool flag = false;
+            SortedList<string, Pause> list = new SortedList<string, Pause>();
+            for (int j = 0; j < previous.Length; j++) {
+                list.Add(previous[j].Id, previous[j]);
+            }
+            for (int i = 0; i < current.Length; i++) {
+                bool flag2 = false;
+                for (int k = 0; k < previous.Length; k++) {
+                    if (previous[k].Id.Equals(current[i].Id)) {
+                        list.Remove(previous[k].Id);
+                        flag2 = true;
+                        if (!previous[k].Equals(current[i])) {
+                            flag = true;
+                            if (this.ni != null) {
+                                this.ni(current[i], previous[k]);
+                            }
+                        }
+                        break;
+                    }
+                }
+                if (!flag2) {
+                    flag = true;
+                    if (this.nj != null) {
+                        this.nj(current[i]);
+                    }
+                }
+            }
+            for (int i = 0; i < list.Count; i++) {
+                flag = true;
+                if (this.nh != null) {
+                    this.nh(list.Values[i]);
+                }
+            }
+            return flag;
+        }
+        /// <summary>
+        /// The same diff for settings: nl on change, nm on add, nk on remove.
+        /// </summary>
+        private bool QC(Setting[] current, Setting[] previous) {
+            bool flag = false;
+            SortedList<string, Setting> list = new SortedList<string, Setting>();
+            for (int j = 0; j < previous.Length; j++) {
+                list.Add(previous[j].Id, previous[j]);
+            }
+            for (int i = 0; i < current.Length; i++) {
+                bool flag2 = false;
+                for (int k = 0; k < previous.Length; k++) {
+                    if (previous[k].Id.Equals(current[i].Id)) {
+                        list.Remove(previous[k].Id);
+                        flag2 = true;
+                        if (!previous[k].Equals(current[i])) {
+                            flag = true;
+                            if (this.nl != null) {
+                                this.nl(current[i], previous[k]);
+                            }
+                        }
+                        break;
+                    }
+                }
+                if (!flag2) {
+                    flag = true;
+                    if (this.nm != null) {
+                        this.nm(current[i]);
+                    }
+                }
+            }
+            for (int i = 0; i < list.Count; i++) {
+                flag = true;
+                if (this.nk != null) {
+                    this.nk(list.Values[i]);
+                }
+            }
+            return flag;
+        }
+        /// <summary>
+        /// The same diff for carriers: qd on change, qe on add, qc on remove.
+        /// </summary>
+        private bool RC(Carrier[] current, Carrier[] previous) {
+            bool flag = false;
+            SortedList<string, Carrier> list = new SortedList<string, Carrier>();
+            for (int j = 0; j < previous.Length; j++) {
+                list.Add(previous[j].Id, previous[j]);
+            }
+            for (int i = 0; i < current.Length; i++) {
+                bool flag2 = false;
+                for (int k = 0; k < previous.Length; k++) {
+                    if (previous[k].Id.Equals(current[i].Id)) {
+                        list.Remove(previous[k].Id);
+                        flag2 = true;
+                        if (!previous[k].Equals(current[i])) {
+                            flag = true;
+                            if (this.qd != null) {
+                                this.qd(current[i], previous[k]);
+                            }
+                        }
+                        break;
+                    }
+                }
+                if (!flag2) {
+                    flag = true;
+                    if (this.qe != null) {
+                        this.qe(current[i]);
+                    }
+                }
+            }
+            for (int i = 0; i < list.Count; i++) {
+                flag = true;
+                if (this.qc != null) {
+                    this.qc(list.Values[i]);
+                }
+            }
+            return flag;
+        }
+        /// <summary>
+        /// Detects only whether anything differs and raises no events; it returns at the first
+        /// change or addition found, so later items are never examined.
+        /// </summary>
+        private bool SC(NumberingPlanEntry[] current, NumberingPlanEntry[] previous) {
+            bool flag;
+            SortedList<string, NumberingPlanEntry> list = new SortedList<string, NumberingPlanEntry>();
+            for (int j = 0; j < previous.Length; j++) {
+                list.Add(previous[j].Id, previous[j]);
+            }
+            for (int i = 0; i < current.Length; i++) {
+                flag = false;
+                for (int k = 0; k < previous.Length; k++) {
+                    if (previous[k].Id.Equals(current[i].Id)) {
+                        list.Remove(previous[k].Id);
+                        flag = true;
+                        if (!previous[k].Equals(current[i])) {
+                            return true;
+                        }
+                        break;
+                    }
+                }
+                if (!flag) {
+                    return true;
+                }
+            }
+            // Any entry left in list is an Id that disappeared from current.
+            if (list.Count > 0) {
+                return true;
+            }
+            return false;
+        }
+        /// <summary>
+        /// The key is ResourceId and CarrierId joined with no separator, so "ab"+"c" and "a"+"bc"
+        /// give the same key. A collision makes Add throw on previous, or makes two different pairs
+        /// match each other.
+        /// </summary>
+        private bool TC(ResourceCarrier[] current, ResourceCarrier[] previous) {
+            bool flag;
+            SortedList<string, ResourceCarrier> list = new SortedList<string, ResourceCarrier>();
+            for (int j = 0; j < previous.Length; j++) {
+                list.Add(previous[j].ResourceId + previous[j].CarrierId, previous[j]);
+            }
+            for (int i = 0; i < current.Length; i++) {
+                flag = false;
+                for (int k = 0; k < previous.Length; k++) {
+                    if ((previous[k].ResourceId + previous[k].CarrierId).Equals(current[i].ResourceId + current[i].CarrierId)) {
+                        list.Remove(previous[k].ResourceId + previous[k].CarrierId);
+                        flag = true;
+                        if (!previous[k].Equals(current[i])) {
+                            return true;
+                        }
+                        break;
+                    }
+                }
+                if (!flag) {
+                    return true;
+                }
+            }
+            if (list.Count > 0) {
+                return true;
+            }
+            return false;
+        }
+        /// <summary>
+        /// Same test as the other diffs but with no events; unlike SC it always walks the whole
+        /// list before returning.
+        /// </summary>
+        private bool UC(NumberFormat[] current, NumberFormat[] previous) {
+            bool flag = false;
+            SortedList<string, NumberFormat> list = new SortedList<string, NumberFormat>();
+            for (int j = 0; j < previous.Length; j++) {
+                list.Add(previous[j].Id, previous[j]);
+            }
+            for (int i = 0; i < current.Length; i++) {
+                bool flag2 = false;
+                for (int k = 0; k < previous.Length; k++) {
+                    if (previous[k].Id.Equals(current[i].Id)) {
+                        list.Remove(previous[k].Id);
+                        flag2 = true;
+                        if (!previous[k].Equals(current[i])) {
+                            flag = true;
+                        }
+                        break;
+                    }
+                }
+                if (!flag2) {
+                    flag = true;
+                }
+            }
+            for (int i = 0; i < list.Count; i++) {
+                flag = true;
+            }
+            return flag;
+        }
+        /// <summary>
+        /// Keyed by UserId and Precedence together, formatted as "{UserId}-{Precedence}" (for
+        /// example "u1-2"). Raises og on change, oh on add, of on remove.
+        /// </summary>
+        private bool VC(ViewRestriction[] current, ViewRestriction[] previous) {
+            bool flag = false;
+            SortedList<string, ViewRestriction> list = new SortedList<string, ViewRestriction>();
+            for (int j = 0; j < previous.Length; j++) {
+                list.Add(string.Format("{0}-{1}", previous[j].UserId, previous[j].Precedence), previous[j]);
+            }
+            for (int i = 0; i < current.Length; i++) {
+                bool flag2 = false;
+                for (int k = 0; k < previous.Length; k++) {
+                    // The match uses the two fields directly, not the formatted key, so it does
+                    // not depend on the dash separator.
+                    if (previous[k].UserId.Equals(current[i].UserId) && previous[k].Precedence.Equals(current[i].Precedence)) {
+                        list.Remove(string.Format("{0}-{1}", previous[k].UserId, previous[k].Precedence));
+                        flag2 = true;
+                        if (!previous[k].Equals(current[i])) {
+                            flag = true;
+                            if (this.og != null) {
+                                this.og(current[i], previous[k]);
+                            }
+                        }
+                        break;
+                    }
+                }
+                if (!flag2) {
+                    flag = true;
+                    if (this.oh != null) {
+                        this.oh(current[i]);
+                    }
+                }
+            }
+            for (int i = 0; i < list.Count; i++) {
+                flag = true;
+                if (this.of != null) {
+                    this.of(list.Values[i]);
+                }
+            }
+            return flag;
+        }
+        /// <summary>
+        /// The same diff for callback rules: oj on change, ok on add, oi on remove.
+        /// </summary>
+        private bool WC(CallbackRule[] current, CallbackRule[] previous) {
+            bool flag = false;
+            SortedList<string, CallbackRule> list = new SortedList<string, CallbackRule>();
+            for (int j = 0; j < previous.Length; j++) {
+                list.Add(previous[j].Id, previous[j]);
+            }
+            for (int i = 0; i < current.Length; i++) {
+                bool flag2 = false;
+                for (int k = 0; k < previous.Length; k++) {
+                    if (previous[k].Id.Equals(current[i].Id)) {
+                        list.Remove(previous[k].Id);
+                        flag2 = true;
+                        if (!previous[k].Equals(current[i])) {
+                            flag = true;
+                            if (this.oj != null) {
+                                this.oj(current[i], previous[k]);
+                            }
+                        }
+                        break;
+                    }
+                }
+                if (!flag2) {
+                    flag = true;
+                    if (this.ok != null) {
+                        this.ok(current[i]);
+                    }
+                }
+            }
+            for (int i = 0; i < list.Count; i++) {
+                flag = true;
+                if (this.oi != null) {
+                    this.oi(list.Values[i]);
+                }
+            }
+            return flag;
+        }
+        /// <summary>
+        /// The same diff for address books: om on change, oo on add, ol on remove.
+        /// </summary>
+        private bool XC(AddressBook[] current, AddressBook[] previous) {
+            bool flag = false;
+            SortedList<string, AddressBook> list = new SortedList<string, AddressBook>();
+            for (int j = 0; j < previous.Length; j++) {
+                list.Add(previous[j].Id, previous[j]);
+            }
+            for (int i = 0; i < current.Length; i++) {
+                bool flag2 = false;
+                for (int k = 0; k < previous.Length; k++) {
+                    if (previous[k].Id.Equals(current[i].Id)) {
+                        list.Remove(previous[k].Id);
+                        flag2 = true;
+                        if (!previous[k].Equals(current[i])) {
+                            flag = true;
+                            if (this.om != null) {
+                                this.om(current[i], previous[k]);
+                            }
+                        }
+                        break;
+                    }
+                }
+                if (!flag2) {
+                    flag = true;
+                    if (this.oo != null) {
+                        this.oo(current[i]);
+                    }
+                }
+            }
+            for (int i = 0; i < list.Count; i++) {
+                flag = true;
+                if (this.ol != null) {
+                    this.ol(list.Values[i]);
+                }
+            }
+            return flag;
+        }
+        /// <summary>
+        /// Always reports a change regardless of input, and raises no events.
+        /// </summary>
+        private bool YC(ImportModel[] current, ImportModel[] previous) {
+            return true;
+        }
+
+        /// <summary>
+        /// Always reports a change regardless of input, and raises no events.
+        /// </summary>
+        private bool ZC(ImportModelStep[] current, ImportModelStep[] previous) {
+            return true;
+        }
+        /// <summary>
+        /// The same diff for preprocessors: no on change, np on add, nn on remove.
+        /// </summary>
+        private bool AD(Preprocessor[] current, Preprocessor[] previous) {
+            bool flag = false;
+            SortedList<string, Preprocessor> list = new SortedList<string, Preprocessor>();
+            for (int j = 0; j < previous.Length; j++) {
+                list.Add(previous[j].Id, previous[j]);
+            }
+            for (int i = 0; i < current.Length; i++) {
+                bool flag2 = false;
+                for (int k = 0; k < previous.Length; k++) {
+                    if (previous[k].Id.Equals(current[i].Id)) {
+                        list.Remove(previous[k].Id);
+                        flag2 = true;
+                        if (!previous[k].Equals(current[i])) {
+                            flag = true;
+                            if (this.no != null) {
+                                this.no(current[i], previous[k]);
+                            }
+                        }
+                        break;
+                    }
+                }
+                if (!flag2) {
+                    flag = true;
+                    if (this.np != null) {
+                        this.np(current[i]);
+                    }
+                }
+            }
+            for (int i = 0; i < list.Count; i++) {
+                flag = true;
+                if (this.nn != null) {
+                    this.nn(list.Values[i]);
+                }
+            }
+            return flag;
+        }
+        /// <summary>
+        /// The same diff for plugins: nr on change, ns on add, nq on remove.
+        /// </summary>
+        private bool BD(Plugin[] current, Plugin[] previous) {
+            bool flag = false;
+            SortedList<string, Plugin> list = new SortedList<string, Plugin>();
+            for (int j = 0; j < previous.Length; j++) {
+                list.Add(previous[j].Id, previous[j]);
+            }
+            for (int i = 0; i < current.Length; i++) {
+                bool flag2 = false;
+                for (int k = 0; k < previous.Length; k++) {
+                    if (previous[k].Id.Equals(current[i].Id)) {
+                        list.Remove(previous[k].Id);
+                        flag2 = true;
+                        if (!previous[k].Equals(current[i])) {
+                            flag = true;
+                            if (this.nr != null) {
+                                this.nr(current[i], previous[k]);
+                            }
+                        }
+                        break;
+                    }
+                }
+                if (!flag2) {
+                    flag = true;
+                    if (this.ns != null) {
+                        this.ns(current[i]);
+                    }
+                }
+            }
+            for (int i = 0; i < list.Count; i++) {
+                flag = true;
+                if (this.nq != null) {
+                    this.nq(list.Values[i]);
+                }
+            }
+            return flag;
+        }
+        /// <summary>
+        /// The same diff for AMD settings: nu on change, nv on add, nt on remove.
+        /// </summary>
+        private bool CD(AmdSettings[] current, AmdSettings[] previous) {
+            bool flag = false;
+            SortedList<string, AmdSettings> list = new SortedList<string, AmdSettings>();
+            for (int j = 0; j < previous.Length; j++) {
+                list.Add(previous[j].Id, previous[j]);
+            }
+            for (int i = 0; i < current.Length; i++) {
+                bool flag2 = false;
+                for (int k = 0; k < previous.Length; k++) {
+                    if (previous[k].Id.Equals(current[i].Id)) {
+                        list.Remove(previous[k].Id);
+                        flag2 = true;
+                        if (!previous[k].Equals(current[i])) {
+                            flag = true;
+                            if (this.nu != null) {
+                                this.nu(current[i], previous[k]);
+                            }
+                        }
+                        break;
+                    }
+                }
+                if (!flag2) {
+                    flag = true;
+                    if (this.nv != null) {
+                        this.nv(current[i]);
+                    }
+                }
+            }
+            for (int i = 0; i < list.Count; i++) {
+                flag = true;
+                if (this.nt != null) {
+                    this.nt(list.Values[i]);
+                }
+            }
+            return flag;
+        }
+        /// <summary>
+        /// The same diff for qualifications: nx on change, ny on add, nw on remove.
+        /// </summary>
+        private bool DD(Qualification[] current, Qualification[] previous) {
+            bool flag = false;
+            SortedList<string, Qualification> list = new SortedList<string, Qualification>();
+            for (int j = 0; j < previous.Length; j++) {
+                list.Add(previous[j].Id, previous[j]);
+            }
+            for (int i = 0; i < current.Length; i++) {
+                bool flag2 = false;
+                for (int k = 0; k < previous.Length; k++) {
+                    if (previous[k].Id.Equals(current[i].Id)) {
+                        list.Remove(previous[k].Id);
+                        flag2 = true;
+                        if (!previous[k].Equals(current[i])) {
+                            flag = true;
+                            if (this.nx != null) {
+                                this.nx(current[i], previous[k]);
+                            }
+                        }
+                        break;
+                    }
+                }
+                if (!flag2) {
+                    flag = true;
+                    if (this.ny != null) {
+                        this.ny(current[i]);
+                    }
+                }
+            }
+            for (int i = 0; i < list.Count; i++) {
+                flag = true;
+                if (this.nw != null) {
+                    this.nw(list.Values[i]);
+                }
+            }
+            return flag;
+        }
+        /// <summary>
+        /// The same diff for phones: oa on change, ob on add, nz on remove.
+        /// </summary>
+        private bool ED(Phone[] current, Phone[] previous) {
+            bool flag = false;
+            SortedList<string, Phone> list = new SortedList<string, Phone>();
+            for (int j = 0; j < previous.Length; j++) {
+                list.Add(previous[j].Id, previous[j]);
+            }
+            for (int i = 0; i < current.Length; i++) {
+                bool flag2 = false;
+                for (int k = 0; k < previous.Length; k++) {
+                    if (previous[k].Id.Equals(current[i].Id)) {
+                        list.Remove(previous[k].Id);
+                        flag2 = true;
+                        if (!previous[k].Equals(current[i])) {
+                            flag = true;
+                            if (this.oa != null) {
+                                this.oa(current[i], previous[k]);
+                            }
+                        }
+                        break;
+                    }
+                }
+                if (!flag2) {
+                    flag = true;
+                    if (this.ob != null) {
+                        this.ob(current[i]);
+                    }
+                }
+            }
+            for (int i = 0; i < list.Count; i++) {
+                flag = true;
+                if (this.nz != null) {
+                    this.nz(list.Values[i]);
+                }
+            }
+            return flag;
+        }
+        /// <summary>
+        /// The same diff for numbering rules: od on change, oe on add, oc on remove.
+        /// </summary>
+        private bool FD(NumberingRule[] current, NumberingRule[] previous) {
+            bool flag = false;
+            SortedList<string, NumberingRule> list = new SortedList<string, NumberingRule>();
+            for (int j = 0; j < previous.Length; j++) {
+                list.Add(previous[j].Id, previous[j]);
+            }
+            for (int i = 0; i < current.Length; i++) {
+                bool flag2 = false;
+                for (int k = 0; k < previous.Length; k++) {
+                    if (previous[k].Id.Equals(current[i].Id)) {
+                        list.Remove(previous[k].Id);
+                        flag2 = true;
+                        if (!previous[k].Equals(current[i])) {
+                            flag = true;
+                            if (this.od != null) {
+                                this.od(current[i], previous[k]);
+                            }
+                        }
+                        break;
+                    }
+                }
+                if (!flag2) {
+                    flag = true;
+                    if (this.oe != null) {
+                        this.oe(current[i]);
+                    }
+                }
+            }
+            for (int i = 0; i < list.Count; i++) {
+                flag = true;
+                if (this.oc != null) {
+                    this.oc(list.Values[i]);
+                }
+            }
+            return flag;
+        }
+        /// <summary>
+        /// The same diff for plannings: oq on change, os on add, op on remove.
+        /// </summary>
+        private bool GD(Planning[] current, Planning[] previous) {
+            bool flag = false;
+            SortedList<string, Planning> list = new SortedList<string, Planning>();
+            for (int j = 0; j < previous.Length; j++) {
+                list.Add(previous[j].Id, previous[j]);
+            }
+            for (int i = 0; i < current.Length; i++) {
+                bool flag2 = false;
+                for (int k = 0; k < previous.Length; k++) {
+                    if (previous[k].Id.Equals(current[i].Id)) {
+                        list.Remove(previous[k].Id);
+                        flag2 = true;
+                        if (!previous[k].Equals(current[i])) {
+                            flag = true;
+                            if (this.oq != null) {
+                                this.oq(current[i], previous[k]);
+                            }
+                        }
+                        break;
+                    }
+                }
+                if (!flag2) {
+                    flag = true;
+                    if (this.os != null) {
+                        this.os(current[i]);
+                    }
+                }
+            }
+            for (int i = 0; i < list.Count; i++) {
+                flag = true;
+                if (this.op != null) {
+                    this.op(list.Values[i]);
+                }
+            }
+            return flag;
+        }
+        /// <summary>
+        /// Always reports no change regardless of input.
+        /// </summary>
+        private bool HD(Translation[] current, Translation[] previous) {
+            return false;
+        }
+        /// <summary>
+        /// The same diff for resources: ov on change, ow on add, ot on remove.
+        /// </summary>
+        private bool JD(Resource[] current, Resource[] previous) {
+            bool flag = false;
+            SortedList<string, Resource> list = new SortedList<string, Resource>();
+            for (int j = 0; j < previous.Length; j++) {
+                list.Add(previous[j].Id, previous[j]);
+            }
+            for (int i = 0; i < current.Length; i++) {
+                bool flag2 = false;
+                for (int k = 0; k < previous.Length; k++) {
+                    if (previous[k].Id.Equals(current[i].Id)) {
+                        list.Remove(previous[k].Id);
+                        flag2 = true;
+                        if (!previous[k].Equals(current[i])) {
+                            flag = true;
+                            if (this.ov != null) {
+                                this.ov(current[i], previous[k]);
+                            }
+                        }
+                        break;
+                    }
+                }
+                if (!flag2) {
+                    flag = true;
+                    if (this.ow != null) {
+                        this.ow(current[i]);
+                    }
+                }
+            }
+            for (int i = 0; i < list.Count; i++) {
+                flag = true;
+                if (this.ot != null) {
+                    this.ot(list.Values[i]);
+                }
+            }
+            return flag;
+        }
+        /// <summary>
+        /// The same diff for locations: oy on change, pa on add, ox on remove.
+        /// </summary>
+        private bool KD(Location[] current, Location[] previous) {
+            bool flag = false;
+            SortedList<string, Location> list = new SortedList<string, Location>();
+            for (int j = 0; j < previous.Length; j++) {
+                list.Add(previous[j].Id, previous[j]);
+            }
+            for (int i = 0; i < current.Length; i++) {
+                bool flag2 = false;
+                for (int k = 0; k < previous.Length; k++) {
+                    if (previous[k].Id.Equals(current[i].Id)) {
+                        list.Remove(previous[k].Id);
+                        flag2 = true;
+                        if (!previous[k].Equals(current[i])) {
+                            flag = true;
+                            if (this.oy != null) {
+                                this.oy(current[i], previous[k]);
+                            }
+                        }
+                        break;
+                    }
+                }
+                if (!flag2) {
+                    flag = true;
+                    if (this.pa != null) {
+                        this.pa(current[i]);
+                    }
+                }
+            }
+            for (int i = 0; i < list.Count; i++) {
+                flag = true;
+                if (this.ox != null) {
+                    this.ox(list.Values[i]);
+                }
+            }
+            return flag;
+        }
+        /// <summary>
+        /// Matches on the source and destination pair and reports only changes through oz. Pairs
+        /// present on just one side do not set the result.
+        /// </summary>
+        private bool LD(LocationCost[] current, LocationCost[] previous) {
+            bool flag = false;
+            for (int i = 0; i < current.Length; i++) {
+                for (int j = 0; j < previous.Length; j++) {
+                    if (previous[j].SourceLocation.Equals(current[i].SourceLocation) && previous[j].DestinationLocation.Equals(current[i].DestinationLocation)) {
+                        if (!previous[j].Equals(current[i])) {
+                            flag = true;
+                            if (this.oz != null) {
+                                this.oz(current[i], previous[j]);
+                            }
+                        }
+                        break;
+                    }
+                }
+            }
+            return flag;
+        }
+        #endregion
+    }
+}

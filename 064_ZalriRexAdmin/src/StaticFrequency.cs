@@ -1,0 +1,56 @@
+using System;
+using System.Reflection;
+
+namespace ZalriRex.Admin
+{
+	using ZalriRex.Data;
+
+	/// <summary>
+	/// Static definition table. Defines frequencies.
+	/// </summary>
+	[Serializable, DBSerializable(Description = "Static definition table. Defines frequencies", TableName = "EnumFrequency")]
+	public class StaticFrequency
+	{
+		#region Members
+
+		private int m_Id;
+		private string m_Description;
+
+		#endregion
+
+		#region Constructors/Destructor
+
+		/// <summary>
+		/// Id is the enum's integer value. The label comes from the non-public static Resources
+		/// property named by the enum type name followed by the value name. A value without such a
+		/// property makes InvokeMember throw.
+		/// </summary>
+		public StaticFrequency(Frequency val)
+		{
+			m_Id = (int)val;
+
+			Type resType = typeof(Resources);
+			Type valType = typeof(Frequency);
+			m_Description = resType.InvokeMember(string.Format("{0}{1}", valType.Name, val.ToString()), BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.GetProperty, null, null, null).ToString();
+		}
+
+		#endregion
+
+		#region Public Properties
+
+		/// <summary>
+		/// Frequency unique identifier.
+		/// </summary>
+		[DBSerializableField(Description = "Frequency unique identifier.", Nullable = false),
+		DBPrimaryKeyField]
+		public int Id { get { return m_Id; } set { m_Id = value; } }
+		
+		/// <summary>
+		/// Frequency description.
+		/// </summary>
+		[DBSerializableField(Length = 50, Description = "Frequency description.", Nullable = false)]
+		public string Description { get { return m_Description; } set { m_Description = value; } }
+		
+		#endregion
+	}
+}

@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+
+namespace ZalriRex.Admin
+{
+    public enum DialingMode
+    {
+        /// <summary>
+        /// Numbering starts at 1, so a default (zero) DialingMode matches no named mode.
+        /// </summary>
+        CallbacksOnly = 1,
+        Preview = 2,
+        Progressive = 3,
+        Power = 4,
+        Predictive = 5,
+        Fixed = 6,
+        RestrictedPower = 7,
+        Search = 8,
+
+        /// <summary>
+        /// Workflow stands apart from the numbered dialing styles above it; values are explicit, so
+        /// persisted numbers must not be renumbered.
+        /// </summary>
+        Workflow = 9
+    }
+
+    public enum FieldMeanings
+    {
+        /// <summary>
+        /// None is zero, the default value, so an unset field meaning reads as None.
+        /// </summary>
+        None,
+        CustomerId,
+        ContactDescription,
+        PotentialProfit,
+        HomePhoneNumber,
+        BusinessPhoneNumber,
+        HomeMobileNumber,
+        BusinessMobileNumber,
+        HomeEmail,
+        BusinessEmail,
+        HomeChat,
+        BusinessChat,
+        HomeFax,
+        BusinessFax,
+        MaxDial,
+        AppointmentId,
+        AppointmentArea,
+        AppointmentDateTime,
+        Address1,
+        Address2,
+        PostalCode,
+        Country,
+        City,
+        Region,
+        Latitude,
+        Longitude,
+        OptInDate,
+        OptInStatus,
+
+        /// <summary>
+        /// Members take implicit values by position, so inserting a member shifts every later
+        /// value; add new meanings only at the end.
+        /// </summary>
+        Quota,
+    }
+
+    public interface INumberFormatEngine
+    {
+        string Description { get; }
+
+        /// <summary>
+        /// Callers check CanConvertTo or CanConvertFrom before calling the matching Convert method
+        /// with the same format.
+        /// </summary>
+        bool CanConvertTo(INumberFormatEngine format);
+        bool CanConvertFrom(INumberFormatEngine format);
+        string ConvertTo(string phone, INumberFormatEngine format);
+        string ConvertFrom(string phone, INumberFormatEngine format);
+    }
+
+    public interface INumberingPlanManager
+    {
+        event EventHandler<string> Trace;
+
+        void Initialize(string domain);
+        bool IsActive(string carrier);
+        IEnumerable<string> ListGeographicalZones(string user, string carrier);
+        /// <summary>
+        /// Returns a single NumberingPlanManagerNumberType, which is then passed back to
+        /// ListNumbers as the wanted types.
+        /// </summary>
+        NumberingPlanManagerNumberType ListAvailableNumberTypes(string user, string carrier, string geographicalZone);
+        IEnumerable<string> ListNumbers(string user, string carrier, string geographicalZone, NumberingPlanManagerNumberType numberTypes);
+        IEnumerable<string> ReserveNumbers(string user, string carrier, IEnumerable<string> numbers);
+        /// <summary>
+        /// Each returned pair describes a released reservation for the user; the same pair shape
+        /// comes back from AssignNumbers and goes into UnassignNumbers.
+        /// </summary>
+        IEnumerable<ValueTuple<string, string>> ClearReservations(string user);
+        IEnumerable<ValueTuple<string, string>> AssignNumbers(string user, string carrier, IEnumerable<string> numbers);
+        IEnumerable<ValueTuple<string, string>> UnassignNumbers(string user, string carrier, IEnumerable<ValueTuple<string, string>> numbers);
+    }
+
+    public interface ISoundFilesSynchronizationAddon
+    {
+        /// <summary>
+        /// Sound files and music-on-hold each get their own path and settings string, matching the
+        /// two separate Synchronize methods.
+        /// </summary>
+        void Initialize(string domain, string soundFilePath, string mohFilePath, string soundSyncSettings, string mohSyncSettings);
+        bool SynchronizeSounds(IEnumerable<string> resources);
+        bool SynchronizeMoh(IEnumerable<string> resources);
+    }
+}

@@ -763,6 +763,16 @@ namespace ZalriRex.Dispatcher
 			return DoGetRawAssembly(fullName);
 		}
 
+		public bool GetItemOpaqueData(DispatcherItemTypes item, string itemId, string key, out byte[] value)
+		{
+			return DoGetItemOpaqueData(item, itemId, key, out value);
+		}
+
+		public bool SetItemOpaqueData(DispatcherItemTypes item, string itemId, string key, byte[] value)
+		{
+			return DoSetItemOpaqueData(item, itemId, key, value);
+		}
+
 		#endregion
 
 		#region BaseDispatcherClientLink methods

@@ -7,15 +7,14 @@ using System.Text;
 using ZalriRex;
 using ZalriRex.Tools.Communications;
 using System.Threading;
-using ZalriRex.Tools.Exceptions;
 using ZalriRex.Tools.Threading;
 
 namespace ZalriRex.Dispatcher
 {
 	/// <summary>
 	/// Client side of the line protocol: every request is one text line ending in CRLF, answered by
-	/// a "res" or "err" line, while "event" lines arrive unsolicited and are handed to a separate
-	/// queue thread.
+	/// a "res" ("result" for trigger) or "err" line, while "event" lines arrive unsolicited and are
+	/// handed to a separate queue thread.
 	/// </summary>
 	public class DispatchTcpClient : IDispatcher, IDisposable
 	{
@@ -278,7 +277,9 @@ namespace ZalriRex.Dispatcher
 		{
 			// Splits only at the first space: the tag, then the rest of the line unchanged.
 			string[] lines = text.Split(new char[] { ' ' }, 2);
-			if (String.Compare(lines[0], "res", StringComparison.OrdinalIgnoreCase) == 0)
+			// The server answers trigger with "result" and every other request with "res".
+			if (String.Compare(lines[0], "res", StringComparison.OrdinalIgnoreCase) == 0 ||
+				String.Compare(lines[0], "result", StringComparison.OrdinalIgnoreCase) == 0)
 			{
 				if (lines.Length > 1)
 					m_LastResult = lines[1];
@@ -302,22 +303,21 @@ namespace ZalriRex.Dispatcher
 		}
 
 		/// <summary>
-		/// Event format: "type id event [key [value]]", where type and event are enum names matched
-		/// without regard to case. The split limit of 5 keeps spaces inside the value. Any parse
-		/// error drops the event silently.
+		/// Event format: "eventInfo [key [value]]", where eventInfo is the encoded
+		/// DispatcherEventInfo (see its ToString). The split limit of 3 keeps spaces inside the
+		/// value. Any parse error drops the event silently.
 		/// </summary>
 		private void ProcessEvent(object state)
 		{
 			string text = (state as string);
-			string[] parameters = text.Split(new char[] { ' ' }, 5);
+			string[] parameters = text.Split(new char[] { ' ' }, 3);
 
 			try
 			{
-				DispatcherItemTypes itemType = (DispatcherItemTypes)
-					Enum.Parse(typeof(DispatcherItemTypes), parameters[0], true);
-				string itemId = parameters[1];
-				DispatcherEventTypes eventType = (DispatcherEventTypes)
-					Enum.Parse(typeof(DispatcherEventTypes), parameters[2], true);
+				DispatcherEventInfo eventInfo = new DispatcherEventInfo(parameters[0]);
+				DispatcherItemTypes itemType = eventInfo.SourceType;
+				string itemId = eventInfo.SourceId;
+				DispatcherEventTypes eventType = eventInfo.EventType;
 				string dataKey = null;
 				object dataValue = null;
 
@@ -325,19 +325,25 @@ namespace ZalriRex.Dispatcher
 				lock (m_Infos)
 					m_Infos.TryGetValue(itemId, out info);
 
-				if (parameters.Length > 3)
-					dataKey = parameters[3];
-				if (parameters.Length > 4)
+				if (parameters.Length > 1)
+					dataKey = parameters[1];
+				if (parameters.Length > 2)
 				{
-					// A value of the form "+N" announces N raw bytes to follow; in that case
-					// dataValue stays null.
-					if (parameters[4][0] == '+')
+					// A value of the form "=base64" is a serialized object; any other value is text.
+					if (parameters[2].Length > 0 && parameters[2][0] == '=')
 					{
-						int length = Convert.ToInt32(parameters[4].Substring(1));
-						m_Client.ExpectRawData(length);
+						FormatterTool formatter = FormatterTool.GetFromPool();
+						try
+						{
+							dataValue = formatter.Deserialize(parameters[2].Substring(1));
+						}
+						finally
+						{
+							FormatterTool.ReleaseToPool(formatter);
+						}
 					}
 					else
-						dataValue = parameters[4];
+						dataValue = parameters[2];
 				}
 
 				// Masking with All drops the Persistent flag so that persistent events match the
@@ -389,7 +395,7 @@ namespace ZalriRex.Dispatcher
 				}
 
 				if (m_Sink != null)
-					m_Sink(m_SinkId, new DispatcherEventInfo(m_SinkId, eventType, itemType, itemId), dataKey, dataValue);
+					m_Sink(m_SinkId, eventInfo, dataKey, dataValue);
 			}
 			catch
 			{
@@ -404,7 +410,8 @@ namespace ZalriRex.Dispatcher
 
 		/// <summary>
 		/// The settings are stored before sending so that OnDisconnect can re-register with them.
-		/// The reply is "True id" on success; any other reply gives null.
+		/// The sink id comes from the "hello" reply ("True id"); the "sink" reply is "True" on
+		/// success. Any other reply gives null.
 		/// </summary>
 		public string RegisterEventSink(DispatcherItemTypes items, DispatcherEventTypes types,
 			DispatcherDataModes dataMode, string sinkId, DispatcherSinkDelegate sink)
@@ -413,24 +420,31 @@ namespace ZalriRex.Dispatcher
 			m_SinkItems = items;
 			m_SinkTypes = types;
 			m_SinkDataMode = dataMode;
-			// The format has three placeholders, so sinkId is passed but not sent.
-			string version = String.Format("sink {0} {1} {2}\r\n",
-				(int)items, (int)types, (int)dataMode, sinkId == null ? String.Empty : sinkId);
-			string result = Execute(version);
+			string result = Execute(String.Format("hello {0}\r\n", sinkId == null ? String.Empty : sinkId));
 			if (result == null)
 				return null;
 			string[] response = result.Split(new char[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
 			if (!Boolean.Parse(response[0]) || response.Length < 2)
 				return null;
-			return response[1];
+			m_SinkId = response[1];
+			string version = String.Format("sink {0} {1} {2}\r\n",
+				(int)items, (int)types, (int)dataMode);
+			result = Execute(version);
+			if (result == null)
+				return null;
+			response = result.Split(new char[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+			if (!Boolean.Parse(response[0]))
+				return null;
+			return m_SinkId;
 		}
 
+		/// <summary>
+		/// The server has no unsink request: the sink is registered again for no items and no
+		/// events.
+		/// </summary>
 		public void UnregisterEventSink(string sinkId)
 		{
-			string version = String.Format("unsink {0}\r\n",
-				sinkId);
-			// no need for result
-			m_Client.Send(version);
+			Execute("sink 0 0\r\n");
 		}
 		
 		public bool AddItem(DispatcherItemTypes item, string itemId, string ownerSinkId)

@@ -23,9 +23,18 @@ namespace ZalriRex.Dispatcher
 			this.Encoding = Encoding.UTF8;
 		}
 
+		/// <summary>
+		/// Handles every complete line received so far; several lines can come in one packet.
+		/// </summary>
 		public void OnDataReady(IDispatcher dispatcher)
 		{
-			string cmd = this.ReadLine();
+			string cmd;
+			while ((cmd = this.ReadLine()) != null)
+				OnLine(dispatcher, cmd);
+		}
+
+		void OnLine(IDispatcher dispatcher, string cmd)
+		{
 			if(cmd != null && cmd.Length>0)
 			{
 				string[] args = cmd.Split(new char[] {' '}, 2, StringSplitOptions.RemoveEmptyEntries);
@@ -179,7 +188,7 @@ namespace ZalriRex.Dispatcher
 						DispatcherItemTypes itemType = (DispatcherItemTypes)Enum.Parse(typeof(DispatcherItemTypes) , subArgs[0], true);
 						bool result = false;
 						string okResult = string.Empty;
-						if (subArgs[3][0] == '+')
+						if (subArgs.Length > 3 && subArgs[3][0] == '+')
 						{	// Data length is provided
 							int length = Convert.ToInt32(subArgs[3].Substring(1) );
 							byte[] buffer = this.ReadChunk(length);
@@ -202,7 +211,7 @@ namespace ZalriRex.Dispatcher
 						}
 						else
 						{
-							result = dispatcher.TriggerItem(itemType, subArgs[1], subArgs[2], subArgs[3]);
+							result = dispatcher.TriggerItem(itemType, subArgs[1], subArgs[2], subArgs.Length > 3 ? subArgs[3] : null);
 						}
 
 						this.WriteLine(string.Format("result {0} {1}", result.ToString(), okResult));

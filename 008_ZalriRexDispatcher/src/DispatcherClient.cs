@@ -766,7 +766,7 @@ namespace ZalriRex.Dispatcher
         /// <param name="item">  	The item. </param>
         /// <param name="itemId">	Identifier for the item. </param>
         /// <param name="keys">	 	The keys. </param>
-        public object[] GetItemData(DispatcherItemTypes item, string itemId, string[] keys)
+        public object[] GetItemData(DispatcherItemTypes item, string itemId, params string[] keys)
         {
             return this.m_Dispatcher.GetItemData(item, itemId, keys);
         }

@@ -1,4 +1,3 @@
-using ZalriRex.Collections;
 
 namespace ZalriRex.Dispatcher
 {

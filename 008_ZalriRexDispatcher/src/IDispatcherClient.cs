@@ -1,6 +1,4 @@
 using System;
-using ZalriRex.Collections;
-using ZalriRex.Tools.Exceptions;
 
 namespace ZalriRex.Dispatcher
 {

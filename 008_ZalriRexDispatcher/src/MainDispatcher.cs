@@ -1506,9 +1506,9 @@ namespace ZalriRex.Dispatcher
     #endregion
     #region Performance Items counters
     /// <summary>
-    /// Maps item types to their per-type performance counters by integer value, so each mapped
-    /// type's value must be no greater than Supervision's. Get returns -1 when there is no counter,
-    /// and that value is used as the trace event id.
+    /// Maps item types to their per-type performance counters by integer value; a type above
+    /// Supervision's value has no counter. Get returns -1 when there is no counter, and that value
+    /// is used as the trace event id.
     /// </summary>
     static class ItemsCounter
     {
@@ -1525,11 +1525,16 @@ namespace ZalriRex.Dispatcher
         MapPerf[(int)DispatcherItemTypes.Data] = DataItems;
         MapPerf[(int)DispatcherItemTypes.Supervision] = SupervisionItems;
       }
+      // A private or combined item type has no slot of its own, and so no counter.
+      static PerformanceCounter Map(DispatcherItemTypes itemType)
+      {
+        return (int)itemType >= 0 && (int)itemType < MapPerf.Length ? MapPerf[(int)itemType] : null;
+      }
       public static void Increment(DispatcherItemTypes itemType)
       {
           if ((AppDomain.CurrentDomain.GetData("PerfCountersEnabled") as bool?).GetValueOrDefault())
           {
-              PerformanceCounter pc = MapPerf[(int)itemType];
+              PerformanceCounter pc = Map(itemType);
               if (pc != null)
               {
                   try
@@ -1544,7 +1549,7 @@ namespace ZalriRex.Dispatcher
       {
           if ((AppDomain.CurrentDomain.GetData("PerfCountersEnabled") as bool?).GetValueOrDefault())
           {
-              PerformanceCounter pc = MapPerf[(int)itemType];
+              PerformanceCounter pc = Map(itemType);
               if (pc != null)
               {
                   try
@@ -1557,7 +1562,7 @@ namespace ZalriRex.Dispatcher
       }
       public static int Get(DispatcherItemTypes itemType)
       {
-        PerformanceCounter pc = MapPerf[(int)itemType];
+        PerformanceCounter pc = Map(itemType);
         if (pc != null)
         {
           try

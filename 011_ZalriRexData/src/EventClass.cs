@@ -62,32 +62,32 @@ namespace ZalriRex.Data
                             value = "";
                         else if (properties[p].PropertyType == typeof(ZalriRex.MediaType))
                             value = ((int)(ZalriRex.MediaType)properties[p].GetValue(this, null)).ToString();
-                        else if (properties[p].PropertyType == typeof(ZalriRex.AmdResult))
-                            value = ((int)(ZalriRex.AmdResult)properties[p].GetValue(this, null)).ToString();
-                        else if (properties[p].PropertyType == typeof(ZalriRex.ContactExternalTypes))
-                            value = ((int)(ZalriRex.ContactExternalTypes)properties[p].GetValue(this, null)).ToString();
-                        else if (properties[p].PropertyType == typeof(ZalriRex.DisconnectParty))
-                            value = ((int)(ZalriRex.DisconnectParty)properties[p].GetValue(this, null)).ToString();
-                        else if (properties[p].PropertyType == typeof(ZalriRex.MappedReason))
-                            value = ((int)(ZalriRex.MappedReason)properties[p].GetValue(this, null)).ToString();
-                        else if (properties[p].PropertyType == typeof(ZalriRex.OriginatorType))
-                            value = ((int)(ZalriRex.OriginatorType)properties[p].GetValue(this, null)).ToString();
+                        else if (properties[p].PropertyType == typeof(ZalriRex.Data.AmdResult))
+                            value = ((int)(ZalriRex.Data.AmdResult)properties[p].GetValue(this, null)).ToString();
+                        else if (properties[p].PropertyType == typeof(ZalriRex.Data.ContactExternalTypes))
+                            value = ((int)(ZalriRex.Data.ContactExternalTypes)properties[p].GetValue(this, null)).ToString();
+                        else if (properties[p].PropertyType == typeof(ZalriRex.Data.DisconnectParty))
+                            value = ((int)(ZalriRex.Data.DisconnectParty)properties[p].GetValue(this, null)).ToString();
+                        else if (properties[p].PropertyType == typeof(ZalriRex.Data.MappedReason))
+                            value = ((int)(ZalriRex.Data.MappedReason)properties[p].GetValue(this, null)).ToString();
+                        else if (properties[p].PropertyType == typeof(ZalriRex.Data.OriginatorType))
+                            value = ((int)(ZalriRex.Data.OriginatorType)properties[p].GetValue(this, null)).ToString();
                         else if (properties[p].PropertyType == typeof(ZalriRex.OverflowCondition))
                             value = ((int)(ZalriRex.OverflowCondition)properties[p].GetValue(this, null)).ToString();
-                        else if (properties[p].PropertyType == typeof(ZalriRex.Reaction))
-                            value = ((int)(ZalriRex.Reaction)properties[p].GetValue(this, null)).ToString();
-                        else if (properties[p].PropertyType == typeof(ZalriRex.ContactHeldReason))
-                            value = ((int)(ZalriRex.ContactHeldReason)properties[p].GetValue(this, null)).ToString();
-                        else if (properties[p].PropertyType == typeof(ZalriRex.QueueType))
-                            value = ((int)(ZalriRex.QueueType)properties[p].GetValue(this, null)).ToString();
-                        else if (properties[p].PropertyType == typeof(ZalriRex.UserRoles))
-                            value = ((int)(ZalriRex.UserRoles)properties[p].GetValue(this, null)).ToString();
-                        else if (properties[p].PropertyType == typeof(ZalriRex.RelationTypes))
-                            value = ((int)(ZalriRex.RelationTypes)properties[p].GetValue(this, null)).ToString();
-                        else if (properties[p].PropertyType == typeof(ZalriRex.OutboundMode))
-                            value = ((int)(ZalriRex.OutboundMode)properties[p].GetValue(this, null)).ToString();
-                        else if (properties[p].PropertyType == typeof(ZalriRex.MessageEventType))
-                            value = ((int)(ZalriRex.MessageEventType)properties[p].GetValue(this, null)).ToString();
+                        else if (properties[p].PropertyType == typeof(ZalriRex.Data.Reaction))
+                            value = ((int)(ZalriRex.Data.Reaction)properties[p].GetValue(this, null)).ToString();
+                        else if (properties[p].PropertyType == typeof(ZalriRex.Data.ContactHeldReason))
+                            value = ((int)(ZalriRex.Data.ContactHeldReason)properties[p].GetValue(this, null)).ToString();
+                        else if (properties[p].PropertyType == typeof(ZalriRex.Data.QueueType))
+                            value = ((int)(ZalriRex.Data.QueueType)properties[p].GetValue(this, null)).ToString();
+                        else if (properties[p].PropertyType == typeof(ZalriRex.Data.UserRoles))
+                            value = ((int)(ZalriRex.Data.UserRoles)properties[p].GetValue(this, null)).ToString();
+                        else if (properties[p].PropertyType == typeof(ZalriRex.Data.RelationTypes))
+                            value = ((int)(ZalriRex.Data.RelationTypes)properties[p].GetValue(this, null)).ToString();
+                        else if (properties[p].PropertyType == typeof(ZalriRex.Data.OutboundMode))
+                            value = ((int)(ZalriRex.Data.OutboundMode)properties[p].GetValue(this, null)).ToString();
+                        else if (properties[p].PropertyType == typeof(ZalriRex.Data.MessageEventType))
+                            value = ((int)(ZalriRex.Data.MessageEventType)properties[p].GetValue(this, null)).ToString();
                         else
                             value = properties[p].GetValue(this, null).ToString();
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using ZalriRex.Tools;
 using ZalriRex.Tools.Threading;
 using ZalriRex.Tools.Diagnostics;
-using NCS.Core;
 
 namespace ZalriRex.Data
 {

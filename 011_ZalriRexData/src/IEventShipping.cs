@@ -14,14 +14,14 @@ namespace ZalriRex.Data
         /// 12:00 local. This same pair of parameters is used by every timed event in this
         /// interface.
         /// </summary>
-        void AgentLogin(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string AgentId, ZalriRex.UserRoles userRoles, string extention, string ipAddress);
+        void AgentLogin(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string AgentId, ZalriRex.Data.UserRoles userRoles, string extention, string ipAddress);
 
         /// <summary>
         /// This is the same event without an event number. Compared with the overload above, only
         /// the leading eventId is dropped, and the remaining parameters keep the same order.
         /// </summary>
         void AgentLogin(System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId,
-            string AgentId, ZalriRex.UserRoles userRoles, string extention, string ipAddress);
+            string AgentId, ZalriRex.Data.UserRoles userRoles, string extention, string ipAddress);
 
         /// <summary>
         /// This overload takes the event as one object instead of separate fields. Whatever the
@@ -221,12 +221,12 @@ namespace ZalriRex.Data
         /// locked flag, an int dial reason, an enqueued-callback flag and a rebooted id. Several
         /// adjacent bools and strings are easy to pass in the wrong order.
         /// </summary>
-        void PhoneContactDialing(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, ZalriRex.MediaType ContactType, string destination, string originator, string uui, string activityId, string lowLevelInfo, string campaignId, string recordingId, ZalriRex.OutboundMode dialingMode, bool lockedDialing, int dialReason, bool enqueuedCallback, string rebootedId, string threadId);
+        void PhoneContactDialing(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, ZalriRex.MediaType ContactType, string destination, string originator, string uui, string activityId, string lowLevelInfo, string campaignId, string recordingId, ZalriRex.Data.OutboundMode dialingMode, bool lockedDialing, int dialReason, bool enqueuedCallback, string rebootedId, string threadId);
 
         void PhoneContactDialing(System.DateTime UTCDateTime,
             System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId,
             ZalriRex.MediaType ContactType, string destination, string originator, string uui, string activityId,
-            string lowLevelInfo, string campaignId, string recordingId, ZalriRex.OutboundMode dialingMode, bool lockedDialing,
+            string lowLevelInfo, string campaignId, string recordingId, ZalriRex.Data.OutboundMode dialingMode, bool lockedDialing,
             int dialReason, bool enqueuedCallback, string rebootedId, string threadId);
 
         void PhoneContactDialing(PhoneContactDialing dataInfo);
@@ -321,10 +321,10 @@ namespace ZalriRex.Data
         /// <summary>
         /// The result is typed as AmdResult, while description is free text.
         /// </summary>
-        void AnswerMachineInfo(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, string AmdId, string description, ZalriRex.AmdResult amdResult);
+        void AnswerMachineInfo(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, string AmdId, string description, ZalriRex.Data.AmdResult amdResult);
 
         void AnswerMachineInfo(System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId,
-            string ContactId, string AmdId, string description, ZalriRex.AmdResult amdResult);
+            string ContactId, string AmdId, string description, ZalriRex.Data.AmdResult amdResult);
 
         void AnswerMachineInfo(AnswerMachineInfo dataInfo);
 
@@ -350,27 +350,27 @@ namespace ZalriRex.Data
         /// <summary>
         /// This overload has no mapped reason.
         /// </summary>
-        void ContactDisconnected(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, string originator, ZalriRex.DisconnectParty disconnectParty, int endReason);
+        void ContactDisconnected(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, string originator, ZalriRex.Data.DisconnectParty disconnectParty, int endReason);
         /// <summary>
         /// This overload adds a MappedReason next to the raw int endReason.
         /// </summary>
-        void ContactDisconnected(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, string originator, ZalriRex.DisconnectParty disconnectParty, int endReason, ZalriRex.MappedReason mappedReason);
+        void ContactDisconnected(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, string originator, ZalriRex.Data.DisconnectParty disconnectParty, int endReason, ZalriRex.Data.MappedReason mappedReason);
 
         /// <summary>
         /// The same split exists without an event number, so a caller chooses whether to send a
         /// mapped reason independently of the event number.
         /// </summary>
         void ContactDisconnected(System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId,
-            string ContactId, string Originator, ZalriRex.DisconnectParty DisconnectParty, int EndReason);
+            string ContactId, string Originator, ZalriRex.Data.DisconnectParty DisconnectParty, int EndReason);
         void ContactDisconnected(System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId,
-            string ContactId, string Originator, ZalriRex.DisconnectParty DisconnectParty, int EndReason, ZalriRex.MappedReason mappedReason);
+            string ContactId, string Originator, ZalriRex.Data.DisconnectParty DisconnectParty, int EndReason, ZalriRex.Data.MappedReason mappedReason);
 
         void ContactDisconnected(ContactDisconnected dataInfo);
 
-        void ContactHeld(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, ZalriRex.ContactHeldReason ContactHeldReason);
+        void ContactHeld(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, ZalriRex.Data.ContactHeldReason ContactHeldReason);
 
         void ContactHeld(System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId,
-            string ContactId, ZalriRex.ContactHeldReason ContactHeldReason);
+            string ContactId, ZalriRex.Data.ContactHeldReason ContactHeldReason);
 
         void ContactHeld(ContactHeld dataInfo);
 
@@ -378,11 +378,11 @@ namespace ZalriRex.Data
         /// Here positive is an int while argued is a bool. The action and systemMapping values are
         /// also plain ints whose ranges are not expressed by the signature.
         /// </summary>
-        void ContactQualification(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, int positive, bool argued, string contactQualificationId, ZalriRex.OriginatorType originatorType, string originatorId, int action, int systemMapping, string parameters, string memo);
+        void ContactQualification(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, int positive, bool argued, string contactQualificationId, ZalriRex.Data.OriginatorType originatorType, string originatorId, int action, int systemMapping, string parameters, string memo);
 
         void ContactQualification(System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId,
             string ContactId, int positive, bool argued, string contactQualificationId,
-            ZalriRex.OriginatorType originatorType, string originatorId, int action, int systemMapping, string parameters, string memo);
+            ZalriRex.Data.OriginatorType originatorType, string originatorId, int action, int systemMapping, string parameters, string memo);
 
         void ContactQualification(ContactQualification dataInfo);
 
@@ -390,10 +390,10 @@ namespace ZalriRex.Data
         /// Through isContactQualification, a topic can mark itself as a qualification, and it
         /// shares the positive and argued fields with ContactQualification.
         /// </summary>
-        void ContactTopic(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, string topic, string value, ZalriRex.OriginatorType originatorType, string originatorId, int positive, bool argued, bool isContactQualification);
+        void ContactTopic(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, string topic, string value, ZalriRex.Data.OriginatorType originatorType, string originatorId, int positive, bool argued, bool isContactQualification);
 
         void ContactTopic(System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId,
-            string ContactId, string topic, string value, ZalriRex.OriginatorType originatorType, string originatorId,
+            string ContactId, string topic, string value, ZalriRex.Data.OriginatorType originatorType, string originatorId,
             int positive, bool argued, bool isContactQualification);
 
         void ContactTopic(ContactTopic dataInfo);
@@ -401,10 +401,10 @@ namespace ZalriRex.Data
         /// <summary>
         /// The relationship is typed by RelationTypes and points at relationshipId.
         /// </summary>
-        void ContactRelationship(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string contactId, ZalriRex.OriginatorType originatorType, string originatorId, ZalriRex.RelationTypes relationshipType, string relationshipId);
+        void ContactRelationship(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string contactId, ZalriRex.Data.OriginatorType originatorType, string originatorId, ZalriRex.Data.RelationTypes relationshipType, string relationshipId);
 
         void ContactRelationship(System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId,
-            string contactId, ZalriRex.OriginatorType originatorType, string originatorId, ZalriRex.RelationTypes relationshipType, string relationshipId);
+            string contactId, ZalriRex.Data.OriginatorType originatorType, string originatorId, ZalriRex.Data.RelationTypes relationshipType, string relationshipId);
 
         void ContactRelationship(ContactRelationship dataInfo);
 
@@ -465,7 +465,7 @@ namespace ZalriRex.Data
         /// This overload adds a QueueType just before representativeCount. Callers of the shorter
         /// form send no queue type.
         /// </summary>
-        void Dequeue(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, string QueueId, int QueuePosition, int BroadcastedQueuePosition, int EstimatedWaiting, int BroadcastedEstimatedWaiting, ZalriRex.QueueType queueType, int representativeCount);
+        void Dequeue(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, string QueueId, int QueuePosition, int BroadcastedQueuePosition, int EstimatedWaiting, int BroadcastedEstimatedWaiting, ZalriRex.Data.QueueType queueType, int representativeCount);
 
         void Dequeue(System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId,
             string ContactId, string QueueId, int QueuePosition, int BroadcastedQueuePosition, int EstimatedWaiting,
@@ -473,7 +473,7 @@ namespace ZalriRex.Data
 
         void Dequeue(System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId,
             string ContactId, string QueueId, int QueuePosition, int BroadcastedQueuePosition, int EstimatedWaiting,
-            int BroadcastedEstimatedWaiting, ZalriRex.QueueType queueType, int representativeCount);
+            int BroadcastedEstimatedWaiting, ZalriRex.Data.QueueType queueType, int representativeCount);
 
         void Dequeue(Dequeue dataInfo);
 
@@ -507,13 +507,13 @@ namespace ZalriRex.Data
         /// </summary>
         void Enqueue(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, string QueueId, int QueuePosition, int EstimatedWaiting, int representativeCount);
 
-        void Enqueue(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, string QueueId, int QueuePosition, int EstimatedWaiting, ZalriRex.QueueType queueType, int representativeCount);
+        void Enqueue(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, string QueueId, int QueuePosition, int EstimatedWaiting, ZalriRex.Data.QueueType queueType, int representativeCount);
 
         void Enqueue(System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId,
             string ContactId, string QueueId, int QueuePosition, int EstimatedWaiting, int representativeCount);
 
         void Enqueue(System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId,
-            string ContactId, string QueueId, int QueuePosition, int EstimatedWaiting, ZalriRex.QueueType queueType, int representativeCount);
+            string ContactId, string QueueId, int QueuePosition, int EstimatedWaiting, ZalriRex.Data.QueueType queueType, int representativeCount);
 
         void Enqueue(Enqueue dataInfo);
 
@@ -529,21 +529,21 @@ namespace ZalriRex.Data
         /// <summary>
         /// The reaction is typed, and its value is free text.
         /// </summary>
-        void ActivityIsClosed(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, ZalriRex.Reaction reaction, string reactionValue);
+        void ActivityIsClosed(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, ZalriRex.Data.Reaction reaction, string reactionValue);
 
         void ActivityIsClosed(System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId,
-            string ContactId, ZalriRex.Reaction reaction, string reactionValue);
+            string ContactId, ZalriRex.Data.Reaction reaction, string reactionValue);
 
         void ActivityIsClosed(ActivityIsClosed dataInfo);
 
         /// <summary>
         /// The overflow condition and the reaction each come as a typed kind plus a string value.
         /// </summary>
-        void Overflow(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, ZalriRex.OriginatorType originatorType, string originatorId, ZalriRex.OverflowCondition condition, string conditionValue, ZalriRex.Reaction reaction, string reactionValue);
+        void Overflow(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, ZalriRex.Data.OriginatorType originatorType, string originatorId, ZalriRex.OverflowCondition condition, string conditionValue, ZalriRex.Data.Reaction reaction, string reactionValue);
 
         void Overflow(System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId,
-            string ContactId, ZalriRex.OriginatorType originatorType, string originatorId,
-            ZalriRex.OverflowCondition condition, string conditionValue, ZalriRex.Reaction reaction, string reactionValue);
+            string ContactId, ZalriRex.Data.OriginatorType originatorType, string originatorId,
+            ZalriRex.OverflowCondition condition, string conditionValue, ZalriRex.Data.Reaction reaction, string reactionValue);
 
         void Overflow(Overflow dataInfo);
 
@@ -593,10 +593,10 @@ namespace ZalriRex.Data
         /// <summary>
         /// This event is not bound to a contact; it carries only a refresh item and a refresh type.
         /// </summary>
-        void StateMachineSendDispatcher(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, ZalriRex.DispatcherRefreshItem item, ZalriRex.DispatcherRefreshType type);
+        void StateMachineSendDispatcher(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, ZalriRex.Data.DispatcherRefreshItem item, ZalriRex.Data.DispatcherRefreshType type);
 
         void StateMachineSendDispatcher(System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId,
-            ZalriRex.DispatcherRefreshItem item, ZalriRex.DispatcherRefreshType type);
+            ZalriRex.Data.DispatcherRefreshItem item, ZalriRex.Data.DispatcherRefreshType type);
 
         void StateMachineSendDispatcher(StateMachineSendDispatcher dataInfo);
 
@@ -609,7 +609,7 @@ namespace ZalriRex.Data
 
         void QueuePositionChanged(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, string QueueId, int QueuePosition, int BroadcastedQueuePosition, int EstimatedWaiting, int BroadcastedEstimatedWaiting, int representativeCount);
 
-        void QueuePositionChanged(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, string QueueId, int QueuePosition, int BroadcastedQueuePosition, int EstimatedWaiting, int BroadcastedEstimatedWaiting, ZalriRex.QueueType queueType, int representativeCount);
+        void QueuePositionChanged(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, string QueueId, int QueuePosition, int BroadcastedQueuePosition, int EstimatedWaiting, int BroadcastedEstimatedWaiting, ZalriRex.Data.QueueType queueType, int representativeCount);
 
         void QueuePositionChanged(System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId,
             string ContactId, string QueueId, int QueuePosition, int BroadcastedQueuePosition, int EstimatedWaiting,
@@ -617,7 +617,7 @@ namespace ZalriRex.Data
 
         void QueuePositionChanged(System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId,
             string ContactId, string QueueId, int QueuePosition, int BroadcastedQueuePosition, int EstimatedWaiting,
-            int BroadcastedEstimatedWaiting, ZalriRex.QueueType queueType, int representativeCount);
+            int BroadcastedEstimatedWaiting, ZalriRex.Data.QueueType queueType, int representativeCount);
 
         void QueuePositionChanged(QueuePositionChanged dataInfo);
 
@@ -700,10 +700,10 @@ namespace ZalriRex.Data
         /// <summary>
         /// The flags value is a plain int bit set or code; no meaning is fixed by the signature.
         /// </summary>
-        void ChatMessage(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, string message, ZalriRex.MessageEventType messageType, string originator, string destination, int flags);
+        void ChatMessage(long eventId, System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId, string ContactId, string message, ZalriRex.Data.MessageEventType messageType, string originator, string destination, int flags);
 
         void ChatMessage(System.DateTime UTCDateTime, System.TimeSpan TimezoneOffset, string SiteId, string ServerId,
-            string ContactId, string message, ZalriRex.MessageEventType messageType, string originator, string destination,
+            string ContactId, string message, ZalriRex.Data.MessageEventType messageType, string originator, string destination,
             int flags);
 
         void ChatMessage(ChatMessage dataInfo);
@@ -777,8 +777,8 @@ namespace ZalriRex.Data
         /// This is the only event without a time or offset. The value is typed as object, so its
         /// shape depends on propertyName and contactType.
         /// </summary>
-        void ContactExtraData(long eventId, string SiteId, string ServerId, string contactId, ZalriRex.ContactExternalTypes contactType, string propertyName, object propertyValue);
-        void ContactExtraData(string SiteId, string ServerId, string contactId, ZalriRex.ContactExternalTypes contactType, string propertyName, object propertyValue);
+        void ContactExtraData(long eventId, string SiteId, string ServerId, string contactId, ZalriRex.Data.ContactExternalTypes contactType, string propertyName, object propertyValue);
+        void ContactExtraData(string SiteId, string ServerId, string contactId, ZalriRex.Data.ContactExternalTypes contactType, string propertyName, object propertyValue);
         void ContactExtraData(ContactExtraData dataInfo);
 
 

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using Belnolia.DispatcherWellKnown.Service.WellKnown;
+using static Belnolia.DispatcherWellKnown.Service.WellKnown;
 
 namespace ZalriRex.Dispatcher
 {

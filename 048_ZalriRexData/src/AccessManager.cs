@@ -26,6 +26,8 @@ namespace ZalriRex.Data
 			switch (operation) {
 				case SelectionOperation.Equal:
 					return "=";
+				case SelectionOperation.NotEqual:
+					return "<>";
 				case SelectionOperation.Greater:
 					return ">";
 				case SelectionOperation.GreaterOrEqual:
@@ -34,6 +36,8 @@ namespace ZalriRex.Data
 					return "<";
 				case SelectionOperation.InferiorOrEqual:
 					return "<=";
+				case SelectionOperation.Like:
+					return " LIKE ";
 				default:
 					return string.Empty;
 			}

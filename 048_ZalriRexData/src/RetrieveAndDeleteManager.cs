@@ -32,9 +32,6 @@ namespace ZalriRex.Data
 						break;
 					}
 				}
-				if (isPkField) {
-					break;
-				}
 			}
 		}
 
@@ -51,8 +48,8 @@ namespace ZalriRex.Data
 		}
 
 		/// <summary>
-		/// On the first call this adds one Equal filter per entry in m_PkProperties, using obj's
-		/// values. Later calls only replace those values by index, which relies on the delete
+		/// On the first call this adds one Equal filter per entry in m_PkProperties, joined by AND,
+		/// using obj's values. Later calls only replace those values by index, which relies on the delete
 		/// manager receiving filters nowhere but here.
 		/// </summary>
 		internal void SetLock(object obj) {
@@ -62,6 +59,9 @@ namespace ZalriRex.Data
 				}
 			} else {
 				for (int i = 0; i < m_PkProperties.Count; ++i) {
+					if (i > 0) {
+						m_DeleteManager.AddBoolOperation(BoolOperation.AND);
+					}
 					m_DeleteManager.AddFilter(m_PkProperties[i].PropertyInfo.Name, m_PkProperties[i].PropertyInfo.GetValue(obj, null), SelectionOperation.Equal);
 				}
 				m_DeletePrepared = true;

@@ -33,9 +33,6 @@ namespace ZalriRex.Data {
 						break;
 					}
 				}
-				if (isPkField) {
-					break;
-				}
 			}
 		}
 
@@ -52,8 +49,8 @@ namespace ZalriRex.Data {
 		}
 
 		/// <summary>
-		/// On the first call this adds one Equal filter per entry in m_PkProperties, using obj's
-		/// values. Later calls only replace those values by index. That depends on the update
+		/// On the first call this adds one Equal filter per entry in m_PkProperties, joined by AND,
+		/// using obj's values. Later calls only replace those values by index. That depends on the update
 		/// manager's filters being added nowhere but here, which keeps their indexes at 0, 1, and
 		/// so on.
 		/// </summary>
@@ -64,6 +61,9 @@ namespace ZalriRex.Data {
 				}
 			} else {
 				for (int i = 0; i < m_PkProperties.Count; ++i) {
+					if (i > 0) {
+						m_UpdateManager.AddBoolOperation(BoolOperation.AND);
+					}
 					m_UpdateManager.AddFilter(m_PkProperties[i].PropertyInfo.Name, m_PkProperties[i].PropertyInfo.GetValue(obj, null), SelectionOperation.Equal);
 				}
 				m_UpdatePrepared = true;

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using System.Configuration.Install;
-using ZalriRex.ApplicationServer.Diagnostics.PerformanceCounters;
+using static ZalriRex.ApplicationServer.Diagnostics.PerformanceCounters;
 
 namespace ZalriRex.ApplicationServer
 {

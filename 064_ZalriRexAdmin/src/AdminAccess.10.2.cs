@@ -4,22 +4,7 @@ using System.Windows.Forms;
 using Microsoft.JScript;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using ZalriRex.DataManager.Dataviews;
-using ZalriRex.Exceptions;
-using ZalriRex.DataManager.ImportExport;
-using DataManager.Database;
-using NCS.REMClientHandler;
-using NCS.Server;
-using NCS.Server.AdminAccess;
-using NCS.Server.Coaching;
-using NCS.Server.Communications;
-using NCS.Server.ServerResources;
-using NCS.Server.Service;
-using NCS.Server.Tray.Utility;
-using ZalriRex.SecurityUtilities;
 using System.Security.Cryptography;
-using NCSWebServices;
-using AdminAccess;
 namespace ZalriRex.Admin
 {
     public partial class AdminAccess

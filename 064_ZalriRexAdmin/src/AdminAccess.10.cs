@@ -1,11 +1,4 @@
-using Contact.Cryptography;
 using ZalriRex.Data;
-using ZalriRex.DirectoryServices;
-using ZalriRex.Messaging.Email;
-using ZalriRex.Util.Validations;
-using ZalriRex.Utilities;
-using ZENDAVO.Data;
-using ZENDAVO.Models;
 using System;
 using System.Collections.Generic;
 using System.Data;

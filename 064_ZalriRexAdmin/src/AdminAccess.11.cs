@@ -20,8 +20,10 @@ namespace ZalriRex.Admin
 {
 	// declare the delegate for an event
 	
+#if false // Repeats ObjectList.cs's two delegates (same parameter types); kept out of the build.
 	public delegate void TraceAdminEventDelegate(string table, string item, string prby, int status, string operation);
     public delegate void SetupHighAvailabilityEventDelegate(string sql);
+#endif
 
 	public partial class AdminAccess
     {
@@ -287,14 +289,14 @@ namespace ZalriRex.Admin
 			{
 			}
 
-            ConfigProvider cp1 = null;
+            License.LicenseRequest cp1 = null;
 			if (dfile == null)
 			{
 				for (int i = 0; i < 50; i++)
 				{
 					try
 					{
-						cp1 = ConfigProvider.CreateConfigProvider();
+						cp1 = License.LicenseRequest.NewRequest();
 					}
 					catch
 					{
@@ -513,7 +515,7 @@ namespace ZalriRex.Admin
 		public void DuplicateFolder(string ftpUrl,string user,string password,string srcFolder,string dstFolder)
 		{
 			MakeDirectory(string.Format("{0}/{1}", ftpUrl, dstFolder), user,password);
-			string[] files = ListDirectoryContents(ftpUrl, srcFolder, user, password);
+			string[] files = ListDirectoryContents(ftpUrl, srcFolder, user, password, (string[])null, false);
 			for (int i = 0; i < files.Length; i++)
 			{
 				CopyFile(string.Format("{0}/{1}/{2}", ftpUrl, srcFolder, files[i]), string.Format("{0}/{1}/{2}", ftpUrl, dstFolder, files[i]),user,password);

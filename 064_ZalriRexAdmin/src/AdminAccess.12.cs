@@ -6,7 +6,6 @@ using ZalriRex;
 using Belnolia.Client;
 using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.Data;
-using NCSManager.DataAccess.RTConfig;
 
 namespace ZalriRex.Admin
 {

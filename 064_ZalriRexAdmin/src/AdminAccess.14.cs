@@ -1,6 +1,4 @@
 using ZalriRex.Data;
-using NCS.Core;
-using NCS.Server;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -41,7 +39,7 @@ namespace ZalriRex.Admin
                     // or Failed.
                     jobStatus.StepsStates[0] = JobStatus.JobState.Running;
                 }
-                Campaign campaign = AdminAccess.GetCampaign(campaignId);
+                Campaign campaign = GetCampaign(campaignId);
                 AppointmentsContext appointmentsContext = null;
                 List<int> list = new List<int>();
                 List<string> list2 = new List<string>();
@@ -251,7 +249,7 @@ namespace ZalriRex.Admin
         {
             int num = -1;
             SqlConnection sqlConnection = null;
-            Campaign campaign = AdminAccess.GetCampaign(campaignId);
+            Campaign campaign = GetCampaign(campaignId);
             if (campaign == null)
             {
                 return -1;

@@ -1,7 +1,5 @@
 using System;
 using Belnolia.Client;
-using Belnolia.Client.Admin;
-using Belnolia.Client.Security;
 
 namespace ZalriRex.Admin
 {

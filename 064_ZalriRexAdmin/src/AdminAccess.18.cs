@@ -10,7 +10,6 @@ using ZalriRex.Tools;
 using ZalriRex.Tools.Threading;
 
 using Microsoft.JScript;
-using Microsoft.JScript.Vsa;
 
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Diagnostics;

@@ -23,9 +23,9 @@ namespace ZalriRex.Admin
 					{
 						for(  int i = 0;i < fk.Length;i++  )
 						{
-							// A is called on the working element with the earlier copy as
+							// EqualsTimeStamp is called on the working element with the earlier copy as
 							// argument; a false result means this item was changed.
-							if( !fk[ i ].A( (object)cx[ i ] ) )
+							if( !fk[ i ].EqualsTimeStamp( (object)cx[ i ] ) )
 							{
 								return true;
 							}
@@ -33,7 +33,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < dz.Length;i++  )
 						{
-							if( !dz[ i ].A( (object)bl[ i ] ) )
+							if( !dz[ i ].EqualsTimeStamp( (object)bl[ i ] ) )
 							{
 								return true;
 							}
@@ -41,9 +41,9 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < fm.Length;i++  )
 						{
-							// The cast to AdminObject selects A on that type for this pair, as in
+							// The cast to AdminObject selects EqualsTimeStamp on that type for this pair, as in
 							// the other cast loops below.
-							if( !( (AdminObject)fm[ i ] ).A( (object)cz[ i ] ) )
+							if( !( (AdminObject)fm[ i ] ).EqualsTimeStamp( (object)cz[ i ] ) )
 							{
 								return true;
 							}
@@ -51,7 +51,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < fl.Length;i++  )
 						{
-							if( !( (AdminObject)fl[ i ] ).A( (object)cy[ i ] ) )
+							if( !( (AdminObject)fl[ i ] ).EqualsTimeStamp( (object)cy[ i ] ) )
 							{
 								return true;
 							}
@@ -59,7 +59,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < eb.Length;i++  )
 						{
-							if( !eb[ i ].A( (object)bn[ i ] ) )
+							if( !eb[ i ].EqualsTimeStamp( (object)bn[ i ] ) )
 							{
 								return true;
 							}
@@ -67,7 +67,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < ec.Length;i++  )
 						{
-							if( !ec[ i ].A( (object)bo[ i ] ) )
+							if( !ec[ i ].EqualsTimeStamp( (object)bo[ i ] ) )
 							{
 								return true;
 							}
@@ -75,7 +75,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < ed.Length;i++  )
 						{
-							if( !ed[ i ].A( (object)bp[ i ] ) )
+							if( !ed[ i ].EqualsTimeStamp( (object)bp[ i ] ) )
 							{
 								return true;
 							}
@@ -83,7 +83,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < ee.Length;i++  )
 						{
-							if( !ee[ i ].A( (object)bq[ i ] ) )
+							if( !ee[ i ].EqualsTimeStamp( (object)bq[ i ] ) )
 							{
 								return true;
 							}
@@ -91,7 +91,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < ef.Length;i++  )
 						{
-							if( !ef[ i ].A( (object)br[ i ] ) )
+							if( !ef[ i ].EqualsTimeStamp( (object)br[ i ] ) )
 							{
 								return true;
 							}
@@ -99,7 +99,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < eg.Length;i++  )
 						{
-							if( !eg[ i ].A( (object)bs[ i ] ) )
+							if( !eg[ i ].EqualsTimeStamp( (object)bs[ i ] ) )
 							{
 								return true;
 							}
@@ -107,7 +107,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < eh.Length;i++  )
 						{
-							if( !eh[ i ].A( (object)bt[ i ] ) )
+							if( !eh[ i ].EqualsTimeStamp( (object)bt[ i ] ) )
 							{
 								return true;
 							}
@@ -115,7 +115,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < ei.Length;i++  )
 						{
-							if( !ei[ i ].A( (object)bu[ i ] ) )
+							if( !ei[ i ].EqualsTimeStamp( (object)bu[ i ] ) )
 							{
 								return true;
 							}
@@ -123,7 +123,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < ej.Length;i++  )
 						{
-							if( !ej[ i ].A( (object)bv[ i ] ) )
+							if( !ej[ i ].EqualsTimeStamp( (object)bv[ i ] ) )
 							{
 								return true;
 							}
@@ -131,7 +131,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < ek.Length;i++  )
 						{
-							if( !( (AdminObject)ek[ i ] ).A( (object)bw[ i ] ) )
+							if( !( (AdminObject)ek[ i ] ).EqualsTimeStamp( (object)bw[ i ] ) )
 							{
 								return true;
 							}
@@ -141,7 +141,7 @@ namespace ZalriRex.Admin
 						// order only changes which difference is found first, not the result.
 						for(  int i = 0;i < em.Length;i++  )
 						{
-							if( !em[ i ].A( (object)bz[ i ] ) )
+							if( !em[ i ].EqualsTimeStamp( (object)bz[ i ] ) )
 							{
 								return true;
 							}
@@ -149,7 +149,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < el.Length;i++  )
 						{
-							if( !( (AdminObject)el[ i ] ).A( (object)bx[ i ] ) )
+							if( !( (AdminObject)el[ i ] ).EqualsTimeStamp( (object)bx[ i ] ) )
 							{
 								return true;
 							}
@@ -157,7 +157,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < en.Length;i++  )
 						{
-							if( !en[ i ].A( (object)ca[ i ] ) )
+							if( !en[ i ].EqualsTimeStamp( (object)ca[ i ] ) )
 							{
 								return true;
 							}
@@ -165,7 +165,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < eo.Length;i++  )
 						{
-							if( !eo[ i ].A( (object)cb[ i ] ) )
+							if( !eo[ i ].EqualsTimeStamp( (object)cb[ i ] ) )
 							{
 								return true;
 							}
@@ -173,7 +173,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < ep.Length;i++  )
 						{
-							if( !ep[ i ].A( (object)cc[ i ] ) )
+							if( !ep[ i ].EqualsTimeStamp( (object)cc[ i ] ) )
 							{
 								return true;
 							}
@@ -181,7 +181,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < eq.Length;i++  )
 						{
-							if( !( (AdminObject)eq[ i ] ).A( (object)cd[ i ] ) )
+							if( !( (AdminObject)eq[ i ] ).EqualsTimeStamp( (object)cd[ i ] ) )
 							{
 								return true;
 							}
@@ -189,7 +189,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < er.Length;i++  )
 						{
-							if( !( (AdminObject)er[ i ] ).A( (object)ce[ i ] ) )
+							if( !( (AdminObject)er[ i ] ).EqualsTimeStamp( (object)ce[ i ] ) )
 							{
 								return true;
 							}
@@ -197,7 +197,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < es.Length;i++  )
 						{
-							if( !( (AdminObject)es[ i ] ).A( (object)cf[ i ] ) )
+							if( !( (AdminObject)es[ i ] ).EqualsTimeStamp( (object)cf[ i ] ) )
 							{
 								return true;
 							}
@@ -205,7 +205,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < et.Length;i++  )
 						{
-							if( !( (AdminObject)et[ i ] ).A( (object)cg[ i ] ) )
+							if( !( (AdminObject)et[ i ] ).EqualsTimeStamp( (object)cg[ i ] ) )
 							{
 								return true;
 							}
@@ -213,7 +213,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < eu.Length;i++  )
 						{
-							if( !eu[ i ].A( (object)ch[ i ] ) )
+							if( !eu[ i ].EqualsTimeStamp( (object)ch[ i ] ) )
 							{
 								return true;
 							}
@@ -221,7 +221,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < ev.Length;i++  )
 						{
-							if( !ev[ i ].A( (object)ci[ i ] ) )
+							if( !ev[ i ].EqualsTimeStamp( (object)ci[ i ] ) )
 							{
 								return true;
 							}
@@ -229,7 +229,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < ex.Length;i++  )
 						{
-							if( !ex[ i ].A( (object)ck[ i ] ) )
+							if( !ex[ i ].EqualsTimeStamp( (object)ck[ i ] ) )
 							{
 								return true;
 							}
@@ -237,7 +237,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < ey.Length;i++  )
 						{
-							if( !( (AdminObject)ey[ i ] ).A( (object)cl[ i ] ) )
+							if( !( (AdminObject)ey[ i ] ).EqualsTimeStamp( (object)cl[ i ] ) )
 							{
 								return true;
 							}
@@ -245,7 +245,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < ez.Length;i++  )
 						{
-							if( !ez[ i ].A( (object)cm[ i ] ) )
+							if( !ez[ i ].EqualsTimeStamp( (object)cm[ i ] ) )
 							{
 								return true;
 							}
@@ -253,7 +253,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < fa.Length;i++  )
 						{
-							if( !( (AdminObject)fa[ i ] ).A( (object)cn[ i ] ) )
+							if( !( (AdminObject)fa[ i ] ).EqualsTimeStamp( (object)cn[ i ] ) )
 							{
 								return true;
 							}
@@ -261,7 +261,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < fb.Length;i++  )
 						{
-							if( !fb[ i ].A( (object)co[ i ] ) )
+							if( !fb[ i ].EqualsTimeStamp( (object)co[ i ] ) )
 							{
 								return true;
 							}
@@ -269,7 +269,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < fo.Length;i++  )
 						{
-							if( !( (AdminObject)fo[ i ] ).A( (object)db[ i ] ) )
+							if( !( (AdminObject)fo[ i ] ).EqualsTimeStamp( (object)db[ i ] ) )
 							{
 								return true;
 							}
@@ -277,7 +277,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < fp.Length;i++  )
 						{
-							if( !fp[ i ].A( (object)dc[ i ] ) )
+							if( !fp[ i ].EqualsTimeStamp( (object)dc[ i ] ) )
 							{
 								return true;
 							}
@@ -285,7 +285,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < fq.Length;i++  )
 						{
-							if( !fq[ i ].A( (object)dd[ i ] ) )
+							if( !fq[ i ].EqualsTimeStamp( (object)dd[ i ] ) )
 							{
 								return true;
 							}
@@ -293,7 +293,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < fr.Length;i++  )
 						{
-							if( !( (AdminObject)fr[ i ] ).A( (object)de[ i ] ) )
+							if( !( (AdminObject)fr[ i ] ).EqualsTimeStamp( (object)de[ i ] ) )
 							{
 								return true;
 							}
@@ -301,7 +301,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < fs.Length;i++  )
 						{
-							if( !fs[ i ].A( (object)df[ i ] ) )
+							if( !fs[ i ].EqualsTimeStamp( (object)df[ i ] ) )
 							{
 								return true;
 							}
@@ -309,7 +309,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < ft.Length;i++  )
 						{
-							if( !( (AdminObject)ft[ i ] ).A( (object)dg[ i ] ) )
+							if( !( (AdminObject)ft[ i ] ).EqualsTimeStamp( (object)dg[ i ] ) )
 							{
 								return true;
 							}
@@ -317,7 +317,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < fi.Length;i++  )
 						{
-							if( !fi[ i ].A( (object)cv[ i ] ) )
+							if( !fi[ i ].EqualsTimeStamp( (object)cv[ i ] ) )
 							{
 								return true;
 							}
@@ -325,7 +325,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < fj.Length;i++  )
 						{
-							if( !fj[ i ].A( (object)cw[ i ] ) )
+							if( !fj[ i ].EqualsTimeStamp( (object)cw[ i ] ) )
 							{
 								return true;
 							}
@@ -333,7 +333,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < fn.Length;i++  )
 						{
-							if( !( (AdminObject)fn[ i ] ).A( (object)da[ i ] ) )
+							if( !( (AdminObject)fn[ i ] ).EqualsTimeStamp( (object)da[ i ] ) )
 							{
 								return true;
 							}
@@ -341,7 +341,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < fc.Length;i++  )
 						{
-							if( !( (AdminObject)fc[ i ] ).A( (object)cp[ i ] ) )
+							if( !( (AdminObject)fc[ i ] ).EqualsTimeStamp( (object)cp[ i ] ) )
 							{
 								return true;
 							}
@@ -349,7 +349,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < fd.Length;i++  )
 						{
-							if( !( (AdminObject)fd[ i ] ).A( (object)cq[ i ] ) )
+							if( !( (AdminObject)fd[ i ] ).EqualsTimeStamp( (object)cq[ i ] ) )
 							{
 								return true;
 							}
@@ -357,7 +357,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < ff.Length;i++  )
 						{
-							if( !ff[ i ].A( (object)cs[ i ] ) )
+							if( !ff[ i ].EqualsTimeStamp( (object)cs[ i ] ) )
 							{
 								return true;
 							}
@@ -365,7 +365,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < fg.Length;i++  )
 						{
-							if( !fg[ i ].A( (object)ct[ i ] ) )
+							if( !fg[ i ].EqualsTimeStamp( (object)ct[ i ] ) )
 							{
 								return true;
 							}
@@ -373,7 +373,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < fe.Length;i++  )
 						{
-							if( !fe[ i ].A( (object)cr[ i ] ) )
+							if( !fe[ i ].EqualsTimeStamp( (object)cr[ i ] ) )
 							{
 								return true;
 							}
@@ -381,7 +381,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < fh.Length;i++  )
 						{
-							if( !fh[ i ].A( (object)cu[ i ] ) )
+							if( !fh[ i ].EqualsTimeStamp( (object)cu[ i ] ) )
 							{
 								return true;
 							}
@@ -389,7 +389,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < fz.Length;i++  )
 						{
-							if( !fz[ i ].A( (object)dk[ i ] ) )
+							if( !fz[ i ].EqualsTimeStamp( (object)dk[ i ] ) )
 							{
 								return true;
 							}
@@ -397,7 +397,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < ga.Length;i++  )
 						{
-							if( !ga[ i ].A( (object)dl[ i ] ) )
+							if( !ga[ i ].EqualsTimeStamp( (object)dl[ i ] ) )
 							{
 								return true;
 							}
@@ -405,7 +405,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < fu.Length;i++  )
 						{
-							if( !( (AdminObject)fu[ i ] ).A( (object)dh[ i ] ) )
+							if( !( (AdminObject)fu[ i ] ).EqualsTimeStamp( (object)dh[ i ] ) )
 							{
 								return true;
 							}
@@ -413,7 +413,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < fv.Length;i++  )
 						{
-							if( !( (AdminObject)fv[ i ] ).A( (object)di[ i ] ) )
+							if( !( (AdminObject)fv[ i ] ).EqualsTimeStamp( (object)di[ i ] ) )
 							{
 								return true;
 							}
@@ -426,7 +426,7 @@ namespace ZalriRex.Admin
 						{
 							if( fw.ContainsKey( dj[ i ].Id ) )
 							{
-								if( ( (AdminObject)fw[ dj[ i ].Id ] ).A( (object)dj[ i ] ) )
+								if( ( (AdminObject)fw[ dj[ i ].Id ] ).EqualsTimeStamp( (object)dj[ i ] ) )
 								{
 									continue;
 								}
@@ -439,7 +439,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < ea.Length;i++  )
 						{
-							if( !( (AdminObject)ea[ i ] ).A( (object)bm[ i ] ) )
+							if( !( (AdminObject)ea[ i ] ).EqualsTimeStamp( (object)bm[ i ] ) )
 							{
 								return true;
 							}
@@ -447,7 +447,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < gb.Length;i++  )
 						{
-							if( !gb[ i ].A( (object)dm[ i ] ) )
+							if( !gb[ i ].EqualsTimeStamp( (object)dm[ i ] ) )
 							{
 								return true;
 							}
@@ -455,7 +455,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < gc.Length;i++  )
 						{
-							if( !gc[ i ].A( (object)dn[ i ] ) )
+							if( !gc[ i ].EqualsTimeStamp( (object)dn[ i ] ) )
 							{
 								return true;
 							}
@@ -463,7 +463,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < gd.Length;i++  )
 						{
-							if( !gd[ i ].A( (object)dp[ i ] ) )
+							if( !gd[ i ].EqualsTimeStamp( (object)dp[ i ] ) )
 							{
 								return true;
 							}
@@ -471,7 +471,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < ge.Length;i++  )
 						{
-							if( !( (AdminObject)ge[ i ] ).A( (object)dq[ i ] ) )
+							if( !( (AdminObject)ge[ i ] ).EqualsTimeStamp( (object)dq[ i ] ) )
 							{
 								return true;
 							}
@@ -479,7 +479,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < gf.Length;i++  )
 						{
-							if( !( (AdminObject)gf[ i ] ).A( (object)dr[ i ] ) )
+							if( !( (AdminObject)gf[ i ] ).EqualsTimeStamp( (object)dr[ i ] ) )
 							{
 								return true;
 							}
@@ -487,7 +487,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < gg.Length;i++  )
 						{
-							if( !gg[ i ].A( (object)ds[ i ] ) )
+							if( !gg[ i ].EqualsTimeStamp( (object)ds[ i ] ) )
 							{
 								return true;
 							}
@@ -495,7 +495,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < gh.Length;i++  )
 						{
-							if( !gh[ i ].A( (object)du[ i ] ) )
+							if( !gh[ i ].EqualsTimeStamp( (object)du[ i ] ) )
 							{
 								return true;
 							}
@@ -503,7 +503,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < gi.Length;i++  )
 						{
-							if( !( (AdminObject)gi[ i ] ).A( (object)dv[ i ] ) )
+							if( !( (AdminObject)gi[ i ] ).EqualsTimeStamp( (object)dv[ i ] ) )
 							{
 								return true;
 							}
@@ -511,7 +511,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < gj.Length;i++  )
 						{
-							if( !gj[ i ].A( (object)dw[ i ] ) )
+							if( !gj[ i ].EqualsTimeStamp( (object)dw[ i ] ) )
 							{
 								return true;
 							}
@@ -519,7 +519,7 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < gk.Length;i++  )
 						{
-							if( !( (AdminObject)gk[ i ] ).A( (object)dx[ i ] ) )
+							if( !( (AdminObject)gk[ i ] ).EqualsTimeStamp( (object)dx[ i ] ) )
 							{
 								return true;
 							}

@@ -1,10 +1,4 @@
-using ZalriRex.DAL;
-using ZalriRex.Tools.Media;
 using ZalriRex.Tools.Threading;
-using NCS.BusinessRules.DataTransferObjects;
-using NCS.BusinessRules.Descriptors;
-using NCS.BusinessRules.Mappers;
-using NCS.Core.Media;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -60,9 +54,9 @@ namespace ZalriRex.Admin
 			ClosedAction[] oldClosedActions;
 			AppointmentsContext[] oldAppointmentsContexts;
 			Dictionary<string, Phone> phonesByAddress;
-			// The rebuild runs only when MC() reports a change or u differs from t. Otherwise
+			// The rebuild runs only when IsModified() reports a change or u differs from t. Otherwise
 			// nothing is touched and the cached arrays stay as they are.
-			if (MC() || u != t)
+			if (IsModified() || u != t)
 			{
 				Monitoring.Log(string.Format("*** Change detected -> rebuilding objects"), "AdminAccess");
 				// groupKeys collects distinct, non-empty keys from all types, in first-seen order.
@@ -71,9 +65,9 @@ namespace ZalriRex.Admin
 				groupKeysByType = new SortedList<string, List<string>>();
 				maxAccount = 0;
 				account = 0;
-				foreach (ViewRestriction viewRestriction in cy)
+				foreach (TeamCrossPoint crossPoint in cy)
 				{
-					viewRestriction.A(bn);
+					crossPoint.LinkQueue(bn);
 				}
 				agentNames = new Dictionary<string, string>(cz.Length);
 				for (int i = 0; i < cz.Length; i++)
@@ -98,11 +92,11 @@ namespace ZalriRex.Admin
 							groupKeysByType[typeof(Team).ToString()].Add(cp[i].GroupKey);
 						}
 					}
-					cp[i].A(cy);
+					cp[i].Load(cy);
 					cp[i].CreatorDescription = A(cp[i].CreatorId, agentNames);
 					cp[i].LastModifiedByDescription = A(cp[i].LastModifiedBy, agentNames);
 				}
-				groupKeysByType.Add(typeof(ZalriRex.DAL.Role).ToString(), new List<string>());
+				groupKeysByType.Add(typeof(Role).ToString(), new List<string>());
 				for (int i = 0; i < cq.Length; i++)
 				{
 					if (!(string.IsNullOrEmpty(cq[i].GroupKey)))
@@ -111,9 +105,9 @@ namespace ZalriRex.Admin
 						{
 							groupKeys.Add(cq[i].GroupKey);
 						}
-						if (!(groupKeysByType[typeof(ZalriRex.DAL.Role).ToString()].Contains(cq[i].GroupKey)))
+						if (!(groupKeysByType[typeof(Role).ToString()].Contains(cq[i].GroupKey)))
 						{
-							groupKeysByType[typeof(ZalriRex.DAL.Role).ToString()].Add(cq[i].GroupKey);
+							groupKeysByType[typeof(Role).ToString()].Add(cq[i].GroupKey);
 						}
 					}
 					cq[i].CreatorDescription = A(cq[i].CreatorId, agentNames);
@@ -138,19 +132,19 @@ namespace ZalriRex.Admin
 				}
 				for (int i = 0; i < da.Length; i++)
 				{
-					da[i].A(cp);
+					da[i].Load(cp);
 				}
 				for (int i = 0; i < db.Length; i++)
 				{
-					db[i].A(cv);
+					db[i].Load(cv);
 				}
 				for (int i = 0; i < de.Length; i++)
 				{
-					de[i].A(cv);
+					de[i].Init(cv);
 				}
 				for (int i = 0; i < dg.Length; i++)
 				{
-					dg[i].A(bn);
+					dg[i].Init(bn);
 				}
 				groupKeysByType.Add(typeof(Planning).ToString(), new List<string>());
 				for (int i = 0; i < cg.Length; i++)
@@ -166,8 +160,8 @@ namespace ZalriRex.Admin
 							groupKeysByType[typeof(Planning).ToString()].Add(cg[i].GroupKey);
 						}
 					}
-					cg[i].A(ch);
-					cg[i].A(ci);
+					cg[i].Load(ch);
+					cg[i].Load(ci);
 					cg[i].CreatorDescription = A(cg[i].CreatorId, agentNames);
 					cg[i].LastModifiedByDescription = A(cg[i].LastModifiedBy, agentNames);
 				}
@@ -217,9 +211,9 @@ namespace ZalriRex.Admin
 					{
 						maxAccount = account;
 					}
-					cz[i].A(da);
-					cz[i].A(db);
-					cz[i].A(dd);
+					cz[i].Load(da);
+					cz[i].Load(db);
+					cz[i].Load(dd);
 					cz[i].CreatorDescription = A(cz[i].CreatorId, agentNames);
 					cz[i].LastModifiedByDescription = A(cz[i].LastModifiedBy, agentNames);
 				}
@@ -242,7 +236,7 @@ namespace ZalriRex.Admin
 				}
 				for (int i = 0; i < cn.Length; i++)
 				{
-					cn[i].A(cm);
+					cn[i].FillDescriptions(cm);
 				}
 				groupKeysByType.Add(typeof(Phone).ToString(), new List<string>());
 				for (int i = 0; i < ce.Length; i++)
@@ -258,7 +252,7 @@ namespace ZalriRex.Admin
 							groupKeysByType[typeof(Phone).ToString()].Add(ce[i].GroupKey);
 						}
 					}
-					ce[i].A(cm);
+					ce[i].ResolveReferences(cm);
 					ce[i].CreatorDescription = A(ce[i].CreatorId, agentNames);
 					ce[i].LastModifiedByDescription = A(ce[i].LastModifiedBy, agentNames);
 				}
@@ -276,7 +270,7 @@ namespace ZalriRex.Admin
 							groupKeysByType[typeof(CallbackRule).ToString()].Add(bw[i].GroupKey);
 						}
 					}
-					bw[i].A(bz);
+					bw[i].Load(bz);
 					bw[i].CreatorDescription = A(bw[i].CreatorId, agentNames);
 					bw[i].LastModifiedByDescription = A(bw[i].LastModifiedBy, agentNames);
 				}
@@ -294,13 +288,13 @@ namespace ZalriRex.Admin
 							groupKeysByType[typeof(AddressBook).ToString()].Add(bx[i].GroupKey);
 						}
 					}
-					bx[i].A(ca);
+					bx[i].Load(ca);
 					bx[i].CreatorDescription = A(bx[i].CreatorId, agentNames);
 					bx[i].LastModifiedByDescription = A(bx[i].LastModifiedBy, agentNames);
 				}
 				for (int i = 0; i < cf.Length; i++)
 				{
-					cf[i].A(cm);
+					cf[i].Load(cm);
 					cf[i].CreatorDescription = A(cf[i].CreatorId, agentNames);
 					cf[i].LastModifiedByDescription = A(cf[i].LastModifiedBy, agentNames);
 				}
@@ -318,8 +312,8 @@ namespace ZalriRex.Admin
 							groupKeysByType[typeof(Resource).ToString()].Add(cl[i].GroupKey);
 						}
 					}
-					cl[i].A(cm);
-					cl[i].A(bt);
+					cl[i].Load(cm);
+					cl[i].Load(bt);
 					cl[i].CreatorDescription = A(cl[i].CreatorId, agentNames);
 					cl[i].LastModifiedByDescription = A(cl[i].LastModifiedBy, agentNames);
 				}
@@ -327,7 +321,7 @@ namespace ZalriRex.Admin
 				// the phone loop at 232 has run.
 				for (int i = 0; i < ce.Length; i++)
 				{
-					ce[i].A(cl);
+					ce[i].ResolveReferences(cl);
 				}
 				// FillMaxLines reads resources that were linked to locations at 305, so it must
 				// run after that loop.
@@ -341,19 +335,19 @@ namespace ZalriRex.Admin
 				}
 				for (int i = 0; i < dh.Length; i++)
 				{
-					dh[i].A(bn);
-					dh[i].A(dk);
-					dh[i].A(bm);
+					dh[i].Load(bn);
+					dh[i].Load(dk);
+					dh[i].Load(bm);
 					dh[i].CreatorDescription = A(dh[i].CreatorId, agentNames);
 					dh[i].LastModifiedByDescription = A(dh[i].LastModifiedBy, agentNames);
-					dh[i].A(de);
-					dh[i].A(df);
+					dh[i].Load(de);
+					dh[i].Load(df);
 				}
 				for (int i = 0; i < di.Length; i++)
 				{
-					di[i].A(dh);
-					di[i].A(dg);
-					di[i].A(dn);
+					di[i].Load(dh);
+					di[i].Load(dg);
+					di[i].Load(dn);
 					// Inbound activity keys go into the flat list only, and only when the activity
 					// is active. No per-type entry is made for them.
 					if (!(string.IsNullOrEmpty(di[i].GroupKey)))
@@ -410,11 +404,11 @@ namespace ZalriRex.Admin
 				}
 				for (int i = 0; i < dj.Length; i++)
 				{
-					dj[i].A(dh);
-					dj[i].A(dm);
-					dj[i].A(cm);
-					dj[i].A(bw);
-					dj[i].A(dn);
+					dj[i].Load(dh);
+					dj[i].Load(dm);
+					dj[i].Load(cm);
+					dj[i].Load(bw);
+					dj[i].Load(dn);
 					if (!(string.IsNullOrEmpty(dj[i].GroupKey)))
 					{
 						if (!(groupKeys.Contains(dj[i].GroupKey)))
@@ -670,7 +664,7 @@ namespace ZalriRex.Admin
 				groupKeysByType.Add(typeof(Campaign).ToString(), new List<string>());
 				for (int i = 0; i < bm.Length; i++)
 				{
-					bm[i].A(sr(bm[i].Id));
+					bm[i].SetConnectionProperties(sr(bm[i].Id));
 					if (!(string.IsNullOrEmpty(bm[i].GroupKey)))
 					{
 						if (bm[i].Active)
@@ -685,12 +679,12 @@ namespace ZalriRex.Admin
 							}
 						}
 					}
-					bm[i].A(di);
-					bm[i].A(dj);
-					bm[i].A(dq);
-					bm[i].A(bk);
-					bm[i].A(bl);
-					bm[i].A(cd);
+					bm[i].SetLinkedCampaigns(di);
+					bm[i].SetLinkedOutboundActivities(dj);
+					bm[i].SetAppointmentsContext(dq);
+					bm[i].SetLinkedAttachments(bk);
+					bm[i].SetLinkedPredefinedTexts(bl);
+					bm[i].SetQualifications(cd);
 					bm[i].CreatorDescription = A(bm[i].CreatorId, agentNames);
 					bm[i].LastModifiedByDescription = A(bm[i].LastModifiedBy, agentNames);
 				}
@@ -698,24 +692,24 @@ namespace ZalriRex.Admin
 				// at 322.
 				for (int i = 0; i < dh.Length; i++)
 				{
-					dh[i].A(dc);
+					dh[i].Load(dc);
 				}
 				for (int i = 0; i < dv.Length; i++)
 				{
-					dv[i].A(du);
+					dv[i].Load(du);
 				}
 				for (int i = 0; i < dx.Length; i++)
 				{
-					dx[i].A(dw);
+					dx[i].SetLanguageMember(dw);
 				}
 				for (int i = 0; i < dr.Length; i++)
 				{
-					dr[i].A(dv);
-					dr[i].A(dx);
+					dr[i].SetMemberSkills(dv);
+					dr[i].SetMemberLanguages(dx);
 				}
 				for (int i = 0; i < dp.Length; i++)
 				{
-					dp[i].A(dr, ds);
+					dp[i].Load(dr, ds);
 				}
 				groupKeysByType.Add(typeof(AppointmentsContext).ToString(), new List<string>());
 				for (int i = 0; i < dq.Length; i++)
@@ -733,14 +727,14 @@ namespace ZalriRex.Admin
 					}
 					dq[i].CreatorDescription = A(dq[i].CreatorId, agentNames);
 					dq[i].LastModifiedByDescription = A(dq[i].LastModifiedBy, agentNames);
-					dq[i].A(dr);
-					dq[i].A(dp);
-					dq[i].A(du);
-					dq[i].A(dw);
+					dq[i].Load(dr);
+					dq[i].Load(dp);
+					dq[i].Load(du);
+					dq[i].Load(dw);
 				}
 				for (int i = 0; i < cq.Length; i++)
 				{
-					cq[i].A(ct);
+					cq[i].SetObjectsSecurity(ct);
 				}
 				// The current field values are captured before the swap below overwrites them. The
 				// change handlers after the lock then compare the previous set with the new one.
@@ -779,9 +773,9 @@ namespace ZalriRex.Admin
 				oldAppointmentsContexts = ge;
 				try
 				{
-					// An exception from RD is only logged. The rebuild still continues, so one
+					// An exception from CompareAgentsTeams is only logged. The rebuild still continues, so one
 					// failing agent comparison does not keep the new configuration out.
-					RD(oldAgents, cz);
+					CompareAgentsTeams(oldAgents, cz);
 				}
 				catch (Exception ex)
 				{
@@ -923,18 +917,18 @@ namespace ZalriRex.Admin
 				KD(oldLocations, ez);
 				LD(oldLocationCosts, fa);
 				changed |= JD(oldResources, ey);
-				E(oldClosedActions, gc);
-				UD(oldAppointmentsContexts, ge);
+				CompareClosedActions(oldClosedActions, gc);
+				CompareAppointmentsContexts(oldAppointmentsContexts, ge);
 				ED(oldPhones, er);
 				FD(oldNumberingRules, es);
 				changed |= GD(oldPlannings, et);
-				MD(oldTopics, fb);
-				changed |= ND(oldTeams, fc);
-				changed |= OD(oldSkills, fi);
-				changed |= PD(oldLanguages, fj);
-				changed |= QD(oldAgents, fm);
-				SD(oldInboundActivities, fv);
-				changed |= TD(oldOutboundActivities, fw);
+				CompareTopics(oldTopics, fb);
+				changed |= CompareTeams(oldTeams, fc);
+				changed |= CompareSkills(oldSkills, fi);
+				changed |= CompareLanguages(oldLanguages, fj);
+				changed |= CompareAgents(oldAgents, fm);
+				CompareInboundActivities(oldInboundActivities, fv);
+				changed |= CompareOutboundActivities(oldOutboundActivities, fw);
 				changed |= NC(oldCampaigns, ea);
 				HD(oldTranslations, ex);
 				if (changed && qb != null)

@@ -1,8 +1,4 @@
 namespace ZalriRex.Admin {
-    using NCS;
-    using NCS.Rules;
-    using NCS.Security;
-    using NCS.Server;
     using System;
     using System.Collections.Generic;
     using System.Data;
@@ -22,12 +18,12 @@ namespace ZalriRex.Admin {
         /// <summary>
         /// Synchronously update all data in the AdminAccess with the database.
         /// </summary>
-        private void sj() {
-            // Throttles sk() to at most once a minute; mw holds the last run time, so repeated
+        private void Initialize() {
+            // Throttles CheckMaintenanceSchedule() to at most once a minute; mw holds the last run time, so repeated
             // calls inside that minute skip it.
             if (DateTime.Now.Subtract(mw).TotalMinutes > 1) {
                 mw = DateTime.Now;
-                sk();
+                CheckMaintenanceSchedule();
             }
             // an is a one-shot request flag, cleared before the work starts so a request raised
             // while this pass runs is kept for the next call rather than lost.
@@ -60,7 +56,7 @@ namespace ZalriRex.Admin {
                         // every loader after it, so order matters. sh() runs when every loader
                         // returns true, or, whatever they return, when the AppDomain value has
                         // changed since the last pass.
-                        if ((this.R() && this.S() && this.FC() && this.YB() && this.ZB() && this.AC() && this.BC() && this.CC() && this.DC() && this.EC() && this.XB() && this.B() && this.C() && this.D() && this.E() && this.F() && this.G() && this.H() && this.I() && this.J() && this.K() && this.M() && this.L() && this.N() && this.O() && this.P() && this.T() && this.LB() && this.MB() && this.X() && this.Y() && this.W() && this.U() && this.V() && this.Z() && this.AB() && this.KB() && this.NB() && this.OB() && this.RB() && this.PB() && this.QB() && this.SB() && this.TB() && this.UB() && this.VB() && this.WB() && this.GC() && this.HC() && this.IC() && this.JC() && this.LC() && this.KC() && this.se() && this.BB() && this.CB() && this.IB() && this.DB() && this.JB() && this.EB() && this.FB() && this.GB() && this.HB()) || this.t != this.u)
+                        if ((this.LoadCampaigns() && this.LoadQueues() && this.LoadPauses() && this.LoadDynamicParameterLinks() && this.LoadSettings() && this.LoadCarriers() && this.LoadNumberingPlanEntries() && this.LoadResourceCarriers() && this.LoadNumberFormats() && this.LoadViewRestrictions() && this.LoadCallbackRules() && this.LoadAddressBooks() && this.LoadCallbackRuleActions() && this.LoadAddressBookEntries() && this.LoadImportModels() && this.LoadImportModelSteps() && this.LoadAttachments() && this.LoadPredefinedTexts() && this.LoadQualifications() && this.LoadPhones() && this.LoadNumberingRules() && this.LoadPlannings() && this.LoadPlanningTimeSpans() && this.LoadSpecialDays() && this.LoadReportSettings() && this.LoadTranslations() && this.LoadClosedActions() && this.LoadAppointmentsAreas() && this.LoadAppointmentsMembers() && this.LoadAppointmentsSkills() && this.LoadAppointmentsMemberSkills() && this.LoadAppointmentsLanguages() && this.LoadAppointmentsMemberLanguages() && this.LoadAppointmentsContexts() && this.LoadAppointmentsRelations() && this.LoadResources() && this.LoadLocations() && this.LoadLocationCosts() && this.LoadTopics() && this.LoadTeams() && this.LoadRoles() && this.LoadSecurityContexts() && this.LoadRoleMembers() && this.LoadObjectsSecurity() && this.LoadRights() && this.LoadSkills() && this.LoadLanguages() && this.LoadPrompts() && this.LoadCrossPoints() && this.LoadAgentsTeams() && this.LoadAgentsSkills() && this.LoadQualificationsExclusions() && this.LoadAgentsLanguages() && this.LoadActivitiesSkills() && this.LoadActivitiesLanguages() && this.LoadActivitiesQueues() && this.LoadAgents() && this.LoadPreprocessors() && this.LoadPlugins() && this.LoadActivities() && this.LoadInboundActivities() && this.LoadOutboundActivities() && this.LoadAmdSettings()) || this.t != this.u)
                         {
                             this.sh();
                         }
@@ -122,8 +118,8 @@ namespace ZalriRex.Admin {
         /// This method synchronously polls the database for changes.
         /// </summary>
         public void SyncUpdate() {
-            // Unlike sj(), this blocks until av is free, so callers always get a full pass. There
-            // is no an check and no throttled sk() call.
+            // Unlike Initialize(), this blocks until av is free, so callers always get a full pass. There
+            // is no an check and no throttled CheckMaintenanceSchedule() call.
             lock (this.av) {
                 try {
                     if (this.aa)
@@ -131,10 +127,10 @@ namespace ZalriRex.Admin {
                         System.GC.Collect();
                         Monitoring.Log(string.Format("*** Memory tracking sync update start {0}", Process.GetCurrentProcess().PrivateMemorySize64), "AdminAccess");
                     }
-                    // The same loaders as sj() but in a different order, and the short-circuit
-                    // stops at the first false. There is no AppDomain-value check here, so only
+                    // The same loaders as Initialize(), and the short-circuit stops at the first
+                    // false. There is no AppDomain-value check here, so only
                     // the loaders' results decide whether sh() runs.
-                    if (this.R() && this.S() && this.FC() && this.YB() && this.ZB() && this.AC() && this.BC() && this.CC() && this.DC() && this.EC() && this.XB() && this.B() && this.OB() && this.RB() && this.PB() && this.QB() && this.SB() && this.TB() && this.UB() && this.VB() && this.WB() && this.GC() && this.HC() && this.IC() && this.JC() && this.LC() && this.KC() && this.se() && this.C() && this.D() && this.E() && this.F() && this.G() && this.H() && this.I() && this.J() && this.K() && this.M() && this.L() && this.N() && this.O() && this.P() && this.T() && this.LB() && this.MB() && this.U() && this.V() && this.X() && this.Y() && this.W() && this.Z() && this.AB() && this.KB() && this.BB() && this.CB() && this.IB() && this.DB() && this.JB() && this.EB() && this.FB() && this.GB() && this.HB())
+                    if (this.LoadCampaigns() && this.LoadQueues() && this.LoadPauses() && this.LoadDynamicParameterLinks() && this.LoadSettings() && this.LoadCarriers() && this.LoadNumberingPlanEntries() && this.LoadResourceCarriers() && this.LoadNumberFormats() && this.LoadViewRestrictions() && this.LoadCallbackRules() && this.LoadAddressBooks() && this.LoadCallbackRuleActions() && this.LoadAddressBookEntries() && this.LoadImportModels() && this.LoadImportModelSteps() && this.LoadAttachments() && this.LoadPredefinedTexts() && this.LoadQualifications() && this.LoadPhones() && this.LoadNumberingRules() && this.LoadPlannings() && this.LoadPlanningTimeSpans() && this.LoadSpecialDays() && this.LoadReportSettings() && this.LoadTranslations() && this.LoadClosedActions() && this.LoadAppointmentsAreas() && this.LoadAppointmentsMembers() && this.LoadAppointmentsSkills() && this.LoadAppointmentsMemberSkills() && this.LoadAppointmentsLanguages() && this.LoadAppointmentsMemberLanguages() && this.LoadAppointmentsContexts() && this.LoadAppointmentsRelations() && this.LoadResources() && this.LoadLocations() && this.LoadLocationCosts() && this.LoadTopics() && this.LoadTeams() && this.LoadRoles() && this.LoadSecurityContexts() && this.LoadRoleMembers() && this.LoadObjectsSecurity() && this.LoadRights() && this.LoadSkills() && this.LoadLanguages() && this.LoadPrompts() && this.LoadCrossPoints() && this.LoadAgentsTeams() && this.LoadAgentsSkills() && this.LoadQualificationsExclusions() && this.LoadAgentsLanguages() && this.LoadActivitiesSkills() && this.LoadActivitiesLanguages() && this.LoadActivitiesQueues() && this.LoadAgents() && this.LoadPreprocessors() && this.LoadPlugins() && this.LoadActivities() && this.LoadInboundActivities() && this.LoadOutboundActivities() && this.LoadAmdSettings())
                         this.sh();
                     if (this.aa)
                     {
@@ -145,7 +141,7 @@ namespace ZalriRex.Admin {
                     Monitoring.Log(exception, "AdminAccess");
                 }
             }
-            // If SyncUpdate finishes the first load, qa fires here instead of in sj(). Campaign
+            // If SyncUpdate finishes the first load, qa fires here instead of in Initialize(). Campaign
             // field configurations are not refreshed on this path.
             if (!this.al && this.qa != null) {
                 this.qa();

@@ -5,24 +5,8 @@ using System.Linq;
 using System.Timers;
 using System.Runtime.CompilerServices;
 using ZalriRex.ApplicationServer;
-using ZalriRex.ApplicationServer.DBAccess;
 using ZalriRex.ApplicationServer.Diagnostics;
-using ZalriRex.AppServerAddon;
-using ZalriRex.AppServerAddon.Plugins;
-using ZalriRex.ArchiveEngine;
-using DbAccess.SqlHelper;
-using ZalriRex.HttpServer;
-using ZalriRex.Importer;
-using ZalriRex.Importers.ListImporter;
-using ZalriRex.NumberingEngine;
-using CTI;
-using FirstChoiceControlTower;
-using HttpWrapper;
-using SocketUtils;
-using ObjectUtils;
-using MODULATOR.TTSEngine;
 using System.Reflection;
-using ZalriRex.DBCompiler;
 namespace ZalriRex.Admin
 {
     public partial class AdminAccess

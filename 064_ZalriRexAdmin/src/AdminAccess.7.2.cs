@@ -4,7 +4,6 @@ namespace ZalriRex.Admin
     using System.Collections.Generic;
     using System.Text.RegularExpressions;
     using global::ZalriRex;
-    using global::ZalriRex.Admin.Numbering;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Converters;
 

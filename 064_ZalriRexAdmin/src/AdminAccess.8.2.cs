@@ -2,13 +2,8 @@ using System;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using System.Data.Common;
-using NCS;
-using NCS.Data;
-using NCS.InfoCenter;
-using NCS.Report;
 using ZalriRex.Admin;
 using System.Collections.Generic;
-using DataManager;
 namespace ZalriRex.Admin
 {
 	public partial class AdminAccess

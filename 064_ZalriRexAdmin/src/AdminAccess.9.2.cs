@@ -5,10 +5,6 @@ namespace ZalriRex.Admin {
     using System.Data.SqlClient;
     using System.Globalization;
     using System.Threading;
-    using ZalriRex.Admin.DBIO;
-    using ZalriRex.DBIO;
-    using ZalriRex.Diagnostics;
-    using ZalriRex.Utility;
     
     public partial class AdminAccess {
     

@@ -2,8 +2,6 @@ namespace ZalriRex.Admin
 {
     using System;
     using ZalriRex.Data;
-    using ZalriRex.Resources;
-    using ZalriRex.Security;
 
     public partial class AdminAccess
     {
@@ -164,7 +162,7 @@ namespace ZalriRex.Admin
             this.rightManager = new DataManager(DatabasePurpose.Configuration, this.dataConnection, this.dataSession, typeof(Right), 600);
             this.rightRetriever = this.rightManager.CreateRetrieveManager();
             this.rightRetriever.AddFilter("State", 0, SelectionOperation.NotEqual);
-            this.reportsFilterManager = new DataManager(DatabasePurpose.Configuration, this.dataConnection, this.dataSession, typeof(ReportsFilter), 600);
+            this.reportsFilterManager = new DataManager(DatabasePurpose.Configuration, this.dataConnection, this.dataSession, typeof(ReportFilter), 600);
             this.recordingFilterManager = new DataManager(DatabasePurpose.Configuration, this.dataConnection, this.dataSession, typeof(RecordingFilter), 600);
             this.skillManager = new DataManager(DatabasePurpose.Configuration, this.dataConnection, this.dataSession, typeof(Skill), 600);
             this.skillRetriever = this.skillManager.CreateRetrieveManager();
@@ -176,7 +174,6 @@ namespace ZalriRex.Admin
             this.promptRetriever = this.promptManager.CreateRetrieveManager();
             this.promptRetriever.AddFilter("State", 0, SelectionOperation.NotEqual);
             this.promptLinkManager = new DataManager(DatabasePurpose.Configuration, this.dataConnection, this.dataSession, typeof(PromptLink), 600);
-            this.languageManager = new DataManager(DatabasePurpose.Configuration, this.dataConnection, this.dataSession, typeof(Language), 600);
             this.teamCrossPointManager = new DataManager(DatabasePurpose.Configuration, this.dataConnection, this.dataSession, typeof(TeamCrossPoint), 600);
             this.teamCrossPointRetriever = this.teamCrossPointManager.CreateRetrieveManager();
             this.teamCrossPointRetriever.AddFilter("State", 0, SelectionOperation.NotEqual);

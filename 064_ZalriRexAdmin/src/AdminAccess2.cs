@@ -3,15 +3,7 @@ using System.Data.SqlClient;
 using System.Windows.Forms;
 using System.Xml;
 using ZalriRex.Data;
-using ZalriRex.Forms;
-using NCS;
-using NCS.Campaign;
-using NCS.Config;
-using NCS.DataManager;
-using NCS.Infrastructure;
-using NCS.Security;
 using Newtonsoft.Json;
-using ConfigurationData = NCS.Config.ConfigurationData;
 using ZalriRex.Admin;
 
 namespace ZalriRex.Admin
@@ -73,8 +65,9 @@ namespace ZalriRex.Admin
         {
             aj = updateStructure;
 
-            // Initialize is not called here. It is only attached to ap. Each call attaches it once
-            // more, so calling Start twice makes it run twice per invocation of ap.
+            // Initialize is not called here. It is only attached to ap, once however often Start
+            // is called.
+            ap -= new Action(Initialize);
             ap += new Action(Initialize);
         } // Start(bool)
 
@@ -93,6 +86,7 @@ namespace ZalriRex.Admin
                 Initialize();
             }
 
+            ap -= new Action(Initialize);
             ap += new Action(Initialize);
         }
         /// <summary>
@@ -113,12 +107,13 @@ namespace ZalriRex.Admin
                 Initialize();
             }
 
+            ap -= new Action(Initialize);
             ap += new Action(Initialize);
         }
         public void Stop()
         {
-            // Each Stop removes one attachment of Initialize. Removing it when it is not attached
-            // leaves ap unchanged, and any exception is swallowed, so Stop never throws.
+            // Stop detaches Initialize. Removing it when it is not attached leaves ap unchanged,
+            // and any exception is swallowed, so Stop never throws.
             try
             {
                 ap -= new Action(Initialize);

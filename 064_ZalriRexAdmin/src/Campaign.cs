@@ -552,7 +552,7 @@ namespace ZalriRex.Admin
             {
                 if (qualifications[i].Id.Equals(m_Qualification))
                 {
-                    m_QualificationValue = qualifications[i].Clone();
+                    m_QualificationValue = qualifications[i].DeepCopy();
                     break;
                 }
             }

@@ -4,12 +4,7 @@ using System.Data.SqlClient;
 using System.Runtime.Serialization;
 
 using ZalriRex.Admin;
-using ZalriRex.CTI;
 using ZalriRex.Data;
-using ZalriRex.Events;
-using ZalriRex.Properties;
-using ZalriRex.State;
-using ZalriRex.Topology;
 
 namespace ZalriRex.Admin
 {

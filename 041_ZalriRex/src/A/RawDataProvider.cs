@@ -3,13 +3,9 @@ using System.IO;
 using System.Text;
 using System.Threading;
 
-using ZalriRex.ApplicationServer.ActivityEngine;
 using ZalriRex.ApplicationServer.Applications;
 using ZalriRex.ApplicationServer.Configuration;
 using ZalriRex.ApplicationServer.Diagnostics;
-using ZalriRex.ApplicationServer.Exceptions;
-using ZalriRex.ApplicationServer.Security;
-using ZalriRex.ApplicationServer.Services;
 
 namespace A
 {
@@ -420,6 +416,25 @@ namespace ZalriRex.ApplicationServer
             public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
 
             public override void SetLength(long value) { throw new NotSupportedException(); }
+
+            /// <summary>
+            /// Gathers the bytes in the response body, which goes out with its length when the
+            /// stream is flushed or closed.
+            /// </summary>
+            public override void Write(byte[] buffer, int offset, int count)
+            {
+                byte[] data = m_Response.m_RawDataBuffer;
+                int length = m_Response.m_RawDataBufferPos;
+                if (data == null || length + count > data.Length)
+                {
+                    byte[] grown = new byte[Math.Max(length + count, data == null ? 1024 : data.Length * 2)];
+                    if (length > 0)
+                        Buffer.BlockCopy(data, 0, grown, 0, length);
+                    m_Response.m_RawDataBuffer = data = grown;
+                }
+                Buffer.BlockCopy(buffer, offset, data, length, count);
+                m_Response.m_RawDataBufferPos = length + count;
+            }
 
             public override void Close()
             {

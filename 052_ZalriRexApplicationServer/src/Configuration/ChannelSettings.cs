@@ -384,10 +384,7 @@ namespace ZalriRex.ApplicationServer.Configuration
 			    }
 			}
 
-            if (ConfigurationHandler.AttributeValue(xmlNode, "connection", "tcp").ToLower() == "udp")
-            {
-                m_Udp = true;
-            }
+            m_Udp = ConfigurationHandler.AttributeValue(xmlNode, "connection", "tcp").ToLower() == "udp";
 
             m_Port = ConfigurationHandler.AttributeValue(xmlNode, "port", 0);
 

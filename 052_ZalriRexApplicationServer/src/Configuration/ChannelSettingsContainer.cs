@@ -80,6 +80,14 @@ namespace ZalriRex.ApplicationServer.Configuration
 				{
 					settings.Unload();
 					m_Channels.RemoveAt(i--);
+					if (RemoveChannel != null)
+					{
+						try
+						{
+							RemoveChannel(settings);
+						}
+						catch { }
+					}
 				}
 			}
 		}

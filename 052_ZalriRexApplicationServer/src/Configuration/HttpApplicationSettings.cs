@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using NCS.Servers;
 using System.Xml;
 using System.Collections.Specialized;
 using ZalriRex.ApplicationServer.Diagnostics;

@@ -5,7 +5,6 @@ using System.Configuration;
 using System.Linq;
 using System.Xml;
 using ZalriRex.ApplicationServer.Configuration;
-using ZalriRex.Utilities;
 using ZalriRex.Data;
 
 namespace ZalriRex.ApplicationServer.Configuration
@@ -118,7 +117,7 @@ namespace ZalriRex.ApplicationServer.Configuration
 			m_MaxEventsQueueLength = ConfigurationHandler.AttributeValue(xmlNode, "maxeventsqueuelength", 10000);
 			m_ConnectionString = ConfigurationHandler.AttributeValue(xmlNode, "connectionstring", (string)null);
 			m_ExtendedConnectionString = ConfigurationHandler.AttributeValue(xmlNode, "extendedconnectionstring", (string)null);
-			m_PluginHandler = ConfigurationHandler.AttributeValue(xmlNode, "pluginHandler", (string)null);
+			m_PluginHandler = ConfigurationHandler.AttributeValue(xmlNode, "pluginhandler", (string)null);
 			// Only a missing attribute falls back to "admin"; an attribute present but empty keeps
 			// the empty string.
 			if (m_PluginHandler == null)

@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using Containers = System.Collections.SortedList;
 using System.Configuration;
-using ZalriRex.ApplicationServer.Net;
 using System.Net;
 using System.Collections;
 using System.Text.RegularExpressions;
@@ -75,9 +74,8 @@ namespace ZalriRex.ApplicationServer.Configuration
 			{
 				OriginValidation o = (OriginValidation)m_Origins[i];
 
-				// The source must be an IPEndPoint, and every listed origin must have a Range, or
-				// this throws.
-				if (o.Range.IsInRange(((IPEndPoint)(object)source).Address))
+				// The source must be an IPEndPoint; an origin without a cidr admits every source.
+				if (o.Range == null || o.Range.IsInRange(((IPEndPoint)(object)source).Address))
 				{
 					originValidation = o;
 					return true;
@@ -99,21 +97,21 @@ namespace ZalriRex.ApplicationServer.Configuration
 
 			if (requestTypeName.Length > 0)
 			{
-				m_RequestHandlerType = appServer.GetTypeFactory(requestTypeName).GetRealType();
+				m_RequestHandlerType = appServer.GetTypeFactory(requestTypeName)?.GetRealType();
 			}
 			else
 			{
-				m_RequestHandlerType = appServer.GetTypeFactory(protocolTypeName).GetRealType();
+				m_RequestHandlerType = appServer.GetTypeFactory(protocolTypeName)?.GetRealType();
 			}
 
 			requestTypeName = ConfigurationHandler.AttributeValue(xmlNode, "responsetype", string.Empty);
 			if (requestTypeName.Length > 0)
 			{
-				m_ResponseHandlerType = appServer.GetTypeFactory(requestTypeName).GetRealType();
+				m_ResponseHandlerType = appServer.GetTypeFactory(requestTypeName)?.GetRealType();
 			}
 			else
 			{
-				m_ResponseHandlerType = appServer.GetTypeFactory(protocolTypeName).GetRealType();
+				m_ResponseHandlerType = appServer.GetTypeFactory(protocolTypeName)?.GetRealType();
 			}
 
 			if (m_RequestHandlerType == null)

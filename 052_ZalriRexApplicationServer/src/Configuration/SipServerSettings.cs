@@ -1545,7 +1545,7 @@ namespace ZalriRex.ApplicationServer.Configuration
 			// Publishes the suffix in the application domain under a key built from the domain id,
 			// so code without a reference to these settings can read it; it is rewritten on every
 			// reload.
-			System.AppDomain.CurrentDomain.SetData(ZalriRex.ApplicationServer.Configuration.Domain.DomainId + "EF17CEC6-EAD0-4C56-A64D-0AC7837A6C38", m_DefaultDoNewCallSuffix);
+			System.AppDomain.CurrentDomain.SetData(this.Domain.DomainId + "EF17CEC6-EAD0-4C56-A64D-0AC7837A6C38", m_DefaultDoNewCallSuffix);
 			m_AgentConnectionTimeout = ConfigurationHandler.AttributeValue(xmlNode, "agentconnectiontimeout", 15000);
 			m_MainConnectionTimeout = ConfigurationHandler.AttributeValue(xmlNode, "mainconnectiontimeout", 20000);
 			m_MinimumConnectionTimeoutBeforeRing = ConfigurationHandler.AttributeValue(xmlNode, "minimumconnectiontimeoutbeforering", 0);

@@ -17,12 +17,16 @@ namespace ZalriRex.Admin
         Fixed = 6,
         RestrictedPower = 7,
         Search = 8,
+        PowerDialing = Power,
+        PredictiveDialing = Predictive,
 
         /// <summary>
         /// Workflow stands apart from the numbered dialing styles above it; values are explicit, so
         /// persisted numbers must not be renumbered.
         /// </summary>
-        Workflow = 9
+        Workflow = 9,
+        CustomDialing = 10,
+        Local = 11
     }
 
     public enum FieldMeanings
@@ -31,6 +35,8 @@ namespace ZalriRex.Admin
         /// None is zero, the default value, so an unset field meaning reads as None.
         /// </summary>
         None,
+        Unknown = None,
+        General = None,
         CustomerId,
         ContactDescription,
         PotentialProfit,
@@ -57,6 +63,8 @@ namespace ZalriRex.Admin
         Latitude,
         Longitude,
         OptInDate,
+        Date = OptInDate,
+        DateOfData = OptInDate,
         OptInStatus,
 
         /// <summary>
@@ -64,6 +72,10 @@ namespace ZalriRex.Admin
         /// value; add new meanings only at the end.
         /// </summary>
         Quota,
+        MobileNumber,
+        TollfreeNumber,
+        CampaignStructure,
+        IqGridOptIn,
     }
 
     public interface INumberFormatEngine

@@ -120,6 +120,16 @@ namespace ZalriRex.ApplicationServer
         /// <summary>vrai si l'adresse IP est dans la plage</summary>
         public bool IsInRange(IPAddress address)
         {
+            // A dotted-mask range (no bounds): the address masked must equal the range masked.
+            if (LowerBytes == null)
+            {
+                if (address.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
+                    return false;
+                byte[] b = address.GetAddressBytes();
+                uint value = (uint)(b[0] | b[1] << 8 | b[2] << 16 | b[3] << 24);
+                return (value & m_MaskValue) == (m_RangeValue & m_MaskValue);
+            }
+
             // IPv4 and IPv6 never match each other, even for mapped addresses.
             if (address.AddressFamily != AddressFamily)
                 return false;

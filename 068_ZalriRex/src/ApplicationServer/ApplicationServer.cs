@@ -49,8 +49,18 @@ namespace ZalriRex.ApplicationServer
         /// </summary>
         Serialized = 0,
         PlainText = 1,
+        Text = PlainText,
         Base64Text = 2,
-        UriText = 3
+        UriText = 3,
+        Json = 4,
+        BinaryTLV1 = 5,
+        Binary = BinaryTLV1,
+        AjaxDiv = 6,
+        Command = 7,
+        Compatible = 8,
+        EventText = 9,
+        FullByteStreamed = 10,
+        JavaScript = 11
     }
 
     public interface IAgentStationValidator

@@ -55,6 +55,14 @@ namespace ZalriRex.ApplicationServer
             return Count;
         }
 
+        /// <summary>
+        /// Gives the empty buffer to its owner, ready to receive into Data.
+        /// </summary>
+        public Int32 Fill(Object owner)
+        {
+            return Fill(owner, (Stream)null, 0);
+        }
+
         public Int32 Fill(Object owner, Stream source)
         {
             return Fill(owner, source, -1);

@@ -9,5 +9,10 @@ namespace ZalriRex.ApplicationServer
         public virtual void PluginSettingsChanged(T oldValue, T newValue)
         {
         }
+
+        internal override void InternalPluginSettingsChanged(HttpApplicationCommonSettings oldValue, HttpApplicationCommonSettings newvalue)
+        {
+            PluginSettingsChanged(oldValue as T, newvalue as T);
+        }
     }
 }

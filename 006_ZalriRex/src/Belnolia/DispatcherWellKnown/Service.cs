@@ -62,6 +62,11 @@ namespace Belnolia.DispatcherWellKnown
                 }
             }
 
+            public static class TranscriptionHandler
+            {
+                public static string ServiceId = "5c0e6a8f3b2d4f7e9a1c8d6b4e2f0a13";
+            }
+
         }
 
         #endregion

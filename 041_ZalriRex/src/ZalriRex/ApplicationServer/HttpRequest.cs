@@ -5,7 +5,7 @@ using ZalriRex.Tools.Diagnostics;
 using ZalriRex.Tools.Threading;
 
 using ZalriRex.ApplicationServer.Configuration;
-using ZalriRex.ApplicationServer.Diagnostics.PerformanceCounters;
+using static ZalriRex.ApplicationServer.Diagnostics.PerformanceCounters;
 
 namespace ZalriRex.ApplicationServer
 {

@@ -8,7 +8,7 @@ using System.Configuration.Install;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Configuration;
 using ZalriRex.ApplicationServer.Diagnostics;
-using ZalriRex.ApplicationServer.Diagnostics.PerformanceCounters;
+using static ZalriRex.ApplicationServer.Diagnostics.PerformanceCounters;
 
 namespace ZalriRex.HttpServer
 {
@@ -60,6 +60,7 @@ namespace ZalriRex.HttpServer
             mainApplication.RegisterTypeFactory( "ClientCheck", new ZalriRex.ApplicationServer.Applications.ClientCheckTypeFactory() );
             mainApplication.RegisterTypeFactory( "BlackList", new ZalriRex.ApplicationServer.Applications.BlackListProviderTypeFactory() );
             mainApplication.RegisterTypeFactory( "Trace", new ZalriRex.ApplicationServer.Applications.TraceProviderTypeFactory() );
+            mainApplication.RegisterTypeFactory( "DynamicFile", new ZalriRex.ApplicationServer.Applications.DynamicFileTypeFactory() );
 
             // The data must be a boxed bool equal to true; a missing or non-bool value leaves
             // counters unbound.
@@ -79,7 +80,7 @@ namespace ZalriRex.HttpServer
 
             m_SettingsFile = settings;
 
-            if( m_SettingsFile == null )
+            if( string.IsNullOrEmpty( m_SettingsFile ) )
             {
                 // With no settings path given, http.config beside the entry executable is used.
                 m_SettingsFile = Path.Combine( Path.GetDirectoryName( Assembly.GetEntryAssembly().Location ), "http.config" );
@@ -156,6 +157,8 @@ namespace ZalriRex.HttpServer
             mainApplication.UnregisterTypeFactory( "StaticFile" );
             mainApplication.UnregisterTypeFactory( "ClientCheck" );
             mainApplication.UnregisterTypeFactory( "BlackList" );
+            mainApplication.UnregisterTypeFactory( "Trace" );
+            mainApplication.UnregisterTypeFactory( "DynamicFile" );
 
             AppDomain.CurrentDomain.SetData( "HttpSettings", null );
         }

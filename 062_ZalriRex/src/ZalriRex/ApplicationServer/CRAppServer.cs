@@ -406,7 +406,8 @@ namespace ZalriRex.ApplicationServer {
                         if (szArg.ToLower().Substring(1).EndsWith("licenseas") ||
                             (!(System.Console.In.GetType() == System.IO.StreamReader.Null.GetType()) && (new System.Security.Principal.WindowsPrincipal(System.Security.Principal.WindowsIdentity.GetCurrent()).IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator)))) {
                             // Write to current console
-                            bool allocatedConsole = false;
+                            // Outside Windows the process already writes to the console it was started from.
+                            bool allocatedConsole = Environment.OSVersion.Platform != PlatformID.Win32NT;
                             try {
                                 // UInt32.MaxValue is the Win32 value for attaching to the parent
                                 // process's console. The flag is true when that attach succeeds. A
@@ -422,7 +423,7 @@ namespace ZalriRex.ApplicationServer {
                                 AllocConsole();
                             }
                             try {
-                                License.Program.LicenceMain(args);
+                                global::License.Program.LicenceMain(args);
                             } catch (Exception ex) {
                                 System.Diagnostics.Trace.WriteLine(ex.ToString());
                                 throw ex;
@@ -460,6 +461,8 @@ namespace ZalriRex.ApplicationServer {
                         // Runs OnStart directly without the service control manager. The full
                         // arguments include "-console", which stops OnStart asking for more time.
                         foreach(ServiceBase srv in ServicesToRun) ((CRAppServer)srv).OnStart(args);
+                        // Ctrl+C ends the loop so OnStop runs.
+                        Console.CancelKeyPress += (sender, e) => { e.Cancel = true; bLoop = false; };
                         while(bLoop) System.Threading.Thread.Sleep(100);
                         foreach(ServiceBase srv in ServicesToRun) ((CRAppServer)srv).OnStop();
                         return;
@@ -634,6 +637,7 @@ namespace ZalriRex.ApplicationServer {
                 // Subscribed before Reload so that channels found by the initial load are handed
                 // to the TCP or UDP server.
                 m_ChannelSettings.NewChannel += new Configuration.SettingsChangedDelegate(OnNewChannel);
+                m_ChannelSettings.RemoveChannel += new Configuration.SettingsChangedDelegate(OnRemoveChannel);
                 m_ChannelSettings.Reload();
 
                 // Load the devices configuration
@@ -766,6 +770,16 @@ namespace ZalriRex.ApplicationServer {
             Configuration.ChannelSettings d = settings as Configuration.ChannelSettings;
             if(d.Udp) UdpServer.Listen(d);
             else TcpServer.Listen(d);
+        }
+
+        /// <summary>
+        /// A channel removed from channels.config stops listening.
+        /// </summary>
+        public void OnRemoveChannel(Configuration.BaseSettings settings) {
+            Configuration.ChannelSettings d = settings as Configuration.ChannelSettings;
+            System.Net.IPEndPoint endPoint = new System.Net.IPEndPoint(d.PrivateAddress, d.PrivatePort);
+            if(d.Udp) UdpServer.UnListen(endPoint);
+            else TcpServer.UnListen(endPoint);
         }
 
         private void RequestMoreTime(int milliseconds) {

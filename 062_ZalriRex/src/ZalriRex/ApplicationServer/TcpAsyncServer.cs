@@ -127,7 +127,7 @@ namespace ZalriRex.ApplicationServer
 
 				if (service == null)
 				{
-					Monitoring.Log(SeldeZa.GetString("NoClientChannelType"));
+					Monitoring.Log(CRAppServer.GetString("NoClientChannelType"));
 				}
 				else
 				{
@@ -311,7 +311,7 @@ namespace ZalriRex.ApplicationServer
 				{
 					if (service == null || service.ClientType == null)
 					{
-						Monitoring.Log(SeldeZa.GetString("NoClientChannelType"));
+						Monitoring.Log(CRAppServer.GetString("NoClientChannelType"));
 						clientSocket.Close();
 					}
 					else

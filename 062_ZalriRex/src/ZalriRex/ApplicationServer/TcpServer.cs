@@ -71,7 +71,7 @@ namespace ZalriRex.ApplicationServer
                             // is then closed.
                             if (service == null || service.ClientType == null)
                             {
-                                Monitoring.Log(SeldeZa.GetString("NoClientChannelType"));
+                                Monitoring.Log(CRAppServer.GetString("NoClientChannelType"));
                                 s.Close();
                             }
                             else
@@ -282,7 +282,7 @@ namespace ZalriRex.ApplicationServer
                 }
                 if (sr == null)
                 {
-                    Monitoring.Log(SeldeZa.GetString("NoClientChannelType"));
+                    Monitoring.Log(CRAppServer.GetString("NoClientChannelType"));
                 }
                 else
                 {

@@ -1,6 +1,5 @@
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Configuration;
-using ZalriRex.ApplicationServer.Http;
 using ZalriRex.Tools.Diagnostics;
 using System;
 using System.Diagnostics;
@@ -100,7 +99,7 @@ namespace ZalriRex.ApplicationServer
                                     break;
                                 }
                             if (state == null || state.ClientType == null)
-                                IpServer.Monitoring.Log(SeldeZa.GetString("NoClientChannelType"));
+                                IpServer.Monitoring.Log(CRAppServer.GetString("NoClientChannelType"));
                             else
                             {
                                 // Create client
@@ -119,7 +118,7 @@ namespace ZalriRex.ApplicationServer
                         // Keepalives are sent back
                         if(e.BytesTransferred <= 4)
                         {
-                            if (SeldeZa.AppSettings.TraceUdpKeepAlives)
+                            if (CRAppServer.AppSettings.TraceUdpKeepAlives)
                                 IpServer.Monitoring.Log("UDP short packet (NAT keepalive)", MonitoringLevel.Detailed);
 
                             client.Send(ab.Data, 0, ab.Count);

@@ -220,7 +220,7 @@ namespace ZalriRex.ApplicationServer
 												foreach (IpService s in m_Services) {  if (s.Sock == sock || s.OutSock == sock) { service = s; break; }}
 												if (service == null || service.ClientType == null)
 												{
-													Monitoring.Log(SeldeZa.GetString("NoClientChannelType"));
+													Monitoring.Log(CRAppServer.GetString("NoClientChannelType"));
 												}
 												else
 												{
@@ -247,7 +247,7 @@ namespace ZalriRex.ApplicationServer
 											// check for NAT keepalives
 											if (count <= m_UdpMaxLoopbackSize) // check if it is NAT keeplive frame  
 											{
-												if (SeldeZa.AppSettings.TraceUdpKeepAlives) Monitoring.Log("UDP short packet (NAT keepalive)", Diagnostics.MonitoringLevel.DebugVerbose);         
+												if (CRAppServer.AppSettings.TraceUdpKeepAlives) Monitoring.Log("UDP short packet (NAT keepalive)", Diagnostics.MonitoringLevel.DebugVerbose);         
 												client.Send(buffer, 0, count);
 											}
 											else

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using ZalriRex.ApplicationServer.Modules;
-using ZalriRex.ApplicationServer.Channels;
 using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.Dispatcher;
 using System.Reflection;

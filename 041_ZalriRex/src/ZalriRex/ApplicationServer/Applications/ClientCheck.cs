@@ -82,7 +82,7 @@ namespace ZalriRex.ApplicationServer.Applications
                     m_StaticFilesProcessor = new StaticFilesProcessor(m_StaticFilesPath, m_StaticFilesSettings);
 
 				if((clientHeader != null) && (clientHeader.Value.IndexOf("BelnoliaClientSelector", StringComparison.OrdinalIgnoreCase) >= 0))
-	                m_StaticFilesProcessor.SearchFolder = "..\\common";
+	                m_StaticFilesProcessor.SearchFolder = Path.Combine("..", "common");
 				else
 	                m_StaticFilesProcessor.SearchFolder = null;
                 
@@ -105,7 +105,7 @@ namespace ZalriRex.ApplicationServer.Applications
                 if (m_StaticFilesProcessor == null)
                     m_StaticFilesProcessor = new StaticFilesProcessor(m_StaticFilesPath, m_StaticFilesSettings);
                 if ((clientHeader != null) && (clientHeader.Value.IndexOf("BelnoliaClientSelector", StringComparison.OrdinalIgnoreCase) >= 0))
-	                m_StaticFilesProcessor.SearchFolder = "..\\common";
+	                m_StaticFilesProcessor.SearchFolder = Path.Combine("..", "common");
 				else
 	                m_StaticFilesProcessor.SearchFolder = null;
              

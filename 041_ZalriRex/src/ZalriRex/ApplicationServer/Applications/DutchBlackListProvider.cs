@@ -11,7 +11,6 @@ using System.Net.Sockets;
 using ZalriRex.Data;
 using ZalriRex.Admin;
 
-using DbResourceAccess = ZalriRex.Data.DbResourceAccess;
 
 namespace ZalriRex.ApplicationServer.Applications
 {

@@ -16,7 +16,7 @@ namespace ZalriRex.ApplicationServer.Applications
 
             if (this.m_AppID.Length < request.Url.AbsolutePath.Length)
             {
-                localPath = request.Url.AbsolutePath.Substring(this.m_AppID.Length + 1).Replace('/', '\\');
+                localPath = request.Url.AbsolutePath.Substring(this.m_AppID.Length + 1).Replace('/', Path.DirectorySeparatorChar);
             }
 
             if (localPath.IndexOf("..") >= 0)

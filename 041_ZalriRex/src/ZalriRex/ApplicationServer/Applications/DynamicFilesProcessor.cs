@@ -9,8 +9,6 @@ using System.Text;
 using System.Collections.Specialized;
 using System.Collections.Generic;
 using System.Net;
-using ZalriRex.ApplicationServer.Library;
-using NCS.Core;
 
 namespace ZalriRex.ApplicationServer.Applications
 {

@@ -88,7 +88,7 @@ namespace ZalriRex.ApplicationServer.Applications {
 				//if the querystring contains an action key and that it equals copy and there is a
 				//source and destination specified in the querystring then perform the copy action.
 				//otherwise ignore the session.
-				if (queryData.ContainsKey("action") && queryData["action"].Equals("copy") && queryData["src"] != null && queryData["dst"] != null) {
+				if (queryData.ContainsKey("action") && queryData["action"].Equals("copy") && queryData.ContainsKey("src") && queryData["src"] != null && queryData.ContainsKey("dst") && queryData["dst"] != null) {
 					//combine the application local path with the source path specified from the querystring.
 					//security check to prevent any one simply relocating directories is also included. Note 
 					//that your environment should also consider authorising the request using the IsAuthorized
@@ -97,8 +97,8 @@ namespace ZalriRex.ApplicationServer.Applications {
 					string localFile = string.Empty;
 
 
-					//making sure that windows style paths are used instead of linux paths
-					localFile = queryData["src"].Replace('/', '\\');
+					//making sure that the platform's directory separator is used in the path
+					localFile = queryData["src"].Replace('/', Path.DirectorySeparatorChar);
 					
 					//the file name should not contain a ".." this is used to navigate up from the
 					//current directory. Such requests are rejected.
@@ -109,9 +109,9 @@ namespace ZalriRex.ApplicationServer.Applications {
 					}
 					
 					
-					//making sure that windows style paths are used instead of linux paths
+					//making sure that the platform's directory separator is used in the path
 					string remoteFile = string.Empty;
-					remoteFile = queryData["dst"].Replace('/', '\\');
+					remoteFile = queryData["dst"].Replace('/', Path.DirectorySeparatorChar);
 					
 					//the file name should not contain a ".." this is used to navigate up from the
 					//current directory. Such requests are rejected.
@@ -138,10 +138,10 @@ namespace ZalriRex.ApplicationServer.Applications {
 					
 				//to obtain the actual path we remove the baseUrlpath which we will
 				//have obtained from the configuration file and then replace all the
-				//forward slash (which is used in Linux file systems) with backslashes
-				//which is used in Windows file systems.
+				//forward slashes of the URL with the directory separator of the
+				//platform's file system.
 				if (m_AppID.Length < ((IHttpPacket)request).Url.LocalPath.Length) {
-					localFile = ((IHttpPacket)request).Url.LocalPath.Substring(m_AppID.Length + 1).Replace('/', '\\');
+					localFile = ((IHttpPacket)request).Url.LocalPath.Substring(m_AppID.Length + 1).Replace('/', Path.DirectorySeparatorChar);
 				}
 					
 					

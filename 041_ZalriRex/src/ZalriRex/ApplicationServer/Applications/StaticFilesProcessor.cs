@@ -183,7 +183,7 @@ namespace ZalriRex.ApplicationServer.Applications {
 			
 			for (int i = 2; i < request.Url.Segments.Length; i++) {
 				if (request.Url.Segments[i].StartsWith("?")) break;
-				localFile = Path.Combine(localFile, request.Url.Segments[i].Replace('/', '\\'));
+				localFile = Path.Combine(localFile, request.Url.Segments[i].Replace('/', Path.DirectorySeparatorChar));
 			}
 			if (!string.IsNullOrEmpty(request.Url.Query)) {
 				string[] querystringSegments = request.Url.Query.Substring(1).Split(QuerySeparator, StringSplitOptions.RemoveEmptyEntries);
@@ -224,7 +224,7 @@ namespace ZalriRex.ApplicationServer.Applications {
 				if (string.IsNullOrEmpty(m_TempFolder)) {
 					actualFile = Path.Combine(Path.GetDirectoryName(fileToRead), Path.GetFileNameWithoutExtension(fileToRead) + "." + session.Browser.Family + "." + session.Browser.Variant + Path.GetExtension(fileToRead));
 				} else {
-					actualFile = Path.Combine(m_TempFolder, Path.GetDirectoryName(fileToRead).Replace(':', '_').Replace('\\', '_') + "__" + Path.GetFileNameWithoutExtension(fileToRead) + "." + session.Browser.Family + "." + session.Browser.Variant + Path.GetExtension(fileToRead));
+					actualFile = Path.Combine(m_TempFolder, Path.GetDirectoryName(fileToRead).Replace(':', '_').Replace(Path.DirectorySeparatorChar, '_') + "__" + Path.GetFileNameWithoutExtension(fileToRead) + "." + session.Browser.Family + "." + session.Browser.Variant + Path.GetExtension(fileToRead));
 				}
 				if (File.Exists(fileToRead)) {
 					if (!File.Exists(actualFile) || File.GetLastWriteTime(fileToRead) > File.GetLastWriteTime(actualFile) || (m_LastStartupTime > File.GetLastWriteTime(actualFile))) {

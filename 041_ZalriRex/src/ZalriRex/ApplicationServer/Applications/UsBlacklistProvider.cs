@@ -5,7 +5,6 @@ using System.Text;
 using ZalriRex.Tools;
 using System.Xml;
 using ZalriRex.ApplicationServer.Configuration;
-using ZalriRex.CommonNetInterface;
 using ZalriRex.Admin;
 using ZalriRex.Data;
 using System.Data.SqlClient;
@@ -23,7 +22,7 @@ namespace ZalriRex.ApplicationServer.Applications
         HttpDomainSettings m_DomainSettings = null;
         private XmlDocument m_Settings = null;
 
-        public UsBlacklistProvider(CRCommLib.Interfaces.IDomain domain,HttpDomainSettings domainSettings)
+        public UsBlacklistProvider(IDomain domain,HttpDomainSettings domainSettings)
         {
             this.m_DomainSettings = domainSettings;
         }
@@ -88,7 +87,7 @@ namespace ZalriRex.ApplicationServer.Applications
         /// then fills the cache synchronously. Any exception is logged and the cache stays as it
         /// was.
         /// </summary>
-        public void InitializeProvider(XmlDocument settings,ZalriRex.Data.IApplicationDefinition appDefinition)
+        public void InitializeProvider(XmlDocument settings,IApplicationDefinition appDefinition)
         {
             this.m_Settings = settings;
             Log("Init us black list...");

@@ -4,7 +4,7 @@ using System.Configuration.Install;
 
 using Belnolia.Install;
 
-using ZalriRex.ApplicationServer.Diagnostics.PerformanceCounters;
+using static ZalriRex.ApplicationServer.Diagnostics.PerformanceCounters;
 using ZalriRex.Tools.Diagnostics;
 
 namespace ZalriRex.ApplicationServer.AutoUpdate

@@ -146,7 +146,7 @@ namespace ZalriRex.ApplicationServer.Diagnostics
 			{
 				// Time, context path and thread id are captured on the calling thread. The worker
 				// prints them later.
-				return new object[]{isAlert,DateTime.Now,contextString,text,GetCurrentThreadId()};
+				return new object[]{isAlert,DateTime.Now,contextString,text,Thread.CurrentThread.ManagedThreadId};
 			}
 		}
 

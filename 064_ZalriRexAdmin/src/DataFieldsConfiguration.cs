@@ -1,0 +1,180 @@
+namespace ZalriRex.Admin
+{
+	using System;
+	using System.Collections.Generic;
+	using System.Xml;
+	using ZalriRex.Data;
+
+	/// <summary>
+	/// The fields of a campaign's contact table (Campaign.FieldsConfig): name, type, length and
+	/// meaning of each column, kept as
+	/// &lt;FieldsConfig&gt;&lt;Field Name="" DBType="" Length="" Meaning="" Skip="" UniqueConstraint=""
+	/// ForceValue="" ForcedValue=""/&gt;...&lt;/FieldsConfig&gt;.
+	/// </summary>
+	[Serializable]
+	public class DataFieldsConfiguration
+	{
+		/// <summary>
+		/// The contact source type the dialer loads for a campaign's table.
+		/// </summary>
+		public const string SqlContactsProviderType = "ZalriRex.Dialer.SqlContactsProvider, ZalriRex.Dialer";
+
+		/// <summary>
+		/// The type of a field. The dialer's and the import's spellings share the values of the
+		/// types they name.
+		/// </summary>
+		public enum DBTypes
+		{
+			Unknown = 0,
+			Boolean = 1,
+			Char = 2,
+			Character = Char,
+			Datetime = 3,
+			DateTime = Datetime,
+			Float = 4,
+			Integer = 5,
+			ftInteger = Integer,
+			String = 6,
+			ftText = String
+		}
+
+		/// <summary>
+		/// What a field is used for beyond its meaning.
+		/// </summary>
+		public enum FieldPurpose
+		{
+			None = 0,
+			QuotaField = 1
+		}
+
+		/// <summary>
+		/// The dialing modes the contact queries tell apart: contacts an agent previews, and contacts
+		/// dialed without one (progressive or "blind").
+		/// </summary>
+		public enum DialingMode
+		{
+			Preview = 0,
+			Progressive = 1,
+			Bliend = 2
+		}
+
+		/// <summary>
+		/// One column of the contact table.
+		/// </summary>
+		[Serializable]
+		public class FieldConfig
+		{
+			public string Name { get; set; }
+			public DBTypes DBType { get; set; }
+			public int Length { get; set; }
+			public FieldMeanings FieldMeaning { get; set; }
+			public bool Skip { get; set; }
+			public bool UniqueConstraint { get; set; }
+			public bool ForceValue { get; set; }
+			public string ForcedValue { get; set; }
+		}
+
+		private List<FieldConfig> m_Fields = new List<FieldConfig>();
+
+		public DataFieldsConfiguration()
+		{
+		}
+
+		public DataFieldsConfiguration(XmlDocument fieldsConfig)
+		{
+			if (fieldsConfig == null || fieldsConfig.DocumentElement == null)
+				return;
+			foreach (XmlNode node in fieldsConfig.DocumentElement.SelectNodes("Field"))
+			{
+				FieldConfig field = new FieldConfig();
+				field.Name = Attribute(node, "Name");
+				field.DBType = ParseEnum(Attribute(node, "DBType"), DBTypes.Unknown);
+				int length;
+				field.Length = int.TryParse(Attribute(node, "Length"), out length) ? length : 0;
+				field.FieldMeaning = ParseEnum(Attribute(node, "Meaning"), FieldMeanings.Unknown);
+				field.Skip = Attribute(node, "Skip") == "true";
+				field.UniqueConstraint = Attribute(node, "UniqueConstraint") == "true";
+				field.ForceValue = Attribute(node, "ForceValue") == "true";
+				field.ForcedValue = Attribute(node, "ForcedValue");
+				if (!string.IsNullOrEmpty(field.Name))
+					m_Fields.Add(field);
+			}
+		}
+
+		public List<FieldConfig> Fields { get { return m_Fields; } }
+
+		/// <summary>
+		/// The field holding the customer id, or null.
+		/// </summary>
+		public FieldConfig CustomerIdField
+		{
+			get { return m_Fields.Find(f => f.FieldMeaning == FieldMeanings.CustomerId); }
+		}
+
+		public XmlDocument ToXml()
+		{
+			XmlDocument doc = new XmlDocument();
+			XmlElement root = doc.CreateElement("FieldsConfig");
+			doc.AppendChild(root);
+			foreach (FieldConfig field in m_Fields)
+			{
+				XmlElement node = doc.CreateElement("Field");
+				node.SetAttribute("Name", field.Name);
+				node.SetAttribute("DBType", field.DBType.ToString());
+				node.SetAttribute("Length", field.Length.ToString());
+				node.SetAttribute("Meaning", field.FieldMeaning.ToString());
+				node.SetAttribute("Skip", field.Skip ? "true" : "false");
+				node.SetAttribute("UniqueConstraint", field.UniqueConstraint ? "true" : "false");
+				node.SetAttribute("ForceValue", field.ForceValue ? "true" : "false");
+				if (field.ForcedValue != null)
+					node.SetAttribute("ForcedValue", field.ForcedValue);
+				root.AppendChild(node);
+			}
+			return doc;
+		}
+
+		/// <summary>
+		/// &lt;datasources&gt;&lt;datasource type="" id="" connection="" source=""/&gt;&lt;/datasources&gt;, as the
+		/// dialer's contacts provider reads them.
+		/// </summary>
+		public static XmlDocument ToDataSources(string activityId, DBConnectionProperties connectionProperties, string userTable)
+		{
+			XmlDocument doc = new XmlDocument();
+			XmlElement root = doc.CreateElement("datasources");
+			doc.AppendChild(root);
+			XmlElement source = doc.CreateElement("datasource");
+			source.SetAttribute("type", SqlContactsProviderType);
+			source.SetAttribute("id", activityId);
+			source.SetAttribute("connection", connectionProperties == null ? string.Empty : connectionProperties.ToString());
+			source.SetAttribute("source", userTable ?? string.Empty);
+			root.AppendChild(source);
+			return doc;
+		}
+
+		private static string Attribute(XmlNode node, string name)
+		{
+			XmlAttribute attribute = node.Attributes[name];
+			return attribute == null ? null : attribute.Value;
+		}
+
+		private static T ParseEnum<T>(string value, T defaultValue) where T : struct
+		{
+			T result;
+			return !string.IsNullOrEmpty(value) && Enum.TryParse(value, true, out result) ? result : defaultValue;
+		}
+	}
+
+	/// <summary>
+	/// The data sources of a configured campaign: what DataFieldsConfiguration.ToDataSources gives,
+	/// with the campaign's field configuration inside the data source.
+	/// </summary>
+	public static class DataFieldsConfigurationExtensions
+	{
+		public static XmlDocument ToDataSources(this DataFieldsConfiguration configuration, string activityId, DBConnectionProperties connectionProperties, string userTable)
+		{
+			XmlDocument doc = DataFieldsConfiguration.ToDataSources(activityId, connectionProperties, userTable);
+			doc.DocumentElement.FirstChild.AppendChild(doc.ImportNode(configuration.ToXml().DocumentElement, true));
+			return doc;
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace ZalriRex.ApplicationServer
+{
+    /// <summary>
+    /// Outcome of a CTI request (Result.Code).
+    /// </summary>
+    public enum ResultCode
+    {
+        Success = 0,
+        Failed = 1,
+    }
+}

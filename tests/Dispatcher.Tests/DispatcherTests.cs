@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+using ZalriRex.Dispatcher;
+
+namespace Dispatcher.Tests
+{
+    public class DispatcherTests
+    {
+        static T Wait<T>(BlockingCollection<T> received)
+        {
+            T value;
+            Assert.True(received.TryTake(out value, 10000), "nothing received");
+            return value;
+        }
+
+        /// <summary>
+        /// The next received value that matches, skipping others (a new sink is also sent the
+        /// items that exist when its replay runs, so an item added right after may come twice).
+        /// </summary>
+        static T WaitFor<T>(BlockingCollection<T> received, Func<T, bool> match)
+        {
+            var until = DateTime.UtcNow.AddSeconds(10);
+            T value;
+            while (received.TryTake(out value, Math.Max(0, (int)(until - DateTime.UtcNow).TotalMilliseconds)))
+            {
+                if (match(value))
+                    return value;
+            }
+            throw new TimeoutException("nothing matching received");
+        }
+
+        /// <summary>
+        /// D1: the add-on started from the shipped config shares a MainDispatcher as "Dispatcher";
+        /// DispatcherClients on it see each other's items, data, triggers and executes.
+        /// </summary>
+        [Fact]
+        public void InProcessClientsPublishAndSubscribeThroughTheSharedDispatcher()
+        {
+            var dispatcher = DispatcherHost.Dispatcher;
+            Assert.IsType<MainDispatcher>(dispatcher);
+
+            var owner = new DispatcherClient(dispatcher, DispatcherItemTypes.Service, DispatcherEventTypes.All, DispatcherDataModes.Data);
+            owner.ItemExecuted += (item, id, trigger, parameters) => "pong " + parameters;
+            var watcher = new DispatcherClient(dispatcher, DispatcherItemTypes.Contact, DispatcherEventTypes.All, DispatcherDataModes.Data);
+            var seen = new BlockingCollection<string>();
+            watcher.ItemAdded += (item, id) => { if (id == "d1-contact") seen.Add("added " + id); };
+            watcher.DataChanged += (item, id, key, value) => { if (id == "d1-contact") seen.Add(key + "=" + value); };
+            watcher.RegisterTriggerTarget(DispatcherItemTypes.Contact, "d1-contact", "@@Go", (item, id, trigger, parameters) => seen.Add(trigger + " " + parameters));
+
+            Assert.True(owner.AddItem(DispatcherItemTypes.Service, "d1-service"));
+            Assert.True(owner.AddItem(DispatcherItemTypes.Contact, "d1-contact"));
+            Assert.True(owner.SetItemData(DispatcherItemTypes.Contact, "d1-contact", "Queue", "sales"));
+            Assert.True(owner.TriggerItem(DispatcherItemTypes.Contact, "d1-contact", "@@Go", "now"));
+
+            Assert.Equal("added d1-contact", Wait(seen));
+            Assert.Equal("Queue=sales", WaitFor(seen, v => v != "added d1-contact"));
+            Assert.Equal("@@Go now", Wait(seen));
+            Assert.Equal("sales", watcher.GetItemData(DispatcherItemTypes.Contact, "d1-contact", "Queue"));
+            Assert.Equal("pong 1", watcher.ExecuteItem(DispatcherItemTypes.Service, "d1-service", "@@Ping", 1));
+        }
+
+        /// <summary>
+        /// D2: a line client over TCP, then over UDP, says hello, registers a sink, adds an item,
+        /// sets data, triggers it and receives the pushed event lines.
+        /// </summary>
+        [Theory]
+        [InlineData(ProtocolType.Tcp, "tcp")]
+        [InlineData(ProtocolType.Udp, "udp")]
+        public void LineClientReceivesPushedEvents(ProtocolType protocol, string setting)
+        {
+            using (var client = new LineClient(protocol, DispatcherHost.EndPoint(setting)))
+            {
+                string sink = "Line" + setting;
+                string item = "d2-" + setting;
+                Assert.Equal("res True line" + setting, client.Ask("hello " + sink));
+                Assert.Equal("res True", client.Ask("sink Contact All Data"));
+                Assert.Equal("res True", client.Ask("add Contact " + item));
+                Assert.StartsWith("event line" + setting + ":1:2:" + item + ":", client.Next("event line" + setting + ":1:2:" + item + ":"));
+
+                Assert.Equal("res True ", client.Ask("set Contact " + item + " Color dark blue"));
+                var changed = client.Next("event line" + setting + ":4:2:" + item + ":").Split(new[] { ' ' }, 3);
+                Assert.Equal(Tuple.Create(DispatcherEventTypes.ChangeData, DispatcherItemTypes.Contact, item), Describe(changed[1]));
+                Assert.Equal("Color dark blue", changed[2]);
+
+                Assert.Equal("result True ", client.Ask("trigger Contact " + item + " @@Go now"));
+                var triggered = client.Next("event line" + setting + ":8:2:" + item + ":").Split(new[] { ' ' }, 3);
+                Assert.Equal(Tuple.Create(DispatcherEventTypes.Trigger, DispatcherItemTypes.Contact, item), Describe(triggered[1]));
+                Assert.Equal("@@Go now", triggered[2]);
+            }
+        }
+
+        static Tuple<DispatcherEventTypes, DispatcherItemTypes, string> Describe(string eventInfo)
+        {
+            var info = new DispatcherEventInfo(eventInfo);
+            return Tuple.Create(info.EventType & DispatcherEventTypes.All, info.SourceType, info.SourceId);
+        }
+
+        /// <summary>
+        /// D2: the project's own client speaks the server's protocol: the sink id comes back from
+        /// hello, requests get their replies (trigger's "result" too), and pushed events reach its
+        /// sink with their data, text or serialized.
+        /// </summary>
+        [Fact]
+        public void DispatchTcpClientMeetsTheServer()
+        {
+            var endPoint = DispatcherHost.EndPoint("tcp");
+            var events = new BlockingCollection<Tuple<DispatcherEventTypes, string, object>>();
+            using (var client = new DispatchTcpClient("tcp:" + endPoint))
+            {
+                Assert.Equal("remote", client.RegisterEventSink(DispatcherItemTypes.Agent, DispatcherEventTypes.All, DispatcherDataModes.Data, "remote",
+                    (sink, info, key, value) => { if (info.SourceId == "d2-agent") events.Add(Tuple.Create(info.EventType & DispatcherEventTypes.All, key, value)); return null; }));
+                Assert.True(client.AddItem(DispatcherItemTypes.Agent, "d2-agent", null));
+                Assert.True(client.SetItemData(DispatcherItemTypes.Agent, "d2-agent", "State", "Ready"));
+                Assert.True(client.TriggerItem(DispatcherItemTypes.Agent, "d2-agent", "@@Pause", "lunch"));
+
+                Assert.Equal(Tuple.Create(DispatcherEventTypes.AddItem, (string)null, (object)null), Wait(events));
+                Assert.Equal(Tuple.Create(DispatcherEventTypes.ChangeData, "State", (object)"Ready"), WaitFor(events, e => e.Item1 != DispatcherEventTypes.AddItem));
+                Assert.Equal(Tuple.Create(DispatcherEventTypes.Trigger, "@@Pause", (object)"lunch"), Wait(events));
+                // A value that is no text travels serialized.
+                Assert.True(DispatcherHost.Dispatcher.SetItemData(DispatcherItemTypes.Agent, "d2-agent", "Calls", 3));
+                Assert.Equal(Tuple.Create(DispatcherEventTypes.ChangeData, "Calls", (object)3), Wait(events));
+                Assert.Equal("Ready", client.GetItemData(DispatcherItemTypes.Agent, "d2-agent", "State"));
+            }
+        }
+
+        /// <summary>
+        /// Routing: a sink gets only the item types and event types of its masks, NoData sinks get
+        /// the key without the value, and a Private item reaches its owner only.
+        /// </summary>
+        [Fact]
+        public void EventsAreRoutedBySinkMasks()
+        {
+            var dispatcher = new MainDispatcher();
+            var agents = new BlockingCollection<string>();
+            var contactData = new BlockingCollection<string>();
+            var owner = new BlockingCollection<DispatcherEventTypes>();
+            dispatcher.RegisterEventSink(DispatcherItemTypes.Agent, DispatcherEventTypes.All, DispatcherDataModes.Data, "agents",
+                (sink, info, key, value) => { agents.Add(info.SourceId); return null; });
+            dispatcher.RegisterEventSink(DispatcherItemTypes.Contact | DispatcherItemTypes.Agent, DispatcherEventTypes.ChangeData, DispatcherDataModes.NoData, "contactdata",
+                (sink, info, key, value) => { contactData.Add(info.SourceId + " " + key + "=" + value); return null; });
+            dispatcher.RegisterEventSink(DispatcherItemTypes.None, DispatcherEventTypes.None, DispatcherDataModes.Data, "owner",
+                (sink, info, key, value) => { owner.Add(info.EventType & DispatcherEventTypes.All); return null; });
+
+            Assert.True(dispatcher.AddItem(DispatcherItemTypes.Contact, "c", null));
+            Assert.True(dispatcher.SetItemData(DispatcherItemTypes.Contact, "c", "k", "v"));
+            Assert.True(dispatcher.AddItem(DispatcherItemTypes.Agent | DispatcherItemTypes.Private, "p", "owner"));
+            Assert.True(dispatcher.SetItemData(DispatcherItemTypes.Agent, "p", "k", "secret"));
+            Assert.True(dispatcher.AddItem(DispatcherItemTypes.Agent, "a", null));
+
+            Assert.Equal("c k=", Wait(contactData));
+            Assert.Equal(DispatcherEventTypes.AddItem, Wait(owner));
+            Assert.Equal(DispatcherEventTypes.ChangeData, WaitFor(owner, e => e != DispatcherEventTypes.AddItem));
+            Assert.Equal("a", Wait(agents));
+            Thread.Sleep(200);
+            Assert.All(agents, id => Assert.Equal("a", id));
+            Assert.Empty(contactData);
+            Assert.Empty(owner);
+        }
+
+        /// <summary>
+        /// Removal: a locked item is announced removed only when its last lock goes, a removed item
+        /// comes back with a new add, and a deleted, unlocked, non-persistent item expires after
+        /// 60 s idle.
+        /// </summary>
+        [Fact]
+        public void RemovedItemsWaitForTheirLocksAndExpire()
+        {
+            var dispatcher = new MainDispatcher();
+            var events = new BlockingCollection<DispatcherEventTypes>();
+            dispatcher.RegisterEventSink(DispatcherItemTypes.Contact, DispatcherEventTypes.AddItem | DispatcherEventTypes.RemoveItem, DispatcherDataModes.NoData, "s",
+                (sink, info, key, value) => { events.Add(info.EventType & DispatcherEventTypes.All); return null; });
+
+            Assert.True(dispatcher.AddItem(DispatcherItemTypes.Contact, "x", null));
+            Assert.Equal(DispatcherEventTypes.AddItem, Wait(events));
+            Assert.True(dispatcher.LockItem(DispatcherItemTypes.Contact, "x"));
+            Assert.True(dispatcher.RemoveItem(DispatcherItemTypes.Contact, "x"));
+            Thread.Sleep(200);
+            Assert.DoesNotContain(DispatcherEventTypes.RemoveItem, events);
+            Assert.True(dispatcher.UnlockItem(DispatcherItemTypes.Contact, "x"));
+            WaitFor(events, e => e == DispatcherEventTypes.RemoveItem);
+            Assert.True(dispatcher.AddItem(DispatcherItemTypes.Contact, "x", null));
+            Assert.Equal(DispatcherEventTypes.AddItem, Wait(events));
+            Assert.False(dispatcher.RemoveItem(DispatcherItemTypes.Agent, "x"));
+
+            // The expiry rule of the timeout sweep, on an item record (internal to the dispatcher).
+            var itemType = typeof(MainDispatcher).Assembly.GetType("ZalriRex.Dispatcher.ItemInfo");
+            Func<bool, bool, int, bool> outOfTime = (deleted, persistent, locks) =>
+            {
+                var info = Activator.CreateInstance(itemType, DispatcherItemTypes.Contact, "y", null, persistent);
+                for (int i = 0; i < locks; i++)
+                    itemType.GetMethod("Lock").Invoke(info, null);
+                itemType.GetProperty("Deleted").SetValue(info, deleted);
+                itemType.GetField("m_LockTime", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(info, DateTime.Now.AddSeconds(-61));
+                return (bool)itemType.GetProperty("OutOfTime").GetValue(info);
+            };
+            Assert.True(outOfTime(true, false, 0));
+            Assert.False(outOfTime(false, false, 0));
+            Assert.False(outOfTime(true, false, 1));
+        }
+
+        /// <summary>
+        /// The line parser's errors: unknown command, missing and invalid parameters, the optional
+        /// parameter of trigger, and several lines in one packet.
+        /// </summary>
+        [Fact]
+        public void LineParserAnswersErrors()
+        {
+            using (var client = new LineClient(ProtocolType.Tcp, DispatcherHost.EndPoint("tcp")))
+            {
+                Assert.Equal("res True errors", client.Ask("hello errors"));
+                Assert.Equal("err Unknow command", client.Ask("unsink errors"));
+                Assert.Equal("err Missing Parameters", client.Ask("add"));
+                Assert.Equal("err Missing Parameters", client.Ask("add Contact"));
+                Assert.Equal("err Missing Parameters", client.Ask("set Contact e1 key"));
+                Assert.Equal("err Invalid Parameters", client.Ask("add Nothing e1"));
+                Assert.Equal("err Invalid Parameters", client.Ask("sink Contact Everything"));
+                Assert.Equal("res True", client.Ask("add Contact|Private e1"));
+                Assert.Equal("result True ", client.Ask("trigger Contact e1 @@Go"));
+                Assert.Equal("result False ", client.Ask("trigger Agent e1 @@Go"));
+                // Two requests in one packet get two replies.
+                client.Send("del Contact e1\r\nadd Contact e1");
+                Assert.Equal("res True", client.Next("res "));
+                Assert.Equal("res True", client.Next("res "));
+            }
+        }
+    }
+}

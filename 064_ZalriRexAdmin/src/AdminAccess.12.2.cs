@@ -20,7 +20,7 @@ namespace ZalriRex.Admin
             return;
           List<string> uniqueFields = new List<string>();
           SqlConnection connection = new SqlConnection();
-          connection.ConnectionString = this.Server();
+          connection.ConnectionString = this.GetConnectionString();
           StringBuilder stringBuilder = new StringBuilder(512);
           stringBuilder.AppendLine("(@internalId char(32)) AS BEGIN ");
           stringBuilder.AppendLine("select @internalId \"@internalId\", userdata \"*\", systemdata \"*\" from(");
@@ -30,7 +30,7 @@ namespace ZalriRex.Admin
           {
             connection.MonitorConnection();
             connection.Open();
-            connection.ChangeDatabase(this.Catalog(campaignId));
+            connection.ChangeDatabase(this.GetDatabaseName(campaignId));
             SqlCommand command = connection.CreateCommand();
             command.CommandText = string.Format("CREATE TABLE [{0}] ([Internal__Id__] Char(32) COLLATE Latin1_General_BIN NOT NULL)", (object) tableName);
             command.ExecuteNonQuery();
@@ -131,7 +131,7 @@ namespace ZalriRex.Admin
                     {
                       connection.MonitorConnection();
                       connection.Open();
-                      connection.ChangeDatabase(this.Catalog(campaignId));
+                      connection.ChangeDatabase(this.GetDatabaseName(campaignId));
                       SqlCommand forceCommand = connection.CreateCommand();
                       // The "end" closes the "begin" opened in str, so the update only runs when
                       // the column was just added. The forced value goes in as an nvarchar(max)
@@ -160,7 +160,7 @@ namespace ZalriRex.Admin
                     {
                       connection.MonitorConnection();
                       connection.Open();
-                      connection.ChangeDatabase(this.Catalog(campaignId));
+                      connection.ChangeDatabase(this.GetDatabaseName(campaignId));
                       SqlCommand columnCommand = connection.CreateCommand();
                       columnCommand.CommandText = string.Format("{0} end", (object) str);
                       columnCommand.ExecuteNonQuery();
@@ -184,7 +184,7 @@ namespace ZalriRex.Admin
             }
             connection.MonitorConnection();
             connection.Open();
-            connection.ChangeDatabase(this.Catalog(campaignId));
+            connection.ChangeDatabase(this.GetDatabaseName(campaignId));
             SqlCommand constraintCommand = connection.CreateCommand();
             // Finishes the select over the new table and adds the fixed system columns. The text
             // built here is not run in this method.

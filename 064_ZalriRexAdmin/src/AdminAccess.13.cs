@@ -398,12 +398,12 @@ namespace ZalriRex.Admin
 
         public Nullable<bool> HasAgentPowerRight(string userid, AdminObject admobj)
         {
-            return A(userid, admobj, RightAction.Power);
+            return GetAgentObjectRights(userid, admobj, RightAction.Power);
         }
 
         public Nullable<bool> HasAgentFullRight(string userid, AdminObject admobj)
         {
-            return A(userid, admobj, RightAction.Full);
+            return GetAgentObjectRights(userid, admobj, RightAction.Full);
         }
 
         public Boolean AgentPowerFlag(string userid, string activityId, string queueId)

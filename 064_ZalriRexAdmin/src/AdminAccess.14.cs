@@ -80,10 +80,10 @@ namespace ZalriRex.Admin
                     // below, so it serves as the progress maximum. For example, 3 regions × 4
                     // cities that occur gives 12.
                     string cmdText = string.Format("SELECT count(DISTINCT {0}) FROM [{1}]", string.Join(",", list2.ToArray()), dataTable);
-                    sqlConnection3 = new SqlConnection(sf());
+                    sqlConnection3 = new SqlConnection(GetConnectionString());
                     sqlConnection3.MonitorConnection();
                     sqlConnection3.Open();
-                    sqlConnection3.ChangeDatabase(this.A(campaignId));
+                    sqlConnection3.ChangeDatabase(this.GetDatabaseName(campaignId));
                     object value = new SqlCommand(cmdText, sqlConnection3).ExecuteScalar();
                     try
                     {
@@ -98,20 +98,20 @@ namespace ZalriRex.Admin
                     {
                     }
                     string cmdText2 = string.Format("SELECT DISTINCT {0} FROM [{1}]", string.Join(",", list2.ToArray()), dataTable);
-                    sqlConnection = new SqlConnection(sf());
+                    sqlConnection = new SqlConnection(GetConnectionString());
                     sqlConnection.MonitorConnection();
                     sqlConnection.Open();
-                    sqlConnection.ChangeDatabase(this.A(campaignId));
+                    sqlConnection.ChangeDatabase(this.GetDatabaseName(campaignId));
                     SqlCommand sqlCommand = new SqlCommand(cmdText2, sqlConnection);
                     SqlDataReader sqlDataReader = sqlCommand.ExecuteReader();
                     // One update per combination sets AreaId on every system row whose data row
                     // has exactly these values, joined on the internal id. The WHERE terms are
                     // ANDed in the same order as the @paramN names.
                     string cmdText3 = string.Format("UPDATE [{1}] Set AreaId=@AreaId from [{1}] sd inner join [{2}] dt on sd.internal__id__=dt.Internal__Id__ where {0}", string.Join(" AND ", list3.ToArray()), systemTable, dataTable);
-                    sqlConnection2 = new SqlConnection(sf());
+                    sqlConnection2 = new SqlConnection(GetConnectionString());
                     sqlConnection2.MonitorConnection();
                     sqlConnection2.Open();
-                    sqlConnection2.ChangeDatabase(this.A(campaignId));
+                    sqlConnection2.ChangeDatabase(this.GetDatabaseName(campaignId));
                     SqlCommand sqlCommand2 = new SqlCommand(cmdText3, sqlConnection2);
                     SqlParameter sqlParameter = sqlCommand2.CreateParameter();
                     sqlParameter.ParameterName = "@AreaId";
@@ -292,10 +292,10 @@ namespace ZalriRex.Admin
 						userTable
 					});
                 }
-                sqlConnection = new SqlConnection(sf());
+                sqlConnection = new SqlConnection(GetConnectionString());
                 sqlConnection.MonitorConnection();
                 sqlConnection.Open();
-                sqlConnection.ChangeDatabase(this.A(campaignId));
+                sqlConnection.ChangeDatabase(this.GetDatabaseName(campaignId));
                 SqlCommand sqlCommand = new SqlCommand(cmdText, sqlConnection)
                 {
                     CommandTimeout = 600

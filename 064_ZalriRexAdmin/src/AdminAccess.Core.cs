@@ -445,6 +445,8 @@ namespace ZalriRex.Admin
 		{
 			list.Clear();
 			AddManager adder = manager == null ? null : manager.CreateAddManager();
+			if (adder != null)
+				adder.CheckPKBeforeInsert = true;
 			List<object> done = new List<object>();
 			foreach (string name in Enum.GetNames(enumType))
 			{
@@ -453,7 +455,21 @@ namespace ZalriRex.Admin
 					continue;
 				try
 				{
-					T row = create(value);
+					// The enum constructors look their description up under value.ToString(), which is
+					// one of the value's names only; the row then takes the name found here.
+					T row;
+					try
+					{
+						row = create(value);
+					}
+					catch (Exception)
+					{
+						row = (T)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(T));
+						typeof(T).GetProperty("Id").SetValue(row, Convert.ToInt32(value), null);
+					}
+					System.Reflection.PropertyInfo description = typeof(T).GetProperty("Description");
+					if (description.GetValue(row, null) == null)
+						description.SetValue(row, typeof(Resources).GetProperty(enumType.Name + name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null, null), null);
 					done.Add(value);
 					list.Add(row);
 					if (adder != null)
@@ -535,22 +551,6 @@ namespace ZalriRex.Admin
 		}
 
 		/// <summary>
-		/// The rights given by the "agent" right on an object (HasAgentPowerRight, HasAgentFullRight).
-		/// </summary>
-		private bool? A(string userId, AdminObject adminObject, RightAction right)
-		{
-			return GetObjectRights(userId, adminObject, "agent+++++++++++++++++++++++++++", right);
-		}
-
-		/// <summary>
-		/// The name of a campaign's database, as ChangeDatabase takes it.
-		/// </summary>
-		private string A(string campaignId)
-		{
-			return Catalog(campaignId);
-		}
-
-		/// <summary>
 		/// The columns of an exported data set, from the schema preceding its rows: the elements of the
 		/// row element (the schema's inner complex types), in order, with their XML type names.
 		/// </summary>
@@ -595,16 +595,6 @@ namespace ZalriRex.Admin
 			return aq.GetDesignConnectionStringNoInitialCatalog();
 		}
 
-		private string Server()
-		{
-			return GetConnectionString();
-		}
-
-		private string sf()
-		{
-			return GetConnectionString();
-		}
-
 		/// <summary>
 		/// A database name as ChangeDatabase and sysdatabases take it, without brackets.
 		/// </summary>
@@ -642,11 +632,6 @@ namespace ZalriRex.Admin
 		private DBConnectionProperties sr(string campaignId)
 		{
 			return GetConnectionProperties(ResolveDatabaseName(campaignId));
-		}
-
-		private string Catalog(string campaignId)
-		{
-			return RemoveProcess(GetDatabaseName(campaignId));
 		}
 
 		private string GetAdminDatabaseName(string name)
@@ -702,7 +687,7 @@ namespace ZalriRex.Admin
 				using (SqlConnection connection = new SqlConnection(GetConnectionString()))
 				{
 					connection.Open();
-					connection.ChangeDatabase(Catalog(campaignId));
+					connection.ChangeDatabase(GetDatabaseName(campaignId));
 					using (SqlCommand command = connection.CreateCommand())
 					{
 						command.CommandText = string.Format("SELECT TOP 0 * FROM [{0}]", userTable.Replace("]", "]]"));

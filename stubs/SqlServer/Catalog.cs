@@ -188,7 +188,9 @@ CREATE TABLE IF NOT EXISTS __identity(tbl TEXT COLLATE NOCASE PRIMARY KEY, last 
 CREATE TABLE IF NOT EXISTS __extprops(tbl nvarchar(128) COLLATE NOCASE, col nvarchar(128) COLLATE NOCASE, name nvarchar(128) COLLATE NOCASE, value sql_variant);
 CREATE TABLE IF NOT EXISTS __principals(id INTEGER PRIMARY KEY, name nvarchar(128) COLLATE NOCASE, type char(1), login nvarchar(128) COLLATE NOCASE);
 CREATE TABLE IF NOT EXISTS __rolemembers(role nvarchar(128) COLLATE NOCASE, member nvarchar(128) COLLATE NOCASE);
-CREATE TABLE IF NOT EXISTS __types(name nvarchar(128), xtype tinyint);");
+CREATE TABLE IF NOT EXISTS __types(name nvarchar(128), xtype tinyint);
+CREATE TABLE IF NOT EXISTS __dbts(id INTEGER PRIMARY KEY, last INTEGER);
+INSERT OR IGNORE INTO __dbts VALUES (1, 2000);");
         string version;
         using (var cmd = c.CreateCommand())
         {

@@ -264,6 +264,15 @@ sealed partial class Interpreter
             Run(conn, "CREATE TRIGGER " + Quote(table + "__identity_set") + " AFTER INSERT ON " + tq + " FOR EACH ROW WHEN NEW." + id + " IS NOT NULL BEGIN " +
                 "UPDATE __identity SET last = NEW." + id + ", used = 1 WHERE tbl = " + tl + " AND (used = 0 OR (inc > 0 AND NEW." + id + " > last) OR (inc < 0 AND NEW." + id + " < last)); END");
         }
+        var stamp = cols.FirstOrDefault(c => c.Kind == "timestamp" && c.Computed == null);
+        if (stamp != null)
+        {
+            // a timestamp (rowversion) column takes the database's next 8-byte value on every insert and update
+            string set = "UPDATE __dbts SET last = last + 1; UPDATE " + Quote(table) + " SET " + Quote(stamp.Name) + " = (SELECT unhex(printf('%016X', last)) FROM __dbts) WHERE rowid = NEW.rowid; END";
+            Run(conn, "CREATE TRIGGER " + Quote(table + "__rowversion") + " AFTER INSERT ON " + Quote(table) + " FOR EACH ROW BEGIN " + set);
+            Run(conn, "CREATE TRIGGER " + Quote(table + "__rowversion_update") + " AFTER UPDATE ON " + Quote(table) + " FOR EACH ROW BEGIN " + set);
+            if (exists) Run(conn, "UPDATE " + Quote(table) + " SET " + Quote(stamp.Name) + " = NULL WHERE " + Quote(stamp.Name) + " IS NULL");
+        }
         DeleteCascades(conn, table);
     }
 

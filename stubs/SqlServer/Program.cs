@@ -6,7 +6,8 @@
 // data folder. The T-SQL that the project sends is translated to SQLite (Translate.cs) or run by a
 // small interpreter (Interpreter.cs) that also keeps the procedures and functions the project creates.
 //
-// Usage: dotnet SqlServer.dll [--port 1433] [--data ./data/sql] [--password <sa password>] [--parent-pid <pid>]
+// Usage: dotnet SqlServer.dll [--port 1433] [--data ./data/sql] [--password <sa password>] [--parent-pid <pid>] [--idle-exit <seconds>]
+// --parent-pid: ends when that process ends; --idle-exit: ends after that many seconds without an open connection.
 // Defaults also come from SQLSERVER_STANDIN_PORT, SQLSERVER_STANDIN_DATA and SQLSERVER_STANDIN_PASSWORD.
 using System.Diagnostics;
 using System.Net;
@@ -19,13 +20,16 @@ namespace SqlServerStandIn;
 static class Program
 {
     public const string DefaultPassword = "StandIn-sa-1";
+    static readonly object s_Gate = new();
+    static int s_Open;
+    static DateTime s_LastClosed = DateTime.UtcNow;
 
     static int Main(string[] args)
     {
         int port = int.TryParse(Environment.GetEnvironmentVariable("SQLSERVER_STANDIN_PORT"), out var p) ? p : 1433;
         string data = Environment.GetEnvironmentVariable("SQLSERVER_STANDIN_DATA") ?? Path.Combine("data", "sql");
         string password = Environment.GetEnvironmentVariable("SQLSERVER_STANDIN_PASSWORD") ?? DefaultPassword;
-        int parent = 0;
+        int parent = 0, idle = 0;
         for (int i = 0; i + 1 < args.Length; i += 2)
         {
             switch (args[i])
@@ -34,6 +38,7 @@ static class Program
                 case "--data": data = args[i + 1]; break;
                 case "--password": password = args[i + 1]; break;
                 case "--parent-pid": parent = int.Parse(args[i + 1]); break;
+                case "--idle-exit": idle = int.Parse(args[i + 1]); break;
                 default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
             }
         }
@@ -57,10 +62,30 @@ static class Program
                     catch (ArgumentException) { Environment.Exit(0); }
                 }
             }) { IsBackground = true }.Start();
+        if (idle > 0)
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    Thread.Sleep(1000);
+                    lock (s_Gate)
+                    {
+                        // a client accepted from here on is not counted and sees the connection close
+                        if (s_Open > 0 || (DateTime.UtcNow - s_LastClosed).TotalSeconds < idle) continue;
+                        Console.WriteLine("SQL Server stand-in: no connection for " + idle + " s, exiting");
+                        Environment.Exit(0);
+                    }
+                }
+            }) { IsBackground = true }.Start();
         foreach (var l in listeners.Skip(1))
             new Thread(() => Accept(l, server)) { IsBackground = true }.Start();
         Accept(listeners[0], server);
         return 0;
+    }
+
+    public static void Closed()
+    {
+        lock (s_Gate) { s_Open--; s_LastClosed = DateTime.UtcNow; }
     }
 
     static void Accept(TcpListener listener, Server server)
@@ -68,6 +93,7 @@ static class Program
         while (true)
         {
             var client = listener.AcceptTcpClient();
+            lock (s_Gate) s_Open++;
             client.NoDelay = true;
             new Thread(() => new Session(server, client).Run()) { IsBackground = true }.Start();
         }
@@ -131,6 +157,7 @@ sealed class Session
         {
             foreach (var c in m_Conns.Values) { try { if (m_Begun.Contains(c)) Server.Exec(c, "ROLLBACK"); } catch (SqliteException) { } c.Dispose(); }
             m_Client.Dispose();
+            Program.Closed();
         }
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
 
@@ -9,7 +10,10 @@ namespace Tests.Common
     /// <summary>
     /// Shared test helper: makes sure the SQL Server stand-in (stubs/SqlServer) answers on its port
     /// and hands back how to reach it. When nothing answers it starts the built stand-in with
-    /// `dotnet` on a fresh data folder; that process ends itself when the test host exits.
+    /// `dotnet` on a fresh data folder, detached from the test host, so that the test hosts of
+    /// other projects running at the same time share it; each host keeps one connection open
+    /// while it lives, and the stand-in ends itself when no connection has been open for
+    /// IdleExitSeconds (--idle-exit). A host that loses the race to bind the port uses the winner.
     /// Environment: SQLSERVER_STANDIN_PORT (default 1433), SQLSERVER_STANDIN_PASSWORD (the sa
     /// password, default the stand-in's own default).
     /// </summary>
@@ -18,7 +22,8 @@ namespace Tests.Common
         public const string User = "sa";
         const string DefaultPassword = "StandIn-sa-1";
         static readonly object s_Lock = new object();
-        static Process s_Process;
+        const int IdleExitSeconds = 30;
+        static TcpClient s_Hold;
 
         public static int Port
         {
@@ -52,48 +57,71 @@ namespace Tests.Common
         }
 
         /// <summary>
-        /// Starts the stand-in when nothing answers on the port, waits until it answers, and returns
-        /// the connection string without Initial Catalog (server, user sa, password).
+        /// Starts the stand-in when nothing answers on the port, waits until it answers and holds
+        /// a connection to it for this test host, and returns the connection string without
+        /// Initial Catalog (server, user sa, password).
         /// </summary>
         public static string EnsureStarted()
         {
             lock (s_Lock)
             {
-                if (!Answers())
+                if (s_Hold != null && !(s_Hold.Client.Poll(0, SelectMode.SelectRead) && s_Hold.Client.Available == 0))
+                    return ConnectionString();
+                s_Hold = null;
+                Process process = null;
+                string log = null;
+                int starts = 0;
+                var until = DateTime.UtcNow.AddSeconds(60);
+                while ((s_Hold = Hold()) == null)
                 {
-                    if (s_Process == null || s_Process.HasExited)
-                        s_Process = Start();
-                    var until = DateTime.UtcNow.AddSeconds(60);
-                    while (!Answers())
-                    {
-                        if (s_Process.HasExited)
-                            throw new InvalidOperationException("The SQL Server stand-in exited with code " + s_Process.ExitCode);
-                        if (DateTime.UtcNow > until)
-                            throw new TimeoutException("The SQL Server stand-in does not answer on " + Server);
-                        Thread.Sleep(200);
-                    }
+                    // Started again only when the one started last has ended and nothing answers
+                    // (it lost the race to a stand-in that was just ending).
+                    if ((process == null || process.HasExited) && starts++ < 3)
+                        process = Start(out log);
+                    if (DateTime.UtcNow > until || process.HasExited && starts >= 3)
+                        throw new TimeoutException("The SQL Server stand-in does not answer on " + Server + ": " + (File.Exists(log) ? File.ReadAllText(log) : ""));
+                    Thread.Sleep(200);
                 }
                 return ConnectionString();
             }
         }
 
-        static bool Answers()
+        /// <summary>
+        /// A connection that the stand-in has answered (a TDS pre-login), left open while the test
+        /// host lives; null when nothing answers.
+        /// </summary>
+        static TcpClient Hold()
         {
+            var client = new TcpClient();
             try
             {
-                using (var client = new TcpClient())
-                {
-                    var ar = client.BeginConnect("127.0.0.1", Port, null, null);
-                    if (!ar.AsyncWaitHandle.WaitOne(1000))
-                        return false;
-                    client.EndConnect(ar);
-                    return true;
-                }
+                var ar = client.BeginConnect("127.0.0.1", Port, null, null);
+                if (!ar.AsyncWaitHandle.WaitOne(1000))
+                    throw new SocketException();
+                client.EndConnect(ar);
+                client.ReceiveTimeout = 5000;
+                var stream = client.GetStream();
+                // PRELOGIN packet: header, the VERSION option, terminator, six bytes of version
+                var prelogin = new byte[] { 0x12, 0x01, 0x00, 0x14, 0x00, 0x00, 0x01, 0x00, 0x00, 0x00, 0x06, 0x00, 0x06, 0xFF, 0, 0, 0, 0, 0, 0 };
+                stream.Write(prelogin, 0, prelogin.Length);
+                var head = ReadExact(stream, 8);
+                ReadExact(stream, ((head[2] << 8) | head[3]) - 8);
+                return client;
             }
-            catch (SocketException)
+            catch (Exception e) when (e is SocketException || e is IOException || e is ObjectDisposedException)
             {
-                return false;
+                client.Close();
+                return null;
             }
+        }
+
+        static byte[] ReadExact(Stream stream, int count)
+        {
+            var buffer = new byte[count];
+            for (int read = 0, n; read < count; read += n)
+                if ((n = stream.Read(buffer, read, count - read)) <= 0)
+                    throw new IOException("The connection was closed.");
+            return buffer;
         }
 
         static string RepositoryRoot()
@@ -106,7 +134,7 @@ namespace Tests.Common
             return dir.FullName;
         }
 
-        static Process Start()
+        static Process Start(out string log)
         {
             var root = RepositoryRoot();
             var project = Path.Combine(root, "stubs", "SqlServer");
@@ -115,18 +143,17 @@ namespace Tests.Common
                 Run("dotnet", "build \"" + Path.Combine(project, "SqlServer.csproj") + "\"");
             var data = Path.Combine(Path.GetTempPath(), "sqlstandin-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
-            var psi = new ProcessStartInfo("dotnet", string.Format("\"{0}\" --port {1} --data \"{2}\" --password \"{3}\" --parent-pid {4}",
-                dll, Port, data, Password, Process.GetCurrentProcess().Id));
+            log = Path.Combine(data, "standin.log");
+            // through the shell so that the stand-in holds none of the test host's streams and outlives it
+            var psi = new ProcessStartInfo("/bin/sh", "-c \"exec dotnet " + string.Join(" ", new[] { dll, "--port", Port.ToString(), "--data", data, "--password", Password,
+                "--idle-exit", IdleExitSeconds.ToString() }.Select(Quote)) + " </dev/null >" + Quote(log) + " 2>&1\"");
             psi.UseShellExecute = false;
-            psi.RedirectStandardOutput = true;
-            psi.RedirectStandardError = true;
-            var p = new Process { StartInfo = psi };
-            p.OutputDataReceived += (s, e) => { if (e.Data != null) Trace.WriteLine(e.Data, "SqlServerStandIn"); };
-            p.ErrorDataReceived += (s, e) => { if (e.Data != null) Trace.WriteLine(e.Data, "SqlServerStandIn"); };
-            p.Start();
-            p.BeginOutputReadLine();
-            p.BeginErrorReadLine();
-            return p;
+            return Process.Start(psi);
+        }
+
+        static string Quote(string argument)
+        {
+            return "'" + argument.Replace("'", "'\\''").Replace("\"", "\\\"") + "'";
         }
 
         static void Run(string file, string args)

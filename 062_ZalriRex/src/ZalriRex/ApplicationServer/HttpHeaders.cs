@@ -129,6 +129,10 @@ namespace ZalriRex.ApplicationServer
     [Serializable]
     public class HttpHeaders : IHttpHeadersCollection
     {
+        public const string Date = "Date";
+        public const string CacheControl = "Cache-Control";
+        public const string Expires = "Expires";
+
         private readonly List<IHttpHeader> m_Headers = new List<IHttpHeader>();
 
         public void Add(string headerName, string headerValue)

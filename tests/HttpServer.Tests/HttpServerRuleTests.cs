@@ -1,0 +1,104 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using System.Threading.Tasks;
+using ZalriRex.ApplicationServer;
+using Xunit;
+
+namespace HttpServer.Tests
+{
+    /// <summary>
+    /// The rules the jobs rest on, through the add-on's request path (HttpRequest, HttpProcessor,
+    /// session master, StaticFile): routing by host and first path segment, CORS and origin checks,
+    /// session expiry and the sequencing of session events.
+    /// </summary>
+    public class HttpServerRuleTests : IClassFixture<AddOnFixture>
+    {
+        private readonly AddOnFixture m_AddOn;
+
+        public HttpServerRuleTests(AddOnFixture addOn)
+        {
+            m_AddOn = addOn;
+        }
+
+        private static string Get(string host, string path, params string[] headers)
+        {
+            return Reply.Request("GET", path, host, 0, headers);
+        }
+
+        [Fact]
+        public void RequestsGoToTheDomainOfTheirHostAndTheApplicationOfTheirFirstSegment()
+        {
+            Assert.Equal("from a", m_AddOn.Send(Get("a.test", "/x/f.txt")).Body);
+            Assert.Equal("from b", m_AddOn.Send(Get("b.test", "/x/f.txt")).Body);
+            Assert.Equal(404, m_AddOn.Send(Get("c.test", "/x/f.txt")).Status);
+            Assert.Equal(404, m_AddOn.Send(Get("a.test", "/nothing/f.txt")).Status);
+
+            // A domain with a default application sends the bare root there.
+            Reply root = m_AddOn.Send(Get("b.test", "/"));
+            Assert.Equal(302, root.Status);
+            Assert.Equal("http://b.test/x/", root["Location"]);
+        }
+
+        [Fact]
+        public void OnlyAllowedOriginsPassAndPreflightNamesThem()
+        {
+            Reply preflight = m_AddOn.Send(Reply.Request("OPTIONS", "/cors/f.txt", "a.test", 0, "Origin: http://good.test", "Access-Control-Request-Method: GET"));
+            Assert.Equal(200, preflight.Status);
+            Assert.Equal("http://good.test", preflight["Access-Control-Allow-Origin"]);
+            Assert.Equal("GET,POST", preflight["Access-Control-Allow-Methods"]);
+
+            Reply refused = m_AddOn.Send(Get("a.test", "/cors/f.txt", "Origin: http://evil.test"));
+            Assert.Equal(403, refused.Status);
+            Assert.Equal("CORS", refused.Body);
+
+            Reply allowed = m_AddOn.Send(Get("a.test", "/cors/f.txt", "Origin: http://good.test"));
+            Assert.Equal("from a", allowed.Body);
+            Assert.Equal("http://good.test", allowed["Access-Control-Allow-Origin"]);
+        }
+
+        [Fact]
+        public void AnIdleSessionExpiresAfterItsTimeout()
+        {
+            string session = m_AddOn.Send(Get("a.test", "/short/f.txt")).SessionCookie;
+            Assert.NotNull(session);
+            Assert.Equal(session, m_AddOn.Send(Get("a.test", "/short/f.txt", "Cookie: zalrirexhttpserversessionid=" + session)).SessionCookie);
+
+            Thread.Sleep(2500);
+            Reply expired = m_AddOn.Send(Get("a.test", "/short/f.txt", "Cookie: zalrirexhttpserversessionid=" + session));
+            Assert.Equal(403, expired.Status);
+            Assert.Equal("EXP", expired.Body);
+            Assert.Equal("\"\"", expired.SessionCookie);
+        }
+
+        [Fact]
+        public void EventsComeInSequenceAndAreDroppedOnceAcknowledged()
+        {
+            HttpRequest first;
+            string cookie = "Cookie: zalrirexhttpserversessionid=" + m_AddOn.Send(Get("a.test", "/events/f.txt"), out first).SessionCookie;
+            IHttpSession session = first.Session;
+            session.AddEvent(new BaseSessionEvent("a"));
+            session.AddEvent(new BaseSessionEvent("b"));
+            session.AddEvent(new BaseSessionEvent("c"));
+
+            Assert.Equal("1,a\r\n2,b\r\n3,c\r\n", m_AddOn.Send(Get("a.test", "/events/__events?fmt=plaintext&seq=0", cookie)).Body);
+            // Events up to the sequence the client names are acknowledged and not sent again.
+            Assert.Equal("3,c\r\n", m_AddOn.Send(Get("a.test", "/events/__events?fmt=plaintext&seq=2", cookie)).Body);
+
+            // A waiting poll is answered as soon as an event comes.
+            Stopwatch watch = Stopwatch.StartNew();
+            Task<Reply> poll = Task.Run(() => m_AddOn.Send(Get("a.test", "/events/__events?fmt=plaintext&seq=3&to=5", cookie)));
+            Thread.Sleep(300);
+            session.AddEvent(new BaseSessionEvent("d"));
+            Assert.Equal("4,d\r\n", poll.Result.Body);
+            Assert.InRange(watch.ElapsedMilliseconds, 0, 4000);
+
+            // With nothing new, the poll ends empty after its time.
+            watch.Restart();
+            Reply empty = m_AddOn.Send(Get("a.test", "/events/__events?fmt=plaintext&seq=4&to=1", cookie));
+            Assert.Equal(200, empty.Status);
+            Assert.Equal(string.Empty, empty.Body);
+            Assert.InRange(watch.ElapsedMilliseconds, 900, 5000);
+        }
+    }
+}

@@ -20,8 +20,8 @@ namespace ZalriRex.Admin
 		private string m_GroupKey;
 		private string m_DatabaseName;
 		private string m_PlanningId;
-		private DateTime m_StartTime = new DateTime(1900, 1, 1, 8, 0, 0);
-		private DateTime m_EndTime = new DateTime(1900, 1, 1, 18, 0, 0);
+		private int m_StartTime = 8 * 60;
+		private int m_EndTime = 18 * 60;
 		private int m_Granularity = 15;
 		private int m_DefaultAppointmentDuration = 30;
 		private int m_InitialDelay;
@@ -54,11 +54,19 @@ namespace ZalriRex.Admin
 		[DBSerializableField(FieldType = SqlDbType.Char, Length = 32, Collate = "Latin1_General_BIN", Description = "The planning of the context. To be related to Planning.Id.")]
 		public string PlanningId { get { return m_PlanningId; } set { m_PlanningId = value; } }
 
-		[DBSerializableField(Nullable = false, Description = "The first time of the day (its time of day counts).")]
-		public DateTime StartTime { get { return m_StartTime; } set { m_StartTime = value; } }
+		[DBSerializableField(Default = "480", Nullable = false, Description = "The first time of the day, in minutes from midnight.")]
+		public int StartTime { get { return m_StartTime; } set { m_StartTime = value; } }
 
-		[DBSerializableField(Nullable = false, Description = "The last time of the day (its time of day counts).")]
-		public DateTime EndTime { get { return m_EndTime; } set { m_EndTime = value; } }
+		[DBSerializableField(Default = "1080", Nullable = false, Description = "The last time of the day, in minutes from midnight.")]
+		public int EndTime { get { return m_EndTime; } set { m_EndTime = value; } }
+
+		/// <summary>
+		/// A time of the day (StartTime, EndTime) as a date whose TimeOfDay it is.
+		/// </summary>
+		public static DateTime ConvertToDateTime(int minutesOfDay)
+		{
+			return DateTime.MinValue.AddMinutes(minutesOfDay);
+		}
 
 		[DBSerializableField(Default = "15", Nullable = false, Description = "The length of a slot in minutes.")]
 		public int Granularity { get { return m_Granularity; } set { m_Granularity = value; } }

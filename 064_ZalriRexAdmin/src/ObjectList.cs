@@ -91,7 +91,15 @@ namespace ZalriRex.Admin
 		/// <summary>
 		/// Spelled Rerout as declared; renaming it breaks code that refers to the member by name.
 		/// </summary>
-		Rerout		= 4
+		Rerout		= 4,
+
+		// The call handlers' spellings of the same actions.
+		Accept			= None,
+		Goodbye			= Disconnect,
+		PlayPrompt		= Message,
+		ExecuteAction	= IVR,
+		MakeCall		= Rerout,
+		ForwardToTarget	= Rerout
 	}
 
 	/// <summary>
@@ -101,7 +109,8 @@ namespace ZalriRex.Admin
 	{
 		None		= 0,
 		PauseActivity = 1,
-		ChangeDialingMode = 2
+		ChangeDialingMode = 2,
+		RedirectToActivity = 3
 	}
 
 	/// <summary>
@@ -111,7 +120,23 @@ namespace ZalriRex.Admin
 	{
 		InboundGeneral	= 0,
 		OutboundGeneral	= 1,
-		OutboundActivity= 2
+		OutboundActivity= 2,
+		// The call handler's spellings: calls reaching the system (gateway calls included), calls
+		// agents place (manual, consultation, transfer, forward, reconnect) and the calls of
+		// outbound activities (previews, trials).
+		Inbound			= InboundGeneral,
+		InboundCR		= InboundGeneral,
+		Undefined		= InboundGeneral,
+		Outbound		= OutboundGeneral,
+		OutboundCall	= OutboundGeneral,
+		Call			= OutboundGeneral,
+		Consult			= OutboundGeneral,
+		Transfer		= OutboundGeneral,
+		Forward			= OutboundGeneral,
+		Internal		= OutboundGeneral,
+		OutboundCR		= OutboundActivity,
+		AgentCall		= OutboundActivity,
+		External		= OutboundActivity
 	}
 
 	/// <summary>
@@ -131,6 +156,14 @@ namespace ZalriRex.Admin
 		/// <summary>
 		/// MyTeams stands for the current user's teams rather than one fixed team.
 		/// </summary>
-		MyTeams = 9
+		MyTeams = 9,
+		CommunicationChannel = 10,
+		SupervisorGroup = 11,
+
+		// The supervision's spellings of the same targets.
+		All = Any,
+		InboundActivity = Inbound,
+		OutboundActivity = Outbound,
+		Channel = CommunicationChannel
 	}
 }

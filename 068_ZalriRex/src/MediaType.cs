@@ -20,6 +20,7 @@ namespace ZalriRex
 
         Voice = 1,
         VOICE = Voice,
+        Voice8 = Voice,
         Phone = Voice,
         PhoneCall = Voice,
         Call = Voice,

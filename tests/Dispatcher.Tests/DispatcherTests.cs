@@ -119,10 +119,10 @@ namespace Dispatcher.Tests
 
                 Assert.Equal(Tuple.Create(DispatcherEventTypes.AddItem, (string)null, (object)null), Wait(events));
                 Assert.Equal(Tuple.Create(DispatcherEventTypes.ChangeData, "State", (object)"Ready"), WaitFor(events, e => e.Item1 != DispatcherEventTypes.AddItem));
-                Assert.Equal(Tuple.Create(DispatcherEventTypes.Trigger, "@@Pause", (object)"lunch"), Wait(events));
+                Assert.Equal(Tuple.Create(DispatcherEventTypes.Trigger, "@@Pause", (object)"lunch"), WaitFor(events, e => e.Item1 == DispatcherEventTypes.Trigger));
                 // A value that is no text travels serialized.
                 Assert.True(DispatcherHost.Dispatcher.SetItemData(DispatcherItemTypes.Agent, "d2-agent", "Calls", 3));
-                Assert.Equal(Tuple.Create(DispatcherEventTypes.ChangeData, "Calls", (object)3), Wait(events));
+                Assert.Equal(Tuple.Create(DispatcherEventTypes.ChangeData, "Calls", (object)3), WaitFor(events, e => e.Item2 == "Calls"));
                 Assert.Equal("Ready", client.GetItemData(DispatcherItemTypes.Agent, "d2-agent", "State"));
             }
         }

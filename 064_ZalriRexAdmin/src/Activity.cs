@@ -333,16 +333,6 @@ namespace ZalriRex.Admin
 			m_QualificationsExclusionList = list.ToArray();
 		}
 
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
-
 		protected override string FullTypeName
 		{
 			get { return "Activity"; }
@@ -387,16 +377,6 @@ namespace ZalriRex.Admin
 		[DBSerializableField(Default = "0", Nullable = false, Description = "The time in seconds for the level to decrease to the minimum level.")]
 		public int DecreaseDuration { get { return m_DecreaseDuration; } set { m_DecreaseDuration = value; } }
 
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
-
 		protected override string FullTypeName
 		{
 			get { return "ActivityLanguage"; }
@@ -429,16 +409,6 @@ namespace ZalriRex.Admin
 		[DBPrimaryKeyField(Ordinal = 1)]
 		[DBSerializableField(FieldType = SqlDbType.Char, Length = 32, Collate = "Latin1_General_BIN", Nullable = false, Description = "The excluded qualification. To be related to Qualifications.Id.")]
 		public string QualificationId { get { return m_QualificationId; } set { m_QualificationId = value; } }
-
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
 
 		protected override string FullTypeName
 		{

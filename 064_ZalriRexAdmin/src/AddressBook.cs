@@ -56,16 +56,6 @@ namespace ZalriRex.Admin
 					m_Entries.Add(entries[i]);
 		}
 
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
-
 		protected override string FullTypeName
 		{
 			get { return "AddressBook"; }
@@ -151,16 +141,6 @@ namespace ZalriRex.Admin
 		public int ActivityClosedBehavior { get { return m_ActivityClosedBehavior; } set { m_ActivityClosedBehavior = value; } }
 
 		public AddressBookActivityClosedBehavior ActivityClosedBehaviorValue { get { return (AddressBookActivityClosedBehavior)m_ActivityClosedBehavior; } set { m_ActivityClosedBehavior = (int)value; } }
-
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
 
 		protected override string FullTypeName
 		{

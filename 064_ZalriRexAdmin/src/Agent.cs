@@ -214,16 +214,6 @@ namespace ZalriRex.Admin
 			return false;
 		}
 
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
-
 		protected override string FullTypeName
 		{
 			get { return "Agent"; }
@@ -273,16 +263,6 @@ namespace ZalriRex.Admin
 					m_Team = teams[i];
 					return;
 				}
-		}
-
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
 		}
 
 		protected override string FullTypeName
@@ -336,16 +316,6 @@ namespace ZalriRex.Admin
 				}
 		}
 
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
-
 		protected override string FullTypeName
 		{
 			get { return "AgentSkill"; }
@@ -376,16 +346,6 @@ namespace ZalriRex.Admin
 
 		[DBSerializableField(Description = "The profile.")]
 		public XmlDocument Profile { get { return m_Profile; } set { m_Profile = value; } }
-
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
 
 		protected override string FullTypeName
 		{

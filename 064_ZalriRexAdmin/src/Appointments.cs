@@ -151,16 +151,6 @@ namespace ZalriRex.Admin
 			return GetMatchingArea(values);
 		}
 
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
-
 		protected override string FullTypeName
 		{
 			get { return "AppointmentsContext"; }
@@ -249,16 +239,6 @@ namespace ZalriRex.Admin
 							m_Members.Add(member);
 		}
 
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
-
 		protected override string FullTypeName
 		{
 			get { return "AppointmentsArea"; }
@@ -290,16 +270,6 @@ namespace ZalriRex.Admin
 		[DBPrimaryKeyField(Ordinal = 1)]
 		[DBSerializableField(FieldType = SqlDbType.Char, Length = 32, Collate = "Latin1_General_BIN", Nullable = false, Description = "The member. To be related to AppointmentsMembers.Id.")]
 		public string MemberId { get { return m_MemberId; } set { m_MemberId = value; } }
-
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
 
 		protected override string FullTypeName
 		{
@@ -335,16 +305,6 @@ namespace ZalriRex.Admin
 
 		[DBSerializableField(Length = 250, Description = "The description of the language.")]
 		public string Description { get { return m_Description; } set { m_Description = value; } }
-
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
 
 		protected override string FullTypeName
 		{
@@ -395,16 +355,6 @@ namespace ZalriRex.Admin
 					m_Skill = skill;
 					return;
 				}
-		}
-
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
 		}
 
 		protected override string FullTypeName

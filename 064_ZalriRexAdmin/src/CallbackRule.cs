@@ -74,16 +74,6 @@ namespace ZalriRex.Admin
 			return null;
 		}
 
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
-
 		protected override string FullTypeName
 		{
 			get { return "CallbackRule"; }

@@ -43,16 +43,6 @@ namespace ZalriRex.Admin
 		[DBSerializableField(Length = -1, Description = "The default value.")]
 		public string DefaultValue { get { return m_DefaultValue; } set { m_DefaultValue = value; } }
 
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
-
 		protected override string FullTypeName
 		{
 			get { return "DynamicParameterDefinition"; }
@@ -83,16 +73,6 @@ namespace ZalriRex.Admin
 
 		[DBSerializableField(Length = 250, Description = "The description of the list.")]
 		public string Description { get { return m_Description; } set { m_Description = value; } }
-
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
 
 		protected override string FullTypeName
 		{
@@ -132,16 +112,6 @@ namespace ZalriRex.Admin
 
 		[DBSerializableField(Length = 250, Description = "The description of the value.")]
 		public string Description { get { return m_Description; } set { m_Description = value; } }
-
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
 
 		protected override string FullTypeName
 		{

@@ -34,16 +34,6 @@ namespace ZalriRex.Admin
 		[DBSerializableField(Length = 100, Description = "The group key.")]
 		public string GroupKey { get { return m_GroupKey; } set { m_GroupKey = value; } }
 
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
-
 		protected override string FullTypeName
 		{
 			get { return "Language"; }
@@ -83,16 +73,6 @@ namespace ZalriRex.Admin
 		[DBSerializableField(Default = "1", Nullable = false, Description = "Indicates if the topic is active.")]
 		public bool Active { get { return m_Active; } set { m_Active = value; } }
 
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
-
 		protected override string FullTypeName
 		{
 			get { return "Topic"; }
@@ -129,16 +109,6 @@ namespace ZalriRex.Admin
 
 		[DBSerializableField(Length = -1, Description = "The text.")]
 		public string Text { get { return m_Text; } set { m_Text = value; } }
-
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
 
 		protected override string FullTypeName
 		{

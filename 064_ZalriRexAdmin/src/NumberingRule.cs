@@ -141,16 +141,6 @@ namespace ZalriRex.Admin
 			return result != 0 ? result : string.CompareOrdinal(m_Id, other.m_Id);
 		}
 
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
-
 		protected override string FullTypeName
 		{
 			get { return "NumberingRule"; }
@@ -224,16 +214,6 @@ namespace ZalriRex.Admin
 				}
 				return m_Engine;
 			}
-		}
-
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
 		}
 
 		protected override string FullTypeName

@@ -194,16 +194,6 @@ namespace ZalriRex.Admin
 			return (int)dt.DayOfWeek * 24 * 60 + dt.Hour * 60 + dt.Minute;
 		}
 
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
-
 		protected override string FullTypeName
 		{
 			get { return "Planning"; }
@@ -252,16 +242,6 @@ namespace ZalriRex.Admin
 
 		[DBSerializableField(Default = "0", Nullable = false, Description = "Indicates if the planning is closed from the start time on.")]
 		public bool Closed { get { return m_Closed; } set { m_Closed = value; } }
-
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
 
 		protected override string FullTypeName
 		{

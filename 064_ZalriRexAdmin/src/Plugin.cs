@@ -63,16 +63,6 @@ namespace ZalriRex.Admin
 		[DBSerializableField(Length = 500, Description = "The type of the plugin's carrier settings.")]
 		public string CarrierAdminPlugin { get { return m_CarrierAdminPlugin; } set { m_CarrierAdminPlugin = value; } }
 
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
-
 		protected override string FullTypeName
 		{
 			get { return "Plugin"; }
@@ -115,16 +105,6 @@ namespace ZalriRex.Admin
 
 		[DBSerializableField(Length = -1, Description = "The detection parameters.")]
 		public string Parameters { get { return m_Parameters; } set { m_Parameters = value; } }
-
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
 
 		protected override string FullTypeName
 		{

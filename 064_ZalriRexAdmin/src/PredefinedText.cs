@@ -57,16 +57,6 @@ namespace ZalriRex.Admin
 		[DBSerializableField(Length = -1, Description = "The html content.")]
 		public string HtmlContent { get { return m_HtmlContent; } set { m_HtmlContent = value; } }
 
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
-
 		protected override string FullTypeName
 		{
 			get { return "PredefinedText"; }

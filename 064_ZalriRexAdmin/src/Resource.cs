@@ -158,16 +158,6 @@ namespace ZalriRex.Admin
 					m_Carriers.Add(carriers[i]);
 		}
 
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
-
 		protected override string FullTypeName
 		{
 			get { return "Resource"; }

@@ -37,16 +37,6 @@ namespace ZalriRex.Admin
 
 		public RightPropertes MeaningfulProperties { get { return (RightPropertes)m_MeaningfulPropertiesValue; } set { m_MeaningfulPropertiesValue = (int)value; } }
 
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
-
 		protected override string FullTypeName
 		{
 			get { return "Right"; }
@@ -78,16 +68,6 @@ namespace ZalriRex.Admin
 		[DBPrimaryKeyField(Ordinal = 1)]
 		[DBSerializableField(FieldType = SqlDbType.Char, Length = 32, Collate = "Latin1_General_BIN", Nullable = false, Description = "The role. To be related to Roles.Id.")]
 		public string RoleId { get { return m_RoleId; } set { m_RoleId = value; } }
-
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
 
 		protected override string FullTypeName
 		{
@@ -185,16 +165,6 @@ namespace ZalriRex.Admin
 			return false;
 		}
 
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
-
 		protected override string FullTypeName
 		{
 			get { return "ObjectSecurity"; }
@@ -230,16 +200,6 @@ namespace ZalriRex.Admin
 
 		[DBSerializableField(Length = 100, Description = "The group key.")]
 		public string GroupKey { get { return m_GroupKey; } set { m_GroupKey = value; } }
-
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
 
 		protected override string FullTypeName
 		{
@@ -297,16 +257,6 @@ namespace ZalriRex.Admin
 		public int InformationLevel { get { return m_InformationLevel; } set { m_InformationLevel = value; } }
 
 		public int InformationLevelValue { get { return m_InformationLevel; } set { m_InformationLevel = value; } }
-
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
 
 		protected override string FullTypeName
 		{

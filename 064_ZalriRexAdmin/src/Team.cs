@@ -97,16 +97,6 @@ namespace ZalriRex.Admin
 					m_CrossPoints.Add(crossPoints[i]);
 		}
 
-		public override bool Equals(object obj)
-		{
-			return base.Equals(obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
-
 		protected override string FullTypeName
 		{
 			get { return "Team"; }

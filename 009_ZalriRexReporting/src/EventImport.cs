@@ -9,8 +9,6 @@ using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.Data;
 using ZalriRex.Tools.Threading;
 using ZalriRex.Tools.Remoting;
-using ZalriRex.Remoting.Events;
-using CrossCutting.BaseObjects;
 
 namespace ZalriRex.Reporting
 {
@@ -302,7 +300,7 @@ namespace ZalriRex.Reporting
 						(Int64)_Parameters[EventClassData.Ident],
 						(string)_Parameters[EventClassData.SiteId],
 						(string)_Parameters[EventClassData.ServerId],
-						(string)_Parameters[EventClassData.ActivityId],
+						(string)_Parameters[EventClassData.ContactId],
 						(ContactExternalTypes)(int)_Parameters[EventClassData.ContactExternalType],
 						(string)_Parameters[EventClassData.ExternalSource],
 						_Parameters[EventClassData.ExternalTime]);
@@ -314,7 +312,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.CallId]
 						);
 						break;
@@ -325,7 +323,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.CallId],
 							(string)_Parameters[EventClassData.MediaId],
 							(AmdResult)_Parameters[EventClassData.Result]
@@ -361,7 +359,7 @@ namespace ZalriRex.Reporting
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
 							(string)_Parameters[EventClassData.AgentId],
-							(string)_Parameters[EventClassData.ActivityId]
+							(string)_Parameters[EventClassData.ContactId]
 						);
 						break;
 					case EventClassNames.AgentClientRoles:
@@ -436,7 +434,7 @@ namespace ZalriRex.Reporting
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
 							(string)_Parameters[EventClassData.AgentId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.CallId]
 						);
 						break;
@@ -448,7 +446,7 @@ namespace ZalriRex.Reporting
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
 							(string)_Parameters[EventClassData.AgentId],
-							(string)_Parameters[EventClassData.ActivityId]
+							(string)_Parameters[EventClassData.ContactId]
 						);
 						break;
 					case EventClassNames.AgentProcessing:
@@ -458,7 +456,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.AgentId],
 							(string)_Parameters[EventClassData.ThisDN]
 						);
@@ -502,7 +500,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(MediaType)_Parameters[EventClassData.MediaType],
 							(string)_Parameters[EventClassData.SourceAddress],
 							(string)_Parameters[EventClassData.CollectedAddress],
@@ -518,7 +516,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.UniquePointId],
 							(DisconnectParty)_Parameters[EventClassData.DisconnectedSide],
 							int.Parse((string)_Parameters[EventClassData.ContactState]),
@@ -532,7 +530,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(ContactHeldReason)_Parameters[EventClassData.HeldReason]
 						);
 						break;
@@ -543,7 +541,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(OriginatorType)_Parameters[EventClassData.OriginatorType],
 							(string)_Parameters[EventClassData.OriginatorId],
 							(RelationTypes)_Parameters[EventClassData.RelationType],
@@ -563,7 +561,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							int.Parse((string)_Parameters[EventClassData.SelectedInterflowQueue]),
 							bool.Parse((string)_Parameters[EventClassData.ConsiderForFallback]),
 							(string)_Parameters[EventClassData.UserInfo],
@@ -582,7 +580,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.ReasonCode],
 							(string)_Parameters[EventClassData.Comment],
 							(OriginatorType)_Parameters[EventClassData.OriginatorType],
@@ -599,7 +597,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.AgentId],
 							(string)_Parameters[EventClassData.ContactInitiatorType]
 						);
@@ -611,7 +609,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.AgentId]
 						);
 						break;
@@ -626,14 +624,14 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.QueueId],
 							int.Parse((string)_Parameters[EventClassData.Position]),
 							int.Parse((string)_Parameters[EventClassData.BackupPosition]),
 							int.Parse((string)_Parameters[EventClassData.TotalPositions]),
-							int.Parse((string)_Parameters[EventClassData.TotalInQueue]),
+							int.Parse((string)_Parameters[EventClassData.BroadcastedEstimatedWaiting]),
 							(QueueType)_Parameters[EventClassData.QueueType],
-							int.Parse((string)_Parameters[EventClassData.NumberOfAttachedData])
+							int.Parse((string)_Parameters[EventClassData.RepresentativeCount])
 						);
 						break;
 					case EventClassNames.EMailContactOffered:
@@ -643,7 +641,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(MediaType)_Parameters[EventClassData.MediaType],
 							(string)_Parameters[EventClassData.SourceAddress],
 							(string)_Parameters[EventClassData.CollectedAddress],
@@ -661,8 +659,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
-							(string)_Parameters[EventClassData.AgentId]
+							(string)_Parameters[EventClassData.ContactId]
 						);
 						break;
 					case EventClassNames.EndIVR:
@@ -672,7 +669,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.IvrId]
 						);
 						break;
@@ -683,7 +680,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.UniquePointId]
 						);
 						break;
@@ -696,7 +693,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.QueueId],
 							int.Parse((string)_Parameters[EventClassData.TotalInQueue]),
 							int.Parse((string)_Parameters[EventClassData.TotalPositions]),
@@ -711,7 +708,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.IvrId],
 							(string)_Parameters[EventClassData.VXMLAccessInfo],
 							(string)_Parameters[EventClassData.UniquePointId]
@@ -729,7 +726,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(Reaction)_Parameters[EventClassData.ReactionType],
 							(string)_Parameters[EventClassData.OriginatorIdErrEvent]
 						);
@@ -741,7 +738,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(OriginatorType)_Parameters[EventClassData.OriginatorType],
 							(string)_Parameters[EventClassData.OriginatorId],
 							(OverflowCondition)_Parameters[EventClassData.OverflowCondition],
@@ -757,7 +754,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId]
+							(string)_Parameters[EventClassData.ContactId]
 						);
 						break;
 					case EventClassNames.PhoneContactConnected:
@@ -767,7 +764,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId]
+							(string)_Parameters[EventClassData.ContactId]
 						);
 						break;
 					case EventClassNames.PhoneContactDialing:
@@ -789,7 +786,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(MediaType)_Parameters[EventClassData.MediaType],
 							(string)_Parameters[EventClassData.SourceAddress],
 							(string)_Parameters[EventClassData.CollectedAddress],
@@ -817,15 +814,16 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(MediaType)_Parameters[EventClassData.MediaType],
-							(string)_Parameters[EventClassData.SourceAddress],
-							(string)_Parameters[EventClassData.CollectedAddress],
-							(string)_Parameters[EventClassData.DialedNumber],
-							(string)_Parameters[EventClassData.ConversionTable],
-							(string)_Parameters[EventClassData.UniquePointId],
-							(string)_Parameters[EventClassData.DialingMode],
-							(string)_Parameters[EventClassData.ExternalSource]
+							(string)_Parameters[EventClassData.Destination],
+							(string)_Parameters[EventClassData.Originator],
+							(string)_Parameters[EventClassData.UUI],
+							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.LowLevelInfo],
+							(string)_Parameters[EventClassData.CampaignId],
+							(string)_Parameters[EventClassData.RecordingId],
+							(string)_Parameters[EventClassData.ThreadId]
 						);
 						break;
 					case EventClassNames.PhoneContactRinging:
@@ -835,7 +833,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId]
+							(string)_Parameters[EventClassData.ContactId]
 						);
 						break;
 					case EventClassNames.QueuePositionChanged:
@@ -847,12 +845,12 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.QueueId],
 							int.Parse((string)_Parameters[EventClassData.Position]),
 							int.Parse((string)_Parameters[EventClassData.BackupPosition]),
 							int.Parse((string)_Parameters[EventClassData.TotalPositions]),
-							int.Parse((string)_Parameters[EventClassData.TotalInQueue]),
+							int.Parse((string)_Parameters[EventClassData.BroadcastedEstimatedWaiting]),
 							(QueueType)_Parameters[EventClassData.QueueType],
 							int.Parse((string)_Parameters[EventClassData.NumberOfAttachedData])
 						);
@@ -864,7 +862,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId]
+							(string)_Parameters[EventClassData.ContactId]
 						);
 						break;
 					case EventClassNames.SendAutoReceive:
@@ -874,7 +872,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId]
+							(string)_Parameters[EventClassData.ContactId]
 						);
 						break;
 					case EventClassNames.SetLanguage:
@@ -884,7 +882,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.Language]
 						);
 						break;
@@ -895,7 +893,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.IvrId],
 							bool.Parse((string)_Parameters[EventClassData.IsSelfservice])
 						);
@@ -907,7 +905,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.TargetAgentId],
 							(string)_Parameters[EventClassData.ConsultedAddress]
 						);
@@ -919,7 +917,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.CustomerId]
 						);
 						break;
@@ -930,7 +928,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.ScreenRecordingFilePath]
 						);
 						break;
@@ -941,7 +939,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.ContactList]
 						);
 						break;
@@ -952,7 +950,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.AgentId],
 							(string)_Parameters[EventClassData.ContactInitiatorType]
 						);
@@ -964,7 +962,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							bool.Parse((string)_Parameters[EventClassData.IsFinal])
 						);
 						break;
@@ -979,7 +977,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.TargetAgentId],
 							(string)_Parameters[EventClassData.ConsultedAddress],
 							(string)_Parameters[EventClassData.DialedNumber],
@@ -996,7 +994,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.ReconnectedAddress],
 							(string)_Parameters[EventClassData.DialedNumber]
 						);
@@ -1008,7 +1006,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							bool.Parse((string)_Parameters[EventClassData.HasMedia]),
 							(string)_Parameters[EventClassData.ConsultAnswerAddress]
 						);
@@ -1020,7 +1018,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.DestinationAddress],
 							(string)_Parameters[EventClassData.Language]
 						);
@@ -1032,7 +1030,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							bool.Parse((string)_Parameters[EventClassData.Success]),
 							bool.Parse((string)_Parameters[EventClassData.HasMedia])
 						);
@@ -1054,7 +1052,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.AgentId]
 						);
 						break;
@@ -1097,7 +1095,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.ConversationId],
 							(MessageEventType)_Parameters[EventClassData.UserMessageEvent],
 							(string)_Parameters[EventClassData.UniquePointId],
@@ -1112,7 +1110,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.Uui]
 						);
 						break;
@@ -1123,7 +1121,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.LogMessage],
 							(string)_Parameters[EventClassData.CallId],
 							int.Parse((string)_Parameters[EventClassData.Severity]),
@@ -1138,11 +1136,10 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
-							(string)_Parameters[EventClassData.CallId],
-							(string)_Parameters[EventClassData.AgentId],
-							(string)_Parameters[EventClassData.EventErrorParameter],
-							int.Parse((string)_Parameters[EventClassData.Severity])
+							(string)_Parameters[EventClassData.UserId],
+							(string)_Parameters[EventClassData.ContactId],
+							(string)_Parameters[EventClassData.RecordingId],
+							int.Parse((string)_Parameters[EventClassData.Type])
 						);
 						break;
 					case EventClassNames.TranscriptionStartedEvent:
@@ -1154,7 +1151,7 @@ namespace ZalriRex.Reporting
 							(string)_Parameters[EventClassData.ServerId],
 							(string)_Parameters[EventClassData.CallId],
 							(string)_Parameters[EventClassData.TranscriptionSessionId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.AgentId],
 							(string)_Parameters[EventClassData.WaveIndex]
 						);
@@ -1207,7 +1204,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.UniquePointId],
 							int.Parse((string)_Parameters[EventClassData.ContactState])
 						);
@@ -1220,7 +1217,7 @@ namespace ZalriRex.Reporting
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
 							(string)_Parameters[EventClassData.AgentId],
-							(string)_Parameters[EventClassData.ActivityId]
+							(string)_Parameters[EventClassData.ContactId]
 						);
 						break;
 					case EventClassNames.MonitorStart:
@@ -1231,7 +1228,7 @@ namespace ZalriRex.Reporting
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
 							(string)_Parameters[EventClassData.AgentId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.ViewScreenFilePath]
 						);
 						break;
@@ -1273,7 +1270,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.AgentInitiatedRecordingDirectory],
 							(string)_Parameters[EventClassData.AgentInitiatedRecordingPath]
 						);
@@ -1285,7 +1282,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId]
+							(string)_Parameters[EventClassData.ContactId]
 						);
 						break;
 					case EventClassNames.AddRecordingRequest:
@@ -1317,7 +1314,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.MediaId]
 						);
 						break;
@@ -1328,7 +1325,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(bool)_Parameters[EventClassData.IsForbidden]
 						);
 						break;
@@ -1339,7 +1336,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.ActivityId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.AgentId],
 							(bool)_Parameters[EventClassData.IsParticipant],
 							(bool)_Parameters[EventClassData.ResetOtherAgents]

@@ -9,6 +9,15 @@ namespace ZalriRex.Data
         Control = 1,
         Consult = 2,
         Monitoring = 3,
+        Transfer = 4,
+        Preview = 5,
+
+        // The other spellings the state machines (038) use.
+        None = Undefined,
+        FirstAgent = Control,
+        SecondAgent = Consult,
+        MONITORING = Monitoring,
+        MonitorOnly = Monitoring,
     }
 
 }

@@ -11,5 +11,9 @@ namespace ZalriRex.Data
         Dialing = 2,
         Connected = 3,
         AnswerMachineDetection = 4,
+        SysProcessing = 5,
+
+        // The 038 spelling of the state a disconnected contact is reset to.
+        Ready = Disconnected,
     }
 }

@@ -10,6 +10,10 @@ namespace ZalriRex.Data
         Agent = 1,
         Customer = 2,
         System = 3,
+
+        // The 038 spellings: the local side is the system's.
+        Unknown = Undefined,
+        Local = System,
     }
 
 }

@@ -13,5 +13,14 @@ namespace ZalriRex.Data
         Campaign = 16,
         Team = 32,
         all = Agent | Queue | Inbound | Outbound | Campaign | Team,
+
+        // The 038 spellings.
+        DispatcherRefreshItemAgent = Agent,
+        DispatcherRefreshItemQueue = Queue,
+        DispatcherRefreshItemInbound = Inbound,
+        DispatcherRefreshItemOutbound = Outbound,
+        DispatcherRefreshItemCampaign = Campaign,
+        Queues = Queue,
+        Teams = Team,
     }
 }

@@ -12,5 +12,11 @@ namespace ZalriRex.Data
         History = 4,
         Production = 8,
         All = Parameter | Realtime | History | Production,
+
+        // The 038 spellings.
+        DispatcherRefreshParameter = Parameter,
+        DispatcherRefreshRealtime = Realtime,
+        DispatcherRefreshHistory = History,
+        DispatcherRefreshProduction = Production,
     }
 }

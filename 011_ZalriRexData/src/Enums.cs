@@ -36,7 +36,11 @@ namespace ZalriRex.Data
         /// <summary>
         /// Die Zeit zum Warten ist um.
         /// </summary>
-        Wait
+        Wait,
+        Silent = 6,
+
+        // The 038 spelling of a note between agents.
+        Internal = Whisper,
     }
 
     /// <summary>
@@ -115,6 +119,21 @@ namespace ZalriRex.Data
         /// Quality Controller
         /// </summary>
         QualityController = 0x0040,
+        AgentEmail = 0x0080,
+        CHAT = 0x0100,
+        FAX = 0x0200,
+        DataAccess = 0x0400,
+        LeaveForBreak = 0x0800,
+        LeaveForLunch = 0x1000,
+        LeaveForMeeting = 0x2000,
+        LeaveForOtherReason = 0x4000,
+
+        // The other spellings the state machines (038) use: the voice role is the plain agent's.
+        VOICE = Agent,
+        EMAIL = AgentEmail,
+        SOCIALNETWORK = CHAT,
+        Configurator = SysAdmin,
+        ReportUser = ReportViewer,
     }
 
     /// <summary>
@@ -161,6 +180,17 @@ namespace ZalriRex.Data
         /// Due to overload bycircuts unavailable.
         /// </summary>
         Congestion = 9,
+        RingbackOrNetworkProblem = 10,
+        NumberNotExist = 11,
+
+        // The other spellings the state machines (038) use.
+        None = Undefined,
+        Unknown = Undefined,
+        Timeout = NoAnswer,
+        TooManyCalls = Congestion,
+        DisconnectProblem = Disturbed,
+        AnswerMachineDetected = AnwseringMachine,
+        Hangup = NormalClearing,
     }
 
     /// <summary>
@@ -217,7 +247,11 @@ namespace ZalriRex.Data
         /// <summary>
         /// Answering machine detection
         /// </summary>
-        Amd
+        Amd,
+
+        // The 038 spellings.
+        Ivr = Default,
+        AnswerMachineDetection = Amd,
     }
 
     /// <summary>
@@ -239,6 +273,10 @@ namespace ZalriRex.Data
         /// queue reason is a prequeue
         /// </summary>
         QueuePreprocessing = 2,
+
+        // The 038 spellings: a contact enters a queue at setup, or while an IVR step (preprocessing) is open.
+        Setup = Queued,
+        EndConsult = QueuePreprocessing,
     }
 
     /// <summary>
@@ -257,6 +295,16 @@ namespace ZalriRex.Data
         /// <summary>
         /// queue is a queue created from the peer to peer queue configuration.
         /// </summary>
-        Personnel = 2
+        Personnel = 2,
+        InboundTask = 3,
+        ManualList = 4,
+
+        // The other spellings the state machines (038) use; the ACD queues are the ones the supervisor
+        // keeps statistics for.
+        None = Undefined,
+        Unknown = Undefined,
+        Acd = Standard,
+        StatBased = Standard,
+        Agent = Personnel,
     }
 }

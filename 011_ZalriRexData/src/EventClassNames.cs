@@ -105,6 +105,14 @@ namespace ZalriRex.Data
         TranscriptionStartedEvent = 98,
         TranscriptionFailedEvent = 99,
         TranscriptionCompletedEvent = 100,
+        AssignedAgent = 101,
+        AssignedQueue = 102,
+        ContactAssigned = 103,
+        ContactMaterialised = 104,
+
+        // The 038 spellings of the two state machine control events.
+        StateMachineSetValues = StateMachineSave,
+        StateMachineSendValuesToDispatcher = StateMachineSendPeakValues,
     }
 
 }

@@ -201,7 +201,12 @@ namespace ZalriRex.Data
         {
             StateMachine,
             EventServer,
-            Datalink
+            Datalink,
+
+            // The spellings the state machines (038), the event import (009) and the event server (010) use.
+            AGENTEVENT = StateMachine,
+            Ed = EventServer,
+            AppServerCore = EventServer,
         }
 
         /// <summary>
@@ -310,6 +315,50 @@ namespace ZalriRex.Data
 
             i = 22600;
             m_Mesesage.Add(i, m_PrefixError + "Can't create this queue.");
+
+            // The messages the state machines' handlers log (038), with their arguments.
+            m_Mesesage.Add(21020, m_PrefixInfo + "AgentProcessing: agent {0} on contact {1}, current action {2}, role {3}");
+            m_Mesesage.Add(21034, m_PrefixInfo + "AgentTeamChange: agent {0} in state {1}");
+            m_Mesesage.Add(21210, m_PrefixError + "Consult duration could not be calculated");
+            m_Mesesage.Add(21250, m_PrefixWarning + "Agent and contact do not match (first id {0}, second id {1})");
+            m_Mesesage.Add(21251, m_PrefixWarning + "Contact {0}: agent {1} is neither selected nor dialing");
+            m_Mesesage.Add(21263, m_PrefixWarning + "Contact {0}: agent {1} is in critical error");
+            m_Mesesage.Add(21265, m_PrefixWarning + "Contact {0}: agent {1} is processing in an unexpected action");
+            m_Mesesage.Add(21270, m_PrefixInfo + "Agent {0} processes contact {1} again: ready and terminated");
+            m_Mesesage.Add(21280, m_PrefixInfo + "Agent {0} is back on contact {1}");
+            m_Mesesage.Add(21408, m_PrefixInfo + "AgentProcessing: contact {0}, agent {1}, agents on the contact {2}");
+            m_Mesesage.Add(21776, m_PrefixInfo + "ChatMessage from {0} to {1} on contact {2}");
+            m_Mesesage.Add(21926, m_PrefixInfo + "Internal chat message from {0} to {1} on contact {2} is not counted");
+            m_Mesesage.Add(22072, m_PrefixInfo + "ContactDisconnected: contact {0}, agents on the contact {1}");
+            m_Mesesage.Add(22202, m_PrefixInfo + "ContactDisconnected: no agent left, the contact moves to history");
+            m_Mesesage.Add(22313, m_PrefixInfo + "ContactHeld: contact {0}, reason {1}");
+            m_Mesesage.Add(22426, m_PrefixInfo + "ContactPreview: contact {0}, agent {1}");
+            m_Mesesage.Add(22594, m_PrefixWarning + "VoiceDisconnected without agent ({0}) on contact {1} is ignored");
+            m_Mesesage.Add(22730, m_PrefixWarning + "VoiceDisconnected: agent {0} already left contact {1}");
+            m_Mesesage.Add(22886, m_PrefixWarning + "VoiceDisconnected: agent {0} is not on contact {1}");
+            m_Mesesage.Add(23030, m_PrefixInfo + "VoiceDisconnected: contact {0}, agents on the contact {1}, disconnected {2}");
+            m_Mesesage.Add(23230, m_PrefixInfo + "VoiceDisconnected: no agent left, the contact moves to history");
+            m_Mesesage.Add(23337, m_PrefixInfo + "ContactTerminated: agent {0}, contact {1}");
+            m_Mesesage.Add(23462, m_PrefixInfo + "ContactTerminated: agent {0} in action {1} on contact {2}");
+            m_Mesesage.Add(23606, m_PrefixWarning + "ContactTerminated: agent {0} is not on contact {1}");
+            m_Mesesage.Add(23838, m_PrefixInfo + "ContactTerminated: contact {0} in state {1} (agent found: {2})");
+            m_Mesesage.Add(24004, m_PrefixInfo + "ContactTerminated: contact {0} stays, agents on the contact {1}");
+            m_Mesesage.Add(24152, m_PrefixInfo + "ContactTerminated: contact {0} moves to history");
+            m_Mesesage.Add(24320, m_PrefixInfo + "Dequeue: contact {0} from queue {1}");
+            m_Mesesage.Add(24423, m_PrefixWarning + "Enqueue: contact {0} is disconnected, not queued");
+
+            // The supervisor's admin listeners (038 Err and Inf).
+            m_Mesesage.Add(24600, m_PrefixError + "The supervisor can't follow the admin changes, because the admin access failed");
+            m_Mesesage.Add(24700, m_PrefixInfo + "State machine set for type {0}");
+            m_Mesesage.Add(24701, m_PrefixInfo + "Add queue {0}");
+            m_Mesesage.Add(24702, m_PrefixInfo + "Update queue {0}");
+            m_Mesesage.Add(24703, m_PrefixInfo + "Delete queue {0}");
+            m_Mesesage.Add(24704, m_PrefixInfo + "Add inbound activity {0}");
+            m_Mesesage.Add(24705, m_PrefixInfo + "Update inbound activity {0}");
+            m_Mesesage.Add(24706, m_PrefixInfo + "Delete inbound activity {0}");
+            m_Mesesage.Add(24707, m_PrefixInfo + "Add outbound activity {0}");
+            m_Mesesage.Add(24708, m_PrefixInfo + "Update outbound activity {0}");
+            m_Mesesage.Add(24709, m_PrefixInfo + "Delete outbound activity {0}");
         }
 
         /// <summary>

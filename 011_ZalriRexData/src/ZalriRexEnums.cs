@@ -22,6 +22,13 @@ namespace ZalriRex.Data
 		Undefined = 0,
 		Inbound =  0x1,
 		Outbound = 0x2,
+		Both = Inbound | Outbound,
+
+		// The other spellings the state machines (038) use.
+		None = Undefined,
+		Other = Undefined,
+		Incoming = Inbound,
+		Outgoing = Outbound,
 	}
 
 	/// <summary>

@@ -237,5 +237,12 @@ namespace Belnolia.Applications
 
 		#endregion
 
+		/// <summary>
+		/// The application runs the reporting engine; it has no page to serve.
+		/// </summary>
+		public override void ProcessRequest(IHttpRequest request)
+		{
+			request.Reject(404);
+		}
 	}
 }

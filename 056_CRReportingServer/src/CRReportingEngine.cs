@@ -7,7 +7,6 @@ using ZalriRex.Admin;
 using ZalriRex.Reporting;
 using ZalriRex.Data;
 using ZalriRex.Tools.Threading;
-using ZalriRex.Configuration.Xml;
 using ZalriRex.ApplicationServer.Diagnostics;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Lifetime;
@@ -171,9 +170,7 @@ namespace CRReportingServer
                     strCheck = GetValue(appDef.Settings["MailsDatabaseConnectionString"], string.Empty);
                     if (string.IsNullOrEmpty(strCheck))
                     {
-                        // Unlike the other lookups, this one uses GetApplicationSettings rather
-                        // than GetApplicationSettingsByServiceId.
-                        HttpApplicationSettings RefServer = m_DomainSettings.GetApplicationSettings("mail");
+                        HttpApplicationSettings RefServer = m_DomainSettings.GetApplicationSettingsByServiceId("mail");
                         if (RefServer != null)
                         {
                             MailsConnectionProperties = DBConnectionHelper.GetDBConnectionProperties(RefServer.DomainSettings, RefServer.ApplicationID, RefServer.Settings["connection"]);
@@ -196,7 +193,7 @@ namespace CRReportingServer
                         HttpApplicationSettings RefServer = m_DomainSettings.GetApplicationSettingsByServiceId("agenda");
                         if (RefServer != null)
                         {
-                            AgendaConnectionString = DBConnectionHelper.GetDBConnectionProperties(RefServer.DomainSettings,RefServer.ApplicationID, RefServer.Settings["connectionString"]);
+                            AgendaConnectionString = DBConnectionHelper.GetDBConnectionProperties(RefServer.DomainSettings,RefServer.ApplicationID, RefServer.Settings["connection"]);
                         }
                         else
                         {
@@ -482,6 +479,75 @@ namespace CRReportingServer
 
         public void Stop()
         {
+        }
+
+        /// <summary>
+        /// Reads the configuration (the settings file of the application's "settingsFile" setting,
+        /// else the application's settings), opens the admin configuration, creates the reporting
+        /// state machine on the reporting database and loads its saved state, then starts the import
+        /// thread, which reads the events database from the saved position on and hands the events
+        /// to the state machine through the "Reporting" queue.
+        /// </summary>
+        public bool Start()
+        {
+            try
+            {
+                if (m_Monitoring != null)
+                    AppDomain.CurrentDomain.SetData("Monitoring", m_Monitoring);
+                if (string.IsNullOrEmpty(m_ConfigFile))
+                    m_ConfigReportingServer = new ReportConfigParameters(m_AppDefinition, m_DomainSettings);
+                else
+                    m_ConfigReportingServer = new ConfigParameters(m_ConfigFile, true);
+                IConfigParameters config = m_ConfigReportingServer;
+                IDbManagementAddon dbManagementAddon = m_DomainSettings == null ? null : m_DomainSettings.DbManagementAddon;
+
+                _AdminAccessObj = new AdminAccess(dbManagementAddon, config.AdminConnectionProperties);
+                _AdminAccessObj.Start(true, false);
+
+                StateMachine.Version = config.Version;
+                m_ReportingProcessing = new StateMachineReporting(dbManagementAddon, config.ReportingDbType, config.ReportingDbConnectionString, _AdminAccessObj,
+                    config.ReportingDatabaseUpdate, config.AdminDbNameAndPrefix, config.CampaignsDbNameAndPrefix, config.MailsDbNameAndPrefix, config.StateMachineFolder);
+                if (m_Monitoring != null)
+                    m_ReportingProcessing.Monitoring = m_Monitoring;
+                ZalriRex.Statistics.ConfigParameters smConfig = m_ReportingProcessing.Config;
+                smConfig.DebugActive = config.Debug_Global;
+                smConfig.AgentSplitWaitingVoiceState = config.AgentSplitWaitingVoiceState;
+                smConfig.AutoStopQueueIvrAfterAgentProcessing = config.AutoStopQueueIvrAfterAgentProcessing;
+                smConfig.CalculateIvrTimeUseContact = config.CalculateIvrTimeUseContact;
+                smConfig.CalculateOnHoldTimeUseContact = config.CalculateOnHoldTimeUseContact;
+                smConfig.CalculateOnlineTimeUseContact = config.CalculateOnlineTimeUseContact;
+                smConfig.CalculatePreviewTimeUseContact = config.CalculatePreviewTimeUseContact;
+                smConfig.CalculateQueueTimeUseContact = config.CalculateQueueTimeUseContact;
+                smConfig.CalculateWrapUpTimeUseContact = config.CalculateWrapUpTimeUseContact;
+                smConfig.OverwriteMemoWhenEmpty = config.OverwriteMemoWhenEmpty;
+                smConfig.Processing_UseVoiceReconnectForSetup = config.Processing_UseVoiceReconnectForSetup;
+                smConfig.SaveIvrInfo = config.SaveIvrInfo;
+                smConfig.AutoLoginAgent = config.Statemachine_AutologinAgent;
+                smConfig.InsertInToAgentActions = config.Statemachine_InsertInToAgentActions;
+                smConfig.InsertInToAgentStat = config.Statemachine_InsertInToAgentStat;
+                smConfig.InsertInToAgentStates = config.Statemachine_InsertInToAgentStates;
+                smConfig.Global_LoginEventDelay = config.Statemachine_LoginEventDelay;
+                smConfig.SaveQualificationInTopic = config.Statemachine_QualificationToTopic;
+                smConfig.SaveQualificationInTopicOnlyLastOne = config.Statemachine_QualificationToTopicOnlyLastOne;
+                smConfig.SystemProcessingTimeOut = config.SystemProcessingTimeOut;
+                smConfig.UseMemoAsTopic = config.UseMemoAsTopic;
+                smConfig.WriteLogEvents = config.WriteLogEvents;
+
+                long lastEventId = LoadStateMachine();
+                m_EventImport = new EventImport(dbManagementAddon, config.EventDbType, config.EventDbConnectionString, config.EventMultiTable,
+                    config.EventLoadingAmount, config.EventDbTimeOut, lastEventId, config.EventDatabaseUpdate);
+                m_EventImport.InfoSqlQueryWrnTime = config.EventSqlQueryWrnTime;
+                m_EventImport.SetCallbackQueue(new WaitCallback(m_ReportingProcessing.ProcessEvent));
+
+                m_LoadEventThread = new ControlledThread(new ControlledThreadStart(ImportEvents), "Reporting event import", config.EventLoadingPriority).Start();
+                return true;
+            }
+            catch (Exception e)
+            {
+                if (m_Monitoring != null)
+                    m_Monitoring.Log(e.ToString(), "CRReportingEngine", MonitoringLevel.Error);
+                return false;
+            }
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 
 using ZalriRex.Supervision;
-using ZalriRex.Utils;
 using ZalriRex.Data;
 
 namespace ZalriRex.Statistics

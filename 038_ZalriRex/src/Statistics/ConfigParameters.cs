@@ -225,7 +225,7 @@ namespace ZalriRex.Statistics
                 // directory at the time of the call. If the value is rooted, Path.Combine returns
                 // it unchanged. Setting File_Path after this call replaces the combined path, so
                 // the order of the two assignments decides which one wins.
-                _File_Path = Path.Combine(Directory.GetCurrentDirectory(), _StateMachineFolder);
+                _File_Path = Path.Combine(Directory.GetCurrentDirectory(), _StateMachineFolder) + Path.DirectorySeparatorChar;
             }
         }
         public bool AutoLoginAgent

@@ -7,7 +7,7 @@ namespace ZalriRex.Statistics
 	/// </summary>
 	[Serializable]
 	[ZalriRex.Supervision.DispatcherSerializable(KeyName="@@RealTime", Prefix="RealTime")]
-	public class InboundRealTime : ZalriRex.Supervision.SupervisionBaseClass
+	public class InboundRealTime : SupervisionBaseClass
 	{
 		#region Fields
 

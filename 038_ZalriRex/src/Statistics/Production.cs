@@ -44,6 +44,12 @@ namespace ZalriRex.Statistics
 		/// </summary>
 		void Init()
 		{
+			// Every slot gets its type first (a duration for the names ending in Time, else a
+			// count), so no slot stays null; the assignments below keep theirs.
+			for (int i = 0; i < _Length; i++)
+			{
+				_Values[i] = Enum.GetName(typeof(SupProduction), i).EndsWith("Time") ? (object)new TimeSpan() : 0d;
+			}
 			// Init Values
 			_Values[(int)SupProduction.OfferedCount] = 0d;
 			_Values[(int)SupProduction.OfferedAnsweredCount] = 0d;

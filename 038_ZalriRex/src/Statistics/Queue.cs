@@ -7,7 +7,7 @@ namespace ZalriRex.Statistics
 	/// </summary>
 	[Serializable]
 	[ZalriRex.Supervision.DispatcherSerializable( KeyName = "@@History", Prefix="History" )]
-	public class QueueHistory : ZalriRex.Supervision.SupervisionBaseClass
+	public class QueueHistory : SupervisionBaseClass
 	{
 		#region Fields
 
@@ -802,7 +802,7 @@ namespace ZalriRex.Statistics
 	/// </summary>
 	[Serializable]
 	[ZalriRex.Supervision.DispatcherSerializable(KeyName="@@Parameters")]
-	public class Queue : ZalriRex.Supervision.SupervisionBaseClass
+	public class Queue : SupervisionBaseClass
 	{
 		#region Fields
 

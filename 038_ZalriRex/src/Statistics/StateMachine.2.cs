@@ -60,7 +60,7 @@ namespace ZalriRex.Statistics {
                 UpdateQueueHistory(q, date, timeZone, abandoned, q.IsToOverflow, iActivity);
 
                 // Listeners are notified only when SetCurrentStatus reports an actual change.
-                if (contact.SetCurrentStatus(CheckContactState(contact),date,timeZone))
+                if (contact.ValueChange(CheckContactState(contact),date,timeZone))
                     ContactStateChanged(contact);
             } else {
                 MonitoringLog(String.Format(Strings.StateMachine_EndQueueContact_QueueId_does_not_existQID0CID1, queueId, contact.Parameters.ContactId), MonitoringLevel.DebugMin);

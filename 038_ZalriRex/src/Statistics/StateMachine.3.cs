@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Configuration;
 using ZalriRex.ApplicationServer.Diagnostics;
-using ZalriRex.ApplicationServer.ServerModules;
 using ZalriRex.Data;
-using ZalriRex.DataAccess;
-using NCS;
 
 namespace ZalriRex.Statistics
 {
@@ -41,7 +38,7 @@ namespace ZalriRex.Statistics
 						if ( agent.Role == AgentContactRole.Transfer )
 						{
 							contact.IsOnHold = false;
-							if (contact.SetContactAgentAction ( info.AgentId, AgentContactAction.Talking, info.UTCDateTime, info.TimezoneOffset ))
+							if (contact.ValueChange( info.AgentId, AgentContactAction.Talking, info.UTCDateTime, info.TimezoneOffset ))
 							{
 								AgentContactActionChanged( contact, info.AgentId );
 							}
@@ -59,7 +56,7 @@ namespace ZalriRex.Statistics
 						}
 						else
 						{
-							if ( contact.SetContactAgentAction ( info.AgentId, AgentContactAction.Talking, info.UTCDateTime, info.TimezoneOffset ))
+							if ( contact.ValueChange( info.AgentId, AgentContactAction.Talking, info.UTCDateTime, info.TimezoneOffset ))
 							{
 								AgentContactActionChanged( contact, info.AgentId );
 							}
@@ -107,7 +104,7 @@ namespace ZalriRex.Statistics
 						contact.CurrentAgentList[ info.AgentId ].Connected = true;
 
 
-						if ( contact.SetContactAgentAction ( info.AgentId, AgentContactAction.Talking, info.UTCDateTime, info.TimezoneOffset ))
+						if ( contact.ValueChange( info.AgentId, AgentContactAction.Talking, info.UTCDateTime, info.TimezoneOffset ))
 						{
 							AgentContactActionChanged( contact, info.AgentId );
 						}
@@ -170,7 +167,7 @@ namespace ZalriRex.Statistics
 								agent = contact.CurrentAgentList[ info.AgentId ];
 							}
 
-							if ( contact.SetContactAgentAction ( info.AgentId, AgentContactAction.Talking, info.UTCDateTime, info.TimezoneOffset ))
+							if ( contact.ValueChange( info.AgentId, AgentContactAction.Talking, info.UTCDateTime, info.TimezoneOffset ))
 							{
 								AgentContactActionChanged( contact, info.AgentId );
 							}
@@ -265,7 +262,7 @@ namespace ZalriRex.Statistics
 						ContactIsDiconnected( contact, info.UTCDateTime, info.TimezoneOffset );
 					}
 
-					if ( contact.SetContactAgentAction ( info.AgentId, AgentContactAction.Talking, info.UTCDateTime, info.TimezoneOffset ))
+					if ( contact.ValueChange( info.AgentId, AgentContactAction.Talking, info.UTCDateTime, info.TimezoneOffset ))
 					{
 						AgentContactActionChanged( contact, info.AgentId );
 					}
@@ -273,7 +270,7 @@ namespace ZalriRex.Statistics
 
 				// Every path that does not return early ends by recomputing the contact state.
 				// ContactStateChanged fires only when that state actually changes.
-				if ( this.m_ContactList[ info.ContactId ].SetContactState( this.CheckContactState( this.m_ContactList[ info.ContactId ] ), info.UTCDateTime, info.TimezoneOffset) == true )
+				if ( this.m_ContactList[ info.ContactId ].ValueChange( this.CheckContactState( this.m_ContactList[ info.ContactId ] ), info.UTCDateTime, info.TimezoneOffset) == true )
 				{
 					this.ContactStateChanged( this.m_ContactList[ info.ContactId ] );
 				}
@@ -309,7 +306,7 @@ namespace ZalriRex.Statistics
 					if ( agent.Current.Value == AgentContactAction.CompletedDialing )
 					{
 						agent.TeamId		= info.TeamId;
-						if ( contact.SetContactAgentAction( info.AgentId, AgentContactAction.Selected, info.UTCDateTime, info.TimezoneOffset ))
+						if ( contact.ValueChange( info.AgentId, AgentContactAction.Selected, info.UTCDateTime, info.TimezoneOffset ))
 						{
 							AgentContactActionChanged( contact, info.AgentId );
 						}
@@ -339,7 +336,7 @@ namespace ZalriRex.Statistics
 					contact.CurrentAgentList[ info.AgentId ].AgentId		= info.AgentId;
 					contact.CurrentAgentList[ info.AgentId ].TeamId		= info.TeamId;
 
-					if ( contact.SetContactAgentAction ( info.AgentId, AgentContactAction.Selected, info.UTCDateTime, info.TimezoneOffset ))
+					if ( contact.ValueChange( info.AgentId, AgentContactAction.Selected, info.UTCDateTime, info.TimezoneOffset ))
 					{
 						AgentContactActionChanged( contact, info.AgentId );
 					}
@@ -381,7 +378,7 @@ namespace ZalriRex.Statistics
 				{
 					if ( contact.Parameters.DialingMode == OutboundMode.ProgressiveMode )
 					{
-						if (contact.SetContactAgentAction ( info.AgentId, AgentContactAction.CompletedDialing, info.UTCDateTime, info.TimezoneOffset ))
+						if (contact.ValueChange( info.AgentId, AgentContactAction.CompletedDialing, info.UTCDateTime, info.TimezoneOffset ))
 						{
 							this.AgentContactActionChanged( contact, info.AgentId );
 							return;
@@ -394,7 +391,7 @@ namespace ZalriRex.Statistics
 						// ContactRemovedFromAgent is raised only if the link is still active.
 						if ( agent.Current.Value == AgentContactAction.Selected || agent.Current.Value == AgentContactAction.Dialing )
 						{
-							if (contact.SetContactAgentAction ( info.AgentId, AgentContactAction.Unreachable, info.UTCDateTime, info.TimezoneOffset ))
+							if (contact.ValueChange( info.AgentId, AgentContactAction.Unreachable, info.UTCDateTime, info.TimezoneOffset ))
 							{
 								this.AgentContactActionChanged( contact, info.AgentId );
 							}
@@ -649,7 +646,7 @@ namespace ZalriRex.Statistics
 				{
 					// The contact state is recomputed only when the consult ends as a transfer. A
 					// non-transfer end leaves the state as it is.
-					if ( this.m_ContactList[ info.ContactId ].SetContactState( this.CheckContactState( this.m_ContactList[ info.ContactId ] ), info.UTCDateTime, info.TimezoneOffset) == true )
+					if ( this.m_ContactList[ info.ContactId ].ValueChange( this.CheckContactState( this.m_ContactList[ info.ContactId ] ), info.UTCDateTime, info.TimezoneOffset) == true )
 					{
 						this.ContactStateChanged( this.m_ContactList[ info.ContactId ] );
 					}

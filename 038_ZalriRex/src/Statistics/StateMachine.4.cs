@@ -140,7 +140,7 @@ namespace ZalriRex.Statistics
                 {
                     // This is the same object as lContactDescription. The change is published only
                     // when A returns true.
-                    if (m_ContactList[info.ContactId].A(
+                    if (m_ContactList[info.ContactId].ValueChange(
                         CheckContactState(m_ContactList[info.ContactId]),
                         info.UTCDateTime, info.TimezoneOffset))
                     {
@@ -452,7 +452,7 @@ namespace ZalriRex.Statistics
                 m_ContactList[info.ContactId].Parameters.ContactDirection = ContactDirection.Inbound;
 
                 // contact now queued
-                if (m_ContactList[info.ContactId].A(ContactState.Queued,
+                if (m_ContactList[info.ContactId].ValueChange(ContactState.Queued,
                         info.UTCDateTime, info.TimezoneOffset))
                 {
                     ContactStateChanged(m_ContactList[info.ContactId]);
@@ -460,7 +460,7 @@ namespace ZalriRex.Statistics
                 // The contact first passes through Queued and then moves to the state
                 // CheckContactState derives, so Queued is always recorded first. Each step
                 // publishes its own change.
-                if (m_ContactList[info.ContactId].A(CheckContactState(m_ContactList[info.ContactId]),
+                if (m_ContactList[info.ContactId].ValueChange(CheckContactState(m_ContactList[info.ContactId]),
                         info.UTCDateTime, info.TimezoneOffset))
                 {
                     ContactStateChanged(m_ContactList[info.ContactId]);
@@ -566,7 +566,7 @@ namespace ZalriRex.Statistics
                     // contact is fully disconnected now
                     ContactIsDiconnected(lContactDescription, info.UTCDateTime, info.TimezoneOffset);
 
-                    if (lContactDescription.A(CheckContactState(lContactDescription),
+                    if (lContactDescription.ValueChange(CheckContactState(lContactDescription),
                         info.UTCDateTime, info.TimezoneOffset))
                     {
                         ContactStateChanged(lContactDescription);
@@ -628,7 +628,7 @@ namespace ZalriRex.Statistics
                 if (!lContactDescription.IsDisconnected)
                 {
                     // Set Contact State
-                    if (m_ContactList[info.ContactId].A(
+                    if (m_ContactList[info.ContactId].ValueChange(
                         CheckContactState(m_ContactList[info.ContactId]),
                         info.UTCDateTime, info.TimezoneOffset))
                     {
@@ -646,7 +646,7 @@ namespace ZalriRex.Statistics
                             if (lActionList.Current.Value == AgentContactAction.Active)
                             {
                                 // Set Agent Action
-                                if (lContactDescription.A(lActionList.AgentId,
+                                if (lContactDescription.ValueChange(lActionList.AgentId,
                                     AgentContactAction.ActiveOnHold,
                                     info.UTCDateTime, info.TimezoneOffset))
                                 {
@@ -773,7 +773,7 @@ namespace ZalriRex.Statistics
                     // A preview agent joins with role Preview and action Pending.
                     lContactDescription.CurrentAgentList[info.AgentId].Role = AgentContactRole.Preview;
 
-                    if (lContactDescription.A(info.AgentId, AgentContactAction.Pending,
+                    if (lContactDescription.ValueChange(info.AgentId, AgentContactAction.Pending,
                         info.UTCDateTime, info.TimezoneOffset))
                     {
                         AgentContactActionChanged(lContactDescription, info.AgentId);
@@ -992,7 +992,7 @@ namespace ZalriRex.Statistics
                     lContactDescription.CurrentAgentList[info.AgentId].ScriptId = info.ScriptId;
 
                     // A new agent joins with the ScriptPopup action; no role is set here.
-                    if (lContactDescription.A(info.AgentId, AgentContactAction.ScriptPopup,
+                    if (lContactDescription.ValueChange(info.AgentId, AgentContactAction.ScriptPopup,
                         info.UTCDateTime, info.TimezoneOffset))
                     {
                         AgentContactActionChanged(lContactDescription, info.AgentId);

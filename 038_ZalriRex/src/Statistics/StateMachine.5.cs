@@ -80,7 +80,7 @@ namespace ZalriRex.Statistics
 				contactDescription.CurrentEventId = info.EventId;
 				if (contactDescription.CurrentAgentList.TryGetValue(info.AgentId, out ContactAgentActionList contactAgentActionList))
 				{
-					if (contactDescription.A(info.AgentId, AgentContactAction.Terminated, info.UTCDateTime, info.TimezoneOffset))
+					if (contactDescription.ValueChange(info.AgentId, AgentContactAction.Terminated, info.UTCDateTime, info.TimezoneOffset))
 					{
 						AgentContactActionChanged(contactDescription, info.AgentId);
 					}
@@ -138,12 +138,12 @@ namespace ZalriRex.Statistics
 				// Other modes re-evaluate in every case.
 				if (contactDescription.Parameters.DialingMode == OutboundMode.Predictive)
 				{
-					if (contactDescription.ContactStateList.Current.Value != ContactState.Finished && contactDescription.A(CheckContactState(contactDescription), info.UTCDateTime, info.TimezoneOffset))
+					if (contactDescription.ContactStateList.Current.Value != ContactState.Finished && contactDescription.ValueChange(CheckContactState(contactDescription), info.UTCDateTime, info.TimezoneOffset))
 					{
 						ContactStateChanged(contactDescription);
 					}
 				}
-				else if (contactDescription.A(CheckContactState(contactDescription), info.UTCDateTime, info.TimezoneOffset))
+				else if (contactDescription.ValueChange(CheckContactState(contactDescription), info.UTCDateTime, info.TimezoneOffset))
 				{
 					ContactStateChanged(contactDescription);
 				}
@@ -181,14 +181,14 @@ namespace ZalriRex.Statistics
 						if (contactAgentActionList.ScriptPopup)
 						{
 							MonitoringLog(string.Format(global::A.YN.A(10741),Array.Empty<object>()), MonitoringLevel.Debug);
-							if (contactDescription.A(info.AgentId, AgentContactAction.ConfigureCRTResponse, info.UTCDateTime, info.TimezoneOffset))
+							if (contactDescription.ValueChange(info.AgentId, AgentContactAction.ConfigureCRTResponse, info.UTCDateTime, info.TimezoneOffset))
 							{
 								AgentContactActionChanged(contactDescription, info.AgentId);
 							}
 						}
 						else
 						{
-							if (contactDescription.A(info.AgentId, AgentContactAction.Terminated, info.UTCDateTime, info.TimezoneOffset))
+							if (contactDescription.ValueChange(info.AgentId, AgentContactAction.Terminated, info.UTCDateTime, info.TimezoneOffset))
 							{
 								AgentContactActionChanged(contactDescription, info.AgentId);
 							}
@@ -220,7 +220,7 @@ namespace ZalriRex.Statistics
 						{
 						}
 						MonitoringLog(string.Format(global::A.YN.A(10945), info.AgentId, m_AgentList[info.AgentId].AgentStateList.Current.Value.ToString()), MonitoringLevel.Debug);
-						if (contactDescription.A(CheckContactState(contactDescription), info.UTCDateTime, info.TimezoneOffset))
+						if (contactDescription.ValueChange(CheckContactState(contactDescription), info.UTCDateTime, info.TimezoneOffset))
 						{
 							ContactStateChanged(contactDescription);
 						}
@@ -294,11 +294,11 @@ namespace ZalriRex.Statistics
 			this.m_ContactList[info.ContactId].Parameters.ContactDirection = ContactDirection.Inbound;
 			// Arrived is recorded on its own first, so it appears even when CheckContactState
 			// moves the contact straight on. Two state reports can therefore follow one offer.
-			if (this.m_ContactList[info.ContactId].A(ContactState.Arrived, info.UTCDateTime, info.TimezoneOffset))
+			if (this.m_ContactList[info.ContactId].ValueChange(ContactState.Arrived, info.UTCDateTime, info.TimezoneOffset))
 			{
 				ContactStateChanged(this.m_ContactList[info.ContactId]);
 			}
-			if (this.m_ContactList[info.ContactId].A(this.CheckContactState(this.m_ContactList[info.ContactId]), info.UTCDateTime, info.TimezoneOffset))
+			if (this.m_ContactList[info.ContactId].ValueChange(this.CheckContactState(this.m_ContactList[info.ContactId]), info.UTCDateTime, info.TimezoneOffset))
 			{
 				ContactStateChanged(this.m_ContactList[info.ContactId]);
 			}
@@ -341,7 +341,7 @@ namespace ZalriRex.Statistics
 				}
 				contactDescription.CurrentIvrList.Clear();
 				// The state is re-evaluated after the IVR list is cleared.
-				if (this.m_ContactList[info.ContactId].A(this.CheckContactState(this.m_ContactList[info.ContactId]), info.UTCDateTime, info.TimezoneOffset))
+				if (this.m_ContactList[info.ContactId].ValueChange(this.CheckContactState(this.m_ContactList[info.ContactId]), info.UTCDateTime, info.TimezoneOffset))
 				{
 					ContactStateChanged(this.m_ContactList[info.ContactId]);
 				}
@@ -430,7 +430,7 @@ namespace ZalriRex.Statistics
 				value.CurrentQueueList[info.QueueId].Adjustment = info.RepresentativeCountAdjustment;
 				value.CurrentQueueList[info.QueueId].QueuePostion = info.QueuePosition;
 				value.CurrentQueueList[info.QueueId].Sequence = 1;
-				if (this.m_ContactList[info.ContactId].A(CheckContactState(this.m_ContactList[info.ContactId]), info.UTCDateTime, info.TimezoneOffset))
+				if (this.m_ContactList[info.ContactId].ValueChange(CheckContactState(this.m_ContactList[info.ContactId]), info.UTCDateTime, info.TimezoneOffset))
 				{
 					ContactStateChanged(this.m_ContactList[info.ContactId]);
 				}
@@ -493,7 +493,7 @@ namespace ZalriRex.Statistics
 				// Closing the activity is also stored in OverflowList alongside the other overflow
 				// records.
 				value.OverflowList.Add(new db_Overflow(info.ContactId, info.UTCDateTime, info.TimezoneOffset, 3, value.Parameters.ActivityId, 8, string.Empty, (int)info.Reaction, info.ReactionValue));
-				if (this.m_ContactList[info.ContactId].A(CheckContactState(this.m_ContactList[info.ContactId]), info.UTCDateTime, info.TimezoneOffset))
+				if (this.m_ContactList[info.ContactId].ValueChange(CheckContactState(this.m_ContactList[info.ContactId]), info.UTCDateTime, info.TimezoneOffset))
 				{
 					ContactStateChanged(this.m_ContactList[info.ContactId]);
 				}
@@ -523,7 +523,7 @@ namespace ZalriRex.Statistics
 				{
 					value2.IsToOverflow = true;
 				}
-				if (this.m_ContactList[info.ContactId].A(CheckContactState(value), info.UTCDateTime, info.TimezoneOffset))
+				if (this.m_ContactList[info.ContactId].ValueChange(CheckContactState(value), info.UTCDateTime, info.TimezoneOffset))
 				{
 					ContactStateChanged(value);
 				}

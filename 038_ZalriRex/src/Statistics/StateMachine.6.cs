@@ -61,7 +61,7 @@ namespace ZalriRex.Statistics
                     MonitoringLog(m_MessageList.Message(21001), MonitoringLevel.Critical);
                 }
 
-                if (m_ContactList[info.ContactId].IsContactStateChanged(CheckContactState(m_ContactList[info.ContactId]), 
+                if (m_ContactList[info.ContactId].ValueChange(CheckContactState(m_ContactList[info.ContactId]), 
                     info.UTCDateTime, info.TimezoneOffset))
                 {
                     this.ContactStateChanged(m_ContactList[info.ContactId]);
@@ -149,13 +149,13 @@ namespace ZalriRex.Statistics
 
                 // IsDialing is recorded first so every new contact passes through it, even when
                 // CheckContactState then yields another state at the same time.
-                if (m_ContactList[info.ContactId].IsContactStateChanged(ContactState.IsDialing, 
+                if (m_ContactList[info.ContactId].ValueChange(ContactState.IsDialing, 
                     info.UTCDateTime, info.TimezoneOffset))
                 {
                     this.ContactStateChanged(m_ContactList[info.ContactId]);
                 }
 
-                if (m_ContactList[info.ContactId].IsContactStateChanged(CheckContactState(m_ContactList[info.ContactId]), 
+                if (m_ContactList[info.ContactId].ValueChange(CheckContactState(m_ContactList[info.ContactId]), 
                     info.UTCDateTime, info.TimezoneOffset))
                 {
                     this.ContactStateChanged(m_ContactList[info.ContactId]);
@@ -209,13 +209,13 @@ namespace ZalriRex.Statistics
 
                 // Same two steps as for a new dialing contact: IsDialing first, then the derived
                 // state.
-                if (m_ContactList[info.ContactId].IsContactStateChanged(ContactState.IsDialing, 
+                if (m_ContactList[info.ContactId].ValueChange(ContactState.IsDialing, 
                     info.UTCDateTime, info.TimezoneOffset))
                 {
                     ContactStateChanged(m_ContactList[info.ContactId]);
                 }
 
-                if (m_ContactList[info.ContactId].IsContactStateChanged(CheckContactState(m_ContactList[info.ContactId]), 
+                if (m_ContactList[info.ContactId].ValueChange(CheckContactState(m_ContactList[info.ContactId]), 
                     info.UTCDateTime, info.TimezoneOffset))
                 {
                     ContactStateChanged(m_ContactList[info.ContactId]);
@@ -306,7 +306,7 @@ namespace ZalriRex.Statistics
                 // Duration stays zero until the IVR is closed.
                 oContactDescription.CurrentIvrList.Add(info.IvrId, new ContactIvrInformation(info.IvrId, info.UTCDateTime, 
                     info.TimezoneOffset, new TimeSpan(), Config.IvrInfoStart, Properties.Resources.UNKNOWN,info.IsPostProcessor,IvrType.Ivr));
-                if (m_ContactList[info.ContactId].IsContactStateChanged(CheckContactState(m_ContactList[info.ContactId]), 
+                if (m_ContactList[info.ContactId].ValueChange(CheckContactState(m_ContactList[info.ContactId]), 
                     info.UTCDateTime, info.TimezoneOffset))
                 {
                     ContactStateChanged(m_ContactList[info.ContactId]);
@@ -596,8 +596,9 @@ namespace ZalriRex.Statistics
         #endregion periodic actions
 
         /// <summary>
-        /// Writes each object to name.tmp, then swaps it into name.sav, keeping the previous .sav
-        /// as name.bak. Failures are logged, never thrown, and one name failing does not stop the
+        /// Writes each object to name.tmp, then swaps it into the file LoadStatMachine reads
+        /// (name + File_Extention), keeping the previous one as its backup (name + File_ExtentionBackup
+        /// + File_Extention). Failures are logged, never thrown, and one name failing does not stop the
         /// others.
         /// </summary>
         public virtual void SaveStateMachine(long lastEventId)
@@ -607,11 +608,11 @@ namespace ZalriRex.Statistics
                 return;
             }
 
-            z = lastEventId;
+            m_LastProcessedEvent = lastEventId;
 
 
             MonitoringLog(Properties.Resources.CHECKPOINTINIT, MonitoringLevel.Information);
-            var className = C();
+            var className = GetStateKeys();
             try
             {
                 // A failure to create File_Path is only logged; saving still goes on.
@@ -627,7 +628,7 @@ namespace ZalriRex.Statistics
             {
                 foreach (string oClassName in className)
                 {
-                    Object oClassObject = this.D(oClassName);
+                    Object oClassObject = this.GetStateValue(oClassName);
                     // A null object for a name writes no file and leaves any existing .sav in
                     // place.
                     if (oClassObject !=null)
@@ -640,7 +641,7 @@ namespace ZalriRex.Statistics
                             {
                                 File.Delete(oClassName + ".tmp");
                             }
-                            this.G(oClassObject, oClassName + ".tmp");
+                            this.WriteToFile(oClassObject, oClassName + ".tmp");
 
                             try
                             {
@@ -649,17 +650,17 @@ namespace ZalriRex.Statistics
                                     // File.Replace needs the destination to exist, so the first
                                     // save copies instead. A copy leaves the .tmp behind, which
                                     // the next save deletes.
-                                    if (File.Exists(oClassName + ".sav"))
+                                    if (File.Exists(oClassName + m_Config.File_Extention))
                                     {
                                         File.Replace(
                                             oClassName + ".tmp",
-                                            oClassName + ".sav",
-                                            oClassName + ".bak"
+                                            oClassName + m_Config.File_Extention,
+                                            oClassName + m_Config.File_ExtentionBackup + m_Config.File_Extention
                                             );
                                     }
                                     else
                                     {
-                                        File.Copy(oClassName + ".tmp", oClassName + ".sav");
+                                        File.Copy(oClassName + ".tmp", oClassName + m_Config.File_Extention);
                                     }
 
                                 }
@@ -668,17 +669,17 @@ namespace ZalriRex.Statistics
                                     // One retry after 100 ms. A second failure reaches the catch
                                     // below and is logged with the .tmp name.
                                     System.Threading.Thread.Sleep(100); // early bird
-                                    if (File.Exists(oClassName + ".sav"))
+                                    if (File.Exists(oClassName + m_Config.File_Extention))
                                     {
                                         File.Replace(
                                             oClassName + ".tmp",
-                                            oClassName + ".sav",
-                                            oClassName + ".bak"
+                                            oClassName + m_Config.File_Extention,
+                                            oClassName + m_Config.File_ExtentionBackup + m_Config.File_Extention
                                             );
                                     }
                                     else
                                     {
-                                        File.Copy(oClassName + ".tmp", oClassName + ".sav");
+                                        File.Copy(oClassName + ".tmp", oClassName + m_Config.File_Extention);
                                     }
                                 }
                             }
@@ -703,7 +704,7 @@ namespace ZalriRex.Statistics
             }
         }
 
-        internal virtual void B(StateMachineSendDispatcher info)
+        internal virtual void SendDispatcherMethodCallback(StateMachineSendDispatcher info)
         {
             // work for the other class. Do nothing!
         }

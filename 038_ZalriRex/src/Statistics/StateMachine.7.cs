@@ -25,7 +25,7 @@ namespace ZalriRex.Statistics
             }
             m_LastProcessedEvent = lastEvent;
             MonitoringLog(string.Format(global::A.YN.A(14329), m_LastProcessedEvent), MonitoringLevel.Debug);
-            string[] fileNames = C();
+            string[] fileNames = GetStateKeys();
             bool loadFailed = false;
             try
             {
@@ -33,10 +33,10 @@ namespace ZalriRex.Statistics
                 foreach (string fileName in fileNames)
                 {
                     MonitoringLog(string.Format(global::A.YN.A(14436), fileName), MonitoringLevel.Debug);
-                    E(ReadFromFile(fileName + suffix + m_Config.File_Extention));
+                    SetStateValue(ReadFromFile(fileName + suffix + m_Config.File_Extention));
                     MonitoringLog(string.Format(global::A.YN.A(14447), fileName + suffix + m_Config.File_Extention), MonitoringLevel.Debug);
                 }
-                return z;
+                return m_LastProcessedEvent;
             }
             catch (System.IO.DirectoryNotFoundException)
             {
@@ -60,10 +60,10 @@ namespace ZalriRex.Statistics
                     foreach( string fileName in fileNames)
                     {
                         MonitoringLog(string.Format(global::A.YN.A(14787), fileName), MonitoringLevel.Debug);
-                        E(ReadFromFile( fileName + suffix + m_Config.File_ExtentionBackup + m_Config.File_Extention) );
+                        SetStateValue(ReadFromFile( fileName + suffix + m_Config.File_ExtentionBackup + m_Config.File_Extention) );
                         MonitoringLog(string.Format(global::A.YN.A(14812), fileName + suffix + m_Config.File_ExtentionBackup + m_Config.File_Extention), MonitoringLevel.Debug);
                     }
-                    return z;
+                    return m_LastProcessedEvent;
                 }
                 catch (System.IO.DirectoryNotFoundException)
                 {
@@ -79,8 +79,8 @@ namespace ZalriRex.Statistics
 
             try
             {
-                long result = F();
-                MonitoringLog(string.Format(global::A.YN.A(15089), z, m_LastProcessedEvent), MonitoringLevel.Exception);
+                long result = GetStateEventId();
+                MonitoringLog(string.Format(global::A.YN.A(15089), m_LastProcessedEvent, m_LastProcessedEvent), MonitoringLevel.Exception);
                 return result;
             }
             catch

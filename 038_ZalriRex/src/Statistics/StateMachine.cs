@@ -308,7 +308,7 @@ namespace ZalriRex.Statistics
                     StateMachineReset((StateMachineReset)co);
                     break;
                 case EventClassNames.StateMachineSendDispatcher:
-                    StateMachineSendDispatcher((StateMachineSendDispatcher)co);
+                    SendDispatcherMethodCallback((StateMachineSendDispatcher)co);
                     break;
                 case EventClassNames.StateMachineDispatchSupValues:
                     StateMachineDispatchSupValues();

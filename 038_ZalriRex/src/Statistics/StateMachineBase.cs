@@ -346,7 +346,7 @@ namespace ZalriRex.Statistics
                 // list.
                 var agentList = contact.CurrentAgentList.ElementAt(i);
                 string id = agentList.Value.AgentId;
-                contact.AddAction(id, AgentContactAction.End, date, timeZone);
+                contact.ValueChange(id, AgentContactAction.End, date, timeZone);
                 contact.HistoryAgentList.Add(contact.CurrentAgentList[id]);
                 contact.CurrentAgentList.Remove(id);
                 i--;
@@ -430,7 +430,7 @@ namespace ZalriRex.Statistics
 
             // Finished is set only after every current list has moved to history.
             // ContactStateChanged runs only when ChangeContactState returns true.
-            if (contact.ChangeContactState(ContactState.Finished, date, timeZone))
+            if (contact.ValueChange(ContactState.Finished, date, timeZone))
             {
                 ContactStateChanged(contact);
             }
@@ -516,7 +516,7 @@ namespace ZalriRex.Statistics
                     // The count check guards the last-item lookup on an empty IVR history.
                     if (contact.HistoryIvrList.Count() > 0)
                     {
-                        if (contact.HistoryIvrList[contact.HistoryIvrList.Count() - 1].IsPostProcessor)
+                        if (contact.HistoryIvrList[contact.HistoryIvrList.Count() - 1].IsPostProcessor && contact.ContactStateList.History.Count > 1)
                         {
                             //this a real problem the ivr ends in others, only if it is post processor
                             state = contact.ContactStateList.History[contact.ContactStateList.History.Count - 2].Value;
@@ -615,7 +615,7 @@ namespace ZalriRex.Statistics
                             MonitoringLog(string.Format(
                                 "Finished state producing a Talking ContactState, because agent has abandoned. New State: {0} Cont: {1} Cur: {2} Prev {3}",
                                 state.ToString(), agentNotConnected.ToString(),
-                                contact.ContactStateList.History[contact.ContactStateList.History.Count - 2].Value.ToString(), contact.ContactStateList.Current.Value.ToString()), MonitoringLevel.SubRoutine);
+                                contact.ContactStateList.Previous.Value.ToString(), contact.ContactStateList.Current.Value.ToString()), MonitoringLevel.SubRoutine);
                         }
                     }
                 }

@@ -1827,17 +1827,17 @@ namespace ZalriRex.Statistics
         /// Files holding the resumable state. File_Path is joined by plain concatenation, so it
         /// must end with a directory separator.
         /// </summary>
-        internal override string[] GetStateFiles()
+        internal override string[] GetStateKeys()
         {
             return new string[] { this.m_Config.File_Path + "AgentList.xml", this.m_Config.File_Path + "ContactList.xml", this.m_Config.File_Path + "LastEventId" };
         }
         /// <summary>
-        /// Picks the object to export by the part of the path after the last backslash, which must
+        /// Picks the object to export by the part of the path after the last separator, which must
         /// match a name from GetStateFiles exactly.
         /// </summary>
-        internal override object GetConverted(string name)
+        internal override object GetStateValue(string name)
         {
-            string[] arr = name.Split(new char[] { '\\' });
+            string[] arr = name.Split(new char[] { '\\', '/' });
             object objToReturn;
             switch (arr[arr.GetUpperBound(0)])
             {
@@ -1861,15 +1861,15 @@ namespace ZalriRex.Statistics
         /// Restores imported state by the runtime type name of the value. The last processed event
         /// is accepted as Int32 or Int64.
         /// </summary>
-        internal override void SetConverted(object value)
+        internal override void SetStateValue(object value)
         {
             string clas = value.GetType().ToString();
             switch (clas)
             {
-                case "System.Collections.Generic.Dictionary<System.String, ZalriRex.Admin.AgentDescription>":
+                case "System.Collections.Generic.Dictionary`2[System.String,ZalriRex.Statistics.AgentDescription]":
                     this.m_AgentList = (Dictionary<string, AgentDescription>)value;
                     break;
-                case "System.Collections.Generic.Dictionary<System.String, ZalriRex.Admin.ContactDescription>":
+                case "System.Collections.Generic.Dictionary`2[System.String,ZalriRex.Statistics.ContactDescription]":
                     this.m_ContactList = (Dictionary<string, ContactDescription>)value;
                     break;
                 case "System.Int32":
@@ -1889,7 +1889,7 @@ namespace ZalriRex.Statistics
         /// unboxing cast only succeeds if Import returns a boxed Int64; any other type throws and
         /// is treated as unreadable.
         /// </summary>
-        internal override long RestartExportLine()
+        internal override long GetStateEventId()
         {
             var lastDoneId = (long)-1;
             if (!File.Exists(this.m_Config.File_Path + "LastEventId"))
@@ -1897,7 +1897,7 @@ namespace ZalriRex.Statistics
 
             try
             {
-                this.m_LastProcessedEvent = (long)this.Import(this.m_Config.File_Path + "LastEventId");
+                this.m_LastProcessedEvent = (long)this.ReadFromFile(this.m_Config.File_Path + "LastEventId");
                 return m_LastProcessedEvent;
             }
             catch (Exception ex)
@@ -1917,7 +1917,7 @@ namespace ZalriRex.Statistics
         {
             try
             {
-                base.Export(Convert.ToInt64(value), this.m_Config.File_Path + "LastEventId.new");
+                base.WriteToFile(Convert.ToInt64(value), this.m_Config.File_Path + "LastEventId.new");
                 try
                 {
                     if (File.Exists(this.m_Config.File_Path + "LastEventId"))
@@ -1955,7 +1955,7 @@ namespace ZalriRex.Statistics
         /// A reset is recorded as a log event and goes through LogEvent. It is therefore written
         /// only when WriteLogEvents is set. The reset target, if any, becomes the message.
         /// </summary>
-        internal override void LogStateMachineReset(StateMachineReset info)
+        internal override void StateMachineReset(StateMachineReset info)
         {
             // The log event's other fields stay at their defaults.
             var tmpEvent = new LogEvent();

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Specialized;
-using AdminAccess;
 using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.Data;
 using ZalriRex.Dispatcher;
-using ZalriRex.Events;
-using ZalriRex.Server.Core;
 using ZalriRex.Supervision;
 
 namespace ZalriRex.Statistics
@@ -188,7 +185,7 @@ namespace ZalriRex.Statistics
 
                     ah.Add(campaignId, item);
 
-                    this.L(campaignId, item.Description);
+                    this.UpdateCampaignName(campaignId, item.Description);
 
                     this.MonitoringLog(string.Format("[CheckCampaign] Added Campaign: {0}", campaignId), MonitoringLevel.Information);
                 }
@@ -219,7 +216,7 @@ namespace ZalriRex.Statistics
                 if (!activityFound)
                 {
                     campaign.Inbound.Add(activityId);
-                    this.L(campaignId, campaign.Description);
+                    this.UpdateCampaignName(campaignId, campaign.Description);
                 }
             }
         }
@@ -555,7 +552,7 @@ namespace ZalriRex.Statistics
         {
 
             bool toUpdate = this.m_AgentList.ContainsKey(info.AgentId);
-            System.Collections.Generic.Dictionary<ZalriRex.Data.MediaType, bool> agentState = new System.Collections.Generic.Dictionary<MediaType, bool>();
+            System.Collections.Generic.Dictionary<MediaType, bool> agentState = new System.Collections.Generic.Dictionary<MediaType, bool>();
             // This snapshots each media's Available flag before the base handler runs. Only media
             // that already have an entry are kept, so an agent unknown before this event changes
             // no ready counter.
@@ -576,7 +573,7 @@ namespace ZalriRex.Statistics
                             if (state1.ContactTypeState.TryGetValue(media, out AgentStateMediaItem state))
                             {
                                 stateFlag = state.Available;
-                                agentState.Add(media, stateFlag);
+                                agentState[media] = stateFlag;
 
                             }
                             break;
@@ -710,7 +707,7 @@ namespace ZalriRex.Statistics
         {
 
             bool toUpdate = this.m_AgentList.ContainsKey(info.AgentId);
-            System.Collections.Generic.Dictionary<ZalriRex.Data.MediaType, bool> agentState = new System.Collections.Generic.Dictionary<MediaType, bool>();
+            System.Collections.Generic.Dictionary<MediaType, bool> agentState = new System.Collections.Generic.Dictionary<MediaType, bool>();
             if (this.m_AgentList.TryGetValue(info.AgentId, out AgentDescription state1))
             {
 
@@ -730,7 +727,7 @@ namespace ZalriRex.Statistics
                                 {
                                     // supponiamo che un agente è not ready se fa down l'estensione per fare logout
                                     stateFlag = state.Available;
-                                    agentState.Add(media, stateFlag);
+                                    agentState[media] = stateFlag;
 
                                 }
                             }

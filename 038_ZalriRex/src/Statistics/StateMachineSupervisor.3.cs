@@ -4,8 +4,6 @@ using System.Linq;
 
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Diagnostics;
-using ZalriRex.Core;
-using ZalriRex.CRAdministration;
 using ZalriRex.Data;
 using ZalriRex.Statistics;
 using ZalriRex.Supervision;
@@ -562,7 +560,7 @@ namespace ZalriRex.Statistics
 							// ticks per second turns it back into a DateTime with the fraction of
 							// a second dropped. For example, 12,345,678 ticks becomes 1 second,
 							// and that becomes 10,000,000 ticks again.
-							queueStats.RealTime.OldestEnqueue = QueueOldestEnqueueTicks( info.QueueId)/TimeSpan.TicksPerSecond;
+							queueStats.RealTime.OldestEnqueue = GetOldestCurrentContactQueueInformationInQueue( info.QueueId)/TimeSpan.TicksPerSecond;
 							// MaxWaitingTime only grows. It is the event time minus the oldest
 							// enqueue time whenever that gap exceeds the stored maximum.
 							if( info.UTCDateTime.Subtract( new DateTime( queueStats.RealTime.OldestEnqueue*10000000))>queueStats.History.MaxWaitingTime)
@@ -585,7 +583,7 @@ namespace ZalriRex.Statistics
 
 							if( m_InboundList.TryGetValue( contact.Parameters.ActivityId, out inbound))
 							{
-								inbound.RealTime.OldestEnqueue = InboundOldestEnqueueTicks( contact.Parameters.ActivityId)/TimeSpan.TicksPerSecond;
+								inbound.RealTime.OldestEnqueue = GetOldestCurrentContactQueueInformationInActivity( contact.Parameters.ActivityId)/TimeSpan.TicksPerSecond;
 								this.OnSupervisionItemChanged( new SupervisionChangeEventArgs( inbound.Id, SupervisionDataClass.Inbound, SupervisionRefreshType.Realtime));
 							}
 						}
@@ -606,7 +604,7 @@ namespace ZalriRex.Statistics
 									m_QueueList[ info.QueueId].History.MaxQueueSize = m_QueueList[ info.QueueId].RealTime.Waiting;
 								}
 
-								m_QueueList[ info.QueueId].RealTime.OldestEnqueue = QueueOldestEnqueueTicks( info.QueueId)/TimeSpan.TicksPerSecond;
+								m_QueueList[ info.QueueId].RealTime.OldestEnqueue = GetOldestCurrentContactQueueInformationInQueue( info.QueueId)/TimeSpan.TicksPerSecond;
 								if( info.UTCDateTime.Subtract( new DateTime( m_QueueList[ info.QueueId].RealTime.OldestEnqueue*10000000)) > m_QueueList[ info.QueueId].History.MaxWaitingTime)
 								{
 									m_QueueList[ info.QueueId].History.MaxWaitingTime = info.UTCDateTime.Subtract( new DateTime( m_QueueList[ info.QueueId].RealTime.OldestEnqueue*10000000));
@@ -630,7 +628,7 @@ namespace ZalriRex.Statistics
 								}
 								if( m_InboundList.TryGetValue( contact.Parameters.ActivityId, out inbound))
 								{
-									inbound.RealTime.OldestEnqueue = InboundOldestEnqueueTicks( contact.Parameters.ActivityId)/TimeSpan.TicksPerSecond;
+									inbound.RealTime.OldestEnqueue = GetOldestCurrentContactQueueInformationInActivity( contact.Parameters.ActivityId)/TimeSpan.TicksPerSecond;
 									this.OnSupervisionItemChanged( new SupervisionChangeEventArgs( inbound.Id, SupervisionDataClass.Inbound, SupervisionRefreshType.Realtime));
 								}
 								MonitoringLog( m_MessageList.Message( 21601), MonitoringLevel.Error);

@@ -5,12 +5,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using ZalriRex.Data;
-using ZalriRex.Diagnostics;
-using ZalriRex.ExceptionExtras;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.Supervision;
-using ZalriRex.Utilities;
 
 namespace ZalriRex.Statistics
 {
@@ -88,7 +85,7 @@ namespace ZalriRex.Statistics
                         }
                         // OldestEnqueue is kept in whole seconds, and the remainder is dropped:
                         // 25,000,000 ticks / 10,000,000 ticks per second gives 2.
-                        oQueue.RealTime.OldestEnqueue = (GetEarliestQueueArrival(info.QueueId) / TimeSpan.TicksPerSecond);
+                        oQueue.RealTime.OldestEnqueue = (GetOldestCurrentContactQueueInformationInQueue(info.QueueId) / TimeSpan.TicksPerSecond);
 
                         // gather the amount of time that this item has waited in this queue
                         Inbound oInbound;
@@ -122,7 +119,7 @@ namespace ZalriRex.Statistics
                         // contact's activity is in the inbound list, whatever the contact's
                         // direction.
                         if (ad.TryGetValue(oContact.Parameters.ActivityId, out oInbound)) {
-                            oInbound.RealTime.OldestEnqueue = GetEarliestActivityArrival(oContact.Parameters.ActivityId) / TimeSpan.TicksPerSecond;
+                            oInbound.RealTime.OldestEnqueue = GetOldestCurrentContactQueueInformationInActivity(oContact.Parameters.ActivityId) / TimeSpan.TicksPerSecond;
                             OnSupervisionItemChanged(new SupervisionChangeEventArgs(oInbound.Id, SupervisionDataClass.Inbound, SupervisionRefreshType.Realtime));
                         }
                     }

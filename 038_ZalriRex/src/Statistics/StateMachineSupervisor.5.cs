@@ -1,10 +1,7 @@
 using ZalriRex;
 using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.Data;
-using ZalriRex.DbCommon;
-using ZalriRex.Events;
 using ZalriRex.Properties;
-using ZalriRex.StateMachines.Server;
 using ZalriRex.Supervision;
 using System;
 using System.Timers;

@@ -129,7 +129,7 @@ namespace ZalriRex.Statistics
         /// Resets the whole statistics or a single element.\n
         /// </summary>
         /// <param name="value">The reset request; an empty target resets every element.</param>
-        internal override void StateMachineResetObject(Data.StateMachineReset value)
+        internal override void StateMachineReset(Data.StateMachineReset value)
         {
             // A non-empty target is matched by id against every collection. An id present in
             // several collections is reset in each of them. Teams and campaigns lose only
@@ -338,11 +338,11 @@ namespace ZalriRex.Statistics
 
 
 
-        internal override string[] GetSerializationFiles()
+        internal override string[] GetStateKeys()
         {
             // The names are built by plain concatenation, so File_Path must already end with a
             // directory separator. These names must match the cases in
-            // GetObjectAndFilenameFromCache.
+            // GetStateValue.
             return new string[]{	m_Config.File_Path +"AgentSup"+".bin",
                                 m_Config.File_Path +"ContactSup"+".bin",
                                 m_Config.File_Path +"ActivitySup"+".bin",
@@ -352,11 +352,11 @@ namespace ZalriRex.Statistics
                             };
         }
 
-        internal override object GetObjectAndFilenameFromCache(string fileName)
+        internal override object GetStateValue(string fileName)
         {
-            // Only backslash is treated as a separator. The last segment selects the collection,
+            // The last segment of the path selects the collection,
             // and an unknown name is logged and returns null.
-            string[] arrFileName = fileName.Split('\\');
+            string[] arrFileName = fileName.Split('\\', '/');
             switch (arrFileName[arrFileName.GetUpperBound(0)])
             {
                 case "AgentSup.bin":
@@ -378,17 +378,17 @@ namespace ZalriRex.Statistics
         }
 
 
-        internal override void ReplaceAgentFromCache(object value)
+        internal override void SetStateValue(object value)
         {
             // Dispatch is on the runtime type name. An object of any other type is logged as an
             // error and leaves the current state unchanged.
             switch (value.GetType().ToString())
             {
-                case "System.Collections.Generic.Dictionary`2<System.String,ZalriRex.Statistics.AgentDescription>":
+                case "System.Collections.Generic.Dictionary`2[System.String,ZalriRex.Statistics.AgentDescription]":
                     m_AgentList = (Dictionary<string, AgentDescription>)value;
                     return;
 
-                case "ZalriRex.Statistics.ContactDescription":
+                case "System.Collections.Generic.Dictionary`2[System.String,ZalriRex.Statistics.ContactDescription]":
                     m_ContactList = (Dictionary<string, ContactDescription>)value;
                     return;
             }
@@ -425,7 +425,7 @@ namespace ZalriRex.Statistics
             }
         }
 
-        internal override long StateMachineCalcLostEvents()
+        internal override long GetStateEventId()
         {
             return 0;
         }

@@ -3,7 +3,6 @@ namespace ZalriRex.Statistics
     using ZalriRex.Supervision;
 
     using Data;
-    using Server.Data;
 
     public partial class StateMachineSupervisor : StateMachine
     {

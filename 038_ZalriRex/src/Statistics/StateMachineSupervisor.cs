@@ -4,23 +4,15 @@ using System.Collections;
 using System.Security.Cryptography;
 
 using ZalriRex.ApplicationServer.Diagnostics;
-using ZalriRex.ApplicationServer.Common;
-using ZalriRex.ApplicationServer.Account;
-using ZalriRex.ILWMessages;
-using ZalriRex.NCS;
 using ZalriRex.Admin;
 using ZalriRex.Data;
 
-using ZalriRex.Dispatch;
 
 using A;
-using ZalriRex.ReportingDatabase;
 using ZalriRex.Supervision;
 using System.Reflection.Emit;
 using System.Security.Principal;
-using ZalriRex.ILW;
 using ZalriRex.ApplicationServer;
-using ZalriRex.Account;
 
 namespace ZalriRex.Statistics
 {
@@ -233,7 +225,7 @@ namespace ZalriRex.Statistics
             // queue-removal path is given nothing but the agent id.
             ZalriRex.Admin.Queue Q = new ZalriRex.Admin.Queue();
             Q.Id = agentId;
-            QueueDeleteListener(Q);
+            DeleteQueue(Q);
             
             // The agent entry is kept and only loses its queue link. When it is called from
             // AgentDeleteListener the entry always exists.
@@ -288,7 +280,7 @@ namespace ZalriRex.Statistics
 
                     // This runs after the inbound list is rebuilt and the description is set, so
                     // it sees the new values.
-                    SetInboundActivityImageMap(B.Id, B.Description);
+                    UpdateCampaignName(B.Id, B.Description);
 
                     OnSupervisionItemChanged(new SupervisionChangeEventArgs(B.Id, SupervisionDataClass.Campaign, SupervisionRefreshType.Parameter));
                 }
@@ -312,7 +304,7 @@ namespace ZalriRex.Statistics
                         ah[B.Id].Outbound.Add(B.OutboundActivities[i].Id);
                     }
 
-                    SetInboundActivityImageMap(B.Id, B.Description);
+                    UpdateCampaignName(B.Id, B.Description);
 
                     OnSupervisionItemAdded(new SupervisionEventArgs(B.Id, SupervisionDataClass.Campaign));
                 }
@@ -360,7 +352,7 @@ namespace ZalriRex.Statistics
                     ah[A.Id].Outbound.Add(A.OutboundActivities[i].Id);
                 }
 
-                SetInboundActivityImageMap(A.Id, A.Description);
+                UpdateCampaignName(A.Id, A.Description);
 
                 OnSupervisionItemChanged(new SupervisionChangeEventArgs(A.Id, SupervisionDataClass.Campaign, SupervisionRefreshType.Parameter));
             }
@@ -382,7 +374,7 @@ namespace ZalriRex.Statistics
                         ah[A.Id].Outbound.Add(A.OutboundActivities[i].Id);
                     }
 
-                    SetInboundActivityImageMap(A.Id, A.Description);
+                    UpdateCampaignName(A.Id, A.Description);
 
                     OnSupervisionItemAdded(new SupervisionEventArgs(A.Id, SupervisionDataClass.Campaign));
                 }
@@ -415,7 +407,7 @@ namespace ZalriRex.Statistics
 
             // Membership comes from the configuration lookup by team id, not from the Team object
             // passed in.
-            foreach (Agent a in Configuration.GetInstance().GetAgentsInTeam(I_Team.Id))
+            foreach (Agent a in m_AdminAccess.GetAgentsInTeam(I_Team.Id))
                 I_Teamdescription.Agents.Add(a.Id);
             #endregion
         }

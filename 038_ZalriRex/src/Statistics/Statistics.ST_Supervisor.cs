@@ -3,14 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 
-using Counters;
-using ZalriRex.ActivityBalancer;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.Admin;
 using ZalriRex.Data;
 using ZalriRex.Dispatcher;
-using ZalriRex.Statistics.Tools;
 using ZalriRex.Supervision;
 using Common.Tools;
 
@@ -304,9 +301,9 @@ namespace ZalriRex.Statistics
         {
             //Register admin access notification delegates
             //Agents
-            m_AdminAccess.AgentAddedEvent += new AgentAddedDelegate(AddAgent);
-            m_AdminAccess.AgentDeletedEvent += new AgentDeletedDelegate(DeleteAgent);
-            m_AdminAccess.AgentUpdatedEvent += new AgentUpdatedDelegate(UpdateAgent);
+            m_AdminAccess.AgentAddedEvent += new AgentAddedDelegate(AgentAddListener);
+            m_AdminAccess.AgentDeletedEvent += new AgentDeletedDelegate(AgentDeleteListener);
+            m_AdminAccess.AgentUpdatedEvent += new AgentUpdatedDelegate(AgentListener);
             //Inbound
             m_AdminAccess.InboundActivityAddedEvent += new InboundActivityAddedDelegate(AddInboundActivity);
             m_AdminAccess.InboundActivityDeletedEvent += new InboundActivityDeletedDelegate(DeleteInboundActivity);
@@ -320,23 +317,23 @@ namespace ZalriRex.Statistics
             m_AdminAccess.QueueDeletedEvent += new QueueDeletedDelegate(DeleteQueue);
             m_AdminAccess.QueueUpdatedEvent += new QueueUpdatedDelegate(UpdateQueue);
             //Teams
-            m_AdminAccess.TeamAddedEvent += new TeamAddedDelegate(AddTeam);
-            m_AdminAccess.TeamDeletedEvent += new TeamDeletedDelegate(DeleteTeam);
-            m_AdminAccess.TeamUpdatedEvent += new TeamUpdatedDelegate(UpdateTeam);
+            m_AdminAccess.TeamAddedEvent += new TeamAddedDelegate(TeamAddListener);
+            m_AdminAccess.TeamDeletedEvent += new TeamDeletedDelegate(TeamDeleteListener);
+            m_AdminAccess.TeamUpdatedEvent += new TeamUpdatedDelegate(TeamListener);
             //Campaigns
-            m_AdminAccess.CampaignAddedEvent += new CampaignAddedDelegate(AddCampaign);
-            m_AdminAccess.CampaignDeletedEvent += new CampaignDeletedDelegate(DeleteCampaign);
-            m_AdminAccess.CampaignUpdatedEvent += new CampaignUpdatedDelegate(UpdateCampaign);
+            m_AdminAccess.CampaignAddedEvent += new CampaignAddedDelegate(CampaignAddListener);
+            m_AdminAccess.CampaignDeletedEvent += new CampaignDeletedDelegate(CampaignDeleteListener);
+            m_AdminAccess.CampaignUpdatedEvent += new CampaignUpdatedDelegate(CampaignListener);
             //Qualifications
-            m_AdminAccess.QualificationAddedEvent += new QualificationAddedDelegate(AddQualification);
-            m_AdminAccess.QualificationDeletedEvent += new QualificationDeletedDelegate(DeleteQualification);
-            m_AdminAccess.QualificationUpdatedEvent += new QualificationUpdateDelegate(UpdateQualification);
+            m_AdminAccess.QualificationAddedEvent += new QualificationAddedDelegate(QualificationAddListener);
+            m_AdminAccess.QualificationDeletedEvent += new QualificationDeletedDelegate(QualificationDeleteListener);
+            m_AdminAccess.QualificationUpdatedEvent += new QualificationUpdateDelegate(QualificationListener);
 
             //Initialize with objects which exists allready
             //Teams
             foreach (Team value in m_AdminAccess.Teams)
             {
-                AddTeam(value);
+                TeamAddListener(value);
             }
             //Queues
             foreach (Admin.Queue value in m_AdminAccess.Queues)
@@ -346,7 +343,7 @@ namespace ZalriRex.Statistics
             //Campaigns
             foreach (Campaign value in m_AdminAccess.Campaigns)
             {
-                AddCampaign(value);
+                CampaignAddListener(value);
             }
             //Inbound
             foreach (InboundActivity value in m_AdminAccess.InboundActivities)
@@ -361,12 +358,12 @@ namespace ZalriRex.Statistics
             //Agents
             foreach (Agent value in m_AdminAccess.Agents)
             {
-                AddAgent(value);
+                AgentAddListener(value);
             }
             //Qualifications
             foreach (Qualification value in m_AdminAccess.Qualifications)
             {
-                AddQualification(value);
+                QualificationAddListener(value);
             }
         }
         #endregion

@@ -6,6 +6,7 @@ using Dispatcher = ZalriRex.Dispatcher;
 using Threading = System.Threading;
 using D = ZalriRex.Dispatcher;
 using ZalriRex.ApplicationServer.Diagnostics;
+using DispatcherSetType = ZalriRex.Supervision.DispatcherType;
 
 
 namespace ZalriRex.Supervision

@@ -7,7 +7,7 @@ namespace Common.Tools
         /// <summary>
         /// Milliseconds and DateTime.Kind are dropped, and no field is zero-padded.
         /// </summary>
-        public static string ToArrayString(DateTime dateTime)
+        public static string ToArrayString(this DateTime dateTime)
         {
             return $"{{ {dateTime.Year},{dateTime.Month},{dateTime.Day},{dateTime.Hour},{dateTime.Minute},{dateTime.Second} }}";
         }

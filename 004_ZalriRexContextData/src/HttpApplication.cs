@@ -8,7 +8,7 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using Belnolia.Api.ContextData;
-using Belnolia.Api.ContextData.Models;
+using Belnolia.Api.Models.ContextData;
 using ZalriRex.Data;
 
 namespace ZalriRex.ContextData

@@ -44,6 +44,11 @@ namespace Belnolia.Api
         Agent_Qualification,
 
         /// <summary>
+        /// The agent's qualification of a contact (the name the agent sessions use for Agent_Qualification).
+        /// </summary>
+        OnQualificationDone = Agent_Qualification,
+
+        /// <summary>
         /// Parameters:
         /// * Activity code 1
         /// * Activity code 2
@@ -51,6 +56,11 @@ namespace Belnolia.Api
         /// * Activity code 4
         /// * Activity code 5
         /// </summary>
-        Dialer_WorkflowActivity
+        Dialer_WorkflowActivity,
+
+        /// <summary>
+        /// The models' name for Dialer_WorkflowActivity.
+        /// </summary>
+        Dialer_Unattended = Dialer_WorkflowActivity
     }
 }

@@ -19,7 +19,7 @@ namespace Belnolia.Api.Admin
         /// the value can be null
         /// </summary>
         /// <param name="obj">a data object from ContextDataApi</param>
-        public static IEnumerable<string> GetModifiedProperties(object obj)
+        public static IEnumerable<string> GetModifiedProperties(this object obj)
         {
             // A null object has no entry, so null is returned rather than throwing.
             if (obj == null)

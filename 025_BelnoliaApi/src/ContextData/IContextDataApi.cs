@@ -1,6 +1,6 @@
 namespace Belnolia.Api.ContextData
 {
-    using Belnolia.Api.ContextData.Models;
+    using Belnolia.Api.Models.ContextData;
 
     /// <summary>
     /// IContextDataApi

@@ -1,4 +1,3 @@
-using Belnolia.Utils;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

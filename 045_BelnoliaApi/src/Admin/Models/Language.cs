@@ -4,7 +4,6 @@ namespace Belnolia.Api.Admin.Models
     using System.ComponentModel;
     using System.Runtime.Serialization;
     using Belnolia;
-    using Belnolia.Service.Admin;
 
     /// <summary>
     /// Represents a language summary 

@@ -4,7 +4,6 @@ namespace Belnolia.Api.Admin.Models
     using System.Runtime.Serialization;
     using System.ComponentModel.DataAnnotations;
     using System.ComponentModel;
-    using ExtensionMethods;
 
     /// <summary>
     /// Represents a number format summary

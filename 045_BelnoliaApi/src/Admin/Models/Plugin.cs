@@ -5,7 +5,6 @@ namespace Belnolia.Api.Admin.Models
     using System.ComponentModel.DataAnnotations;
     using System.ComponentModel;
     using System.Xml;
-    using ExtensionMethods;
 
     /// <summary>
     /// Represents a plugin summary

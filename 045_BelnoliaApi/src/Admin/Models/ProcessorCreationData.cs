@@ -1,4 +1,3 @@
-using Belnolia.Api.Attributes;
 using System;
 using System.ComponentModel;
 using System.Runtime.Serialization;
@@ -33,7 +32,7 @@ namespace Belnolia.Api.Admin.Models
         /// </summary>
         [DataMember(Order = 14, IsRequired = false, EmitDefaultValue = true)]
         [Description("Processor's media type")]
-        [DefaultValue(MediaType.Voice)]
+        [DefaultValue(Belnolia.Api.Admin.Models.MediaType.Voice)]
         public MediaType? MediaType { get; set; }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using Belnolia.Api.Attributes;
 using System;
 using System.ComponentModel;
 using System.Runtime.Serialization;

@@ -1,4 +1,3 @@
-using Belnolia.Api.Attributes;
 using Belnolia.Api.Models;
 using System;
 using System.ComponentModel;

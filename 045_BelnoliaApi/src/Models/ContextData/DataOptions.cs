@@ -12,6 +12,7 @@ namespace Belnolia.Api.Models.ContextData
         /// </summary>
         Default = UserData | RecentHistory,
         UserData = 1,
+        Data = UserData,
         SystemData = 2,
         RecentHistory = 4,
         FullHistory = 8,

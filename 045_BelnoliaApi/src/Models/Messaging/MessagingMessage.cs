@@ -1,5 +1,4 @@
 using Belnolia.Api.Models.Chat;
-using Belnolia.Api.Models.Chat.Messaging;
 using System;
 using System.ComponentModel;
 using System.Runtime.Serialization;

@@ -1,4 +1,3 @@
-using Belnolia.Api.Models.Chat.Messaging;
 using System;
 using System.ComponentModel;
 using System.Runtime.Serialization;

@@ -10,6 +10,11 @@ namespace ZalriRex.Data
         Agent = 1,
         Customer = 2,
         System = 3,
+        // The other spellings the tree uses: the controller ends a contact on the system's side,
+        // the client (the agent's desktop) on the agent's.
+        Controller = System,
+        Client = Agent,
+        Other = 4,
     }
 
 }

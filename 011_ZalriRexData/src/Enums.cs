@@ -161,6 +161,20 @@ namespace ZalriRex.Data
         /// Due to overload bycircuts unavailable.
         /// </summary>
         Congestion = 9,
+
+        /// <summary>
+        /// The contact was transferred away.
+        /// </summary>
+        Transfered = 10,
+
+        /// <summary>
+        /// The contact was transferred again (listening and quality conversations).
+        /// </summary>
+        Retransferred = 11,
+
+        // The other spellings the tree uses for a normal end of the contact.
+        Hangup = NormalClearing,
+        END = NormalClearing,
     }
 
     /// <summary>

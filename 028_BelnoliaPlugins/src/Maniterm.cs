@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Diagnostics;
-using Belnolia.Localization;
 using Belnolia.Plugins;
 using Belnolia.Plugins.Settings;
 

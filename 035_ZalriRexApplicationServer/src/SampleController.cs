@@ -14,12 +14,8 @@ using ZalriRex.Dispatcher;
 
 using ZalriRex.ApplicationServer.Diagnostics;
 
-using ControllerMessages;
-
 using ZalriRex;
-using Belnolia.Applications;
-using ControllerMessages.Domain;
-using ControllerMessages.Contacts;
+using CRAddOnHttpChat;
 
 namespace ZalriRex.ApplicationServer
 {
@@ -28,7 +24,7 @@ namespace ZalriRex.ApplicationServer
         private string m_ChatApp;
         private static IMonitoring m_Monitoring;
         private AdminAccess m_Admin;
-        private ControllerMessages.ControllerMessages m_ControllerMessages;
+        private ControllerMessages m_ControllerMessages;
 
         #region Monitoring
 
@@ -53,7 +49,7 @@ namespace ZalriRex.ApplicationServer
         {
             m_ChatApp = chatApp;
             m_Admin = adminAccess;
-            m_ControllerMessages = new ControllerMessages.ControllerMessages(mainDispatcher, "SampleController", "15a8b5456fd74dd4ae5a40453c753295");
+            m_ControllerMessages = new ControllerMessages(mainDispatcher, "SampleController", "15a8b5456fd74dd4ae5a40453c753295");
             m_ControllerMessages.Monitoring = Monitoring;
 
             m_ControllerMessages.Contacts.Initiated += Contacts_Initiated;

@@ -8,7 +8,6 @@ using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.Dispatcher;
 using ZalriRex.Admin;
-using ControllerMessages;
 using CRAddOnHttpChat;
 
 namespace ZalriRex.ApplicationServer

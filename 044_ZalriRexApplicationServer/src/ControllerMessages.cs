@@ -34,6 +34,10 @@ namespace ZalriRex.ApplicationServer
         Unknown = 0,
         Queue,
         External,
+        // A destination given directly as an agent or queue id.
+        Direct,
+        // The other spelling the tree uses for a destination whose type is not known yet.
+        NotDefined = Unknown,
     }
 
     public class ControllerMessages

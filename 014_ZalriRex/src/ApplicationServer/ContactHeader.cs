@@ -1,6 +1,5 @@
 using System;
 
-using SipHeaders;
 
 namespace ZalriRex.ApplicationServer
 {

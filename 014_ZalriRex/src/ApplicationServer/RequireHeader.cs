@@ -1,4 +1,3 @@
-using SipHeaders;
 
 namespace ZalriRex.ApplicationServer
 {

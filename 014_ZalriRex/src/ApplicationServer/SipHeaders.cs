@@ -2,7 +2,6 @@ namespace ZalriRex.ApplicationServer
 {
     using System;
 
-    using GalveTo.SipServer.SipStack;
     using ZalriRex.ApplicationServer.Diagnostics;
     using ZalriRex.ApplicationServer.Configuration;
 

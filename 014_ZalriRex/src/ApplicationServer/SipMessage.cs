@@ -3,7 +3,6 @@ using System.Text;
 using System.Net;
 using System.Net.Sockets;
 
-using CRClientChannels;
 using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.ApplicationServer.Configuration;
 

@@ -1,6 +1,5 @@
 using System;
 
-using SipHeaders;
 using ZalriRex.ApplicationServer.Diagnostics;
 
 namespace ZalriRex.ApplicationServer

@@ -1,4 +1,3 @@
-using ZalriRex.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,6 @@ using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Diagnostics;
 using System.Threading;
 using ZalriRex.Tools.Collections;
-using ZalriRex.Services;
 
 namespace ZalriRex.SipServer
 {

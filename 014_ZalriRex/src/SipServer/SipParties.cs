@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Threading;
-using NCSSettings;
-using NCSLib;
 using ZalriRex.ApplicationServer;
 
 namespace ZalriRex.SipServer

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZalriRex.ApplicationServer.Utility;
-using DB = ZalriRex.ApplicationServer.Dispatcher.Database;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Configuration;
 using System.Collections.Concurrent;

@@ -7,7 +7,6 @@ using System.Net;
 using System.Threading;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Configuration;
-using ZalriRex.ApplicationServer.ComponentModel;
 using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.Tools.Threading;
 

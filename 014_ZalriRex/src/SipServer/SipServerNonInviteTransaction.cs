@@ -3,10 +3,8 @@ using System.Diagnostics;
 using System.Threading;
 using ZalriRex.Tools;
 using ZalriRex.Tools.Collections;
-using ZalriRex.Tools.Logging;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Diagnostics;
-using ZalriRex.Collections;
 
 namespace ZalriRex.SipServer
 {

@@ -6,7 +6,6 @@ using System.Web;
 using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Configuration;
-using ZalriRex.CtiDispatcherLink;
 using ZalriRex.Tools.Threading;
 
 namespace ZalriRex.SipServer

@@ -13,7 +13,7 @@ namespace MoveFiles
                 };
             // A first argument such as -console or /console runs the monitor in this process, and
             // the loop below keeps it alive.
-            if (args.Length > 0 && args[0].Substring(1).Equals("console",System.StringComparison.OrdinalIgnoreCase))
+            if (args.Length > 0 && args[0].Length > 0 && args[0].Substring(1).Equals("console",System.StringComparison.OrdinalIgnoreCase))
             {
                 // instead of a ServiceBase.Run(ServicesToRun);
                 ((Service1)ServicesToRun[0]).DoStart(args);

@@ -37,7 +37,7 @@ namespace MoveFiles
             // 
             // Service1
             // 
-            this.ServiceName = "Service1";
+            this.ServiceName = "BelnoliaMoveFiles";
             ((System.ComponentModel.ISupportInitialize)(this.timer1)).EndInit();
 
         }

@@ -128,17 +128,18 @@ namespace MoveFiles
                                 break;
                         }
                     }
-                    else if (settings.Condition == MonitorConditions.Match)
-                    {
-                        // For Match, the whole value is the regex pattern, and options must name
-                        // RegexOptions members, e.g. "IgnoreCase".
-                        RegexOptions options = RegexOptions.None;
-                        if (monitor.Attributes["options"] != null)
-                            options = (RegexOptions)Enum.Parse(typeof(RegexOptions), monitor.Attributes["options"].Value);
-                        settings.Expression = new Regex(value, options);
-                    }
                 }
-                settings.Value = long.Parse(value.Substring(0, pos + 1)) * multi;
+                if (settings.Condition == MonitorConditions.Match)
+                {
+                    // For Match, the whole value is the regex pattern, and options must name
+                    // RegexOptions members, e.g. "IgnoreCase".
+                    RegexOptions options = RegexOptions.None;
+                    if (monitor.Attributes["options"] != null)
+                        options = (RegexOptions)Enum.Parse(typeof(RegexOptions), monitor.Attributes["options"].Value);
+                    settings.Expression = new Regex(value, options);
+                }
+                else
+                    settings.Value = long.Parse(value.Substring(0, pos + 1)) * multi;
                 if (settings.Action == MonitorActions.Move)
                 {
                     settings.Target = Path.GetFullPath(monitor.Attributes["target"].Value);
@@ -221,8 +222,8 @@ namespace MoveFiles
             timer1.Stop();
             try
             {
-                // Listings are cached by location only. Later rules on the same folder reuse the
-                // first rule's pattern and entries, including files already moved or deleted.
+                // Listings are cached by location and pattern. Later rules with the same folder and
+                // pattern reuse the entries, including files already moved or deleted.
                 Dictionary<string, FileInfo[]> folders = new Dictionary<string, FileInfo[]>();
 
                 foreach (MonitorSettings item in m_Monitors)
@@ -240,7 +241,8 @@ namespace MoveFiles
                         }
                     }
 
-                    if (!folders.ContainsKey(item.Location))
+                    string listing = Path.Combine(item.Location, item.Pattern);
+                    if (!folders.ContainsKey(listing))
                     {
                         DirectoryInfo directory = new DirectoryInfo(item.Location);
                         FileInfo[] list = directory.GetFiles(item.Pattern);
@@ -252,9 +254,9 @@ namespace MoveFiles
                                 return DateTime.Compare(F1.LastWriteTimeUtc, F2.LastWriteTimeUtc);
                             }
                         );
-                        folders.Add(item.Location, list);
+                        folders.Add(listing, list);
                     }
-                    files = folders[item.Location];
+                    files = folders[listing];
                     if (item.Condition == MonitorConditions.Age)
                     {
                         // Files are sorted oldest first, so the first file newer than the limit

@@ -26,7 +26,7 @@ namespace RightsConverter
             // must come before the configuration container and connection helper are used.
             System.AppDomain.CurrentDomain.SetData("Monitoring", new ZalriRex.ApplicationServer.Diagnostics.NullMonitoring());
             Console.WriteLine("Opening Http.config");
-            var httpSettingsContainer = new ZalriRex.ApplicationServer.Configuration.HttpSettingsContainer("Http.config");
+            var httpSettingsContainer = new ZalriRex.ApplicationServer.Configuration.HttpSettingsContainer("Http.config", null);
             // The container is empty until Reload is called; the Domains loop below depends on it.
             httpSettingsContainer.Reload();
             Console.WriteLine("Http.config opened");

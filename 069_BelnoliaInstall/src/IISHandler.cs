@@ -52,10 +52,10 @@ namespace Belnolia.Install
                 foreach (var folder in folders)
                 {
                     var sub = folder.Substring(root.Length);
-                    while (sub.StartsWith("\\"))
+                    while (sub.StartsWith("\\") || sub.StartsWith("/"))
                         sub = sub.Substring(1);
                     if (string.IsNullOrEmpty(path) &&
-                        folder.Equals("bin"))
+                        sub.Equals("bin"))
                         continue;
                     RecurseFolder(w, root, sub);
                 }

@@ -30,7 +30,7 @@ namespace ZalriRex.ApplicationServer.AutoUpdate
 
         public bool Prepare(UpdateContext context, Version originalVersion, Version newVersion)
         {
-            PerfInstaller.Context = new InstallContext(null, null);
+            PerfInstaller.Context = new InstallContext();
             return true;
         }
 

@@ -48,7 +48,7 @@ namespace ZalriRex.ApplicationServer.AutoUpdate
         {
             // The installer needs a Context before Install runs; this sets one with no log file
             // and no command-line arguments.
-            PerfInstaller.Context = new System.Configuration.Install.InstallContext(null, null);
+            PerfInstaller.Context = new System.Configuration.Install.InstallContext();
             return true;
         }
 

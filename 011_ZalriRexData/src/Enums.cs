@@ -180,17 +180,30 @@ namespace ZalriRex.Data
         /// Due to overload bycircuts unavailable.
         /// </summary>
         Congestion = 9,
-        RingbackOrNetworkProblem = 10,
-        NumberNotExist = 11,
+
+        /// <summary>
+        /// The contact was transferred away.
+        /// </summary>
+        Transfered = 10,
+
+        /// <summary>
+        /// The contact was transferred again (listening and quality conversations).
+        /// </summary>
+        Retransferred = 11,
+
+        // The other spellings the tree uses for a normal end of the contact.
+        Hangup = NormalClearing,
+        END = NormalClearing,
 
         // The other spellings the state machines (038) use.
+        RingbackOrNetworkProblem = 12,
+        NumberNotExist = 13,
         None = Undefined,
         Unknown = Undefined,
         Timeout = NoAnswer,
         TooManyCalls = Congestion,
         DisconnectProblem = Disturbed,
         AnswerMachineDetected = AnwseringMachine,
-        Hangup = NormalClearing,
     }
 
     /// <summary>

@@ -435,7 +435,7 @@ namespace ZalriRex.Reporting
 							(string)_Parameters[EventClassData.ServerId],
 							(string)_Parameters[EventClassData.AgentId],
 							(string)_Parameters[EventClassData.ContactId],
-							(string)_Parameters[EventClassData.CallId]
+							(string)_Parameters[EventClassData.TeamId]
 						);
 						break;
 					case EventClassNames.AgentUnreachable:
@@ -481,7 +481,7 @@ namespace ZalriRex.Reporting
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
 							(string)_Parameters[EventClassData.AgentId],
-							(string)_Parameters[EventClassData.CallId],
+							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.ExternalObjectId],
 							(int)_Parameters[EventClassData.TotalJitterBufferLoss],
 							(int)_Parameters[EventClassData.ConcealedVoiceBufferLoss],

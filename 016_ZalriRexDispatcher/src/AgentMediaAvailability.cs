@@ -4,8 +4,10 @@ namespace ZalriRex.Dispatcher
 {
     /// <summary>
     /// Mutable per-channel state with public setters and no locking; callers sharing one instance
-    /// must coordinate their own updates.
+    /// must coordinate their own updates. Serializable: the "@@Available" trigger carries it through
+    /// the dispatcher's links.
     /// </summary>
+    [Serializable]
     public class AgentMediaAvailability
     {
         private MediaType m_MediaType;

@@ -260,7 +260,7 @@ sealed partial class Interpreter
             string tl = "'" + table.Replace("'", "''") + "'", id = Quote(ident.Name), tq = Quote(table);
             Run(conn, "CREATE TRIGGER " + Quote(table + "__identity") + " AFTER INSERT ON " + tq + " FOR EACH ROW WHEN NEW." + id + " IS NULL BEGIN " +
                 "UPDATE __identity SET last = last + inc, used = 1 WHERE tbl = " + tl + "; " +
-                "UPDATE " + tq + " SET " + id + " = (SELECT last FROM __identity WHERE tbl = " + tl + ") WHERE rowid = NEW.rowid; END");
+                "UPDATE " + tq + " SET " + id + " = (SELECT last FROM __identity WHERE tbl = " + tl + ") WHERE _rowid_ = NEW._rowid_; END");
             Run(conn, "CREATE TRIGGER " + Quote(table + "__identity_set") + " AFTER INSERT ON " + tq + " FOR EACH ROW WHEN NEW." + id + " IS NOT NULL BEGIN " +
                 "UPDATE __identity SET last = NEW." + id + ", used = 1 WHERE tbl = " + tl + " AND (used = 0 OR (inc > 0 AND NEW." + id + " > last) OR (inc < 0 AND NEW." + id + " < last)); END");
         }
@@ -268,7 +268,7 @@ sealed partial class Interpreter
         if (stamp != null)
         {
             // a timestamp (rowversion) column takes the database's next 8-byte value on every insert and update
-            string set = "UPDATE __dbts SET last = last + 1; UPDATE " + Quote(table) + " SET " + Quote(stamp.Name) + " = (SELECT unhex(printf('%016X', last)) FROM __dbts) WHERE rowid = NEW.rowid; END";
+            string set = "UPDATE __dbts SET last = last + 1; UPDATE " + Quote(table) + " SET " + Quote(stamp.Name) + " = (SELECT unhex(printf('%016X', last)) FROM __dbts) WHERE _rowid_ = NEW._rowid_; END";
             Run(conn, "CREATE TRIGGER " + Quote(table + "__rowversion") + " AFTER INSERT ON " + Quote(table) + " FOR EACH ROW BEGIN " + set);
             Run(conn, "CREATE TRIGGER " + Quote(table + "__rowversion_update") + " AFTER UPDATE ON " + Quote(table) + " FOR EACH ROW BEGIN " + set);
             if (exists) Run(conn, "UPDATE " + Quote(table) + " SET " + Quote(stamp.Name) + " = NULL WHERE " + Quote(stamp.Name) + " IS NULL");

@@ -473,7 +473,7 @@ sealed partial class Interpreter
         if (ident == null) return;
         var conn = Session.Conn(Db);
         string prefix = db.Equals(Db, StringComparison.OrdinalIgnoreCase) ? "" : Quote(Attach(Db, db)) + ".";
-        var v = Scalar(conn, "SELECT " + Quote(ident.Name) + " FROM " + prefix + Quote(table) + " WHERE rowid = last_insert_rowid()");
+        var v = Scalar(conn, "SELECT " + Quote(ident.Name) + " FROM " + prefix + Quote(table) + " WHERE _rowid_ = last_insert_rowid()");
         if (v is DBNull || v == null) return;
         Session.Identity = m_Frame.ScopeIdentity = Values.ToDecimal(v);
     }
@@ -504,7 +504,7 @@ sealed partial class Interpreter
         if (s.Top != null)
         {
             if (s.From.Count > 0) throw new SqlException(102, "UPDATE TOP with FROM is not supported by the stand-in.");
-            sql = "UPDATE " + t.Table(s.Table) + " SET " + string.Join(", ", sets) + " WHERE rowid IN (SELECT rowid FROM " + t.Table(s.Table) + " AS " + Quote(target)
+            sql = "UPDATE " + t.Table(s.Table) + " SET " + string.Join(", ", sets) + " WHERE _rowid_ IN (SELECT _rowid_ FROM " + t.Table(s.Table) + " AS " + Quote(target)
                 + (where != null ? " WHERE " + t.Expr(where) : "") + " LIMIT " + t.Expr(s.Top) + ")";
         }
         int n = NonQuery(t, sql, Db);
@@ -561,7 +561,7 @@ sealed partial class Interpreter
                 var named = FindNamed(s.From, target);
                 if (named != null) baseTable = t.Table(named.Name);
             }
-            sql = "DELETE FROM " + baseTable + " WHERE rowid IN (SELECT " + Quote(target) + ".rowid FROM "
+            sql = "DELETE FROM " + baseTable + " WHERE _rowid_ IN (SELECT " + Quote(target) + "._rowid_ FROM "
                 + (s.From.Count > 0 ? string.Join(", ", s.From.Select(t.From)) : t.Table(s.Table) + " AS " + Quote(target))
                 + (s.Where != null ? " WHERE " + t.Expr(s.Where) : "") + (s.Top != null ? " LIMIT " + t.Expr(s.Top) : "") + ")";
         }

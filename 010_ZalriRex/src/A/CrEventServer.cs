@@ -7,26 +7,14 @@ using System.Collections.Generic;
 
 using ZalriRex.ApplicationServer.Diagnostics;
 
-using ZalriRex.CommunicationsServer.PbxClient;
-using ZalriRex.Interfaces.DataManagement;
-using ZalriRex.ApplicationServer.Threading;
-using ZalriRex.ApplicationServer.Notification;
 using ZalriRex.ApplicationServer;
-using ZalriRex.CommunicationsServer.ServerSupervisionInformation;
-using ZalriRex.CommunicationsServer.Events;
 using ZalriRex.Data;
-using ZalriRex.CommunicationsServer.SupervisionObjects;
 using ZalriRex.Tools.Threading;
 
 
 using System.Reflection;
 using ZalriRex.ApplicationServer.Configuration;
-using ZalriRex.ApplicationServer.Expressions;
-using ZalriRex.Security;
-using ZalriRex.StateMachineEngine;
 
-using CommTeleDeniable = ZalriRex.CommunicationsServer.Events.CommTeleDeniable;
-using IvrAcdDequeue = ZalriRex.CommunicationsServer.Events.IvrAcdDequeue;
 
 namespace A
 {

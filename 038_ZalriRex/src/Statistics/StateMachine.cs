@@ -86,6 +86,13 @@ namespace ZalriRex.Statistics
                     m_Monitoring = AppDomain.CurrentDomain.GetData(A.YN.A(273)) as ZalriRex.ApplicationServer.Diagnostics.IMonitoring;
                 }
 
+                // The hidden slot and type names above are not decoded, so the process's monitoring
+                // (the "Monitoring" slot the other parts read) serves before the named type is tried.
+                if (m_Monitoring == null)
+                {
+                    m_Monitoring = AppDomain.CurrentDomain.GetData("Monitoring") as ZalriRex.ApplicationServer.Diagnostics.IMonitoring;
+                }
+
                 if (m_Monitoring == null)
                 {
                     m_Monitoring = Activator.CreateInstance(Type.GetType(A.YN.A(294))) as ZalriRex.ApplicationServer.Diagnostics.IMonitoring;

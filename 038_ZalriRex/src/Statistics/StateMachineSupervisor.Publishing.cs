@@ -15,8 +15,8 @@ namespace ZalriRex.Statistics
     /// <remarks>
     /// Every changed object is queued (ai, one pending request per item) and published when the
     /// StateMachineDispatchSupValues event comes. The dispatcher item of an object is the Supervision
-    /// item "Kind.Id" (Agent.A1, Queue.Q1, Inbound.I1, Outbound.O1, Team.T1, Campaign.C1,
-    /// Contact.C42); its parts are keys holding string arrays: "@@Parameters", "@@RealTime",
+    /// item "Kind_Id" (Agent_A1, Queue_Q1, Inbound_I1, Outbound_O1, Team_T1, Campaign_C1,
+    /// Contact_C42); its parts are keys holding string arrays: "@@Parameters", "@@RealTime",
     /// "@@History" and the production key, with the values in the order of the published properties.
     /// </remarks>
     public partial class StateMachineSupervisor
@@ -57,7 +57,7 @@ namespace ZalriRex.Statistics
         {
             lock (ai)
             {
-                string identifier = string.Format("{0}.{1}", e.DataClass, e.Identifier);
+                string identifier = string.Format("{0}_{1}", e.DataClass, e.Identifier);
                 ai[identifier] = new DispatcherPublisherArg(identifier, DispatcherItemTypes.DspItemTypeStateMachine, DisptacherAction.Remove);
             }
         }
@@ -79,7 +79,7 @@ namespace ZalriRex.Statistics
             }
             if (keys.Count == 0)
                 return;
-            string identifier = string.Format("{0}.{1}", dataClass, id);
+            string identifier = string.Format("{0}_{1}", dataClass, id);
             lock (ai)
             {
                 DispatcherPublisherArg pending;
@@ -157,15 +157,15 @@ namespace ZalriRex.Statistics
         }
 
         /// <summary>
-        /// A contact's "@@RealTime": its state, media, direction, activity, current queues and
+        /// A contact's "@@RealTime": its state, media and direction (their numbers: several names share a value), activity, current queues and
         /// agents, and the start of its current state (UTC ticks / 10^7).
         /// </summary>
         private static string[] ContactValues(ContactDescription contact)
         {
             return new string[] {
-                contact.ContactStateList.Current.Value.ToString(),
-                contact.Parameters.ContactType.ToString(),
-                contact.Parameters.ContactDirection.ToString(),
+                ((int)contact.ContactStateList.Current.Value).ToString(),
+                ((int)contact.Parameters.ContactType).ToString(),
+                ((int)contact.Parameters.ContactDirection).ToString(),
                 contact.Parameters.ActivityId,
                 string.Join(",", contact.CurrentQueueList.Keys),
                 string.Join(",", contact.CurrentAgentList.Keys),
@@ -208,7 +208,9 @@ namespace ZalriRex.Statistics
             Inbound inbound;
             if (contact.Parameters.ContactDirection == ContactDirection.Inbound && ad.TryGetValue(contact.Parameters.ActivityId, out inbound))
             {
-                if (contact.ContactStateList.History.Count > 0)
+                // A contact's first state is set without a change being reported, so it was never
+                // counted: its leaving is not counted either.
+                if (contact.ContactStateList.History.Count > 1)
                     CountInboundState(inbound.RealTime, contact.ContactStateList.Previous.Value, -1);
                 CountInboundState(inbound.RealTime, contact.ContactStateList.Current.Value, 1);
                 OnSupervisionItemChanged(new SupervisionChangeEventArgs(inbound.Id, SupervisionDataClass.Inbound, SupervisionRefreshType.Realtime));

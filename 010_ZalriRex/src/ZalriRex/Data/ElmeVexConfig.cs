@@ -8,7 +8,6 @@ using ZalriRex.Shared;
 using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.ApplicationServer.Configuration;
 using System.Security.Cryptography;
-using ZalriRex.Resources;
 using ZalriRex.Data;
 
 namespace ZalriRex.Data
@@ -31,6 +30,8 @@ namespace ZalriRex.Data
 
         // Miscellaneous
         bool mDC = true;
+        // The trace category of the settings read while DebugActive is set.
+        internal const string CfgLog = "AppServerCore.CrEvs.Config";
         MessageList mMessageList;
         IMonitoring mMonitor = null;
 

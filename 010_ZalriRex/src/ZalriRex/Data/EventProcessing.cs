@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 
 using System.Threading;
-using ZalriRex.Interfaces.DataManagement;
 
 using ZalriRex.ApplicationServer.Diagnostics;
-using ZalriRex.ApplicationServer.Data;
 using ZalriRex.Tools.Threading;
 using System.IO;
 

@@ -6,8 +6,6 @@ using ZalriRex.Dispatcher;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Diagnostics;
 using System.Data.SqlTypes;
-using static ZalriRex.KpiNames;
-using ZalriRex.Packaging.Packager;
 
 namespace ZalriRex.Data
 {
@@ -785,7 +783,7 @@ namespace ZalriRex.Data
 					}
 					// A parameters value that is not a BaseEvent gives null here. The next line
 					// then throws, and the outer catch records it as a failed OnStateEvent.
-					var myBase = parameters as BaseEvent;
+					var myBase = parameters as Events;
                     // Parsing happens before the timestamp and ContactId are overwritten. A
                     // contact event must derive from ContactEvents, or the cast below throws and
                     // nothing is shipped.
@@ -1028,7 +1026,7 @@ namespace ZalriRex.Data
 					// Unlike the contact branch, timestamps are stamped before the class is
 					// parsed. AgentId is overwritten only for AgentDialing and AgentUnreachable.
 					// ContactQualification keeps whatever ids it arrived with.
-					var myBase = parameters as BaseEvent;
+					var myBase = parameters as Events;
 					myBase.UTCDateTime = eventInfo.EventUtcTime;
 					myBase.TimezoneOffset = new TimeSpan(0, eventInfo.EventUtcOffset, 0);
 
@@ -1062,7 +1060,7 @@ namespace ZalriRex.Data
 					{
 						return;
 					}
-					var myBase = parameters as BaseEvent;
+					var myBase = parameters as Events;
 					myBase.UTCDateTime = eventInfo.EventUtcTime;
 					myBase.TimezoneOffset = new TimeSpan(0, eventInfo.EventUtcOffset, 0);
 					EventClassNames eventClass = (EventClassNames)Enum.Parse(typeof(EventClassNames), myBase.GetType().Name);

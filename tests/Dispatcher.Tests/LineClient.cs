@@ -58,8 +58,21 @@ namespace Dispatcher.Tests
             m_Socket.Send(Encoding.UTF8.GetBytes(line + "\r\n"));
         }
 
+        /// <summary>
+        /// Sends a line announcing a chunk ("... +length") with the chunk in one write: the server
+        /// reads the chunk from what it has received with the line.
+        /// </summary>
+        public void Send(string line, byte[] chunk)
+        {
+            byte[] head = Encoding.UTF8.GetBytes(line + " +" + chunk.Length + "\r\n");
+            byte[] all = new byte[head.Length + chunk.Length];
+            head.CopyTo(all, 0);
+            chunk.CopyTo(all, head.Length);
+            m_Socket.Send(all);
+        }
+
         /// <summary>Takes the first received line that matches, waiting up to 10 s for it.</summary>
-        string Take(Func<string, bool> match, string what)
+        public string Take(Func<string, bool> match, string what)
         {
             var until = DateTime.UtcNow.AddSeconds(10);
             lock (m_Lines)

@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using ZalriRex;
+using ZalriRex.Data;
+using ZalriRex.Dispatcher;
+
+namespace Statistics.Tests
+{
+    /// <summary>
+    /// The events a controller sends for an inbound call, in order, each with the dispatcher item it
+    /// is triggered on ("@@StatEvent"). The events carry every id, so that the state machines can take
+    /// them directly too (through the event server the item's id and data fill them).
+    /// </summary>
+    public static class Scenario
+    {
+        public sealed class Step
+        {
+            public DispatcherItemTypes Item;
+            public string ItemId;
+            public Events Event;
+        }
+
+        /// <summary>Offered, enqueued, dialled to the agent, answered, dequeued and hung up by the customer.</summary>
+        public static List<Step> Answered(AdminData admin, string contactId)
+        {
+            var steps = Offered(admin, contactId);
+            steps.Add(Agent(new AgentDialing { AgentId = admin.AgentId, ContactId = contactId, TeamId = admin.TeamId }));
+            steps.Add(Contact(new AgentProcessing { ContactId = contactId, AgentId = admin.AgentId, TeamId = admin.TeamId }));
+            steps.Add(Contact(new Dequeue { ContactId = contactId, QueueId = admin.QueueId, ActivityId = admin.ActivityId, Direction = ContactDirection.Inbound }));
+            steps.Add(Contact(new PhoneContactConnected { ContactId = contactId }));
+            steps.Add(Contact(new ContactDisconnected { ContactId = contactId, DisconnectParty = DisconnectParty.Customer }));
+            return steps;
+        }
+
+        /// <summary>Offered and enqueued; the customer hangs up while waiting.</summary>
+        public static List<Step> Abandoned(AdminData admin, string contactId)
+        {
+            var steps = Offered(admin, contactId);
+            steps.Add(Contact(new ContactDisconnected { ContactId = contactId, DisconnectParty = DisconnectParty.Customer }));
+            return steps;
+        }
+
+        public static List<Step> Offered(AdminData admin, string contactId)
+        {
+            return new List<Step>
+            {
+                Contact(new PhoneContactOffered { ContactId = contactId, ActivityId = admin.ActivityId, CampaignId = admin.CampaignId, Originator = "3211", Destination = "100" }),
+                Contact(new Enqueue { ContactId = contactId, QueueId = admin.QueueId }),
+            };
+        }
+
+        /// <summary>The agent's login and voice readiness, as the event server ships them.</summary>
+        public static List<Events> AgentReady(AdminData admin)
+        {
+            return new List<Events>
+            {
+                new AgentLogin { AgentId = admin.AgentId, UserRoles = UserRoles.Agent },
+                new AgentReady { AgentId = admin.AgentId, Media = MediaType.Voice, TeamId = admin.TeamId },
+            };
+        }
+
+        static Step Contact(ContactEvents e)
+        {
+            return new Step { Item = DispatcherItemTypes.Contact, ItemId = e.ContactId, Event = e };
+        }
+
+        static Step Agent(AgentEvents e)
+        {
+            return new Step { Item = DispatcherItemTypes.Agent, ItemId = e.AgentId, Event = e };
+        }
+    }
+}

@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using Tests.Common;
+using Xunit;
+using ZalriRex;
+using ZalriRex.Admin;
+using ZalriRex.ApplicationServer.Diagnostics;
+using ZalriRex.Data;
+using ZalriRex.Dispatcher;
+using ZalriRex.Reporting;
+using ZalriRex.Statistics;
+
+namespace Statistics.Tests
+{
+    /// <summary>The admin database the rule tests share.</summary>
+    public sealed class AdminFixture : IDisposable
+    {
+        public readonly AdminData Data;
+        public readonly AdminAccess Access;
+
+        public AdminFixture()
+        {
+            if (AppDomain.CurrentDomain.GetData("Monitoring") == null)
+                AppDomain.CurrentDomain.SetData("Monitoring", new NullMonitoring());
+            Data = new AdminData("StatRules");
+            Access = Data.Open();
+        }
+
+        public void Dispose()
+        {
+            Access.Stop();
+        }
+    }
+
+    /// <summary>
+    /// The rules the jobs rest on, through the state machines and the event import in this process:
+    /// the events go to StateMachine.ProcessEvent as the event server's queue hands them on.
+    /// </summary>
+    public class StatisticsRuleTests : IClassFixture<AdminFixture>
+    {
+        private readonly AdminData m_Admin;
+        private readonly StateMachineSupervisor m_Supervisor;
+        private long m_EventId;
+
+        public StatisticsRuleTests(AdminFixture admin)
+        {
+            m_Admin = admin.Data;
+            // No dispatcher: the published items go nowhere, the counts stay in the state machine.
+            m_Supervisor = new StateMachineSupervisor(new DispatcherClient(), admin.Access);
+            foreach (Events e in Scenario.AgentReady(m_Admin))
+                Process(e);
+        }
+
+        private void Process(Events e)
+        {
+            e.EventId = ++m_EventId;
+            e.UTCDateTime = DateTime.UtcNow;
+            m_Supervisor.ProcessEvent(e);
+        }
+
+        private ContactState StateOf(string contactId)
+        {
+            ContactDescription contact;
+            return m_Supervisor.ContactList.TryGetValue(contactId, out contact) ? contact.ContactStateList.Current.Value : ContactState.Finished;
+        }
+
+        private AgentStates Agent
+        {
+            get { return m_Supervisor.AgentList[m_Admin.AgentId].AgentStateList.Current.Value; }
+        }
+
+        /// <summary>
+        /// An answered call moves the contact from the system to the queue, to talking, and out of
+        /// the state machine when the customer hangs up; the agent goes from waiting to working on
+        /// it and back.
+        /// </summary>
+        [Fact]
+        public void AnsweredCallMovesContactAndAgentThroughTheirStates()
+        {
+            Assert.Equal(AgentStates.WaitingForNextCall, Agent);
+            var seen = new List<ContactState>();
+            var agent = new List<AgentStates>();
+            foreach (Scenario.Step step in Scenario.Answered(m_Admin, "answered"))
+            {
+                Process(step.Event);
+                seen.Add(StateOf("answered"));
+                agent.Add(Agent);
+            }
+            Assert.Equal(string.Join(",", new[] { ContactState.InSystem, ContactState.Queued, ContactState.Queued, ContactState.Talking, ContactState.Talking, ContactState.Talking, ContactState.Finished }.Select(s => (int)s)), string.Join(",", seen.Select(s => (int)s)));
+            Assert.Equal(AgentStates.In_Work, agent[3]);
+            Assert.Equal(AgentStates.WaitingForNextCall, agent.Last());
+        }
+
+        /// <summary>
+        /// Two calls wait at once; one is answered, the other abandoned in the queue: the queue
+        /// counts both as received, one processed and one abandoned, and keeps the peak of two
+        /// waiting; the inbound activity counts its active contacts up to two and back to none.
+        /// </summary>
+        [Fact]
+        public void QueueAndActivityCountAnsweredAbandonedAndPeaks()
+        {
+            ZalriRex.Statistics.Queue queue = m_Supervisor.Queue[m_Admin.QueueId];
+            Inbound inbound = m_Supervisor.Inbound[m_Admin.ActivityId];
+            int received = queue.History.Received, processed = queue.History.Processed, abandoned = queue.History.Abandoned;
+
+            var answered = Scenario.Answered(m_Admin, "peak-answered");
+            var dropped = Scenario.Abandoned(m_Admin, "peak-abandoned");
+            foreach (Scenario.Step step in answered.Take(2).Concat(dropped.Take(2)))
+                Process(step.Event);
+            Assert.Equal(2, queue.RealTime.Waiting);
+            Assert.Equal(2, inbound.RealTime.ActiveContacts);
+
+            foreach (Scenario.Step step in answered.Skip(2).Concat(dropped.Skip(2)))
+                Process(step.Event);
+            Assert.Equal(0, queue.RealTime.Waiting);
+            Assert.Equal(received + 2, queue.History.Received);
+            Assert.Equal(processed + 1, queue.History.Processed);
+            Assert.Equal(abandoned + 1, queue.History.Abandoned);
+            Assert.True(queue.History.MaxQueueSize >= 2);
+            Assert.Equal(0, inbound.RealTime.ActiveContacts);
+            Assert.Equal(2, inbound.RealTime.PeakActiveContacts);
+            Assert.Equal(0, inbound.RealTime.PeakActiveContacts);
+        }
+
+        /// <summary>
+        /// Events stored as the event server stores them (their properties encoded under their
+        /// EventClassData keys) come back from the event import with the same values: texts with
+        /// the separators of the encoding, enumerations, numbers and the ids the import reads
+        /// under other names (the agent's team of AgentDialing).
+        /// </summary>
+        [Fact]
+        public void EventParametersDecodeBackThroughTheImport()
+        {
+            var connection = new DBConnectionProperties(SqlServerStandIn.ConnectionString("StatEvents" + Guid.NewGuid().ToString("N").Substring(0, 8)));
+            var database = new EventsDatabase(null, "ZalriRex.Data.SQLDatalink, CRDatalink", connection, 60, true);
+            var sent = new Events[]
+            {
+                new PhoneContactOffered { ContactId = "c1", ActivityId = m_Admin.ActivityId, Originator = "+32 2 555", UUI = "a=1&b=2%", ContactType = MediaType.Voice },
+                new Dequeue { ContactId = "c1", QueueId = m_Admin.QueueId, Direction = ContactDirection.Inbound, RepresentativeCount = 3, BroadcastedEstimatedWaiting = 40 },
+                new AgentDialing { ContactId = "c1", AgentId = m_Admin.AgentId, TeamId = m_Admin.TeamId },
+                new ContactDisconnected { ContactId = "c1", DisconnectParty = DisconnectParty.Customer, MappedReason = MappedReason.Busy },
+            };
+            DateTime time = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc);
+            foreach (Events e in sent)
+                Assert.True(database.AddEvent(time, 120, "site", "server", ((int)Enum.Parse(typeof(EventClassNames), e.GetType().Name)).ToString(), e.EncodeParameter()) > 0);
+
+            var received = new BlockingCollection<object>();
+            var import = new EventImport(null, "ZalriRex.Data.SQLDatalink, CRDatalink", connection, false, 100, 60, -1, false);
+            import.SetCallbackQueue(e => received.Add(e));
+            import.LoadEventFormDB();
+            var back = new List<object>();
+            object item;
+            while (back.Count < sent.Length && received.TryTake(out item, 10000))
+                back.Add(item);
+
+            var offered = Assert.IsType<PhoneContactOffered>(back[0]);
+            Assert.Equal("c1", offered.ContactId);
+            Assert.Equal("+32 2 555", offered.Originator);
+            Assert.Equal("a=1&b=2%", offered.UUI);
+            Assert.Equal(m_Admin.ActivityId, offered.ActivityId);
+            Assert.Equal(time, offered.UTCDateTime);
+            Assert.Equal(TimeSpan.FromMinutes(120), offered.TimezoneOffset);
+            var dequeue = Assert.IsType<Dequeue>(back[1]);
+            Assert.Equal(m_Admin.QueueId, dequeue.QueueId);
+            Assert.Equal(3, dequeue.RepresentativeCount);
+            Assert.Equal(40, dequeue.BroadcastedEstimatedWaiting);
+            var dialing = Assert.IsType<AgentDialing>(back[2]);
+            Assert.Equal(m_Admin.AgentId, dialing.AgentId);
+            Assert.Equal(m_Admin.TeamId, dialing.TeamId);
+            var disconnected = Assert.IsType<ContactDisconnected>(back[3]);
+            Assert.Equal(DisconnectParty.Customer, disconnected.DisconnectParty);
+            Assert.Equal(MappedReason.Busy, disconnected.MappedReason);
+            Assert.Equal(back.Select(e => ((Events)e).EventId), back.Select(e => ((Events)e).EventId).OrderBy(i => i));
+        }
+    }
+}

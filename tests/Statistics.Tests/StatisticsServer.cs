@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Text.RegularExpressions;
+using AppServer.Tests;
+using Dispatcher.Tests;
+using Tests.Common;
+using ZalriRex.Dispatcher;
+
+namespace Statistics.Tests
+{
+    /// <summary>
+    /// bin/CrAppServer.exe with the shipped configuration (event server and reporting add-ons), run
+    /// from a copy of bin/ whose ports are moved to free ones and whose databases are its own on the
+    /// SQL Server stand-in. A line client subscribed to the Supervision items watches what the
+    /// supervision state machine publishes.
+    /// </summary>
+    public sealed class StatisticsServer : IDisposable
+    {
+        private ServerProcess m_Server;
+        private readonly Dictionary<string, string> m_Databases = new Dictionary<string, string>();
+
+        public readonly AdminData Admin = new AdminData("StatAdmin");
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "statistics-" + Guid.NewGuid().ToString("N"));
+        public readonly int DispatcherPort;
+        internal readonly LineClient Watcher;
+
+        public StatisticsServer()
+        {
+            Copy(Path.Combine(ServerProcess.RepoRoot, "bin"), Folder);
+            var ports = new Dictionary<string, int>();
+            Func<string, int> moved = p =>
+            {
+                int port;
+                if (!ports.TryGetValue(p, out port)) ports[p] = port = ServerProcess.FreePort();
+                return port;
+            };
+            string suffix = Admin.QueueId.Substring(0, 8);
+            Rewrite("channels.config", "port=\"(\\d+)\"", m => "port=\"" + moved(m.Groups[1].Value) + "\"");
+            Rewrite("CrAppServer.exe.config", "127\\.0\\.0\\.1:(\\d+)", m => "127.0.0.1:" + moved(m.Groups[1].Value));
+            Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8080", m => m.Groups[1].Value + ":" + moved("8080"));
+            DispatcherPort = moved("8686");
+            foreach (string file in new[] { "CrAppServer.exe.config", "http.config" })
+            {
+                Rewrite(file, "Initial Catalog=(\\w+);", m =>
+                {
+                    string name = m.Groups[1].Value == "Admin" ? Admin.Database : m.Groups[1].Value + suffix;
+                    m_Databases[m.Groups[1].Value] = name;
+                    return "Initial Catalog=" + name + ";";
+                });
+                Rewrite(file, "127\\.0\\.0\\.1,1433", m => SqlServerStandIn.Server);
+                Rewrite(file, "Password=StandIn-sa-1", m => "Password=" + SqlServerStandIn.Password);
+            }
+            Start();
+            Watcher = Connect();
+            Assert("res True", Watcher.Ask("sink Supervision All Data"));
+        }
+
+        /// <summary>The database this server uses for the shipped one of that name (Events, Reporting).</summary>
+        public string Database(string shipped)
+        {
+            return m_Databases[shipped];
+        }
+
+        public string Output { get { return m_Server.Output; } }
+
+        public void Start()
+        {
+            m_Server = ServerProcess.Mono(Folder, "-console");
+            if (!m_Server.WaitForOutput("UdpServer started", 120000))
+                throw new InvalidOperationException("The server did not start: " + m_Server.Output);
+        }
+
+        /// <summary>Stops the server as Ctrl+C does (its add-ons' OnStop) and starts it again.</summary>
+        public void Restart()
+        {
+            ServerProcess.Signal(m_Server.Id, "INT");
+            if (!m_Server.WaitForExit(60000))
+                throw new InvalidOperationException("The server did not stop: " + m_Server.Output);
+            m_Server.Dispose();
+            Start();
+        }
+
+        internal LineClient Connect()
+        {
+            var client = new LineClient(ProtocolType.Tcp, new IPEndPoint(IPAddress.Loopback, DispatcherPort));
+            client.Ask("hello tests" + Guid.NewGuid().ToString("N").Substring(0, 6));
+            return client;
+        }
+
+        /// <summary>Triggers a serialized object on an item, as the controllers send their events.</summary>
+        internal static string Trigger(LineClient client, DispatcherItemTypes item, string itemId, string trigger, object value)
+        {
+            var stream = new MemoryStream();
+            new BinaryFormatter().Serialize(stream, value);
+            client.Send(string.Format("trigger {0} {1} {2}", (int)item, itemId, trigger), stream.ToArray());
+            return client.Take(l => !l.StartsWith("event ", StringComparison.Ordinal), "reply to " + trigger);
+        }
+
+        /// <summary>The agent logs in and is ready for voice, as its client reports it.</summary>
+        internal void AgentReady(LineClient client)
+        {
+            client.Ask("add Agent " + Admin.AgentId);
+            Assert("result True", client.Ask("trigger Agent " + Admin.AgentId + " @@SessionState Connected"));
+            Assert("result True", Trigger(client, DispatcherItemTypes.Agent, Admin.AgentId, "@@Available",
+                new[] { new AgentMediaAvailability(ZalriRex.MediaType.Voice, true, false, 0) }));
+        }
+
+        /// <summary>The contact's item with the data a controller gives it, then its events.</summary>
+        internal void Run(LineClient client, string contactId, List<Scenario.Step> steps)
+        {
+            Assert("res True", client.Ask("add Contact " + contactId));
+            Assert("res True", client.Ask("set Contact " + contactId + " @@Direction I"));
+            Assert("res True", client.Ask("set Contact " + contactId + " @@ActivityId " + Admin.ActivityId));
+            foreach (Scenario.Step step in steps)
+                Assert("result True", Trigger(client, step.Item, step.ItemId, "@@StatEvent", step.Event));
+        }
+
+        /// <summary>The rows a query gives on one of the server's databases, each as column=value pairs.</summary>
+        public List<Dictionary<string, object>> Rows(string shipped, string sql, params object[] values)
+        {
+            var rows = new List<Dictionary<string, object>>();
+            using (var connection = new SqlConnection(SqlServerStandIn.ConnectionString(Database(shipped))))
+            {
+                connection.Open();
+                using (var command = new SqlCommand(sql, connection))
+                {
+                    for (int i = 0; i < values.Length; i++)
+                        command.Parameters.AddWithValue("@p" + i, values[i]);
+                    using (SqlDataReader reader = command.ExecuteReader())
+                        while (reader.Read())
+                        {
+                            var row = new Dictionary<string, object>();
+                            for (int i = 0; i < reader.FieldCount; i++)
+                                row[reader.GetName(i)] = reader.GetValue(i);
+                            rows.Add(row);
+                        }
+                }
+            }
+            return rows;
+        }
+
+        /// <summary>Waits up to a minute for a query to give rows (the database may not exist yet).</summary>
+        public List<Dictionary<string, object>> WaitForRows(string shipped, string sql, params object[] values)
+        {
+            List<Dictionary<string, object>> rows = null;
+            ServerProcess.WaitFor(() =>
+            {
+                try { rows = Rows(shipped, sql, values); } catch (SqlException) { rows = null; }
+                return rows != null && rows.Count > 0;
+            }, 60000);
+            if (rows == null || rows.Count == 0)
+                throw new TimeoutException("No rows for " + sql + "\n" + Output);
+            return rows;
+        }
+
+        private static void Assert(string expected, string reply)
+        {
+            if (!reply.StartsWith(expected, StringComparison.Ordinal))
+                throw new InvalidOperationException("Expected " + expected + ", got " + reply);
+        }
+
+        private void Rewrite(string file, string pattern, MatchEvaluator evaluator)
+        {
+            string path = Path.Combine(Folder, file);
+            File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), pattern, evaluator));
+        }
+
+        private static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (string dir in Directory.GetDirectories(from))
+                if (Path.GetFileName(dir) != "StateMachine")
+                    Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+        }
+
+        public void Dispose()
+        {
+            Watcher.Dispose();
+            m_Server.Dispose();
+            try { Directory.Delete(Folder, true); } catch { }
+        }
+    }
+}

@@ -10,7 +10,6 @@ namespace Belnolia.Api
     using System.Threading.Tasks;
     using System.Web.Http;
     using System.Web.Http.Description;
-    using ApiModel;
 
     /// <summary>
     /// Account controller for current user info (supports both local and cloud JWT tokens)

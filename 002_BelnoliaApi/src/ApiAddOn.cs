@@ -1,5 +1,3 @@
-using ApiBackend;
-using ApiExtensions;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Diagnostics;
 using Newtonsoft.Json;
@@ -120,9 +118,9 @@ namespace Belnolia.Api
 	{
 		public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
 		{
-			writer.WriteStartObject();
-			serializer.Serialize(writer, value);
-			writer.WriteEndObject();
+			// Written with the serializer's other converters: serializing through this one would come back here.
+			var inner = JsonSerializer.Create(new JsonSerializerSettings { Converters = serializer.Converters.Where(c => !(c is HelperJsonConverter)).ToList() });
+			JToken.FromObject(value, inner).WriteTo(writer);
 		}
 
 		public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)

@@ -53,12 +53,11 @@ namespace Belnolia.Api
             if (options.ValidAudiences != null)
                 validAudiences.AddRange(options.ValidAudiences);
 
-            // ValidIssuer has its trailing slash trimmed, so a token whose iss ends in '/' fails
-            // the exact issuer comparison even though the host check above passes.
+            // The authority is accepted as issuer with and without a trailing slash.
             _validationParameters = new TokenValidationParameters
             {
                 ValidateIssuer = true,
-                ValidIssuer = options.Authority.TrimEnd('/'),
+                ValidIssuers = new[] { options.Authority.TrimEnd('/'), options.Authority.TrimEnd('/') + "/" },
                 ValidateAudience = validAudiences.Any(),
                 ValidAudiences = validAudiences,
                 ValidateLifetime = true,

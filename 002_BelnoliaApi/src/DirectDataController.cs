@@ -1,16 +1,13 @@
-using ACD.CampaignObjectModel;
-using ApiModel.DirectData;
 using Newtonsoft.Json;
-using SharedComponent.DirectDataApi.v2;
 using System;
 using System.Collections.Concurrent;
 using System.Dynamic;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Web.Http;
-using static ApiModel.DirectData.DirectDataQualificationsDefinition;
-using static ApiModel.DirectData.DirectDataSchemaDefinition;
-using static ApiModel.DirectData.DirectDataSourcesDefinition;
+using static Belnolia.Api.DirectDataQualificationsDefinition;
+using static Belnolia.Api.DirectDataSchemaDefinition;
+using static Belnolia.Api.DirectDataSourcesDefinition;
 
 
 namespace Belnolia.Api

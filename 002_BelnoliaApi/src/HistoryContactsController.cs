@@ -7,10 +7,6 @@ using System.Web.Http.Description;
 using Newtonsoft.Json.Linq;
 using Belnolia.Api.Annotations;
 using Belnolia.Api.Models.History;
-using Belnolia.Api.Extensions;
-using Belnolia.Api.Exceptions;
-using StringRelationModel = Belnolia.Api.Models.StringRelation;
-using FactValueModel = Belnolia.Api.Models.FactValue;
 
 namespace Belnolia.Api
 {

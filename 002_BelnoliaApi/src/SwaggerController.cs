@@ -16,16 +16,14 @@ namespace Belnolia.Api
         public static List<NSwag.OpenApiDocument> SwaggerDocuments = new List<NSwag.OpenApiDocument>();
 
         /// <summary>
-        /// Rebuilds the document on every call; the lock serializes generation and guards the
-        /// shared SwaggerDocuments list, which only full (non-subset) documents are appended to, so
-        /// repeated requests keep adding entries.
+        /// A full (non-subset) document is generated once per version and kept in SwaggerDocuments;
+        /// subsets are generated on each call. The lock serializes generation and guards the list.
         /// </summary>
         private string BuildSwagger(string version, string subset = null)
         {
             lock (SwaggerDocuments)
             {
-                NSwag.OpenApiDocument swaggerDocument = null;
-                // Always true here, so every request runs full reflection-based generation.
+                NSwag.OpenApiDocument swaggerDocument = subset == null ? SwaggerDocuments.Find(d => d.Info.Version == version) : null;
                 if (swaggerDocument == null)
                 {
                     var types = new List<Type>();
@@ -113,9 +111,8 @@ namespace Belnolia.Api
                     foreach (var add in swaggerDocument.Tags)
                     {
                         // Relative tag documentation links are resolved against the incoming
-                        // request so they work behind any host name; a tag without
-                        // ExternalDocumentation or Url would throw here.
-                        if (add.ExternalDocumentation.Url.StartsWith("/"))
+                        // request so they work behind any host name.
+                        if (add.ExternalDocumentation?.Url != null && add.ExternalDocumentation.Url.StartsWith("/"))
                         {
                             add.ExternalDocumentation.Url = new Uri(Request.RequestUri, add.ExternalDocumentation.Url).ToString();
                         }

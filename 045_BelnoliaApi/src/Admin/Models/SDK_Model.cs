@@ -753,6 +753,8 @@ namespace Belnolia.Api.Admin.Models
         Activity = 6,
         Qualification = 7,
         Planning = 8,
+        SubstitutedText = 9,
+        PlanningStatus = 10,
     }
 }
 

@@ -30,9 +30,10 @@ namespace Belnolia.Api
 {
     /// <summary>
     /// Creates the "ApiProcessor" HTTP application (ApiAddOn registers it): one shared, preloaded application
-    /// per configured application, so Domain["ApiManager"] is there before the first request.
+    /// per configured application, so Domain["ApiManager"] is there before the first request. The API
+    /// authenticates its requests itself (BelnoliaAuthorize, cloud JWT), so the domain's provider does not.
     /// </summary>
-    public class ApiProcessorTypeFactory : IApplicationServerTypeFactory3
+    public class ApiProcessorTypeFactory : IApplicationServerTypeFactory4
     {
         public Type GetRealType()
         {
@@ -48,6 +49,7 @@ namespace Belnolia.Api
         public void OnUnregister() { }
         public bool MustPreload { get { return true; } }
         public bool MustShareHandler { get { return true; } }
+        public AuthenticationMode? MustAuthenticate { get { return AuthenticationMode.None; } }
     }
 
     /// <summary>

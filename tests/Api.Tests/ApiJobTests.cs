@@ -1,4 +1,7 @@
+using System;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using System.Net;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -64,6 +67,45 @@ namespace Api.Tests
             Assert.Equal("RetryNotBefore", (string)action["Action"]);
             Assert.Equal("00:30:00", (string)action["RetryDelay"]);
             Assert.Equal("C42/late", (string)action["Memo"]);
+        }
+        /// <summary>
+        /// A versioned media type (application/x-nixxisapi-VERSION+FORMAT) asks for FORMAT.
+        /// </summary>
+        [Fact]
+        public void VersionedAcceptIsDecoded()
+        {
+            var request = new HttpRequestMessage(HttpMethod.Get, m_Server.BaseAddress + "core");
+            request.Headers.TryAddWithoutValidation("Accept", "application/x-nixxisapi-2016.230+xml");
+            var answer = m_Server.Client.SendAsync(request).Result;
+            Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+            Assert.Equal("application/xml", answer.Content.Headers.ContentType.MediaType);
+            Assert.Equal("application/json", m_Server.Get("core").Content.Headers.ContentType.MediaType);
+        }
+
+        /// <summary>
+        /// Only a token the authority signed is taken: a changed payload, a token of another issuer or no JWT
+        /// at all leave the request unauthenticated (401).
+        /// </summary>
+        [Fact]
+        public void TokensThatFailValidationAreRefused()
+        {
+            string[] parts = m_Server.Token().Split('.');
+            string payload = Encoding.UTF8.GetString(Convert.FromBase64String(Pad(parts[1]))).Replace("\"u1\"", "\"u2\"");
+            string tampered = parts[0] + "." + Base64Url(payload) + "." + parts[2];
+            string foreign = Base64Url("{\"alg\":\"none\"}") + "." + Base64Url("{\"iss\":\"http://elsewhere.test\",\"aud\":\"default\",\"sub\":\"u1\"}") + ".";
+            foreach (string token in new[] { tampered, foreign, "not-a-jwt" })
+                Assert.Equal(HttpStatusCode.Unauthorized, m_Server.Get("core/account", token).StatusCode);
+        }
+
+        private static string Pad(string s)
+        {
+            s = s.Replace('-', '+').Replace('_', '/');
+            return s + new string('=', (4 - s.Length % 4) % 4);
+        }
+
+        private static string Base64Url(string s)
+        {
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(s)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 
+using static ZalriRex.ApplicationServer.SipHeaders;
 
 namespace ZalriRex.ApplicationServer
 {

@@ -1,3 +1,4 @@
+using static ZalriRex.ApplicationServer.SipHeaders;
 
 namespace ZalriRex.ApplicationServer
 {

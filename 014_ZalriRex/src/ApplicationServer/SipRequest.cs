@@ -173,7 +173,7 @@ namespace ZalriRex.ApplicationServer
                 {
                 }
                 m_Port = port;
-                m_Transport = Protocol.UDP;
+                m_Transport = global::ZalriRex.ApplicationServer.Protocol.UDP;
                 m_Ttl = 1;
                 m_Channel = string.Empty;
             }

@@ -17,6 +17,12 @@ namespace ZalriRex.ApplicationServer
             private int m_Code;
             private string m_Description;
 
+            /// <summary>Status codes the transactions compare with.</summary>
+            public const int Trying = 100;
+            public const int SessionProgress = 183;
+            public const int OK = 200;
+            public const int MultipleChoises = 300;
+
             public ResponseStatus()
             {
                 m_Code = 0;

@@ -1,5 +1,6 @@
 using System;
 
+using static ZalriRex.ApplicationServer.SipHeaders;
 
 namespace ZalriRex.ApplicationServer
 {

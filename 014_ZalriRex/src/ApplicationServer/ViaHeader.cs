@@ -1,5 +1,6 @@
 using System;
 
+using static ZalriRex.ApplicationServer.SipHeaders;
 using ZalriRex.ApplicationServer.Diagnostics;
 
 namespace ZalriRex.ApplicationServer

@@ -60,6 +60,12 @@ namespace ZalriRex.SipServer
             get { return m_Early; }
         }
 
+        /// <summary>The Call-ID of the dialog.</summary>
+        public string CallId
+        {
+            get { return m_CallID; }
+        }
+
         public string Key
         {
             get

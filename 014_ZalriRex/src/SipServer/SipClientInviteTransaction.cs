@@ -70,11 +70,11 @@ namespace ZalriRex.SipServer
             try
             {
                 m_LastReceived = response;
-                if (m_LastReceived.StatusCode >= SipResponse.Status.Trying && m_LastReceived.StatusCode < SipResponse.Status.OK)
+                if (m_LastReceived.StatusCode >= SipResponse.ResponseStatus.Trying && m_LastReceived.StatusCode < SipResponse.ResponseStatus.OK)
                 {
                     // A 100 Trying response creates no dialog and raises no ringing event; only
                     // 101 to 199 responses do.
-                    if (m_LastReceived.StatusCode > SipResponse.Status.Trying)
+                    if (m_LastReceived.StatusCode > SipResponse.ResponseStatus.Trying)
                     {
                         SipDialog dialog = m_Core.GetDialog(m_InitialRequest, m_LastReceived);
                         if (dialog == null)
@@ -87,7 +87,7 @@ namespace ZalriRex.SipServer
                         }
                         // Ringing is signalled once for 183 Session Progress and once for other
                         // provisional responses, however many of each arrive.
-                        Ringing(dialog, m_LastReceived.StatusCode == SipResponse.Status.SessionProgress);                         
+                        Ringing(dialog, m_LastReceived.StatusCode == SipResponse.ResponseStatus.SessionProgress);                         
                     }
                     //RFC 3261 17.1.1.2
                     if (m_TransactionState == ClientInviteTransactionState.None)
@@ -103,7 +103,7 @@ namespace ZalriRex.SipServer
                         Monitoring.Log(String.Format("Received {0} while state is {1}", m_LastReceived.StatusCode, m_TransactionState), MonitoringLevel.Warning);
                     }
                 }
-                else if (m_LastReceived.StatusCode >= SipResponse.Status.OK && m_LastReceived.StatusCode < 300)
+                else if (m_LastReceived.StatusCode >= SipResponse.ResponseStatus.OK && m_LastReceived.StatusCode < 300)
                 {
                     SipDialog dialog = m_Core.GetDialog(m_InitialRequest, m_LastReceived);
                     if (dialog != null)
@@ -116,7 +116,7 @@ namespace ZalriRex.SipServer
                     }
                     TransactionState = ClientInviteTransactionState.Terminated;
                 }
-                else if (m_LastReceived.StatusCode >= SipResponse.Status.MultipleChoises)
+                else if (m_LastReceived.StatusCode >= SipResponse.ResponseStatus.MultipleChoises)
                 {
                     SipDialog dialog = m_Core.GetDialog(m_InitialRequest, m_LastReceived);
                     if (dialog != null)

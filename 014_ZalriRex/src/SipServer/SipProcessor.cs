@@ -488,7 +488,7 @@ namespace ZalriRex.SipServer
                                     if (!LegacyDigestAuthentication.ValidateAuthentication(this,
                                                 request.SipHeaders.CallID.Value,
                                                     request.RequestLine.Method.ToString(),
-                                                        request.RequestLine.URI.CanonicalForm,
+                                                        request.RequestLine.URI.ToString(),
                                                             credential, out challenge))
                                     {
                                         authentRequired = true;
@@ -513,7 +513,7 @@ namespace ZalriRex.SipServer
                         LegacyDigestAuthentication.ValidateAuthentication(this,
                                                 request.SipHeaders.CallID.Value,
                                                     request.RequestLine.Method.ToString(),
-                                                            request.RequestLine.URI.CanonicalForm,
+                                                            request.RequestLine.URI.ToString(),
                                                                         null, out challenge);
 
 
@@ -523,7 +523,7 @@ namespace ZalriRex.SipServer
                     return false;
                 }
 
-                if (request.RequestLine.Method == SipRequest.Method.Unknown)
+                if (request.RequestLine.Method == SipRequest.Method.NONE)
                 {
                     SipResponse badRequest = new SipResponse(request, new SipResponse.ResponseStatus(400, "Unsupported method"));
                     Process(badRequest);
@@ -722,6 +722,15 @@ namespace ZalriRex.SipServer
             m_Core.Stop(30000);
 
             return true;
+        }
+
+        /// <summary>
+        /// SIP requests are authenticated by digest in PreProcess; a caller with credentials is
+        /// authorized, anyone when the domain asks for no authentication.
+        /// </summary>
+        public virtual bool IsAuthorized(IHttpRequest request, IUserCredentials user)
+        {
+            return string.IsNullOrEmpty(m_Core.Settings.Authentication) || user != null;
         }
 
         public virtual void Add(string key, string value)

@@ -93,15 +93,17 @@ namespace ZalriRex.SipServer
                 // settings that the host placed there.
                 SipSettingsContainer settings = new SipSettingsContainer(m_SettingsFile, AppDomain.CurrentDomain.GetData("ChannelSettings") as ChannelSettingsContainer);
                 AppDomain.CurrentDomain.SetData("SipSettings", settings);
+                // Reading the file creates the SIP domains, and with them their processors.
+                settings.Reload();
             }
 		}
 
 	    public void OnStop(IApplicationServer mainApplication)
 		{
-			// "SipApplication" is not unregistered here, unlike the other three factories.
 			mainApplication.UnregisterTypeFactory("SipProcessor");
             mainApplication.UnregisterTypeFactory("SipRequest");
             mainApplication.UnregisterTypeFactory("SipResponse");
+            mainApplication.UnregisterTypeFactory("SipApplication");
             AppDomain.CurrentDomain.SetData("SipSettings", null);
         }
 

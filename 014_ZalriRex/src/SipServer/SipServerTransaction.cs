@@ -39,6 +39,9 @@ namespace ZalriRex.SipServer
 
     public SipRequest LastReceived{get{return m_LastReceived;}}
 
+    /// <summary>The last response sent (or about to be sent) by this transaction.</summary>
+    public SipResponse LastResponse{get{return m_Response;}}
+
     public virtual void ProcessRequest(SipRequest request)
     {
     }

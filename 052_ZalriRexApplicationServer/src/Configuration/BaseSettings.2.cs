@@ -18,7 +18,15 @@ namespace ZalriRex.ApplicationServer.Configuration
         ReferTransferPrefered 	= 0x08,
         HolderNoSendOnly = 0x10,
         NoCustomHeaderAllowed = 0x20,
-        HttpInformationExchange = 0x40
+        HttpInformationExchange = 0x40,
+        /// <summary>Every x-cr- property is signalled to the device.</summary>
+        AllInformationSignaling = 0x80,
+        /// <summary>Only the minimal set of x-cr- properties is signalled to the device.</summary>
+        MinimalInformationSignaling = 0x100,
+        /// <summary>Call progress: the device is put send-only.</summary>
+        CpSendOnly = 0x200,
+        /// <summary>Call progress: the device is put back to send-receive.</summary>
+        CpAll = 0x400
     };
      
 

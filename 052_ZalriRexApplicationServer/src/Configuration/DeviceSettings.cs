@@ -98,6 +98,22 @@ namespace ZalriRex.ApplicationServer.Configuration
             {
                 m_Capabilities |= DeviceCapabilities.HttpInformationExchange;
             }
+            if (ConfigurationHandler.AttributeValue(xmlNode, "allinformationsignaling", false))
+            {
+                m_Capabilities |= DeviceCapabilities.AllInformationSignaling;
+            }
+            if (ConfigurationHandler.AttributeValue(xmlNode, "minimalinformationsignaling", false))
+            {
+                m_Capabilities |= DeviceCapabilities.MinimalInformationSignaling;
+            }
+            if (ConfigurationHandler.AttributeValue(xmlNode, "cpsendonly", false))
+            {
+                m_Capabilities |= DeviceCapabilities.CpSendOnly;
+            }
+            if (ConfigurationHandler.AttributeValue(xmlNode, "cpall", false))
+            {
+                m_Capabilities |= DeviceCapabilities.CpAll;
+            }
             // Matching refer is case-sensitive, although the document was lower-cased before this
             // point.
             if (ConfigurationHandler.AttributeValue(xmlNode, "preferedtransfermethod", "invite").Equals("refer"))

@@ -6,7 +6,8 @@ namespace ZalriRex.ApplicationServer
     public enum SubscriptionRole
     {
         Subscriber = 0,
-        Subscribing = Subscriber,
         Notifier = 1,
+        /// <summary>The side that has subscribers and sends them NOTIFYs (the notifier).</summary>
+        Subscribing = Notifier,
     }
 }

@@ -86,6 +86,8 @@ namespace ZalriRex.ApplicationServer
         public bool IsResponse { get { return m_IsResponse; } }
         public DateTime CreationTime { get { return m_CreationTime; } }
         public string Protocol { get { return m_Protocol; } }
+        /// <summary>The host the message is addressed to (Host header, or the request URI's host for SIP).</summary>
+        public string Host { get { return m_Host; } }
         public IClientChannel ClientChannel { get { return m_ClientChannel; } }
         public IHttpHeadersCollection Headers { get { return m_Headers; } }
         public IHttpCookiesCollection Cookies { get { return m_Cookies; } }

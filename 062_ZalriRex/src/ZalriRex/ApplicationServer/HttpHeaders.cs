@@ -135,6 +135,41 @@ namespace ZalriRex.ApplicationServer
 
         private readonly List<IHttpHeader> m_Headers = new List<IHttpHeader>();
 
+        public HttpHeaders()
+        {
+        }
+
+        /// <summary>
+        /// The headers written as the query part of a URI (a SIP URI's "?name=value&amp;..."), unescaped.
+        /// </summary>
+        public HttpHeaders(string uriHeaders)
+        {
+            if (string.IsNullOrEmpty(uriHeaders)) return;
+            foreach (string pair in uriHeaders.Split('&'))
+            {
+                if (pair.Length == 0) continue;
+                int equals = pair.IndexOf('=');
+                string name = Uri.UnescapeDataString(equals < 0 ? pair : pair.Substring(0, equals));
+                Add(name, equals < 0 ? string.Empty : Uri.UnescapeDataString(pair.Substring(equals + 1)));
+            }
+        }
+
+        /// <summary>
+        /// Compares the headers as sets of name=value pairs: names without case, in any order.
+        /// </summary>
+        public int CompareTo(HttpHeaders other)
+        {
+            return string.Compare(SortedPairs(this), other == null ? string.Empty : SortedPairs(other), StringComparison.Ordinal);
+        }
+
+        private static string SortedPairs(HttpHeaders headers)
+        {
+            List<string> pairs = new List<string>();
+            foreach (IHttpHeader header in headers.m_Headers) pairs.Add(header.Name.ToLowerInvariant() + "=" + header.Value);
+            pairs.Sort(StringComparer.Ordinal);
+            return string.Join("&", pairs.ToArray());
+        }
+
         public void Add(string headerName, string headerValue)
         {
             Add(headerName, new HttpHeaderValue(headerValue));

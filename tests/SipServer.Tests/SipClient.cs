@@ -90,15 +90,15 @@ namespace SipServer.Tests
         }
 
         /// <summary>A REGISTER of user with the given Via sent-by (this socket's address by default).</summary>
-        public string Register(string user, string callId, int cseq, string expires, string authorization = null, string viaSentBy = null, string branch = null)
+        public string Register(string user, string callId, int cseq, string expires, string authorization = null, string viaSentBy = null, string branch = null, bool contact = true, bool rport = true)
         {
             return "REGISTER " + ServerUri + " SIP/2.0\r\n" +
-                "Via: SIP/2.0/UDP " + (viaSentBy ?? "127.0.0.1:" + Port) + ";branch=" + (branch ?? "z9hG4bK" + Guid.NewGuid().ToString("N")) + ";rport\r\n" +
+                "Via: SIP/2.0/UDP " + (viaSentBy ?? "127.0.0.1:" + Port) + ";branch=" + (branch ?? "z9hG4bK" + Guid.NewGuid().ToString("N")) + (rport ? ";rport" : string.Empty) + "\r\n" +
                 "From: <sip:" + user + "@127.0.0.1>;tag=" + callId.Substring(0, 8) + "\r\n" +
                 "To: <sip:" + user + "@127.0.0.1>\r\n" +
                 "Call-ID: " + callId + "\r\n" +
                 "CSeq: " + cseq + " REGISTER\r\n" +
-                "Contact: <sip:" + user + "@127.0.0.1:" + Port + ">\r\n" +
+                (contact ? "Contact: <sip:" + user + "@127.0.0.1:" + Port + ">\r\n" : string.Empty) +
                 (expires == null ? string.Empty : "Expires: " + expires + "\r\n") +
                 (authorization == null ? string.Empty : "Authorization: " + authorization + "\r\n") +
                 "Max-Forwards: 70\r\nContent-Length: 0\r\n\r\n";
@@ -108,16 +108,21 @@ namespace SipServer.Tests
         /// REGISTERs user: the first request draws the 401, the second answers its challenge with
         /// the password; the answer to the second is returned.
         /// </summary>
-        public SipReply RegisterWithDigest(string user, string password, string expires, string callId = null)
+        public SipReply RegisterWithDigest(string user, string password, string expires, string callId = null, bool contact = true)
         {
             callId = callId ?? Guid.NewGuid().ToString("N");
-            Send(Register(user, callId, ++m_Sequence, expires));
+            Send(Register(user, callId, ++m_Sequence, expires, contact: contact));
             SipReply challenge = ReceiveResponse();
             if (challenge == null || challenge.Status != 401) return challenge;
-            string authorization = LegacyDigestAuthentication.GetClientAuthentication("REGISTER", ServerUri,
-                challenge["WWW-Authenticate"], new NetworkCredential(SipServerFixture.User, password));
-            Send(Register(user, callId, ++m_Sequence, expires, authorization));
+            Send(Register(user, callId, ++m_Sequence, expires, Authorization(challenge, password), contact: contact));
             return ReceiveResponse();
+        }
+
+        /// <summary>The Authorization answering a 401's challenge for a REGISTER.</summary>
+        public string Authorization(SipReply challenge, string password)
+        {
+            return LegacyDigestAuthentication.GetClientAuthentication("REGISTER", ServerUri,
+                challenge["WWW-Authenticate"], new NetworkCredential(SipServerFixture.User, password));
         }
 
         public void Dispose()

@@ -7,11 +7,18 @@ using Xunit;
 
 namespace SipServer.Tests
 {
+    /// <summary>The job and rule tests share one server.</summary>
+    [CollectionDefinition("SIP server")]
+    public class SipServerCollection : ICollectionFixture<SipServerFixture>
+    {
+    }
+
     /// <summary>
     /// The jobs of the SIP server add-on through bin/CrAppServer.exe: C1 with sipp and the scenario
     /// files of tests/sipp (as a user runs them, README), C2 over HTTP.
     /// </summary>
-    public class SipServerJobTests : IClassFixture<SipServerFixture>
+    [Collection("SIP server")]
+    public class SipServerJobTests
     {
         private readonly SipServerFixture m_Server;
 

@@ -414,11 +414,7 @@ namespace ZalriRex.SipServer
             {
                 foreach (SipServerTransaction transaction in m_ServerTransactions)
                 {
-                    if (request.RequestLine.Method == SipRequest.Method.CANCEL
-                        ? false
-                        : (request.RequestLine.Method == SipRequest.Method.ACK
-                            ? transaction.InitialRequest.RequestLine.Method == SipRequest.Method.INVITE && transaction.LastResponse != null && !transaction.LastResponse.Is2xx && transaction.Match(request)
-                            : transaction.InitialRequest.RequestLine.Method == request.RequestLine.Method && transaction.Match(request)))
+                    if (Matches(transaction, request))
                     {
                         existing = transaction;
                         break;
@@ -443,6 +439,29 @@ namespace ZalriRex.SipServer
                 : new SipServerNonInviteTransaction(request, this);
             lock (m_ServerTransactions) m_ServerTransactions.Add(created);
             created.Process(request);
+        }
+
+        /// <summary>
+        /// Whether request belongs to the server transaction (RFC 3261 17.2.3): with an RFC 3261
+        /// branch, by branch, sent-by and method (an ACK belongs to the INVITE it acknowledges when
+        /// that INVITE was refused); otherwise by the transaction's own header comparison. A CANCEL
+        /// starts a transaction of its own.
+        /// </summary>
+        private static bool Matches(SipServerTransaction transaction, SipRequest request)
+        {
+            SipRequest.Method method = request.RequestLine.Method;
+            SipRequest.Method initial = transaction.InitialRequest.RequestLine.Method;
+            if (method == SipRequest.Method.CANCEL) return false;
+            bool ack = method == SipRequest.Method.ACK;
+            if (ack && (initial != SipRequest.Method.INVITE || transaction.LastResponse == null || transaction.LastResponse.Is2xx)) return false;
+            if (!ack && initial != method) return false;
+            string branch = request.SipHeaders.Via[0].Parameters.Branch;
+            if (branch != null && branch.StartsWith(BranchHeaderParameter.MagicCookie))
+            {
+                ViaHeader via = transaction.InitialRequest.SipHeaders.Via[0];
+                return branch == via.Parameters.Branch && request.SipHeaders.Via[0].SentBy == via.SentBy;
+            }
+            return transaction.Match(request);
         }
 
         /// <summary>

@@ -711,6 +711,13 @@ namespace ZalriRex.Dispatcher
             return this.m_Dispatcher.TriggerItem(item, itemId, triggerId, parameters);
         }
 
+        /// <summary>	Executes the trigger item operation with several parameters, handed on as one object
+        /// array, or with none (null parameters). </summary>
+        public bool TriggerItem(DispatcherItemTypes item, string itemId, string triggerId, params object[] parameters)
+        {
+            return this.m_Dispatcher.TriggerItem(item, itemId, triggerId, parameters == null || parameters.Length == 0 ? null : (object)parameters);
+        }
+
         /// <summary>	Execute the item operation. </summary>
         ///
         /// <param name="item">		   	The item. </param>

@@ -9,5 +9,7 @@ namespace ZalriRex.Data
         Undefined = 0,
         ByAgent = 1,
         SwitchToOtherContact = 2,
+        // Held by the voice application (the controller's hold of a party).
+        VOICE_APPLICATION = 3,
     }
 }

@@ -271,6 +271,8 @@ namespace ZalriRex.Data
         /// <summary>
         /// queue is a queue created from the peer to peer queue configuration.
         /// </summary>
-        Personnel = 2
+        Personnel = 2,
+        // The controller's spelling of an agent's personal queue.
+        PRIVATE_QUEUE = Personnel,
     }
 }

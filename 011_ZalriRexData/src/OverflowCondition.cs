@@ -14,5 +14,15 @@ namespace ZalriRex
         MaxWait = 5,
         AgentsReadySmallerThan = 6,
         MaxEWT = 7,
+        // The controller's spellings (TortaVik VerifyOverflow): an overflow checked as soon as the
+        // queue asks (Always), no agent logged in, too many contacts in the queue, the ratio of
+        // queued contacts to agents, too few agents ready on the media, the wait and the EWT limits.
+        InQueueTooLong = Always,
+        NoAgent = NoAgentLoggedIn,
+        NoAgentInNetwork = ItemsInQueueThreshold,
+        RatioActiveAgents = RatioInQueueAgents,
+        MaximumWaitTime = MaxWait,
+        MediaActivationTimeout = AgentsReadySmallerThan,
+        EWTTooHigh = MaxEWT,
     }
 }

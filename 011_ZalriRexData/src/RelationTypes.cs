@@ -44,6 +44,14 @@ namespace ZalriRex.Data
         /// <summary>
         /// Ein Versuch einer Verbindung hergestellt.
         /// </summary>
-        Trial = 7
+        Trial = 7,
+
+        /// <summary>
+        /// A call placed from a knowledge-base (web callback) conversation.
+        /// </summary>
+        KnowledgeBase = 8,
+
+        // The controller's spelling of a contact with no particular relation.
+        Standard = Undefined,
     }
 }

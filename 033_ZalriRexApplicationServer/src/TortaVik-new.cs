@@ -5,7 +5,7 @@ using ZalriRex.Tools;
 using ZalriRex.Tools.Collections;
 using ZalriRex.Tools.Diagnostics;
 using ZalriRex.Tools.Threading;
-using Belnolia.DispatcherWellKnown.Service;
+using static Belnolia.DispatcherWellKnown.Service;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -15,6 +15,7 @@ using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using PerformanceCounter = ZalriRex.Tools.Diagnostics.PerformanceCounter;
+using NullMonitoring = ZalriRex.ApplicationServer.Diagnostics.NullMonitoring;
 
 namespace ZalriRex.ApplicationServer
 {
@@ -104,14 +105,17 @@ namespace ZalriRex.ApplicationServer
             {
                 Monitoring.Log("No shared AdminAccess available!", "TortaVik", MonitoringLevel.Critical);
             }
+            else
+            {
             m_Admin.EvaluateDialerNumberingRulesDelegate = EvaluateDialerNumberingRules;
 
             m_Admin.CarrierAddedEvent += M_Admin_CarrierAddedEvent;
             m_Admin.CarrierUpdatedEvent += M_Admin_CarrierUpdatedEvent;
+            }
 
             // The pool gets one worker per carrier, with a minimum of 1 so that it still starts
             // when no carriers are configured.
-            m_CapsDelayHelper = new QueueProcessingPool(m_Admin.Carriers.Length == 0 ? 1 : m_Admin.Carriers.Length, ProcessDelayedRequest, "Dialer request by carrier", ThreadPriority.Normal);
+            m_CapsDelayHelper = new QueueProcessingPool(m_Admin == null || m_Admin.Carriers.Length == 0 ? 1 : m_Admin.Carriers.Length, ProcessDelayedRequest, "Dialer request by carrier", ThreadPriority.Normal);
             m_DialerProcessingThread = new QueueProcessingThread(ProcessDialerRequest, "Dialer processing thread", ThreadPriority.Normal, 0);
             // The queue-length counter is attached only when performance counters are enabled.
             if (perf.GetValueOrDefault())

@@ -7,13 +7,8 @@ namespace ZalriRex.ApplicationServer
 	using Admin;
 	using ZalriRex.ApplicationServer.Diagnostics;
 	using ZalriRex.Dispatcher;
-	using ZalriRex.Events;
-	using ZalriRex.Media;
-	using ZalriRex.Sip;
 	using ZalriRex.Tools;
 	using ZalriRex.Tools.Collections;
-	using ZalriRex.Tools.Extensions;
-	using ZalriRex.U3.IConnect;
 
 	public partial class TortaVik : ICtiController
 	{

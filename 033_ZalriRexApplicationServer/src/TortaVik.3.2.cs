@@ -4,7 +4,6 @@ using System.Threading;
 using ZalriRex.Admin;
 using ZalriRex.Data;
 using ZalriRex.Dispatcher;
-using NCS.Core;
 using ZalriRex.ApplicationServer.Diagnostics;
 using System.Collections.Generic;
 

@@ -5,14 +5,11 @@ using System.Linq;
 using System.Security.Cryptography;
 using ZalriRex;
 using ZalriRex.ApplicationServer.Diagnostics;
-using ZalriRex.Tools.Logging;
 using ZalriRex.Dispatcher;
 using System.Reflection;
-using ZalriRex.Twinning;
 using ZalriRex.ApplicationServer;
 using ZalriRex.Admin;
 using ZalriRex.Tools.Collections;
-using ZalriRex.ClientChannels.Voice;
 
 namespace ZalriRex.ApplicationServer
 {

@@ -6,14 +6,12 @@ namespace ZalriRex.ApplicationServer
     using System.Collections.Generic;
     using System.Collections.Specialized;
 
-    using CRNet;
 
     using ZalriRex.Admin;
-    using ZalriRex.Supervisor;
+    using Queue = ZalriRex.Admin.Queue;
 	
 
     using ZalriRex.ApplicationServer.Diagnostics;
-    using ZalriRex.ApplicationServer.Framework;
     using ZalriRex.Tools.Threading;
     using System.Security.Cryptography;
 

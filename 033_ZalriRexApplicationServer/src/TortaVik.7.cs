@@ -126,13 +126,13 @@ namespace ZalriRex.ApplicationServer
 
             this.PrepareContactEvent(obj, contactId);
 
-            obj.Reaction = action;
+            obj.Reaction = (ZalriRex.Data.Reaction)action;
             obj.ReactionValue = actionParam;
 
             this.StatActivityClosed(obj);
         }
 
-        private void StatPhoneContactOverflow(string contactId, ZalriRex.Data.OriginatorType originatorType, string originatorId, ZalriRex.Admin.OverflowCondition condition, string conditionParameter, string conditionValue, ZalriRex.Admin.OverflowAction action, string actionParam)
+        private void StatPhoneContactOverflow(string contactId, ZalriRex.Data.OriginatorType originatorType, string originatorId, ZalriRex.OverflowCondition condition, string conditionParameter, string conditionValue, ZalriRex.Admin.OverflowAction action, string actionParam)
         {
             if (String.IsNullOrEmpty(contactId))
                 return;
@@ -147,7 +147,7 @@ namespace ZalriRex.ApplicationServer
             obj.OriginatorType = originatorType;
             obj.Condition = condition;
             obj.ConditionValue = conditionValue;
-            obj.Reaction = action;
+            obj.Reaction = (ZalriRex.Data.Reaction)action;
             obj.ReactionValue = actionParam;
 
             this.StatPhoneContactOverflow(obj);
@@ -157,7 +157,7 @@ namespace ZalriRex.ApplicationServer
         /// Dispatches the offered contact, then sends the offered event, then the optional
         /// relationship event. The resource id is stored last.
         /// </summary>
-        private void StatPhoneContactOffered(string contactId, string relatedContactId, ZalriRex.Data.RelationTypes relationType, string destination, string originator, string UUI, string activityId, string campaignId, string lowerLevelInfo, string location, string recordingId, string restrictedOriginator, string resourceId, string pluginId)
+        private void StatPhoneContactOffered(string contactId, string relatedContactId, ZalriRex.Data.RelationTypes relationType, string destination, string originator, string UUI, string activityId, string campaignId, string lowerLevelInfo, string location, string recordingId, string restrictedOriginator, string resourceId, string pluginId = null)
         {
             if (String.IsNullOrEmpty(contactId))
                 return;
@@ -170,8 +170,8 @@ namespace ZalriRex.ApplicationServer
 
             this.PrepareContactEvent(obj, contactId);
 
-            obj.Destination = this.CleanVoiceDestination(destination);
-            obj.Originator = this.CleanVoiceDestination(originator);
+            obj.Destination = CleanVoiceDestination(destination);
+            obj.Originator = CleanVoiceDestination(originator);
             obj.UUI = UUI;
 
             obj.ActivityId = activityId;
@@ -180,7 +180,7 @@ namespace ZalriRex.ApplicationServer
 
             // The recording id is attached at offer time only when neither the CALL_END nor the
             // CONSULT recording mode bit is set, and the activity needs recording.
-            if (((this.m_Admin.RecordingSettings.Mode & Admin.RecordingMode.CALL_END) == 0) && ((this.m_Admin.RecordingSettings.Mode & Admin.RecordingMode.CONSULT) == 0))
+            if (((this.m_Admin.RecordingSettings.Mode & RecordingMode.CALL_END) == 0) && ((this.m_Admin.RecordingSettings.Mode & RecordingMode.CONSULT) == 0))
             {
                 if (this.m_Admin.RecordingNeeded(activityId))
                     obj.RecordingId = recordingId;
@@ -273,7 +273,7 @@ namespace ZalriRex.ApplicationServer
         /// The contact is always dispatched and logged. The statistics event and the stored
         /// resource id depend on generateStatEvent.
         /// </summary>
-        private void StatPhoneContactDialing(string contactId, bool isMonitoringConversation, string destination, string originator, string UUI, string activityId, Admin.DialingMode outmode, string campaignId, string lowerLevelInfo, string recordingId, bool lockedDialing, int callback, bool generateStatEvent, string resourceId, string pluginId)
+        private void StatPhoneContactDialing(string contactId, bool isMonitoringConversation, string destination, string originator, string UUI, string activityId, Admin.DialingMode outmode, string campaignId, string lowerLevelInfo, string recordingId, bool lockedDialing, int callback, bool generateStatEvent, string resourceId, string pluginId = null)
         {
             if (String.IsNullOrEmpty(contactId))
                 return;
@@ -290,8 +290,8 @@ namespace ZalriRex.ApplicationServer
 
                 obj.ActivityId = activityId;
 
-                obj.Destination = this.CleanVoiceDestination(destination);
-                obj.Originator = this.CleanVoiceDestination(originator);
+                obj.Destination = CleanVoiceDestination(destination);
+                obj.Originator = CleanVoiceDestination(originator);
                 obj.UUI = UUI;
 
                 obj.LowLevelInfo = lowerLevelInfo;
@@ -299,13 +299,13 @@ namespace ZalriRex.ApplicationServer
                 obj.PluginId = pluginId;
                 
                 // Same recording rule as for offered contacts, written with a single mask.
-                if ((this.m_Admin.RecordingSettings.Mode & (Admin.RecordingMode.CALL_END | Admin.RecordingMode.CONSULT)) == 0)
+                if ((this.m_Admin.RecordingSettings.Mode & (RecordingMode.CALL_END | RecordingMode.CONSULT)) == 0)
                 {
                     if (this.m_Admin.RecordingNeeded(activityId))
                         obj.RecordingId = recordingId;
                 }
 
-                obj.DialingMode = outmode;
+                obj.DialingMode = (ZalriRex.Data.OutboundMode)outmode;
                 obj.LockedDialing = lockedDialing;
                 // Always false here; the callback argument goes into DialReason instead.
                 obj.EnqueuedCallback = false;
@@ -753,7 +753,7 @@ namespace ZalriRex.ApplicationServer
             }
         }
 
-        private void StatTempConsultStarted(string contactId, string destination, string agentId, string recId, bool destinationIsInternal)
+        private void StatTempConsultStarted(string contactId, string destination, string agentId, string recId, bool destinationIsInternal = false)
         {
             if (String.IsNullOrEmpty(contactId))
                 return;

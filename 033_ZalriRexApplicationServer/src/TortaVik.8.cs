@@ -5,7 +5,6 @@ using System.Collections.Specialized;
 using ZalriRex.Dispatcher;
 using ZalriRex.Admin;
 using ZalriRex.ApplicationServer;
-using ZalriRex.FrontEnd;
 using ZalriRex.ApplicationServer.Diagnostics;
 
 namespace ZalriRex.ApplicationServer

@@ -3,24 +3,15 @@ using System.Collections.Generic;
 using System.Configuration.Install;
 using System.Runtime.InteropServices;
 
-using ZalriRex.ApplicationServer.Diagnostics.Internal;
 using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.Dispatcher;
 
-using NCS;
-using NCS.Server;
 
 using ZalriRex;
 using ZalriRex.ApplicationServer;
-using ZalriRex.ApplicationServer.Internal;
 using ZalriRex.Admin;
-using ZalriRex.RealTime.Connections;
-using ZalriRex.Requests;
-using ZalriRex.Admin.Requests;
-using ZalriRex.Admin.Thrifty;
 using System.Security.Cryptography.X509Certificates;
 using System.Linq;
-using ZalriRex.ApplicationServer.Requests.CtiControllerItem;
 
 namespace ZalriRex.ApplicationServer
 {
@@ -32,7 +23,7 @@ namespace ZalriRex.ApplicationServer
 
 			string conversationId = null;
 
-			object[] infos = m_DispatcherClient.GetItemData(DispatcherItemTypes.Contact, activeContactId, "@@LowerLevelInfo");
+			object[] infos = m_DispatcherClient.GetItemData(DispatcherItemTypes.Contact, activeContactId, new string[] { "@@LowerLevelInfo" });
 
 			if (destination != null) {
 				destination = destination.Trim().Replace(" ", string.Empty);
@@ -557,7 +548,7 @@ namespace ZalriRex.ApplicationServer
 
 			string conversationId = null;
 
-			object[] infos = m_DispatcherClient.GetItemData(DispatcherItemTypes.Contact, activeContactId, "@@LowerLevelInfo");
+			object[] infos = m_DispatcherClient.GetItemData(DispatcherItemTypes.Contact, activeContactId, new string[] { "@@LowerLevelInfo" });
 
 			if (destination != null)
 			{
@@ -1121,7 +1112,7 @@ namespace ZalriRex.ApplicationServer
 
 		}
 
-		private void DispatchDialerSetCallProgress(string dialId, DialingState state, DialDisconnectionReason reason, string relatedAgent)
+		private void DispatchDialerSetCallProgress(string dialId, DialingState state, DialDisconnectionReason reason, string relatedAgent = null)
 		{
 			// Progress without a dial id is ignored.
 			if (String.IsNullOrEmpty(dialId))

@@ -1,7 +1,7 @@
 using ZalriRex.Data;
 using ZalriRex.Dispatcher;
 using ZalriRex.Admin;
-using DispatcherExtensions;
+using static ZalriRex.Dispatcher.DispatcherExtensions;
 using System;
 using System.Linq;
 

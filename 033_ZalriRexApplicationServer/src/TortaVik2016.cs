@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using ZalriRex;
 using ZalriRex.Admin;
 using ZalriRex.ApplicationServer.Diagnostics;
-using ZalriRex.ApplicationServer.IO;
-using ZalriRex.ApplicationServer.Plugins.Track;
 using ZalriRex.Dispatcher;
 
 namespace ZalriRex.ApplicationServer

@@ -38,6 +38,9 @@ namespace ZalriRex.Admin
 		private int m_EWTHistoryLength = 10;
 		private string m_TimeDependentProfitEvaluator;
 		private XmlDocument m_ProfitEvaluatorDefinition;
+		private bool? m_PromptForOverflowOverride;
+		private string m_OverflowPrompt;
+		private int m_OverflowPromptStartingLoop;
 
 		public Queue()
 		{
@@ -107,6 +110,15 @@ namespace ZalriRex.Admin
 
 		[DBSerializableField(Default = "0", Nullable = false, Description = "The threshold of the overflow condition.")]
 		public float OverflowConditionParam { get { return m_OverflowConditionParam; } set { m_OverflowConditionParam = value; } }
+
+		[DBSerializableField(Nullable = true, Description = "Overrides the activity's overflow prompt: true plays this queue's prompt, false none; empty keeps the activity's.")]
+		public bool? PromptForOverflowOverride { get { return m_PromptForOverflowOverride; } set { m_PromptForOverflowOverride = value; } }
+
+		[DBSerializableField(Length = 250, Nullable = true, Description = "The overflow prompt of this queue.")]
+		public string OverflowPrompt { get { return m_OverflowPrompt; } set { m_OverflowPrompt = value; } }
+
+		[DBSerializableField(Default = "0", Nullable = true, Description = "The number of queue loops to skip before prompting for overflow.")]
+		public int OverflowPromptStartingLoop { get { return m_OverflowPromptStartingLoop; } set { m_OverflowPromptStartingLoop = value; } }
 
 		[DBSerializableField(Default = "0", Nullable = false, Description = "The highest estimated waiting time accepted (0: no limit).")]
 		public int MaxAllowedEWT { get { return m_MaxAllowedEWT; } set { m_MaxAllowedEWT = value; } }

@@ -26,7 +26,13 @@ namespace ZalriRex.Admin
         /// </summary>
         Workflow = 9,
         CustomDialing = 10,
-        Local = 11
+        Local = 11,
+
+        /// <summary>
+        /// A dial made for an inbound contact (agent calls, consultations, transfers), outside any
+        /// outbound mode; zero, so it maps to no outbound mode.
+        /// </summary>
+        Inbound = 0
     }
 
     public enum FieldMeanings

@@ -47,7 +47,7 @@ namespace ZalriRex.ApplicationServer
         string GetAssociationId(string registrationId, bool allowSearchingByDeviceId);
         void RemoveAssociationId(string associationId);
         ICtiConversation[] GetPotentialConversationsToListen();
-        string GetResourceUri(ResourceRole role, string location);
+        string GetResourceUri(ResourceRole role, string location = null);
         /// <summary>
         /// Returns the gateway and also hands back the chosen resource through the out parameter,
         /// so both come from one selection.

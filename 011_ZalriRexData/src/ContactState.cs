@@ -14,6 +14,7 @@ namespace ZalriRex.Data
         WrapUp = 5,
         Transferd = 6,
         Closed = 7,
+        WorkCompleted = Closed,
         Connected = 8,
         Ended = 9,
         IvrSucces = 10,

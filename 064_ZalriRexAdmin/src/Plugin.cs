@@ -16,7 +16,7 @@ namespace ZalriRex.Admin
 		private string m_Id;
 		private string m_Description;
 		private string m_GroupKey;
-		private string m_Icon;
+		private byte[] m_Icon;
 		private int m_Capabilities;
 		private string m_Settings;
 		private string m_ConfigurationAdminPlugin;
@@ -42,8 +42,8 @@ namespace ZalriRex.Admin
 		[DBSerializableField(Length = 100, Description = "The group key.")]
 		public string GroupKey { get { return m_GroupKey; } set { m_GroupKey = value; } }
 
-		[DBSerializableField(Length = -1, Description = "The icon of the plugin.")]
-		public string Icon { get { return m_Icon; } set { m_Icon = value; } }
+		[DBSerializableField(FieldType = SqlDbType.VarBinary, Length = -1, Description = "The icon of the plugin.")]
+		public byte[] Icon { get { return m_Icon; } set { m_Icon = value; } }
 
 		[DBSerializableField(Default = "0", Nullable = false, Description = "The capabilities of the plugin (flags).")]
 		public int Capabilities { get { return m_Capabilities; } set { m_Capabilities = value; } }

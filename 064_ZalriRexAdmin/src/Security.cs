@@ -256,7 +256,7 @@ namespace ZalriRex.Admin
 		[DBSerializableField(Default = "0", Nullable = false, Description = "The level of information shown.")]
 		public int InformationLevel { get { return m_InformationLevel; } set { m_InformationLevel = value; } }
 
-		public int InformationLevelValue { get { return m_InformationLevel; } set { m_InformationLevel = value; } }
+		public RestrictionInformationLevel InformationLevelValue { get { return (RestrictionInformationLevel)m_InformationLevel; } set { m_InformationLevel = (int)value; } }
 
 		protected override string FullTypeName
 		{

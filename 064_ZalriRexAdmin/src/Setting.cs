@@ -38,6 +38,7 @@ namespace ZalriRex.Admin
 		private int m_ScreenRecordingValue;
 		private string m_Theme;
 		private string m_TranscriptionRuleSet;
+		private int m_AutomaticTranscriptionBehaviorValue;
 		private XmlDocument m_ExternalData;
 		private Preprocessor m_PredefinedScript;
 
@@ -124,6 +125,11 @@ namespace ZalriRex.Admin
 
 		[DBSerializableField(Length = 250, Description = "The transcription rule set.")]
 		public string TranscriptionRuleSet { get { return m_TranscriptionRuleSet; } set { m_TranscriptionRuleSet = value; } }
+
+		[DBSerializableField(Default = "0", Description = "Indicates the transcription behavior.", Nullable = true)]
+		public int AutomaticTranscriptionBehaviorValue { get { return m_AutomaticTranscriptionBehaviorValue; } set { m_AutomaticTranscriptionBehaviorValue = value; } }
+
+		public AutomaticTranscriptionBehavior AutomaticTranscriptionBehavior { get { return (AutomaticTranscriptionBehavior)m_AutomaticTranscriptionBehaviorValue; } set { m_AutomaticTranscriptionBehaviorValue = (int)value; } }
 
 		[DBSerializableField(Description = "External data.")]
 		public XmlDocument ExternalData { get { return m_ExternalData; } set { m_ExternalData = value; } }

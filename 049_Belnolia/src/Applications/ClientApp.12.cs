@@ -11,17 +11,11 @@ namespace Belnolia.Applications
 
 	using GlobalObject = Microsoft.JScript.GlobalObject;
 
-	using ZalriRex.ACD;
 	using ZalriRex.Admin;
 	using ZalriRex.ApplicationServer;
 	using ZalriRex.ApplicationServer.Configuration;
-	using ZalriRex.ApplicationServer.Http;
 	using ZalriRex.ApplicationServer.Diagnostics;
 	using ZalriRex.Dispatcher;
-	using ZalriRex.Events;
-	using ZalriRex.Events.Calls;
-	using ZalriRex.Events.Model;
-	using ZalriRex.ResourceSelection;
 	using Belnolia.Client;
 	
 	public partial class ClientApp : Belnolia.Applications.AgentExtensions.IAgentExtensionRegistrar

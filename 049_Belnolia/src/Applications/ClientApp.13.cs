@@ -7,19 +7,14 @@ using System.Data.SqlClient;
 using System.Collections;
 using System.Collections.Generic;
 using ZalriRex.ApplicationServer;
-using ZalriRex.ApplicationServer.Consul;
 using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.Admin;
 using ZalriRex.Data;
-using ZalriRex.DBAccess;
 using ZalriRex.Dispatcher;
-using Belnolia.Managers;
-using Belnolia.Access;
 using Belnolia.Client;
 using ZalriRex.Tools;
 using System.Runtime.InteropServices;
 using Microsoft.JScript;
-using Belnolia.Agent;
 using System.Security.Cryptography.X509Certificates;
 using System.Security;
 
@@ -772,7 +767,7 @@ namespace Belnolia.Applications
 					{
 						contactInfo = new ContactInfo(createContactType, s);
 						contactInfo.HideNumbers = state.HideNumbers;
-						object[] data = m_Dispatcher.GetItemData(DispatcherItemTypes.Contact, s, "@@RecordingForbidden");
+						object[] data = m_Dispatcher.GetItemData(DispatcherItemTypes.Contact, s, new string[] { "@@RecordingForbidden" });
 						// The recording mode may be stored as the enum, as an int, or as its name.
 						// A name that does not parse makes Enum.Parse throw.
 						if (data[0] != null)
@@ -905,7 +900,7 @@ namespace Belnolia.Applications
 				}
 				else if ((autoDial >= 0) && (contactInfo != null) && !contactInfo.IsSearchMode)
 				{
-					EnableActionIfChanged(session, CommandCodes.Extend, autoDialExtendable, null);
+					EnableActionIfChanged(session, CommandCodes.Extend, autoDialExtendable, (bool?)null);
 					session.AddEvent(new AgentProgressEvent(CommandCodes.Extend.ToString(), "Auto dial", 0, (int)(autoDial / 1000.0), "sec"));
 					contactInfo.SetProgressStart("Auto dial", (int)(autoDial / 1000.0), "sec", autoDialExtendable, null);
 					DelayedAutoDial(session, contactInfo, nextPhone, autoDial);

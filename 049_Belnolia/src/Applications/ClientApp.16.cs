@@ -5,8 +5,6 @@ using System.Threading;
 using Microsoft.JScript;
 
 using ZalriRex.ApplicationServer;
-using ZalriRex.ApplicationServer.Activities;
-using Belnolia.Client.ACD;
 using Xml = System.Xml;
 
 //--------------------------------------------------------------------------------------------------------------------

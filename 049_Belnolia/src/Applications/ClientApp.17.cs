@@ -8,13 +8,8 @@ using ZalriRex.Dispatcher;
 using ZalriRex.Admin;
 using ZalriRex.Tools;
 using ZalriRex.Tools.Threading;
-using ZalriRex.Tools.Database;
-using ZalriRex.Plugins.SmsFacades;
 using Belnolia.Client;
 using Belnolia.Applications.AgentExtensions;
-using ZalriRex.Net;
-using Belnolia.Applications.AgentExtensions.Media;
-using ZalriRex.WebServices.Recordings;
 
 namespace Belnolia.Applications
 {

@@ -16,6 +16,8 @@ using Belnolia.Api.Models;
 using Belnolia.Api.Models.WorkflowModels;
 using Belnolia.Applications.AgentExtensions;
 using Belnolia.Client;
+// The contact state of the dialer actions below (ZalriRex.Data and Belnolia.Api.Models both name one).
+using ContactState = ZalriRex.Data.ContactState;
 
 namespace Belnolia.Applications
 {
@@ -244,7 +246,7 @@ namespace Belnolia.Applications
             string specificFilePath;
             if (".htm.html.js.vbs.txt".IndexOf(Path.GetExtension(filePath).ToLowerInvariant()) >= 0)
             {
-                specificFilePath = Path.GetDirectoryName(filePath) + "\\" + Path.GetFileNameWithoutExtension(filePath) + "." + session.Browser.Family + "." + session.Browser.Variant + Path.GetExtension(filePath);
+                specificFilePath = Path.Combine(Path.GetDirectoryName(filePath), Path.GetFileNameWithoutExtension(filePath) + "." + session.Browser.Family + "." + session.Browser.Variant + Path.GetExtension(filePath));
                 if (File.Exists(filePath) && (!File.Exists(specificFilePath) || File.GetLastWriteTimeUtc(filePath) > File.GetLastWriteTimeUtc(specificFilePath)))
                     MakeSpecificFile(filePath, specificFilePath, session.Browser);
             }

@@ -3,8 +3,6 @@ using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.Admin;
 using ZalriRex.Dispatcher;
 using Belnolia.Applications.AgentExtensions;
-using NCS.Server;
-using ZalriRex.ApplicationServer.Util;
 
 namespace Belnolia.Applications {
   public partial class ClientApp : ClientBaseApplication, IAgentExtensionRegistrar {

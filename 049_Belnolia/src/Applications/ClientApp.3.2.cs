@@ -8,12 +8,8 @@ using ZalriRex;
 using ZalriRex.Admin;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Applications;
-using ZalriRex.CCWeb;
 using ZalriRex.Dispatcher;
-using ZalriRex.DispatcherCore;
 using Belnolia.Client;
-using Belnolia.Client.Admin;
-using Belnolia.Framework;
 using Microsoft.JScript;
 
 namespace Belnolia.Applications
@@ -571,6 +567,10 @@ namespace Belnolia.Applications
 
                                     return;
                                 }
+
+                                // A function with no result has still run.
+                                request.Reject(200);
+                                return;
                             }
                             else if (asm != null)
                             {

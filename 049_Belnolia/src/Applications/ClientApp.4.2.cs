@@ -10,16 +10,10 @@ namespace Belnolia.Applications
     using Microsoft.JScript;
     using Belnolia.Applications.AgentExtensions;
     using Belnolia.Client;
-    using Belnolia.Client.Messaging;
     using ZalriRex;
     using ZalriRex.Admin;
     using ZalriRex.ApplicationServer;
     using ZalriRex.Dispatcher;
-    using ZalriRex.Net.Json;
-    using ZalriRex.Net.Json.IO;
-    using JSArray = ZalriRex.Net.Json.JsonArray;
-    using JSObject = ZalriRex.Net.Json.JsonObject;
-    using NCSException = ZalriRex.BelnoliaException;
     using System.Linq;
 
     public partial class ClientApp : ClientBaseApplication, IAgentExtensionRegistrar
@@ -280,7 +274,7 @@ namespace Belnolia.Applications
 
         private void EnableAction(IHttpSession session, CommandCodes code, bool enabled)
         {
-            EnableAction(session, code, enabled, null);
+            EnableAction(session, code, enabled, (StringBuilder)null);
         }
 
         private void EnableAction(IHttpSession session, CommandCodes code, bool enabled, StringBuilder sb)
@@ -339,7 +333,7 @@ namespace Belnolia.Applications
 
         private void EnableActionIfChanged(IHttpSession session, CommandCodes code, bool enabled)
         {
-            EnableActionIfChanged(session, code, enabled, null);
+            EnableActionIfChanged(session, code, enabled, (StringBuilder)null);
         }
 
         private void EnableActionIfChanged(IHttpSession session, CommandCodes code, bool enabled, StringBuilder sb)

@@ -6,18 +6,13 @@ using System.Collections.Generic;
 using ZalriRex;
 using ZalriRex.Tools;
 using ZalriRex.Tools.Collections;
-using ZalriRex.Tools.Globalization;
-using ZalriRex.Tools.StringConverters;
 using ZalriRex.Admin;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.Dispatcher;
 using Belnolia.Client;
 using Belnolia.Applications.AgentExtensions;
-using ExtensibilityDataReader = ZalriRex.Admin.ExtensibilityDataReader;
-using ZalriRex.Tools.Services;
 using Microsoft.JScript;
-using ZalriRex.Tools.HtmlStringBuilder;
 
 namespace Belnolia.Applications {
     public partial class ClientApp : ClientBaseApplication, IAgentExtensionRegistrar {

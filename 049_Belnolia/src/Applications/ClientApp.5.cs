@@ -8,40 +8,16 @@ using System.Data.SqlClient;
 
 using ZalriRex;
 using ZalriRex.ApplicationServer;
-using ZalriRex.Resources;
-using ZalriRex.Services;
 using ZalriRex.Admin;
-using ZalriRex.AdminAccess.Model;
 using ZalriRex.Data;
 using ZalriRex.Dispatcher;
-using ZalriRex.DispatcherExtensions;
-using ZalriRex.Server;
-using ZalriRex.Services.SmsServices;
 
-using ZalriRex.ApplicationServer.HttpServer;
-using ZalriRex.ApplicationServer.HttpServer.RestApi;
-using ZalriRex.ApiModel.Agents;
-using ZalriRex.ApiModel;
-using NCS.Server;
 using System.Globalization;
-using ZalriRex.Events;
 using Belnolia.Client;
 using System.Text;
 using System.Security.Cryptography;
 using System.Linq;
-using ZalriRex.Admin.ClientSettings;
 using Belnolia.Applications.AgentExtensions;
-using ZalriRex.UniversalDesktop.Actions;
-using ZalriRex.UniversalDesktop;
-using DispatcherLinkProtocol;
-using ZalriRex.ApplicationServer.HttpClientSession;
-using ZalriRex.Tools.Expression;
-using Belnolia.Client.Profile;
-using ZalriRex.DataLink;
-using Belnolia.Client.Rule;
-using NCS.Core;
-using NCS.Core.ContactDetail;
-using ZalriRex.ApiBackend;
 
 namespace Belnolia.Applications
 {
@@ -77,7 +53,9 @@ namespace Belnolia.Applications
 						{
 							lock (m_IdentifiedSessions)
 							{
-                                targetAgent = (m_IdentifiedSessions[sessionId]["agent"] as AgentStateMachine);
+                                // The sessions are keyed by agent id: the one asked for is found by its session id.
+                                IHttpSession targetSession = m_IdentifiedSessions.Values.FirstOrDefault(s => s.SessionID == sessionId);
+                                targetAgent = (targetSession?["agent"] as AgentStateMachine);
 							}
 						}
 						if (targetAgent == null)
@@ -346,7 +324,7 @@ namespace Belnolia.Applications
 							Campaign campaign = m_AdminAccess.GetCampaign(activity.CampaignId);
 							if (campaign != null)
 							{
-								Attachment[] attachments = campaign.Attachments;
+								Attachment[] attachments = campaign.Attachments.ToArray();
 								for (int i = 0; i < attachments.Length; i++)
 								{
 									Attachment attachment = attachments[i];
@@ -412,7 +390,7 @@ namespace Belnolia.Applications
 							Campaign campaign = m_AdminAccess.GetCampaign(activity.CampaignId);
 							if (campaign != null)
 							{
-								PredefinedText[] predefinedTexts = campaign.PredefinedTexts;
+								PredefinedText[] predefinedTexts = campaign.PredefinedTexts.ToArray();
 								for (int i = 0; i < predefinedTexts.Length; i++)
 								{
 									PredefinedText predefinedText = predefinedTexts[i];

@@ -12,27 +12,13 @@ using System.Collections.Concurrent;
 using ZalriRex.Admin;
 using ZalriRex.ApplicationServer;
 using ZalriRex.Dispatcher;
-using ZalriRex.Dispatcher.Script;
-using ZalriRex.Messaging;
-using DispatcherExtensions;
-using ZalriRex.ApplicationServer.Http;
-using ZalriRex.Automation.Api;
-using ChannelRequest = ZalriRex.ApplicationServer.ChannelRequest;
-using ZalriRex.Voip;
 using ZalriRex.Data;
-using NCS.Core;
 
 using Belnolia.Client;
-using ZalriRex.Automation;
-using ZalriRex.Recording;
 using Microsoft.JScript;
-using ZalriRex.Localization;
 using System.ComponentModel;
 using Belnolia.Applications.AgentExtensions;
 
-using CRDispatcherEventController = ZalriRex.Dispatcher.DispatcherEventController;
-using ZalriRex.ClientSession;
-using DispatcherSessions = ZalriRex.ClientSession.DispatcherSessions;
 
 namespace Belnolia.Applications
 {
@@ -558,6 +544,16 @@ namespace Belnolia.Applications
 
         private void ProcessActionSupervision(ZalriRex.ApplicationServer.IHttpRequest request, SortedDictionary<string, string> commands, string[] parameters)
         {
+            // A supervisor session asks for the supervision data again: the supervision loop sends it
+            // the snapshot of every source it may see at its next pass, then the changes.
+            AgentStateMachine State = request.Session.ContainsKey("agent") ? request.Session["agent"] as AgentStateMachine : null;
+            if (State == null || !State.Valid || (State.ActiveRole & Belnolia.Client.ClientRoles.Supervisor) == 0)
+            {
+                request.Reject(404);
+                return;
+            }
+            State.SupInfoProgressLevel = 1;
+            request.Reject(200);
         }
 
         private bool IsInitialRequestAddressedToPrivate(AgentStateMachine State)

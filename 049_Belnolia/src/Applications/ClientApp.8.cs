@@ -797,7 +797,7 @@ namespace Belnolia.Applications
                                 // now with DelayedWrapupClose set.
                                 if (delayResult > 200)
                                 {
-                                    EnableActionIfChanged(session, CommandCodes.Extend, extend, null);                                    
+                                    EnableActionIfChanged(session, CommandCodes.Extend, extend, (bool?)null);                                    
                                     WrapupClose(session, cInfo, wrapupFollow, wrapupClose, delayResult.Value, po);
                                 }
                                 else

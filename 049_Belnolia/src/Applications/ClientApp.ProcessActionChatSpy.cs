@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using ZalriRex.ApplicationServer;
 using ZalriRex.Dispatcher;
 using Belnolia.Client;
-using Belnolia.Client.Admin;
 
 namespace Belnolia.Applications
 {

@@ -9,7 +9,6 @@ using ZalriRex.ContextData;
 using ZalriRex.Data;
 using ZalriRex.Dispatcher;
 using Belnolia.Client;
-using Belnolia.Client.Admin;
 
 namespace Belnolia.Applications
 {

@@ -6,7 +6,6 @@ using ZalriRex.ApplicationServer;
 using ZalriRex.ContextData;
 using ZalriRex.Dispatcher;
 using Belnolia.Client;
-using Belnolia.Client.Admin;
 
 namespace Belnolia.Applications
 {

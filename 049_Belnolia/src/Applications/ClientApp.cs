@@ -5,25 +5,17 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Runtime.Serialization.Json;
 using System.Threading;
-using ZalriRex.DebugTools;
 using ZalriRex.Tools.Threading;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Configuration;
 using ZalriRex.ApplicationServer.Diagnostics;
-using ZalriRex.ApplicationServer.Sessions;
-using ZalriRex.ApplicationServer.Http;
 using ZalriRex.ApplicationServer.Applications;
 using ZalriRex.Dispatcher;
 using ZalriRex.Admin;
 using ZalriRex.Data;
-using ZalriRex.Common.Utility;
-using ZalriRex.Common.Data;
 using Belnolia.Client;
-using Belnolia.Client.Supervision;
-using Belnolia.Client.Commands;
 using Belnolia.Applications.AgentExtensions;
 using System.Linq;
-using ZalriRex.Dispatcher.Workflow;
 using System.Collections;
 using System.Collections.Concurrent;
 
@@ -255,7 +247,7 @@ namespace Belnolia.Applications
                 {
                     // A new private AdminAccess is built and started only when the configured
                     // connection string differs from the current one.
-                    if (aSettings.Settings["adminConnection"] != m_AdminConnectionProperties.GetConnectionString())
+                    if (aSettings.Settings["adminConnection"] != m_AdminConnectionProperties?.GetConnectionString())
                     {
                         m_AdminConnectionProperties = DBConnectionHelper.GetDBConnectionProperties(m_DomainSettings, m_ApplicationDefinition, "adminConnection");
 

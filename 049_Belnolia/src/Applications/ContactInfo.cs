@@ -183,7 +183,7 @@ namespace Belnolia.Applications {
             ExtendEnabled = false;
         }
 
-        public void SetProgressStart(string description, int maxValue, string units, bool extendEnabled, bool? extendActive) {
+        public void SetProgressStart(string description, int maxValue, string units, bool extendEnabled, bool? extendActive = null) {
             this.ProgressStartTime = DateTime.Now;
             this.ProgressMaxValue = maxValue;
             this.ProgressUnits = units;

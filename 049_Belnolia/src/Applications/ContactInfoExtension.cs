@@ -31,8 +31,8 @@ namespace Belnolia.Applications {
             newModel.InternalId = cinfo.ContactListId;
             newModel.Language = cinfo.Language;
             if (cinfo.Media == 'V') { newModel.Media = MediaType.Call; }
-            else if (cinfo.Media == 'M') { newModel.Media = MediaType.Chat; }
-            else if (cinfo.Media == 'C') { newModel.Media = MediaType.Email; }
+            else if (cinfo.Media == 'M') { newModel.Media = MediaType.Email; }
+            else if (cinfo.Media == 'C') { newModel.Media = MediaType.Chat; }
             else { newModel.Media = MediaType.Unknown; }
             newModel.Origin = cinfo.Origin;
             newModel.QueueId = cinfo.Queue;

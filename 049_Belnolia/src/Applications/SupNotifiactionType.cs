@@ -4,7 +4,6 @@ using System.Security.Permissions;
 using System.Security.Principal;
 using System.Windows.Forms;
 
-using ALinkModel;
 
 using Belnolia;
 using System.Data.SqlClient;

@@ -4,7 +4,6 @@ using ZalriRex.Admin;
 using Belnolia.Applications;
 using ZalriRex.ApplicationServer.Diagnostics;
 using System.Diagnostics;
-using ClientApp;
 
 namespace Belnolia.Applications
 {

@@ -27,6 +27,7 @@ namespace Belnolia.Client
     public enum ClientRoles
     {
         None = 0,
+        Unknown = None,
         Agent = 1,
         Supervisor = 2,
         Administrator = 4,

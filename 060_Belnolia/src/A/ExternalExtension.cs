@@ -68,7 +68,7 @@ namespace A
             object[] parameters)
             {
                 string conversationId = null;
-                Belnolia.Applications.ChatConversation conversation = null;
+                CRAddOnHttpChat.ChatConversation conversation = null;
                 // The base call only logs; its return value is ignored.
                 base.Invoke(session, agentInfo, parameters);
                 if (parameters.Length != 0)
@@ -79,7 +79,7 @@ namespace A
                 }
                 if (!string.IsNullOrEmpty(conversationId))
                 {
-                    conversation = Belnolia.Applications.ChatConversation.GetConversation(conversationId);
+                    conversation = CRAddOnHttpChat.ChatConversation.GetConversation(conversationId);
                 }
                 // No id, or an id with no known conversation, removes the agent's entry instead of
                 // recording one.
@@ -126,7 +126,7 @@ namespace A
             {
                 get
                 {
-                    return new Belnolia.Applications.AgentExtensions.ExtensionParameter[] { new Belnolia.Applications.AgentExtensions.ExtensionParameter(Belnolia.Applications.AgentExtensions.SimpleDataType.Int, "IDConversation") };
+                    return new Belnolia.Applications.AgentExtensions.ExtensionParameter[] { new Belnolia.Applications.AgentExtensions.ExtensionParameter(Belnolia.Applications.AgentExtensions.SimpleDataType.String, "IDConversation") };
 
                 }
             }

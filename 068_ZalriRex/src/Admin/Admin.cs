@@ -76,6 +76,9 @@ namespace ZalriRex.Admin
         TollfreeNumber,
         CampaignStructure,
         IqGridOptIn,
+        // The customer id as context data lookups name it ("_Id", "_Query").
+        Id = CustomerId,
+        Query = CustomerId,
     }
 
     public interface INumberFormatEngine

@@ -62,7 +62,15 @@ namespace ZalriRex.ApplicationServer
                 {
                     switch (m_FormattedFormat)
                     {
+                        // The text formats of the client applications (event lines of their replies) are
+                        // the plain text one.
                         case HttpSessionEventFormat.PlainText:
+                        case HttpSessionEventFormat.Compatible:
+                        case HttpSessionEventFormat.EventText:
+                        case HttpSessionEventFormat.AjaxDiv:
+                        case HttpSessionEventFormat.JavaScript:
+                        case HttpSessionEventFormat.Command:
+                        case HttpSessionEventFormat.FullByteStreamed:
                             for (int i = 0; i < m_EventData.Length; ++i)
                             {
                                 sb_line.Append(',');

@@ -777,6 +777,9 @@ namespace ZalriRex.HttpServer
           {
             // Create a new session
             request.Session = m_SessionMaster[settings.SessionID].NewSession(request);
+            // The request now carries the id of its new session, as the following ones will.
+            if (httpRequest != null && request.Session != null)
+              httpRequest.SetSessionId(request.Session.SessionID);
           }
 
           if (request.Session == null)

@@ -2,14 +2,12 @@ using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Configuration;
 using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.Tools.Diagnostics;
-using ZalriRex.Tools.Log;
 using A;
 using System;
 using System.Configuration.Install;
 using System.IO;
 using System.Reflection;
 using System.Web;
-using ZalriRex.Tools.Serialization;
 
 [assembly: AssemblyVersion("3.3.*")]
 

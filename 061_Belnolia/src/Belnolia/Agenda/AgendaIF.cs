@@ -83,6 +83,7 @@ namespace Belnolia.Agenda
     public enum ScheduleOccupationLevel
     {
         Free,
+        Available = Free,
         Light,
         Medium,
         Heavy,

@@ -1,0 +1,21 @@
+// Stand-in for the ACD engine class ZalriRex.ACD.ACD, which is not in the tree (the distribution engine
+// itself is not rebuilt). ClientApp asks the domain's "Acd" entry for the state of a queue; nothing in this
+// tree runs the engine or registers it, so this stand-in distributes nothing and knows no queue.
+namespace ZalriRex.ACD
+{
+    public class ACD
+    {
+        /// <summary>The state of a queue of the engine: items waiting and agents related to it.</summary>
+        public class QueueState
+        {
+            public int Items { get; set; }
+            public int RelatedAgents { get; set; }
+        }
+
+        /// <summary>The queue's state, or null for a queue the engine does not run (all of them here).</summary>
+        public QueueState GetQueue(string queueId)
+        {
+            return null;
+        }
+    }
+}

@@ -15,6 +15,9 @@ namespace ZalriRex.Data
         Controller = System,
         Client = Agent,
         Other = 4,
+        // The 038 spellings: the local side is the system's.
+        Unknown = Undefined,
+        Local = System,
     }
 
 }

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data;
 
-using NCS.Core;
-using NCS.Server;
 using ZalriRex.ApplicationServer.Diagnostics;
 
 namespace ZalriRex.Dialer

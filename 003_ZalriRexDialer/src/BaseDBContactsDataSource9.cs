@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using ZalriRex.ApplicationServer;
 using ZalriRex.Dialer;
 using ZalriRex.ApplicationServer.Configuration;
-using ZalriRex.ApplicationServer.Utilities;
 using ZalriRex.ApplicationServer.Diagnostics;
 
 namespace ZalriRex.Dialer

@@ -9,7 +9,6 @@ using System.Xml.Schema;
 using System.Data.SqlClient;
 using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.Admin;
-using ZalriRex.Internal;
 using System.Collections;
 using System.Collections.Specialized;
 

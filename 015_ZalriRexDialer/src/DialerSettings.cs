@@ -2,13 +2,9 @@ using System;
 using System.Xml;
 using ZalriRex.Data;
 using System.Diagnostics;
-using ZalriRex.ServerRepository;
-using ZalriRex.UimClient;
-using ZalriRex.Data.SqlTypes;
 using System.Globalization;
 using ZalriRex.ApplicationServer.Configuration;
 using System.IO;
-using ZalriRex.ApplicationServer.Security;
 
 namespace ZalriRex.Dialer
 {
@@ -714,7 +710,7 @@ namespace ZalriRex.Dialer
 
 				if (!File.GetLastWriteTime(m_ConfigFile).Equals(m_LastModified))
 				{
-					m_LastModified = File.GetLastAccessTime(m_ConfigFile);
+					m_LastModified = File.GetLastWriteTime(m_ConfigFile);
 					Load();
 				}
 			}
@@ -1176,7 +1172,7 @@ namespace ZalriRex.Dialer
 				// or unparsable value leaves it at 0.
 				if (nde.Attributes["dialInProgressive"]!=null)
 					if (Boolean.TryParse(nde.Attributes["dialInProgressive"].Value,out intoProg)) // ignore bad values
-						if (intoProg) m_DialingModeOverride = (int)ZalriRex.UimClient.DialingMode.Progressive;
+						if (intoProg) m_DialingModeOverride = (int)ZalriRex.Admin.DialingMode.Progressive;
 				// An absent startTime leaves 0. A present but unparsable one becomes 60, because
 				// TryParse writes 0 before the fallback assigns 60.
 				if (nde.Attributes["startTime"]!=null)

@@ -64,13 +64,13 @@ namespace ZalriRex.Dialer
                 return defaultValue;
         }
         /// <summary>
-        /// The parse uses the current culture, so a decimal separator that differs from the
-        /// server's culture makes the value fall back to the default.
+        /// The parse uses the invariant culture ("." as decimal separator), as DialerSettings does
+        /// and the 1.20.2.9 update writes.
         /// </summary>
         private static float GetValue(string strVal, float defaultValue)
         {
             float result;
-            if (float.TryParse(strVal, out result))
+            if (float.TryParse(strVal, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out result))
                 return result;
             else
                 return defaultValue;

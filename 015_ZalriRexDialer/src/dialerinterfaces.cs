@@ -1,6 +1,8 @@
 using ZalriRex.Admin;
+#if false // Only ContactInformationExtension (below, out of the build) uses them.
 using ZalriRex.ContextData;
 using Belnolia.Api.Models;
+#endif
 using System;
 using System.Collections.Generic;
 namespace ZalriRex.Dialer
@@ -718,6 +720,7 @@ namespace ZalriRex.Dialer
         }
     }
 
+#if false // Out of the build (README): nothing calls it, and it needs the API model (045) and a context data accessor whose GetContextData takes other parameters (029).
     public static class ContactInformationExtension
     {
         /// <summary>
@@ -931,6 +934,7 @@ namespace ZalriRex.Dialer
             }
         }
     }
+#endif
 
     public class SystemDataInformation
     {

@@ -6,6 +6,7 @@ namespace ZalriRex.Dispatcher
     /// Mutable per-channel state with public setters and no locking; callers sharing one instance
     /// must coordinate their own updates.
     /// </summary>
+    [Serializable]
     public class AgentMediaAvailability
     {
         private MediaType m_MediaType;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-using AdminDialingGroup;
+using static ZalriRex.Dialer.AdminDialingGroup;
 
 namespace ZalriRex.Dialer
 {

@@ -1,13 +1,11 @@
 using System;
 using ZalriRex;
-using ZalriRex.Activity;
 using ZalriRex.Admin;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.Data;
 using ZalriRex.Dialer;
 using ZalriRex.Dispatcher;
-using ZalriRex.Message;
 using ZalriRex.Tools.Collections;
 using ZalriRex.Tools.Diagnostics;
 using System.Collections.Generic;
@@ -15,9 +13,9 @@ using System.Collections.Concurrent;
 using System.Collections;
 using System.Linq;
 using System.Threading;
-using ZalriRex.Statistics;
 using ZalriRex.Tools;
-using AdminDialingGroup;
+using NullMonitoring = ZalriRex.ApplicationServer.Diagnostics.NullMonitoring;
+using static ZalriRex.Dialer.AdminDialingGroup;
 
 namespace ZalriRex.Dialer
 {

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using ZalriRex.Admin;
 using ZalriRex.ApplicationServer.Diagnostics;
-using ZalriRex.ApplicationServer.Sessions;
-using DialerEngine;
-using NConvert;
+using static ZalriRex.Dialer.DialerEngine;
 
 namespace ZalriRex.Dialer
 {
@@ -197,7 +195,7 @@ namespace ZalriRex.Dialer
 				// When the number converts to the global format, the converted form is checked and
 				// bound to the original number. Otherwise the raw string is checked.
 				string text = Check(str);
-				int num = (text != null) ? m_Activity.CheckBlackList(text, DestinationMeaning, dialingMode2, m_contactInformation.MeaningfulFields, BindToOriginalNumber: true) : m_Activity.CheckBlackList(str, DestinationMeaning, dialingMode2, m_contactInformation.MeaningfulFields);
+				int num = (text != null) ? m_Activity.CheckBlackList(text, DestinationMeaning, dialingMode2, m_contactInformation.MeaningfulFields, numberInGlobalFormat: true) : m_Activity.CheckBlackList(str, DestinationMeaning, dialingMode2, m_contactInformation.MeaningfulFields);
 				if (num > 0)
 				{
 					m_Activity.Monitoring.Log(string.Format("El contacto {0} marcado en la sesión {1} con destino {2} ha sido rechazado por lista negra", m_contactInformation.ContactId, m_DialId, str), "Contact");
@@ -486,8 +484,8 @@ namespace ZalriRex.Dialer
 		/// </summary>
 		internal string Check(string num)
 		{
-			Location location = m_Activity.m_Server.Admin.GetLocation(m_Activity.LocationId);
-			NumberFormat numberFormat = m_Activity.m_Server.Admin.GetNumberFormat(location.NumberFormat);
+			Location location = m_Activity.engine.Admin.GetLocation(m_Activity.LocationId);
+			NumberFormat numberFormat = m_Activity.engine.Admin.GetNumberFormat(location.NumberFormat);
 			if (numberFormat.Engine.CanConvertTo(GlobalFormatEngine.Engine))
 			{
 				return numberFormat.Engine.ConvertTo(num, GlobalFormatEngine.Engine);
@@ -511,11 +509,11 @@ namespace ZalriRex.Dialer
 			{
 				try
 				{
-					IActivity activity = m_Activity.m_Server.Admin.GetActivity(m_ActivityId);
-					Campaign campaign = m_Activity.m_Server.Admin.GetCampaign(activity.CampaignId);
-					NumberFormat numberFormat = m_Activity.m_Server.Admin.GetNumberFormat(campaign.NumberFormat);
-					Location location = m_Activity.m_Server.Admin.GetLocation(m_Activity.LocationId);
-					NumberFormat numberFormat2 = m_Activity.m_Server.Admin.GetNumberFormat(location.NumberFormat);
+					IActivity activity = m_Activity.engine.Admin.GetActivity(m_ActivityId);
+					Campaign campaign = m_Activity.engine.Admin.GetCampaign(activity.CampaignId);
+					NumberFormat numberFormat = m_Activity.engine.Admin.GetNumberFormat(campaign.NumberFormat);
+					Location location = m_Activity.engine.Admin.GetLocation(m_Activity.LocationId);
+					NumberFormat numberFormat2 = m_Activity.engine.Admin.GetNumberFormat(location.NumberFormat);
 					if (backward)
 					{
 						if (numberFormat.Engine.CanConvertTo(numberFormat2.Engine))
@@ -700,7 +698,7 @@ namespace ZalriRex.Dialer
 								}
 								else
 								{
-									m_dialerClient.DispatchAgentInfo(m_dialingStart, text, m_contactInformation.CustomerId, m_contactInformation.Description, m_ActivityId, m_Activity.m_Server.GetAgentsInDialingGroup(m_DialGroup), false);
+									m_dialerClient.DispatchAgentInfo(m_dialingStart, text, m_contactInformation.CustomerId, m_contactInformation.Description, m_ActivityId, m_Activity.engine.GetAgentsInDialingGroup(m_DialGroup), false);
 								}
 							}
 							catch (Exception exc)
@@ -763,7 +761,7 @@ namespace ZalriRex.Dialer
 							}
 							else
 							{
-								m_dialerClient.DispatchAgentInfo(m_dialingStart, m_contactInformation.TargetDestination.Destination, m_contactInformation.CustomerId, m_contactInformation.Description, m_ActivityId, m_Activity.m_Server.GetAgentsInDialingGroup(m_DialGroup), false);
+								m_dialerClient.DispatchAgentInfo(m_dialingStart, m_contactInformation.TargetDestination.Destination, m_contactInformation.CustomerId, m_contactInformation.Description, m_ActivityId, m_Activity.engine.GetAgentsInDialingGroup(m_DialGroup), false);
 							}
 						}
 						catch (Exception exc2)
@@ -815,7 +813,7 @@ namespace ZalriRex.Dialer
 					}
 					try
 					{
-						m_dialerClient.DispatchAgentInfo(m_dialingStart, text, m_contactInformation.CustomerId, m_contactInformation.Description, m_ActivityId, m_Activity.m_Server.GetAgentsInDialingGroup(m_DialGroup), false);
+						m_dialerClient.DispatchAgentInfo(m_dialingStart, text, m_contactInformation.CustomerId, m_contactInformation.Description, m_ActivityId, m_Activity.engine.GetAgentsInDialingGroup(m_DialGroup), false);
 					}
 					catch (Exception exc3)
 					{

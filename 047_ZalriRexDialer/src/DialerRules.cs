@@ -1,9 +1,6 @@
 using System;
 using Microsoft.JScript;
-using Microsoft.JScript.Vsa;
 using ZalriRex.Admin;
-using ZalriRex.ApplicationServer.DataAdapters;
-using ZalriRex.ApplicationServer.DataObjects;
 
 namespace ZalriRex.Dialer
 {

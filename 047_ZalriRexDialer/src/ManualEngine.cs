@@ -331,7 +331,7 @@ namespace ZalriRex.Dialer
 
             if (_destination == null)
             {
-                Monitoring.Log(string.Format(ResourcesDispatcherLink.ContactForManualDialCanceled), LoggerNames.Exception);
+                Monitoring.Log(string.Format(ResourcesDispatcherLink.ContactForManualDialCanceled, destination), LoggerNames.Exception);
                 return;
             }
 

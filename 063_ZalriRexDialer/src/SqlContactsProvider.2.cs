@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using ZalriRex.Admin;
-using ZalriRex.Admin.DataFilter;
+using static ZalriRex.Admin.DataFilter;
 using System.Data.SqlClient;
 
 namespace ZalriRex.Dialer

@@ -1,17 +1,11 @@
-using NCS.Server;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 
-using DataManager;
 using ZalriRex.Admin;
-using ZalriRex.Admin.DataFieldsConfiguration;
-using ZalriRex.Admin.DataFilter;
-using ZalriRex.Dialer.CmdServers;
-using ZalriRex.QualityManagement;
-using ZalriRex.Sequence;
-using NCS.Core;
+using static ZalriRex.Admin.DataFieldsConfiguration;
+using static ZalriRex.Admin.DataFilter;
 
 namespace ZalriRex.Dialer
 {
@@ -579,15 +573,6 @@ namespace ZalriRex.Dialer
         {
             m_BaseSetDoNotRetryRequest = "InternalSetDoNotRetry" + m_CampaignId;
             m_BaseSetDoNotRetryAgentRequest = "InternalSetDoNotRetryAgent" + m_CampaignId;
-        }
-
-        /// <summary>
-        /// Doubles single quotes so the value can sit inside a T-SQL string literal; a null value
-        /// becomes an empty string.
-        /// </summary>
-        private static string EscapeSqlLiteral(object value)
-        {
-            return Convert.ToString(value).Replace("'", "''");
         }
 
     }

@@ -8,22 +8,13 @@ using System.Text;
 using System.Xml;
 
 using ZalriRex;
-using ZalriRex.Admin.DataFilter;
+using static ZalriRex.Admin.DataFilter;
 using ZalriRex.Data;
 
 namespace ZalriRex.Dialer
 {
   public partial class SqlContactsProvider : BaseDBContactsDataSource10
   {
-    /// <summary>
-    /// Doubles single quotes so that the value can sit inside a '...' T-SQL literal. A null value
-    /// gives an empty string.
-    /// </summary>
-    private static string EscapeSqlLiteral(object value)
-    {
-      return Convert.ToString(value).Replace("'", "''");
-    }
-
     private void InitializeGetSystemDataInformation(string datasource, string filter)
     {
       // Callbacks are state 15 rows whose DialEndDate is later than @now. The same exclusion and

@@ -340,17 +340,17 @@ namespace ZalriRex.Dialer
 		//T1700306.1.Dialer.Assigning-callbacks-from-one-skill-to-an-agent
 		protected override void PrepareRetrieval(int count, ZalriRex.MediaType media, string activity)
 		{
-			base.PrepareRetrieval(count, media, activity, null);
+			PrepareRetrieval(count, media, activity, null);
 		}
 		//T1700306.1.Dialer.Assigning-callbacks-from-one-skill-to-an-agent
 		protected override void PrepareProgressiveRetrieval(int count, ZalriRex.MediaType media, string currentActivity)
 		{
-			base.PrepareProgressiveRetrieval(count, media, currentActivity, null);
+			PrepareProgressiveRetrieval(count, media, currentActivity, null);
 		}
 		//T1700306.1.Dialer.Assigning-callbacks-from-one-skill-to-an-agent
 		protected override void PrepareNonTargetedCallbacks(int count, ZalriRex.MediaType media, string currentActivity, bool dialingModeOverrideNeeded)
 		{
-			base.PrepareNonTargetedCallbacks(count, media, currentActivity, dialingModeOverrideNeeded, null);
+			PrepareNonTargetedCallbacks(count, media, currentActivity, dialingModeOverrideNeeded, null);
 		}
 
 		protected override void PrepareLock(object[] ids)

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using ZalriRex;
-using NCS.DataManager;
 
 namespace ZalriRex.Dialer
 {

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 
 using ZalriRex.Admin;
-using ZalriRex.Admin.DataFieldsConfiguration;
-using ZalriRex.Admin.ValueValidation;
-using ZalriRex.ExposedData;
+using static ZalriRex.Admin.DataFieldsConfiguration;
 using System.Data.SqlClient;
 using System.Data;
-using NCS.Server.Extensions;
 
 namespace ZalriRex.Dialer
 {

@@ -35,7 +35,16 @@ namespace ZalriRex.Admin
 			Integer = 5,
 			ftInteger = Integer,
 			String = 6,
-			ftText = String
+			ftText = String,
+			// The contacts provider's spellings.
+			dtUndefined = Unknown,
+			dtBool = Boolean,
+			dtChar = Char,
+			dtDate = Datetime,
+			dtFloat = Float,
+			dtInt = Integer,
+			dtString = String,
+			DBText = String
 		}
 
 		/// <summary>

@@ -63,6 +63,24 @@ namespace ZalriRex.Admin
             MinAbsoluteRemaining,
             MinRelativeProgress,
             MinRelativeRemaining,
+            // The contacts provider's combinations (system filters and sort orders). The helper
+            // finds a combination by its one name, so each has its own value.
+            MaxQuotaIsCompleted,
+            MaxQuotaIsNotCompleted,
+            MaxQuotaIsWaiting,
+            MaxQuotaIsNotWaiting,
+            MinQuotaIsCompleted,
+            MinQuotaIsNotCompleted,
+            MinQuotaIsWaiting,
+            MinQuotaIsNotWaiting,
+            MaxWithoutValueToNull,
+            MaxWithValueToNull,
+            MaxReversedWithoutValueToNull,
+            MaxReversedWithValueToNull,
+            MinWithoutValueToNull,
+            MinWithValueToNull,
+            MinReversedWithoutValueToNull,
+            MinReversedWithValueToNull,
         }
 
         /// <summary>
@@ -76,7 +94,12 @@ namespace ZalriRex.Admin
             AbsoluteAggregatedValue,
             AbsoluteRemainingAggregated,
             RelativeAggregatedValue,
-            RelativeRemainingAggregated
+            RelativeRemainingAggregated,
+            // The contacts provider's spellings.
+            AvgCompleted = AbsoluteAggregatedValue,
+            AvgWaiting = AbsoluteRemainingAggregated,
+            PercentageCompleted = RelativeAggregatedValue,
+            PercentageWaiting = RelativeRemainingAggregated
         }
 
         /// <summary>
@@ -116,7 +139,34 @@ namespace ZalriRex.Admin
                     IsNullOrEmpty,
                     IsNotNullAndNotEmpty,
                     In,
-                    InAvailableSkills
+                    InAvailableSkills,
+                    // The contacts provider's spellings of the operators above, then its own
+                    // operators (flagged at the end of m_Unary).
+                    IsEqualTo = Equal,
+                    IsSameAsConstant = NotEqual,
+                    Less = Inferior,
+                    LessOrEqual = InferiorOrEqual,
+                    Greater = Superior,
+                    GreaterOrEqual = SuperiorOrEqual,
+                    LessThanDateTime = IsInThePast,
+                    GreaterThanDateTime = IsInTheFuture,
+                    LessCurrTimeMinutes = IsXMinutesInThePast,
+                    CurrTimeLessMinutes = IsXMinutesInTheFuture,
+                    CurrTimeGreaterMinutes = IsLessthanXMinutesInThePast,
+                    GreaterCurrTimeMinutes = IsLessThanXMinutesInTheFuture,
+                    EmptyString = IsNullOrEmpty,
+                    NotEmptyNotEmptyString = IsNotNullAndNotEmpty,
+                    FromList = In,
+                    SkillsRequirement = InAvailableSkills,
+                    LessMinutesWithoutCalling = 26,
+                    GreaterMinutesWithoutCalling,
+                    IsEmptyQuotas,
+                    IsEmptyOrEmptyStringValue,
+                    NotEmptyString,
+                    StringContainsNot,
+                    NotUserActivity = StringContainsNot,
+                    StringBeginsWith,
+                    SystemActivity = StringBeginsWith
                 }
 
                 static bool[] m_Unary;
@@ -125,8 +175,9 @@ namespace ZalriRex.Admin
 
                 static OperatorsHelper()
                 {
-                    // One flag per OperatorType member in declaration order, 26 in all. True marks
-                    // IsNotNull, IsNull, IsTrue, IsFalse, IsInThePast and IsInTheFuture. A member
+                    // One flag per OperatorType value, 33 in all. True marks
+                    // IsNotNull, IsNull, IsTrue, IsFalse, IsInThePast, IsInTheFuture, IsEmptyQuotas,
+                    // IsEmptyOrEmptyStringValue and NotEmptyString. A member
                     // added without a flag makes IsUnary throw IndexOutOfRangeException.
                     m_Unary = new bool[] { true, 
                                             true, 
@@ -152,6 +203,13 @@ namespace ZalriRex.Admin
                                             false,
                                             false,
                                             false,
+                                            false,
+                                            false,
+                                            false, 
+                                            false,
+                                            true,
+                                            true,
+                                            true,
                                             false,
                                             false
                     };

@@ -122,6 +122,23 @@ namespace ZalriRex.Admin
 		[DBSerializableField(Default = "0", Nullable = false, Description = "Indicates if a previewing agent may only dial the contact's numbers.")]
 		public bool PreviewDestinationRestrictedToList { get { return m_PreviewDestinationRestrictedToList; } set { m_PreviewDestinationRestrictedToList = value; } }
 
+		[DBSerializableField(Default = "0", Nullable = false, Description = "Which dials the abandon rate counts. To be related to EnumOutboundAbandonRateModes.Id.")]
+		public int AbandonRateInterpretationValue { get; set; }
+
+		public AbandonRateMode AbandonRateMode { get { return (AbandonRateMode)AbandonRateInterpretationValue; } set { AbandonRateInterpretationValue = (int)value; } }
+
+		[DBSerializableField(Default = "0", Nullable = false, Description = "The target abandon rate, in percents.")]
+		public int TargetAbandons { get; set; }
+
+		[DBSerializableField(Default = "0", Nullable = false, Description = "The maximum abandon rate, in percents.")]
+		public int MaxAbandons { get; set; }
+
+		[DBSerializableField(Default = "1", Nullable = false, Description = "The dialing lines per agent in the power modes.")]
+		public int DialPerAgent { get; set; } = 1;
+
+		[DBSerializableField(Default = "0", Nullable = false, Description = "The maximum dialing lines per agent (0: no limit).")]
+		public int MaxDialPerAgent { get; set; }
+
 		[DBXmlIgnore]
 		public Location Location { get { return m_Location; } }
 

@@ -16,7 +16,6 @@ namespace ZalriRex
         Busy = 2,
         BusyNumber = Busy,
         NoAnswer = 3,
-        NotReached = NoAnswer,
         Timeout = NoAnswer,
         Congestion = 4,
         NetworkCongestion = Congestion,
@@ -42,5 +41,10 @@ namespace ZalriRex
         CancelledRuleBasedDialing = 19,
         ContactActive_ResendContact = 20,
         QandTimeViolation = 21,
+        /// <summary>
+        /// The dialer's end of a contact none of whose dials got through (too many congestions):
+        /// above the other reasons, since the dialer keeps the highest reason of a contact's dials.
+        /// </summary>
+        NotReached = 22,
     }
 }

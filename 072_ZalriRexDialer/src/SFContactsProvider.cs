@@ -105,21 +105,23 @@ namespace ZalriRex.Dialer
 
         /// <summary>
         /// Five-slot store of recent profits. The getter reads the slot at the current index. The
-        /// setter marks the store as initialized and moves back to slot 0 once the index reaches
-        /// the last slot, then writes the value.
+        /// setter writes the value at the index and moves to the next slot, marking the store as
+        /// initialized and moving back to slot 0 once the last slot is written.
         /// </summary>
         public int LastProfit {
             get {
                 return m_LastExpectedProfits[m_LastExpectedProfitIndex];
             }
             set {
+                m_LastExpectedProfits[m_LastExpectedProfitIndex] = value;
+
                 if(m_LastExpectedProfitIndex == (m_LastExpectedProfits.Length - 1))
                 {
                     m_LastExpectedProfitsInitialized = true;
                     m_LastExpectedProfitIndex = 0;
                 }
-
-                m_LastExpectedProfits[m_LastExpectedProfitIndex] = value;
+                else
+                    m_LastExpectedProfitIndex++;
             }
         }
 

@@ -26,7 +26,30 @@ namespace ZalriRex.Admin
         /// </summary>
         Workflow = 9,
         CustomDialing = 10,
-        Local = 11
+        Local = 11,
+
+        /// <summary>
+        /// The dialer's spellings. Those of an admin mode share its value (the planned
+        /// "change dialing mode" numbers of the dialer's Activity are admin modes); the kinds of
+        /// single dials (campaign, ghost, test, call) and the disabled activity have their own.
+        /// </summary>
+        None = 0,
+        Activity = CallbacksOnly,
+        ProgressiveLimited = CallbacksOnly,
+        ActivityAndExtended = Preview,
+        Progressive2 = Preview,
+        Automatic = Power,
+        RestrictedPowerAbandonRate = RestrictedPower,
+        UnattendedPredictive = Fixed,
+        UnattendedAutomatic = Fixed,
+        UnattendedPower = Fixed,
+        UnattendedProgressive = Search,
+        Voicemail = Workflow,
+        Campaign = 12,
+        Ghost = 13,
+        Test = 14,
+        Call = 15,
+        Disabled = 16
     }
 
     public enum FieldMeanings
@@ -76,6 +99,14 @@ namespace ZalriRex.Admin
         TollfreeNumber,
         CampaignStructure,
         IqGridOptIn,
+
+        /// <summary>
+        /// The dialer's spellings of the first and second phone and e-mail destinations.
+        /// </summary>
+        Phone1 = HomePhoneNumber,
+        Phone2 = BusinessPhoneNumber,
+        Email1 = HomeEmail,
+        Email2 = BusinessEmail,
     }
 
     public interface INumberFormatEngine

@@ -132,6 +132,16 @@ namespace ZalriRex.ApplicationServer.Diagnostics {
             new ZalriRex.Tools.Diagnostics.GlobalCounterInfo("ContactsWaiting", "Contacts waiting", "", PerformanceCounterType.NumberOfItems32),
         };
 
+        /// <summary>
+        /// The dialer's counters, one instance per activity (its ActivityEngine binds them).
+        /// </summary>
+        public static ZalriRex.Tools.Diagnostics.CounterRegistration DialerInstancesCounters;
+        static private ZalriRex.Tools.Diagnostics.GlobalCounterInfo[] DialerInstancesCountersInfo = new ZalriRex.Tools.Diagnostics.GlobalCounterInfo[] {
+            new ZalriRex.Tools.Diagnostics.GlobalCounterInfo("UnlockedDialingCounter", "Dials without agent", "", PerformanceCounterType.NumberOfItems32),
+            new ZalriRex.Tools.Diagnostics.GlobalCounterInfo("LockedDialingCounter", "Dials for a locked agent", "", PerformanceCounterType.NumberOfItems32),
+            new ZalriRex.Tools.Diagnostics.GlobalCounterInfo("LinesInUseCounter", "Lines in use", "", PerformanceCounterType.NumberOfItems32),
+        };
+
         #endregion
 
         /// <summary>
@@ -150,6 +160,7 @@ namespace ZalriRex.ApplicationServer.Diagnostics {
             ReportingCounters = new ZalriRex.Tools.Diagnostics.CounterRegistration("ZalriRex Reporting Server", "No help available", false, ReportingCountersInfo);
             AcdCounters = new ZalriRex.Tools.Diagnostics.CounterRegistration("ZalriRex ACD", "No help available", false, AcdCountersInfo);
             AcdWaitingCounters = new ZalriRex.Tools.Diagnostics.CounterRegistration("ZalriRex ACD Queues", "No help available", true, AcdWaitingCountersInfo);
+            DialerInstancesCounters = new ZalriRex.Tools.Diagnostics.CounterRegistration("ZalriRex Dialer Activities", "No help available", true, DialerInstancesCountersInfo);
         }
 
         #region Static properties

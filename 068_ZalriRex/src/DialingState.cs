@@ -1,0 +1,22 @@
+namespace ZalriRex
+{
+    /// <summary>
+    /// The progress of one dial, as the controller reports it to the dialer ("@@DialingProgress"
+    /// trigger on the dial's item: state name, end reason name, related agent) and as the dialer
+    /// keeps it per contact. The controller's spellings share the value of the dialer's state they
+    /// name: a dial that ended (Idle, NotConnected) is Undialed, a call reached (Processing) is
+    /// Connected.
+    /// </summary>
+    public enum DialingState
+    {
+        Undialed = 0,
+        Idle = Undialed,
+        NotConnected = Undialed,
+        Pending = 1,
+        Dialing = 2,
+        Progressing = 3,
+        ProgressDetected = 4,
+        Connected = 5,
+        Processing = Connected,
+    }
+}

@@ -199,9 +199,11 @@ namespace Belnolia.Security
 				Console.Write("Authorization: ");
 
 				// Rules are read as NTAccount so identities print as account names rather than
-				// SIDs; both explicit and inherited rules are listed.
-				var rules = cryptoProvider.CspKeyContainerInfo.CryptoKeySecurity.GetAccessRules(true, true, typeof(System.Security.Principal.NTAccount));
-				for (int i = 0; i < rules.Count; i++)
+				// SIDs; both explicit and inherited rules are listed. Key stores without access
+				// control lists (Mono's) have none to list.
+				var rules = cryptoProvider.CspKeyContainerInfo.CryptoKeySecurity?.GetAccessRules(true, true, typeof(System.Security.Principal.NTAccount));
+				if (rules == null) Console.WriteLine();
+				for (int i = 0; i < (rules?.Count ?? 0); i++)
 				{
 					var rule = rules[i];
 
@@ -524,13 +526,18 @@ namespace Belnolia.Security
 
 			RSACryptoServiceProvider cryptoProvider = service.GetType().InvokeMember("_PersistentCryptoProvider", BindingFlags.Instance | BindingFlags.GetField | BindingFlags.NonPublic, null, service, new object[] { }) as RSACryptoServiceProvider;
 
-			// Persistence is switched off while the blob is loaded so the container is not written
-			// in a half-replaced state, then switched back on so the imported key is saved to the
-			// store under the same container name.
-			cryptoProvider.PersistKeyInCsp = false;
 			// The file must hold standard Base64 of a CSP blob; malformed text or a blob the
-			// provider rejects throws here and is not caught.
-			cryptoProvider.ImportCspBlob(Convert.FromBase64String(keysString));
+			// provider rejects throws here, before anything changes, and is not caught.
+			RSACryptoServiceProvider imported = new RSACryptoServiceProvider();
+			imported.ImportCspBlob(Convert.FromBase64String(keysString));
+			// A key store keeps the key a container was made with (Mono's does not save a blob
+			// imported into it), so the container is removed and made anew, under the same name,
+			// holding the imported key.
+			string container = cryptoProvider.CspKeyContainerInfo.KeyContainerName;
+			cryptoProvider.PersistKeyInCsp = false;
+			cryptoProvider.Clear();
+			cryptoProvider = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = container });
+			cryptoProvider.ImportParameters(imported.ExportParameters(!imported.PublicOnly));
 			cryptoProvider.PersistKeyInCsp = true;
 
 			Console.WriteLine("{0} provider {1} updated from " + inputPath, cryptoProvider.CspKeyContainerInfo.MachineKeyStore ? "Machine" : "User", cryptoProvider.CspKeyContainerInfo.KeyContainerName, cryptoProvider.CspKeyContainerInfo.UniqueKeyContainerName);

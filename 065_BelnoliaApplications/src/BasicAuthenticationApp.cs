@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Configuration;
-using ZalriRex.Applications;
-using ZalriRex.Managers;
 using ZalriRex.Admin;
-using ZalriRex.DebugLogging;
 
 
 namespace Belnolia.Applications

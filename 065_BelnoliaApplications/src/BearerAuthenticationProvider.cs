@@ -312,7 +312,7 @@ namespace Belnolia.Applications
             payload.iat = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             payload.exp = DateTimeOffset.UtcNow.AddHours(24).ToUnixTimeSeconds();
 
-            return _App.EncryptionService.BuildToken(payload);
+            return _App.EncryptionService.BuildToken((object)payload);
         }
 
         public string RequestCloudAuthentication(string token)

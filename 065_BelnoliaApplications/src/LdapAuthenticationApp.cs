@@ -1,8 +1,6 @@
 using ZalriRex.Admin;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Configuration;
-using ZalriRex.Utilities;
-using NCS.Logging;
 using System;
 using System.DirectoryServices;
 using System.DirectoryServices.AccountManagement;

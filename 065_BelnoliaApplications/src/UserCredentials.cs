@@ -1,7 +1,6 @@
 using ZalriRex;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Configuration;
-using ZalriRex.Utilities;
 using System;
 using System.Security.Principal;
 

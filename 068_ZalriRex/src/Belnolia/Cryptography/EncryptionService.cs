@@ -10,8 +10,8 @@ namespace Belnolia.Cryptography
     /// Keys of one domain. The persistent key pair lives in an RSA key container named after the
     /// domain, so it survives restarts (Create with create=false opens an existing container only
     /// and gives null when there is none); the ephemeral key pair is made once per process and
-    /// domain. Each pair signs (RSA, SHA-256) and encrypts (AES-256 with a key derived from the
-    /// pair; output is base64 of IV and cipher text).
+    /// domain. Each pair signs (RSA, SHA-256) and encrypts (RSA, PKCS#1 v1.5, base64): what a client
+    /// encrypts with the public key (EphemeralXmlKey, PersistentXmlKey) the service decrypts.
     /// </summary>
     public class EncryptionService : IEncryptionService, IDisposable
     {
@@ -139,49 +139,16 @@ namespace Belnolia.Cryptography
             _PersistentCryptoProvider = null;
         }
 
-        private static byte[] SymmetricKey(RSACryptoServiceProvider provider)
-        {
-            using (SHA256 sha = SHA256.Create())
-                return sha.ComputeHash(provider.ExportCspBlob(true));
-        }
-
         private static string Encrypt(RSACryptoServiceProvider provider, string source)
         {
             if (source == null) return null;
-            using (Aes aes = Aes.Create())
-            {
-                aes.Key = SymmetricKey(provider);
-                aes.GenerateIV();
-                using (MemoryStream ms = new MemoryStream())
-                {
-                    ms.Write(aes.IV, 0, aes.IV.Length);
-                    using (CryptoStream cs = new CryptoStream(ms, aes.CreateEncryptor(), CryptoStreamMode.Write))
-                    {
-                        byte[] plain = Encoding.UTF8.GetBytes(source);
-                        cs.Write(plain, 0, plain.Length);
-                    }
-                    return Convert.ToBase64String(ms.ToArray());
-                }
-            }
+            return Convert.ToBase64String(provider.Encrypt(Encoding.UTF8.GetBytes(source), false));
         }
 
         private static string Decrypt(RSACryptoServiceProvider provider, string source)
         {
             if (source == null) return null;
-            byte[] data = Convert.FromBase64String(source);
-            using (Aes aes = Aes.Create())
-            {
-                byte[] iv = new byte[aes.BlockSize / 8];
-                Buffer.BlockCopy(data, 0, iv, 0, iv.Length);
-                aes.Key = SymmetricKey(provider);
-                aes.IV = iv;
-                using (MemoryStream ms = new MemoryStream())
-                {
-                    using (CryptoStream cs = new CryptoStream(ms, aes.CreateDecryptor(), CryptoStreamMode.Write))
-                        cs.Write(data, iv.Length, data.Length - iv.Length);
-                    return Encoding.UTF8.GetString(ms.ToArray());
-                }
-            }
+            return Encoding.UTF8.GetString(provider.Decrypt(Convert.FromBase64String(source), false));
         }
     }
 }

@@ -45,7 +45,7 @@ namespace HttpServer.Tests
             Rewrite("CrAppServer.exe.config", "127\\.0\\.0\\.1:(\\d+)", m => "127.0.0.1:" + moved(m.Groups[1].Value));
             Port = moved("8080");
             Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8080", m => m.Groups[1].Value + ":" + Port);
-            Rewrite("CrAppServer.exe.config", "Initial Catalog=Admin;", m => "Initial Catalog=" + adminDatabase + ";");
+            Rewrite("http.config", "Initial Catalog=Admin;", m => "Initial Catalog=" + adminDatabase + ";");
             foreach (string file in new[] { "CrAppServer.exe.config", "http.config" })
             {
                 Rewrite(file, "127\\.0\\.0\\.1,1433", m => SqlServerStandIn.Server);

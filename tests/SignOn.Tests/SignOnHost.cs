@@ -15,16 +15,16 @@ using ZalriRex.Admin;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Configuration;
 using ZalriRex.ApplicationServer.Diagnostics;
-using ZalriRex.Data;
 
 namespace SignOn.Tests
 {
     /// <summary>
     /// The sign-on add-on and the HTTP add-on loaded in this process as the server loads them
     /// (OnLoad, OnStart) on a test http.config: domain "signon" (host s.test) with the applications
-    /// signon (default, the domain's bearer provider, cloud authority), legacy, ldap (slapd on a free
-    /// port) and files, and an API key; the agents in an admin database on the SQL Server stand-in,
-    /// shared as Domain["AdminAccess"] as the admin add-on shares it; the cloud authority stand-in.
+    /// admin (the admin add-on's application, which starts and shares Domain["AdminAccess"] on a new
+    /// admin database on the SQL Server stand-in, where the agents are written), signon (default, the
+    /// domain's bearer provider, cloud authority), legacy, ldap (slapd on a free port) and files, and
+    /// an API key; the cloud authority stand-in.
     /// </summary>
     public sealed class SignOnHost : IDisposable
     {
@@ -38,6 +38,7 @@ namespace SignOn.Tests
         private readonly TestApplicationServer m_Server = new TestApplicationServer();
         private readonly ZalriRex.HttpServer.HttpServer m_Http = new ZalriRex.HttpServer.HttpServer();
         private readonly Belnolia.Applications.AuthenticationAddOn m_SignOn = new Belnolia.Applications.AuthenticationAddOn();
+        private readonly Belnolia.Applications.CRAdminAddOn m_AdminAddOn = new Belnolia.Applications.CRAdminAddOn();
 
         public SignOnHost()
         {
@@ -47,8 +48,36 @@ namespace SignOn.Tests
 
             string database = "SignOn" + Guid.NewGuid().ToString("N").Substring(0, 8);
             SqlServerStandIn.EnsureStarted();
-            Admin = new AdminAccess(new DBConnectionProperties(SqlServerStandIn.ConnectionString(database)));
-            Admin.Start(true, true);
+            m_Slapd = StartSlapd();
+            m_Cloud = new ServerProcess("dotnet", "\"" + Path.Combine(ServerProcess.RepoRoot, "stubs/CloudAuthority/bin/Debug/net10.0/CloudAuthority.dll") + "\" --port " + CloudPort, Folder);
+            if (!m_Cloud.WaitForOutput("listening", 30000))
+                throw new InvalidOperationException("The cloud authority stand-in did not start: " + m_Cloud.Output);
+
+            string config = Path.Combine(Folder, "http.config");
+            File.WriteAllText(config,
+                "<http><domain id='signon' host='" + Host + "' type='HttpProcessor' sessiontype='ZalriRex.ApplicationServer.HttpSessionMaster, CRHttpServer'>" +
+                "<application id='admin' type='BelnoliaAdminApp' preload='true' sessionless='true'><add key='connection' value='" + SqlServerStandIn.ConnectionString(database) + "'/></application>" +
+                "<application id='signon' type='DefaultAuthentication' serviceid='signon' sessionless='true'>" +
+                "<add key='authenticationProvider' value='bearer'/><add key='requireAuthentication' value='true'/>" +
+                "<add key='cloudAuthority' value='http://127.0.0.1:" + CloudPort + "'/></application>" +
+                "<application id='legacy' type='LegacyAuthentication' sessionless='true' authentication='None'/>" +
+                "<application id='ldap' type='LdapAuthentication' sessionless='true' authentication='None'>" +
+                "<add key='authMode' value='LDAP'/><add key='server' value='127.0.0.1:" + m_LdapPort + "'/><add key='contextOptions' value='Basic'/></application>" +
+                "<application id='files' type='StaticFile' sessionless='true'><add key='localPath' value='" + Path.Combine(Folder, "files") + "/'/></application>" +
+                "<apikeys><add key='" + ApiKey + "' role='reporting'/></apikeys>" +
+                "</domain></http>");
+
+            AppDomain.CurrentDomain.SetData("Monitoring", new NullMonitoring());
+            AppDomain.CurrentDomain.SetData("ApplicationServer", m_Server);
+            m_AdminAddOn.OnLoad(m_Server, new string[0], Path.Combine(Folder, "admin.config"));
+            m_SignOn.OnLoad(m_Server, new string[0], Path.Combine(Folder, "authentication.config"));
+            m_Http.OnLoad(m_Server, new string[0], config);
+            m_Http.OnStart(m_Server);
+            m_SignOn.OnStart(m_Server);
+            m_AdminAddOn.OnStart(m_Server);
+
+            // The admin application shares the AdminAccess it started; the agents are written to its database.
+            Admin = (AdminAccess)Domains.GetDomain("signon")["AdminAccess"];
             using (SqlConnection connection = new SqlConnection(SqlServerStandIn.ConnectionString(database)))
             {
                 connection.Open();
@@ -66,32 +95,6 @@ namespace SignOn.Tests
                 }
             }
             Admin.SyncUpdate();
-
-            m_Slapd = StartSlapd();
-            m_Cloud = new ServerProcess("dotnet", "\"" + Path.Combine(ServerProcess.RepoRoot, "stubs/CloudAuthority/bin/Debug/net10.0/CloudAuthority.dll") + "\" --port " + CloudPort, Folder);
-            if (!m_Cloud.WaitForOutput("listening", 30000))
-                throw new InvalidOperationException("The cloud authority stand-in did not start: " + m_Cloud.Output);
-
-            string config = Path.Combine(Folder, "http.config");
-            File.WriteAllText(config,
-                "<http><domain id='signon' host='" + Host + "' type='HttpProcessor' sessiontype='ZalriRex.ApplicationServer.HttpSessionMaster, CRHttpServer'>" +
-                "<application id='signon' type='DefaultAuthentication' serviceid='signon' sessionless='true'>" +
-                "<add key='authenticationProvider' value='bearer'/><add key='requireAuthentication' value='true'/>" +
-                "<add key='cloudAuthority' value='http://127.0.0.1:" + CloudPort + "'/></application>" +
-                "<application id='legacy' type='LegacyAuthentication' sessionless='true' authentication='None'/>" +
-                "<application id='ldap' type='LdapAuthentication' sessionless='true' authentication='None'>" +
-                "<add key='authMode' value='LDAP'/><add key='server' value='127.0.0.1:" + m_LdapPort + "'/><add key='contextOptions' value='Basic'/></application>" +
-                "<application id='files' type='StaticFile' sessionless='true'><add key='localPath' value='" + Path.Combine(Folder, "files") + "/'/></application>" +
-                "<apikeys><add key='" + ApiKey + "' role='reporting'/></apikeys>" +
-                "</domain></http>");
-
-            AppDomain.CurrentDomain.SetData("Monitoring", new NullMonitoring());
-            AppDomain.CurrentDomain.SetData("ApplicationServer", m_Server);
-            Domains.GetDomain("signon", true)["AdminAccess"] = Admin;
-            m_SignOn.OnLoad(m_Server, new string[0], Path.Combine(Folder, "authentication.config"));
-            m_Http.OnLoad(m_Server, new string[0], config);
-            m_Http.OnStart(m_Server);
-            m_SignOn.OnStart(m_Server);
         }
 
         public static string Id(string name)
@@ -161,7 +164,7 @@ namespace SignOn.Tests
         {
             m_SignOn.OnStop(m_Server);
             m_Http.OnStop(m_Server);
-            Admin.Stop();
+            m_AdminAddOn.OnStop(m_Server);
             m_Slapd.Dispose();
             m_Cloud.Dispose();
             try { Directory.Delete(Folder, true); } catch { }

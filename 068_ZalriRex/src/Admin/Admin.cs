@@ -41,6 +41,7 @@ namespace ZalriRex.Admin
         ContactDescription,
         PotentialProfit,
         HomePhoneNumber,
+        TelNr = HomePhoneNumber,
         BusinessPhoneNumber,
         HomeMobileNumber,
         BusinessMobileNumber,

@@ -3764,9 +3764,7 @@ namespace Belnolia.Applications
                                 Uri = data.Target.Value.Uri,
                             };
                         }
-                        // ActivityClosedBehavior is gated on the "Type" key, so it is only copied
-                        // when the entry type is also being set in the same update.
-                        if (data.ActivityClosedBehavior != null && data.ActivityClosedBehavior.HasValue && modifiedProperties.Contains("Type"))
+                        if (data.ActivityClosedBehavior != null && data.ActivityClosedBehavior.HasValue && modifiedProperties.Contains("ActivityClosedBehavior"))
                             item.ActivityClosedBehavior = data.ActivityClosedBehavior.Value;
                         break;
                     case (AddressBookEntryType.ExternalLine):

@@ -1,4 +1,3 @@
-using CRCommonMethods.IO;
 using ZalriRex.Admin;
 
 namespace Belnolia.Applications

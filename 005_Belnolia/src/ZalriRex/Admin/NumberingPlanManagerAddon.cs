@@ -146,7 +146,7 @@ namespace ZalriRex.Admin
             return result;
         }
 
-        public IEnumerable<(string number, string carrier)> ClearReservations(string user)
+        public IEnumerable<(string, string)> ClearReservations(string user)
         {
             // A null user clears all users at once and returns the combined reservations of
             // everyone.
@@ -168,7 +168,7 @@ namespace ZalriRex.Admin
             m_Reservations.Remove(user);
             return reservations;
         }
-        public IEnumerable<(string number, string carrier)> AssignNumbers(string user, string carrier, IEnumerable<string> numbers)
+        public IEnumerable<(string, string)> AssignNumbers(string user, string carrier, IEnumerable<string> numbers)
         {
             Trace?.Invoke(this, "Assigning numbers " + String.Join(", ", numbers) + " in context " + m_domain + " - " + carrier);
             var result = new List<(string number, string carrier)>();
@@ -180,7 +180,7 @@ namespace ZalriRex.Admin
             }
             return result;
         }
-        public IEnumerable<(string number, string carrier)> UnassignNumbers(string user, string carrier, IEnumerable<(string number, string carrier)> numbers)
+        public IEnumerable<(string, string)> UnassignNumbers(string user, string carrier, IEnumerable<(string, string)> numbers)
         {
             // The given pairs are passed back unchanged.
             return numbers;

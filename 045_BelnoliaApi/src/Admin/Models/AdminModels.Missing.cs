@@ -102,6 +102,20 @@ namespace Belnolia.Api.Admin.Models
         public string Description { get; set; }
         [DataMember(Order = 15, IsRequired = false), Description("Prompt's administration group")]
         public string GroupKey { get; set; }
+        [DataMember(Order = 93, IsRequired = false), Description("Data of an external system")]
+        public string ExternalData { get; set; }
+        [DataMember(Order = 94, IsRequired = false), Description("The short code")]
+        public string ShortCode { get; set; }
+        [DataMember(Order = 95, IsRequired = false), Description("The generic text")]
+        public string GenericTextContent { get; set; }
+        [DataMember(Order = 96, IsRequired = false), Description("The asynchronous text")]
+        public string AsynchronousTextContent { get; set; }
+        [DataMember(Order = 97, IsRequired = false), Description("The synchronous text")]
+        public string SynchronousTextContent { get; set; }
+        [DataMember(Order = 98, IsRequired = false), Description("The language")]
+        public Identifier? Language { get; set; }
+        [DataMember(Order = 99, IsRequired = false), Description("The parent prompt")]
+        public Identifier? Parent { get; set; }
     }
 
     [Serializable, DataContract, Description("Represents prompt's creation data")]
@@ -112,6 +126,20 @@ namespace Belnolia.Api.Admin.Models
         public string Description { get; set; }
         [DataMember(Order = 15, IsRequired = false), Description("Prompt's administration group")]
         public string GroupKey { get; set; }
+        [DataMember(Order = 100, IsRequired = false), Description("Data of an external system")]
+        public string ExternalData { get; set; }
+        [DataMember(Order = 101, IsRequired = false), Description("The short code")]
+        public string ShortCode { get; set; }
+        [DataMember(Order = 102, IsRequired = false), Description("The generic text")]
+        public string GenericTextContent { get; set; }
+        [DataMember(Order = 103, IsRequired = false), Description("The asynchronous text")]
+        public string AsynchronousTextContent { get; set; }
+        [DataMember(Order = 104, IsRequired = false), Description("The synchronous text")]
+        public string SynchronousTextContent { get; set; }
+        [DataMember(Order = 105, IsRequired = false), Description("The language")]
+        public Identifier? Language { get; set; }
+        [DataMember(Order = 106, IsRequired = false), Description("The parent prompt")]
+        public Identifier? Parent { get; set; }
     }
 
     [Serializable, DataContract, Description("Represents a prompt")]
@@ -127,6 +155,20 @@ namespace Belnolia.Api.Admin.Models
         public string Description { get; set; }
         [DataMember(Order = 15, IsRequired = true), Description("Prompt's administration group")]
         public string GroupKey { get; set; }
+        [DataMember(Order = 86, IsRequired = false), Description("Data of an external system")]
+        public string ExternalData { get; set; }
+        [DataMember(Order = 87, IsRequired = false), Description("The short code")]
+        public string ShortCode { get; set; }
+        [DataMember(Order = 88, IsRequired = false), Description("The generic text")]
+        public string GenericTextContent { get; set; }
+        [DataMember(Order = 89, IsRequired = false), Description("The asynchronous text")]
+        public string AsynchronousTextContent { get; set; }
+        [DataMember(Order = 90, IsRequired = false), Description("The synchronous text")]
+        public string SynchronousTextContent { get; set; }
+        [DataMember(Order = 91, IsRequired = false), Description("The language")]
+        public LanguageSummary Language { get; set; }
+        [DataMember(Order = 92, IsRequired = false), Description("The parent prompt")]
+        public PromptSummary Parent { get; set; }
     }
 
     [Serializable, DataContract, Description("Represents a qualification summary")]
@@ -140,6 +182,36 @@ namespace Belnolia.Api.Admin.Models
         public string Description { get; set; }
         [DataMember(Order = 15, IsRequired = false), Description("Qualification's administration group")]
         public string GroupKey { get; set; }
+        [DataMember(Order = 56, IsRequired = false), Description("The value stored with the qualification")]
+        public string CustomValue { get; set; }
+        [DataMember(Order = 57, IsRequired = false), Description("Data of an external system")]
+        public string ExternalData { get; set; }
+        [DataMember(Order = 58, IsRequired = false), Description("The address book settings")]
+        public AddressBookSettingsData AddressBookSettings { get; set; }
+        [DataMember(Order = 59, IsRequired = false), Description("The post wrapup settings")]
+        public PostWrapupSettingsData PostWrapupSettings { get; set; }
+        [DataMember(Order = 60, IsRequired = false), Description("What follows the qualification")]
+        public QualificationActionSettingsData ActionSettings { get; set; }
+        [DataMember(Order = 61, IsRequired = false), Description("Whether recordings are kept")]
+        public RecordingPersistenceSettingsData RecordingPersistenceSettings { get; set; }
+        [DataMember(Order = 62, IsRequired = false), Description("Indicates if the qualification is argued")]
+        public bool? Argued { get; set; }
+        [DataMember(Order = 63, IsRequired = false), Description("The display order")]
+        public int? DisplayOrder { get; set; }
+        [DataMember(Order = 64, IsRequired = false), Description("Indicates if the qualification is exported")]
+        public bool? Exportable { get; set; }
+        [DataMember(Order = 65, IsRequired = false), Description("Indicates if the call is hung up")]
+        public bool? HangupCall { get; set; }
+        [DataMember(Order = 66, IsRequired = false), Description("Indicates if the maximum of dial attempts is ignored")]
+        public bool? IgnoreMaximumDialAttempts { get; set; }
+        [DataMember(Order = 67, IsRequired = false), Description("The parent qualification")]
+        public Identifier? Parent { get; set; }
+        [DataMember(Order = 68, IsRequired = false), Description("The positive value")]
+        public int? Positive { get; set; }
+        [DataMember(Order = 69, IsRequired = false), Description("Indicates if the positive value may be changed")]
+        public bool? PositiveUpdatable { get; set; }
+        [DataMember(Order = 70, IsRequired = false), Description("The workflow run after the qualification")]
+        public Identifier? Workflow { get; set; }
     }
 
     [Serializable, DataContract, Description("Represents qualification's creation data")]
@@ -150,6 +222,36 @@ namespace Belnolia.Api.Admin.Models
         public string Description { get; set; }
         [DataMember(Order = 15, IsRequired = false), Description("Qualification's administration group")]
         public string GroupKey { get; set; }
+        [DataMember(Order = 71, IsRequired = false), Description("The value stored with the qualification")]
+        public string CustomValue { get; set; }
+        [DataMember(Order = 72, IsRequired = false), Description("Data of an external system")]
+        public string ExternalData { get; set; }
+        [DataMember(Order = 73, IsRequired = false), Description("The address book settings")]
+        public AddressBookSettingsCreationData AddressBookSettings { get; set; }
+        [DataMember(Order = 74, IsRequired = false), Description("The post wrapup settings")]
+        public PostWrapupSettingsCreationData PostWrapupSettings { get; set; }
+        [DataMember(Order = 75, IsRequired = false), Description("What follows the qualification")]
+        public QualificationActionSettingsCreationData ActionSettings { get; set; }
+        [DataMember(Order = 76, IsRequired = false), Description("Whether recordings are kept")]
+        public RecordingPersistenceSettingsCreationData RecordingPersistenceSettings { get; set; }
+        [DataMember(Order = 77, IsRequired = false), Description("Indicates if the qualification is argued")]
+        public bool? Argued { get; set; }
+        [DataMember(Order = 78, IsRequired = false), Description("The display order")]
+        public int? DisplayOrder { get; set; }
+        [DataMember(Order = 79, IsRequired = false), Description("Indicates if the qualification is exported")]
+        public bool? Exportable { get; set; }
+        [DataMember(Order = 80, IsRequired = false), Description("Indicates if the call is hung up")]
+        public bool? HangupCall { get; set; }
+        [DataMember(Order = 81, IsRequired = false), Description("Indicates if the maximum of dial attempts is ignored")]
+        public bool? IgnoreMaximumDialAttempts { get; set; }
+        [DataMember(Order = 82, IsRequired = false), Description("The parent qualification")]
+        public Identifier? Parent { get; set; }
+        [DataMember(Order = 83, IsRequired = false), Description("The positive value")]
+        public int? Positive { get; set; }
+        [DataMember(Order = 84, IsRequired = false), Description("Indicates if the positive value may be changed")]
+        public bool? PositiveUpdatable { get; set; }
+        [DataMember(Order = 85, IsRequired = false), Description("The workflow run after the qualification")]
+        public Identifier? Workflow { get; set; }
     }
 
     [Serializable, DataContract, Description("Represents a qualification")]
@@ -165,6 +267,36 @@ namespace Belnolia.Api.Admin.Models
         public string Description { get; set; }
         [DataMember(Order = 15, IsRequired = true), Description("Qualification's administration group")]
         public string GroupKey { get; set; }
+        [DataMember(Order = 41, IsRequired = false), Description("The value stored with the qualification")]
+        public string CustomValue { get; set; }
+        [DataMember(Order = 42, IsRequired = false), Description("Data of an external system")]
+        public string ExternalData { get; set; }
+        [DataMember(Order = 43, IsRequired = false), Description("The address book settings")]
+        public AddressBookSettings AddressBookSettings { get; set; }
+        [DataMember(Order = 44, IsRequired = false), Description("The post wrapup settings")]
+        public PostWrapupSettings PostWrapupSettings { get; set; }
+        [DataMember(Order = 45, IsRequired = false), Description("What follows the qualification")]
+        public QualificationActionSettings ActionSettings { get; set; }
+        [DataMember(Order = 46, IsRequired = false), Description("Whether recordings are kept")]
+        public RecordingPersistenceSettings RecordingPersistenceSettings { get; set; }
+        [DataMember(Order = 47, IsRequired = false), Description("Indicates if the qualification is argued")]
+        public bool Argued { get; set; }
+        [DataMember(Order = 48, IsRequired = false), Description("The display order")]
+        public int DisplayOrder { get; set; }
+        [DataMember(Order = 49, IsRequired = false), Description("Indicates if the qualification is exported")]
+        public bool Exportable { get; set; }
+        [DataMember(Order = 50, IsRequired = false), Description("Indicates if the call is hung up")]
+        public bool HangupCall { get; set; }
+        [DataMember(Order = 51, IsRequired = false), Description("Indicates if the maximum of dial attempts is ignored")]
+        public bool IgnoreMaximumDialAttempts { get; set; }
+        [DataMember(Order = 52, IsRequired = false), Description("The parent qualification")]
+        public QualificationSummary Parent { get; set; }
+        [DataMember(Order = 53, IsRequired = false), Description("The positive value")]
+        public int Positive { get; set; }
+        [DataMember(Order = 54, IsRequired = false), Description("Indicates if the positive value may be changed")]
+        public bool PositiveUpdatable { get; set; }
+        [DataMember(Order = 55, IsRequired = false), Description("The workflow run after the qualification")]
+        public WorkflowSummary Workflow { get; set; }
     }
 
     [Serializable, DataContract, Description("Represents a resource")]
@@ -180,6 +312,48 @@ namespace Belnolia.Api.Admin.Models
         public string Description { get; set; }
         [DataMember(Order = 15, IsRequired = true), Description("Resource's administration group")]
         public string GroupKey { get; set; }
+        [DataMember(Order = 107, IsRequired = false), Description("The cost")]
+        public float Cost { get; set; }
+        [DataMember(Order = 108, IsRequired = false), Description("The base address")]
+        public string BaseUri { get; set; }
+        [DataMember(Order = 109, IsRequired = false), Description("The user agent")]
+        public string UserAgent { get; set; }
+        [DataMember(Order = 110, IsRequired = false), Description("The hold music player")]
+        public string HoldMusicPlayer { get; set; }
+        [DataMember(Order = 111, IsRequired = false), Description("The ringer")]
+        public string Ringer { get; set; }
+        [DataMember(Order = 112, IsRequired = false), Description("The announcer")]
+        public string Announcer { get; set; }
+        [DataMember(Order = 113, IsRequired = false), Description("The queue loop player")]
+        public string QueueLoopPlayer { get; set; }
+        [DataMember(Order = 114, IsRequired = false), Description("The outbound gateway")]
+        public string OutboundGateway { get; set; }
+        [DataMember(Order = 115, IsRequired = false), Description("The extensions gateway")]
+        public string ExtensionsGateway { get; set; }
+        [DataMember(Order = 116, IsRequired = false), Description("The answering machine detector")]
+        public string AnsweringMachineDetector { get; set; }
+        [DataMember(Order = 117, IsRequired = false), Description("The conference bridge")]
+        public string ConferenceBridge { get; set; }
+        [DataMember(Order = 118, IsRequired = false), Description("The IVR player")]
+        public string IvrPlayer { get; set; }
+        [DataMember(Order = 119, IsRequired = false), Description("The monitoring")]
+        public string Monitoring { get; set; }
+        [DataMember(Order = 120, IsRequired = false), Description("The recorder")]
+        public string Recorder { get; set; }
+        [DataMember(Order = 121, IsRequired = false), Description("The recording player")]
+        public string RecordingPlayer { get; set; }
+        [DataMember(Order = 122, IsRequired = false), Description("The SSH settings")]
+        public string SSHSettings { get; set; }
+        [DataMember(Order = 123, IsRequired = false), Description("The location")]
+        public LocationSummary Location { get; set; }
+        [DataMember(Order = 124, IsRequired = false), Description("Indicates if the resource is enabled")]
+        public bool Enabled { get; set; }
+        [DataMember(Order = 125, IsRequired = false), Description("The maximum of lines")]
+        public int MaxLines { get; set; }
+        [DataMember(Order = 126, IsRequired = false), Description("The maximum of outbound lines")]
+        public int MaxOutLines { get; set; }
+        [DataMember(Order = 127, IsRequired = false), Description("The maximum of inbound lines")]
+        public int MaxInLines { get; set; }
     }
 
     [Serializable, DataContract, Description("Represents a carrier resource summary")]
@@ -208,6 +382,10 @@ namespace Belnolia.Api.Admin.Models
     {
         [DataMember(Order = 12, IsRequired = false), Description("Cost between the two locations")]
         public float? Cost { get; set; }
+        [DataMember(Order = 128, IsRequired = false), Description("The cost at the source")]
+        public float? SourceCost { get; set; }
+        [DataMember(Order = 129, IsRequired = false), Description("The cost at the destination")]
+        public float? DestinationCost { get; set; }
     }
 
     /// <summary>
@@ -222,5 +400,9 @@ namespace Belnolia.Api.Admin.Models
         public byte[] TimeStamp { get; set; }
         [DataMember(Order = 12, IsRequired = true), Description("Cost between the two locations")]
         public float Cost { get; set; }
+        [DataMember(Order = 130, IsRequired = false), Description("The cost at the source")]
+        public float SourceCost { get; set; }
+        [DataMember(Order = 131, IsRequired = false), Description("The cost at the destination")]
+        public float DestinationCost { get; set; }
     }
 }

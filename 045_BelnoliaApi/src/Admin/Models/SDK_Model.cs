@@ -573,6 +573,8 @@ namespace Belnolia.Api.Admin.Models
         Queue = 3,
         Contact = 4,
         Activity = 5,
+        ExternalLine = 7,
+        LongListeningActivity = 8,
     }
 }
 
@@ -887,5 +889,10 @@ namespace Belnolia.Api.Admin.Models
         None = 0,
         RegistersOnApplicationServer = 1,
         RegistersOnResource = 2,
+        // The admin add-on's (005) spellings: a phone of the integrated SIP server, a SIP phone of a
+        // resource, a gateway line of a resource and carrier.
+        Integrated = RegistersOnApplicationServer,
+        Sip = RegistersOnResource,
+        Gateway = 3,
     }
 }

@@ -70,6 +70,7 @@ namespace ZalriRex.Admin
         ContactDescription,
         PotentialProfit,
         HomePhoneNumber,
+        TelNr = HomePhoneNumber,
         BusinessPhoneNumber,
         HomeMobileNumber,
         BusinessMobileNumber,

@@ -109,6 +109,9 @@ namespace ZalriRex.ContextData
 			/*
 			 * Instantiate the LogShipping class
 			 */
+			if (targetApp == null && (action == Actions.Setup || action == Actions.Remove))
+				throw new Exception("Target db not specified");
+
 			LogShipping ls = new LogShipping(primaryServer, secondaryServer,
 				primaryCS, secondaryCS, primaryLocalPath, secondaryLocalPath, primaryNetworkPath, secondaryNetworkPath);
 			ls.TraceMode = TraceMode.Output;
@@ -129,8 +132,7 @@ namespace ZalriRex.ContextData
 				LogShippingStatus status = ls.GetStatus(targetApp);
 
 				// Databases named with the campaign prefix (default "Data_") are raised to High
-				// unless a priority was given explicitly; Setup needs a target, since targetApp is
-				// dereferenced here.
+				// unless a priority was given explicitly.
 				if (priority == SchedulePriority.Normal && targetApp.StartsWith(campaignDbPrefix, StringComparison.OrdinalIgnoreCase))
 					priority = SchedulePriority.High;
 

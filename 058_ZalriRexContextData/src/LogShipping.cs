@@ -10,6 +10,7 @@ namespace ZalriRex.ContextData
     public enum SchedulePriority
     {
         Default = 60,
+        Normal = Default,
         Low = 24*60,
         High = 5
     }
@@ -18,7 +19,8 @@ namespace ZalriRex.ContextData
     {
         Default,
         None,
-        Console
+        Console,
+        Output = Console
     }
 
     public class LogShipping
@@ -610,7 +612,8 @@ RESTORE DATABASE [{10}] WITH RECOVERY
         /// </summary>
         private void VerifySchedules(SqlConnection cs)
         {
-            Array values = Enum.GetValues(typeof(SchedulePriority));
+            // Distinct: Default and Normal are one priority and one schedule.
+            Array values = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Cast<SchedulePriority>(Enum.GetValues(typeof(SchedulePriority)))));
             string[] scheduleNames = new string[values.Length];
             for (int i = 0; i < values.Length; i++)
             {

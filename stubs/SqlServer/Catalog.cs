@@ -8,7 +8,7 @@ using Microsoft.Data.Sqlite;
 
 namespace SqlServerStandIn;
 
-sealed class DbInfo { public string Name; public int Id; public string File; public string Created; }
+sealed class DbInfo { public string Name; public int Id; public string File; public string Created; public int Recovery = 3; public int State; }
 sealed class LoginInfo { public string Name; public string Type; public string Password; public string DefaultDb; public int Id; public string Created; }
 
 sealed class Server
@@ -30,7 +30,8 @@ sealed class Server
         var masterFile = Path.Combine(DataDir, "master.sqlite");
         m_Master = Open(masterFile);
         Exec(m_Master, "CREATE TABLE IF NOT EXISTS __databases(name TEXT COLLATE NOCASE PRIMARY KEY, id INTEGER, file TEXT, created TEXT);" +
-                       "CREATE TABLE IF NOT EXISTS __logins(name TEXT COLLATE NOCASE PRIMARY KEY, type TEXT, password TEXT, default_db TEXT, id INTEGER, created TEXT);");
+                       "CREATE TABLE IF NOT EXISTS __logins(name TEXT COLLATE NOCASE PRIMARY KEY, type TEXT, password TEXT, default_db TEXT, id INTEGER, created TEXT);" +
+                       "CREATE TABLE IF NOT EXISTS __dbstate(name TEXT COLLATE NOCASE PRIMARY KEY, recovery INTEGER, state INTEGER);");
         string now = DateTime.Now.ToString(Values.DateFormat, CultureInfo.InvariantCulture);
         m_Dbs["master"] = new DbInfo { Name = "master", Id = 1, File = masterFile, Created = now };
         foreach (var (n, id) in new[] { ("tempdb", 2), ("model", 3), ("msdb", 4) })
@@ -40,6 +41,12 @@ sealed class Server
             cmd.CommandText = "SELECT name, id, file, created FROM __databases";
             using var r = cmd.ExecuteReader();
             while (r.Read()) m_Dbs[r.GetString(0)] = new DbInfo { Name = r.GetString(0), Id = r.GetInt32(1), File = Path.Combine(DataDir, r.GetString(2)), Created = r.GetString(3) };
+        }
+        using (var cmd = m_Master.CreateCommand())
+        {
+            cmd.CommandText = "SELECT name, recovery, state FROM __dbstate";
+            using var r = cmd.ExecuteReader();
+            while (r.Read()) if (m_Dbs.TryGetValue(r.GetString(0), out var d)) { d.Recovery = r.GetInt32(1); d.State = r.GetInt32(2); }
         }
         using (var cmd = m_Master.CreateCommand())
         {
@@ -106,8 +113,28 @@ sealed class Server
                 cmd.ExecuteNonQuery();
             }
             m_Dbs.Remove(name);
+            SetDbState(name, null, null);
             m_Ready.Remove(d.File);
             foreach (var ext in new[] { "", "-wal", "-shm" }) try { File.Delete(d.File + ext); } catch (IOException) { }
+        }
+    }
+
+    /// <summary>Keeps a database's recovery model (1 FULL, 2 BULK_LOGGED, 3 SIMPLE) and state (0 ONLINE, 1 RESTORING).</summary>
+    public void SetDbState(string name, int? recovery, int? state)
+    {
+        lock (m_Lock)
+        {
+            using var cmd = m_Master.CreateCommand();
+            if (!m_Dbs.TryGetValue(name, out var d)) cmd.CommandText = "DELETE FROM __dbstate WHERE name = $n";
+            else
+            {
+                d.Recovery = recovery ?? d.Recovery;
+                d.State = state ?? d.State;
+                cmd.CommandText = "INSERT OR REPLACE INTO __dbstate(name, recovery, state) VALUES ($n, $r, $s)";
+                cmd.Parameters.AddWithValue("$r", d.Recovery); cmd.Parameters.AddWithValue("$s", d.State);
+            }
+            cmd.Parameters.AddWithValue("$n", name);
+            cmd.ExecuteNonQuery();
         }
     }
 
@@ -274,9 +301,10 @@ COMMIT;");
             switch (n)
             {
                 case "sys_databases":
-                    sb.Append("CREATE TEMP TABLE IF NOT EXISTS sys_databases(name nvarchar(128), database_id int, create_date datetime, state tinyint, state_desc nvarchar(60), compatibility_level tinyint, collation_name nvarchar(128), user_access tinyint, is_read_only bit);DELETE FROM temp.sys_databases;");
+                    sb.Append("CREATE TEMP TABLE IF NOT EXISTS sys_databases(name nvarchar(128), database_id int, create_date datetime, state tinyint, state_desc nvarchar(60), compatibility_level tinyint, collation_name nvarchar(128), user_access tinyint, is_read_only bit, recovery_model tinyint, recovery_model_desc nvarchar(60), is_in_standby bit);DELETE FROM temp.sys_databases;");
                     foreach (var d in server.Databases())
-                        sb.Append("INSERT INTO temp.sys_databases VALUES (").Append(L(d.Name)).Append(", ").Append(d.Id).Append(", ").Append(L(d.Created)).Append(", 0, 'ONLINE', 110, 'SQL_Latin1_General_CP1_CI_AS', 0, 0);");
+                        sb.Append("INSERT INTO temp.sys_databases VALUES (").Append(L(d.Name)).Append(", ").Append(d.Id).Append(", ").Append(L(d.Created)).Append(", ").Append(d.State).Append(", ").Append(L(d.State == 1 ? "RESTORING" : "ONLINE"))
+                          .Append(", 110, 'SQL_Latin1_General_CP1_CI_AS', 0, 0, ").Append(d.Recovery).Append(", ").Append(L(d.Recovery == 1 ? "FULL" : d.Recovery == 2 ? "BULK_LOGGED" : "SIMPLE")).Append(", 0);");
                     break;
                 case "sysdatabases":
                     sb.Append("CREATE TEMP TABLE IF NOT EXISTS sysdatabases(name nvarchar(128), dbid smallint, sid varbinary(85), mode smallint, status int, crdate datetime, cmptlevel tinyint, filename nvarchar(260), version smallint);DELETE FROM temp.sysdatabases;");

@@ -187,6 +187,7 @@ sealed partial class Interpreter
             case SCreateIndex ci: Atomic(ci.Table, () => CreateIndex(ci)); return Flow.Normal;
             case SModule m: Atomic(m.Name, () => CreateModule(m)); return Flow.Normal;
             case SDrop dr: Atomic(dr.Kind == "database" ? null : dr.Names[0], () => Drop(dr)); return Flow.Normal;
+            case SDatabaseOp op: DatabaseOp(op); return Flow.Normal;
             case SCreateDatabase cd:
                 if (Session.TranCount > 0) throw new SqlException(226, "CREATE DATABASE statement not allowed within multi-statement transaction.");
                 Server.CreateDatabase(cd.Name);
@@ -319,6 +320,7 @@ sealed partial class Interpreter
 
     void Done(int cmd, long rows, bool counted = true)
     {
+        if (m_Quiet) return;
         int status = TdsWriter.DoneMore | (counted && !Session.NoCount ? TdsWriter.DoneCount : 0);
         W.Done(DoneToken, status, cmd, rows);
     }
@@ -673,7 +675,7 @@ sealed partial class Interpreter
         outs = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         var (db, _, name) = Translator.Split(nameParts);
         if (SystemProcedure(name, args)) return 0;
-        var module = FindModule(db ?? Db, name);
+        var module = FindModule(db ?? Db, name) ?? FindSystemModule(name);
         if (module == null || module.Kind != "P")
             throw new SqlException(2812, "Could not find stored procedure '" + string.Join(".", nameParts.Where(p => p != null)) + "'.");
         var frame = new Frame();

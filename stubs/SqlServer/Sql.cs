@@ -194,6 +194,8 @@ sealed class SCreateIndex : Stmt { public string Name; public List<string> Table
 sealed class SModule : Stmt { public string Kind; public List<string> Name; public string Text; public bool Alter; }
 sealed class SDrop : Stmt { public string Kind; public List<List<string>> Names = new(); public List<string> OnTable; public bool IfExists; }
 sealed class SCreateDatabase : Stmt { public string Name; }
+/// <summary>BACKUP DATABASE, RESTORE DATABASE / FILELISTONLY, ALTER DATABASE ... SET RECOVERY (Backup.cs).</summary>
+sealed class SDatabaseOp : Stmt { public string Kind, Name, Recovery; public Expr Disk; public List<string> Options = new(); public List<(Expr From, Expr To)> Moves = new(); }
 sealed class SSecurity : Stmt { public string Kind; public string Name; public string Password; public string Login; public string DefaultDb; }
 sealed class STruncate : Stmt { public List<string> Table; }
 sealed class SNoop : Stmt { }
@@ -381,6 +383,7 @@ sealed class Parser
             case "waitfor": m_P++; Ident(); Expression(); return new SNoop();
             case "checkpoint": case "dbcc": m_P++; while (Cur.Kind != TK.Eof && !IsOp(";") && !StartsStatement()) m_P++; return new SNoop();
             case "go": m_P++; return new SNoop();
+            case "backup": case "restore": return DatabaseOp();
         }
         // A batch that starts with a procedure name calls it.
         if (m_P == 0 || IsKw("sp_addextendedproperty") || IsKw("sp_updateextendedproperty") || IsKw("sp_addrolemember"))
@@ -394,7 +397,29 @@ sealed class Parser
         if (t.Kind != TK.Ident) return false;
         return t.Text.ToLowerInvariant() is "select" or "insert" or "update" or "delete" or "declare" or "set" or "if" or "while" or "begin"
             or "commit" or "rollback" or "return" or "exec" or "execute" or "print" or "raiserror" or "use" or "create" or "alter"
-            or "drop" or "grant" or "truncate" or "open" or "close" or "deallocate" or "fetch" or "else" or "end" or "break" or "continue";
+            or "drop" or "grant" or "truncate" or "open" or "close" or "deallocate" or "fetch" or "else" or "end" or "break" or "continue"
+            or "backup" or "restore";
+    }
+
+    /// <summary>
+    /// BACKUP DATABASE n TO DISK = 'f' [WITH ...]; RESTORE FILELISTONLY FROM DISK = 'f';
+    /// RESTORE DATABASE n [FROM DISK = 'f'] [WITH MOVE 'l' TO 'p', REPLACE, NORECOVERY, RECOVERY, FILE = 1, ...].
+    /// </summary>
+    Stmt DatabaseOp()
+    {
+        var s = new SDatabaseOp { Kind = Ident().ToLowerInvariant() };
+        if (s.Kind == "restore" && AcceptKw("filelistonly")) s.Kind = "filelistonly";
+        else { if (!AcceptKw("database")) ExpectKw("log"); s.Name = Ident(); }
+        if (AcceptKw("to") || AcceptKw("from")) { ExpectKw("disk"); ExpectOp("="); s.Disk = Expression(); }
+        if (AcceptKw("with"))
+            do
+            {
+                string option = Ident().ToLowerInvariant();
+                if (option == "move") { var from = Expression(); ExpectKw("to"); s.Moves.Add((from, Expression())); }
+                else if (AcceptOp("=")) Expression();
+                s.Options.Add(option);
+            } while (AcceptOp(","));
+        return s;
     }
 
     bool StartsExpression()
@@ -659,6 +684,11 @@ sealed class Parser
             case "database":
             {
                 var s = new SCreateDatabase { Name = Ident() };
+                if (alter && IsKw("set") && IsKw("recovery", 1))
+                {
+                    m_P += 2;
+                    return new SDatabaseOp { Kind = "recovery", Name = s.Name, Recovery = Ident().ToUpperInvariant() };
+                }
                 if (alter)
                 {
                     while (Cur.Kind != TK.Eof && !IsOp(";")) m_P++;

@@ -17,6 +17,7 @@ using Tamir.SharpSsh.jsch;
 using System.IO;
 using System.Security.Cryptography;
 using System.Net;
+using OverflowAction = ZalriRex.Admin.OverflowAction;
 
 #endregion
 

@@ -1,7 +1,9 @@
 namespace ZalriRex.Admin
 {
 	using System;
+	using System.Collections.Generic;
 	using System.Data;
+	using System.Globalization;
 	using System.Runtime.Serialization;
 	using ZalriRex.Data;
 
@@ -15,6 +17,36 @@ namespace ZalriRex.Admin
 		private string m_Id;
 		private string m_Description;
 		private string m_GroupKey;
+
+		/// <summary>
+		/// A language that can be defined: its ISO code (as "fr" or "fr-BE"), its name and its group
+		/// (the name of its neutral language).
+		/// </summary>
+		public class SimpleLanguage
+		{
+			public string Isocode { get; set; }
+			public string Description { get; set; }
+			public string GroupKey { get; set; }
+		}
+
+		/// <summary>
+		/// Every language the framework knows, by ISO code.
+		/// </summary>
+		public static List<SimpleLanguage> Languages
+		{
+			get
+			{
+				List<SimpleLanguage> languages = new List<SimpleLanguage>();
+				foreach (CultureInfo culture in CultureInfo.GetCultures(CultureTypes.NeutralCultures | CultureTypes.SpecificCultures))
+				{
+					if (string.IsNullOrEmpty(culture.Name))
+						continue;
+					CultureInfo neutral = culture.IsNeutralCulture || culture.Parent == CultureInfo.InvariantCulture ? culture : culture.Parent;
+					languages.Add(new SimpleLanguage { Isocode = culture.Name, Description = culture.EnglishName, GroupKey = neutral.EnglishName });
+				}
+				return languages;
+			}
+		}
 
 		public Language()
 		{

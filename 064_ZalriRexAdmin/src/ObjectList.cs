@@ -99,7 +99,11 @@ namespace ZalriRex.Admin
 		PlayPrompt		= Message,
 		ExecuteAction	= IVR,
 		MakeCall		= Rerout,
-		ForwardToTarget	= Rerout
+		ForwardToTarget	= Rerout,
+
+		// The migration's (023) spellings: a message played, a V1 preprocessor (IVR) run.
+		PlayMessage		= Message,
+		PreprocessorV1	= IVR
 	}
 
 	/// <summary>

@@ -458,7 +458,7 @@ namespace ZalriRex.Admin
             bool doQu = false;
             using (SqlCommand cmd = connection0.CreateCommand())
             {
-                cmd.CommandText = @"select object_id (@name, 'table')";
+                cmd.CommandText = @"select object_id (@name, 'U')";
                 cmd.Parameters.AddWithValue("@name", (object)qu ?? DBNull.Value);
                 object ob = cmd.ExecuteScalar();
                 // The quota table is created only when object_id returns null, meaning no table of

@@ -39,11 +39,12 @@ namespace Belnolia.Install.Examples
             {
                 BaseLocation = folder,
                 BackupLocation = Path.Combine(folder, "backup"),
-                TempLocation = Path.Combine(folder, "temp"),
-                Log = new StreamWriter(Path.Combine(folder, "update.log"), true) { AutoFlush = true }
+                TempLocation = Path.Combine(folder, "temp")
             };
+            Directory.CreateDirectory(folder);
             Directory.CreateDirectory(context.BackupLocation);
             Directory.CreateDirectory(context.TempLocation);
+            context.Log = new StreamWriter(Path.Combine(folder, "update.log"), true) { AutoFlush = true };
             context.BackupFile = (fileName, compress, overwrite) =>
             {
                 string copy = Path.Combine(context.BackupLocation, Path.GetFileName(fileName));

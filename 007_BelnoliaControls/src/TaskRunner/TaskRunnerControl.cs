@@ -164,8 +164,9 @@ namespace Belnolia.Controls.TaskRunner
                     this.UpdateTaskLabels();
 
                     // Set only on success, to the run count, so failures leave the bar behind
-                    // until a later success.
-                    this.pbTasks.Value = m_TaskInfoRunned;
+                    // until a later success; a task run again through a chain counts past the
+                    // total, and the bar then stays full.
+                    this.pbTasks.Value = Math.Min(m_TaskInfoRunned, this.pbTasks.Maximum);
                     this.pbTasks.Refresh();
 
                     Application.DoEvents();

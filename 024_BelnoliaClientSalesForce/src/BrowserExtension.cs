@@ -3,6 +3,8 @@ namespace Belnolia.Client.SalesForce
     using System;
     using Belnolia.Client.Agent;
     using Belnolia.Client.Controls;
+    // The client's link is Belnolia.Client.HttpLink, the type WebView2Wrapper hands in.
+    using ClientLinks = Belnolia.Client;
 
     public class BrowserExtension : IBrowserExtension, IDisposable
     {

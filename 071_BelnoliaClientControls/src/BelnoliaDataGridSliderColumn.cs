@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Controls.Primitives;
-using Belnolia.Client.CR.Layout.Controls;
 
 namespace Belnolia.Client.Controls
 {

@@ -1,4 +1,3 @@
-using Belnolia.Client.CR.Layout;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -7,11 +6,7 @@ using System.Windows.Data;
 
 using DataGridCheckBoxColumn = System.Windows.Controls.DataGridCheckBoxColumn;
 using System.Windows.Input;
-using Belnolia.Client.CR.Layout.Controls;
-using NDD = Belnolia.Client.Desktop;
 using System.Windows.Media.Animation;
-using Belnolia.Client.CR;
-using Belnolia.Client.Screening.TimeRules;
 
 
 namespace Belnolia.Client.Controls

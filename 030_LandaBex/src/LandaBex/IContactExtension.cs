@@ -1,3 +1,5 @@
+using Belnolia.Client.Agent;
+
 namespace LandaBex
 {
 	public interface IContactExtension

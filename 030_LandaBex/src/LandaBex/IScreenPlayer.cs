@@ -2,7 +2,7 @@ using System;
 
 namespace LandaBex
 {
-	public delegate void NotifyScreenPlayerState(ScreenRecorderState state);
+	public delegate void NotifyScreenPlayerState(ScreenPlayerState state);
 
 	[Flags]
 	public enum ScreenPlayerState

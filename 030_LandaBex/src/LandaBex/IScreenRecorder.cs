@@ -1,4 +1,5 @@
 using System;
+using Belnolia.Client.Agent;
 
 namespace LandaBex
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ZalriRex;
 using ZalriRex.ApplicationServer;
-using ZalriRex.ApplicationServer.Resource;
 using ZalriRex.ApplicationServer.Diagnostics;
 using Microsoft.JScript;
 using System.Text;

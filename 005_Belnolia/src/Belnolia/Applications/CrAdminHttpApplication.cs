@@ -59,6 +59,24 @@ namespace Belnolia.Applications
             return true;
         }
 
+        /// <summary>
+        /// Registers the admin extension function with the domain's agent session manager
+        /// (ClientApp), when there is one.
+        /// </summary>
+        public override bool Start()
+        {
+            if (!base.Start()) return false;
+            Belnolia.Applications.AgentExtensions.IAgentExtensionRegistrar registrar = Domain["AgentSessionManager"] as Belnolia.Applications.AgentExtensions.IAgentExtensionRegistrar;
+            if (registrar != null)
+            {
+                AdminExtensionFunction function = new AdminExtensionFunction(this);
+                if (registrar.IsExtensionFunctionRegistered(function))
+                    registrar.UnregisterExtensionFunction(function);
+                registrar.RegisterExtensionFunction(function);
+            }
+            return true;
+        }
+
         public override bool Unload()
         {
             if (m_OwnsAdminAccess)

@@ -8,6 +8,7 @@ namespace Belnolia.Applications.AgentExtensions
     public enum SimpleDataType
     {
         String,
+        STRING = String,
         Int,
         Float,
         DateTime

@@ -49,7 +49,7 @@ namespace SipServer.Tests
             Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8080", m => m.Groups[1].Value + ":" + HttpPort);
             Rewrite("sip.config", "controllertype=\"[^\"]*\"", m => "controllertype=\"SipServer.Tests.RegistrationController, SipServer.Tests\" t1=\"100\"");
             Rewrite("sip.config", "minregistrarexpiration=\"\\d+\"", m => "minregistrarexpiration=\"2\"");
-            Rewrite("CrAppServer.exe.config", "Initial Catalog=Admin;", m => "Initial Catalog=" + adminDatabase + ";");
+            Rewrite("http.config", "Initial Catalog=Admin;", m => "Initial Catalog=" + adminDatabase + ";");
             foreach (string file in new[] { "CrAppServer.exe.config", "http.config" })
             {
                 Rewrite(file, "127\\.0\\.0\\.1,1433", m => SqlServerStandIn.Server);

@@ -32,16 +32,6 @@ namespace Belnolia.Client
 	}
 
 	/// <summary>
-	/// Pause codes the server sets itself (the ids of the admin pauses are 32 characters, as are these).
-	/// </summary>
-	public static class WellknownPauseIds
-	{
-		public const string Initial = "initial+++++++++++++++++++++++++";
-		public const string AutoReadyDelay = "autoreadydelay++++++++++++++++++";
-		public const string Forced = "forced++++++++++++++++++++++++++";
-	}
-
-	/// <summary>
 	/// The media of a contact (ContactInfo.Media).
 	/// </summary>
 	public static class ContactMedias

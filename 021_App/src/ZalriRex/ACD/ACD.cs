@@ -1,6 +1,6 @@
-// Stand-in for the ACD engine class ZalriRex.ACD.ACD, which is not in the tree (the distribution engine
-// itself is not rebuilt). ClientApp asks the domain's "Acd" entry for the state of a queue; nothing in this
-// tree runs the engine or registers it, so this stand-in distributes nothing and knows no queue.
+// A plain stand-in for the ACD engine class ZalriRex.ACD.ACD, which is not in the tree (the distribution engine
+// itself is not rebuilt): the member ClientApp (049) calls on the domain's "Acd" entry. Nothing in this tree runs
+// the engine or registers it, so it distributes nothing and knows no queue.
 namespace ZalriRex.ACD
 {
     public class ACD

@@ -463,6 +463,15 @@ namespace ZalriRex.SipServer
             }
         }
 
+        /// <summary>
+        /// The digest-uri of a Digest credential, as the client hashed it (RFC 3261 22.4), or null.
+        /// </summary>
+        private static string DigestUri(string credential)
+        {
+            System.Text.RegularExpressions.Match uri = System.Text.RegularExpressions.Regex.Match(credential, "[,\\s]uri=\"([^\"]*)\"", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            return uri.Success ? uri.Groups[1].Value : null;
+        }
+
         private bool PreProcess(SipRequest request)
         {
             if (request.IsReceived)
@@ -488,7 +497,7 @@ namespace ZalriRex.SipServer
                                     if (!LegacyDigestAuthentication.ValidateAuthentication(this,
                                                 request.SipHeaders.CallID.Value,
                                                     request.RequestLine.Method.ToString(),
-                                                        request.RequestLine.URI.ToString(),
+                                                        DigestUri(credential) ?? request.RequestLine.URI.ToString(),
                                                             credential, out challenge))
                                     {
                                         authentRequired = true;

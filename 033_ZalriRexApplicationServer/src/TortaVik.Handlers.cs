@@ -303,6 +303,18 @@ namespace ZalriRex.ApplicationServer
                 properties.Add("x-cr-rec", recordingId);
                 if (activity != null)
                     properties.Add("x-cr-act", activity.Id);
+                // The x-cr- headers the rules put on the destination (the provider, an extended
+                // carrier's settings) are the call's properties too.
+                int query = destination.IndexOf('?');
+                if (query >= 0)
+                {
+                    foreach (string header in destination.Substring(query + 1).Split('&'))
+                    {
+                        string[] pair = header.Split(new char[] { '=' }, 2);
+                        if (pair.Length == 2 && pair[0].StartsWith("x-cr-"))
+                            properties[pair[0]] = pair[1];
+                    }
+                }
 
                 SortedList<ConversationExtraData, object> userData = new SortedList<ConversationExtraData, object>();
                 userData[ConversationExtraData.ContactId] = request.DialId;

@@ -633,7 +633,7 @@ namespace ZalriRex.Admin
 		private CarrierDeletedDelegate _carrierDeleted;
 
 		// For Recording Data Access
-		public RecordingSettings RecordingSettings;
+		public RecordingSettings RecordingSettings = new RecordingSettings();
 
 		private string _recordingRoot;
 		private string _recordingFolder;

@@ -51,7 +51,8 @@ namespace TortaVik.Tests
         /// <summary>
         /// An inbound activity (number 5000 on the default carrier) to the sales queue, one (5001) to the
         /// support queue that overflows (disconnect) when no agent is there, an agent (account 2001) and
-        /// two phones (1001, 1002) of the office.
+        /// two phones (1001, 1002) of the office; an outbound activity whose carrier goes through the Maniterm
+        /// plug-in.
         /// </summary>
         static readonly string[] AdminData =
         {
@@ -65,10 +66,20 @@ namespace TortaVik.Tests
             "insert into Queues (Id, Description, ShortCode, OverflowCondition, OverflowActionType) values ('" + Id("support-q") + "', 'Support queue', '78', 2, 1)",
             "insert into Activities (Id, CampaignId, Description, QueueId, MediaType, Active, Lines) values ('" + Id("support-in") + "', '" + Id("support") + "', 'Support line', '" + Id("support-q") + "', 1, 1, -1)",
             "insert into InboundActivities (Id, Destination) values ('" + Id("support-in") + "', '" + Id("npe5001") + "')",
+            "insert into Plugins (Id, Description, State, CarrierAdminPlugin) values ('Maniterm', 'Maniterm', 13, 'Belnolia.Plugins.Settings.ManitermCarrierSettings, Belnolia.Plugins.Maniterm')",
+            "insert into Carriers (Id, Description, Code, PluginSettings) values ('" + Id("mani") + "', 'Maniterm', 'mani', 'Maniterm;" + ManitermSettings + "')",
+            "insert into Activities (Id, CampaignId, Description, MediaType, Active, PluginsSettings) values ('" + Id("sales-out") + "', '" + Id("sales") + "', 'Sales calls', 1, 1, 'Maniterm:" + ManitermSettings + "')",
+            "insert into OutboundActivities (Id, CarrierId) values ('" + Id("sales-out") + "', '" + Id("mani") + "')",
             "insert into Agents (Id, Account, FirstName, LastName) values ('" + Id("ann") + "', '2001', 'Ann', 'Smith')",
             "insert into Phones (Id, ShortCode, Address, LocationId) values ('" + Id("p1001") + "', '1001', 'sip:1001@127.0.0.1', '" + Id("office") + "')",
             "insert into Phones (Id, ShortCode, Address, LocationId) values ('" + Id("p1002") + "', '1002', 'sip:1002@127.0.0.1', '" + Id("office") + "')",
         };
+
+        /// <summary>
+        /// The carrier settings of Maniterm (campaign C1, caller id by prefix 32, answering machine
+        /// detection on) as the admin stores them: base64 of their JSON.
+        /// </summary>
+        public const string ManitermSettings = "eyJNYW5pdGVybUNhbXBhaWduIjogIkMxIiwgIk1hbml0ZXJtQ2FsbGVySWRTZWxlY3Rpb25CeVByZWZpeCI6ICIzMiIsICJBTURTZXR0aW5ncyI6IDF9";
 
         public static string Id(string name)
         {

@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.IO;
+using System.Net;
+using System.Text.RegularExpressions;
+using AppServer.Tests;
+using Tests.Common;
+using ZalriRex.Admin;
+using ZalriRex.Data;
+
+namespace TortaVik.Tests
+{
+    /// <summary>
+    /// bin/CrAppServer.exe with the shipped configuration (the admin, dispatcher, HTTP, SIP, Maniterm
+    /// and sample controller add-ons), run from a copy of bin/ on free ports, on an admin database of
+    /// the SQL Server stand-in that holds a custom-media activity of its own.
+    /// </summary>
+    public sealed class ServerFixture : IDisposable
+    {
+        readonly ServerProcess m_Server;
+        readonly Dictionary<string, int> m_Ports = new Dictionary<string, int>();
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "tortavik-" + Guid.NewGuid().ToString("N"));
+        public readonly string Database = "TvAdmin" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        public ServerFixture()
+        {
+            SqlServerStandIn.EnsureStarted();
+            var admin = new AdminAccess(new DBConnectionProperties(SqlServerStandIn.ConnectionString(Database)));
+            admin.Start(true, true);
+            admin.Stop();
+            using (var connection = new SqlConnection(SqlServerStandIn.ConnectionString(Database)))
+            {
+                connection.Open();
+                foreach (string sql in new[]
+                {
+                    "insert into Queues (Id, Description) values ('" + ControllerFixture.Id("custom-q") + "', 'Custom queue')",
+                    "insert into Activities (Id, CampaignId, Description, QueueId, MediaType, Active) values ('" + ControllerFixture.Id("custom") + "', '" + ControllerFixture.Id("c") + "', 'Custom contacts', '" + ControllerFixture.Id("custom-q") + "', 8, 1)",
+                    "insert into InboundActivities (Id) values ('" + ControllerFixture.Id("custom") + "')",
+                })
+                    new SqlCommand(sql, connection).ExecuteNonQuery();
+            }
+
+            Copy(Path.Combine(ServerProcess.RepoRoot, "bin"), Folder);
+            Rewrite("channels.config", "port=\"(\\d+)\"", m => "port=\"" + Port(m.Groups[1].Value) + "\"");
+            Rewrite("CrAppServer.exe.config", "127\\.0\\.0\\.1:(\\d+)", m => "127.0.0.1:" + Port(m.Groups[1].Value));
+            Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8080", m => m.Groups[1].Value + ":" + Port("8080"));
+            Rewrite("CrAppServer.exe.config", "Initial Catalog=Admin;", m => "Initial Catalog=" + Database + ";");
+            foreach (string file in new[] { "CrAppServer.exe.config", "http.config" })
+            {
+                Rewrite(file, "127\\.0\\.0\\.1,1433", m => SqlServerStandIn.Server);
+                Rewrite(file, "Password=StandIn-sa-1", m => "Password=" + SqlServerStandIn.Password);
+            }
+            m_Server = ServerProcess.Mono(Folder, "-console");
+            if (!m_Server.WaitForOutput("UdpServer started", 90000))
+                throw new InvalidOperationException("The server did not start: " + m_Server.Output);
+        }
+
+        /// <summary>The port that the shipped configuration's port moved to.</summary>
+        public int Port(string shipped)
+        {
+            int port;
+            if (!m_Ports.TryGetValue(shipped, out port))
+                m_Ports[shipped] = port = ServerProcess.FreePort();
+            return port;
+        }
+
+        public string Output { get { return m_Server.Output; } }
+
+        public string Get(string path)
+        {
+            using (var client = new WebClient())
+                return client.DownloadString("http://127.0.0.1:" + Port("8080") + path);
+        }
+
+        void Rewrite(string file, string pattern, MatchEvaluator evaluator)
+        {
+            string path = Path.Combine(Folder, file);
+            File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), pattern, evaluator));
+        }
+
+        static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (string dir in Directory.GetDirectories(from))
+                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+        }
+
+        public void Dispose()
+        {
+            m_Server.Dispose();
+            try { Directory.Delete(Folder, true); } catch { }
+        }
+    }
+}

@@ -1,0 +1,191 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
+using AppServer.Tests;
+using Dispatcher.Tests;
+using Tests.Common;
+using ZalriRex.Admin;
+using ZalriRex.Data;
+
+namespace ClientApp.Tests
+{
+    /// <summary>
+    /// bin/CrAppServer.exe with the shipped configuration (add-ons admin, chat, client, dispatcher, http;
+    /// applications agent and chat), run from a copy of bin/ on free ports, on an admin database made by
+    /// AdminAccess and holding the general settings, a team, a phone, agents, and a supervisor role.
+    /// </summary>
+    public sealed class ClientAppServer : IDisposable
+    {
+        public const string Password = "secret";
+        public const string Team = "team1+++++++++++++++++++++++++++";
+        /// <summary>The general settings: a 1.5 s wrap-up ending in termination, auto-ready 1 s after it.</summary>
+        public const int WrapupTime = 1500, AutoReadyDelay = 1000;
+
+        private readonly ServerProcess m_Server;
+        private readonly string m_AdminDatabase;
+        public readonly string Folder;
+        public readonly int Port, DispatcherPort;
+
+        public ClientAppServer()
+        {
+            SqlServerStandIn.EnsureStarted();
+            m_AdminDatabase = "ClientAdmin" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            CreateAdminDatabase();
+            Folder = Path.Combine(Path.GetTempPath(), "clientapp-" + Guid.NewGuid().ToString("N"));
+            Copy(Path.Combine(ServerProcess.RepoRoot, "bin"), Folder);
+
+            var ports = new Dictionary<string, int>();
+            Func<string, int> moved = p =>
+            {
+                int port;
+                if (!ports.TryGetValue(p, out port)) ports[p] = port = ServerProcess.FreePort();
+                return port;
+            };
+            Rewrite("channels.config", "port=\"(\\d+)\"", m => "port=\"" + moved(m.Groups[1].Value) + "\"");
+            Rewrite("CrAppServer.exe.config", "127\\.0\\.0\\.1:(\\d+)", m => "127.0.0.1:" + moved(m.Groups[1].Value));
+            Port = moved("8080");
+            DispatcherPort = moved("8686");
+            Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8080", m => m.Groups[1].Value + ":" + Port);
+            Rewrite("CrAppServer.exe.config", "Initial Catalog=Admin;", m => "Initial Catalog=" + m_AdminDatabase + ";");
+            Rewrite("CrAppServer.exe.config", "Initial Catalog=DispatcherData;", m => "Initial Catalog=" + m_AdminDatabase + "Dispatcher;");
+            foreach (string file in new[] { "CrAppServer.exe.config", "http.config" })
+            {
+                Rewrite(file, "127\\.0\\.0\\.1,1433", m => SqlServerStandIn.Server);
+                Rewrite(file, "Password=StandIn-sa-1", m => "Password=" + SqlServerStandIn.Password);
+            }
+
+            m_Server = ServerProcess.Mono(Folder, "-console");
+            if (!m_Server.WaitForOutput("UdpServer started", 90000))
+                throw new InvalidOperationException("The server did not start: " + m_Server.Output);
+        }
+
+        public string Output { get { return m_Server.Output; } }
+
+        public static string Id(string name)
+        {
+            return name.PadRight(32, '+');
+        }
+
+        /// <summary>A client of the agent application, with its own session.</summary>
+        public AgentClient Client()
+        {
+            return new AgentClient("http://127.0.0.1:" + Port);
+        }
+
+        /// <summary>A client of the dispatcher's line protocol.</summary>
+        internal LineClient Dispatcher()
+        {
+            return new LineClient(ProtocolType.Tcp, new IPEndPoint(IPAddress.Loopback, DispatcherPort));
+        }
+
+        /// <summary>
+        /// Offers a voice contact to the agent as the controller does: the contact item and its data,
+        /// then the agent's triggers (@@Alerting, @@VoiceConnected ... as given).
+        /// </summary>
+        public void Offer(string agentId, string contactId, params string[] triggers)
+        {
+            using (LineClient line = Dispatcher())
+            {
+                line.Ask("add Contact " + contactId);
+                line.Ask("set Contact " + contactId + " @@Originator 0612345678");
+                line.Ask("set Contact " + contactId + " @@Direction I");
+                foreach (string trigger in triggers)
+                    line.Ask("trigger Agent " + agentId + " " + trigger + " " + contactId);
+            }
+        }
+
+        /// <summary>
+        /// Adds the item and sets a typed value of it, as the dispatcher's line clients send one:
+        /// "set type id key +length", then the serialized value.
+        /// </summary>
+        public void SetData(string type, string id, string key, object value)
+        {
+            byte[] data;
+            using (var buffer = new MemoryStream())
+            {
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(buffer, value);
+                data = buffer.ToArray();
+            }
+            using (var client = new TcpClient())
+            {
+                client.Connect(IPAddress.Loopback, DispatcherPort);
+                NetworkStream stream = client.GetStream();
+                var reader = new StreamReader(stream, Encoding.ASCII);
+                byte[] add = Encoding.ASCII.GetBytes("add " + type + " " + id + "\r\n");
+                stream.Write(add, 0, add.Length);
+                reader.ReadLine();
+                byte[] line = Encoding.ASCII.GetBytes("set " + type + " " + id + " " + key + " +" + data.Length + "\r\n");
+                byte[] request = new byte[line.Length + data.Length];
+                Buffer.BlockCopy(line, 0, request, 0, line.Length);
+                Buffer.BlockCopy(data, 0, request, line.Length, data.Length);
+                stream.Write(request, 0, request.Length);
+                string reply = reader.ReadLine();
+                if (reply == null || !reply.StartsWith("res True"))
+                    throw new InvalidOperationException("set " + id + " " + key + ": " + reply);
+            }
+        }
+
+        private void CreateAdminDatabase()
+        {
+            AdminAccess admin = new AdminAccess(new DBConnectionProperties(SqlServerStandIn.ConnectionString(m_AdminDatabase)));
+            admin.Start(true, true);
+            admin.Stop();
+            string passKey;
+            using (SHA256 sha = SHA256.Create())
+                passKey = Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(Password)));
+            var sql = new List<string>
+            {
+                "insert into Settings (Id, Description, WrapupTime, PostWrapupOptionsValue, InboundAutoReadyDelay) values ('defaultsetting++++++++++++++++++', 'General', "
+                    + WrapupTime + ", " + (int)(PostWrapupOption.Ready | PostWrapupOption.ForceTerminate) + ", " + AutoReadyDelay + ")",
+                "insert into Teams (Id, Description) values ('" + Team + "', 'Team one')",
+                "insert into Phones (Id, ShortCode, Description) values ('" + Id("phone1") + "', '201', 'Desk 201')",
+                "insert into Rights (Id, Description, MeaningfulPropertiesValue) values ('supervisor++++++++++++++++++++++', 'Supervision', 127)",
+                "insert into Rights (Id, Description, MeaningfulPropertiesValue) values ('supervisorown+++++++++++++++++++', 'Own supervision', 127)",
+                "insert into Roles (Id, Description) values ('" + Id("suprole") + "', 'Supervisors')",
+                "insert into ObjectsSecurity (RoleId, SecuredAdminObjectId, RightId, ListAllowed, ReadAllowed, PowerUser, FullControl) values ('"
+                    + Id("suprole") + "', 'defaultsetting++++++++++++++++++', 'supervisor++++++++++++++++++++++', 1, 1, 1, 1)",
+                "insert into RoleMembers (AgentId, RoleId) values ('" + Id("sam") + "', '" + Id("suprole") + "')",
+            };
+            // Agents (account = name): "boss" is of the supervisors' administration level.
+            foreach (string name in new[] { "ann", "bob", "cat", "dan", "sam", "boss" })
+            {
+                sql.Add("insert into Agents (Id, Account, FirstName, LastName, Description, Active, PassKey, PhoneId, AdministrationLevel) values ('"
+                    + Id(name) + "', '" + name + "', '" + name + "', 'Agent', '" + name + " Agent', 1, '" + passKey + "', '" + Id("phone1") + "', " + (name == "boss" ? 1000 : 0) + ")");
+                sql.Add("insert into AgentsTeams (AgentId, TeamId, BaseLevel) values ('" + Id(name) + "', '" + Team + "', 1)");
+            }
+            using (SqlConnection connection = new SqlConnection(SqlServerStandIn.ConnectionString(m_AdminDatabase)))
+            {
+                connection.Open();
+                foreach (string statement in sql)
+                    new SqlCommand(statement, connection).ExecuteNonQuery();
+            }
+        }
+
+        private void Rewrite(string file, string pattern, MatchEvaluator evaluator)
+        {
+            string path = Path.Combine(Folder, file);
+            File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), pattern, evaluator));
+        }
+
+        private static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (string dir in Directory.GetDirectories(from))
+                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+        }
+
+        public void Dispose()
+        {
+            m_Server.Dispose();
+            try { Directory.Delete(Folder, true); } catch { }
+        }
+    }
+}

@@ -7,7 +7,7 @@ namespace ZDK_NET
     /// Owns the native account config behind cppRef. Dispose or the finalizer releases it through
     /// Module1.delPtr.
     /// </summary>
-    public unsafe class AccountConfig : ZHandle, System.IDisposable
+    public unsafe partial class AccountConfig : ZHandle, System.IDisposable
     {
 	public ZDK.IAccountConfig *cppRef;
         void delPtr()

@@ -10,5 +10,8 @@ namespace ZDK_NET {
         Unregistered,
         Failure,
         Unregistering,
+        // The spellings of the SDK version the softphone (036) was written for.
+        Disabled,
+        Error = Failure,
     }
 }

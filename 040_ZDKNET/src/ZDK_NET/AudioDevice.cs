@@ -7,7 +7,7 @@ namespace ZDK_NET
     /// Owns the native audio device behind cppRef. It is released through Module1.delPtr on Dispose
     /// or finalization.
     /// </summary>
-    public unsafe class AudioDevice : ZHandle, System.IDisposable
+    public unsafe partial class AudioDevice : ZHandle, System.IDisposable
     {
         public ZDK.IAudioDevice *cppRef;
         void delPtr()

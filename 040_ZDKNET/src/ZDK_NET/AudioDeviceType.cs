@@ -8,5 +8,8 @@ namespace ZDK_NET {
         Output,
         InputAndOutput,
         Unknown,
+        // The spellings of the SDK version the softphone (036) was written for.
+        Both = InputAndOutput,
+        Virtual = Unknown + 1,
     }
 }

@@ -12,5 +12,12 @@ namespace ZDK_NET {
         Held,
         EarlyMedia,
         Terminated,
+        // The spellings of the SDK version the softphone (036) was written for.
+        Connected = Active,
+        Finished = Terminated,
+        Released = Terminated + 1,
+        UserBusy,
+        Offered,
+        Disrupted,
     }
 }

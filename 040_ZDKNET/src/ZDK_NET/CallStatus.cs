@@ -7,7 +7,7 @@ namespace ZDK_NET
     /// Owns the native call status behind cppRef. Dispose or the finalizer releases it through
     /// Module1.delPtr.
     /// </summary>
-    public unsafe class CallStatus : ZHandle, System.IDisposable
+    public unsafe partial class CallStatus : ZHandle, System.IDisposable
     {
 	public ZDK.ICallStatus *cppRef;
         void delPtr()

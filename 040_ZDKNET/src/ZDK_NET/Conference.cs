@@ -494,7 +494,7 @@ namespace ZDK_NET
     /// A plain owning wrapper with no events. Its lifetime rules are the same as the other wrappers
     /// in this file.
     /// </summary>
-    public class ContextConfiguration : ZHandle, IDisposable
+    public partial class ContextConfiguration : ZHandle, IDisposable
     {
         public ContextConfiguration()
         {
@@ -919,7 +919,7 @@ namespace ZDK_NET
     /// <summary>
     /// Owns a native proxy configuration, released through delPtr.
     /// </summary>
-    public class ProxyConfig : ZHandle, IDisposable
+    public partial class ProxyConfig : ZHandle, IDisposable
     {
         public ProxyConfig()
         {
@@ -964,7 +964,7 @@ namespace ZDK_NET
     /// <summary>
     /// Owns a native proxy manager, released through delPtr.
     /// </summary>
-    public class ProxyManager : ZHandle, IDisposable
+    public partial class ProxyManager : ZHandle, IDisposable
     {
         public ProxyManager()
         {

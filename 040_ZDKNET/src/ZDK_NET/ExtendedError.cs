@@ -7,7 +7,7 @@ namespace ZDK_NET
     /// Owns the native extended error behind cppRef. Dispose or the finalizer releases it through
     /// Module1.delPtr.
     /// </summary>
-    public unsafe class ExtendedError : ZHandle, System.IDisposable
+    public unsafe partial class ExtendedError : ZHandle, System.IDisposable
     {
 	public ZDK.IExtendedError *cppRef;
         void delPtr()

@@ -7,7 +7,7 @@ namespace ZDK_NET
     /// Owns the native header field behind cppRef. Dispose or the finalizer releases it through
     /// Module1.delPtr.
     /// </summary>
-    public unsafe class HeaderField : ZHandle, System.IDisposable
+    public unsafe partial class HeaderField : ZHandle, System.IDisposable
     {
 	public ZDK.IHeaderField *cppRef;
         void delPtr()

@@ -6,7 +6,7 @@ namespace ZDK_NET
     /// <summary>
     /// Owns the native activation object. Both dispose paths release cppRef through Module1.delPtr.
     /// </summary>
-    public unsafe class Activation : ZHandle, System.IDisposable
+    public unsafe partial class Activation : ZHandle, System.IDisposable
     {
         public ZDK.IActivation *cppRef;
         void delPtr()
@@ -48,7 +48,7 @@ namespace ZDK_NET
     /// <summary>
     /// Owns the native activation result. Both dispose paths release cppRef through Module1.delPtr.
     /// </summary>
-    public unsafe class ActivationResult : ZHandle, System.IDisposable
+    public unsafe partial class ActivationResult : ZHandle, System.IDisposable
     {
         public ZDK.IActivationResult *cppRef;
         void delPtr()

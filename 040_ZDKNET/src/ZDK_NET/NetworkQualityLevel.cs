@@ -10,5 +10,11 @@ namespace ZDK_NET {
         Bad,
         Normal,
         Perfect,
+        // The spellings of the SDK version the softphone (036) was written for.
+        VeryPoor = VeryBad,
+        Poor = Bad,
+        Average = Normal,
+        VeryGood = Perfect,
+        Worst = Perfect + 1,
     }
 }

@@ -7,7 +7,7 @@ namespace ZDK_NET
     /// Owns the native network statistics object behind cppRef. Dispose or the finalizer releases
     /// it through Module1.delPtr.
     /// </summary>
-    public unsafe class NetworkStatistics : ZHandle, System.IDisposable
+    public unsafe partial class NetworkStatistics : ZHandle, System.IDisposable
     {
 	public ZDK.INetworkStatistics *cppRef;
         void delPtr()

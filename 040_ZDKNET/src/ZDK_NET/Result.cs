@@ -7,7 +7,7 @@ namespace ZDK_NET
     /// Owns the native result behind cppRef. Dispose or the finalizer releases it through
     /// Module1.delPtr.
     /// </summary>
-    public unsafe class Result : ZHandle, System.IDisposable
+    public unsafe partial class Result : ZHandle, System.IDisposable
     {
 	public ZDK.IResult *cppRef;
         void delPtr()

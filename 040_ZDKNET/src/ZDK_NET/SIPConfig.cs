@@ -7,7 +7,7 @@ namespace ZDK_NET
     /// Owns the native SIP config behind cppRef. Dispose or the finalizer releases it through
     /// Module1.delPtr.
     /// </summary>
-    public unsafe class SIPConfig : ZHandle, System.IDisposable
+    public unsafe partial class SIPConfig : ZHandle, System.IDisposable
     {
 	public ZDK.ISIPConfig *cppRef;
         void delPtr()

@@ -7,7 +7,7 @@ namespace ZDK_NET
     /// Owns the native STUN config behind cppRef. Dispose or the finalizer releases it through
     /// Module1.delPtr.
     /// </summary>
-    public unsafe class StunConfig : ZHandle, System.IDisposable
+    public unsafe partial class StunConfig : ZHandle, System.IDisposable
     {
 	public ZDK.IStunConfig *cppRef;
         void delPtr()

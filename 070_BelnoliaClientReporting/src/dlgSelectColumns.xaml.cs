@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Belnolia.Client.Controls;
 
-using Belnolia.Client.Admin;
 using Belnolia.Client.Reporting;
 
 

@@ -5,7 +5,6 @@ namespace Belnolia.Client.Admin.FacebookChatPlugin
 {
     using System.Windows;
 
-    using Belnolia.MediaProvider;
 
     public class FacebookChatProviderConfig : BaseMediaProviderConfigurator
     {

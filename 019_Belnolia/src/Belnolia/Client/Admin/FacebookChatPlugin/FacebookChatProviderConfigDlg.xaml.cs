@@ -11,9 +11,7 @@ using System.Xml;
 using Facebook;
 using Belnolia.Client.Admin.PageAccessTokenExtractor;
 using Belnolia.Client.Admin.Reusable;
-using Belnolia.Client.Admin.Settings.ChatPages;
 using Belnolia.Client.Controls;
-using Belnolia.Client.Step;
 
 namespace Belnolia.Client.Admin.FacebookChatPlugin
 {

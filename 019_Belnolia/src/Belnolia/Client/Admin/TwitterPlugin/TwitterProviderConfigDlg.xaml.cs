@@ -63,9 +63,8 @@ namespace Belnolia.Client.Admin.TwitterPlugin
 
         public void LoadConfig(XmlNode nde)
         {
-            // The page id box is loaded from "PageName", while SaveConfig writes the id as
-            // "GroupId" and the looked-up screen name as "PageName".
-            txtPageId.Text = nde.GetNodeTextOrDefault("PageName");                        
+            // SaveConfig writes the id as "GroupId" and the looked-up screen name as "PageName".
+            txtPageId.Text = nde.GetNodeTextOrDefault("GroupId");
             txtConsumerKey.Text = nde.GetNodeTextOrDefault("ConsumerKey");
             txtConsumerSecret.Text = nde.GetNodeTextOrDefault("ConsumerSecret");
             txtAccessToken.Text = nde.GetNodeTextOrDefault("AccessToken");

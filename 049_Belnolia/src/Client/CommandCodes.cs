@@ -58,5 +58,7 @@ namespace Belnolia.Client
 		ViewScreen,
 		ExternalSpy,
 		GetCallback,
+		// The agent client's WrapupCommand (046) names the Extend command so.
+		ExtendWrapup = Extend,
 	}
 }

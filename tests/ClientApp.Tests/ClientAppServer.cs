@@ -52,7 +52,7 @@ namespace ClientApp.Tests
             Port = moved("8080");
             DispatcherPort = moved("8686");
             Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8080", m => m.Groups[1].Value + ":" + Port);
-            Rewrite("CrAppServer.exe.config", "Initial Catalog=Admin;", m => "Initial Catalog=" + m_AdminDatabase + ";");
+            Rewrite("http.config", "Initial Catalog=Admin;", m => "Initial Catalog=" + m_AdminDatabase + ";");
             Rewrite("CrAppServer.exe.config", "Initial Catalog=DispatcherData;", m => "Initial Catalog=" + m_AdminDatabase + "Dispatcher;");
             foreach (string file in new[] { "CrAppServer.exe.config", "http.config" })
             {

@@ -309,6 +309,8 @@ namespace ZalriRex.Data
         /// queue is a queue created from the peer to peer queue configuration.
         /// </summary>
         Personnel = 2,
+        // The controller's spelling of an agent's personal queue.
+        PRIVATE_QUEUE = Personnel,
         InboundTask = 3,
         ManualList = 4,
 

@@ -463,6 +463,15 @@ namespace ZalriRex.SipServer
             }
         }
 
+        /// <summary>
+        /// The digest-uri of a Digest credential, as the client hashed it (RFC 3261 22.4), or null.
+        /// </summary>
+        private static string DigestUri(string credential)
+        {
+            System.Text.RegularExpressions.Match uri = System.Text.RegularExpressions.Regex.Match(credential, "[,\\s]uri=\"([^\"]*)\"", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            return uri.Success ? uri.Groups[1].Value : null;
+        }
+
         private bool PreProcess(SipRequest request)
         {
             if (request.IsReceived)
@@ -488,7 +497,7 @@ namespace ZalriRex.SipServer
                                     if (!LegacyDigestAuthentication.ValidateAuthentication(this,
                                                 request.SipHeaders.CallID.Value,
                                                     request.RequestLine.Method.ToString(),
-                                                        request.RequestLine.URI.CanonicalForm,
+                                                        DigestUri(credential) ?? request.RequestLine.URI.ToString(),
                                                             credential, out challenge))
                                     {
                                         authentRequired = true;
@@ -513,7 +522,7 @@ namespace ZalriRex.SipServer
                         LegacyDigestAuthentication.ValidateAuthentication(this,
                                                 request.SipHeaders.CallID.Value,
                                                     request.RequestLine.Method.ToString(),
-                                                            request.RequestLine.URI.CanonicalForm,
+                                                            request.RequestLine.URI.ToString(),
                                                                         null, out challenge);
 
 
@@ -523,7 +532,7 @@ namespace ZalriRex.SipServer
                     return false;
                 }
 
-                if (request.RequestLine.Method == SipRequest.Method.Unknown)
+                if (request.RequestLine.Method == SipRequest.Method.NONE)
                 {
                     SipResponse badRequest = new SipResponse(request, new SipResponse.ResponseStatus(400, "Unsupported method"));
                     Process(badRequest);
@@ -722,6 +731,15 @@ namespace ZalriRex.SipServer
             m_Core.Stop(30000);
 
             return true;
+        }
+
+        /// <summary>
+        /// SIP requests are authenticated by digest in PreProcess; a caller with credentials is
+        /// authorized, anyone when the domain asks for no authentication.
+        /// </summary>
+        public virtual bool IsAuthorized(IHttpRequest request, IUserCredentials user)
+        {
+            return string.IsNullOrEmpty(m_Core.Settings.Authentication) || user != null;
         }
 
         public virtual void Add(string key, string value)

@@ -34,7 +34,7 @@ namespace ZalriRex.SipServer
         public SipConversation(SipCall call, ICtiController controller)
         {
             m_Core = call.Core;
-            m_Controller = controller;
+            m_Controller = controller ?? m_Core.GetController(this);
             m_Core.AddConversation(this);
             if ((AppDomain.CurrentDomain.GetData("PerfCountersEnabled") as bool?).GetValueOrDefault()) SipServer.SipConversationsCounter.Increment();
             AddCall(call);

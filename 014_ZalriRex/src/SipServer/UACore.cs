@@ -182,6 +182,7 @@ namespace ZalriRex.SipServer
         private readonly SipRegistrar m_Registrar;
         private readonly Devices m_Devices;
         private readonly List<ICtiController> m_Controllers = new List<ICtiController>();
+        private ICtiControllerMaster m_ControllerMaster;
         private readonly IAgentStationValidator m_StationValidator;
         private readonly ControlledThread m_Maintenance;
 
@@ -271,6 +272,7 @@ namespace ZalriRex.SipServer
                 {
                     master.Settings = settings;
                     master.Core = this;
+                    m_ControllerMaster = master;
                     m_Controllers.AddRange(master.Controllers);
                 }
                 else if (instance is ICtiController)
@@ -283,6 +285,17 @@ namespace ZalriRex.SipServer
             {
                 Monitoring.Log(string.Format("Could not load controller '{0}': {1}", settings.ControllerType, ex), "UACore", MonitoringLevel.Error);
             }
+        }
+
+        /// <summary>
+        /// The controller of a conversation that none was given (an incoming call): the master
+        /// controller's choice, else the first controller.
+        /// </summary>
+        public ICtiController GetController(ICtiConversation conversation)
+        {
+            if (m_ControllerMaster != null) return m_ControllerMaster.GetController(conversation);
+            ICtiController[] controllers = Controllers;
+            return controllers.Length > 0 ? controllers[0] : null;
         }
 
         /// <summary>Stops the controllers, the timers and the maintenance thread, waiting at most timeout ms.</summary>

@@ -45,7 +45,8 @@ namespace TortaVik.Tests
             Rewrite("channels.config", "port=\"(\\d+)\"", m => "port=\"" + Port(m.Groups[1].Value) + "\"");
             Rewrite("CrAppServer.exe.config", "127\\.0\\.0\\.1:(\\d+)", m => "127.0.0.1:" + Port(m.Groups[1].Value));
             Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8080", m => m.Groups[1].Value + ":" + Port("8080"));
-            Rewrite("CrAppServer.exe.config", "Initial Catalog=Admin;", m => "Initial Catalog=" + Database + ";");
+            foreach (string file in new[] { "CrAppServer.exe.config", "http.config" })
+                Rewrite(file, "Initial Catalog=Admin;", m => "Initial Catalog=" + Database + ";");
             foreach (string file in new[] { "CrAppServer.exe.config", "http.config" })
             {
                 Rewrite(file, "127\\.0\\.0\\.1,1433", m => SqlServerStandIn.Server);

@@ -75,7 +75,7 @@ namespace Statistics.Tests
                 throw new InvalidOperationException("The server did not start: " + m_Server.Output);
         }
 
-        /// <summary>Stops the server as Ctrl+C does (its add-ons' OnStop) and starts it again.</summary>
+        /// <summary>Stops the server with SIGINT (Ctrl+C) and starts it again in the same folder.</summary>
         public void Restart()
         {
             ServerProcess.Signal(m_Server.Id, "INT");

@@ -13,6 +13,8 @@ namespace Client.Tests
     /// takes (password complexity, sending the password), and the password it sends: PBKDF2 over the
     /// salt of the pre-authentication, encrypted with the server's RSA key.
     /// </summary>
+    // DefaultAuthentication keeps the server's key in a static field: its tests run one after the other.
+    [Collection("DefaultAuthentication")]
     public class LoginRuleTests
     {
         private readonly RSACryptoServiceProvider m_Key = new RSACryptoServiceProvider();

@@ -573,6 +573,8 @@ namespace Belnolia.Api.Admin.Models
         Queue = 3,
         Contact = 4,
         Activity = 5,
+        ExternalLine = 7,
+        LongListeningActivity = 8,
     }
 }
 
@@ -753,6 +755,8 @@ namespace Belnolia.Api.Admin.Models
         Activity = 6,
         Qualification = 7,
         Planning = 8,
+        SubstitutedText = 9,
+        PlanningStatus = 10,
     }
 }
 
@@ -887,5 +891,10 @@ namespace Belnolia.Api.Admin.Models
         None = 0,
         RegistersOnApplicationServer = 1,
         RegistersOnResource = 2,
+        // The admin add-on's (005) spellings: a phone of the integrated SIP server, a SIP phone of a
+        // resource, a gateway line of a resource and carrier.
+        Integrated = RegistersOnApplicationServer,
+        Sip = RegistersOnResource,
+        Gateway = 3,
     }
 }

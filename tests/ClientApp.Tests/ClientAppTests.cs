@@ -182,9 +182,9 @@ namespace ClientApp.Tests
             supervisor.Login("sam", roles: "Agent,Supervisor");
             AgentClient agent = m_Server.Client();
             agent.Login("dan");
-            // The supervision data of agents, as the statistics publish them on service items.
-            m_Server.SetData("Service", "Agent_" + Id("boss"), "@@RealTime", new[] { "1", "boss" });
-            m_Server.SetData("Service", "Agent_" + Id("bob"), "@@RealTime", new[] { "1", "bob" });
+            // The supervision data of agents, as the statistics publish them on supervision items.
+            m_Server.SetData("Supervision", "Agent_" + Id("boss"), "@@RealTime", new[] { "1", "boss" });
+            m_Server.SetData("Supervision", "Agent_" + Id("bob"), "@@RealTime", new[] { "1", "bob" });
             supervisor.Expect("14,Agent_" + Id("bob") + ",@@RealTime,1|bob");
             // An agent of the supervisors' administration level is not shown to a supervisor below it,
             // and agents get no supervision data.

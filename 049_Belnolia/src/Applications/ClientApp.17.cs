@@ -530,9 +530,11 @@ namespace Belnolia.Applications
                     }
                 }
             }
-            else if (sourceItem == DispatcherItemTypes.Service)
+            // The supervision items (Kind_Id), whose removal OnDispatcherItemRemoved handles and whose
+            // data ~getinfo reads.
+            else if (sourceItem == DispatcherItemTypes.Monitor)
             {
-                // Only service ids containing '_' after the first character are supervised.
+                // Only ids containing '_' after the first character are supervised.
                 // SupervisionLoop relies on that '_' to derive the item type.
                 if (sourceId.IndexOf('_') > 0) // don't monitor notifications 
                 {

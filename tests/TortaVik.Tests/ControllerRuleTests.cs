@@ -58,7 +58,7 @@ namespace TortaVik.Tests
             m_F.Controller.EvtPartyOffered(other.Conversation, customer);
             contactId = other.UserData[ConversationExtraData.ContactId] as string;
             m_F.Dispatcher.SetItemData(DispatcherItemTypes.Contact, contactId, "@@DistributionInfo", "2,1,1", false);
-            WaitFor(() => m_F.Triggers.Count(t => t.Item1 == contactId && t.Item2 == "@@Enqueue") == 2);
+            WaitFor(() => { lock (m_F.Triggers) return m_F.Triggers.Count(t => t.Item1 == contactId && t.Item2 == "@@Enqueue") == 2; });
             Assert.Empty(other.Cleared);
         }
 

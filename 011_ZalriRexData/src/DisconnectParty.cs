@@ -18,6 +18,10 @@ namespace ZalriRex.Data
         // The 038 spellings: the local side is the system's.
         Unknown = Undefined,
         Local = System,
+        // The chat channels' spellings (055, 074): the engine refuses a conversation; the party that
+        // controls it (customer or agent) ends it.
+        Engine = System,
+        ControlingParty = 5,
     }
 
 }

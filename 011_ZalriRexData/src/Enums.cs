@@ -204,6 +204,13 @@ namespace ZalriRex.Data
         TooManyCalls = Congestion,
         DisconnectProblem = Disturbed,
         AnswerMachineDetected = AnwseringMachine,
+
+        // The chat channels' spellings (055, 074): a conversation ended by one of its parties, or refused
+        // by its activity.
+        DisconnectNormal = NormalClearing,
+        EndChat = NormalClearing,
+        ControlledNetworkBlock = 14,
+        AgentCouldNotTalk = 15,
     }
 
     /// <summary>

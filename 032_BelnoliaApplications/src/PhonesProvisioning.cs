@@ -6,11 +6,8 @@ using System.Text.RegularExpressions;
 
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Diagnostics;
-using ZalriRex.ApplicationServer.Transportation;
 using ZalriRex.ApplicationServer.Applications;
 using ZalriRex.Admin;
-using ZalriRex.Security.ApplicationSecurity;
-using ZalriRex.ApplicationServer.Storage;
 
 namespace Belnolia.Applications
 {
@@ -217,7 +214,7 @@ namespace Belnolia.Applications
             {
                 IHttpHeader authorization = request.Headers["authorization"];
                 string wwwAuthenticate = null;
-                if (!LegacyDigestAuthentication.ValidateAuthentication(this, request.Session, request.Verb, request.Url.PathAndQuery, authorization == null ? null : authorization.Value, ref wwwAuthenticate))
+                if (!LegacyDigestAuthentication.ValidateAuthentication(this, request.Session, request.Verb, request.Url.PathAndQuery, authorization == null ? null : authorization.Value, out wwwAuthenticate))
                 {
                     if (!String.IsNullOrEmpty(wwwAuthenticate))
                     {
@@ -244,7 +241,7 @@ namespace Belnolia.Applications
                 qd[kvs[0].ToLowerInvariant()] = kvs.Length > 1 ? Uri.UnescapeDataString(kvs[1]) : "";
             }
 
-            string userAgent = request.Headers["User-Agent"].Value;
+            string userAgent = request.Headers["User-Agent"]?.Value ?? string.Empty;
 
             string sUA = null;
             foreach (var ua in m_UAS)
@@ -276,7 +273,7 @@ namespace Belnolia.Applications
                 string macAdress = Path.GetFileNameWithoutExtension(realPath);
                 foreach (Phone p in m_AdminAccess.Phones)
                 {
-                    if (p.MacAddress.Equals(macAdress, StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(p.MacAddress, macAdress, StringComparison.OrdinalIgnoreCase))
                     {
                         Monitoring.Log("Phone provisioning: " + p.ShortCode,"CrProvisioning");
                         phone = p;

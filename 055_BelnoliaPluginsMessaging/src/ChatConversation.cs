@@ -11,7 +11,7 @@ using MessagingMessage = Belnolia.Api.Models.Messaging.MessagingMessage;
 namespace Belnolia.Plugins.Messaging
 {
    // Conversation d'un type Chat (par opposition à une voix ou à une routination)
-   public class ChatConversation : MessagingConversation, IDisposable
+   public partial class ChatConversation : MessagingConversation, IDisposable
    {
       // Application associée pour recevoir les évènements API
       HttpApplication m_Application;
@@ -519,7 +519,7 @@ namespace Belnolia.Plugins.Messaging
                      // Si l'enregistrement est demandé...
                      try
                      {
-                        File.AppendAllText(m_RecordingFile, (DateTime.Now.ToUniversalTime().Ticks - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).Ticks) / 10000 + "," + ((int)ChatEventType.Say).ToString() + "," + (member.AgentId ?? "") + "," + Microsoft.JScript.GlobalObject.escape(member.DisplayName) + "," + Microsoft.JScript.GlobalObject.escape(content) + "\r\n");
+                        File.AppendAllText(m_RecordingFile, (DateTime.Now.ToUniversalTime().Ticks - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).Ticks) / 10000 + "," + ((int)ChatEventType.Say).ToString() + "," + (member.AgentId ?? "") + "," + Microsoft.JScript.GlobalObject.escape(member.DisplayName) + "," + Microsoft.JScript.GlobalObject.escape(content.text ?? "") + "\r\n");
                      }
                      catch (Exception ex)
                      {

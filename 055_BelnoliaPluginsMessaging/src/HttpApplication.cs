@@ -9,7 +9,6 @@ using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
 using Belnolia.Api.Channels;
 using Belnolia.Api.Models.Messaging;
-using Belnolia.Api.Models.WrapUp;
 using Belnolia.Applications.AgentExtensions;
 using System;
 using System.Collections.Generic;
@@ -20,6 +19,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using ZalriRex.Data;
 using System.Threading.Tasks;
+using OverflowAction = ZalriRex.Admin.OverflowAction;
 
 namespace Belnolia.Plugins.Messaging
 {
@@ -27,7 +27,7 @@ namespace Belnolia.Plugins.Messaging
     /// Observer plugin, watching the dispatcher for agents that becomes
     /// available and chats that need agents.
     /// </summary>
-    public class HttpApplication : BaseApplication2<MessagingSettings>, IMessagingApi
+    public partial class HttpApplication : BaseApplication2<MessagingSettings>, IMessagingApi
     {
         private static char[] QuerySeparator = new char[] { '&' };
         private static char[] ValueSeparator = new char[] { '=' };
@@ -1036,7 +1036,7 @@ namespace Belnolia.Plugins.Messaging
                         {
                             Log(string.Format("Conversation {0} wait state switched from {1} to {2}", conv.ConversationId, conv.IsWaiting, true));
                             var waitingPromptText = m_AdminAccess.GetPromptText(conv.Activity.MusicPrompt, MediaType.Messaging, conv.Language);
-                            conv.SetWaitMessage(String.Format(waitingPromptText, "", "nickName"));
+                            conv.SetWaitMessage(String.Format(waitingPromptText, "", conv.GetMember(conversationId)?.DisplayName));
                         }
                         #endregion
                     }
@@ -1281,7 +1281,7 @@ namespace Belnolia.Plugins.Messaging
                 foreach (var q in queries)
                 {
                     string[] parts = q.Split(ValueSeparator, 2);
-                    query.Add(parts[0].ToLowerInvariant(), parts[1]);
+                    query.Add(parts[0].ToLowerInvariant(), parts.Length > 1 ? parts[1] : string.Empty);
                 }
             }
 
@@ -1416,7 +1416,7 @@ namespace Belnolia.Plugins.Messaging
                             {
                                 contentType = 1;
                             }
-                            BeginConversation(conv, query["nickname"], contentType);
+                            BeginConversation(conv, nickName, contentType);
 
                             string host = ApplyForwardedHeaders(request).AbsoluteUri;
                             host = host.Substring(0, host.Length - request.Url.Query.Length).TrimEnd('/');
@@ -1710,6 +1710,7 @@ namespace Belnolia.Plugins.Messaging
                         ChatConversation.ConversationMemberInfo m = conv.GetMember(request.SessionID);
 
                         WebMemberDisconnected(conv, m);
+                        request.Reject(200);
                     }
                     else if (action.Equals("keepalive", StringComparison.OrdinalIgnoreCase))
                     {
@@ -1846,7 +1847,7 @@ namespace Belnolia.Plugins.Messaging
                 var activityClosedInfoArg = new ZalriRex.Data.ActivityIsClosed
                 {
                     ContactId = conv.ConversationId,
-                    Reaction = closedAction.ActionTypeValue,
+                    Reaction = (Reaction)closedAction.ActionTypeValue,
                     ReactionValue = closedAction.Param
                 };
                 m_Dispatcher.TriggerItem(DispatcherItemTypes.IXN, conv.ConversationId, "@@StatEvent", activityClosedInfoArg);

@@ -3,9 +3,6 @@ using System.Collections.Concurrent;
 using System.Globalization;
 using System.Text;
 using ZalriRex.ApplicationServer;
-using ZalriRex.CRDispatcherLink;
-using ZalriRex.CRDispatcherLink.Client;
-using ZalriRex.Server;
 
 namespace Belnolia.Plugins
 {

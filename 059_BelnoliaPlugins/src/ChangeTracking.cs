@@ -5,9 +5,6 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using ZalriRex.ApplicationServer;
-using ZalriRex.CRDispatcherLink;
-using ZalriRex.CRDispatcherLink.Client;
-using ZalriRex.Server;
 
 namespace Belnolia.Plugins
 {

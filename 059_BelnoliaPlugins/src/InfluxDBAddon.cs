@@ -1,10 +1,5 @@
 using System.Collections.Concurrent;
 using ZalriRex.ApplicationServer;
-using ZalriRex.Core.Notification;
-using ZalriRex.Core.Entities.Objects;
-using ZalriRex.Core.Entities.Interfaces;
-using ZalriRex.CRDispatcherLink;
-using ZalriRex.Server;
 
 namespace Belnolia.Plugins
 {

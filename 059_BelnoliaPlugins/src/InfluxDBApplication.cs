@@ -706,7 +706,7 @@ namespace Belnolia.Plugins
                 Log("Starting");
 
                 m_Dispatcher = new DispatcherClient(Domain["Dispatcher"] as IDispatcher,
-                    DispatcherItemTypes.Agent, DispatcherEventTypes.All, DispatcherDataModes.CompositeValues);
+                    DispatcherItemTypes.Supervision, DispatcherEventTypes.All, DispatcherDataModes.CompositeValues);
                 if (m_Dispatcher == null)
                 {
                     Log("Could not start because there is no available dispatcher");
@@ -741,7 +741,7 @@ namespace Belnolia.Plugins
                 m_Dispatcher.DataChanged += new DispatcherDataDelegate(Dispatcher_DataChanged);
                 m_Dispatcher.ItemRemoved += new DispatcherItemDelegate(Dispatcher_ItemRemoved);
 
-                foreach (IDispatcherItem act in m_Dispatcher.ListItems(DispatcherItemTypes.Agent))
+                foreach (IDispatcherItem act in m_Dispatcher.ListItems(DispatcherItemTypes.Supervision))
                 {
                     foreach (IDispatcherData data in m_Dispatcher.ListItemData(act.ItemType, act.ItemId))
                         Dispatcher_DataChanged(act.ItemType, act.ItemId, data.Key, data.Value);
@@ -851,7 +851,7 @@ namespace Belnolia.Plugins
 
         private void Dispatcher_DataChanged(DispatcherItemTypes sourceItem, string sourceId, string dataKey, object dataValue)
         {
-            if (sourceItem != DispatcherItemTypes.Agent || sourceId == null)
+            if (sourceItem != DispatcherItemTypes.Supervision || sourceId == null)
                 return;
 
             var array = dataValue as string[];
@@ -909,7 +909,7 @@ namespace Belnolia.Plugins
 
         private void Dispatcher_ItemRemoved(DispatcherItemTypes sourceItem, string sourceId)
         {
-            if (sourceItem != DispatcherItemTypes.Agent || sourceId == null)
+            if (sourceItem != DispatcherItemTypes.Supervision || sourceId == null)
                 return;
 
             foreach (var spec in Measurements)
@@ -1683,8 +1683,8 @@ namespace Belnolia.Plugins
 
             var stopwatch = Stopwatch.StartNew();
 
-            var uri = string.Format("{0}/api/v2/write?org={1}&bucket={2}&precision={3}",
-                m_BaseUri, Uri.EscapeDataString(settings.Organization ?? string.Empty), Uri.EscapeDataString(batch.Bucket),
+            var uri = string.Format("{0}/api/v2/write?{1}&bucket={2}&precision={3}",
+                m_BaseUri, OrgParameter(), Uri.EscapeDataString(batch.Bucket),
                 batch.Role == BucketRole.Realtime ? "ms" : "s");
 
             try

@@ -95,7 +95,6 @@ namespace ZalriRex.Admin
 
 		// The call handlers' spellings of the same actions.
 		Accept			= None,
-		Goodbye			= Disconnect,
 		PlayPrompt		= Message,
 		ExecuteAction	= IVR,
 		MakeCall		= Rerout,
@@ -103,7 +102,14 @@ namespace ZalriRex.Admin
 
 		// The migration's (023) spellings: a message played, a V1 preprocessor (IVR) run.
 		PlayMessage		= Message,
-		PreprocessorV1	= IVR
+		PreprocessorV1	= IVR,
+
+		// The chat channels' spellings (055, 074): a text said before the end, a preprocessor run; the web
+		// chat's goodbye message, said before it ends the conversation.
+		TextOnly		= Message,
+		PreprocessorIVR	= IVR,
+		Reroute			= Rerout,
+		Goodbye			= 5
 	}
 
 	/// <summary>

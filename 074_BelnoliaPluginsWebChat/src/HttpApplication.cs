@@ -26,7 +26,7 @@ namespace Belnolia.Plugins.WebChat
 
 
 
-	public class HttpApplication : ZalriRex.ApplicationServer.BaseApplication2<WebChatSettings>, ISimpleChatApi
+	public partial class HttpApplication : ZalriRex.ApplicationServer.BaseApplication2<WebChatSettings>, ISimpleChatApi
 	{
 		#region Fields
 		private AdminAccess m_AdminAccess;
@@ -923,7 +923,7 @@ namespace Belnolia.Plugins.WebChat
 				foreach (string q in request.Url.Query.Substring(1).Split(QuerySeparator, StringSplitOptions.RemoveEmptyEntries))
 				{
 					string[] kv = q.Split(ValueSeparator, 2);
-					query.Add(kv[0].ToLowerInvariant(), kv[1]);
+					query.Add(kv[0].ToLowerInvariant(), kv.Length > 1 ? kv[1] : string.Empty);
 				}
 			}
 
@@ -1052,7 +1052,7 @@ namespace Belnolia.Plugins.WebChat
 								if (!int.TryParse(query["contenttype"], out contentType))
 									contentType = 1;
 							}
-							BeginConversation(conv, query["nickname"], contentType);
+							BeginConversation(conv, nickName, contentType);
 							string relativeUrl = ApplyForwardedHeaders(request).AbsoluteUri;
 
 							relativeUrl = relativeUrl.Substring(0, relativeUrl.Length - request.Url.Query.Length).TrimEnd('/');
@@ -1267,6 +1267,7 @@ namespace Belnolia.Plugins.WebChat
 						{
 							ChatConversation.ConversationMemberInfo info = conv.GetMember(request.SessionID);
 							WebMemberDisconnected(conv, info);
+							request.Reject(200);
 						}
 					}
 					else if (action.Equals("keepalive", StringComparison.OrdinalIgnoreCase))
@@ -1364,7 +1365,7 @@ namespace Belnolia.Plugins.WebChat
 				ActivityIsClosed closedProcessing = new ActivityIsClosed
 				{
 					ContactId = conv.ConversationId,
-					Reaction = closedAction.ActionTypeValue,
+					Reaction = (Reaction)closedAction.ActionTypeValue,
 					ReactionValue = closedAction.Param
 				};
 				m_Dispatcher.TriggerItem(DispatcherItemTypes.Contact, conv.ConversationId, "@@StatEvent", closedProcessing);

@@ -748,12 +748,46 @@ namespace ZalriRex.ApplicationServer.Configuration
                     }
                 }
             }
+            // A plug-in application (BaseApplication2<T>) configured here gets its T from this element.
+            Type handler = HandlerType;
+            if (handler != null && IsSubclassOfRawGeneric(typeof(BaseApplication2<>), handler))
+            {
+                SetPluginSettings(handler);
+            }
             if (m_Preload)
             {
                 lock (this)
                 {
                     InternalLoadApplication();
                 }
+            }
+        }
+        /// <summary>
+        /// The plug-in settings of a BaseApplication2&lt;T&gt; handler from its application element: a new T with
+        /// the application id and, for each "add" setting, the property of that name (any case) set from the
+        /// value's invariant text; a running handler is told, as for settings a plug-in hands in.
+        /// </summary>
+        private void SetPluginSettings(Type handler)
+        {
+            while (!handler.IsGenericType || handler.GetGenericTypeDefinition() != typeof(BaseApplication2<>))
+            {
+                handler = handler.BaseType;
+            }
+            HttpApplicationCommonSettings config = (HttpApplicationCommonSettings)Activator.CreateInstance(handler.GetGenericArguments()[0]);
+            config.Id = m_ApplicationID;
+            foreach (string key in m_Settings.AllKeys)
+            {
+                System.Reflection.PropertyInfo property = config.GetType().GetProperty(key, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase);
+                if (property != null && property.CanWrite)
+                {
+                    property.SetValue(config, System.ComponentModel.TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(m_Settings[key]));
+                }
+            }
+            HttpApplicationCommonSettings old = PluginSettings;
+            PluginSettings = config;
+            if (m_Application is BaseApplication2)
+            {
+                (m_Application as BaseApplication2).InternalPluginSettingsChanged(old, PluginSettings);
             }
         }
         private void InternalLoadApplication()

@@ -131,7 +131,7 @@ namespace Belnolia.Api.Models.Messaging
         [Description("Messaging message text content payload")]
         public class MessagingTextContentPayload
         {
-            public MessagingTextContentPayload(string text, string fileUrl, string fileName, string mimeType, string fileId)
+            public MessagingTextContentPayload(string text, string fileUrl, string fileName, string mimeType, string fileId = null)
             {
                 this.text = text;
                 // An attachment is created when either fileId or fileUrl is non-empty; fileName
@@ -165,7 +165,7 @@ namespace Belnolia.Api.Models.Messaging
             /// not serialised.
             /// </summary>
             public MessagingEventPayload(MessagingEventType eventType,
-                                         object eventData = null,
+                                         object data = null,
                                          string description = null,
                                          string language = null,
                                          string customerId = null,
@@ -175,7 +175,7 @@ namespace Belnolia.Api.Models.Messaging
                                          SimpleChatConversationPreferences preferences = null)
             {
                 this.eventType = eventType;
-                this.eventData = eventData;
+                this.eventData = data;
                 this.description = description;
                 this.language = language;
                 this.customerId = customerId;

@@ -30,7 +30,7 @@ namespace Belnolia.Api.Models.Messaging
         /// The content setter is protected, so text content can only be supplied through this
         /// constructor or deserialisation.
         /// </summary>
-        public MessagingTextMessageCreate(string text, string fileUrl, string fileName, string mimeType) : this()
+        public MessagingTextMessageCreate(string text, string fileUrl = null, string fileName = null, string mimeType = null) : this()
         {
             this.content = new MessagingTextContent(text, fileUrl, fileName, mimeType);
         }

@@ -206,6 +206,15 @@ namespace ZalriRex.ApplicationServer.Applications {
 
 			String fileToRead = localFile;
 			if (!string.IsNullOrEmpty(forceFileName)) {
+				// A forced name may carry template values as a query ("file.cfg?key=value&..."), as the request's.
+				int queryStart = forceFileName.IndexOf('?');
+				if (queryStart >= 0) {
+					foreach (string querystringSegment in forceFileName.Substring(queryStart + 1).Split(QuerySeparator, StringSplitOptions.RemoveEmptyEntries)) {
+						string[] querystringValues = querystringSegment.Split(ValueSeparator, 2);
+						queryData[querystringValues[0].ToLowerInvariant()] = querystringValues.Length > 1 ? querystringValues[1] : string.Empty;
+					}
+					forceFileName = forceFileName.Substring(0, queryStart);
+				}
 				fileToRead = Path.Combine(Path.GetDirectoryName(localFile), forceFileName);
 			}
 			bool requiresSpecificFile = m_SpecificExt.IndexOf(Path.GetExtension(fileToRead).ToLowerInvariant()) >= 0;

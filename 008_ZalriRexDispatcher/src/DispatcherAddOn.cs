@@ -13,6 +13,8 @@ namespace ZalriRex.Dispatcher
 	/// add key/value pairs: "domains" (the ids of the domains that get the dispatcher),
 	/// "tcp" and "udp" (the line protocol end points, address:port, comma separated),
 	/// "connectionString" and "tableName" (the SQL repository; none when no connection string).
+	/// It registers the HTTP application type DispatcherHttpApplication, the server side of
+	/// DispatcherHttpLink.
 	/// </summary>
 	public class DispatcherAddOn : IApplicationServerAddOn2
 	{
@@ -27,6 +29,7 @@ namespace ZalriRex.Dispatcher
 		public void OnLoad(IApplicationServer mainApplication, string[] args, string settings, IDictionary<string, string> extraSettings)
 		{
 			m_Settings = extraSettings ?? new Dictionary<string, string>();
+			mainApplication?.RegisterTypeFactory("DispatcherHttpApplication", new DispatcherHttpApplicationTypeFactory());
 			string[] domains = Setting("domains").Split(new char[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries);
 
 			IDispatcherRepository repository = null;
@@ -62,6 +65,7 @@ namespace ZalriRex.Dispatcher
 
 		public void OnStop(IApplicationServer mainApplication)
 		{
+			mainApplication?.UnregisterTypeFactory("DispatcherHttpApplication");
 		}
 
 		string Setting(string key)

@@ -8,7 +8,7 @@ namespace ZalriRex.Data
     /// The reporting database the reporting state machine writes, through a datalink chosen by type
     /// name. Each row class has its table (VoiceContacts, EMailContacts, ChatContacts, Agents,
     /// AgentActions, AgentStates, Queues, IVRs, IvrInfos, Consults, Reconnects, Topics, Overflows,
-    /// ContactUserData, LogEvents, RecordingEvents, SoftphoneStats, Transcriptions), created with the
+    /// ContactUserData, LogEvent, RecordingEvents, SoftphoneStats, Transcriptions), created with the
     /// database when databaseUpdate is set. Every table has an identity key, RowId, which the Add
     /// methods return (the agent action and IVR ids that other rows refer to). Failures return -1
     /// (false) and leave the datalink's LastException.
@@ -117,7 +117,8 @@ namespace ZalriRex.Data
         internal static string Table(Type row)
         {
             string name = row.Name.Substring(3);
-            return name.EndsWith("s") || name.EndsWith("Data") ? name : name + "s";
+            // The log events keep the singular: the historical supervision (066) reads [LogEvent].
+            return name.EndsWith("s") || name.EndsWith("Data") || row == typeof(db_LogEvent) ? name : name + "s";
         }
     }
 }

@@ -341,13 +341,14 @@ namespace ZalriRex.Data
     {
         public db_LogEvent(DateTime dateTimeValue, TimeSpan timeZone, string userId, string id, string category, int type, string message)
         {
-            DateTimeValue = dateTimeValue; TimeZone = (int)timeZone.TotalMinutes; UserId = userId; Id = id; Category = category; Type = type; Message = message;
+            DateTimeValue = dateTimeValue; TimeZone = (int)timeZone.TotalMinutes; UserId = userId; LogId = id; Category = category; Type = type; Message = message;
         }
 
         public DateTime DateTimeValue { get; set; }
         public int TimeZone { get; set; }
         public string UserId { get; set; }
-        public string Id { get; set; }
+        /// <summary>The log event's id (column LogId: the historical supervision reads [LogEvent] by it).</summary>
+        public string LogId { get; set; }
         public string Category { get; set; }
         public int Type { get; set; }
         public string Message { get; set; }

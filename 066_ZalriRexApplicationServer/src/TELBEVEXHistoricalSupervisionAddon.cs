@@ -50,10 +50,10 @@ namespace ZalriRex.ApplicationServer
 
         public void OnStart(IApplicationServer mainApplication)
         {
-            // With no settings passed to OnLoad, the file defaults to ixlavel.config next
-            // to the entry assembly.
+            // With no settings passed to OnLoad, the file defaults to the application's settings file
+            // next to the entry assembly.
             if (m_SettingsFile == null)
-                m_SettingsFile = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "ixlavel.config");
+                m_SettingsFile = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "TELBEVEXHistoricalSupervision.config");
         }
         
         public void OnStop(IApplicationServer mainApplication)

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Text;
 using Belnolia.Api.Supervision.Models;
 using Microsoft.JScript;
-using ZalriRex.MonitoringLog;
 using System.IO;
 using Newtonsoft.Json;
 using System.Dynamic;
@@ -82,7 +81,7 @@ namespace ZalriRex.ApplicationServer
 
                 m_AdminAccess = Domain["AdminAccess"] as AdminAccess;
 
-                if (m_Dispatcher == null)
+                if (m_Dispatcher.Dispatcher == null)
                 {
                     Monitoring.Log(string.Format("Could not start IxlaVel application because there is no available dispatcher"), "IxlaVel");
 

@@ -1,5 +1,3 @@
-using CRDispatcherLink;
-using CRAppServerSettings;
 
 
 namespace ZalriRex.ApplicationServer

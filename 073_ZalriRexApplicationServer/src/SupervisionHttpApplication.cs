@@ -200,9 +200,9 @@ namespace ZalriRex.ApplicationServer
                 return false;
 
             m_Dispatcher = new DispatcherClient(this.Domain["Dispatcher"] as IDispatcher, DispatcherItemTypes.DispatcherNotification | DispatcherItemTypes.Domain, DispatcherEventTypes.Completed, DispatcherDataModes.All);
-            if (m_Dispatcher == null)
+            if (m_Dispatcher.Dispatcher == null)
             {
-                Monitoring.Log("Could not start sample controller addon because there is no available dispatcher", "Supervision");
+                Monitoring.Log("Could not start supervision application because there is no available dispatcher", "Supervision");
                 return false;
             }
 

@@ -23,7 +23,7 @@ sealed partial class Interpreter
     static string Now => DateTime.Now.ToString(Values.DateFormat, CultureInfo.InvariantCulture);
     static string Hex8 => Guid.NewGuid().ToString("N")[..16].ToUpperInvariant();
 
-    string ResolveDb(string db)
+    internal string ResolveDb(string db)
     {
         if (db == null) return Db;
         var d = Server.FindDb(db) ?? throw new SqlException(911, "Database '" + db + "' does not exist. Make sure that the name is entered correctly.");

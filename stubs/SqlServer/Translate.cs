@@ -144,7 +144,10 @@ sealed class Translator
             string name = it.Alias ?? (it.E is ECol c ? c.Parts[^1] : "");
             items.Add(e + " AS " + Q(name.Length == 0 ? "__col" + items.Count : name));
             names.Add(name);
+            // Only the result columns' types look at the tables' columns.
+            m_From = q.From;
             types.Add(TypeOf(it.E));
+            m_From = null;
         }
         sb.Append(string.Join(", ", items));
         if (record && !star) { m_Out.Names = names; m_Out.Types = types; }
@@ -386,10 +389,28 @@ sealed class Translator
 
     // ------------------------------------------------------------ static types
 
+    List<TableSrc> m_From;
+
+    /// <summary>The declared type of a column of the select's tables, for its result columns (max(DateTimeValue) is a datetime).</summary>
+    TType ColumnType(ECol c, IEnumerable<TableSrc> from)
+    {
+        foreach (var t in from ?? Enumerable.Empty<TableSrc>())
+        {
+            if (t is TJoin j) { var jt = ColumnType(c, new[] { j.L, j.R }); if (jt != null) return jt; continue; }
+            if (t is not TNamed n) continue;
+            var (db, _, name) = Split(n.Name);
+            if (c.Parts.Count > 1 && !string.Equals(c.Parts[^2], n.Alias ?? name, StringComparison.OrdinalIgnoreCase)) continue;
+            var col = m_I.Columns(db == null ? Db : m_I.ResolveDb(db), name).FirstOrDefault(x => string.Equals(x.Name, c.Parts[^1], StringComparison.OrdinalIgnoreCase));
+            if (col != null) return col.Type;
+        }
+        return null;
+    }
+
     public TType TypeOf(Expr e)
     {
         switch (e)
         {
+            case ECol c: return ColumnType(c, m_From);
             case ELit l:
                 return l.Value switch
                 {

@@ -111,7 +111,9 @@ namespace ZalriRex.Statistics
     }
 
     /// <summary>
-    /// The agent's parameters, published as the agent item's "@@Parameters".
+    /// The agent's parameters, published as the agent item's "@@Parameters", in the order of the
+    /// supervision model Agent (Belnolia.Api.Supervision.Models, DataMember Order = position; 0 is
+    /// the id), which the supervision add-ons read; Roles follows.
     /// </summary>
     [Serializable]
     [DispatcherSerializable(KeyName = "@@Parameters", Prefix = "Parameters")]
@@ -123,26 +125,30 @@ namespace ZalriRex.Statistics
         [DispatcherSerializableField] public string AgentAccount { get; set; }
         [DispatcherSerializableField] public string AgentFirstName { get; set; }
         [DispatcherSerializableField] public string AgentLastName { get; set; }
-        [DispatcherSerializableField] public string Group { get; set; }
-        [DispatcherSerializableField] public string SupGroup { get; set; }
-        [DispatcherSerializableField] public bool Active { get; set; }
-        [DispatcherSerializableField] public List<string> Teams { get { return m_Teams; } set { m_Teams = value; } }
-        public UserRoles UserRoles { get; set; }
-        [DispatcherSerializableField] public int Roles { get { return (int)UserRoles; } }
         [DispatcherSerializableField] public string SiteId { get; set; }
         [DispatcherSerializableField] public string ServerId { get; set; }
-        [DispatcherSerializableField] public string Extenstion { get; set; }
+        [DispatcherSerializableField] public List<string> Teams { get { return m_Teams; } set { m_Teams = value; } }
+        [DispatcherSerializableField] public string CurrentPauseId { get; set; }
+        [DispatcherSerializableField] public string CurrentPauseDescription { get; set; }
+        [DispatcherSerializableField] public string Group { get; set; }
+        [DispatcherSerializableField] public bool Active { get; set; }
+        [DispatcherSerializableField] public DateTime LastLoginTime { get { return LastLoginTimeUtc == DateTime.MinValue ? LastLoginTimeUtc : LastLoginTimeUtc + LastLoginTimeTimeZone; } }
+        [DispatcherSerializableField] public DateTime LastLoginTimeUtc { get; set; }
         [DispatcherSerializableField] public string IpAddress { get; set; }
-        public string CurrentPauseId { get; set; }
-        public string CurrentPauseDescription { get; set; }
-        public DateTime LastLoginTimeUtc { get; set; }
+        [DispatcherSerializableField] public string Extenstion { get; set; }
+        [DispatcherSerializableField] public string SupGroup { get; set; }
+        public UserRoles UserRoles { get; set; }
+        [DispatcherSerializableField] public int Roles { get { return (int)UserRoles; } }
         public TimeSpan LastLoginTimeTimeZone { get; set; }
     }
 
     /// <summary>
-    /// The agent's state now, published as the agent item's "@@RealTime": the state (name and
-    /// number), since when (UTC), the pause and waiting codes, the contacts it works on and the
-    /// supervisors following it.
+    /// The agent's state now, published as the agent item's "@@RealTime" in the order of the model
+    /// AgentRealTime: the state (number, name, since when in UTC), each media's state and
+    /// availability, the pause code (9), the contacts it works on, its personal queue, the custom
+    /// figures and the supervisors following it. What the supervisor does not count (the targeted
+    /// callbacks) goes empty. The pause text, waiting code and the lists of contacts and supervisors
+    /// follow.
     /// </summary>
     [Serializable]
     [DispatcherSerializable(KeyName = "@@RealTime", Prefix = "RealTime")]
@@ -155,10 +161,38 @@ namespace ZalriRex.Statistics
             m_Agent = agent;
         }
 
-        [DispatcherSerializableField] public string State { get { return m_Agent.AgentStateList.Current.Value.ToString(); } }
         [DispatcherSerializableField] public int StateId { get { return (int)m_Agent.AgentStateList.Current.Value; } }
+        [DispatcherSerializableField] public string State { get { return m_Agent.AgentStateList.Current.Value.ToString(); } }
         [DispatcherSerializableField] public DateTime StateStart { get { return m_Agent.AgentStateList.Current.StartTime; } }
+        [DispatcherSerializableField] public string VoiceState { get { return m_Agent.ContactTypeState[MediaType.Voice].AgentMediaState.ToString(); } }
+        [DispatcherSerializableField] public bool VoiceAvailable { get { return m_Agent.ContactTypeState[MediaType.Voice].Available; } }
+        [DispatcherSerializableField] public string ChatState { get { return m_Agent.ContactTypeState[MediaType.Chat].AgentMediaState.ToString(); } }
+        [DispatcherSerializableField] public bool ChatAvailable { get { return m_Agent.ContactTypeState[MediaType.Chat].Available; } }
+        [DispatcherSerializableField] public string EmailState { get { return m_Agent.ContactTypeState[MediaType.Mail].AgentMediaState.ToString(); } }
+        [DispatcherSerializableField] public bool EmailAvailable { get { return m_Agent.ContactTypeState[MediaType.Mail].Available; } }
         [DispatcherSerializableField] public string PauseId { get { return m_Agent.Parameters.CurrentPauseId; } }
+        [DispatcherSerializableField] public string ActiveContactInfo { get { return string.Join(",", m_Agent.CurrentContacts.Keys); } }
+        [DispatcherSerializableField] public int PerQueWaiting { get { return m_Agent.PersonnelQueue == null ? 0 : m_Agent.PersonnelQueue.RealTime.Waiting; } }
+        [DispatcherSerializableField] public int PerQueAbandoned { get { return m_Agent.PersonnelQueue == null ? 0 : m_Agent.PersonnelQueue.History.Abandoned; } }
+        [DispatcherSerializableField] public int PerQueProcessed { get { return m_Agent.PersonnelQueue == null ? 0 : m_Agent.PersonnelQueue.History.Processed; } }
+        [DispatcherSerializableField] public int PerQueEnQueue { get { return m_Agent.PersonnelQueue == null ? 0 : m_Agent.PersonnelQueue.History.Received; } }
+        [DispatcherSerializableField] public int AlertLevel { get; set; }
+        [DispatcherSerializableField] public int NumericCustom1 { get; set; }
+        [DispatcherSerializableField] public int NumericCustom2 { get; set; }
+        [DispatcherSerializableField] public int NumericCustom3 { get; set; }
+        [DispatcherSerializableField] public int NumericCustom4 { get; set; }
+        [DispatcherSerializableField] public int NumericCustom5 { get; set; }
+        [DispatcherSerializableField] public int NumericCustom6 { get; set; }
+        [DispatcherSerializableField] public int NumericCustom7 { get; set; }
+        [DispatcherSerializableField] public int NumericCustom8 { get; set; }
+        [DispatcherSerializableField] public int NumericCustom9 { get; set; }
+        [DispatcherSerializableField] public int NumericCustom10 { get; set; }
+        [DispatcherSerializableField] public string MonitoringSupervisors { get { return m_Agent.Supervisors()[0]; } }
+        [DispatcherSerializableField] public string RecordingSupervisors { get { return m_Agent.Supervisors()[3]; } }
+        [DispatcherSerializableField] public bool IsRecording { get { return m_Agent.Supervisors()[3].Length > 0; } }
+        [DispatcherSerializableField] public string ViewingSupervisors { get { return m_Agent.Supervisors()[2]; } }
+        [DispatcherSerializableField] public string ListeningSupervisors { get { return m_Agent.Supervisors()[1]; } }
+        [DispatcherSerializableField] public string ActiveTargetedCallbacks { get { return null; } }
         [DispatcherSerializableField] public string PauseDescription { get { return m_Agent.Parameters.CurrentPauseDescription; } }
         [DispatcherSerializableField] public string WaitingId { get { return m_Agent.CurrentWaitingId; } }
         [DispatcherSerializableField] public List<string> Contacts { get { return new List<string>(m_Agent.CurrentContacts.Keys); } }
@@ -167,24 +201,58 @@ namespace ZalriRex.Statistics
 
     /// <summary>
     /// The agent's handled contacts and messages since the last reset, published as the agent item's
-    /// "@@History".
+    /// "@@History" in the order of the model AgentHistory. The supervisor counts the handled
+    /// contacts and messages; the counts and times by state (undefined, pause, ..., alerting) it does
+    /// not keep go empty.
     /// </summary>
     [Serializable]
     [DispatcherSerializable(KeyName = "@@History", Prefix = "History")]
     public class AgentSupervisionHistory : SupervisionBaseClass
     {
+        [DispatcherSerializableField] public string Undefined { get { return null; } }
+        [DispatcherSerializableField] public string Pause { get { return null; } }
+        [DispatcherSerializableField] public string Off { get { return null; } }
+        [DispatcherSerializableField] public string Waiting { get { return null; } }
+        [DispatcherSerializableField] public string Wrapup { get { return null; } }
+        [DispatcherSerializableField] public string WrapupInbound { get { return null; } }
+        [DispatcherSerializableField] public string WrapupOutbound { get { return null; } }
+        [DispatcherSerializableField] public string WrapupEMail { get { return null; } }
+        [DispatcherSerializableField] public string WrapupChat { get { return null; } }
+        [DispatcherSerializableField] public string Online { get { return null; } }
+        [DispatcherSerializableField] public string HandlingInbound { get { return null; } }
+        [DispatcherSerializableField] public string HandlingOutbound { get { return null; } }
+        [DispatcherSerializableField] public string HandlingEMail { get { return null; } }
+        [DispatcherSerializableField] public string HandlingChat { get { return null; } }
         [DispatcherSerializableField] public int ContactHandled { get; set; }
-        [DispatcherSerializableField] public TimeSpan ContactHandledTime { get; set; }
         [DispatcherSerializableField] public int ContactInboundHandled { get; set; }
-        [DispatcherSerializableField] public TimeSpan ContactInboundHandledTime { get; set; }
         [DispatcherSerializableField] public int ContactOutboundHandled { get; set; }
-        [DispatcherSerializableField] public TimeSpan ContactOutboundHandledTime { get; set; }
         [DispatcherSerializableField] public int ContactEMailHandled { get; set; }
-        [DispatcherSerializableField] public TimeSpan ContactEMailHandledTime { get; set; }
         [DispatcherSerializableField] public int ContactChatHandled { get; set; }
-        [DispatcherSerializableField] public TimeSpan ContactChatHandledTime { get; set; }
         [DispatcherSerializableField] public int ContactMsgSend { get; set; }
         [DispatcherSerializableField] public int ContactMsgReceived { get; set; }
+        [DispatcherSerializableField] public string UndefinedTime { get { return null; } }
+        [DispatcherSerializableField] public string PauseTime { get { return null; } }
+        [DispatcherSerializableField] public string OffTime { get { return null; } }
+        [DispatcherSerializableField] public string WaitingTime { get { return null; } }
+        [DispatcherSerializableField] public string WrapupStateTime { get { return null; } }
+        [DispatcherSerializableField] public string WrapupInboundTime { get { return null; } }
+        [DispatcherSerializableField] public string WrapupOutboundTime { get { return null; } }
+        [DispatcherSerializableField] public string WrapupEMailTime { get { return null; } }
+        [DispatcherSerializableField] public string WrapupChatTime { get { return null; } }
+        [DispatcherSerializableField] public string OnlineTime { get { return null; } }
+        [DispatcherSerializableField] public string HandlingInboundTime { get { return null; } }
+        [DispatcherSerializableField] public string HandlingOutboundTime { get { return null; } }
+        [DispatcherSerializableField] public string HandlingEMailTime { get { return null; } }
+        [DispatcherSerializableField] public string HandlingChatTime { get { return null; } }
+        [DispatcherSerializableField] public TimeSpan ContactHandledTime { get; set; }
+        [DispatcherSerializableField] public TimeSpan ContactInboundHandledTime { get; set; }
+        [DispatcherSerializableField] public TimeSpan ContactOutboundHandledTime { get; set; }
+        [DispatcherSerializableField] public TimeSpan ContactEMailHandledTime { get; set; }
+        [DispatcherSerializableField] public TimeSpan ContactChatHandledTime { get; set; }
+        [DispatcherSerializableField] public string Preview { get { return null; } }
+        [DispatcherSerializableField] public string PreviewTime { get { return null; } }
+        [DispatcherSerializableField] public string Alerting { get { return null; } }
+        [DispatcherSerializableField] public string AlertingTime { get { return null; } }
     }
 
     /// <summary>

@@ -261,6 +261,21 @@ namespace ZalriRex.Supervision
                 }
                 MonitoringLog(ex.ToString(), MonitoringLevel.IsError);
             }
+            BufferDispatched();
+        }
+
+        /// <summary>
+        /// When the queue ran empty (only the item just done is counted), the buffer of published
+        /// items is in the dispatcher: the supervision database (SupervisionHttpApplication, 073)
+        /// takes this trigger on its domain item as the signal to store what changed.
+        /// </summary>
+        private void BufferDispatched()
+        {
+            if (m_QueueProcessingThread.Count <= 1)
+            {
+                try { m_DispatcherClient.TriggerItem(Dispatcher.DispatcherItemTypes.Domain, @"033746BA3B754C63ABDF4E872BAED03C", @"@@BufferDispatched", null); }
+                catch { }
+            }
         }
 
         /// <summary>Adds the dispatcher item.</summary>

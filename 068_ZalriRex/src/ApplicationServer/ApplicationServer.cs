@@ -53,7 +53,9 @@ namespace ZalriRex.ApplicationServer
         Base64Text = 2,
         UriText = 3,
         Json = 4,
-        BinaryTLV1 = 5,
+        // The binary form of the events (sequence, count, DataFormatter values) is the serialized
+        // one: DispatcherHttpLink polls with fmt=0 and reads it.
+        BinaryTLV1 = Serialized,
         Binary = BinaryTLV1,
         AjaxDiv = 6,
         Command = 7,

@@ -18,7 +18,7 @@ namespace ZalriRex.ApplicationServer.Formatting
         private const byte TagNull = 0, TagString = 1, TagBoolean = 2, TagByte = 3, TagInt16 = 4,
             TagInt32 = 5, TagInt64 = 6, TagUInt16 = 7, TagUInt32 = 8, TagUInt64 = 9, TagSingle = 10,
             TagDouble = 11, TagDecimal = 12, TagDateTime = 13, TagTimeSpan = 14, TagGuid = 15,
-            TagBytes = 16, TagChar = 17, TagArray = 18, TagDictionary = 19, TagSByte = 20;
+            TagBytes = 16, TagChar = 17, TagArray = 18, TagDictionary = 19, TagSByte = 20, TagStrings = 21;
 
         private static readonly Stack<DataFormatter> m_Pool = new Stack<DataFormatter>();
         private const int MaxPooled = 32;
@@ -95,6 +95,14 @@ namespace ZalriRex.ApplicationServer.Formatting
                 WriteByte(TagBytes); WriteInteger((uint)bytes.Length, 4); Write(bytes, 0, bytes.Length);
                 return;
             }
+            if (value is string[])
+            {
+                // String arrays (the supervision items' values) come back as string arrays.
+                string[] strings = (string[])value;
+                WriteByte(TagStrings); WriteInteger((uint)strings.Length, 4);
+                foreach (string item in strings) Serialize(item);
+                return;
+            }
             if (value is IDictionary)
             {
                 IDictionary dictionary = (IDictionary)value;
@@ -143,6 +151,10 @@ namespace ZalriRex.ApplicationServer.Formatting
                     object[] items = new object[(int)ReadInteger(4)];
                     for (int i = 0; i < items.Length; i++) items[i] = Deserialize();
                     return items;
+                case TagStrings:
+                    string[] strings = new string[(int)ReadInteger(4)];
+                    for (int i = 0; i < strings.Length; i++) strings[i] = (string)Deserialize();
+                    return strings;
                 case TagDictionary:
                     int count = (int)ReadInteger(4);
                     Hashtable table = new Hashtable(count);

@@ -511,19 +511,20 @@ namespace ZalriRex.Dialer
 		/// </summary>
 		public int LastProfit
 		{
-			// The five slots form a ring buffer. The index is reset to 0 when it reaches the last
-			// slot and is never incremented here, so writes land in slot 0 unless the index is
-			// advanced elsewhere.
+			// The five slots form a ring buffer: a profit goes to the slot at the index, which then
+			// moves on, back to slot 0 after the last slot (the buffer is then full).
 			set
 			{
+				m_LastExpectedProfits[m_LastExpectedProfitIndex] = value;
 				if (m_LastExpectedProfitIndex == m_LastExpectedProfits.Length - 1)
 				{
 					m_LastExpectedProfitsInitialized = true;
 					m_LastExpectedProfitIndex = 0;
 				}
-				m_LastExpectedProfits[m_LastExpectedProfitIndex] = value;
+				else
+					m_LastExpectedProfitIndex++;
 			}
-			get { return m_LastExpectedProfits[m_LastExpectedProfitIndex]; }
+			get { return m_LastExpectedProfits[(m_LastExpectedProfitIndex + m_LastExpectedProfits.Length - 1) % m_LastExpectedProfits.Length]; }
 		}
 
 		/// <summary>
@@ -540,8 +541,8 @@ namespace ZalriRex.Dialer
 		public int ExpectedProfit
 		{
 			// The average is taken over all five slots once the buffer has wrapped. Before that it
-			// covers slots up to the current index. For example, with values 10 and 20 and the
-			// index at 1, the result is 30 / 2 = 15. Integer division truncates.
+			// covers the slots written, those before the index. For example, with values 10 and 20
+			// and the index at 2, the result is 30 / 2 = 15. Integer division truncates.
 			get
 			{
 				int partialSum = 0;
@@ -553,7 +554,7 @@ namespace ZalriRex.Dialer
 				{
 					return partialSum / m_LastExpectedProfits.Length;
 				}
-				return partialSum / (m_LastExpectedProfitIndex + 1);
+				return partialSum / Math.Max(1, m_LastExpectedProfitIndex);
 			}
 		}
 

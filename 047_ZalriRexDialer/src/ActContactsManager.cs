@@ -66,7 +66,8 @@ namespace ZalriRex.Dialer
             get
             {
                 IContactsDataSource[] sources = m_Provider.CachedDataSources;
-                Array.Sort(sources, (a, b) => b.ExpectedProfit.CompareTo(a.ExpectedProfit));
+                Array.Sort(sources);
+                Array.Reverse(sources);
                 return sources;
             }
         }

@@ -53,6 +53,10 @@ namespace ZalriRex.Dialer
                 Monitoring.Log("The dialer needs the domain's AdminAccess and Dispatcher", "Dialer", MonitoringLevel.Error);
                 return false;
             }
+            // The engine reads the domain's black list factory (the black list application,
+            // "BlackListProcessor") under a key of its own.
+            if (Domain["BlackListProcessor"] is IBlackListFactory)
+                Domain[global::A.KQ.A(4008)] = Domain["BlackListProcessor"];
             m_Engine = new DialerEngine(admin, dispatcher, m_DialerSettings, m_DomainSettings);
             m_Engine.Start();
             Domain["Dialer"] = m_Engine;

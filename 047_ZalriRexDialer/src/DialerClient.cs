@@ -9,9 +9,10 @@ namespace ZalriRex.Dialer
     {
         /// <summary>
         /// The dialer's link to the controller, through the dispatcher. A dial is the dial's item
-        /// (DispatcherItemTypes.Call, the dial id) with its data ("@@Destination", "@@ActivityId",
-        /// "@@CustomerId", "@@ContactListId", "@@UUI", ...), then the "@@RequestDial" trigger on it,
-        /// whose parameter holds, in this order: dial id, customer id, contact list id (the
+        /// (DispatcherItemTypes.Call, the dial id) with its data (the request under "@@CustomerId",
+        /// "@@ContactListId", "@@ActivityId", "@@Destination", ... "@@ExtendedCarrierId", then
+        /// "@@Direction", "@@UUI", ...), then the "@@RequestDial" trigger on it, whose parameter
+        /// holds the request, in this order: dial id, customer id, contact list id (the
         /// contact's id in its list), activity id, destination, media, target queue, target worker,
         /// description, locked dialing, manual, preview, black list verified, originator, carrier,
         /// location, resource, numbering rules evaluated, extended carrier. "@@CancelDial" cancels
@@ -59,14 +60,18 @@ namespace ZalriRex.Dialer
                 }
                 string worker = targetWorkerId ?? m_Engine.GetLockedAgent(externalId);
                 m_Engine.SetUUI(dialId, currentRecordedPhoneNumber);
-                Dispatcher.AddItem(DispatcherItemTypes.Call, dialId);
-                Dispatcher.SetItemData(DispatcherItemTypes.Call, dialId,
-                    new string[] { "@@Destination", "@@Media", "@@TargetQueue", "@@TargetWorker", "@@CustomerDescription", "@@Direction", "@@ActivityId", "@@CustomerId", "@@ContactListId", "@@Location", "@@Originator", "@@UUI", "@@Voicemail", "@@VoicemailResource", "@@DialHistory", "@@RestrictedDialStartDate", "@@Preview", "@@DialGroup", "@@LockId" },
-                    new object[] { destination, media, targetQueueId, worker, description, "O", activityId, customerId, contactListId, location, agentFavoriteRecordedNumber, currentRecordedPhoneNumber, phoneTypeId, voicemailResource, dialHistory, restrictedDialStartDate, dialAhead, contactProperties, externalId });
-                return Dispatcher.TriggerItem(DispatcherItemTypes.Call, dialId, "@@RequestDial", new object[] {
+                object[] request = new object[] {
                     dialId, customerId, contactListId, activityId, destination, media, targetQueueId, worker, description,
                     !string.IsNullOrEmpty(externalId), isManual, dialAhead, agentListenToRecording, agentFavoriteRecordedNumber, carrierId, location, recordedUrl,
-                    dialingHints != null && destination != null && dialingHints.Contains(destination), recordedPhoneNumber });
+                    dialingHints != null && destination != null && dialingHints.Contains(destination), recordedPhoneNumber };
+                Dispatcher.AddItem(DispatcherItemTypes.Call, dialId);
+                // The request also stays in the item's data, where the controller reads it.
+                Dispatcher.SetItemData(DispatcherItemTypes.Call, dialId,
+                    new string[] { "@@CustomerId", "@@ContactListId", "@@ActivityId", "@@Destination", "@@Media", "@@TargetQueue", "@@TargetWorker", "@@CustomerDescription",
+                        "@@LockedDialing", "@@Manual", "@@Preview", "@@BlackListVerified", "@@Originator", "@@CarrierId", "@@Location", "@@ResourceId", "@@NumberingRulesEvaluated", "@@ExtendedCarrierId",
+                        "@@Direction", "@@UUI", "@@Voicemail", "@@VoicemailResource", "@@DialHistory", "@@RestrictedDialStartDate", "@@DialGroup", "@@LockId" },
+                    request.Skip(1).Concat(new object[] { "O", currentRecordedPhoneNumber, phoneTypeId, voicemailResource, dialHistory, restrictedDialStartDate, contactProperties, externalId }).ToArray());
+                return Dispatcher.TriggerItem(DispatcherItemTypes.Call, dialId, "@@RequestDial", request);
             }
 
             /// <summary>
@@ -118,6 +123,7 @@ namespace ZalriRex.Dialer
                             continue;
                         m_LastDialInfo[agent] = dialingStart;
                     }
+                    Dispatcher.AddItem(DispatcherItemTypes.Agent, agent);
                     Dispatcher.SetItemData(DispatcherItemTypes.Agent, agent, "@@AgentDialInfo", new string[] { destination, cleaned, customerId ?? description, destination });
                 }
             }

@@ -328,6 +328,7 @@ namespace ZalriRex.Dialer
         /// <summary>Publishes an agent's dialer lock on its dispatcher item ("@@LockId").</summary>
         public void PublishAgentLock(string agentId, string lockId)
         {
+            m_MainDispatcher.AddItem(DispatcherItemTypes.Agent, agentId);
             m_MainDispatcher.SetItemData(DispatcherItemTypes.Agent, agentId, "@@LockId", lockId);
         }
 
@@ -595,12 +596,14 @@ namespace ZalriRex.Dialer
         /// <summary>Publishes an activity's remarks and rates on its dispatcher item.</summary>
         public void DispatchActivityRemarks(string activityId, string remarks, int connectionProbability, int congestionRatio, int alertLevel)
         {
+            m_MainDispatcher.AddItem(DispatcherItemTypes.Activity, activityId);
             m_MainDispatcher.SetItemData(DispatcherItemTypes.Activity, activityId, new string[] { "@@Remarks", "@@ConnectionProbability", "@@CongestionRatio", "@@AlertLevel" }, new object[] { remarks, connectionProbability, congestionRatio, alertLevel });
         }
 
         /// <summary>Publishes an activity's contact counts on its dispatcher item ("@@ContactListInfo").</summary>
         public void DispatchSupInfo(SystemDataInformation sdi)
         {
+            m_MainDispatcher.AddItem(DispatcherItemTypes.Activity, sdi.ActivityId);
             m_MainDispatcher.SetItemData(DispatcherItemTypes.Activity, sdi.ActivityId, "@@ContactListInfo", new int[] { sdi.CampaignTotal, sdi.CampaignToCall, sdi.CampaignFresh, sdi.CampaignCalbacks, sdi.ActTotal, sdi.ActToCall, sdi.ActFresh, sdi.ActCallbacks, sdi.AvgQuotaProgress });
         }
 

@@ -334,6 +334,8 @@ namespace ZalriRex.Admin
                         END", tb), ZalriRex.Data.DbRole.DataReader, ZalriRex.Data.DbPermission.Execute);
             }
             catch { }
+            // Voicemail is a bit that may not be null; the providers pass no @voicemail (null) for a
+            // callback that leaves none, which keeps 0.
             try
             {
                 int ret_rc = ZalriRex.Data.DataManager.CreateOrAlter(connection0, ZalriRex.Data.SqlObjectType.SqlStoredProcedure, "InternalSetCallback" + dt, string.Format(@"
@@ -356,7 +358,7 @@ namespace ZalriRex.Admin
                         AS
                         BEGIN
 
-                        if exists (select * from [{0}] where Internal__Id__=@id) update [{0}] set State=@state, DialStartDate=@dialStartDate, DialEndDate=@dialEndDate, CurrentActivity=case when @currentActivity is null then case when substring(CurrentActivity,1,1)='_' then PreviousActivity else CurrentActivity end else @currentActivity end, PreviousActivity=case when substring(CurrentActivity,1,1)='_' then PreviousActivity else CurrentActivity end, LastActivityChange = case when substring(@currentActivity,1,1)<>'_' and @currentActivity<>CurrentActivity then @now else LastActivityChange end, TargetHandler=@targetHandler, [TargetDestination]=@targetDestination, SortInfo=-2, DialingModeOverride=@dialingModeOverride, Voicemail=@voicemail, VoicemailResource = @voicemailresource, UUI = @uui  WHERE Internal__Id__=@id else insert into [{0}] (State, CreationTime, DialStartDate, DialEndDate, CurrentActivity, PreviousActivity, TargetHandler, [TargetDestination], SortInfo, DialingModeOverride, Internal__Id__, DialedCurrentActivity, LastActivityChange, LastHandlingTime, Voicemail, VoicemailResource, UUI) values (@state, getdate(), @dialStartDate, @dialEndDate, @currentActivity, @previousActivity, @targetHandler, @targetDestination, -2, @dialingModeOverride, @id, 0, @now, @now, @voicemail, @voicemailresource, @uui)
+                        if exists (select * from [{0}] where Internal__Id__=@id) update [{0}] set State=@state, DialStartDate=@dialStartDate, DialEndDate=@dialEndDate, CurrentActivity=case when @currentActivity is null then case when substring(CurrentActivity,1,1)='_' then PreviousActivity else CurrentActivity end else @currentActivity end, PreviousActivity=case when substring(CurrentActivity,1,1)='_' then PreviousActivity else CurrentActivity end, LastActivityChange = case when substring(@currentActivity,1,1)<>'_' and @currentActivity<>CurrentActivity then @now else LastActivityChange end, TargetHandler=@targetHandler, [TargetDestination]=@targetDestination, SortInfo=-2, DialingModeOverride=@dialingModeOverride, Voicemail=isnull(@voicemail, 0), VoicemailResource = @voicemailresource, UUI = @uui  WHERE Internal__Id__=@id else insert into [{0}] (State, CreationTime, DialStartDate, DialEndDate, CurrentActivity, PreviousActivity, TargetHandler, [TargetDestination], SortInfo, DialingModeOverride, Internal__Id__, DialedCurrentActivity, LastActivityChange, LastHandlingTime, Voicemail, VoicemailResource, UUI) values (@state, getdate(), @dialStartDate, @dialEndDate, @currentActivity, @previousActivity, @targetHandler, @targetDestination, -2, @dialingModeOverride, @id, 0, @now, @now, isnull(@voicemail, 0), @voicemailresource, @uui)
 
                         END", tb), ZalriRex.Data.DbRole.DataReader, ZalriRex.Data.DbPermission.Execute);
             }
@@ -614,6 +616,32 @@ namespace ZalriRex.Admin
                                             end";
                 cmd.ExecuteNonQuery();
                 ZalriRex.Data.DataManager.GrantPermissions(connection0, "GetTimeSequenceDescription", ZalriRex.Data.DbRole.DataReader, ZalriRex.Data.DbPermission.Execute);
+
+                // The average progress of the quota table the contact providers read
+                // (SqlContactsProvider: AvgProgress<table> in the quota sort orders and filters,
+                // AvgProgressGlobal<table> in the supervision figures): the mean RelativeProgress of
+                // one quota, or of all, over the sequences @minDelay to @maxDelay sequences before
+                // the one of @now (every sequence when the granularity gives none); 0 without rows.
+                foreach (string function in new[] { "AvgProgress" + qu, "AvgProgressGlobal" + qu })
+                {
+                    bool global = function.StartsWith("AvgProgressGlobal");
+                    cmd.CommandText = string.Format(@"IF  EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'[dbo].[{0}]') AND type in (N'FN'))DROP Function [dbo].[{0}]", function);
+                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = string.Format(@"create function [dbo].[{0}]
+                                            ( {2}@now datetime, @minDelay int, @maxDelay int, @granularity int )
+                                            returns float
+                                            as
+                                            begin
+                                                declare @current int
+                                                declare @return float
+                                                select @current = dbo.GetTimeSequence(@now, @granularity)
+                                                select @return = avg(cast(RelativeProgress as float)) from [dbo].[{1}]
+                                                    where {3}(@current < 0 or (@current - Sequence >= @minDelay and @current - Sequence <= @maxDelay))
+                                                RETURN isnull(@return, 0)
+                                            end", function, qu, global ? "" : "@quotaId nvarchar(250), ", global ? "" : "QuotaId = @quotaId and ");
+                    cmd.ExecuteNonQuery();
+                    ZalriRex.Data.DataManager.GrantPermissions(connection0, function, ZalriRex.Data.DbRole.DataReader, ZalriRex.Data.DbPermission.Execute);
+                }
             }
 
 

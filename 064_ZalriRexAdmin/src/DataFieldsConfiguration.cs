@@ -175,15 +175,59 @@ namespace ZalriRex.Admin
 
 	/// <summary>
 	/// The data sources of a configured campaign: what DataFieldsConfiguration.ToDataSources gives,
-	/// with the campaign's field configuration inside the data source.
+	/// with the campaign's field configuration inside the data source, and what the contacts
+	/// provider reads of it: the contact id (the contact table's key), the description and customer
+	/// id fields, and one destination per
+	/// phone, e-mail or chat field (in the order of the fields, the first the cheapest).
 	/// </summary>
 	public static class DataFieldsConfigurationExtensions
 	{
 		public static XmlDocument ToDataSources(this DataFieldsConfiguration configuration, string activityId, DBConnectionProperties connectionProperties, string userTable)
 		{
 			XmlDocument doc = DataFieldsConfiguration.ToDataSources(activityId, connectionProperties, userTable);
-			doc.DocumentElement.FirstChild.AppendChild(doc.ImportNode(configuration.ToXml().DocumentElement, true));
+			XmlNode source = doc.DocumentElement.FirstChild;
+			source.AppendChild(doc.ImportNode(configuration.ToXml().DocumentElement, true));
+			AppendText(source, "contactId", "Internal__Id__");
+			XmlElement destinations = doc.CreateElement("destinations");
+			foreach (DataFieldsConfiguration.FieldConfig field in configuration.Fields)
+			{
+				string media, type;
+				switch (field.FieldMeaning)
+				{
+					case FieldMeanings.ContactDescription:
+						AppendText(source, "description", field.Name);
+						continue;
+					case FieldMeanings.CustomerId:
+						AppendText(source, "customerId", field.Name);
+						continue;
+					case FieldMeanings.HomePhoneNumber: media = "Voice"; type = "Home"; break;
+					case FieldMeanings.BusinessPhoneNumber: media = "Voice"; type = "Work"; break;
+					case FieldMeanings.HomeMobileNumber: media = "Voice"; type = "Home"; break;
+					case FieldMeanings.BusinessMobileNumber: media = "Voice"; type = "Work"; break;
+					case FieldMeanings.MobileNumber: media = "Voice"; type = "Home"; break;
+					case FieldMeanings.HomeEmail: media = "Mail"; type = "Home"; break;
+					case FieldMeanings.BusinessEmail: media = "Mail"; type = "Work"; break;
+					case FieldMeanings.HomeChat: media = "Chat"; type = "Home"; break;
+					case FieldMeanings.BusinessChat: media = "Chat"; type = "Work"; break;
+					default: continue;
+				}
+				XmlElement destination = doc.CreateElement("destination");
+				destination.SetAttribute("value", field.Name);
+				destination.SetAttribute("mediavalue", media);
+				destination.SetAttribute("typevalue", type);
+				destination.SetAttribute("rolevalue", "Direct");
+				destination.SetAttribute("costvalue", destinations.ChildNodes.Count.ToString());
+				destinations.AppendChild(destination);
+			}
+			source.AppendChild(destinations);
 			return doc;
+		}
+
+		private static void AppendText(XmlNode parent, string name, string text)
+		{
+			XmlElement element = parent.OwnerDocument.CreateElement(name);
+			element.InnerText = text;
+			parent.AppendChild(element);
 		}
 	}
 }

@@ -63,8 +63,8 @@ namespace ZalriRex.Admin
 		[DBSerializableField(Default = "0", Nullable = false, Description = "The expected profit.")]
 		public float ExpectedProfit { get; set; }
 
-		[DBSerializableField(Default = "0", Nullable = false, Description = "The maximum number of dials.")]
-		public int MaxDialAttempts { get; set; }
+		[DBSerializableField(Description = "The maximum number of dials (none or negative: no limit).")]
+		public int? MaxDialAttempts { get; set; }
 
 		[DBSerializableField(Default = "0", Nullable = false, Description = "The number of dials.")]
 		public int TotalDialed { get; set; }

@@ -104,13 +104,13 @@ namespace ZalriRex.Dialer
         }
 
         /// <summary>
-        /// Five-slot store of recent profits. The getter reads the slot at the current index. The
-        /// setter writes the value at the index and moves to the next slot, marking the store as
+        /// Five-slot store of recent profits. The getter reads the slot last written. The setter
+        /// writes the value at the index and moves to the next slot, marking the store as
         /// initialized and moving back to slot 0 once the last slot is written.
         /// </summary>
         public int LastProfit {
             get {
-                return m_LastExpectedProfits[m_LastExpectedProfitIndex];
+                return m_LastExpectedProfits[(m_LastExpectedProfitIndex + m_LastExpectedProfits.Length - 1) % m_LastExpectedProfits.Length];
             }
             set {
                 m_LastExpectedProfits[m_LastExpectedProfitIndex] = value;
@@ -147,8 +147,8 @@ namespace ZalriRex.Dialer
 
         /// <summary>
         /// Average of the stored profits. Once initialized, the sum is divided by all five slots.
-        /// Before that, it is divided by index + 1. For example, slots {1,0,0,0,0} with index 0
-        /// give 1 / 1 = 1.
+        /// Before that, it is divided by the slots written, the index. For example, slots
+        /// {1,0,0,0,0} with index 1 give 1 / 1 = 1.
         /// </summary>
         public int ExpectedProfit {
             get {
@@ -159,7 +159,7 @@ namespace ZalriRex.Dialer
                 if (m_LastExpectedProfitsInitialized)
                     return ret / m_LastExpectedProfits.Length;
                 
-                return ret / (m_LastExpectedProfitIndex + 1);
+                return ret / Math.Max(1, m_LastExpectedProfitIndex);
             }
         }
 

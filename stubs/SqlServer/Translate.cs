@@ -184,6 +184,14 @@ sealed class Translator
                 + " AND ((" + a[5] + " IS NULL AND col IS NULL) OR (" + a[5] + " IS NOT NULL AND col IS NOT NULL AND (" + a[6] + " IS NULL OR col = " + a[6] + "))))";
             return sql + " AS " + Q(f.Alias ?? "fn_listextendedproperty");
         }
+        if (name == "string_split" && f.Name.Count == 1)
+        {
+            // (string, separator): one row per part, in a column "value" (SQLite's json_each over
+            // the string made a JSON array); no row for a null string
+            var a = f.Args.Select(Expr).ToList();
+            string text = "replace(replace(" + a[0] + ", '\\', '\\\\'), '\"', '\\\"')";
+            return "(SELECT value FROM json_each('[\"' || replace(" + text + ", " + a[1] + ", '\",\"') || '\"]')) AS " + Q(f.Alias ?? "string_split");
+        }
         var (db, _, fn) = Split(f.Name);
         var module = m_I.FindModule(db ?? Db, fn);
         if (module != null && module.Inline != null)
@@ -374,6 +382,7 @@ sealed class Translator
                 case "reverse": return "tsql_reverse(" + A(0) + ")";
                 case "stuff": return "tsql_stuff(" + A(0) + ", " + A(1) + ", " + A(2) + ", " + A(3) + ")";
                 case "patindex": return "tsql_patindex(" + A(0) + ", " + A(1) + ")";
+                case "string_agg": return "group_concat(" + A(0) + ", " + A(1) + ")";
                 case "rand": return "(abs(random()) % 1000000) / 1000000.0";
             }
         }
@@ -439,6 +448,7 @@ sealed class Translator
                     case "db_name": case "object_name": case "quotename": case "upper": case "lower": case "ltrim": case "rtrim": case "replace":
                     case "substring": case "left": case "right": case "str": case "replicate": case "space": case "suser_sname": case "suser_name":
                     case "user_name": case "host_name": case "app_name": case "error_message": case "reverse": case "stuff": case "char": case "nchar":
+                    case "string_agg":
                         return TType.NVarChar;
                     case "power": case "sqrt": case "rand": return TType.Float;
                 }

@@ -1,0 +1,91 @@
+using System;
+using System.Linq;
+using System.Xml;
+using Xunit;
+using ZalriRex;
+using ZalriRex.Dialer;
+
+namespace Dialer.Tests
+{
+    /// <summary>
+    /// The contact sources' rules in this process: which contacts of a campaign's list the SQL
+    /// source gives, in which order, and how the cached sources rank by profit.
+    /// </summary>
+    [Collection("Campaign")]
+    public class ContactRuleTests
+    {
+        private readonly CampaignFixture m_Campaign;
+
+        public ContactRuleTests(CampaignFixture campaign)
+        {
+            m_Campaign = campaign;
+        }
+
+        [Fact]
+        public void Selection_ContactsDueInTheActivity_InTheSortOrder_TakenOnce_TargetedCallbacksApart()
+        {
+            CampaignData data = m_Campaign.Data;
+            string activity = m_Campaign.AddActivity(), other = m_Campaign.AddActivity();
+            DateTime now = DateTime.Now;
+            Func<string, string, object[], string> contact = (name, assignments, values) =>
+            {
+                string id = data.AddContact(activity, name, "0471700000");
+                if (assignments != null)
+                    data.SetSystemData(id, assignments, values);
+                return id;
+            };
+            string anna = contact("Anna", null, null), bert = contact("Bert", null, null), carl = contact("Carl", null, null);
+            string callback = contact("Dora", "State=@p1, DialStartDate=@p2, DialEndDate=@p3", new object[] { (int)ContactState.Callback, now.AddHours(-1), now.AddHours(1) });
+            // Not given: dial attempts used up, not before a later time, excluded, in another
+            // activity, locked, a callback whose time is over, a callback for an agent.
+            contact("Emil", "MaxDialAttempts=@p1, TotalDialed=@p1", new object[] { 2 });
+            contact("Fred", "DialStartDate=@p1", new object[] { now.AddHours(1) });
+            contact("Gina", "Excluded=1", new object[0]);
+            contact("Hans", "CurrentActivity=@p1", new object[] { other });
+            contact("Ines", "State=@p1", new object[] { (int)ContactState.Locked });
+            contact("Jack", "State=@p1, DialStartDate=@p2, DialEndDate=@p3", new object[] { (int)ContactState.Callback, now.AddHours(-2), now.AddHours(-1) });
+            string targeted = contact("Kurt", "State=@p1, DialStartDate=@p2, DialEndDate=@p3, TargetHandler=@p4", new object[] { (int)ContactState.Callback, now.AddHours(-1), now.AddHours(1), "agent7" });
+
+            // The campaign's own datasources may sort the list (here by name, descending).
+            using (DBContactsProvider provider = m_Campaign.Sources(activity, sources =>
+            {
+                XmlElement order = sources.CreateElement("UserSortOrders");
+                XmlElement part = sources.CreateElement("SortPart");
+                part.SetAttribute("FieldName", "Name");
+                part.SetAttribute("Asc", "False");
+                order.AppendChild(part);
+                sources.DocumentElement.FirstChild.AppendChild(order);
+            }))
+            {
+                // The call the dialer makes (ActContactsManager: the source's skills-aware retrieval).
+                IContactsDataSource11 list = (IContactsDataSource11)provider.DataSources.Single();
+                ContactInformation[] next = list.GetNextContacts(20, MediaType.Voice, activity, null).Where(c => c != null).ToArray();
+                Assert.Equal(new[] { callback, carl, bert, anna }, next.Select(c => c.ContactId));
+                Assert.Equal(new[] { true, false, false, false }, next.Select(c => c.IsCallback));
+                Assert.Empty(list.GetNextContacts(20, MediaType.Voice, activity, null).Where(c => c != null));
+                Assert.Equal(new[] { targeted }, list.GetTargetedCallbacks(MediaType.Voice, activity).Where(c => c != null).Select(c => c.ContactId));
+            }
+        }
+
+        [Fact]
+        public void Cache_SourcesRankByTheProfitOfTheirLastFiveContacts()
+        {
+            SqlContactsProvider list = new SqlContactsProvider();
+            ZalriRex.Dialer.SFContactsProvider crm = new ZalriRex.Dialer.SFContactsProvider();
+            // Each contact a source gives records its profit; five are kept.
+            foreach (int profit in new[] { 100, 100, 10, 10, 10, 10, 10 })
+                list.LastProfit = profit;
+            foreach (int profit in new[] { 20, 40 })
+                crm.LastProfit = profit;
+            Assert.Equal(10, list.ExpectedProfit);
+            Assert.Equal(30, crm.ExpectedProfit);
+            Assert.Equal(40, crm.LastProfit);
+
+            // The dialer takes from the most profitable cached source first (ActContactsManager).
+            IContactsDataSource[] cached = { new CachedDataSource(list, MediaType.Voice, "a"), new CachedDataSource(crm, MediaType.Voice, "a") };
+            Array.Sort(cached);
+            Array.Reverse(cached);
+            Assert.Equal(new[] { 30, 10 }, cached.Select(s => s.ExpectedProfit));
+        }
+    }
+}

@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AppServer.Tests;
+using Xunit;
+using ZalriRex;
+using ZalriRex.Dispatcher;
+
+namespace Dialer.Tests
+{
+    /// <summary>
+    /// I1: the dialer application of the shipped configuration, through the dispatcher's line
+    /// protocol, playing the agents' sessions ("@@Available") and the controller (it receives the
+    /// "@@RequestDial" triggers and answers with "@@DialingProgress").
+    /// </summary>
+    [Collection("DialerServer")]
+    public class DialerJobTests
+    {
+        private readonly DialerServer m_Server;
+
+        public DialerJobTests(DialerServer server)
+        {
+            m_Server = server;
+        }
+
+        [Fact]
+        public void I1_ProgressiveActivityDialsItsContactsForItsAgent_WritesBackTheRules_SkipsTheBlackList_PredictiveWaitsForALicence()
+        {
+            DialerServer.Outbound progressive = m_Server.Progressive, predictive = m_Server.Predictive;
+            string busy = progressive.Contacts["0471100001"], noAnswer = progressive.Contacts["0471100002"], blackListed = progressive.Contacts["0471100003"];
+            // The black list of the progressive activity holds the third contact's number.
+            m_Server.Get("/blacklist/?action=add&activityid=" + progressive.Id + "&number=0471100003&level=1");
+
+            using (DispatcherLine line = new DispatcherLine(m_Server.DispatcherPort))
+            {
+                Assert.StartsWith("res True", line.Ask("hello"));
+                Assert.Equal("res True", line.Ask("sink Contact Trigger Data"));
+                line.Ready(predictive.Agents.Concat(progressive.Agents).ToArray());
+
+                // One dial at a time for the one agent: the controller answers busy for the first
+                // contact, no answer for the second.
+                Dictionary<string, string> dialed = new Dictionary<string, string>();
+                for (int i = 0; i < 2; i++)
+                {
+                    DispatcherLine.Event request = line.NextDial(progressive.Id, 20000);
+                    Assert.True(request != null, "No dial request; dialed " + string.Join(", ", dialed.Keys) + "\n" + m_Server.Output);
+                    object[] dial = (object[])request.Value;
+                    string destination = (string)dial[4];
+                    Assert.Equal(request.ItemId, dial[0]);
+                    Assert.Equal(MediaType.Voice, dial[5]);
+                    Assert.Equal(progressive.Agents[0], dial[7]);
+                    Assert.Equal(true, dial[9]);
+                    dialed.Add(destination, request.ItemId);
+                    line.Ended(request.ItemId, destination == "0471100001" ? "Busy" : "NoAnswer");
+                }
+                Assert.Equal(new[] { "0471100001", "0471100002" }, new SortedSet<string>(dialed.Keys));
+                // Nothing else is dialed: the black-listed number, the predictive activity (no
+                // licence), the two contacts whose next try is later.
+                Assert.Null(line.NextDial(progressive.Id, 3000));
+                Assert.Null(line.NextDial(predictive.Id, 0));
+            }
+
+            // Busy: the settings' rule (RETRY_AT in 10 minutes); no answer: the activity's rule
+            // (a callback in 30 minutes, valid 60 more). A progressive dial not reached leaves the
+            // dial count alone (ActivityEngine.HandleNotAbleToReach).
+            CampaignData data = m_Server.Data;
+            Assert.True(ServerProcess.WaitFor(() => data.SystemData(noAnswer)["State"] as int? == (int)ContactState.Callback, 10000), m_Server.Output);
+            Dictionary<string, object> busyData = data.SystemData(busy);
+            Assert.Equal((int)ContactState.Busy, busyData["State"]);
+            Assert.Equal((int)DialDisconnectionReason.Busy, busyData["LastDialStatus"]);
+            Assert.Equal(0, busyData["TotalDialed"]);
+            Assert.Equal("0471100001", busyData["LastDialedDestination"]);
+            Assert.InRange(((DateTime)busyData["DialStartDate"] - DateTime.Now).TotalMinutes, 9, 10);
+            Dictionary<string, object> noAnswerData = data.SystemData(noAnswer);
+            Assert.Equal((int)DialDisconnectionReason.NoAnswer, noAnswerData["LastDialStatus"]);
+            Assert.InRange(((DateTime)noAnswerData["DialStartDate"] - DateTime.Now).TotalMinutes, 29, 30);
+            Assert.InRange(((DateTime)noAnswerData["DialEndDate"] - DateTime.Now).TotalMinutes, 89, 90);
+            Dictionary<string, object> blackListedData = data.SystemData(blackListed);
+            Assert.Equal((int)ContactState.Excluded, blackListedData["State"]);
+            Assert.Equal("_DNR", blackListedData["CurrentActivity"]);
+            Assert.Equal(0, data.SystemData(predictive.Contacts["0471100004"])["State"]);
+            Assert.Contains("<activity id=\"" + progressive.Id + "\"", m_Server.Get("/dialer/"));
+        }
+    }
+}

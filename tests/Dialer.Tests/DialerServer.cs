@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using AppServer.Tests;
+using Tests.Common;
+using Xunit;
+using ZalriRex;
+using ZalriRex.Admin;
+
+namespace Dialer.Tests
+{
+    /// <summary>
+    /// bin/CrAppServer.exe with the shipped configuration (dialer add-on and application, admin,
+    /// dispatcher, HTTP server), run from a copy of bin/ on free ports over an admin database
+    /// holding a campaign made by AdminAccess, its activities each on a queue of their own with
+    /// their agents and contacts: I1's progressive activity (callback rule for no answer, a black
+    /// list of its own) and predictive activity; the pacing test's progressive activity with two
+    /// agents and three contacts, preview, power and unattended activities; the not-reached
+    /// rules' progressive activity (no callback rule). Its dialer gives up a number after one
+    /// congestion.
+    /// </summary>
+    public sealed class DialerServer : IDisposable
+    {
+        private readonly ServerProcess m_Server;
+        internal readonly CampaignData Data;
+        public readonly string Folder;
+        public readonly int HttpPort, DispatcherPort;
+        public readonly Outbound Progressive, Predictive, Paced, Preview, Power, Unattended, Rules;
+
+        /// <summary>An outbound activity of the campaign, its agents and its contacts by phone number.</summary>
+        public sealed class Outbound
+        {
+            public string Id;
+            public string[] Agents;
+            public readonly Dictionary<string, string> Contacts = new Dictionary<string, string>();
+        }
+
+        public DialerServer()
+        {
+            Data = new CampaignData("DialerAdmin");
+            string rule = Data.AddCallbackRule(DialDisconnectionReason.NoAnswer, QualificationAction.Callback, 30, 60);
+            Progressive = Activity(DialingMode.Progressive, 1, rule, CampaignData.NewId(), "0471100001", "0471100002", "0471100003");
+            Predictive = Activity(DialingMode.Predictive, 1, null, null, "0471100004");
+            Paced = Activity(DialingMode.Progressive, 2, null, null, "0471400001", "0471400002", "0471400003");
+            Preview = Activity(DialingMode.Preview, 1, null, null, "0471400011");
+            Power = Activity(DialingMode.Power, 1, null, null, "0471400021");
+            Unattended = Activity(DialingMode.UnattendedPredictive, 1, null, null, "0471400031");
+            Rules = Activity(DialingMode.Progressive, 1, null, null, "0471500001", "0471500002", "0471500003", "0471500004", "0471500005");
+            // A callback due now, not reached: the callback rule of the settings.
+            Data.SetSystemData(Rules.Contacts["0471500005"], "State=@p1, DialStartDate=@p2, DialEndDate=@p3", (int)ContactState.Callback, DateTime.Now.AddMinutes(-5), DateTime.Now.AddMinutes(30));
+            Data.Admin.Stop();
+
+            Folder = Path.Combine(Path.GetTempPath(), "dialer-" + CampaignData.NewId());
+            Copy(Path.Combine(ServerProcess.RepoRoot, "bin"), Folder);
+            Dictionary<string, int> ports = new Dictionary<string, int>();
+            Func<string, int> moved = p =>
+            {
+                int port;
+                if (!ports.TryGetValue(p, out port)) ports[p] = port = ServerProcess.FreePort();
+                return port;
+            };
+            Rewrite("channels.config", "port=\"(\\d+)\"", m => "port=\"" + moved(m.Groups[1].Value) + "\"");
+            Rewrite("CrAppServer.exe.config", "127\\.0\\.0\\.1:(\\d+)", m => "127.0.0.1:" + moved(m.Groups[1].Value));
+            HttpPort = moved("8080");
+            DispatcherPort = moved("8686");
+            Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8080", m => m.Groups[1].Value + ":" + HttpPort);
+            Rewrite("http.config", "Initial Catalog=Admin;", m => "Initial Catalog=" + Data.AdminDatabase + ";");
+            Rewrite("dialer.config", "key=\"maxConsecutiveCongestions\" value=\"\\d+\"", m => "key=\"maxConsecutiveCongestions\" value=\"1\"");
+            foreach (string file in new[] { "CrAppServer.exe.config", "http.config", "dialer.config" })
+            {
+                Rewrite(file, "127\\.0\\.0\\.1,1433", m => SqlServerStandIn.Server);
+                Rewrite(file, "Password=StandIn-sa-1", m => "Password=" + SqlServerStandIn.Password);
+            }
+            m_Server = ServerProcess.Mono(Folder, "-console");
+            if (!m_Server.WaitForOutput("UdpServer started", 120000) || !Output.Contains("Dialer dialer started"))
+                throw new InvalidOperationException("The server did not start its dialer: " + m_Server.Output);
+        }
+
+        private Outbound Activity(DialingMode mode, int agents, string callbackRule, string blackList, params string[] phones)
+        {
+            Outbound activity = new Outbound();
+            Tuple<string, string[]> queue = Data.AddQueueAndAgents(agents);
+            activity.Agents = queue.Item2;
+            activity.Id = Data.AddActivity(queue.Item1, mode, 5, callbackRule, blackList);
+            foreach (string phone in phones)
+                activity.Contacts[phone] = Data.AddContact(activity.Id, mode + " " + phone, phone);
+            return activity;
+        }
+
+        public string Output { get { return m_Server.Output; } }
+
+        /// <summary>A GET on the HTTP server; the body of the answer.</summary>
+        public string Get(string path)
+        {
+            using (TcpClient client = new TcpClient("127.0.0.1", HttpPort))
+            {
+                NetworkStream stream = client.GetStream();
+                byte[] request = Encoding.ASCII.GetBytes("GET " + path + " HTTP/1.0\r\nHost: 127.0.0.1:" + HttpPort + "\r\n\r\n");
+                stream.Write(request, 0, request.Length);
+                string answer = new StreamReader(stream).ReadToEnd();
+                int body = answer.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+                return body < 0 ? answer : answer.Substring(body + 4);
+            }
+        }
+
+        private void Rewrite(string file, string pattern, MatchEvaluator evaluator)
+        {
+            string path = Path.Combine(Folder, file);
+            File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), pattern, evaluator));
+        }
+
+        private static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (string dir in Directory.GetDirectories(from))
+                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+        }
+
+        public void Dispose()
+        {
+            m_Server.Dispose();
+            try { Directory.Delete(Folder, true); } catch { }
+        }
+    }
+}
+
+namespace Dialer.Tests
+{
+    [CollectionDefinition("DialerServer")]
+    public class DialerServerCollection : ICollectionFixture<DialerServer>
+    {
+    }
+}

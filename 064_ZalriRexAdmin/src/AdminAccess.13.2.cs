@@ -620,8 +620,9 @@ namespace ZalriRex.Admin
                 // The average progress of the quota table the contact providers read
                 // (SqlContactsProvider: AvgProgress<table> in the quota sort orders and filters,
                 // AvgProgressGlobal<table> in the supervision figures): the mean RelativeProgress of
-                // one quota, or of all, over the sequences @minDelay to @maxDelay sequences before
-                // the one of @now (every sequence when the granularity gives none); 0 without rows.
+                // one quota, or of all, in whole percents, over the sequences @minDelay to @maxDelay
+                // sequences before the one of @now (every sequence when the granularity gives none);
+                // 0 without rows.
                 foreach (string function in new[] { "AvgProgress" + qu, "AvgProgressGlobal" + qu })
                 {
                     bool global = function.StartsWith("AvgProgressGlobal");
@@ -629,13 +630,13 @@ namespace ZalriRex.Admin
                     cmd.ExecuteNonQuery();
                     cmd.CommandText = string.Format(@"create function [dbo].[{0}]
                                             ( {2}@now datetime, @minDelay int, @maxDelay int, @granularity int )
-                                            returns float
+                                            returns int
                                             as
                                             begin
                                                 declare @current int
-                                                declare @return float
+                                                declare @return int
                                                 select @current = dbo.GetTimeSequence(@now, @granularity)
-                                                select @return = avg(cast(RelativeProgress as float)) from [dbo].[{1}]
+                                                select @return = cast(avg(RelativeProgress) as int) from [dbo].[{1}]
                                                     where {3}(@current < 0 or (@current - Sequence >= @minDelay and @current - Sequence <= @maxDelay))
                                                 RETURN isnull(@return, 0)
                                             end", function, qu, global ? "" : "@quotaId nvarchar(250), ", global ? "" : "QuotaId = @quotaId and ");

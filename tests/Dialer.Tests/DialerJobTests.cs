@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using AppServer.Tests;
 using Xunit;
@@ -11,7 +12,8 @@ namespace Dialer.Tests
     /// <summary>
     /// I1: the dialer application of the shipped configuration, through the dispatcher's line
     /// protocol, playing the agents' sessions ("@@Available") and the controller (it receives the
-    /// "@@RequestDial" triggers and answers with "@@DialingProgress").
+    /// "@@RequestDial" triggers and answers with "@@DialingProgress"); then with the shipped
+    /// controller, TortaVik, which places the dial as a SIP call that sipp answers as the customer.
     /// </summary>
     [Collection("DialerServer")]
     public class DialerJobTests
@@ -80,6 +82,30 @@ namespace Dialer.Tests
             Assert.Equal("_DNR", blackListedData["CurrentActivity"]);
             Assert.Equal(0, data.SystemData(predictive.Contacts["0471100004"])["State"]);
             Assert.Contains("<activity id=\"" + progressive.Id + "\"", m_Server.Get("/dialer/"));
+
+            // With the controller, the dial is placed: the customer answers, then hangs up, and the
+            // controller tells the dialer (connected, then ended by a normal clearing).
+            DialerServer.Outbound placed = m_Server.Placed;
+            string scenario = Path.Combine(ServerProcess.RepoRoot, "tests/sipp/customer.xml");
+            using (ServerProcess customer = new ServerProcess("sipp", "-sf " + scenario + " -i 127.0.0.1 -p " + m_Server.CustomerPort + " -m 1 -nostdin", Path.GetTempPath()))
+            using (DispatcherLine line = new DispatcherLine(m_Server.Placing.DispatcherPort))
+            {
+                Assert.StartsWith("res True", line.Ask("hello"));
+                Assert.Equal("res True", line.Ask("sink Contact Trigger Data"));
+                line.Ready(placed.Agents);
+                DispatcherLine.Event request = line.NextDial(placed.Id, 20000);
+                Assert.True(request != null, m_Server.Placing.Output);
+                Assert.Equal("sip:customer@127.0.0.1:" + m_Server.CustomerPort, ((object[])request.Value)[4]);
+                Assert.True(customer.WaitForExit(20000), customer.Output + "\n" + m_Server.Placing.Output);
+                Assert.Matches(@"Successful call\s*\|\s*\d+\s*\|\s*1\s", customer.Output);
+                Func<DialingState, DialDisconnectionReason, bool> progress = (state, reason) => line.Next("@@DialingProgress", 10000, e =>
+                {
+                    string[] values = e.ItemId == request.ItemId ? e.Value as string[] : null;
+                    return values != null && (DialingState)Enum.Parse(typeof(DialingState), values[0]) == state && (DialDisconnectionReason)Enum.Parse(typeof(DialDisconnectionReason), values[1]) == reason;
+                }) != null;
+                Assert.True(progress(DialingState.Connected, DialDisconnectionReason._unknown), m_Server.Placing.Output);
+                Assert.True(progress(DialingState.Undialed, DialDisconnectionReason.NormalClearing), m_Server.Placing.Output);
+            }
         }
     }
 }

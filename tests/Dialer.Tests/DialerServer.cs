@@ -14,21 +14,23 @@ namespace Dialer.Tests
 {
     /// <summary>
     /// bin/CrAppServer.exe with the shipped configuration (dialer add-on and application, admin,
-    /// dispatcher, HTTP server), run from a copy of bin/ on free ports over an admin database
-    /// holding a campaign made by AdminAccess, its activities each on a queue of their own with
-    /// their agents and contacts: I1's progressive activity (callback rule for no answer, a black
-    /// list of its own) and predictive activity; the pacing test's progressive activity with two
-    /// agents and three contacts, preview, power and unattended activities; the not-reached
-    /// rules' progressive activity (no callback rule). Its dialer gives up a number after one
-    /// congestion.
+    /// dispatcher, HTTP and SIP servers), run from copies of bin/ on free ports (each with databases
+    /// of its own) over one admin database holding a campaign made by AdminAccess, its activities each on a queue of their
+    /// own with their agents and contacts: I1's progressive activity (callback rule for no answer,
+    /// a black list of its own) and predictive activity; the pacing test's progressive activity
+    /// with two agents and three contacts, preview, power and unattended activities; the
+    /// not-reached rules' progressive activity (no callback rule); a progressive activity whose
+    /// contact is a SIP address (the placed call). The server the tests drive as the controller
+    /// has no SIP controller (sip.config) and its dialer gives up a number after one congestion;
+    /// Placing has the shipped controller, TortaVik, which places the dial requests.
     /// </summary>
     public sealed class DialerServer : IDisposable
     {
-        private readonly ServerProcess m_Server;
         internal readonly CampaignData Data;
-        public readonly string Folder;
-        public readonly int HttpPort, DispatcherPort;
-        public readonly Outbound Progressive, Predictive, Paced, Preview, Power, Unattended, Rules;
+        public readonly Instance Server, Placing;
+        public readonly Outbound Progressive, Predictive, Paced, Preview, Power, Unattended, Rules, Placed;
+        /// <summary>The port of the SIP user agent that answers the placed call (sipp).</summary>
+        public readonly int CustomerPort = ServerProcess.FreePort();
 
         /// <summary>An outbound activity of the campaign, its agents and its contacts by phone number.</summary>
         public sealed class Outbound
@@ -51,32 +53,11 @@ namespace Dialer.Tests
             Rules = Activity(DialingMode.Progressive, 1, null, null, "0471500001", "0471500002", "0471500003", "0471500004", "0471500005");
             // A callback due now, not reached: the callback rule of the settings.
             Data.SetSystemData(Rules.Contacts["0471500005"], "State=@p1, DialStartDate=@p2, DialEndDate=@p3", (int)ContactState.Callback, DateTime.Now.AddMinutes(-5), DateTime.Now.AddMinutes(30));
+            Placed = Activity(DialingMode.Progressive, 1, null, null, "sip:customer@127.0.0.1:" + CustomerPort);
             Data.Admin.Stop();
 
-            Folder = Path.Combine(Path.GetTempPath(), "dialer-" + CampaignData.NewId());
-            Copy(Path.Combine(ServerProcess.RepoRoot, "bin"), Folder);
-            Dictionary<string, int> ports = new Dictionary<string, int>();
-            Func<string, int> moved = p =>
-            {
-                int port;
-                if (!ports.TryGetValue(p, out port)) ports[p] = port = ServerProcess.FreePort();
-                return port;
-            };
-            Rewrite("channels.config", "port=\"(\\d+)\"", m => "port=\"" + moved(m.Groups[1].Value) + "\"");
-            Rewrite("CrAppServer.exe.config", "127\\.0\\.0\\.1:(\\d+)", m => "127.0.0.1:" + moved(m.Groups[1].Value));
-            HttpPort = moved("8080");
-            DispatcherPort = moved("8686");
-            Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8080", m => m.Groups[1].Value + ":" + HttpPort);
-            Rewrite("http.config", "Initial Catalog=Admin;", m => "Initial Catalog=" + Data.AdminDatabase + ";");
-            Rewrite("dialer.config", "key=\"maxConsecutiveCongestions\" value=\"\\d+\"", m => "key=\"maxConsecutiveCongestions\" value=\"1\"");
-            foreach (string file in new[] { "CrAppServer.exe.config", "http.config", "dialer.config" })
-            {
-                Rewrite(file, "127\\.0\\.0\\.1,1433", m => SqlServerStandIn.Server);
-                Rewrite(file, "Password=StandIn-sa-1", m => "Password=" + SqlServerStandIn.Password);
-            }
-            m_Server = ServerProcess.Mono(Folder, "-console");
-            if (!m_Server.WaitForOutput("UdpServer started", 120000) || !Output.Contains("Dialer dialer started"))
-                throw new InvalidOperationException("The server did not start its dialer: " + m_Server.Output);
+            Server = new Instance(Data.AdminDatabase, false);
+            Placing = new Instance(Data.AdminDatabase, true);
         }
 
         private Outbound Activity(DialingMode mode, int agents, string callbackRule, string blackList, params string[] phones)
@@ -90,41 +71,95 @@ namespace Dialer.Tests
             return activity;
         }
 
-        public string Output { get { return m_Server.Output; } }
-
-        /// <summary>A GET on the HTTP server; the body of the answer.</summary>
-        public string Get(string path)
-        {
-            using (TcpClient client = new TcpClient("127.0.0.1", HttpPort))
-            {
-                NetworkStream stream = client.GetStream();
-                byte[] request = Encoding.ASCII.GetBytes("GET " + path + " HTTP/1.0\r\nHost: 127.0.0.1:" + HttpPort + "\r\n\r\n");
-                stream.Write(request, 0, request.Length);
-                string answer = new StreamReader(stream).ReadToEnd();
-                int body = answer.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-                return body < 0 ? answer : answer.Substring(body + 4);
-            }
-        }
-
-        private void Rewrite(string file, string pattern, MatchEvaluator evaluator)
-        {
-            string path = Path.Combine(Folder, file);
-            File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), pattern, evaluator));
-        }
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
-        }
+        public int HttpPort { get { return Server.HttpPort; } }
+        public int DispatcherPort { get { return Server.DispatcherPort; } }
+        public string Output { get { return Server.Output; } }
+        public string Get(string path) { return Server.Get(path); }
 
         public void Dispose()
         {
-            m_Server.Dispose();
-            try { Directory.Delete(Folder, true); } catch { }
+            Server.Dispose();
+            Placing.Dispose();
+        }
+
+        /// <summary>One server, from its copy of bin/.</summary>
+        public sealed class Instance : IDisposable
+        {
+            private readonly ServerProcess m_Server;
+            public readonly string Folder;
+            public readonly int HttpPort, DispatcherPort, SipPort;
+
+            public Instance(string adminDatabase, bool controller)
+            {
+                Folder = Path.Combine(Path.GetTempPath(), "dialer-" + CampaignData.NewId());
+                Copy(Path.Combine(ServerProcess.RepoRoot, "bin"), Folder);
+                Dictionary<string, int> ports = new Dictionary<string, int>();
+                Func<string, int> moved = p =>
+                {
+                    int port;
+                    if (!ports.TryGetValue(p, out port)) ports[p] = port = ServerProcess.FreePort();
+                    return port;
+                };
+                Rewrite("channels.config", "port=\"(\\d+)\"", m => "port=\"" + moved(m.Groups[1].Value) + "\"");
+                Rewrite("CrAppServer.exe.config", "127\\.0\\.0\\.1:(\\d+)", m => "127.0.0.1:" + moved(m.Groups[1].Value));
+                HttpPort = moved("8080");
+                DispatcherPort = moved("8686");
+                SipPort = moved("5060");
+                Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8080", m => m.Groups[1].Value + ":" + HttpPort);
+                if (!controller)
+                {
+                    Rewrite("sip.config", "controllertype=\"[^\"]*\"", m => "controllertype=\"\"");
+                    Rewrite("dialer.config", "key=\"maxConsecutiveCongestions\" value=\"\\d+\"", m => "key=\"maxConsecutiveCongestions\" value=\"1\"");
+                }
+                // The admin database is the campaign's; the others (dispatcher, events, reporting...) its own.
+                string suffix = CampaignData.NewId().Substring(0, 8);
+                foreach (string file in new[] { "CrAppServer.exe.config", "http.config", "dialer.config" })
+                {
+                    Rewrite(file, "Initial Catalog=(\\w+);", m => "Initial Catalog=" + (m.Groups[1].Value == "Admin" ? adminDatabase : m.Groups[1].Value + suffix) + ";");
+                    Rewrite(file, "127\\.0\\.0\\.1,1433", m => SqlServerStandIn.Server);
+                    Rewrite(file, "Password=StandIn-sa-1", m => "Password=" + SqlServerStandIn.Password);
+                }
+                m_Server = ServerProcess.Mono(Folder, "-console");
+                if (!m_Server.WaitForOutput("UdpServer started", 120000) || !Output.Contains("Dialer dialer started"))
+                    throw new InvalidOperationException("The server did not start its dialer: " + m_Server.Output);
+            }
+
+            public string Output { get { return m_Server.Output; } }
+
+            /// <summary>A GET on the HTTP server; the body of the answer.</summary>
+            public string Get(string path)
+            {
+                using (TcpClient client = new TcpClient("127.0.0.1", HttpPort))
+                {
+                    NetworkStream stream = client.GetStream();
+                    byte[] request = Encoding.ASCII.GetBytes("GET " + path + " HTTP/1.0\r\nHost: 127.0.0.1:" + HttpPort + "\r\n\r\n");
+                    stream.Write(request, 0, request.Length);
+                    string answer = new StreamReader(stream).ReadToEnd();
+                    int body = answer.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+                    return body < 0 ? answer : answer.Substring(body + 4);
+                }
+            }
+
+            private void Rewrite(string file, string pattern, MatchEvaluator evaluator)
+            {
+                string path = Path.Combine(Folder, file);
+                File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), pattern, evaluator));
+            }
+
+            private static void Copy(string from, string to)
+            {
+                Directory.CreateDirectory(to);
+                foreach (string file in Directory.GetFiles(from))
+                    File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+                foreach (string dir in Directory.GetDirectories(from))
+                    Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+            }
+
+            public void Dispose()
+            {
+                m_Server.Dispose();
+                try { Directory.Delete(Folder, true); } catch { }
+            }
         }
     }
 }

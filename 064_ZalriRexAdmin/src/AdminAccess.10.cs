@@ -320,7 +320,8 @@ namespace ZalriRex.Admin
 
                                                 if (!bNull)
                                                 {
-                                                    int nIdx = aNames.IndexOf(cReader.Name);
+                                                    // Decoded as in the Excel branch below.
+                                                    int nIdx = aNames.IndexOf(XmlConvert.DecodeName(cReader.Name));
                                                     aValues[nIdx] = cReader.ReadElementContentAsString();
                                                     // Data values use the same quoting rule as the
                                                     // header row.

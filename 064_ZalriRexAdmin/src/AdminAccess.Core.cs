@@ -552,7 +552,8 @@ namespace ZalriRex.Admin
 
 		/// <summary>
 		/// The columns of an exported data set, from the schema preceding its rows: the elements of the
-		/// row element (the schema's inner complex types), in order, with their XML type names.
+		/// row element (the schema's inner complex types), in order, with their XML type names. Names
+		/// are decoded (First_x0020_Name is the column First Name), as the row elements are matched.
 		/// </summary>
 		private static void AddResource(System.Xml.Schema.XmlSchema schema, List<string> types, List<string> names)
 		{
@@ -570,7 +571,7 @@ namespace ZalriRex.Admin
 			{
 				if (depth > 0)
 				{
-					names.Add(element.Name);
+					names.Add(System.Xml.XmlConvert.DecodeName(element.Name));
 					types.Add(element.ElementSchemaType == null ? "string" : element.ElementSchemaType.TypeCode.ToString().Replace("DateTime", "datetime").ToLowerInvariant());
 				}
 				return;

@@ -38,7 +38,7 @@ namespace Admin.Tests
 		}
 	}
 
-	public class FilesAndMaintenanceTests : IClassFixture<AdminDatabase>, IClassFixture<FtpServer>
+	public class FilesAndMaintenanceTests : IClassFixture<AdminDatabase>, IClassFixture<FtpServer>, IDisposable
 	{
 		readonly AdminDatabase m_Db;
 		readonly FtpServer m_Ftp;
@@ -49,6 +49,11 @@ namespace Admin.Tests
 			m_Db = db;
 			m_Ftp = ftp;
 			Directory.CreateDirectory(m_Folder);
+		}
+
+		public void Dispose()
+		{
+			try { Directory.Delete(m_Folder, true); } catch (IOException) { }
 		}
 
 		/// <summary>

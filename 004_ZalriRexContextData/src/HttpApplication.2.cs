@@ -2,13 +2,9 @@ using System;
 
 using ZalriRex.Admin;
 using ZalriRex.ApplicationServer;
-using ZalriRex.ApplicationServer.Administration;
 using ZalriRex.ApplicationServer.Configuration;
 using ZalriRex.ApplicationServer.Diagnostics;
-using ZalriRex.ContextData.Cache;
-using ZalriRex.ContextData.ContextDataCache;
 using ZalriRex.Dispatcher;
-using ZalriRex.Security;
 
 namespace ZalriRex.ContextData
 {

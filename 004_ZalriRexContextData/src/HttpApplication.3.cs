@@ -58,6 +58,10 @@ namespace ZalriRex.ContextData
                 { // We need a datasource, an exec, and a querystring.
                     queryValues.Add("source", dataParts[appPart + 1]);
                     queryValues.Add("exec", dataParts[appPart + 2]);
+                    if (request.Verb.Equals("POST", StringComparison.OrdinalIgnoreCase))
+                    {
+                        request.WaitForCompletion(5000);
+                    }
                     ProcessRemoteDataRequest(request, queryValues, null, null, queryParts);
                 }
                 else
@@ -765,7 +769,7 @@ namespace ZalriRex.ContextData
                                 data.LoadXml(Encoding.UTF8.GetString(request.RawData).Trim());
                             }
                             catch { } // Supposed to be empty => no data to update ...
-                            CreateCampaignData(campaign, act, contact, internalId, data);
+                            CreateCampaignData(campaign, act, contact, "Internal__Id__", internalId, data);
                             if (dispatch)
                             {
                                 m_Dispatcher.SetItemData(DispatcherItemTypes.Item, contact,

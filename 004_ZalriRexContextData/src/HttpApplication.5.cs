@@ -375,6 +375,7 @@ namespace ZalriRex.ContextData
             if (!string.IsNullOrEmpty(db) && !string.IsNullOrEmpty(cn.Database))
             {
                 request.Reject(406);
+                return;
             }
             SqlConnectionExtension.MonitorConnection(cn);
             cn.Open();
@@ -539,6 +540,7 @@ namespace ZalriRex.ContextData
             catch (Exception e)
             {
                 Monitoring.Log(e, "ContextData");
+                request.Reject(400);
                 return;
             }
             finally

@@ -13,7 +13,7 @@ using ZalriRex.Data;
 
 namespace ZalriRex.ContextData
 {
-    public class HttpApplication : BaseApplication, IContextDataAccessor, Belnolia.Api.IBelnoliaDirectDataApi, Belnolia.Api.ContextData.IContextDataApi
+    public partial class HttpApplication : BaseApplication, IContextDataAccessor, Belnolia.Api.IBelnoliaDirectDataApi, Belnolia.Api.ContextData.IContextDataApi
     {
         private AdminAccess m_AdminAccess;
 
@@ -155,7 +155,7 @@ namespace ZalriRex.ContextData
                             // InternalId.
                             if (col != "Internal__Id__")
                             {
-                                IDictionary<string, dynamic> _SystemData = (res.SystemData);
+                                IDictionary<string, dynamic> _SystemData = (IDictionary<string, dynamic>)(res.SystemData);
                                 _SystemData.Add(col, reader.GetValue(i));
                             }
                         }
@@ -182,7 +182,7 @@ namespace ZalriRex.ContextData
                                 string col = reader.GetName(i);
                                 if (col != "Internal__Id__")
                                 {
-                                    IDictionary<string, dynamic> _UserData = (res.UserData);
+                                    IDictionary<string, dynamic> _UserData = (IDictionary<string, dynamic>)(res.UserData);
                                     _UserData.Add(col, reader.GetValue(i));
                                 }
                             }

@@ -86,6 +86,14 @@ namespace ZalriRex.Dispatcher
             : this(dispatcher, items, types, dataMode, Guid.NewGuid().ToString("N"))
         { }
 
+        /// <summary>	Constructor taking only the dispatcher: a client that forwards item operations
+        /// 			and receives no events. </summary>
+        ///
+        /// <param name="dispatcher">	The dispatcher. </param>
+        public DispatcherClient(IDispatcher dispatcher)
+            : this(dispatcher, DispatcherItemTypes.None, DispatcherEventTypes.None, DispatcherDataModes.NoData)
+        { }
+
         /// <summary>	Executes the on dispatcher event action. </summary>
         ///
         /// <param name="eventInfo">   	Information describing the event. </param>

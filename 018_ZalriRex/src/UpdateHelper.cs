@@ -39,7 +39,7 @@ namespace ZalriRex {
                 return;
             if (string.IsNullOrEmpty(ActivityId) || string.IsNullOrEmpty(InternalId))
                 return;
-            Admin.ActivityConfiguration activityCfg = m_AdminAccess.GetActivity(ActivityId);
+            Admin.IActivity activityCfg = m_AdminAccess.GetActivity(ActivityId);
             string campaignId = activityCfg.CampaignId;
             if (string.IsNullOrEmpty(campaignId))
                 return;

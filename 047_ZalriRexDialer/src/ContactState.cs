@@ -20,6 +20,8 @@ namespace ZalriRex
         AnsweringMachine = 6,
         Abandoned = 7,
         Agent = 8,
+        /// <summary>The call scripts' spelling: a contact an agent reached and is qualifying.</summary>
+        Qualifying = Agent,
         AgentUnavailable = 9,
         AgentNotAvailable = AgentUnavailable,
         Disturbed = 10,

@@ -7,9 +7,9 @@ namespace ZalriRex.Admin
 
 	/// <summary>
 	/// The fields of a campaign's contact table (Campaign.FieldsConfig): name, type, length and
-	/// meaning of each column, kept as
-	/// &lt;FieldsConfig&gt;&lt;Field Name="" DBType="" Length="" Meaning="" Skip="" UniqueConstraint=""
-	/// ForceValue="" ForcedValue=""/&gt;...&lt;/FieldsConfig&gt;.
+	/// meaning of each column, kept as the context data service (004) reads it:
+	/// &lt;FieldsConfig&gt;&lt;FieldConfig&gt;&lt;NewFieldName/&gt;&lt;OriginalFieldName/&gt;&lt;DBType/&gt;&lt;Length/&gt;&lt;Meaning/&gt;
+	/// &lt;Skip/&gt;&lt;UniqueConstraint/&gt;&lt;ForceValue/&gt;&lt;ForcedValue/&gt;&lt;/FieldConfig&gt;...&lt;/FieldsConfig&gt;.
 	/// </summary>
 	[Serializable]
 	public class DataFieldsConfiguration
@@ -93,18 +93,18 @@ namespace ZalriRex.Admin
 		{
 			if (fieldsConfig == null || fieldsConfig.DocumentElement == null)
 				return;
-			foreach (XmlNode node in fieldsConfig.DocumentElement.SelectNodes("Field"))
+			foreach (XmlNode node in fieldsConfig.DocumentElement.SelectNodes("FieldConfig"))
 			{
 				FieldConfig field = new FieldConfig();
-				field.Name = Attribute(node, "Name");
-				field.DBType = ParseEnum(Attribute(node, "DBType"), DBTypes.Unknown);
+				field.Name = Child(node, "NewFieldName");
+				field.DBType = ParseEnum(Child(node, "DBType"), DBTypes.Unknown);
 				int length;
-				field.Length = int.TryParse(Attribute(node, "Length"), out length) ? length : 0;
-				field.FieldMeaning = ParseEnum(Attribute(node, "Meaning"), FieldMeanings.Unknown);
-				field.Skip = Attribute(node, "Skip") == "true";
-				field.UniqueConstraint = Attribute(node, "UniqueConstraint") == "true";
-				field.ForceValue = Attribute(node, "ForceValue") == "true";
-				field.ForcedValue = Attribute(node, "ForcedValue");
+				field.Length = int.TryParse(Child(node, "Length"), out length) ? length : 0;
+				field.FieldMeaning = ParseEnum(Child(node, "Meaning"), FieldMeanings.Unknown);
+				field.Skip = Child(node, "Skip") == "true";
+				field.UniqueConstraint = Child(node, "UniqueConstraint") == "true";
+				field.ForceValue = Child(node, "ForceValue") == "true";
+				field.ForcedValue = Child(node, "ForcedValue");
 				if (!string.IsNullOrEmpty(field.Name))
 					m_Fields.Add(field);
 			}
@@ -127,16 +127,17 @@ namespace ZalriRex.Admin
 			doc.AppendChild(root);
 			foreach (FieldConfig field in m_Fields)
 			{
-				XmlElement node = doc.CreateElement("Field");
-				node.SetAttribute("Name", field.Name);
-				node.SetAttribute("DBType", field.DBType.ToString());
-				node.SetAttribute("Length", field.Length.ToString());
-				node.SetAttribute("Meaning", field.FieldMeaning.ToString());
-				node.SetAttribute("Skip", field.Skip ? "true" : "false");
-				node.SetAttribute("UniqueConstraint", field.UniqueConstraint ? "true" : "false");
-				node.SetAttribute("ForceValue", field.ForceValue ? "true" : "false");
+				XmlElement node = doc.CreateElement("FieldConfig");
+				node.AppendChild(doc.CreateElement("NewFieldName")).InnerText = field.Name;
+				node.AppendChild(doc.CreateElement("OriginalFieldName")).InnerText = field.Name;
+				node.AppendChild(doc.CreateElement("DBType")).InnerText = field.DBType.ToString();
+				node.AppendChild(doc.CreateElement("Length")).InnerText = field.Length.ToString();
+				node.AppendChild(doc.CreateElement("Meaning")).InnerText = field.FieldMeaning.ToString();
+				node.AppendChild(doc.CreateElement("Skip")).InnerText = field.Skip ? "true" : "false";
+				node.AppendChild(doc.CreateElement("UniqueConstraint")).InnerText = field.UniqueConstraint ? "true" : "false";
+				node.AppendChild(doc.CreateElement("ForceValue")).InnerText = field.ForceValue ? "true" : "false";
 				if (field.ForcedValue != null)
-					node.SetAttribute("ForcedValue", field.ForcedValue);
+					node.AppendChild(doc.CreateElement("ForcedValue")).InnerText = field.ForcedValue;
 				root.AppendChild(node);
 			}
 			return doc;
@@ -160,10 +161,10 @@ namespace ZalriRex.Admin
 			return doc;
 		}
 
-		private static string Attribute(XmlNode node, string name)
+		private static string Child(XmlNode node, string name)
 		{
-			XmlAttribute attribute = node.Attributes[name];
-			return attribute == null ? null : attribute.Value;
+			XmlElement element = node[name];
+			return element == null ? null : element.InnerText;
 		}
 
 		private static T ParseEnum<T>(string value, T defaultValue) where T : struct

@@ -1,8 +1,6 @@
 using System;
 using System.Data.SqlClient;
 using System.Text;
-using Belnolia.ClientServer;
-using Belnolia.ServerProxies;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.Data;

@@ -442,8 +442,8 @@ namespace A
         private void OnAgendaItemRemoved(IAgendaLink link, Appointment appointment) { }
 
         /// <summary>
-        /// u is set before base.Load because OnSettingsChanged reads it, and it may be raised while
-        /// loading. Handlers are attached only when the base load succeeds.
+        /// u is set before base.Load because OnSettingsChanged reads it; Load applies the current
+        /// settings once, later changes come through the handlers, attached only when the base load succeeds.
         /// </summary>
         public override bool Load(string appID, IApplicationDefinition appDefinition)
         {
@@ -455,6 +455,7 @@ namespace A
                     ((BaseSettings)appDefinition).SettingsAdded += this.OnSettingsChanged;
                     ((BaseSettings)appDefinition).SettingsChanged += this.OnSettingsChanged;
                     ((BaseSettings)appDefinition).SettingsRemoved += this.OnSettingsChanged; 
+                    this.OnSettingsChanged((BaseSettings)appDefinition);
                 }
                 Monitoring.Log("NAVRYRCWPALOJYP");
                 return true;
@@ -530,6 +531,7 @@ namespace A
                     Monitoring.Log("UFZLJHYMFQYLUYKLSFBOWMQVJWJEOSOSSOKTIWNBXMQGBDETCFDSJEXGJUEFLNTVGKCJFRNDIGTNUPISTZOKGVMIIPQOQIUZIPOHAMFFJHFNORYZ", "XWMJDYECFLPZGMZWKUOLZAAQPCWUG");
                 }
                 Monitoring.Log("JZJCLYDPVHMXQHNCBWXYFCSDLIJFJRVVSSUTGZUKIJXLQPVLNPKUSRBXNBBRTRKSVRGCHQEOHWSGEFGFITZUKHLOIVQFLLNCTENBKATCRLSTFIECVFYLTI");
+                this.JoinDomain();
                 return true;
             }
             return false;

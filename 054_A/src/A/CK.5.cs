@@ -77,11 +77,12 @@ namespace A
                         }
                         query.Append('\'').Append(SqlText(members[memberIndex].Id)).Append('\'');
                     }
+                    query.Append(')');
                     if (!string.IsNullOrEmpty(areaId))
                     {
                         query.Append(" AND Belnolia.Usec.AppointmentsAreaId='").Append(SqlText(areaId)).Append('\'');
                     }
-                    query.Append(") AND Belnolia.Usec.AppointmentsContextId=@FromDate AND Belnolia.Appointments.ToTime>@ToDate ORDER BY Id, FromTime");
+                    query.Append(" AND Belnolia.Usec.AppointmentsContextId=@ContextId AND Belnolia.Appointments.FromTime<@ToDate AND Belnolia.Appointments.ToTime>@FromDate ORDER BY Id, FromTime");
 
                     System.Data.SqlClient.SqlConnection connection = n.CreateConnectionNoInitialCatalog(context.Id);
                     ZalriRex.Data.SqlConnectionExtension.MonitorConnection(connection);
@@ -93,6 +94,7 @@ namespace A
                         command.CommandText = query.ToString();
                         command.Parameters.AddWithValue("@FromDate", weekStart);
                         command.Parameters.AddWithValue("@ToDate", weekEnd);
+                        command.Parameters.AddWithValue("@ContextId", context.Id);
                         System.Data.SqlClient.SqlDataReader reader = command.ExecuteReader();
                         Belnolia.Agenda.Group group;
                         Belnolia.Agenda.User user;
@@ -386,7 +388,7 @@ namespace A
                 if (members.Count > 0)
                 {
                     StringBuilder query = new StringBuilder();
-                    query.Append("SELECT Belnolia.Usec.Id FROM Belnolia.Appointments INNER JOIN Belnolia.Usec ON Belnolia.Appointments.UsersecId = Belnolia.Usec.IdObj WHERE Belnolia.Usec.Id IN (");
+                    query.Append("SELECT Belnolia.Usec.Id, Belnolia.Appointments.FromTime, Belnolia.Appointments.ToTime FROM Belnolia.Appointments INNER JOIN Belnolia.Usec ON Belnolia.Appointments.UsersecId = Belnolia.Usec.IdObj WHERE Belnolia.Usec.Id IN (");
                     for (int queryIndex = 0; queryIndex < members.Count; queryIndex++)
                     {
                         if (queryIndex > 0)
@@ -395,7 +397,7 @@ namespace A
                         }
                         query.Append('\'').Append(SqlText(members[queryIndex].Id)).Append('\'');
                     }
-                    query.Append(") AND Belnolia.Usec.AppointmentsContextId=@FromDate AND Belnolia.Appointments.ToTime>@ToDate ORDER BY Id, FromTime");
+                    query.Append(") AND Belnolia.Usec.AppointmentsContextId=@ContextId AND Belnolia.Appointments.FromTime<@ToDate AND Belnolia.Appointments.ToTime>@FromDate ORDER BY Id, FromTime");
 
                     System.Data.SqlClient.SqlConnection connection = n.CreateConnectionNoInitialCatalog(context.Id);
                     ZalriRex.Data.SqlConnectionExtension.MonitorConnection(connection);
@@ -407,6 +409,7 @@ namespace A
                         command.CommandText = query.ToString();
                         command.Parameters.AddWithValue("@FromDate", fromTime.Date);
                         command.Parameters.AddWithValue("@ToDate", toTime.Date.AddDays(1d));
+                        command.Parameters.AddWithValue("@ContextId", context.Id);
                         Belnolia.Agenda.Group group;
                         Belnolia.Agenda.User user;
                         int appointmentCount;
@@ -460,11 +463,12 @@ namespace A
                                     }
                                     query.Append('\'').Append(SqlText(members[busyIndex].Id)).Append('\'');
                                 }
-                                query.Append(") AND Belnolia.Usec.AppointmentsContextId=@FromDate AND Belnolia.Appointments.ToTime>@ToDate");
+                                query.Append(") AND Belnolia.Usec.AppointmentsContextId=@ContextId AND Belnolia.Appointments.FromTime<@ToDate AND Belnolia.Appointments.ToTime>@FromDate");
                                 command = connection.CreateCommand();
                                 command.CommandText = query.ToString();
                                 command.Parameters.AddWithValue("@FromDate", fromTime);
                                 command.Parameters.AddWithValue("@ToDate", toTime);
+                                command.Parameters.AddWithValue("@ContextId", context.Id);
                                 reader = command.ExecuteReader();
                                 int busyCount = 0;
                                 try
@@ -492,9 +496,11 @@ namespace A
                             else
                             {
                                 command = connection.CreateCommand();
-                                command.CommandText = "SELECT  Belnolia.Appointments.UsersecId FROM Belnolia.Appointments INNER JOIN Belnolia.Usec ON Belnolia.Appointments.UsersecId = Belnolia.Usec.IdObj WHERE Belnolia.Usec.AppointmentsAreaId=@AreaId AND Belnolia.Usec.AppointmentsContextId=@FromDate AND Belnolia.Appointments.ToTime>@ToDate";
+                                command.CommandText = "SELECT  Belnolia.Appointments.UsersecId FROM Belnolia.Appointments INNER JOIN Belnolia.Usec ON Belnolia.Appointments.UsersecId = Belnolia.Usec.IdObj WHERE Belnolia.Usec.AppointmentsAreaId=@AreaId AND Belnolia.Usec.AppointmentsContextId=@ContextId AND Belnolia.Appointments.FromTime<@ToDate AND Belnolia.Appointments.ToTime>@FromDate";
+                                command.Parameters.AddWithValue("@AreaId", areaId);
                                 command.Parameters.AddWithValue("@FromDate", fromTime);
                                 command.Parameters.AddWithValue("@ToDate", toTime);
+                                command.Parameters.AddWithValue("@ContextId", context.Id);
                                 reader = command.ExecuteReader();
                                 int areaCount = 0;
                                 try
@@ -527,7 +533,7 @@ namespace A
                                     }
                                 }
                                 command = connection.CreateCommand();
-                                command.CommandText = "INSERT INTO Belnolia.Appointments (Id, UsersecId, AppointmentsContextId, AppointmentsAreaId, AcdactivitiesId, AcdcampaignactivitiesId, Description, FromTime, ToTime, DisabledContactId, Label, ResourceId, HasExported, Subject, Source) VALUES (@Id, @UsersecId, @AppointmentsContextId, @AppointmentsAreaId, @AcdactivitiesId, @AcdcampaignactivitiesId, @Description, @FromTime, @ToTime, NULL, @Subject, NULL, 0, @Subject, 1)";
+                                command.CommandText = "INSERT INTO Belnolia.Appointments (Id, UsersecId, AppointmentsContextId, AppointmentsAreaId, AcdactivitiesId, AcdcampaignactivitiesId, Description, FromTime, ToTime, DisabledContactId, Label, ResourceId, HasExported, Subject, Source) VALUES (@Id, @UsersecId, @AppointmentsContextId, @AppointmentsAreaId, @AcdactivitiesId, @AcdcampaignactivitiesId, @Description, @FromTime, @ToTime, NULL, @Label, NULL, 0, @Subject, 1)";
                                 string appointmentId;
                                 string description;
                                 appointmentId = Guid.NewGuid().ToString("N");

@@ -10,13 +10,9 @@ using Microsoft.JScript;
 
 using ZalriRex.Admin;
 using ZalriRex.ApplicationServer;
-using ZalriRex.ApplicationServer.Communications.Http;
 using ZalriRex.ApplicationServer.Configuration;
-using ZalriRex.ApplicationServer.Controls;
-using ZalriRex.ApplicationServer.CSTA;
 using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.Data;
-using ZalriRex.Messaging;
 
 namespace A
 {
@@ -45,6 +41,7 @@ namespace A
                 if (parameters == null)
                 {
                     request.Reject(404, @"Parameters missing");
+                    return;
                 }
 
                 
@@ -508,6 +505,7 @@ namespace A
                 if (parameters == null)
                 {
                     request.Reject(404, @"Parameters missing");
+                    return;
                 }
 
                 try

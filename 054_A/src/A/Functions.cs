@@ -75,7 +75,7 @@ namespace A
         public override object Invoke(ZalriRex.ApplicationServer.IHttpSession session, IAgentInfo agentInfo, object[] parameters)
         {
             base.Invoke(session, agentInfo, parameters);
-            return this.application.A((string)parameters[0], (DateTime)parameters[1], (string)parameters[2], false);
+            return this.application.GetWeekSchedule(this.application.AdminAccess.GetAppointmentsContext((string)parameters[0]), (DateTime)parameters[1], (string)parameters[2], false);
         }
 
         public override ExtensionParameter[] Parameters

@@ -12,12 +12,11 @@ using ZalriRex.ApplicationServer.Diagnostics;
 using ZalriRex.Data;
 using Microsoft.JScript;
 using ZalriRex.Admin;
-using ZalriRex.Global.SecurityData;
 using Belnolia.Agenda;
 using ZalriRex.Dispatcher;
-namespace PritaRio
+namespace A
 {
-	internal partial class AgendaApplication : BaseApplication, ILegacyAuthorization
+	internal partial class CK : BaseApplication, ILegacyAuthorization
 	{
 		private AgendaManagerInfo agendaManagerInfo;
 		private char listSeparator = ',';
@@ -32,7 +31,7 @@ namespace PritaRio
 		private string filesPrefix;
 		private HttpDomainSettings domainSettings;
 		private IApplicationDefinition applicationDefinition;
-		public AgendaApplication(IDomain domain, HttpDomainSettings settings)
+		public CK(IDomain domain, HttpDomainSettings settings)
 		{
 			this.domainSettings = settings;
 		}
@@ -131,7 +130,7 @@ namespace PritaRio
 			string[] array2 = array;
 			for (int j = 0; j < array2.Length; j++)
 			{
-				string[] array3 = array2[j].Split(AgendaApplication.valueSeparators, 2);
+				string[] array3 = array2[j].Split(CK.valueSeparators, 2);
 				if (!parameters.ContainsKey(array3[0].ToLowerInvariant()))
 				{
 					if (array3.Length > 1)

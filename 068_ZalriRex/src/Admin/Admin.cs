@@ -117,6 +117,18 @@ namespace ZalriRex.Admin
         Phone2 = BusinessPhoneNumber,
         Email1 = HomeEmail,
         Email2 = BusinessEmail,
+
+        /// <summary>
+        /// The context data service's and the call scripts' spellings: the caller's number, the
+        /// customer's phones and e-mail, the customer id.
+        /// </summary>
+        Cli = HomePhoneNumber,
+        ClientNumber = HomePhoneNumber,
+        CustomerPhone = HomePhoneNumber,
+        CustomerWorkPhone = BusinessPhoneNumber,
+        Email = HomeEmail,
+        email = HomeEmail,
+        CusId = CustomerId,
     }
 
     public interface INumberFormatEngine

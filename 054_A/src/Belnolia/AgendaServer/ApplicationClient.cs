@@ -8,18 +8,16 @@ using System.Collections.Specialized;
 using Microsoft.JScript;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Configuration;
-using ZalriRex.ApplicationServer.Services;
 using ZalriRex.Admin;
 using ZalriRex.Dispatcher;
 using ZalriRex.Data;
 
-using ZalriRex.ORM;
 using ZalriRex.AgendaServer;
 
 
-namespace Belnolia.AgendaServer
+namespace A
 {
-    partial class ApplicationClient : BaseApplication, ILegacyAuthorization
+    partial class CK : BaseApplication, ILegacyAuthorization
     {
         #region BaseApplication
 

@@ -87,6 +87,9 @@ namespace Belnolia.Agenda
         Light,
         Medium,
         Heavy,
-        Busy
+        Busy,
+        // The agenda server's spellings of a slot that takes no more appointments.
+        Full = Busy,
+        AreaOccupied = Busy
     }
 }

@@ -118,9 +118,16 @@ namespace ZalriRex.SipServer
 
         #region Events
 
-        /// <summary>A leg changed state: its party's state follows, and a leg that ended leaves.</summary>
+        /// <summary>
+        /// A leg changed state: a leg that answered completes the legs that called it (the caller
+        /// is answered with its session description), its party's state follows, and a leg that
+        /// ended leaves.
+        /// </summary>
         public void EvtSipCallStateChanged(SipCall call)
         {
+            if (call.State == PartyState.Connected && call.OldState != PartyState.Connected)
+                foreach (SipCall other in Calls)
+                    if (other != call && other.IsMatchingPotentialDestination(call)) other.FinishConnectTo(call);
             m_SipParties.SipCallStateChanged(call);
             if (call.Dying || call.State == PartyState.Unknown && call.OldState != PartyState.Unknown) RemoveCall(call);
             m_OnePartySince = Parties.Length == 1 ? (m_OnePartySince == DateTime.MinValue ? DateTime.Now : m_OnePartySince) : DateTime.MinValue;

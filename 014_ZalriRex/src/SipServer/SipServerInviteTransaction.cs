@@ -174,8 +174,8 @@ namespace ZalriRex.SipServer
       {       
         if (response.Is1xx)     // If response is between 100-199
         {
-          // Responses are accepted only from Start, so one 1xx moves to Proceeding and every later
-          // 1xx or final response is logged and dropped.
+          // Responses are accepted while the transaction proceeds (Start is Proceeding); once a
+          // final response was sent, a later 1xx is logged and dropped.
           if (TransactionState == ServerInviteTransactionState.Start)
           {
             m_Response = response;

@@ -10,11 +10,14 @@ namespace ZalriRex.SipServer
         Terminated
     }
 
-    /// <summary>States of an INVITE server transaction (RFC 3261 17.2.1, with RFC 6026's Accepted).</summary>
+    /// <summary>
+    /// States of an INVITE server transaction (RFC 3261 17.2.1, with RFC 6026's Accepted). The
+    /// transaction code spells the state it starts in and answers from both Start and Proceeding.
+    /// </summary>
     public enum ServerInviteTransactionState
     {
         Start,
-        Proceeding,
+        Proceeding = Start,
         Completed,
         Confirmed,
         Accepted,

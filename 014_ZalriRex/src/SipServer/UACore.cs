@@ -212,6 +212,7 @@ namespace ZalriRex.SipServer
             m_Settings = settings;
             m_Registrar = new SipRegistrar(this);
             m_Devices = new Devices(this);
+            WatchAdmin(settings.Domain["AdminAccess"] as ZalriRex.Admin.AdminAccess);
             m_StationValidator = CreateStationValidator(settings);
             LoadControllers(settings);
             m_Maintenance = new ControlledThread(new ControlledThreadStart(Maintain), "SIP core maintenance " + settings.Key);
@@ -231,6 +232,23 @@ namespace ZalriRex.SipServer
         public ICtiController[] Controllers
         {
             get { lock (m_Controllers) return m_Controllers.ToArray(); }
+        }
+
+        /// <summary>
+        /// The devices learn the phones and resources of the admin configuration (their
+        /// locations, carriers and roles): those loaded now, then every change.
+        /// </summary>
+        private void WatchAdmin(ZalriRex.Admin.AdminAccess admin)
+        {
+            if (admin == null) return;
+            admin.PhoneAddedEvent += m_Devices.PhoneAdded;
+            admin.PhoneUpdatedEvent += (old, phone) => m_Devices.PhoneUpdated(phone);
+            admin.PhoneDeletedEvent += m_Devices.PhoneDeleted;
+            admin.ResourceAddedEvent += m_Devices.ResourceAdded;
+            admin.ResourceUpdatedEvent += (old, resource) => m_Devices.ResourceUpdated(resource);
+            admin.ResourceDeletedEvent += m_Devices.ResourceDeleted;
+            foreach (ZalriRex.Admin.Phone phone in admin.Phones) m_Devices.PhoneAdded(phone);
+            foreach (ZalriRex.Admin.Resource resource in admin.Resources) m_Devices.ResourceAdded(resource);
         }
 
         private static IAgentStationValidator CreateStationValidator(SipServerSettings settings)
@@ -609,12 +627,14 @@ namespace ZalriRex.SipServer
         }
 
         /// <summary>
-        /// A 2xx to an INVITE sent here: the ACK goes out at once, or waits while the call waits
-        /// for the other side's session description (the call sends it with NeedCompletion*).
+        /// A 2xx to an INVITE sent here: its session description is the call's remote one; the
+        /// ACK goes out at once, or waits while the call waits for the other side's session
+        /// description (the call sends it with NeedCompletion*).
         /// </summary>
         private void InviteAccepted(SipRequest request, SipResponse response, SipCall call)
         {
             SipDialog dialog = GetDialog(request, response);
+            if (call != null && response.Body != null && response.Body.Length > 0) call.RemoteSdp = new SessionDescription(response.Body);
             if (call != null && call.WaitingConnectTo != null)
             {
                 call.NeedCompletionSequence = response.SipHeaders.CSeq.Sequence;

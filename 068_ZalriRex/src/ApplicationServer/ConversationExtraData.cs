@@ -87,7 +87,6 @@ namespace ZalriRex.ApplicationServer
         ConsultationData = 78,
         ConsultationRequestedActivity = 79,
         ConsultedTransferConversation = 80,
-        ControlBlindTransfer = 81,
         ConversationCarrierAPI = 82,
         ConversationId = 83,
         ConversationToMonitor = 85,
@@ -184,5 +183,6 @@ namespace ZalriRex.ApplicationServer
         ZalriRexdId = ContactId,
         kStatPhoneContactId = ContactId,
         EXTRADATA_CallGuid = DialId,
+        ControlBlindTransfer = Enqueued,    // still queued when the queue music is due (TortaVik.6's QueueMusicNeeded)
     }
 }

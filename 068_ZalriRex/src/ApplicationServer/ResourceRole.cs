@@ -21,7 +21,7 @@ namespace ZalriRex.ApplicationServer
         MediaStore,
         Monitoring,
         OutboundGateway,
-        SimpleOut,
+        SimpleOut = OutboundGateway,    // the SIP core's spelling of the outbound gateway (Resources.OutboundGateway)
         InRouterality,
         ManipulationIn,
         USER_AGENT,

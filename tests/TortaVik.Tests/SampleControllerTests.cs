@@ -10,7 +10,8 @@ using ZalriRex.Dispatcher;
 
 namespace TortaVik.Tests
 {
-    public class SampleControllerTests : IClassFixture<ServerFixture>
+    [Collection("Server")]
+    public class SampleControllerTests
     {
         readonly ServerFixture m_Server;
 

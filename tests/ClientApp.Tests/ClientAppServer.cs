@@ -52,10 +52,13 @@ namespace ClientApp.Tests
             Port = moved("8080");
             DispatcherPort = moved("8686");
             Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8080", m => m.Groups[1].Value + ":" + Port);
-            Rewrite("http.config", "Initial Catalog=Admin;", m => "Initial Catalog=" + m_AdminDatabase + ";");
             Rewrite("CrAppServer.exe.config", "Initial Catalog=DispatcherData;", m => "Initial Catalog=" + m_AdminDatabase + "Dispatcher;");
+            // The tests give the supervision items themselves: the event server's supervision state
+            // machine, which publishes the admin agents' items Agent_<id>, stays out.
+            Rewrite("CrAppServer.exe.config", "<addon name=\"eventserver\"[^>]*/>", m => "");
             foreach (string file in new[] { "CrAppServer.exe.config", "http.config" })
             {
+                Rewrite(file, "Initial Catalog=Admin;", m => "Initial Catalog=" + m_AdminDatabase + ";");
                 Rewrite(file, "127\\.0\\.0\\.1,1433", m => SqlServerStandIn.Server);
                 Rewrite(file, "Password=StandIn-sa-1", m => "Password=" + SqlServerStandIn.Password);
             }

@@ -40,7 +40,8 @@ Execute("Admin", "insert into Agents (Id, Account, FirstName, LastName, Descript
 Execute("Admin", "insert into AgentsTeams (AgentId, TeamId, BaseLevel) values (@p0, @p1, 1)", new object[] { Id("ann"), Id("sales") });
 
 XmlDocument fields = new XmlDocument();
-fields.LoadXml("<FieldsConfig><Field Name=\"Name\" DBType=\"String\" Length=\"50\" Meaning=\"ContactDescription\"/><Field Name=\"Phone\" DBType=\"String\" Length=\"60\" Meaning=\"HomePhoneNumber\"/></FieldsConfig>");
+fields.LoadXml("<FieldsConfig><FieldConfig><NewFieldName>Name</NewFieldName><DBType>String</DBType><Length>50</Length><Meaning>ContactDescription</Meaning></FieldConfig>" +
+    "<FieldConfig><NewFieldName>Phone</NewFieldName><DBType>String</DBType><Length>60</Length><Meaning>HomePhoneNumber</Meaning></FieldConfig></FieldsConfig>");
 string campaign = admin.AddCampaign(new Campaign { Description = "Sales", SystemTable = "SystemData", UserTable = "ContactData", QuotasTable = "Quotas", FieldsConfig = fields });
 string list = admin.GetCampaign(campaign).ConnectionProperties.GetInitialCatalog();
 Execute("Admin", "insert into Activities (Id, CampaignId, Description, QueueId, MediaType, Lines, Active) values (@p0, @p1, 'Sales calls', @p2, 1, 5, 1)", new object[] { Id("salescalls"), campaign, Id("outbound") });

@@ -28,7 +28,8 @@ namespace Dialer.Tests
             AdminDatabase = prefix + NewId().Substring(0, 12);
             Admin = Open();
             XmlDocument fields = new XmlDocument();
-            fields.LoadXml("<FieldsConfig><Field Name=\"Name\" DBType=\"String\" Length=\"50\" Meaning=\"ContactDescription\"/><Field Name=\"Phone\" DBType=\"String\" Length=\"30\" Meaning=\"HomePhoneNumber\"/></FieldsConfig>");
+            fields.LoadXml("<FieldsConfig><FieldConfig><NewFieldName>Name</NewFieldName><DBType>String</DBType><Length>50</Length><Meaning>ContactDescription</Meaning></FieldConfig>" +
+                "<FieldConfig><NewFieldName>Phone</NewFieldName><DBType>String</DBType><Length>30</Length><Meaning>HomePhoneNumber</Meaning></FieldConfig></FieldsConfig>");
             CampaignId = Admin.AddCampaign(new Campaign { Description = "Sales", SystemTable = "SystemData", UserTable = "ContactData", QuotasTable = "Quotas", FieldsConfig = fields });
             CampaignDatabase = Admin.GetCampaign(CampaignId).ConnectionProperties.GetInitialCatalog();
         }

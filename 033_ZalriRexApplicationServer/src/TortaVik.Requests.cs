@@ -111,7 +111,7 @@ namespace ZalriRex.ApplicationServer
         /// address is taken as it is; the registration id of a phone is that phone (an insider); an
         /// agent's account is the agent's phone (the agent); a number (digits, with '+', '*', '#') is an
         /// outside line at the outbound gateway of the carrier (the given one, else the default; the
-        /// gateway's address holds {0} for the number) that needs a carrier (the given one, else the
+        /// gateway's address holds {0} for the number; its resource is the destination's) that needs a carrier (the given one, else the
         /// conversation's x-cr-prov); any
         /// other word is a logical destination that the core maps (GetInternalDestinationMapping).
         /// Null for an empty destination.
@@ -144,10 +144,11 @@ namespace ZalriRex.ApplicationServer
 
             if (IsPhoneNumber(destination))
             {
-                string resource;
+                string resource = null;
                 string gateway = m_Core == null ? null : conversation != null ? conversation.GetOutboundGateway(carrierId, out resource) : m_Core.GetOutboundGateway(location, carrierId, out resource);
                 Destination outside = new Destination(string.IsNullOrEmpty(gateway) ? destination : string.Format(gateway, destination), PartyRole.Outsider, destination);
                 outside.ExternalLine = true;
+                outside.ResourceId = resource;
                 outside.CarrierNeeded = true;
                 outside.CarrierIdentifier = !string.IsNullOrEmpty(carrierId) ? carrierId : (conversation == null ? null : conversation.Properties["x-cr-prov"]);
                 return outside;

@@ -111,9 +111,9 @@ namespace ZalriRex.ApplicationServer
         /// address is taken as it is; the registration id of a phone is that phone (an insider); an
         /// agent's account is the agent's phone (the agent); a number (digits, with '+', '*', '#') is an
         /// outside line at the outbound gateway of the carrier (the given one, else the default; the
-        /// gateway's address holds {0} for the number; its resource is the destination's) that needs a carrier (the given one, else the
-        /// conversation's x-cr-prov); any
-        /// other word is a logical destination that the core maps (GetInternalDestinationMapping).
+        /// gateway's address holds {0} for the number, its resource is the destination's) that needs a
+        /// carrier (the given one, else the conversation's x-cr-prov); any other word is a logical
+        /// destination that the core maps (GetInternalDestinationMapping).
         /// Null for an empty destination.
         /// </summary>
         private Destination InterpretDestination(string destination, string location, ICtiConversation conversation, string carrierId)

@@ -13,6 +13,7 @@ namespace ZalriRex.Dispatcher
 	{
 		int ExpectedArgsSize;
 		string m_SinkId;
+		string m_ChunkLine;
 
 		DispatchConnectedClient() : base((Socket)null)
 		{
@@ -24,13 +25,19 @@ namespace ZalriRex.Dispatcher
 		}
 
 		/// <summary>
-		/// Handles every complete line received so far; several lines can come in one packet.
+		/// Handles every complete line received so far; several lines can come in one packet. A line
+		/// whose chunk ("+length") has not all come yet waits, and is handled again with later data.
 		/// </summary>
 		public void OnDataReady(IDispatcher dispatcher)
 		{
 			string cmd;
-			while ((cmd = this.ReadLine()) != null)
+			while ((cmd = m_ChunkLine ?? this.ReadLine()) != null)
+			{
+				m_ChunkLine = null;
 				OnLine(dispatcher, cmd);
+				if (m_ChunkLine != null)
+					return;
+			}
 		}
 
 		void OnLine(IDispatcher dispatcher, string cmd)
@@ -192,6 +199,11 @@ namespace ZalriRex.Dispatcher
 						{	// Data length is provided
 							int length = Convert.ToInt32(subArgs[3].Substring(1) );
 							byte[] buffer = this.ReadChunk(length);
+							if (buffer == null)
+							{	// The rest of the chunk comes with later data
+								m_ChunkLine = cmd;
+								return;
+							}
 
 							object val;
 							FormatterTool formatter = FormatterTool.GetFromPool();
@@ -244,6 +256,11 @@ namespace ZalriRex.Dispatcher
 						{	// Data length is provided
 							int length = Convert.ToInt32(subArgs[3].Substring(1) );
 							byte[] buffer = this.ReadChunk(length);
+							if (buffer == null)
+							{	// The rest of the chunk comes with later data
+								m_ChunkLine = cmd;
+								return;
+							}
 
 							object val;
 							FormatterTool formatter = FormatterTool.GetFromPool();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
 using Xunit;
@@ -225,6 +226,41 @@ namespace Dispatcher.Tests
                 client.Send("del Contact e1\r\nadd Contact e1");
                 Assert.Equal("res True", client.Next("res "));
                 Assert.Equal("res True", client.Next("res "));
+            }
+        }
+
+        /// <summary>
+        /// The binary form of set and trigger ("+length", then that many bytes of a serialized
+        /// value), over TCP and UDP: a chunk whose bytes come in later packets than its line is
+        /// waited for, and the lines after it are read as lines again.
+        /// </summary>
+        [Theory]
+        [InlineData(ProtocolType.Tcp, "tcp")]
+        [InlineData(ProtocolType.Udp, "udp")]
+        public void ChunkArrivingAfterItsLineIsWaitedFor(ProtocolType protocol, string setting)
+        {
+            using (var client = new LineClient(protocol, DispatcherHost.EndPoint(setting)))
+            {
+                string item = "chunk-" + setting;
+                Assert.Equal("res True chunk" + setting, client.Ask("hello chunk" + setting));
+                Assert.Equal("res True", client.Ask("sink Contact All Data"));
+                Assert.Equal("res True", client.Ask("add Contact " + item));
+                var stream = new System.IO.MemoryStream();
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(stream, new[] { "dark", "blue" });
+                byte[] chunk = stream.ToArray();
+                foreach (string request in new[] { "set Contact " + item + " Colors", "trigger Contact " + item + " @@Paint" })
+                {
+                    // The line alone, then the chunk in two parts, as a slow network hands them on.
+                    client.Send(request + " +" + chunk.Length);
+                    Thread.Sleep(200);
+                    client.Send(chunk.Take(10).ToArray());
+                    Thread.Sleep(200);
+                    client.Send(chunk.Skip(10).ToArray());
+                    Assert.StartsWith(request.StartsWith("set") ? "res True " : "result True ", client.Take(l => !l.StartsWith("event ", StringComparison.Ordinal), "reply"));
+                    string pushed = client.Next("event chunk" + setting + ":" + (request.StartsWith("set") ? "4" : "8") + ":2:" + item + ":");
+                    Assert.Equal(new[] { "dark", "blue" }, new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(new System.IO.MemoryStream(Convert.FromBase64String(pushed.Substring(pushed.IndexOf(" =", StringComparison.Ordinal) + 2)))));
+                }
+                Assert.Equal("res True", client.Ask("del Contact " + item));
             }
         }
     }

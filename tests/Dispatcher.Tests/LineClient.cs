@@ -58,10 +58,7 @@ namespace Dispatcher.Tests
             m_Socket.Send(Encoding.UTF8.GetBytes(line + "\r\n"));
         }
 
-        /// <summary>
-        /// Sends a line announcing a chunk ("... +length") with the chunk in one write: the server
-        /// reads the chunk from what it has received with the line.
-        /// </summary>
+        /// <summary>Sends a line announcing a chunk ("... +length") with the chunk, in one write.</summary>
         public void Send(string line, byte[] chunk)
         {
             byte[] head = Encoding.UTF8.GetBytes(line + " +" + chunk.Length + "\r\n");
@@ -69,6 +66,12 @@ namespace Dispatcher.Tests
             head.CopyTo(all, 0);
             chunk.CopyTo(all, head.Length);
             m_Socket.Send(all);
+        }
+
+        /// <summary>Sends bytes as they are (a chunk, or a part of one).</summary>
+        public void Send(byte[] data)
+        {
+            m_Socket.Send(data);
         }
 
         /// <summary>Takes the first received line that matches, waiting up to 10 s for it.</summary>

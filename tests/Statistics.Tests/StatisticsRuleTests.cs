@@ -11,6 +11,7 @@ using ZalriRex.Data;
 using ZalriRex.Dispatcher;
 using ZalriRex.Reporting;
 using ZalriRex.Statistics;
+using ZalriRex.Supervision;
 
 namespace Statistics.Tests
 {
@@ -42,11 +43,13 @@ namespace Statistics.Tests
     {
         private readonly AdminData m_Admin;
         private readonly StateMachineSupervisor m_Supervisor;
+        private readonly AdminAccess m_Access;
         private long m_EventId;
 
         public StatisticsRuleTests(AdminFixture admin)
         {
             m_Admin = admin.Data;
+            m_Access = admin.Access;
             // No dispatcher: the published items go nowhere, the counts stay in the state machine.
             m_Supervisor = new StateMachineSupervisor(new DispatcherClient(), admin.Access);
             foreach (Events e in Scenario.AgentReady(m_Admin))
@@ -173,6 +176,49 @@ namespace Statistics.Tests
             Assert.Equal(DisconnectParty.Customer, disconnected.DisconnectParty);
             Assert.Equal(MappedReason.Busy, disconnected.MappedReason);
             Assert.Equal(back.Select(e => ((Events)e).EventId), back.Select(e => ((Events)e).EventId).OrderBy(i => i));
+        }
+
+        /// <summary>
+        /// Every publishing touches the supervisor's "State Machine" item on the dispatcher: the
+        /// first update finds no item and adds it, the later ones update it without a failed write.
+        /// </summary>
+        [Fact]
+        public void PublishingTouchesTheStateMachineItem()
+        {
+            var dispatcher = new MainDispatcher();
+            var added = new BlockingCollection<string>();
+            dispatcher.RegisterEventSink(DispatcherItemTypes.Supervision, DispatcherEventTypes.AddItem, DispatcherDataModes.NoData, "touch",
+                (sink, info, key, value) => { added.Add(info.SourceId); return null; });
+            var supervisor = new StateMachineSupervisor(new DispatcherClient(dispatcher, DispatcherItemTypes.Supervision, DispatcherEventTypes.None, DispatcherDataModes.NoData), m_Access);
+            var log = new RecordingMonitoring();
+            DispatcherPublisher.Monitoring = log;
+            try
+            {
+                supervisor.DispatcherPublisher.StartProcessing();
+                supervisor.ProcessEvent(new StateMachineDispatchSupValues());
+                supervisor.ProcessEvent(new StateMachineDispatchSupValues());
+                // Queued after both touches, on the publisher's one queue.
+                supervisor.DispatcherPublisher.AddToQueue(new DispatcherPublisherArg("after", DispatcherItemTypes.Supervision, DisptacherAction.Add, new string[0], new object[0]));
+                string id;
+                while (added.TryTake(out id, 10000) && id != "after") { }
+                Assert.Equal("after", id);
+                Assert.Single(log.Lines, l => l.Contains("failed") && l.Contains("State Machine"));
+            }
+            finally
+            {
+                DispatcherPublisher.Monitoring = null;
+            }
+        }
+
+        /// <summary>Keeps the lines logged with a context.</summary>
+        private sealed class RecordingMonitoring : NullMonitoring, IMonitoring
+        {
+            public readonly ConcurrentQueue<string> Lines = new ConcurrentQueue<string>();
+
+            public new void Log(string text, string context, MonitoringLevel level)
+            {
+                Lines.Enqueue(text);
+            }
         }
     }
 }

@@ -119,8 +119,9 @@ namespace ZalriRex.Statistics
 
 
             // The state-machine item is queued after the batch on every call, even when the batch
-            // was empty.
-            bool l = _DispatcherPublisher.AddToQueue(new DispatcherPublisherArg("State Machine", DispatcherItemTypes.DspItemTypeStateMachine, DisptacherAction.Update ));
+            // was empty: an update with no keys (empty arrays, as the dispatcher takes them), which
+            // adds the item where it is missing.
+            bool l = _DispatcherPublisher.AddToQueue(new DispatcherPublisherArg("State Machine", DispatcherItemTypes.DspItemTypeStateMachine, DisptacherAction.Update, new string[0], new object[0]));
         }
 
 

@@ -144,7 +144,10 @@ sealed class Translator
             string name = it.Alias ?? (it.E is ECol c ? c.Parts[^1] : "");
             items.Add(e + " AS " + Q(name.Length == 0 ? "__col" + items.Count : name));
             names.Add(name);
+            // Only the result columns' types look at the tables' columns.
+            m_From = q.From;
             types.Add(TypeOf(it.E));
+            m_From = null;
         }
         sb.Append(string.Join(", ", items));
         if (record && !star) { m_Out.Names = names; m_Out.Types = types; }
@@ -183,6 +186,14 @@ sealed class Translator
                 + " AND (" + a[4] + " IS NULL OR tbl = " + a[4] + ")"
                 + " AND ((" + a[5] + " IS NULL AND col IS NULL) OR (" + a[5] + " IS NOT NULL AND col IS NOT NULL AND (" + a[6] + " IS NULL OR col = " + a[6] + "))))";
             return sql + " AS " + Q(f.Alias ?? "fn_listextendedproperty");
+        }
+        if (name == "string_split" && f.Name.Count == 1)
+        {
+            // (string, separator): one row per part, in a column "value" (SQLite's json_each over
+            // the string made a JSON array); no row for a null string
+            var a = f.Args.Select(Expr).ToList();
+            string text = "replace(replace(" + a[0] + ", '\\', '\\\\'), '\"', '\\\"')";
+            return "(SELECT value FROM json_each('[\"' || replace(" + text + ", " + a[1] + ", '\",\"') || '\"]')) AS " + Q(f.Alias ?? "string_split");
         }
         var (db, _, fn) = Split(f.Name);
         var module = m_I.FindModule(db ?? Db, fn);
@@ -374,6 +385,7 @@ sealed class Translator
                 case "reverse": return "tsql_reverse(" + A(0) + ")";
                 case "stuff": return "tsql_stuff(" + A(0) + ", " + A(1) + ", " + A(2) + ", " + A(3) + ")";
                 case "patindex": return "tsql_patindex(" + A(0) + ", " + A(1) + ")";
+                case "string_agg": return "group_concat(" + A(0) + ", " + A(1) + ")";
                 case "rand": return "(abs(random()) % 1000000) / 1000000.0";
             }
         }
@@ -386,10 +398,28 @@ sealed class Translator
 
     // ------------------------------------------------------------ static types
 
+    List<TableSrc> m_From;
+
+    /// <summary>The declared type of a column of the select's tables, for its result columns (max(DateTimeValue) is a datetime).</summary>
+    TType ColumnType(ECol c, IEnumerable<TableSrc> from)
+    {
+        foreach (var t in from ?? Enumerable.Empty<TableSrc>())
+        {
+            if (t is TJoin j) { var jt = ColumnType(c, new[] { j.L, j.R }); if (jt != null) return jt; continue; }
+            if (t is not TNamed n) continue;
+            var (db, _, name) = Split(n.Name);
+            if (c.Parts.Count > 1 && !string.Equals(c.Parts[^2], n.Alias ?? name, StringComparison.OrdinalIgnoreCase)) continue;
+            var col = m_I.Columns(db == null ? Db : m_I.ResolveDb(db), name).FirstOrDefault(x => string.Equals(x.Name, c.Parts[^1], StringComparison.OrdinalIgnoreCase));
+            if (col != null) return col.Type;
+        }
+        return null;
+    }
+
     public TType TypeOf(Expr e)
     {
         switch (e)
         {
+            case ECol c: return ColumnType(c, m_From);
             case ELit l:
                 return l.Value switch
                 {
@@ -439,6 +469,7 @@ sealed class Translator
                     case "db_name": case "object_name": case "quotename": case "upper": case "lower": case "ltrim": case "rtrim": case "replace":
                     case "substring": case "left": case "right": case "str": case "replicate": case "space": case "suser_sname": case "suser_name":
                     case "user_name": case "host_name": case "app_name": case "error_message": case "reverse": case "stuff": case "char": case "nchar":
+                    case "string_agg":
                         return TType.NVarChar;
                     case "power": case "sqrt": case "rand": return TType.Float;
                 }

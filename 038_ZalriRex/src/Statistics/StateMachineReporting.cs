@@ -1963,7 +1963,7 @@ namespace ZalriRex.Statistics
             tmpEvent.TimezoneOffset = info.TimezoneOffset;
             if (String.IsNullOrEmpty(info.Target))
             {
-                tmpEvent.Id = "StateMachine Reset";
+                tmpEvent.Id = "StateMachineReset";
             }
             else
             {

@@ -11,11 +11,10 @@ namespace ZalriRex.Dispatcher
 		None = 0,
 		NONE = None,
 		Service = 1,
-		// The other spellings the tree uses for a service item (device, slot, server, controller,
+		// The other spellings the tree uses for a service item (device, slot, controller,
 		// client-request facility, application setting).
 		DeviceType = Service,
 		Slot = Service,
-		Server = Service,
 		Controller = Service,
 		ClientRequest = Service,
 		ApplicationSetting = Service,
@@ -77,6 +76,8 @@ namespace ZalriRex.Dispatcher
 		/// </summary>
 		All = 0xfff,
 		General = All,
+		// The items a controller server follows (ControllerMessages' sink: its contacts and the agents' triggers).
+		Server = All,
 		Private = 0x1000,				// added OR'ed with other item type for private only events
 	}
 

@@ -102,7 +102,7 @@ namespace ClientApp.Tests
             Assert.Equal(200, agent.Login("dan").Status);
             Assert.Contains("<td>ExternalExtension1</td>", agent.Get("/agent/?action=~systemstate").Body);
             Assert.Equal(200, agent.Action("ExternalExtension1", "conv-dan").Status);
-            Assert.True(AppServer.Tests.ServerProcess.WaitFor(() => m_Server.Output.Contains("ExternalExtension1(IDConversation=conv-dan" + Environment.NewLine), 10000));
+            Assert.True(AppServer.Tests.ServerProcess.WaitFor(() => m_Server.Output.Contains("ExternalExtension1(IDConversation=conv-dan)" + Environment.NewLine), 10000));
             Assert.Equal(404, agent.Get("/chat/?conversationid=conv-dan").Status);
         }
 
@@ -170,7 +170,7 @@ namespace ClientApp.Tests
             agent.Post("ExternalExtension1", "u%20three", "uri");
             agent.Post("ExternalExtension1", "p1=f%20four", "form");
             foreach (string expected in new[] { "IDConversation=q%20one", "IDConversation=l%20two", "IDConversation=u three", "IDConversation=f four" })
-                Assert.True(AppServer.Tests.ServerProcess.WaitFor(() => m_Server.Output.Contains(expected + Environment.NewLine), 10000), expected);
+                Assert.True(AppServer.Tests.ServerProcess.WaitFor(() => m_Server.Output.Contains(expected + ")" + Environment.NewLine), 10000), expected);
             // A gap in the numbering is refused.
             Assert.NotEqual(200, agent.Get("/agent/?action=ExternalExtension1&__p1=a&__p3=b").Status);
         }

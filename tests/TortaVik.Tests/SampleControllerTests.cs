@@ -60,5 +60,28 @@ namespace TortaVik.Tests
                 }
             }
         }
+
+        /// <summary>
+        /// C4: the agent's desktop reports the contact taken (@@ContactInitiated on the agent's item, the
+        /// contact id first, as ClientApp sends it); the SDK hears the agents' items, so the sample
+        /// controller takes the contact out of the queue (@@Dequeue).
+        /// </summary>
+        [Fact]
+        public void ContactInitiatedByAnAgent_IsDequeued()
+        {
+            using (var line = new LineClient(ProtocolType.Tcp, new IPEndPoint(IPAddress.Loopback, m_Server.Port("8686"))))
+            {
+                Assert.StartsWith("res True", line.Ask("sink Contact All Data"));
+                string contactId = m_Server.Get("/sampleController/?action=test&activity=" + ControllerFixture.Id("custom")).Trim();
+                NextEvent(line, ":" + contactId + ":", " @@Enqueue");
+
+                line.Ask("add Agent sample-agent");
+                var data = new MemoryStream();
+                new BinaryFormatter().Serialize(data, new object[] { contactId, null });
+                line.Send("trigger Agent sample-agent @@ContactInitiated", data.ToArray());
+                Assert.StartsWith("result True", line.Next("result "));
+                NextEvent(line, ":" + contactId + ":", " @@Dequeue");
+            }
+        }
     }
 }

@@ -43,6 +43,7 @@ namespace A
                     else builder.Append(index);
                     builder.Append("=").Append(parameters[index] == null ? "null" : parameters[index].ToString());
                 }
+                builder.Append(")");
                 Trace.WriteLine(builder.ToString(), "Belnolia.ChatApp.ExternalExtension.XH.Invoke");
             }
             catch (Exception ex) { Trace.WriteLine(ex.ToString(), "Belnolia.ChatApp.ExternalExtension.XH.Invoke"); }

@@ -191,7 +191,7 @@ sealed class Server
 
 static class Catalog
 {
-    const string Version = "3";
+    const string Version = "4";
 
     static readonly (string Name, int XType)[] Types =
     {
@@ -208,7 +208,7 @@ static class Catalog
         Server.Exec(c, @"
 CREATE TABLE IF NOT EXISTS __meta(k TEXT PRIMARY KEY, v TEXT);
 CREATE TABLE IF NOT EXISTS __objects(id INTEGER PRIMARY KEY, name nvarchar(128) COLLATE NOCASE, type char(2), parent nvarchar(128) COLLATE NOCASE, definition nvarchar(-1), crdate datetime);
-CREATE TABLE IF NOT EXISTS __columns(tbl nvarchar(128) COLLATE NOCASE, name nvarchar(128) COLLATE NOCASE, colid INTEGER, kind nvarchar(128), length INTEGER, bytes INTEGER, prec INTEGER, scale INTEGER, xtype INTEGER,
+CREATE TABLE IF NOT EXISTS __columns(tbl nvarchar(128) COLLATE NOCASE, name nvarchar(128) COLLATE NOCASE, colid INTEGER, kind nvarchar(128), length INTEGER, bytes INTEGER, prec smallint, scale INTEGER, xtype INTEGER,
   nullable INTEGER, ident INTEGER, seed INTEGER, inc INTEGER, defname nvarchar(128) COLLATE NOCASE, def nvarchar(4000), computed nvarchar(4000), collation nvarchar(128));
 CREATE TABLE IF NOT EXISTS __indexes(name nvarchar(128) COLLATE NOCASE, tbl nvarchar(128) COLLATE NOCASE, kind char(2), cols nvarchar(4000), isunique INTEGER, clustered INTEGER);
 CREATE TABLE IF NOT EXISTS __identity(tbl TEXT COLLATE NOCASE PRIMARY KEY, last INTEGER, inc INTEGER, used INTEGER);
@@ -279,7 +279,7 @@ CREATE VIEW sys_database_principals AS SELECT p.name AS name, p.id AS principal_
 CREATE VIEW sysusers AS SELECT p.id AS uid, p.name AS name, CASE p.type WHEN 'R' THEN 1 ELSE 0 END AS issqlrole, CASE p.type WHEN 'S' THEN 1 ELSE 0 END AS issqluser,
   CASE p.type WHEN 'U' THEN 1 ELSE 0 END AS isntuser, CASE p.type WHEN 'R' THEN 0 ELSE 1 END AS hasdbaccess FROM __principals p;
 CREATE VIEW sys_database_role_members AS SELECT r.id AS role_principal_id, m.id AS member_principal_id FROM __rolemembers x JOIN __principals r ON r.name = x.role JOIN __principals m ON m.name = x.member;
-CREATE VIEW systypes AS SELECT name, xtype, xtype AS xusertype FROM __types;
+CREATE VIEW systypes AS SELECT name, xtype, CASE name WHEN 'sysname' THEN 256 ELSE xtype END AS xusertype FROM __types;
 CREATE VIEW sys_types AS SELECT name, xtype AS system_type_id, xtype AS user_type_id FROM __types;
 CREATE VIEW sys_schemas AS SELECT 'dbo' AS name, 1 AS schema_id UNION ALL SELECT 'guest', 2 UNION ALL SELECT 'INFORMATION_SCHEMA', 3 UNION ALL SELECT 'sys', 4;
 CREATE VIEW sys_default_constraints AS SELECT o.name AS name, o.id AS object_id, " + parentId + @" AS parent_object_id,

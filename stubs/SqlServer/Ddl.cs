@@ -117,6 +117,10 @@ sealed partial class Interpreter
         };
     }
 
+    /// <summary>syscolumns.prec: a decimal's precision, 10 for the other numbers, the declared length of a
+    /// character or binary column (-1 for max), else 0.</summary>
+    static int SysPrec(TType t) => t.Kind == "decimal" ? t.Precision : t.IsNumeric ? 10 : t.IsString || t.IsBinary ? t.Length : 0;
+
     /// <summary>The default's text as SQL Server keeps it: "((0))" for a number, "('a')", "(getdate())".</summary>
     static string NormalizeDefault(string text)
     {
@@ -153,7 +157,7 @@ sealed partial class Interpreter
         }
         var t = info.Type;
         Run(conn, "INSERT INTO __columns(tbl, name, colid, kind, length, bytes, prec, scale, xtype, nullable, ident, seed, inc, defname, def, computed, collation) VALUES ($1,$2,$3,$4,$5,$6,$7,$8,$9,$10,$11,$12,$13,$14,$15,$16,$17)",
-            table, c.Name, colid, info.Kind, info.Length, t?.ByteLength ?? 0, info.Kind == "decimal" ? info.Prec : t != null && t.IsNumeric ? 10 : 0, info.Scale, Catalog.XType(info.Kind),
+            table, c.Name, colid, info.Kind, info.Length, t?.ByteLength ?? 0, t == null ? 0 : SysPrec(t), info.Scale, Catalog.XType(info.Kind),
             info.Nullable ? 1 : 0, info.Ident ? 1 : 0, info.Seed, info.Inc, info.DefName, info.Def, info.Computed, info.Collation);
         if (info.Ident) Run(conn, "INSERT OR REPLACE INTO __identity(tbl, last, inc, used) VALUES ($1, $2, $3, 0)", table, info.Seed - info.Inc, info.Inc);
     }
@@ -363,7 +367,7 @@ sealed partial class Interpreter
                     throw new SqlException(4924, "ALTER TABLE ALTER COLUMN failed because column '" + c.Name + "' does not exist in table '" + name + "'.");
                 var t = c.Type;
                 Run(conn, "UPDATE __columns SET kind = $1, length = $2, bytes = $3, prec = $4, scale = $5, xtype = $6, nullable = $7, collation = $8 WHERE tbl = $9 AND name = $10",
-                    t.Kind, t.Length, t.ByteLength, t.Kind == "decimal" ? t.Precision : t.IsNumeric ? 10 : 0, t.Scale, Catalog.XType(t.Kind), c.Nullable ? 1 : 0, c.Collate, name, c.Name);
+                    t.Kind, t.Length, t.ByteLength, SysPrec(t), t.Scale, Catalog.XType(t.Kind), c.Nullable ? 1 : 0, c.Collate, name, c.Name);
                 break;
             }
         }

@@ -334,8 +334,6 @@ namespace ZalriRex.Admin
                         END", tb), ZalriRex.Data.DbRole.DataReader, ZalriRex.Data.DbPermission.Execute);
             }
             catch { }
-            // Voicemail is a bit that may not be null; the providers pass no @voicemail (null) for a
-            // callback that leaves none, which keeps 0.
             try
             {
                 int ret_rc = ZalriRex.Data.DataManager.CreateOrAlter(connection0, ZalriRex.Data.SqlObjectType.SqlStoredProcedure, "InternalSetCallback" + dt, string.Format(@"
@@ -358,7 +356,7 @@ namespace ZalriRex.Admin
                         AS
                         BEGIN
 
-                        if exists (select * from [{0}] where Internal__Id__=@id) update [{0}] set State=@state, DialStartDate=@dialStartDate, DialEndDate=@dialEndDate, CurrentActivity=case when @currentActivity is null then case when substring(CurrentActivity,1,1)='_' then PreviousActivity else CurrentActivity end else @currentActivity end, PreviousActivity=case when substring(CurrentActivity,1,1)='_' then PreviousActivity else CurrentActivity end, LastActivityChange = case when substring(@currentActivity,1,1)<>'_' and @currentActivity<>CurrentActivity then @now else LastActivityChange end, TargetHandler=@targetHandler, [TargetDestination]=@targetDestination, SortInfo=-2, DialingModeOverride=@dialingModeOverride, Voicemail=isnull(@voicemail, 0), VoicemailResource = @voicemailresource, UUI = @uui  WHERE Internal__Id__=@id else insert into [{0}] (State, CreationTime, DialStartDate, DialEndDate, CurrentActivity, PreviousActivity, TargetHandler, [TargetDestination], SortInfo, DialingModeOverride, Internal__Id__, DialedCurrentActivity, LastActivityChange, LastHandlingTime, Voicemail, VoicemailResource, UUI) values (@state, getdate(), @dialStartDate, @dialEndDate, @currentActivity, @previousActivity, @targetHandler, @targetDestination, -2, @dialingModeOverride, @id, 0, @now, @now, isnull(@voicemail, 0), @voicemailresource, @uui)
+                        if exists (select * from [{0}] where Internal__Id__=@id) update [{0}] set State=@state, DialStartDate=@dialStartDate, DialEndDate=@dialEndDate, CurrentActivity=case when @currentActivity is null then case when substring(CurrentActivity,1,1)='_' then PreviousActivity else CurrentActivity end else @currentActivity end, PreviousActivity=case when substring(CurrentActivity,1,1)='_' then PreviousActivity else CurrentActivity end, LastActivityChange = case when substring(@currentActivity,1,1)<>'_' and @currentActivity<>CurrentActivity then @now else LastActivityChange end, TargetHandler=@targetHandler, [TargetDestination]=@targetDestination, SortInfo=-2, DialingModeOverride=@dialingModeOverride, Voicemail=@voicemail, VoicemailResource = @voicemailresource, UUI = @uui  WHERE Internal__Id__=@id else insert into [{0}] (State, CreationTime, DialStartDate, DialEndDate, CurrentActivity, PreviousActivity, TargetHandler, [TargetDestination], SortInfo, DialingModeOverride, Internal__Id__, DialedCurrentActivity, LastActivityChange, LastHandlingTime, Voicemail, VoicemailResource, UUI) values (@state, getdate(), @dialStartDate, @dialEndDate, @currentActivity, @previousActivity, @targetHandler, @targetDestination, -2, @dialingModeOverride, @id, 0, @now, @now, @voicemail, @voicemailresource, @uui)
 
                         END", tb), ZalriRex.Data.DbRole.DataReader, ZalriRex.Data.DbPermission.Execute);
             }

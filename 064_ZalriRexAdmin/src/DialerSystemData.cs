@@ -168,8 +168,8 @@ namespace ZalriRex.Admin
 		[DBSerializableField(Description = "The days before the first free appointment.")]
 		public int? DaysBeforeFreeAppointment { get; set; }
 
-		[DBSerializableField(Default = "0", Nullable = false, Description = "Indicates if a voicemail is to be left.")]
-		public bool Voicemail { get; set; }
+		[DBSerializableField(FieldType = SqlDbType.VarChar, Length = 100, Description = "The voicemail to leave.")]
+		public string Voicemail { get; set; }
 
 		[DBSerializableField(Length = 250, Description = "The voicemail resource.")]
 		public string VoicemailResource { get; set; }

@@ -952,7 +952,7 @@ namespace ZalriRex.Reporting
 							(string)_Parameters[EventClassData.ServerId],
 							(string)_Parameters[EventClassData.ContactId],
 							(string)_Parameters[EventClassData.AgentId],
-							(string)_Parameters[EventClassData.ContactInitiatorType]
+							(string)_Parameters[EventClassData.ScriptId]
 						);
 						break;
 					case EventClassNames.tempConsultEnd:

@@ -131,7 +131,7 @@ namespace Statistics.Tests
         /// Events stored as the event server stores them (their properties encoded under their
         /// EventClassData keys) come back from the event import with the same values: texts with
         /// the separators of the encoding, enumerations, numbers and the ids the import reads
-        /// under other names (the agent's team of AgentDialing).
+        /// under other names (the agent's team of AgentDialing, the script of ContactInitiated).
         /// </summary>
         [Fact]
         public void EventParametersDecodeBackThroughTheImport()
@@ -144,6 +144,7 @@ namespace Statistics.Tests
                 new Dequeue { ContactId = "c1", QueueId = m_Admin.QueueId, Direction = ContactDirection.Inbound, RepresentativeCount = 3, BroadcastedEstimatedWaiting = 40 },
                 new AgentDialing { ContactId = "c1", AgentId = m_Admin.AgentId, TeamId = m_Admin.TeamId },
                 new ContactDisconnected { ContactId = "c1", DisconnectParty = DisconnectParty.Customer, MappedReason = MappedReason.Busy },
+                new ContactInitiated { ContactId = "c1", AgentId = m_Admin.AgentId, ScriptId = "script1" },
             };
             DateTime time = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc);
             foreach (Events e in sent)
@@ -175,6 +176,7 @@ namespace Statistics.Tests
             var disconnected = Assert.IsType<ContactDisconnected>(back[3]);
             Assert.Equal(DisconnectParty.Customer, disconnected.DisconnectParty);
             Assert.Equal(MappedReason.Busy, disconnected.MappedReason);
+            Assert.Equal("script1", Assert.IsType<ContactInitiated>(back[4]).ScriptId);
             Assert.Equal(back.Select(e => ((Events)e).EventId), back.Select(e => ((Events)e).EventId).OrderBy(i => i));
         }
 

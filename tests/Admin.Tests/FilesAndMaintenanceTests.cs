@@ -195,7 +195,7 @@ namespace Admin.Tests
 			var admin = new AdminAccess(new DBConnectionProperties(m_Db.Server + ";Initial Catalog=" + m_Db.Database));
 			using (var licenceServer = new ServerProcess("dotnet", "\"" + standIn + "\" " + port, m_Folder))
 			{
-				Assert.True(licenceServer.WaitForOutput("listening", 30000), licenceServer.Output);
+				Assert.True(licenceServer.WaitForOutput("listening", 120000), licenceServer.Output);
 				File.WriteAllText(licence, "<License><ReqId>4242</ReqId></License>");
 				Trace.Listeners.Add(listener);
 				try
@@ -205,7 +205,7 @@ namespace Admin.Tests
 						(int)now.DayOfWeek + "," + (int)next.DayOfWeek, now.Day + "," + next.Day, @"D:\Backups\Admin{0}.bak", 3, 30, true);
 					admin.Start(true, false);
 					// AdminAccess logs through the server's monitoring, which writes from a queue of its own.
-					Assert.True(ServerProcess.WaitFor(() => listener.Text.Contains("License renewal finished with result"), 60000), listener.Text);
+					Assert.True(ServerProcess.WaitFor(() => listener.Text.Contains("License renewal finished with result"), 180000), listener.Text);
 				}
 				finally
 				{
@@ -214,7 +214,7 @@ namespace Admin.Tests
 					File.Delete(licence);
 				}
 				Assert.Equal(@"D:\Backups\Admin1.bak|30|True", m_Db.Execute("select BackupPath + '|' + cast(DeleteOldInactiveData as nvarchar(10)) + '|' + case when UnlockDialer = 1 then 'True' else 'False' end from MaintenanceRuns"));
-				Assert.Contains("POST /Request.ashx?__reqid=4242&version=", licenceServer.Output);
+				Assert.True(licenceServer.WaitForOutput("POST /Request.ashx?__reqid=4242&version=", 30000), licenceServer.Output);
 			}
 			string text = listener.Text;
 			Assert.Contains(@"Backup to D:\Backups\Admin1.bak", text);

@@ -21,8 +21,8 @@ namespace Api.Tests
         public static readonly Guid SampleWorkflowId = Guid.NewGuid();
 
         private readonly ServerProcess m_Authority;
-        private readonly ServerProcess m_Server;
-        public readonly string Folder = Path.Combine(Path.GetTempPath(), "apiserver-" + Guid.NewGuid().ToString("N"));
+        private readonly ServerCopy m_Server;
+        public readonly string Folder;
         public readonly string Authority;
         public readonly HttpClient Client = new HttpClient();
 
@@ -33,22 +33,11 @@ namespace Api.Tests
             Authority = "http://127.0.0.1:" + authorityPort;
             m_Authority = new ServerProcess("dotnet", Path.Combine(ServerProcess.RepoRoot, "stubs/CloudAuthority/bin/Debug/net10.0/CloudAuthority.dll") + " --port " + authorityPort, ServerProcess.RepoRoot);
 
-            Copy(Path.Combine(ServerProcess.RepoRoot, "bin"), Folder);
-            var ports = new Dictionary<string, int>();
-            Func<string, int> moved = p =>
-            {
-                int port;
-                if (!ports.TryGetValue(p, out port)) ports[p] = port = ServerProcess.FreePort();
-                return port;
-            };
-            Rewrite("channels.config", "port=\"(\\d+)\"", m => "port=\"" + moved(m.Groups[1].Value) + "\"");
-            Rewrite("CrAppServer.exe.config", "127\\.0\\.0\\.1:(\\d+)", m => "127.0.0.1:" + moved(m.Groups[1].Value));
-            Rewrite("CrAppServer.exe.config", "<addon name=\"admin\"[^>]*>.*?</addon>", m => "", RegexOptions.Singleline);
-            Rewrite("CrAppServer.exe.config", "127\\.0\\.0\\.1,1433", m => SqlServerStandIn.Server);
-            Rewrite("CrAppServer.exe.config", "Password=StandIn-sa-1", m => "Password=" + SqlServerStandIn.Password);
-            int port8080 = moved("8080");
-            Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8080", m => m.Groups[1].Value + ":" + port8080);
-            Rewrite("http.config", "http://127\\.0\\.0\\.1:8098", m => Authority);
+            m_Server = new ServerCopy("apiserver");
+            Folder = m_Server.Folder;
+            m_Server.Rewrite("CrAppServer.exe.config", "<addon name=\"admin\"[^>]*>.*?</addon>", m => "", RegexOptions.Singleline);
+            int port8080 = m_Server.Port("8080");
+            m_Server.Rewrite("http.config", "http://127\\.0\\.0\\.1:8098", m => Authority);
             BaseAddress = "http://127.0.0.1:" + port8080 + "/api/";
 
             string sample = Path.Combine(Folder, "workflows", "sample");
@@ -61,9 +50,7 @@ namespace Api.Tests
 
             if (!m_Authority.WaitForOutput("listening", 30000))
                 throw new InvalidOperationException("The cloud authority stand-in did not start: " + m_Authority.Output);
-            m_Server = ServerProcess.Mono(Folder, "-console");
-            if (!m_Server.WaitForOutput("UdpServer started", 90000))
-                throw new InvalidOperationException("The server did not start: " + m_Server.Output);
+            m_Server.Start();
         }
 
         public string BaseAddress { get; private set; }
@@ -102,27 +89,11 @@ namespace Api.Tests
             return new FormUrlEncodedContent(values);
         }
 
-        private void Rewrite(string file, string pattern, MatchEvaluator evaluator, RegexOptions options = RegexOptions.None)
-        {
-            string path = Path.Combine(Folder, file);
-            File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), pattern, evaluator, options));
-        }
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
-        }
-
         public void Dispose()
         {
             m_Server.Dispose();
             m_Authority.Dispose();
             Client.Dispose();
-            try { Directory.Delete(Folder, true); } catch { }
         }
     }
 }

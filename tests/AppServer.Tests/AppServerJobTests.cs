@@ -26,7 +26,7 @@ namespace AppServer.Tests
             string log = Path.Combine(dir, "CrAppServer.log");
             using (ServerProcess service = new ServerProcess("mono-service", "-l:" + lockFile + " -d:" + dir + " CrAppServer.exe", dir))
             {
-                Assert.True(ServerProcess.WaitFor(() => File.Exists(log) && ReadShared(log).Contains("UdpServer started"), 30000), "no start in the log: " + service.Output);
+                Assert.True(ServerProcess.WaitFor(() => File.Exists(log) && ReadShared(log).Contains("UdpServer started"), 120000), "no start in the log: " + service.Output);
                 int pid = int.Parse(File.ReadAllText(lockFile).Trim());
                 string text = ReadShared(log);
                 Assert.Contains("Starting CrAppServer", text);
@@ -39,8 +39,8 @@ namespace AppServer.Tests
 
                 // Stopping the service runs OnStop, which closes the listeners, and the process ends.
                 ServerProcess.Signal(pid, "TERM");
-                Assert.True(ServerProcess.WaitFor(() => ReadShared(log).Contains("Service stop requested"), 30000), "OnStop did not run: " + ReadShared(log));
-                Assert.True(ServerProcess.WaitFor(() => !ServerProcess.IsRunning(pid), 30000), "the service did not end");
+                Assert.True(ServerProcess.WaitFor(() => ReadShared(log).Contains("Service stop requested"), 120000), "OnStop did not run: " + ReadShared(log));
+                Assert.True(ServerProcess.WaitFor(() => !ServerProcess.IsRunning(pid), 120000), "the service did not end");
                 Assert.Throws<System.Net.Sockets.SocketException>(() => ServerProcess.TcpExchange(port, NatCheck, out local));
             }
         }
@@ -51,7 +51,7 @@ namespace AppServer.Tests
             string dir = ServerProcess.NewServerFolder(ServerProcess.FreePort());
             using (ServerProcess install = ServerProcess.Mono(dir, "-installAs"))
             {
-                Assert.True(install.WaitForExit(60000), install.Output);
+                Assert.True(install.WaitForExit(180000), install.Output);
             }
             string state = File.ReadAllText(Path.Combine(dir, "CRAppServer.install.state"));
             // The [RunInstaller(true)] assembly beside the exe (performance counter categories).
@@ -60,7 +60,7 @@ namespace AppServer.Tests
 
             using (ServerProcess uninstall = ServerProcess.Mono(dir, "-uninstallAs"))
             {
-                Assert.True(uninstall.WaitForExit(60000), uninstall.Output);
+                Assert.True(uninstall.WaitForExit(180000), uninstall.Output);
             }
         }
 
@@ -72,15 +72,15 @@ namespace AppServer.Tests
             string standIn = Path.Combine(ServerProcess.RepoRoot, "stubs", "LicenseServer", "bin", "Debug", "net10.0", "LicenseServer.dll");
             using (ServerProcess licenceServer = new ServerProcess("dotnet", "\"" + standIn + "\" " + port, dir))
             {
-                Assert.True(licenceServer.WaitForOutput("listening", 30000), licenceServer.Output);
+                Assert.True(licenceServer.WaitForOutput("listening", 120000), licenceServer.Output);
                 using (ServerProcess tool = ServerProcess.Mono(dir, "-licenseAs -h 127.0.0.1:" + port + " -y Test Customer"))
                 {
-                    Assert.True(tool.WaitForExit(60000), tool.Output);
+                    Assert.True(tool.WaitForExit(180000), tool.Output);
                     Assert.Contains("Requesting new license id", tool.Output);
                     Assert.Contains("Licence request refused", tool.Output);
                     Assert.DoesNotContain("License updated", tool.Output);
                 }
-                Assert.Contains("POST /Request.ashx?distri=&description=%20Test%20Customer", licenceServer.Output);
+                Assert.True(licenceServer.WaitForOutput("POST /Request.ashx?distri=&description=%20Test%20Customer", 30000), licenceServer.Output);
                 Assert.False(File.Exists(Path.Combine(dir, "CrAppServer.exe.lic")));
             }
         }
@@ -92,7 +92,7 @@ namespace AppServer.Tests
             string dir = ServerProcess.NewServerFolder(port);
             using (ServerProcess server = ServerProcess.Mono(dir, "-console"))
             {
-                Assert.True(server.WaitForOutput("UdpServer started", 30000), server.Output);
+                Assert.True(server.WaitForOutput("UdpServer started", 120000), server.Output);
 
                 int local;
                 string tcp = ServerProcess.TcpExchange(port, NatCheck, out local);

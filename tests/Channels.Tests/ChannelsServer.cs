@@ -35,7 +35,8 @@ namespace Channels.Tests
         public const string WebChatActivity = "webchat-in++++++++++++++++++++++";
         public const string Mac = "001565AABBCC";
 
-        private readonly ServerProcess m_Server, m_Influx, m_Messaging, m_Authority;
+        private readonly ServerCopy m_Server;
+        private readonly ServerProcess m_Influx, m_Messaging, m_Authority;
         private readonly HttpListener m_Hooks = new HttpListener();
         private readonly List<string> m_HookBodies = new List<string>();
         private readonly string m_Prefix = "Ch" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -60,35 +61,18 @@ namespace Channels.Tests
             m_Hooks.Start();
             new Thread(Listen) { IsBackground = true }.Start();
 
-            Folder = Path.Combine(Path.GetTempPath(), "channels-" + Guid.NewGuid().ToString("N"));
-            Copy(Path.Combine(ServerProcess.RepoRoot, "bin"), Folder);
-            var ports = new Dictionary<string, int>();
-            Func<string, int> moved = p =>
-            {
-                int port;
-                if (!ports.TryGetValue(p, out port)) ports[p] = port = ServerProcess.FreePort();
-                return port;
-            };
-            Rewrite("channels.config", "port=\"(\\d+)\"", m => "port=\"" + moved(m.Groups[1].Value) + "\"");
-            Rewrite("CrAppServer.exe.config", "127\\.0\\.0\\.1:(\\d+)", m => "127.0.0.1:" + moved(m.Groups[1].Value));
-            Port = moved("8080");
-            DispatcherPort = moved("8686");
-            Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8080", m => m.Groups[1].Value + ":" + Port);
-            Rewrite("http.config", "http://127\\.0\\.0\\.1:(8086|8097|8098)", m => "http://127.0.0.1:" + (m.Groups[1].Value == "8086" ? InfluxPort : m.Groups[1].Value == "8097" ? MessagingPort : AuthorityPort));
+            m_Server = new ServerCopy("channels");
+            Folder = m_Server.Folder;
+            Port = m_Server.Port("8080");
+            DispatcherPort = m_Server.Port("8686");
+            m_Server.Rewrite("http.config", "http://127\\.0\\.0\\.1:(8086|8097|8098)", m => "http://127.0.0.1:" + (m.Groups[1].Value == "8086" ? InfluxPort : m.Groups[1].Value == "8097" ? MessagingPort : AuthorityPort));
             if (!webChat)
-                Rewrite("http.config", "<application id=\"webchat\".*?</application>", m => "", RegexOptions.Singleline);
-            foreach (string file in new[] { "CrAppServer.exe.config", "http.config" })
-            {
-                Rewrite(file, "Initial Catalog=(\\w+);", m => "Initial Catalog=" + m_Prefix + m.Groups[1].Value + ";");
-                Rewrite(file, "127\\.0\\.0\\.1,1433", m => SqlServerStandIn.Server);
-                Rewrite(file, "Password=StandIn-sa-1", m => "Password=" + SqlServerStandIn.Password);
-            }
+                m_Server.Rewrite("http.config", "<application id=\"webchat\".*?</application>", m => "", RegexOptions.Singleline);
+            m_Server.Databases(name => m_Prefix + name);
             foreach (ServerProcess standIn in new[] { m_Influx, m_Messaging, m_Authority })
                 if (!standIn.WaitForOutput("listening", 30000))
                     throw new InvalidOperationException("A stand-in did not start: " + standIn.Output);
-            m_Server = ServerProcess.Mono(Folder, "-console");
-            if (!m_Server.WaitForOutput("UdpServer started", 120000))
-                throw new InvalidOperationException("The server did not start: " + m_Server.Output);
+            m_Server.Start();
         }
 
         public string Output { get { return m_Server.Output; } }
@@ -237,12 +221,7 @@ namespace Channels.Tests
         private void CreateAdminDatabase()
         {
             string database = m_Prefix + "Admin";
-            AdminAccess admin = new AdminAccess(new DBConnectionProperties(SqlServerStandIn.ConnectionString(database)));
-            admin.Start(true, true);
-            admin.Stop();
-            string passKey;
-            using (SHA256 sha = SHA256.Create())
-                passKey = Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(ClientAppServer.Password)));
+            string passKey = AdminDatabases.PassKey(ClientAppServer.Password);
             var sql = new List<string>
             {
                 "insert into Settings (Id, Description) values ('defaultsetting++++++++++++++++++', 'General')",
@@ -260,27 +239,7 @@ namespace Channels.Tests
                 sql.Add("insert into Agents (Id, Account, FirstName, LastName, Active, PassKey, PhoneId) values ('" + Id(name) + "', '" + name + "', '" + name + "', 'Agent', 1, '" + passKey + "', '" + Id("phone1") + "')");
                 sql.Add("insert into AgentsTeams (AgentId, TeamId, BaseLevel) values ('" + Id(name) + "', '" + Id("team1") + "', 1)");
             }
-            using (SqlConnection connection = new SqlConnection(SqlServerStandIn.ConnectionString(database)))
-            {
-                connection.Open();
-                foreach (string statement in sql)
-                    new SqlCommand(statement, connection).ExecuteNonQuery();
-            }
-        }
-
-        private void Rewrite(string file, string pattern, MatchEvaluator evaluator, RegexOptions options = RegexOptions.None)
-        {
-            string path = Path.Combine(Folder, file);
-            File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), pattern, evaluator, options));
-        }
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+            AdminDatabases.Create(database, sql.ToArray());
         }
 
         public void Dispose()
@@ -289,7 +248,6 @@ namespace Channels.Tests
             foreach (ServerProcess standIn in new[] { m_Influx, m_Messaging, m_Authority })
                 standIn.Dispose();
             m_Hooks.Close();
-            try { Directory.Delete(Folder, true); } catch { }
         }
     }
 

@@ -27,45 +27,22 @@ namespace ClientApp.Tests
         /// <summary>The general settings: a 1.5 s wrap-up ending in termination, auto-ready 1 s after it.</summary>
         public const int WrapupTime = 1500, AutoReadyDelay = 1000;
 
-        private readonly ServerProcess m_Server;
+        private readonly ServerCopy m_Server;
         private readonly string m_AdminDatabase;
-        public readonly string Folder;
         public readonly int Port, DispatcherPort;
 
         public ClientAppServer()
         {
-            SqlServerStandIn.EnsureStarted();
             m_AdminDatabase = "ClientAdmin" + Guid.NewGuid().ToString("N").Substring(0, 8);
             CreateAdminDatabase();
-            Folder = Path.Combine(Path.GetTempPath(), "clientapp-" + Guid.NewGuid().ToString("N"));
-            Copy(Path.Combine(ServerProcess.RepoRoot, "bin"), Folder);
-
-            var ports = new Dictionary<string, int>();
-            Func<string, int> moved = p =>
-            {
-                int port;
-                if (!ports.TryGetValue(p, out port)) ports[p] = port = ServerProcess.FreePort();
-                return port;
-            };
-            Rewrite("channels.config", "port=\"(\\d+)\"", m => "port=\"" + moved(m.Groups[1].Value) + "\"");
-            Rewrite("CrAppServer.exe.config", "127\\.0\\.0\\.1:(\\d+)", m => "127.0.0.1:" + moved(m.Groups[1].Value));
-            Port = moved("8080");
-            DispatcherPort = moved("8686");
-            Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8080", m => m.Groups[1].Value + ":" + Port);
-            Rewrite("CrAppServer.exe.config", "Initial Catalog=DispatcherData;", m => "Initial Catalog=" + m_AdminDatabase + "Dispatcher;");
+            m_Server = new ServerCopy("clientapp");
+            Port = m_Server.Port("8080");
+            DispatcherPort = m_Server.Port("8686");
+            m_Server.Databases(name => name == "Admin" ? m_AdminDatabase : name == "DispatcherData" ? m_AdminDatabase + "Dispatcher" : name);
             // The tests give the supervision items themselves: the event server's supervision state
             // machine, which publishes the admin agents' items Agent_<id>, stays out.
-            Rewrite("CrAppServer.exe.config", "<addon name=\"eventserver\"[^>]*/>", m => "");
-            foreach (string file in new[] { "CrAppServer.exe.config", "http.config" })
-            {
-                Rewrite(file, "Initial Catalog=Admin;", m => "Initial Catalog=" + m_AdminDatabase + ";");
-                Rewrite(file, "127\\.0\\.0\\.1,1433", m => SqlServerStandIn.Server);
-                Rewrite(file, "Password=StandIn-sa-1", m => "Password=" + SqlServerStandIn.Password);
-            }
-
-            m_Server = ServerProcess.Mono(Folder, "-console");
-            if (!m_Server.WaitForOutput("UdpServer started", 90000))
-                throw new InvalidOperationException("The server did not start: " + m_Server.Output);
+            m_Server.Rewrite("CrAppServer.exe.config", "<addon name=\"eventserver\"[^>]*/>", m => "");
+            m_Server.Start();
         }
 
         public string Output { get { return m_Server.Output; } }
@@ -136,12 +113,7 @@ namespace ClientApp.Tests
 
         private void CreateAdminDatabase()
         {
-            AdminAccess admin = new AdminAccess(new DBConnectionProperties(SqlServerStandIn.ConnectionString(m_AdminDatabase)));
-            admin.Start(true, true);
-            admin.Stop();
-            string passKey;
-            using (SHA256 sha = SHA256.Create())
-                passKey = Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(Password)));
+            string passKey = AdminDatabases.PassKey(Password);
             var sql = new List<string>
             {
                 "insert into Settings (Id, Description, WrapupTime, PostWrapupOptionsValue, InboundAutoReadyDelay) values ('defaultsetting++++++++++++++++++', 'General', "
@@ -162,33 +134,12 @@ namespace ClientApp.Tests
                     + Id(name) + "', '" + name + "', '" + name + "', 'Agent', '" + name + " Agent', 1, '" + passKey + "', '" + Id("phone1") + "', " + (name == "boss" ? 1000 : 0) + ")");
                 sql.Add("insert into AgentsTeams (AgentId, TeamId, BaseLevel) values ('" + Id(name) + "', '" + Team + "', 1)");
             }
-            using (SqlConnection connection = new SqlConnection(SqlServerStandIn.ConnectionString(m_AdminDatabase)))
-            {
-                connection.Open();
-                foreach (string statement in sql)
-                    new SqlCommand(statement, connection).ExecuteNonQuery();
-            }
-        }
-
-        private void Rewrite(string file, string pattern, MatchEvaluator evaluator)
-        {
-            string path = Path.Combine(Folder, file);
-            File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), pattern, evaluator));
-        }
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+            AdminDatabases.Create(m_AdminDatabase, sql.ToArray());
         }
 
         public void Dispose()
         {
             m_Server.Dispose();
-            try { Directory.Delete(Folder, true); } catch { }
         }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -54,6 +56,57 @@ namespace Tests.Common
             if (!string.IsNullOrEmpty(database))
                 cs += ";Initial Catalog=" + database;
             return cs;
+        }
+
+        /// <summary>Runs the statements on the database, in order, on one connection.</summary>
+        public static void Execute(string database, params string[] statements)
+        {
+            using (var connection = new SqlConnection(ConnectionString(database)))
+            {
+                connection.Open();
+                foreach (string statement in statements)
+                    using (var command = new SqlCommand(statement, connection))
+                        command.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>Runs a statement with the values as @p0, @p1 ... (null as NULL); its first value.</summary>
+        public static object Scalar(string database, string sql, params object[] values)
+        {
+            using (var connection = new SqlConnection(ConnectionString(database)))
+            using (var command = Command(connection, sql, values))
+            {
+                connection.Open();
+                return command.ExecuteScalar();
+            }
+        }
+
+        /// <summary>The rows a query with the values as @p0, @p1 ... gives, each as column=value pairs.</summary>
+        public static List<Dictionary<string, object>> Rows(string database, string sql, params object[] values)
+        {
+            var rows = new List<Dictionary<string, object>>();
+            using (var connection = new SqlConnection(ConnectionString(database)))
+            using (var command = Command(connection, sql, values))
+            {
+                connection.Open();
+                using (SqlDataReader reader = command.ExecuteReader())
+                    while (reader.Read())
+                    {
+                        var row = new Dictionary<string, object>();
+                        for (int i = 0; i < reader.FieldCount; i++)
+                            row[reader.GetName(i)] = reader.GetValue(i);
+                        rows.Add(row);
+                    }
+            }
+            return rows;
+        }
+
+        static SqlCommand Command(SqlConnection connection, string sql, object[] values)
+        {
+            var command = new SqlCommand(sql, connection);
+            for (int i = 0; i < values.Length; i++)
+                command.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
+            return command;
         }
 
         /// <summary>

@@ -30,7 +30,8 @@ namespace ContextData.Tests
         public static readonly string Ada = Id("c1"), Blaise = Id("c2"), Sold = Id("sold"), Later = Id("later"), Root = Id("root");
         public static readonly string Context = Id("visits"), Eve = Id("eve"), Planning = Id("mondays");
 
-        private readonly ServerProcess m_Server, m_Authority;
+        private readonly ServerCopy m_Server;
+        private readonly ServerProcess m_Authority;
         private readonly string m_Prefix;
         private readonly CookieContainer m_Cookies = new CookieContainer();
         /// <summary>The campaign's id, of this server alone (its database is shared by the stand-in).</summary>
@@ -47,35 +48,17 @@ namespace ContextData.Tests
             Campaign = Id("sales" + m_Prefix.Substring(3));
             CampaignDatabase = "default" + Campaign;
             CreateCampaign();
-            Folder = Path.Combine(Path.GetTempPath(), "contextdata-" + Guid.NewGuid().ToString("N"));
-            Copy(Path.Combine(ServerProcess.RepoRoot, "bin"), Folder);
-
-            var ports = new Dictionary<string, int>();
-            Func<string, int> moved = p =>
-            {
-                int port;
-                if (!ports.TryGetValue(p, out port)) ports[p] = port = ServerProcess.FreePort();
-                return port;
-            };
-            Rewrite("channels.config", "port=\"(\\d+)\"", m => "port=\"" + moved(m.Groups[1].Value) + "\"");
-            Rewrite("CrAppServer.exe.config", "127\\.0\\.0\\.1:(\\d+)", m => "127.0.0.1:" + moved(m.Groups[1].Value));
-            Port = moved("8080");
-            AuthorityPort = moved("8098");
+            m_Server = new ServerCopy("contextdata");
+            Folder = m_Server.Folder;
+            Port = m_Server.Port("8080");
+            AuthorityPort = m_Server.Port("8098");
             m_Authority = new ServerProcess("dotnet", Path.Combine(ServerProcess.RepoRoot, "stubs/CloudAuthority/bin/Debug/net10.0/CloudAuthority.dll") + " --port " + AuthorityPort, ServerProcess.RepoRoot);
-            DispatcherPort = moved("8686");
-            Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):(8080|8098)", m => m.Groups[1].Value + ":" + moved(m.Groups[2].Value));
-            Rewrite("http.config", "Initial Catalog=(Admin|ContextData|Agenda_\\{2\\}|Events|Reporting|BelnoliaReporting|Mails|Agenda);", m => "Initial Catalog=" + m_Prefix + m.Groups[1].Value + ";");
-            Rewrite("http.config", "<add key=\"allowedOrigins\"", m => "<add key=\"directDataKey\" value=\"dd-key\" /><add key=\"allowedOrigins\"");
-            Rewrite("CrAppServer.exe.config", "Initial Catalog=DispatcherData;", m => "Initial Catalog=" + m_Prefix + "Dispatcher;");
-            foreach (string file in new[] { "CrAppServer.exe.config", "http.config", "www/script/page.nsp" })
-            {
-                Rewrite(file, "127\\.0\\.0\\.1,1433", m => SqlServerStandIn.Server);
-                Rewrite(file, "Password=StandIn-sa-1", m => "Password=" + SqlServerStandIn.Password);
-            }
-
-            m_Server = ServerProcess.Mono(Folder, "-console");
-            if (!m_Server.WaitForOutput("UdpServer started", 90000))
-                throw new InvalidOperationException("The server did not start: " + m_Server.Output);
+            DispatcherPort = m_Server.Port("8686");
+            m_Server.Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8098", m => m.Groups[1].Value + ":" + AuthorityPort);
+            m_Server.Databases(name => m_Prefix + (name == "DispatcherData" ? "Dispatcher" : name));
+            m_Server.Rewrite("http.config", "<add key=\"allowedOrigins\"", m => "<add key=\"directDataKey\" value=\"dd-key\" /><add key=\"allowedOrigins\"");
+            m_Server.Connections("www/script/page.nsp");
+            m_Server.Start();
         }
 
         public string Output { get { return m_Server.Output; } }
@@ -102,7 +85,7 @@ namespace ContextData.Tests
                 DataFieldsConfiguration = fields, AppointmentsContext = Context, Qualification = Root
             });
             admin.Stop();
-            Sql(AdminDatabase,
+            SqlServerStandIn.Execute(AdminDatabase,
                 "insert into Activities (Id, CampaignId, Description, MediaType, Active, ScriptId) values ('" + Activity + "', '" + Campaign + "', 'Sales line', 1, 1, '" + Script + "')",
                 "insert into InboundActivities (Id) values ('" + Activity + "')",
                 "insert into Preprocessors (Id, Description, EditorUrl) values ('" + Script + "', 'Sales script', 'script/page.nsp')",
@@ -115,36 +98,17 @@ namespace ContextData.Tests
                 "insert into PlanningTimeSpans (Id, PlanningId, StartTime, EndTime, DaysOfWeek, Closed) values ('" + Id("ts2") + "', '" + Planning + "', 540, 0, 0, 0)",
                 "insert into PlanningTimeSpans (Id, PlanningId, StartTime, EndTime, DaysOfWeek, Closed) values ('" + Id("ts3") + "', '" + Planning + "', 720, 0, 0, 1)",
                 "insert into AppointmentsMembers (Id, Context, Description, MailboxId) values ('" + Eve + "', '" + Context + "', 'Eve', 'eve')");
-            Sql(CampaignDatabase,
+            SqlServerStandIn.Execute(CampaignDatabase,
                 "insert into Data (Internal__Id__, CustomerId, Name, Phone, Email, City, Visits) values ('" + Ada + "', 'C1', 'Ada <Lovelace>', '0612345678', 'ada@example.org', 'London', 3)",
                 "insert into Data (Internal__Id__, CustomerId, Name, Phone, Email, City, Visits) values ('" + Blaise + "', 'C2', 'Blaise Pascal', '0698765432', 'blaise@example.org', 'Paris', 1)",
                 "insert into SystemData (Internal__Id__, CurrentActivity) values ('" + Ada + "', '" + Activity + "')",
                 "insert into SystemData (Internal__Id__, CurrentActivity) values ('" + Blaise + "', '" + Activity + "')");
             new ZalriRex.Script(new DBConnectionProperties(SqlServerStandIn.ConnectionString(CampaignDatabase))).FillItems();
-            Sql(CampaignDatabase,
+            SqlServerStandIn.Execute(CampaignDatabase,
                 "insert into ScriptPages (Id, Title, DisplayOrder) values ('welcome', 'Welcome & hello', 1)",
                 "insert into ScriptPages (Id, Title, DisplayOrder) values ('offer', 'Our offer', 2)",
                 "insert into ScriptLinks (PageId, Title, Action, TargetPage, DisplayOrder) values ('welcome', 'Present the offer', 0, 'offer', 1)",
                 "insert into ScriptLinks (PageId, Title, Action, TargetPage, ActionParam, DisplayOrder) values ('welcome', 'Not interested', 4, 'welcome', '" + Later + "', 2)");
-        }
-
-        public static void Sql(string database, params string[] statements)
-        {
-            using (SqlConnection connection = new SqlConnection(SqlServerStandIn.ConnectionString(database)))
-            {
-                connection.Open();
-                foreach (string statement in statements)
-                    new SqlCommand(statement, connection).ExecuteNonQuery();
-            }
-        }
-
-        public static object Scalar(string database, string statement)
-        {
-            using (SqlConnection connection = new SqlConnection(SqlServerStandIn.ConnectionString(database)))
-            {
-                connection.Open();
-                return new SqlCommand(statement, connection).ExecuteScalar();
-            }
         }
 
         public string Url(string pathAndQuery)
@@ -210,26 +174,10 @@ namespace ContextData.Tests
             return new LineClient(ProtocolType.Tcp, new IPEndPoint(IPAddress.Loopback, DispatcherPort));
         }
 
-        private void Rewrite(string file, string pattern, MatchEvaluator evaluator)
-        {
-            string path = Path.Combine(Folder, file);
-            File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), pattern, evaluator));
-        }
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
-        }
-
         public void Dispose()
         {
             m_Server.Dispose();
             m_Authority.Dispose();
-            try { Directory.Delete(Folder, true); } catch { }
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
 using System.Xml;
+using Tests.Common;
 using Xunit;
 using ZalriRex.ContextData;
 
@@ -18,7 +19,7 @@ namespace ContextData.Tests
         public ContextDataTests(CampaignServer server)
         {
             m_Server = server;
-            CampaignServer.Sql(server.ContextDatabase,
+            SqlServerStandIn.Execute(server.ContextDatabase,
                 "if object_id('Echo') is null exec('create procedure Echo @name nvarchar(50), @n int, @f float, @b bit, @d datetime, @z nvarchar(10) as " +
                 "select @name as Name, @n + 1 as Next, @f * 2 as Twice, @b as Flag, @d as At, @z as Missing')");
         }
@@ -50,14 +51,14 @@ namespace ContextData.Tests
             XmlDocument updated = Xml(m_Server.Post("/contextdata/?action=updatecontextdata&context=" + Campaign + "&id=" + Escaped(CampaignServer.Blaise),
                 "<contextdata><campaigndata><City>Clermont</City><Visits>2</Visits></campaigndata></contextdata>"));
             Assert.Equal("Clermont", updated.SelectSingleNode("contextdata/campaigndata/City").InnerText);
-            Assert.Equal("Clermont", CampaignServer.Scalar(m_Server.CampaignDatabase, "select City from Data where Internal__Id__ = '" + CampaignServer.Blaise + "'"));
+            Assert.Equal("Clermont", SqlServerStandIn.Scalar(m_Server.CampaignDatabase, "select City from Data where Internal__Id__ = '" + CampaignServer.Blaise + "'"));
 
             XmlDocument created = Xml(m_Server.Post("/contextdata/?action=createcontextdata&activity=" + Escaped(CampaignServer.Activity),
                 "<contextdata><campaigndata><CustomerId>C3</CustomerId><Name>Alan Turing</Name><Visits>5</Visits></campaigndata></contextdata>"));
             string id = created.DocumentElement.GetAttribute("internalId");
             Assert.Matches("^[0-9a-f]{32}$", id);
             Assert.Equal("5", created.SelectSingleNode("contextdata/campaigndata/Visits").InnerText);
-            Assert.Equal(CampaignServer.Activity, CampaignServer.Scalar(m_Server.CampaignDatabase, "select CurrentActivity from SystemData where Internal__Id__ = '" + id + "'"));
+            Assert.Equal(CampaignServer.Activity, SqlServerStandIn.Scalar(m_Server.CampaignDatabase, "select CurrentActivity from SystemData where Internal__Id__ = '" + id + "'"));
             Assert.Equal(id, m_Server.Get("/contextdata/?action=getinternalidentity&context=" + Campaign + "&customerid=C3"));
         }
 

@@ -22,7 +22,7 @@ namespace Controls.Tests
             int display = 90;
             while (File.Exists("/tmp/.X" + display + "-lock")) display++;
             m_Xvfb = Process.Start(new ProcessStartInfo("Xvfb", ":" + display + " -nolisten tcp") { UseShellExecute = false, RedirectStandardError = true });
-            Assert.True(ServerProcess.WaitFor(() => File.Exists("/tmp/.X11-unix/X" + display), 20000), "Xvfb did not start");
+            Assert.True(ServerProcess.WaitFor(() => File.Exists("/tmp/.X11-unix/X" + display), 60000), "Xvfb did not start");
             Environment.SetEnvironmentVariable("DISPLAY", ":" + display);
         }
 

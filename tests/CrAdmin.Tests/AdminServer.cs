@@ -1,14 +1,9 @@
 using System;
-using System.IO;
 using System.Security.Cryptography;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Xml;
-using AppServer.Tests;
 using HttpServer.Tests;
 using Tests.Common;
-using ZalriRex.Admin;
-using ZalriRex.Data;
 
 namespace CrAdmin.Tests
 {
@@ -20,30 +15,21 @@ namespace CrAdmin.Tests
     public sealed class AdminServer : IDisposable
     {
         public const string ApiKey = "k-admin";
-        private readonly ServerProcess m_Server;
-        public readonly string Folder = Path.Combine(Path.GetTempPath(), "cradmin-" + Guid.NewGuid().ToString("N"));
-        public readonly int Port = ServerProcess.FreePort();
+        private readonly ServerCopy m_Server;
+        public readonly int Port;
 
         public AdminServer()
         {
-            SqlServerStandIn.EnsureStarted();
             // The admin database, made by AdminAccess as the server makes it, before the server starts.
-            string database = SqlServerStandIn.ConnectionString("CrAdmin" + Guid.NewGuid().ToString("N").Substring(0, 8));
-            AdminAccess admin = new AdminAccess(new DBConnectionProperties(database));
-            admin.Start(true, true);
-            admin.Stop();
-            Copy(Path.Combine(ServerProcess.RepoRoot, "bin"), Folder);
-            Rewrite("channels.config", "port=\"(\\d+)\"", m => "port=\"" + (m.Groups[1].Value == "8080" ? Port : ServerProcess.FreePort()) + "\"");
-            Rewrite("CrAppServer.exe.config", "127\\.0\\.0\\.1:(\\d+)", m => "127.0.0.1:" + ServerProcess.FreePort());
-            Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8080", m => m.Groups[1].Value + ":" + Port);
-            Rewrite("http.config", "Data Source=127\\.0\\.0\\.1,1433;Initial Catalog=Admin;User ID=sa;Password=StandIn-sa-1",
-                m => database);
-            Rewrite("http.config", "<application id=\"signon\" ([^>]*) />",
+            string database = "CrAdmin" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            AdminDatabases.Create(database);
+            m_Server = new ServerCopy("cradmin");
+            Port = m_Server.Port("8080");
+            m_Server.Databases(name => name == "Admin" ? database : name);
+            m_Server.Rewrite("http.config", "<application id=\"signon\" ([^>]*) />",
                 m => "<application id=\"signon\" " + m.Groups[1].Value + "><add key=\"authenticationProvider\" value=\"bearer\" /></application>");
-            Rewrite("http.config", "</domain>", m => "<apikeys><add key=\"" + ApiKey + "\" role=\"admin\" /></apikeys></domain>");
-            m_Server = ServerProcess.Mono(Folder, "-console");
-            if (!m_Server.WaitForOutput("UdpServer started", 300000))
-                throw new InvalidOperationException("The server did not start: " + m_Server.Output);
+            m_Server.Rewrite("http.config", "</domain>", m => "<apikeys><add key=\"" + ApiKey + "\" role=\"admin\" /></apikeys></domain>");
+            m_Server.Start();
         }
 
         public string Output { get { return m_Server.Output; } }
@@ -68,31 +54,9 @@ namespace CrAdmin.Tests
             return Send("POST", "/signon/?action=authenticate", "account=" + account + "&password=" + Uri.EscapeDataString(encrypted), "Content-Type: application/x-www-form-urlencoded").Status;
         }
 
-        public static string Stored(string password)
-        {
-            using (SHA256 sha = SHA256.Create())
-                return Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(password)));
-        }
-
-        private void Rewrite(string file, string pattern, MatchEvaluator evaluator)
-        {
-            string path = Path.Combine(Folder, file);
-            File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), pattern, evaluator));
-        }
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
-        }
-
         public void Dispose()
         {
             m_Server.Dispose();
-            try { Directory.Delete(Folder, true); } catch { }
         }
     }
 }

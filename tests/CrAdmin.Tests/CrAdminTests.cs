@@ -5,6 +5,7 @@ using System.Xml;
 using AppServer.Tests;
 using Belnolia.Applications;
 using Xunit;
+using Tests.Common;
 using ZalriRex.Admin;
 using static CrAdmin.Tests.AdminServer;
 
@@ -34,7 +35,7 @@ namespace CrAdmin.Tests
         {
             Assert.Contains("Application admin starting", m_Server.Output);
             string id = "bob".PadRight(32, '+');
-            Assert.Equal(200, Save("<Admin user=\"{0}\"><Agent operation=\"add\" id=\"" + id + "\"><Account>bob</Account><PassKey>" + Stored("bob-secret") + "</PassKey><Active>1</Active></Agent></Admin>"));
+            Assert.Equal(200, Save("<Admin user=\"{0}\"><Agent operation=\"add\" id=\"" + id + "\"><Account>bob</Account><PassKey>" + AdminDatabases.PassKey("bob-secret") + "</PassKey><Active>1</Active></Agent></Admin>"));
             Assert.True(ServerProcess.WaitFor(() => m_Server.SignOn("bob", "bob-secret") == 200, 20000));
             Assert.Equal(403, m_Server.SignOn("bob", "bob-wrong"));
 

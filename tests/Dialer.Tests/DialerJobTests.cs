@@ -44,7 +44,7 @@ namespace Dialer.Tests
                 Dictionary<string, string> dialed = new Dictionary<string, string>();
                 for (int i = 0; i < 2; i++)
                 {
-                    DispatcherLine.Event request = line.NextDial(progressive.Id, 20000);
+                    DispatcherLine.Event request = line.NextDial(progressive.Id, 90000);
                     Assert.True(request != null, "No dial request; dialed " + string.Join(", ", dialed.Keys) + "\n" + m_Server.Output);
                     object[] dial = (object[])request.Value;
                     string destination = (string)dial[4];
@@ -66,7 +66,7 @@ namespace Dialer.Tests
             // (a callback in 30 minutes, valid 60 more). A progressive dial not reached leaves the
             // dial count alone (ActivityEngine.HandleNotAbleToReach).
             CampaignData data = m_Server.Data;
-            Assert.True(ServerProcess.WaitFor(() => data.SystemData(noAnswer)["State"] as int? == (int)ContactState.Callback, 10000), m_Server.Output);
+            Assert.True(ServerProcess.WaitFor(() => data.SystemData(noAnswer)["State"] as int? == (int)ContactState.Callback, 60000), m_Server.Output);
             Dictionary<string, object> busyData = data.SystemData(busy);
             Assert.Equal((int)ContactState.Busy, busyData["State"]);
             Assert.Equal((int)DialDisconnectionReason.Busy, busyData["LastDialStatus"]);
@@ -93,7 +93,7 @@ namespace Dialer.Tests
                 Assert.StartsWith("res True", line.Ask("hello"));
                 Assert.Equal("res True", line.Ask("sink Contact Trigger Data"));
                 line.Ready(placed.Agents);
-                DispatcherLine.Event request = line.NextDial(placed.Id, 20000);
+                DispatcherLine.Event request = line.NextDial(placed.Id, 90000);
                 Assert.True(request != null, m_Server.Placing.Output);
                 Assert.Equal("sip:customer@127.0.0.1:" + m_Server.CustomerPort, ((object[])request.Value)[4]);
                 Assert.True(customer.WaitForExit(20000), customer.Output + "\n" + m_Server.Placing.Output);

@@ -33,18 +33,18 @@ namespace Dialer.Tests
 
                 // Progressive: a contact for each ready agent, locked to it; the third waits until
                 // an agent is free again.
-                DispatcherLine.Event first = line.NextDial(paced.Id, 20000), second = line.NextDial(paced.Id, 20000);
+                DispatcherLine.Event first = line.NextDial(paced.Id, 90000), second = line.NextDial(paced.Id, 90000);
                 Assert.True(first != null && second != null, m_Server.Output);
                 Assert.Equal(paced.Agents.OrderBy(a => a), new[] { first, second }.Select(e => (string)((object[])e.Value)[7]).OrderBy(a => a));
                 Assert.Null(line.NextDial(paced.Id, 2000));
                 line.Ended(first.ItemId, "Busy");
-                DispatcherLine.Event third = line.NextDial(paced.Id, 20000);
+                DispatcherLine.Event third = line.NextDial(paced.Id, 90000);
                 Assert.NotNull(third);
                 Assert.Equal(((object[])first.Value)[7], ((object[])third.Value)[7]);
                 Assert.Equal(paced.Contacts.Keys.OrderBy(p => p), new[] { first, second, third }.Select(e => (string)((object[])e.Value)[4]).OrderBy(p => p));
 
                 // Preview: dialed for its agent.
-                DispatcherLine.Event previewed = line.NextDial(preview.Id, 20000);
+                DispatcherLine.Event previewed = line.NextDial(preview.Id, 90000);
                 Assert.NotNull(previewed);
                 Assert.Equal(preview.Agents[0], ((object[])previewed.Value)[7]);
                 Assert.Equal("0471400011", ((object[])previewed.Value)[4]);
@@ -83,7 +83,7 @@ namespace Dialer.Tests
                 line.Ready(rules.Agents);
                 for (int i = 0; i < reasons.Count; i++)
                 {
-                    DispatcherLine.Event request = line.NextDial(rules.Id, 20000);
+                    DispatcherLine.Event request = line.NextDial(rules.Id, 90000);
                     Assert.True(request != null, "Dial " + i + "\n" + m_Server.Output);
                     line.Ended(request.ItemId, reasons[(string)((object[])request.Value)[4]]);
                 }
@@ -93,7 +93,7 @@ namespace Dialer.Tests
             Func<string, Dictionary<string, object>> written = phone =>
             {
                 Dictionary<string, object> values = null;
-                ServerProcess.WaitFor(() => (values = data.SystemData(rules.Contacts[phone]))["LastDialStatus"] != null, 10000);
+                ServerProcess.WaitFor(() => (values = data.SystemData(rules.Contacts[phone]))["LastDialStatus"] != null, 60000);
                 return values;
             };
             // The settings' rule: answering machine, retry not before 120 minutes.

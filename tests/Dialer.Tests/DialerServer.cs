@@ -85,42 +85,25 @@ namespace Dialer.Tests
         /// <summary>One server, from its copy of bin/.</summary>
         public sealed class Instance : IDisposable
         {
-            private readonly ServerProcess m_Server;
-            public readonly string Folder;
+            private readonly ServerCopy m_Server = new ServerCopy("dialer");
             public readonly int HttpPort, DispatcherPort, SipPort;
 
             public Instance(string adminDatabase, bool controller)
             {
-                Folder = Path.Combine(Path.GetTempPath(), "dialer-" + CampaignData.NewId());
-                Copy(Path.Combine(ServerProcess.RepoRoot, "bin"), Folder);
-                Dictionary<string, int> ports = new Dictionary<string, int>();
-                Func<string, int> moved = p =>
-                {
-                    int port;
-                    if (!ports.TryGetValue(p, out port)) ports[p] = port = ServerProcess.FreePort();
-                    return port;
-                };
-                Rewrite("channels.config", "port=\"(\\d+)\"", m => "port=\"" + moved(m.Groups[1].Value) + "\"");
-                Rewrite("CrAppServer.exe.config", "127\\.0\\.0\\.1:(\\d+)", m => "127.0.0.1:" + moved(m.Groups[1].Value));
-                HttpPort = moved("8080");
-                DispatcherPort = moved("8686");
-                SipPort = moved("5060");
-                Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8080", m => m.Groups[1].Value + ":" + HttpPort);
+                HttpPort = m_Server.Port("8080");
+                DispatcherPort = m_Server.Port("8686");
+                SipPort = m_Server.Port("5060");
                 if (!controller)
                 {
-                    Rewrite("sip.config", "controllertype=\"[^\"]*\"", m => "controllertype=\"\"");
-                    Rewrite("dialer.config", "key=\"maxConsecutiveCongestions\" value=\"\\d+\"", m => "key=\"maxConsecutiveCongestions\" value=\"1\"");
+                    m_Server.Rewrite("sip.config", "controllertype=\"[^\"]*\"", m => "controllertype=\"\"");
+                    m_Server.Rewrite("dialer.config", "key=\"maxConsecutiveCongestions\" value=\"\\d+\"", m => "key=\"maxConsecutiveCongestions\" value=\"1\"");
                 }
                 // The admin database is the campaign's; the others (dispatcher, events, reporting...) its own.
                 string suffix = CampaignData.NewId().Substring(0, 8);
-                foreach (string file in new[] { "CrAppServer.exe.config", "http.config", "dialer.config" })
-                {
-                    Rewrite(file, "Initial Catalog=(\\w+);", m => "Initial Catalog=" + (m.Groups[1].Value == "Admin" ? adminDatabase : m.Groups[1].Value + suffix) + ";");
-                    Rewrite(file, "127\\.0\\.0\\.1,1433", m => SqlServerStandIn.Server);
-                    Rewrite(file, "Password=StandIn-sa-1", m => "Password=" + SqlServerStandIn.Password);
-                }
-                m_Server = ServerProcess.Mono(Folder, "-console");
-                if (!m_Server.WaitForOutput("UdpServer started", 120000) || !Output.Contains("Dialer dialer started"))
+                m_Server.Connections("dialer.config");
+                m_Server.Databases(name => name == "Admin" ? adminDatabase : name + suffix);
+                m_Server.Start();
+                if (!Output.Contains("Dialer dialer started"))
                     throw new InvalidOperationException("The server did not start its dialer: " + m_Server.Output);
             }
 
@@ -140,25 +123,9 @@ namespace Dialer.Tests
                 }
             }
 
-            private void Rewrite(string file, string pattern, MatchEvaluator evaluator)
-            {
-                string path = Path.Combine(Folder, file);
-                File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), pattern, evaluator));
-            }
-
-            private static void Copy(string from, string to)
-            {
-                Directory.CreateDirectory(to);
-                foreach (string file in Directory.GetFiles(from))
-                    File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-                foreach (string dir in Directory.GetDirectories(from))
-                    Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
-            }
-
             public void Dispose()
             {
                 m_Server.Dispose();
-                try { Directory.Delete(Folder, true); } catch { }
             }
         }
     }

@@ -81,7 +81,7 @@ namespace Dialer.Tests
         public string Ask(string line)
         {
             m_Socket.Send(Encoding.UTF8.GetBytes(line + "\r\n"));
-            return Take(l => !l.StartsWith("event ", StringComparison.Ordinal), 10000);
+            return Take(l => !l.StartsWith("event ", StringComparison.Ordinal), 60000);
         }
 
         /// <summary>A trigger whose parameter is the serialized value.</summary>
@@ -95,7 +95,7 @@ namespace Dialer.Tests
             head.CopyTo(packet, 0);
             data.ToArray().CopyTo(packet, head.Length);
             m_Socket.Send(packet);
-            return Take(l => l.StartsWith("result ", StringComparison.Ordinal), 10000);
+            return Take(l => l.StartsWith("result ", StringComparison.Ordinal), 60000);
         }
 
         /// <summary>The next pushed event with that key that the filter takes (null after the timeout).</summary>

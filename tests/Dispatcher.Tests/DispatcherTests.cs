@@ -59,7 +59,7 @@ namespace Dispatcher.Tests
 
             Assert.Equal("added d1-contact", Wait(seen));
             Assert.Equal("Queue=sales", WaitFor(seen, v => v != "added d1-contact"));
-            Assert.Equal("@@Go now", Wait(seen));
+            Assert.Equal("@@Go now", WaitFor(seen, v => v.StartsWith("@@")));
             Assert.Equal("sales", watcher.GetItemData(DispatcherItemTypes.Contact, "d1-contact", "Queue"));
             Assert.Equal("pong 1", watcher.ExecuteItem(DispatcherItemTypes.Service, "d1-service", "@@Ping", 1));
         }

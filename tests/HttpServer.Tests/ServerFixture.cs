@@ -1,12 +1,6 @@
 using System;
-using System.Collections.Generic;
-using System.Data.SqlClient;
 using System.IO;
-using System.Text.RegularExpressions;
-using AppServer.Tests;
 using Tests.Common;
-using ZalriRex.Admin;
-using ZalriRex.Data;
 
 namespace HttpServer.Tests
 {
@@ -16,7 +10,7 @@ namespace HttpServer.Tests
     /// </summary>
     public sealed class ServerFixture : IDisposable
     {
-        private readonly ServerProcess m_Server;
+        private readonly ServerCopy m_Server;
 
         public readonly string Folder;
         public readonly int Port;
@@ -28,33 +22,16 @@ namespace HttpServer.Tests
 
         public ServerFixture()
         {
-            SqlServerStandIn.EnsureStarted();
+            // The admin database, made by AdminAccess as the server makes it, holding the activity.
             string adminDatabase = "HttpAdmin" + ActivityId.Substring(0, 8);
-            CreateAdminDatabase(adminDatabase);
-            Folder = Path.Combine(Path.GetTempPath(), "httpserver-" + Guid.NewGuid().ToString("N"));
-            Copy(Path.Combine(ServerProcess.RepoRoot, "bin"), Folder);
-
-            Dictionary<string, int> ports = new Dictionary<string, int>();
-            Func<string, int> moved = p =>
-            {
-                int port;
-                if (!ports.TryGetValue(p, out port)) ports[p] = port = ServerProcess.FreePort();
-                return port;
-            };
-            Rewrite("channels.config", "port=\"(\\d+)\"", m => "port=\"" + moved(m.Groups[1].Value) + "\"");
-            Rewrite("CrAppServer.exe.config", "127\\.0\\.0\\.1:(\\d+)", m => "127.0.0.1:" + moved(m.Groups[1].Value));
-            Port = moved("8080");
-            Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8080", m => m.Groups[1].Value + ":" + Port);
-            Rewrite("http.config", "Initial Catalog=Admin;", m => "Initial Catalog=" + adminDatabase + ";");
-            foreach (string file in new[] { "CrAppServer.exe.config", "http.config" })
-            {
-                Rewrite(file, "127\\.0\\.0\\.1,1433", m => SqlServerStandIn.Server);
-                Rewrite(file, "Password=StandIn-sa-1", m => "Password=" + SqlServerStandIn.Password);
-            }
-
-            m_Server = ServerProcess.Mono(Folder, "-console");
-            if (!m_Server.WaitForOutput("UdpServer started", 60000))
-                throw new InvalidOperationException("The server did not start: " + m_Server.Output);
+            AdminDatabases.Create(adminDatabase,
+                "insert into Activities (Id, Description) values ('" + ActivityId + "', 'Outbound')",
+                "insert into OutboundActivities (Id, BlackListProvider) values ('" + ActivityId + "', '<Root><Config providerid=\"BL1\"><Reference>" + ActivityId + "</Reference></Config></Root>')");
+            m_Server = new ServerCopy("httpserver");
+            Folder = m_Server.Folder;
+            Port = m_Server.Port("8080");
+            m_Server.Databases(name => name == "Admin" ? adminDatabase : name);
+            m_Server.Start();
         }
 
         public string Output { get { return m_Server.Output; } }
@@ -75,41 +52,9 @@ namespace HttpServer.Tests
             return Reply.Exchange(Port, Reply.Request(verb, path, Host, data.Length, headers), data);
         }
 
-        /// <summary>
-        /// The admin database, made by AdminAccess as the server makes it, holding the activity.
-        /// </summary>
-        private void CreateAdminDatabase(string database)
-        {
-            AdminAccess admin = new AdminAccess(new DBConnectionProperties(SqlServerStandIn.ConnectionString(database)));
-            admin.Start(true, true);
-            admin.Stop();
-            using (SqlConnection connection = new SqlConnection(SqlServerStandIn.ConnectionString(database)))
-            {
-                connection.Open();
-                new SqlCommand("insert into Activities (Id, Description) values ('" + ActivityId + "', 'Outbound')", connection).ExecuteNonQuery();
-                new SqlCommand("insert into OutboundActivities (Id, BlackListProvider) values ('" + ActivityId + "', '<Root><Config providerid=\"BL1\"><Reference>" + ActivityId + "</Reference></Config></Root>')", connection).ExecuteNonQuery();
-            }
-        }
-
-        private void Rewrite(string file, string pattern, MatchEvaluator evaluator)
-        {
-            string path = File(file);
-            System.IO.File.WriteAllText(path, Regex.Replace(System.IO.File.ReadAllText(path), pattern, evaluator));
-        }
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                System.IO.File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
-        }
-
         public void Dispose()
         {
             m_Server.Dispose();
-            try { Directory.Delete(Folder, true); } catch { }
         }
     }
 }

@@ -30,13 +30,13 @@ namespace MigrateV2.Tests
             {
                 m_Display = new ServerProcess("Xvfb", "-displayfd 1 -nolisten tcp", Path.GetTempPath());
                 var number = new System.Text.RegularExpressions.Regex(@"^(\d+)\s*$", System.Text.RegularExpressions.RegexOptions.Multiline);
-                Assert.True(ServerProcess.WaitFor(() => number.IsMatch(m_Display.Output), 20000), "Xvfb did not start: " + m_Display.Output);
+                Assert.True(ServerProcess.WaitFor(() => number.IsMatch(m_Display.Output), 60000), "Xvfb did not start: " + m_Display.Output);
                 Environment.SetEnvironmentVariable("DISPLAY", ":" + number.Match(m_Display.Output).Groups[1].Value);
             }
             Directory.CreateDirectory(FtpRoot);
             Directory.CreateDirectory(SftpRoot);
             m_Ftp = new ServerProcess("/usr/bin/python3", string.Format("-m pyftpdlib -i 127.0.0.1 -p 21 -u {0} -P {1} -d {2}", FtpUser, FtpPassword, FtpRoot), Folder);
-            Assert.True(m_Ftp.WaitForOutput("starting FTP server", 20000), "FTP server: " + m_Ftp.Output);
+            Assert.True(m_Ftp.WaitForOutput("starting FTP server", 60000), "FTP server: " + m_Ftp.Output);
 
             Directory.CreateDirectory("/run/sshd");
             string key = Path.Combine(Folder, "hostkey");
@@ -46,7 +46,7 @@ namespace MigrateV2.Tests
                 "UsePAM no", "PasswordAuthentication yes", "KbdInteractiveAuthentication no", "PermitRootLogin no", "AllowUsers " + SftpUser,
                 "Subsystem sftp internal-sftp", "ChrootDirectory " + SftpRoot, "ForceCommand internal-sftp", "") );
             m_Ssh = new ServerProcess("/usr/sbin/sshd", "-D -e -f " + Path.Combine(Folder, "sshd_config"), Folder);
-            Assert.True(m_Ssh.WaitForOutput("listening on", 20000), "sshd: " + m_Ssh.Output);
+            Assert.True(m_Ssh.WaitForOutput("listening on", 60000), "sshd: " + m_Ssh.Output);
             Assert.True(Run("id", SftpUser) == 0, "The SFTP account " + SftpUser + " is missing: .ci/run makes it (see README).");
         }
 

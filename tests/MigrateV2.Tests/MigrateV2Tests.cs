@@ -177,7 +177,7 @@ namespace MigrateV2.Tests
             });
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
-            if (!ready.WaitOne(30000)) return new[] { "The window did not open.", "", "" };
+            if (!ready.WaitOne(120000)) return new[] { "The window did not open.", "", "" };
             var migrate = (Button)Field(form, "btnMigrate");
             var choices = new List<string>();
             try

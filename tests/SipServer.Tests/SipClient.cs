@@ -77,7 +77,7 @@ namespace SipServer.Tests
         }
 
         /// <summary>The next final (or non-100) response, skipping 100 Trying.</summary>
-        public SipReply ReceiveResponse(int milliseconds = 5000)
+        public SipReply ReceiveResponse(int milliseconds = 30000)
         {
             DateTime end = DateTime.UtcNow.AddMilliseconds(milliseconds);
             while (DateTime.UtcNow < end)

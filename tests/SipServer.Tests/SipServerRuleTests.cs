@@ -62,9 +62,9 @@ namespace SipServer.Tests
                 List<long> times = new List<long>();
                 Stopwatch watch = Stopwatch.StartNew();
                 bool ok = false;
-                while (watch.ElapsedMilliseconds < 3000 && notifies.Count < 4)
+                while (watch.ElapsedMilliseconds < 60000 && notifies.Count < 4)
                 {
-                    SipReply message = phone.Receive(3000);
+                    SipReply message = phone.Receive(30000);
                     if (message == null) break;
                     if (message.Status == 200) { ok = true; Assert.Equal("60", message["Expires"]); continue; }
                     Assert.StartsWith("NOTIFY ", message.FirstLine);

@@ -102,6 +102,9 @@ namespace Statistics.Tests
         public void ReportingEngineKeepsItsPositionAcrossARestart()
         {
             Server.WaitForRows("Reporting", "SELECT Id FROM VoiceContacts WHERE Id = @p0", m_Call.ContactId);
+            // The engine saves its position after a pass that read events; the next pass logs it.
+            long last = Convert.ToInt64(Server.Rows("Events", "SELECT MAX(Ident) AS Last FROM Events")[0]["Last"]);
+            Assert.True(ServerProcess.WaitFor(() => Regex.Matches(Server.Output, "LoadEventFormDB. CurrentID: (\\d+)").Cast<Match>().Any(m => long.Parse(m.Groups[1].Value) >= last), 180000), Server.Output);
             int before = Server.Output.Length;
             Server.Restart();
             Assert.True(ServerProcess.WaitFor(() => Regex.IsMatch(Server.Output, "LoadEventFormDB. CurrentID: \\d"), 60000), Server.Output);

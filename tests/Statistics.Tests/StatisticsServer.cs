@@ -21,41 +21,18 @@ namespace Statistics.Tests
     /// </summary>
     public sealed class StatisticsServer : IDisposable
     {
-        private ServerProcess m_Server;
-        private readonly Dictionary<string, string> m_Databases = new Dictionary<string, string>();
+        private readonly ServerCopy m_Server = new ServerCopy("statistics", "StateMachine");
 
         public readonly AdminData Admin = new AdminData("StatAdmin");
-        public readonly string Folder = Path.Combine(Path.GetTempPath(), "statistics-" + Guid.NewGuid().ToString("N"));
         public readonly int DispatcherPort;
         internal readonly LineClient Watcher;
 
         public StatisticsServer()
         {
-            Copy(Path.Combine(ServerProcess.RepoRoot, "bin"), Folder);
-            var ports = new Dictionary<string, int>();
-            Func<string, int> moved = p =>
-            {
-                int port;
-                if (!ports.TryGetValue(p, out port)) ports[p] = port = ServerProcess.FreePort();
-                return port;
-            };
             string suffix = Admin.QueueId.Substring(0, 8);
-            Rewrite("channels.config", "port=\"(\\d+)\"", m => "port=\"" + moved(m.Groups[1].Value) + "\"");
-            Rewrite("CrAppServer.exe.config", "127\\.0\\.0\\.1:(\\d+)", m => "127.0.0.1:" + moved(m.Groups[1].Value));
-            Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8080", m => m.Groups[1].Value + ":" + moved("8080"));
-            DispatcherPort = moved("8686");
-            foreach (string file in new[] { "CrAppServer.exe.config", "http.config" })
-            {
-                Rewrite(file, "Initial Catalog=(\\w+);", m =>
-                {
-                    string name = m.Groups[1].Value == "Admin" ? Admin.Database : m.Groups[1].Value + suffix;
-                    m_Databases[m.Groups[1].Value] = name;
-                    return "Initial Catalog=" + name + ";";
-                });
-                Rewrite(file, "127\\.0\\.0\\.1,1433", m => SqlServerStandIn.Server);
-                Rewrite(file, "Password=StandIn-sa-1", m => "Password=" + SqlServerStandIn.Password);
-            }
-            Start();
+            DispatcherPort = m_Server.Port("8686");
+            m_Server.Databases(name => name == "Admin" ? Admin.Database : name + suffix);
+            m_Server.Start();
             Watcher = Connect();
             Assert("res True", Watcher.Ask("sink Supervision All Data"));
         }
@@ -63,26 +40,15 @@ namespace Statistics.Tests
         /// <summary>The database this server uses for the shipped one of that name (Events, Reporting).</summary>
         public string Database(string shipped)
         {
-            return m_Databases[shipped];
+            return m_Server.Database(shipped);
         }
 
         public string Output { get { return m_Server.Output; } }
 
-        public void Start()
-        {
-            m_Server = ServerProcess.Mono(Folder, "-console");
-            if (!m_Server.WaitForOutput("UdpServer started", 120000))
-                throw new InvalidOperationException("The server did not start: " + m_Server.Output);
-        }
-
         /// <summary>Stops the server with SIGINT (Ctrl+C) and starts it again in the same folder.</summary>
         public void Restart()
         {
-            ServerProcess.Signal(m_Server.Id, "INT");
-            if (!m_Server.WaitForExit(60000))
-                throw new InvalidOperationException("The server did not stop: " + m_Server.Output);
-            m_Server.Dispose();
-            Start();
+            m_Server.Restart();
         }
 
         internal LineClient Connect()
@@ -123,25 +89,7 @@ namespace Statistics.Tests
         /// <summary>The rows a query gives on one of the server's databases, each as column=value pairs.</summary>
         public List<Dictionary<string, object>> Rows(string shipped, string sql, params object[] values)
         {
-            var rows = new List<Dictionary<string, object>>();
-            using (var connection = new SqlConnection(SqlServerStandIn.ConnectionString(Database(shipped))))
-            {
-                connection.Open();
-                using (var command = new SqlCommand(sql, connection))
-                {
-                    for (int i = 0; i < values.Length; i++)
-                        command.Parameters.AddWithValue("@p" + i, values[i]);
-                    using (SqlDataReader reader = command.ExecuteReader())
-                        while (reader.Read())
-                        {
-                            var row = new Dictionary<string, object>();
-                            for (int i = 0; i < reader.FieldCount; i++)
-                                row[reader.GetName(i)] = reader.GetValue(i);
-                            rows.Add(row);
-                        }
-                }
-            }
-            return rows;
+            return SqlServerStandIn.Rows(Database(shipped), sql, values);
         }
 
         /// <summary>Waits up to a minute for a query to give rows (the database may not exist yet).</summary>
@@ -164,27 +112,10 @@ namespace Statistics.Tests
                 throw new InvalidOperationException("Expected " + expected + ", got " + reply);
         }
 
-        private void Rewrite(string file, string pattern, MatchEvaluator evaluator)
-        {
-            string path = Path.Combine(Folder, file);
-            File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), pattern, evaluator));
-        }
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                if (Path.GetFileName(dir) != "StateMachine")
-                    Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
-        }
-
         public void Dispose()
         {
             Watcher.Dispose();
             m_Server.Dispose();
-            try { Directory.Delete(Folder, true); } catch { }
         }
     }
 }

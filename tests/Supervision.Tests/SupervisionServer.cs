@@ -21,12 +21,10 @@ namespace Supervision.Tests
     /// </summary>
     public sealed class SupervisionServer : IDisposable
     {
-        private readonly ServerProcess m_Server;
-        private readonly Dictionary<string, string> m_Databases = new Dictionary<string, string>();
+        private readonly ServerCopy m_Server = new ServerCopy("supervision", "StateMachine");
 
         public readonly AdminData Admin = new AdminData("SupAdmin");
         public readonly string OtherQueueId = Guid.NewGuid().ToString("N"), SupervisorId = Guid.NewGuid().ToString("N");
-        public readonly string Folder = Path.Combine(Path.GetTempPath(), "supervision-" + Guid.NewGuid().ToString("N"));
         public readonly int Port, DispatcherPort;
 
         public SupervisionServer()
@@ -45,34 +43,11 @@ namespace Supervision.Tests
             Sql(Admin.Database, "INSERT INTO ObjectsSecurity (RoleId, SecuredAdminObjectId, RightId, ListAllowed, ReadAllowed, PowerUser, FullControl) VALUES (@p0, @p1, @p2, 1, 1, 0, 0)", role, context, Right);
             Sql(Admin.Database, "INSERT INTO RoleMembers (AgentId, RoleId) VALUES (@p0, @p1)", SupervisorId, role);
 
-            Copy(Path.Combine(ServerProcess.RepoRoot, "bin"), Folder);
-            var ports = new Dictionary<string, int>();
-            Func<string, int> moved = p =>
-            {
-                int port;
-                if (!ports.TryGetValue(p, out port)) ports[p] = port = ServerProcess.FreePort();
-                return port;
-            };
             string suffix = Admin.QueueId.Substring(0, 8);
-            Rewrite("channels.config", "port=\"(\\d+)\"", m => "port=\"" + moved(m.Groups[1].Value) + "\"");
-            Rewrite("CrAppServer.exe.config", "127\\.0\\.0\\.1:(\\d+)", m => "127.0.0.1:" + moved(m.Groups[1].Value));
-            Port = moved("8080");
-            DispatcherPort = moved("8686");
-            Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8080", m => m.Groups[1].Value + ":" + Port);
-            foreach (string file in new[] { "CrAppServer.exe.config", "http.config" })
-            {
-                Rewrite(file, "Initial Catalog=(\\w+);", m =>
-                {
-                    string name = m.Groups[1].Value == "Admin" ? Admin.Database : m.Groups[1].Value + suffix;
-                    m_Databases[m.Groups[1].Value] = name;
-                    return "Initial Catalog=" + name + ";";
-                });
-                Rewrite(file, "127\\.0\\.0\\.1,1433", m => SqlServerStandIn.Server);
-                Rewrite(file, "Password=StandIn-sa-1", m => "Password=" + SqlServerStandIn.Password);
-            }
-            m_Server = ServerProcess.Mono(Folder, "-console");
-            if (!m_Server.WaitForOutput("UdpServer started", 150000))
-                throw new InvalidOperationException("The server did not start: " + m_Server.Output);
+            Port = m_Server.Port("8080");
+            DispatcherPort = m_Server.Port("8686");
+            m_Server.Databases(name => name == "Admin" ? Admin.Database : name + suffix);
+            m_Server.Start();
         }
 
         public string Output { get { return m_Server.Output; } }
@@ -116,27 +91,13 @@ namespace Supervision.Tests
         /// <summary>The database this server uses for the shipped one of that name (Supervision, Reporting...).</summary>
         public string Database(string shipped)
         {
-            return m_Databases[shipped];
+            return m_Server.Database(shipped);
         }
 
         /// <summary>The rows a query gives on one of the server's databases, each as column=value pairs.</summary>
         public List<Dictionary<string, object>> Rows(string shipped, string sql, params object[] values)
         {
-            var rows = new List<Dictionary<string, object>>();
-            using (var connection = new SqlConnection(SqlServerStandIn.ConnectionString(Database(shipped))))
-            {
-                connection.Open();
-                using (var command = Command(connection, sql, values))
-                using (SqlDataReader reader = command.ExecuteReader())
-                    while (reader.Read())
-                    {
-                        var row = new Dictionary<string, object>();
-                        for (int i = 0; i < reader.FieldCount; i++)
-                            row[reader.GetName(i)] = reader.GetValue(i);
-                        rows.Add(row);
-                    }
-            }
-            return rows;
+            return SqlServerStandIn.Rows(Database(shipped), sql, values);
         }
 
         /// <summary>Waits up to a minute for a query's rows to be as expected (the database may not exist yet).</summary>
@@ -154,42 +115,12 @@ namespace Supervision.Tests
 
         public void Sql(string database, string sql, params object[] values)
         {
-            using (var connection = new SqlConnection(SqlServerStandIn.ConnectionString(database)))
-            {
-                connection.Open();
-                using (var command = Command(connection, sql, values))
-                    command.ExecuteNonQuery();
-            }
-        }
-
-        private static SqlCommand Command(SqlConnection connection, string sql, object[] values)
-        {
-            var command = new SqlCommand(sql, connection);
-            for (int i = 0; i < values.Length; i++)
-                command.Parameters.AddWithValue("@p" + i, values[i]);
-            return command;
-        }
-
-        private void Rewrite(string file, string pattern, MatchEvaluator evaluator)
-        {
-            string path = Path.Combine(Folder, file);
-            File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), pattern, evaluator));
-        }
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                if (Path.GetFileName(dir) != "StateMachine")
-                    Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+            SqlServerStandIn.Scalar(database, sql, values);
         }
 
         public void Dispose()
         {
             m_Server.Dispose();
-            try { Directory.Delete(Folder, true); } catch { }
         }
     }
 }

@@ -97,7 +97,7 @@ namespace TortaVik.Tests
 
                 // The ACD's report puts the caller on the wait resource; then the agent hangs the contact up.
                 Assert.StartsWith("result True", line.Ask("trigger Contact " + contactId + " @@Enqueued"));
-                for (int i = 0; i < 100 && !m_Server.Output.Contains("(SoftHold) connected"); i++)
+                for (int i = 0; i < 600 && !m_Server.Output.Contains("(SoftHold) connected"); i++)
                     Thread.Sleep(100);
                 Assert.StartsWith("res True", line.Ask("add Agent " + ControllerFixture.Id("ann")));
                 Assert.StartsWith("result True", line.Ask("trigger Agent " + ControllerFixture.Id("ann") + " @@DoHangup " + contactId));

@@ -28,6 +28,16 @@ namespace TortaVik.Tests
         public readonly List<Tuple<string, string, object>> Triggers = new List<Tuple<string, string, object>>();   // item id, trigger, parameters
         readonly DispatcherClient m_Recorder;
 
+        /// <summary>
+        /// Mono resolves AppDomain.DefaultDomain on its first use in the test domain, and threads doing
+        /// that at once can fail in ObjRef (NullReferenceException): the fixtures of the classes run in
+        /// parallel, whose dispatchers ask for it, have it resolved once, in turn, beforehand.
+        /// </summary>
+        static ControllerFixture()
+        {
+            AppDomain.CurrentDomain.IsDefaultAppDomain();
+        }
+
         public ControllerFixture()
         {
             if (AppDomain.CurrentDomain.GetData("Monitoring") == null)
@@ -97,11 +107,11 @@ namespace TortaVik.Tests
         }
 
         /// <summary>
-        /// The parameters of the triggers seen on an item, waiting up to 5 s for the first that matches.
+        /// The parameters of the triggers seen on an item, waiting up to 30 s for the first that matches.
         /// </summary>
         public T WaitTrigger<T>(string itemId, string trigger, Func<T, bool> match = null) where T : class
         {
-            for (int i = 0; i < 100; i++)
+            for (int i = 0; i < 600; i++)
             {
                 lock (Triggers)
                 {

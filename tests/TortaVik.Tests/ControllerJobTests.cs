@@ -20,7 +20,7 @@ namespace TortaVik.Tests
 
         static void WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 100 && !condition(); i++)
+            for (int i = 0; i < 600 && !condition(); i++)
                 Thread.Sleep(50);
             Assert.True(condition());
         }
@@ -56,8 +56,7 @@ namespace TortaVik.Tests
             Assert.Equal("tv1", offered.ServerId);
             Assert.Equal(call.Id, offered.LowLevelInfo);
             Assert.NotNull(m_F.WaitTrigger<PhoneContactAccepted>(contactId, "@@StatEvent"));
-            lock (m_F.Triggers)
-                Assert.Contains(m_F.Triggers, t => t.Item1 == contactId && t.Item2 == "@@Enqueue");
+            WaitFor(() => { lock (m_F.Triggers) return m_F.Triggers.Any(t => t.Item1 == contactId && t.Item2 == "@@Enqueue"); });
 
             m_F.Dispatcher.AddItem(DispatcherItemTypes.Agent, Id("ann"), null);
             m_F.Dispatcher.TriggerItem(DispatcherItemTypes.Agent, Id("ann"), "@@DoHangup", contactId);

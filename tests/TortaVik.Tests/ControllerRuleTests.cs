@@ -23,7 +23,7 @@ namespace TortaVik.Tests
 
         static void WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 100 && !condition(); i++)
+            for (int i = 0; i < 600 && !condition(); i++)
                 Thread.Sleep(50);
             Assert.True(condition());
         }

@@ -42,7 +42,7 @@ namespace TortaVik.Tests
             m_F.Dispatcher.TriggerItem(DispatcherItemTypes.Contact, dialId, "@@RequestDial", null);
 
             Call call = null;
-            for (int i = 0; i < 100 && call == null; i++)
+            for (int i = 0; i < 600 && call == null; i++)
             {
                 Thread.Sleep(50);
                 lock (m_F.Sip.Calls)

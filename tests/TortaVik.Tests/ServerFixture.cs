@@ -1,13 +1,6 @@
 using System;
-using System.Collections.Generic;
-using System.Data.SqlClient;
-using System.IO;
 using System.Net;
-using System.Text.RegularExpressions;
-using AppServer.Tests;
 using Tests.Common;
-using ZalriRex.Admin;
-using ZalriRex.Data;
 
 namespace TortaVik.Tests
 {
@@ -27,65 +20,38 @@ namespace TortaVik.Tests
     /// </summary>
     public sealed class ServerFixture : IDisposable
     {
-        readonly ServerProcess m_Server;
-        readonly Dictionary<string, int> m_Ports = new Dictionary<string, int>();
-        public readonly string Folder = Path.Combine(Path.GetTempPath(), "tortavik-" + Guid.NewGuid().ToString("N"));
+        readonly ServerCopy m_Server = new ServerCopy("tortavik");
+        public readonly string Folder;
         public readonly string Database = "TvAdmin" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         public ServerFixture()
         {
-            SqlServerStandIn.EnsureStarted();
-            var admin = new AdminAccess(new DBConnectionProperties(SqlServerStandIn.ConnectionString(Database)));
-            admin.Start(true, true);
-            admin.Stop();
-            using (var connection = new SqlConnection(SqlServerStandIn.ConnectionString(Database)))
-            {
-                connection.Open();
-                foreach (string sql in new[]
-                {
-                    "insert into Queues (Id, Description) values ('" + ControllerFixture.Id("custom-q") + "', 'Custom queue')",
-                    "insert into Activities (Id, CampaignId, Description, QueueId, MediaType, Active) values ('" + ControllerFixture.Id("custom") + "', '" + ControllerFixture.Id("c") + "', 'Custom contacts', '" + ControllerFixture.Id("custom-q") + "', 8, 1)",
-                    "insert into InboundActivities (Id) values ('" + ControllerFixture.Id("custom") + "')",
-                    "insert into Settings (Id, Description) values ('" + ControllerFixture.Id("settings") + "', 'Settings')",
-                    "insert into Locations (Id, Description, DefaultCost) values ('" + ControllerFixture.Id("office") + "', 'Office', 0)",
-                    "insert into Phones (Id, ShortCode, Address, LocationId, KeepConnected) values ('" + ControllerFixture.Id("p1001") + "', '1001', 'sip:1001@127.0.0.1', '" + ControllerFixture.Id("office") + "', 0)",
-                    "insert into Phones (Id, ShortCode, Address, LocationId, KeepConnected) values ('" + ControllerFixture.Id("p1002") + "', '1002', 'sip:1002@127.0.0.1', '" + ControllerFixture.Id("office") + "', 0)",
-                    "insert into Carriers (Id, Description, Code) values ('defaultcarrier++++++++++++++++++', 'Default carrier', 'default')",
-                    "insert into Resources (Id, Description, LocationId, BaseUri, OutboundGateway) values ('" + ControllerFixture.Id("gateway") + "', 'Gateway', '" + ControllerFixture.Id("office") + "', 'sip:127.0.0.1:" + Port("5070") + "', 'sip:{0}@127.0.0.1:" + Port("5070") + "')",
-                    "insert into ResourcesCarriers (ResourceId, CarrierId) values ('" + ControllerFixture.Id("gateway") + "', 'defaultcarrier++++++++++++++++++')",
-                    "insert into NumberingPlanEntries (Id, Entry, EntryIsRegexp, CarrierId) values ('" + ControllerFixture.Id("npe5000") + "', '5000', 0, 'defaultcarrier++++++++++++++++++')",
-                    "insert into Queues (Id, Description) values ('" + ControllerFixture.Id("sales-q") + "', 'Sales queue')",
-                    "insert into Activities (Id, CampaignId, Description, QueueId, MediaType, Active, Lines, WaitResource) values ('" + ControllerFixture.Id("sales-in") + "', '" + ControllerFixture.Id("sales") + "', 'Sales line', '" + ControllerFixture.Id("sales-q") + "', 1, 1, -1, 'sip:wait@127.0.0.1:" + Port("5090") + "')",
-                    "insert into InboundActivities (Id, Destination, InitialProfit) values ('" + ControllerFixture.Id("sales-in") + "', '" + ControllerFixture.Id("npe5000") + "', 10)",
-                    "insert into Agents (Id, Account, FirstName, LastName) values ('" + ControllerFixture.Id("ann") + "', '2001', 'Ann', 'Smith')",
-                })
-                    new SqlCommand(sql, connection).ExecuteNonQuery();
-            }
-
-            Copy(Path.Combine(ServerProcess.RepoRoot, "bin"), Folder);
-            Rewrite("channels.config", "port=\"(\\d+)\"", m => "port=\"" + Port(m.Groups[1].Value) + "\"");
-            Rewrite("CrAppServer.exe.config", "127\\.0\\.0\\.1:(\\d+)", m => "127.0.0.1:" + Port(m.Groups[1].Value));
-            Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8080", m => m.Groups[1].Value + ":" + Port("8080"));
-            foreach (string file in new[] { "CrAppServer.exe.config", "http.config" })
-                Rewrite(file, "Initial Catalog=Admin;", m => "Initial Catalog=" + Database + ";");
-            Rewrite("sip.config", "<domain key=\"default\"", m => m.Value + " securemanualcalls=\"false\"");
-            foreach (string file in new[] { "CrAppServer.exe.config", "http.config" })
-            {
-                Rewrite(file, "127\\.0\\.0\\.1,1433", m => SqlServerStandIn.Server);
-                Rewrite(file, "Password=StandIn-sa-1", m => "Password=" + SqlServerStandIn.Password);
-            }
-            m_Server = ServerProcess.Mono(Folder, "-console");
-            if (!m_Server.WaitForOutput("UdpServer started", 90000))
-                throw new InvalidOperationException("The server did not start: " + m_Server.Output);
+            Folder = m_Server.Folder;
+            AdminDatabases.Create(Database,
+                "insert into Queues (Id, Description) values ('" + ControllerFixture.Id("custom-q") + "', 'Custom queue')",
+                "insert into Activities (Id, CampaignId, Description, QueueId, MediaType, Active) values ('" + ControllerFixture.Id("custom") + "', '" + ControllerFixture.Id("c") + "', 'Custom contacts', '" + ControllerFixture.Id("custom-q") + "', 8, 1)",
+                "insert into InboundActivities (Id) values ('" + ControllerFixture.Id("custom") + "')",
+                "insert into Settings (Id, Description) values ('" + ControllerFixture.Id("settings") + "', 'Settings')",
+                "insert into Locations (Id, Description, DefaultCost) values ('" + ControllerFixture.Id("office") + "', 'Office', 0)",
+                "insert into Phones (Id, ShortCode, Address, LocationId, KeepConnected) values ('" + ControllerFixture.Id("p1001") + "', '1001', 'sip:1001@127.0.0.1', '" + ControllerFixture.Id("office") + "', 0)",
+                "insert into Phones (Id, ShortCode, Address, LocationId, KeepConnected) values ('" + ControllerFixture.Id("p1002") + "', '1002', 'sip:1002@127.0.0.1', '" + ControllerFixture.Id("office") + "', 0)",
+                "insert into Carriers (Id, Description, Code) values ('defaultcarrier++++++++++++++++++', 'Default carrier', 'default')",
+                "insert into Resources (Id, Description, LocationId, BaseUri, OutboundGateway) values ('" + ControllerFixture.Id("gateway") + "', 'Gateway', '" + ControllerFixture.Id("office") + "', 'sip:127.0.0.1:" + Port("5070") + "', 'sip:{0}@127.0.0.1:" + Port("5070") + "')",
+                "insert into ResourcesCarriers (ResourceId, CarrierId) values ('" + ControllerFixture.Id("gateway") + "', 'defaultcarrier++++++++++++++++++')",
+                "insert into NumberingPlanEntries (Id, Entry, EntryIsRegexp, CarrierId) values ('" + ControllerFixture.Id("npe5000") + "', '5000', 0, 'defaultcarrier++++++++++++++++++')",
+                "insert into Queues (Id, Description) values ('" + ControllerFixture.Id("sales-q") + "', 'Sales queue')",
+                "insert into Activities (Id, CampaignId, Description, QueueId, MediaType, Active, Lines, WaitResource) values ('" + ControllerFixture.Id("sales-in") + "', '" + ControllerFixture.Id("sales") + "', 'Sales line', '" + ControllerFixture.Id("sales-q") + "', 1, 1, -1, 'sip:wait@127.0.0.1:" + Port("5090") + "')",
+                "insert into InboundActivities (Id, Destination, InitialProfit) values ('" + ControllerFixture.Id("sales-in") + "', '" + ControllerFixture.Id("npe5000") + "', 10)",
+                "insert into Agents (Id, Account, FirstName, LastName) values ('" + ControllerFixture.Id("ann") + "', '2001', 'Ann', 'Smith')");
+            m_Server.Databases(name => name == "Admin" ? Database : name);
+            m_Server.Rewrite("sip.config", "<domain key=\"default\"", m => m.Value + " securemanualcalls=\"false\"");
+            m_Server.Start();
         }
 
         /// <summary>The port that the shipped configuration's port moved to.</summary>
         public int Port(string shipped)
         {
-            int port;
-            if (!m_Ports.TryGetValue(shipped, out port))
-                m_Ports[shipped] = port = ServerProcess.FreePort();
-            return port;
+            return m_Server.Port(shipped);
         }
 
         public string Output { get { return m_Server.Output; } }
@@ -96,25 +62,9 @@ namespace TortaVik.Tests
                 return client.DownloadString("http://127.0.0.1:" + Port("8080") + path);
         }
 
-        void Rewrite(string file, string pattern, MatchEvaluator evaluator)
-        {
-            string path = Path.Combine(Folder, file);
-            File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), pattern, evaluator));
-        }
-
-        static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
-        }
-
         public void Dispose()
         {
             m_Server.Dispose();
-            try { Directory.Delete(Folder, true); } catch { }
         }
     }
 }

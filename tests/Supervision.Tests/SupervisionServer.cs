@@ -52,6 +52,12 @@ namespace Supervision.Tests
 
         public string Output { get { return m_Server.Output; } }
 
+        /// <summary>Stops the server (Ctrl+C) and starts it again on the same databases.</summary>
+        public void Restart()
+        {
+            m_Server.Restart();
+        }
+
         public string Url(string path)
         {
             return "http://127.0.0.1:" + Port + path;

@@ -59,6 +59,30 @@ namespace Supervision.Tests
         }
 
         /// <summary>
+        /// A restart finds the supervision database: its tables are checked against the model and
+        /// emptied, and the items of the new run become rows again.
+        /// </summary>
+        [Fact]
+        public void RestartOnItsDatabaseEmptiesTheTablesAndGoesOn()
+        {
+            string id = NewId();
+            using (LineClient line = m_Server.Connect())
+            {
+                Assert.StartsWith("res True", line.Ask("add Supervision Queue_" + id));
+                SupervisionServer.Publish(line, "Queue_" + id, "@@Parameters", id, "Before", "north");
+                m_Server.WaitForRows("Supervision", r => r.Count == 1, "SELECT Id FROM Queues WHERE Id = @p0", id);
+            }
+            m_Server.Restart();
+            Assert.Empty(m_Server.Rows("Supervision", "SELECT Id FROM Queues WHERE Id = @p0", id));
+            using (LineClient line = m_Server.Connect())
+            {
+                Assert.StartsWith("res True", line.Ask("add Supervision Queue_" + id));
+                SupervisionServer.Publish(line, "Queue_" + id, "@@Parameters", id, "After", "north");
+                m_Server.WaitForRows("Supervision", r => r.Count == 1 && (string)r[0]["Description"] == "After", "SELECT Description FROM Queues WHERE Id = @p0", id);
+            }
+        }
+
+        /// <summary>
         /// The sync writes a row's changed columns only: a column changed in the database since keeps
         /// its value when the item's value for it did not change; "0" clears a date.
         /// </summary>

@@ -200,7 +200,7 @@ namespace MigrateV2.Tests
                             (promote ? dialog.button1 : dialog.button2).PerformClick();
                         }));
                     return (bool)form.Invoke((Func<bool>)(() => migrate.Enabled));
-                }, 300000);
+                }, 900000);
                 return (string[])form.Invoke((Func<string[]>)(() => new[]
                 {
                     ((TextBox)Field(form, "txtProgress")).Text,

@@ -121,30 +121,7 @@ namespace Channels.Tests
         /// </summary>
         public void SetData(string type, string id, string key, object value)
         {
-            byte[] data;
-            using (var buffer = new MemoryStream())
-            {
-                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(buffer, value);
-                data = buffer.ToArray();
-            }
-            using (var client = new TcpClient())
-            {
-                client.Connect(IPAddress.Loopback, DispatcherPort);
-                NetworkStream stream = client.GetStream();
-                var reader = new StreamReader(stream, Encoding.ASCII);
-                byte[] add = Encoding.ASCII.GetBytes("add " + type + " " + id + "\r\n");
-                stream.Write(add, 0, add.Length);
-                reader.ReadLine();
-                // The line and its value in one write: the server reads the value with the line.
-                byte[] header = Encoding.ASCII.GetBytes("set " + type + " " + id + " " + key + " +" + data.Length + "\r\n");
-                byte[] request = new byte[header.Length + data.Length];
-                Buffer.BlockCopy(header, 0, request, 0, header.Length);
-                Buffer.BlockCopy(data, 0, request, header.Length, data.Length);
-                stream.Write(request, 0, request.Length);
-                string reply = reader.ReadLine();
-                if (reply == null || !reply.StartsWith("res True"))
-                    throw new InvalidOperationException("set " + id + " " + key + ": " + reply);
-            }
+            ClientAppServer.SetData(DispatcherPort, type, id, key, value);
         }
 
         /// <summary>A request to the Web API with a bearer token of the cloud authority.</summary>

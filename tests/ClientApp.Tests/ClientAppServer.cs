@@ -86,6 +86,12 @@ namespace ClientApp.Tests
         /// </summary>
         public void SetData(string type, string id, string key, object value)
         {
+            SetData(DispatcherPort, type, id, key, value);
+        }
+
+        /// <summary>The same on the dispatcher listening on that port.</summary>
+        public static void SetData(int dispatcherPort, string type, string id, string key, object value)
+        {
             byte[] data;
             using (var buffer = new MemoryStream())
             {
@@ -94,7 +100,7 @@ namespace ClientApp.Tests
             }
             using (var client = new TcpClient())
             {
-                client.Connect(IPAddress.Loopback, DispatcherPort);
+                client.Connect(IPAddress.Loopback, dispatcherPort);
                 NetworkStream stream = client.GetStream();
                 var reader = new StreamReader(stream, Encoding.ASCII);
                 byte[] add = Encoding.ASCII.GetBytes("add " + type + " " + id + "\r\n");

@@ -17,11 +17,12 @@ namespace CrAdmin.Tests
         public const string ApiKey = "k-admin";
         private readonly ServerCopy m_Server;
         public readonly int Port;
+        public readonly string Database;
 
         public AdminServer()
         {
             // The admin database, made by AdminAccess as the server makes it, before the server starts.
-            string database = "CrAdmin" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string database = Database = "CrAdmin" + Guid.NewGuid().ToString("N").Substring(0, 8);
             AdminDatabases.Create(database);
             m_Server = new ServerCopy("cradmin");
             Port = m_Server.Port("8080");

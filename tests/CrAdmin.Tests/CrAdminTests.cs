@@ -43,6 +43,23 @@ namespace CrAdmin.Tests
             Assert.True(ServerProcess.WaitFor(() => m_Server.SignOn("bob", "bob-secret") == 404, 20000));
         }
 
+        /// <summary>
+        /// A link row, keyed by the key columns of its entity (AgentsTeams: AgentId, TeamId), is added,
+        /// updated and deleted.
+        /// </summary>
+        [Fact]
+        public void AnAgentIsPutInATeamAndTakenOut()
+        {
+            string ann = "ann" + new string('+', 29), link = "agentId=\"" + ann + "\" teamId=\"sales" + new string('+', 27) + "\"";
+            string level = "select BaseLevel from AgentsTeams where AgentId = @p0";
+            Assert.Equal(200, Save("<Admin user=\"{0}\"><AgentTeam operation=\"add\" " + link + "><BaseLevel>1</BaseLevel></AgentTeam></Admin>"));
+            Assert.Equal(200, Save("<Admin user=\"{0}\"><AgentTeam operation=\"update\" " + link + "><BaseLevel>2</BaseLevel></AgentTeam></Admin>"));
+            Assert.Equal(2.0, Convert.ToDouble(SqlServerStandIn.Scalar(m_Server.Database, level, ann)));
+            Assert.Equal(200, Save("<Admin user=\"{0}\"><AgentTeam operation=\"delete\" " + link + " /></Admin>"));
+            Assert.Null(SqlServerStandIn.Scalar(m_Server.Database, level, ann));
+            Assert.Equal(400, Save("<Admin><AgentTeam operation=\"delete\" " + link.Split(' ')[0] + " /></Admin>"));
+        }
+
         [Fact]
         public void UnknownObjectsFieldsAndOperations_AndUnsignedRequests_AreRefused()
         {

@@ -19,7 +19,8 @@ namespace Belnolia.Applications
     /// AdminAccess already shared there is used instead), and itself as Domain["AdminServer"].
     /// Save applies admin commands to the admin database:
     /// &lt;Admin user="id"&gt;&lt;OutboundActivity operation="add|update|delete" id="..."&gt;&lt;Paused&gt;1&lt;/Paused&gt;...
-    /// where each element names an admin object and its children the object's fields, then asks
+    /// where each element names an admin object, its attributes the key columns its entity declares
+    /// (id, or agentId and teamId for an AgentTeam...) and its children the object's fields, then asks
     /// AdminAccess to refresh. A POST of such a command by a signed-in user does the same, the user's
     /// id standing for {0}. Settings: "connection", "uploadPublicPath" (where uploaded files are
     /// reached from, handed to the calls).
@@ -132,34 +133,45 @@ namespace Belnolia.Applications
                 if (node.NodeType != XmlNodeType.Element) continue;
                 Type type = typeof(AdminAccess).Assembly.GetType("ZalriRex.Admin." + node.Name);
                 DBSerializableAttribute table = type == null ? null : (DBSerializableAttribute)Attribute.GetCustomAttribute(type, typeof(DBSerializableAttribute));
-                string id = node.GetAttributeValue("id"), operation = node.GetAttributeValue("operation");
-                if (table == null || string.IsNullOrEmpty(id))
+                string operation = node.GetAttributeValue("operation");
+                // The key columns the entity declares (Id, or AgentId and TeamId for AgentTeam...), each an
+                // attribute named after its column, first letter in lower case (id, agentId, teamId).
+                List<string> keys = table == null ? new List<string>() : new List<PropertyInfo>(type.GetProperties()).FindAll(p => Attribute.IsDefined(p, typeof(DBPrimaryKeyFieldAttribute))).ConvertAll(p => p.Name);
+                if (keys.Count == 0)
                     throw new ArgumentException("Unknown admin object " + node.Name);
                 SqlCommand command = new SqlCommand();
-                command.Parameters.AddWithValue("@Id", id);
+                foreach (string key in keys)
+                {
+                    string attribute = char.ToLowerInvariant(key[0]) + key.Substring(1), value = node.GetAttributeValue(attribute);
+                    if (string.IsNullOrEmpty(value))
+                        throw new ArgumentException("Missing " + attribute + " of " + node.Name);
+                    command.Parameters.AddWithValue("@" + key, Value(type.GetProperty(key).PropertyType, value));
+                }
                 command.Parameters.AddWithValue("@LastModifiedBy", (object)user ?? DBNull.Value);
                 List<string> fields = new List<string>();
                 foreach (XmlNode field in node.ChildNodes)
                 {
                     if (field.NodeType != XmlNodeType.Element) continue;
                     PropertyInfo property = type.GetProperty(field.Name);
-                    if (property == null || field.Name == "Id" || !Attribute.IsDefined(property, typeof(DBSerializableFieldAttribute)))
+                    if (property == null || keys.Contains(field.Name) || !Attribute.IsDefined(property, typeof(DBSerializableFieldAttribute)))
                         throw new ArgumentException("Unknown field " + node.Name + "." + field.Name);
                     fields.Add(field.Name);
                     command.Parameters.AddWithValue("@" + field.Name, field.IsNull() ? DBNull.Value : Value(property.PropertyType, field.InnerText));
                 }
+                string where = string.Join(" AND ", keys.ConvertAll(k => "[" + k + "] = @" + k));
                 switch (operation)
                 {
                     case "add":
-                        command.CommandText = string.Format("INSERT INTO [{0}] (Id, LastModifiedBy{1}) VALUES (@Id, @LastModifiedBy{2})", table.TableName,
-                            string.Concat(fields.ConvertAll(f => ", [" + f + "]")), string.Concat(fields.ConvertAll(f => ", @" + f)));
+                        command.CommandText = string.Format("INSERT INTO [{0}] ({3}LastModifiedBy{1}) VALUES ({4}@LastModifiedBy{2})", table.TableName,
+                            string.Concat(fields.ConvertAll(f => ", [" + f + "]")), string.Concat(fields.ConvertAll(f => ", @" + f)),
+                            string.Concat(keys.ConvertAll(k => "[" + k + "], ")), string.Concat(keys.ConvertAll(k => "@" + k + ", ")));
                         break;
                     case "update":
-                        command.CommandText = string.Format("UPDATE [{0}] SET LastModifiedBy = @LastModifiedBy, LastModification = getdate(){1} WHERE Id = @Id", table.TableName,
-                            string.Concat(fields.ConvertAll(f => ", [" + f + "] = @" + f)));
+                        command.CommandText = string.Format("UPDATE [{0}] SET LastModifiedBy = @LastModifiedBy, LastModification = getdate(){1} WHERE {2}", table.TableName,
+                            string.Concat(fields.ConvertAll(f => ", [" + f + "] = @" + f)), where);
                         break;
                     case "delete":
-                        command.CommandText = string.Format("DELETE FROM [{0}] WHERE Id = @Id", table.TableName);
+                        command.CommandText = string.Format("DELETE FROM [{0}] WHERE {1}", table.TableName, where);
                         break;
                     default:
                         throw new ArgumentException("Unknown operation " + operation + " on " + node.Name);

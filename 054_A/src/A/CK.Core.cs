@@ -104,7 +104,8 @@ namespace A
         /// <summary>
         /// The agenda database of every appointments context (the agenda connection for the
         /// context): its tables Belnolia.Usec (one row a member of the context, with its area) and
-        /// Belnolia.Appointments, then the monitoring add-ons of the contexts.
+        /// Belnolia.Appointments, the view AppointmentsMembers (the appointments by member, as
+        /// GetMemberAppointments reads them), then the monitoring add-ons of the contexts.
         /// </summary>
         private void CheckAgendaDatabases()
         {
@@ -149,7 +150,9 @@ namespace A
             "if object_id('Belnolia.Usec') is null create table Belnolia.Usec (IdObj char(32) not null primary key, Id char(32) not null, AppointmentsContextId char(32) null, AppointmentsAreaId char(32) null);" +
             "if object_id('Belnolia.Appointments') is null create table Belnolia.Appointments (Id char(32) not null primary key, UsersecId char(32) not null, AppointmentsContextId char(32) null, " +
             "AppointmentsAreaId char(32) null, AcdactivitiesId char(32) null, AcdcampaignactivitiesId char(32) null, Description nvarchar(255) null, FromTime datetime not null, ToTime datetime not null, " +
-            "DisabledContactId char(32) null, Label nvarchar(255) null, ResourceId char(32) null, HasExported bit not null default 0, Subject nvarchar(255) null, Source int null);";
+            "DisabledContactId char(32) null, Label nvarchar(255) null, ResourceId char(32) null, HasExported bit not null default 0, Subject nvarchar(255) null, Source int null);" +
+            "if object_id('AppointmentsMembers') is null exec('create view AppointmentsMembers as select UsersecId as UserName, FromTime as Start, ToTime as [End], " +
+            "isnull(Label, '''') as ExternalKey, isnull(Description, '''') as ExternalRef from Belnolia.Appointments');";
 
         internal string ListTimeSlot(AppointmentsContext context, DateTime from, string contactdescr, bool overlapping)
         {

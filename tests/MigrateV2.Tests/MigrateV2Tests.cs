@@ -103,7 +103,8 @@ namespace MigrateV2.Tests
             // MigrateV2.exe.config with the SSH settings for the resource's host: the SFTP port and account.
             string config = Path.Combine(m_Temp, "MigrateV2.exe.config");
             var xml = new System.Xml.XmlDocument();
-            xml.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MigrateV2.exe.config"));
+            string bin = Path.Combine(ServerProcess.RepoRoot, "bin");
+            xml.Load(Path.Combine(bin, "MigrateV2.exe.config"));
             var appSettings = xml.CreateElement("appSettings");
             foreach (var setting in new[] { new[] { "SSH_127.0.0.1", m_Servers.SshPort.ToString() }, new[] { "SSH_User_127.0.0.1", FileServers.SftpUser }, new[] { "SSH_Password_127.0.0.1", FileServers.SftpPassword } })
             {
@@ -115,11 +116,11 @@ namespace MigrateV2.Tests
             xml.DocumentElement.AppendChild(appSettings);
             xml.Save(config);
 
-            var domain = AppDomain.CreateDomain("MigrateV2", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            var domain = AppDomain.CreateDomain("MigrateV2", null, new AppDomainSetup { ApplicationBase = bin, ConfigurationFile = config });
             string[] result;
             try
             {
-                var window = (Window)domain.CreateInstanceAndUnwrap(typeof(Window).Assembly.FullName, typeof(Window).FullName);
+                var window = (Window)domain.CreateInstanceFromAndUnwrap(typeof(Window).Assembly.Location, typeof(Window).FullName);
                 result = window.Migrate(httpConfig, m_V2, m_Temp);
             }
             finally { AppDomain.Unload(domain); }
@@ -153,10 +154,10 @@ namespace MigrateV2.Tests
     }
 
     /// <summary>
-    /// The user at the window, in an application domain of its own whose configuration file is
-    /// MigrateV2.exe.config: fills the fields, clicks Migrate, answers the choice dialogs (the V1
-    /// agent, resource and IVR become the defaults, the other defaults are created anew) and waits
-    /// for the end. Returns the progress text, the steps' states and the dialogs' questions.
+    /// The user at the window of bin/MigrateV2.exe, in an application domain of its own based in
+    /// bin/ whose configuration file is MigrateV2.exe.config: fills the fields, clicks Migrate,
+    /// answers the choice dialogs (the V1 agent, resource and IVR become the defaults, the other
+    /// defaults are created anew) and waits for the end. Returns the progress text, the steps' states and the dialogs' questions.
     /// </summary>
     public class Window : MarshalByRefObject
     {

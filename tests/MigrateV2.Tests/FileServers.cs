@@ -9,15 +9,16 @@ namespace MigrateV2.Tests
     /// <summary>
     /// The servers the migration downloads from, on loopback: an FTP server (python3-pyftpdlib) on
     /// port 21, since the resources' FTP address names no port and the SFTP connection reuses its
-    /// host, and OpenSSH's sshd on a free port, serving SFTP only, chrooted to a folder of the test,
-    /// to the account .ci/run makes (SftpUser, with its password). Without a DISPLAY, also an X
-    /// display (Xvfb) for the window.
+    /// host, and OpenSSH's sshd on a free port, serving SFTP only, chrooted to a folder of the test
+    /// under /srv (sshd takes no chroot with a folder on its path that others may write to, as a
+    /// clone's path may have), to the account .ci/run makes (SftpUser, with its password). Without
+    /// a DISPLAY, also an X display (Xvfb) for the window.
     /// </summary>
     public sealed class FileServers : IDisposable
     {
         public const string FtpUser = "belnolia", FtpPassword = "Ftp-Pass-1";
         public const string SftpUser = "belnolia-sftp", SftpPassword = "Sftp-Pass-1";
-        public readonly string Folder = Path.Combine(ServerProcess.RepoRoot, "tests", "MigrateV2.Tests", "bin", "servers-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+        public readonly string Folder = Path.Combine("/srv", "MigrateV2.Tests-" + Guid.NewGuid().ToString("N").Substring(0, 8));
         public readonly int SshPort = ServerProcess.FreePort();
         readonly ServerProcess m_Ftp, m_Ssh, m_Display;
 

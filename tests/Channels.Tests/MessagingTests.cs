@@ -28,7 +28,9 @@ namespace Channels.Tests
             var created = m_Server.Api("channels/messaging/conversations", new { endpoint = "ep1", threadId = "t1", notificationUri = m_Server.HookUri("msg"), customer = new { id = "C42", name = "Bob" } });
             Assert.Equal(HttpStatusCode.OK, created.StatusCode);
             string id = (string)JObject.Parse(created.Content.ReadAsStringAsync().Result)["conversationId"];
-            Assert.Equal(HttpStatusCode.Created, m_Server.Api("channels/messaging/conversations/" + id + "/messages", new { content = new { text = "Hello from Bob" }, senderId = "client" }).StatusCode);
+            var said = m_Server.Api("channels/messaging/conversations/" + id + "/messages", new { content = new { text = "Hello from Bob" }, senderId = "client" });
+            Assert.Equal(HttpStatusCode.Created, said.StatusCode);
+            Assert.Equal("message", (string)JObject.Parse(said.Content.ReadAsStringAsync().Result)["type"]);
             Assert.True(m_Server.Hook("msg", h => (string)h["content"]?["text"] == "Hello from Bob" && (string)h["senderId"] == "client") != null, m_Server.Hooks);
 
             AgentClient agent = m_Server.Agent();
@@ -42,7 +44,9 @@ namespace Channels.Tests
             Assert.True(m_Server.Hook("msg", h => (string)h["content"]?["text"] == "Hi Bob" && (string)h["senderId"] == "agent") != null, m_Server.Hooks);
             Assert.Contains("&ann%20-%20ann%20Agent&&Hi%20Bob", agent.Action("SpyConversation", id).Body);
 
-            Assert.Equal(HttpStatusCode.Created, m_Server.Api("channels/messaging/conversations/" + id + "/messages", new { @event = new { eventType = "conversationEnd" }, senderId = "client" }).StatusCode);
+            var ended = m_Server.Api("channels/messaging/conversations/" + id + "/messages", new { @event = new { eventType = "conversationEnd" }, senderId = "client" });
+            Assert.Equal(HttpStatusCode.Created, ended.StatusCode);
+            Assert.Equal("conversationEnd", (string)JObject.Parse(ended.Content.ReadAsStringAsync().Result)["event"]["eventType"]);
             Assert.True(m_Server.Hook("msg", h => (string)h["event"]?["eventType"] == "Leave" && (string)h["senderId"] == "client") != null, m_Server.Hooks);
             string transcript = File.ReadAllText(Path.Combine(m_Server.Folder, "transcripts", id + ".txt"));
             Assert.Contains(",2,,Bob,Hello%20from%20Bob\r\n", transcript);

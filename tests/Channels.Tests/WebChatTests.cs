@@ -71,6 +71,7 @@ namespace Channels.Tests
             AgentClient agent = m_Server.Agent();
             m_Server.Distribute(id, ChannelsServer.Id("ann"));
             ChannelsServer.Assert200(agent.Action("JoinConversation", id));
+            Assert.True(m_Server.Hook("simple", h => (string)h["event"]?["eventType"] == "AgentWaiting") != null, m_Server.Hooks);
             ChannelsServer.Assert200(agent.Action("SayInConversation", id, "Welcome"));
             Assert.True(m_Server.Hook("simple", h => (string)h["content"]?["text"] == "Welcome" && (string)h["senderId"] == "agent") != null, m_Server.Hooks);
             Assert.Equal(404, agent.Action("JoinConversation", "nosuchconversation").Status);

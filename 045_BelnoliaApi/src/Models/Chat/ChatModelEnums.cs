@@ -71,18 +71,19 @@ namespace Belnolia.Api.Models.Chat
     /// </summary>
     public enum SimpleChatMessageType
     {
-        message = 0,
+        message = 1,
         @event,
         notification,
     }
 
     /// <summary>
     /// Events of a simple chat conversation: those the channel (074) notifies from its chat events and
-    /// Leave, which a party posts to leave.
+    /// Leave, which a party posts to leave. The message, event and notification types start at 1: their payloads
+    /// leave a value of 0 out of the JSON.
     /// </summary>
     public enum SimpleChatEventType
     {
-        AgentWaiting = 0,
+        AgentWaiting = 1,
         AgentIsTyping,
         ChatResuming,
         ChatEnded,
@@ -91,7 +92,7 @@ namespace Belnolia.Api.Models.Chat
 
     public enum SimpleChatNotificationType
     {
-        delivered = 0,
+        delivered = 1,
         read,
     }
 

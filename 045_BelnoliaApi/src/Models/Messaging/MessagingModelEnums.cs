@@ -16,18 +16,19 @@ namespace Belnolia.Api.Models.Messaging
     /// </summary>
     public enum MessagingMessageType
     {
-        message = 0,
+        message = 1,
         @event,
         notification,
     }
 
     /// <summary>
     /// Events of a messaging conversation: those a client posts (conversationEnd, conversationUpdate,
-    /// presenceUpdate) and those the channel (055) notifies from its chat events.
+    /// presenceUpdate) and those the channel (055) notifies from its chat events. The message, event and
+    /// notification types start at 1: their payloads leave a value of 0 out of the JSON.
     /// </summary>
     public enum MessagingEventType
     {
-        conversationEnd = 0,
+        conversationEnd = 1,
         conversationUpdate,
         presenceUpdate,
         ChatEvent,
@@ -43,7 +44,7 @@ namespace Belnolia.Api.Models.Messaging
 
     public enum MessagingNotificationType
     {
-        delivered = 0,
+        delivered = 1,
         read,
     }
 

@@ -356,6 +356,15 @@ namespace ZalriRex.Admin
             }
         }
         /// <summary>
+        /// The dynamic parameter definitions as the admin database holds them now (the configuration keeps none);
+        /// none when they can't be read.
+        /// </summary>
+        public DynamicParameterDefinition[] GetDynamicParameterDefinitions()
+        {
+            object[] definitionArr = this.dynamicParameterDefinitionManager.CreateRetrieveManager().Execute();
+            return definitionArr == null ? new DynamicParameterDefinition[0] : Array.ConvertAll(definitionArr, d => (DynamicParameterDefinition)d);
+        }
+        /// <summary>
         /// Loads settings, restricted by the State filter set in InitializeDataManagers to rows
         /// whose State is not 0.
         /// </summary>

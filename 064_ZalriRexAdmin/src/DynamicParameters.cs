@@ -18,6 +18,8 @@ namespace ZalriRex.Admin
 		private int m_Type;
 		private string m_ListId;
 		private string m_DefaultValue;
+		private string m_ShortCode;
+		private string m_ParentId;
 
 		public DynamicParameterDefinition()
 		{
@@ -42,6 +44,12 @@ namespace ZalriRex.Admin
 
 		[DBSerializableField(Length = -1, Description = "The default value.")]
 		public string DefaultValue { get { return m_DefaultValue; } set { m_DefaultValue = value; } }
+
+		[DBSerializableField(Length = 50, Description = "The short code of the parameter among the children of its parent.")]
+		public string ShortCode { get { return m_ShortCode; } set { m_ShortCode = value; } }
+
+		[DBSerializableField(FieldType = SqlDbType.Char, Length = 32, Collate = "Latin1_General_BIN", Description = "The parent parameter (none for a top-level one). To be related to DynamicParameterDefinitions.Id.")]
+		public string ParentId { get { return m_ParentId; } set { m_ParentId = value; } }
 
 		protected override string FullTypeName
 		{

@@ -34,6 +34,9 @@ namespace Channels.Tests
         public const string Queue = "chatq+++++++++++++++++++++++++++";
         public const string WebChatActivity = "webchat-in++++++++++++++++++++++";
         public const string Mac = "001565AABBCC";
+        /// <summary>A qualification whose workflow (DynamicParametersActivity) writes the contact's dynamic parameters to dynparams.txt.</summary>
+        public const string Qualification = "dynparamsqualification0000000000";
+        public static readonly Guid DynamicParametersWorkflow = Guid.NewGuid();
 
         private readonly ServerCopy m_Server;
         private readonly ServerProcess m_Influx, m_Messaging, m_Authority;
@@ -69,6 +72,11 @@ namespace Channels.Tests
             if (!webChat)
                 m_Server.Rewrite("http.config", "<application id=\"webchat\".*?</application>", m => "", RegexOptions.Singleline);
             m_Server.Databases(name => m_Prefix + name);
+            string workflow = Path.Combine(Folder, "workflows", "dynparams");
+            Directory.CreateDirectory(workflow);
+            File.Copy(typeof(ChannelsServer).Assembly.Location, Path.Combine(workflow, "Channels.Tests.dll"));
+            File.WriteAllText(Path.Combine(workflow, "manifest.xml"), "<workflow id='" + DynamicParametersWorkflow + "'><handler for='Agent.Qualification' type='Compiled' source='Channels.Tests.DynamicParametersActivity, Channels.Tests'/>" +
+                "<parameters><parameter id='out' value='" + Path.Combine(Folder, "dynparams.txt") + "'/></parameters></workflow>");
             foreach (ServerProcess standIn in new[] { m_Influx, m_Messaging, m_Authority })
                 if (!standIn.WaitForOutput("listening", 30000))
                     throw new InvalidOperationException("A stand-in did not start: " + standIn.Output);
@@ -210,6 +218,10 @@ namespace Channels.Tests
                 "insert into InboundActivities (Id) values ('" + WebChatActivity + "')",
                 "insert into Activities (Id, Description, QueueId, MediaType, Active, PluginId, ProviderConfigSettings) values ('" + Id("messaging-in") + "', 'Messaging', '" + Queue + "', 2, 1, 'messaging', '<Root><Config><Endpoint id=''ep1''/></Config></Root>')",
                 "insert into InboundActivities (Id) values ('" + Id("messaging-in") + "')",
+                // Every contact gets the dynamic parameter "lang" (the global default "fr").
+                "insert into DynamicParameterDefinitions (Id, Description, Type, ShortCode) values ('" + Id("dplang") + "', 'Language', 3, 'lang')",
+                "insert into DynamicParameterLinks (DynamicParameterId, AdminObjectId, Action, Value) values ('" + Id("dplang") + "', 'defaultsetting++++++++++++++++++', 1, 'fr')",
+                "insert into Qualifications (Id, Description, WorkflowId) values ('" + Qualification + "', 'Done', '" + DynamicParametersWorkflow + "')",
             };
             foreach (string name in new[] { "ann", "zoe" })
             {

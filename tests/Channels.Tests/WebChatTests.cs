@@ -78,6 +78,28 @@ namespace Channels.Tests
             Assert.Equal(404, agent.Action("JoinConversation", id).Status);
         }
 
+        /// <summary>
+        /// The agent qualifies a contact whose dynamic parameters hold a value: the qualification's workflow gets them
+        /// with their definitions (the Web API's dynamic parameter service reads them through the admin application).
+        /// </summary>
+        [Fact]
+        public void QualificationWorkflowGetsTheContactsDynamicParameters()
+        {
+            AgentClient agent = m_Server.Agent();
+            AgentClient customer = m_Server.Client();
+            ChannelsServer.Assert200(customer.Get("/webchat/?activity=" + ChannelsServer.WebChatActivity));
+            AgentClient.Answer begun = customer.Get("/webchat/?action=begin&nickname=Dee&redirect=false");
+            ChannelsServer.Assert200(begun);
+            string id = begun.Body.Trim();
+            m_Server.Distribute(id, ChannelsServer.Id("ann"));
+            agent.Expect("2," + id + ",C");
+            ChannelsServer.Assert200(agent.Action("JoinConversation", id));
+            ChannelsServer.Assert200(agent.Action("~setinfo", "Qualifications", id, ChannelsServer.Qualification));
+            string file = Path.Combine(m_Server.Folder, "dynparams.txt");
+            Assert.True(AppServer.Tests.ServerProcess.WaitFor(() => File.Exists(file), 15000), m_Server.Output);
+            Assert.Equal("lang=fr (Language)", File.ReadAllText(file));
+        }
+
         [Fact]
         public void InfluxDBExportWritesTheSupervisionItems()
         {

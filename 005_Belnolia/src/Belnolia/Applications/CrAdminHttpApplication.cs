@@ -24,7 +24,7 @@ namespace Belnolia.Applications
     /// id standing for {0}. Settings: "connection", "uploadPublicPath" (where uploaded files are
     /// reached from, handed to the calls).
     /// </summary>
-    public class CrAdminHttpApplication : BaseApplication, IPluginHandler
+    public partial class CrAdminHttpApplication : BaseApplication, IPluginHandler
     {
         private readonly HttpDomainSettings m_DomainSettings;
         private DBConnectionProperties m_ConnectionProperties;

@@ -16,7 +16,6 @@ using Microsoft.Owin;
 using Microsoft.Owin.Builder;
 using Newtonsoft.Json.Converters;
 using Owin;
-using YourNamespace.Configuration;
 using ZalriRex.Admin;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Configuration;
@@ -54,9 +53,9 @@ namespace Belnolia.Api
 
     /// <summary>
     /// The Web API application of an HTTP domain. Its requests go through the OWIN middlewares (version decoding,
-    /// CORS from the "allowedOrigins" setting, the cloud JWT authentication of the "authority" and "audience"
-    /// settings) into ASP.NET Web API 2 (attribute routes under /{application id}/). It is also the domain's
-    /// IApiManager (Domain["ApiManager"]): the realtime contact and dynamic parameter services, the workflow
+    /// the cloud JWT authentication of the "authority" and "audience" settings) into ASP.NET Web API 2 (attribute
+    /// routes under /{application id}/); CORS is the HTTP server's, from the application's "allowedorigins". It is
+    /// also the domain's IApiManager (Domain["ApiManager"]): the realtime contact and dynamic parameter services, the workflow
     /// controller, and the direct data, context data, simple chat and messaging services of the domain's
     /// applications that implement them.
     /// </summary>
@@ -118,7 +117,6 @@ namespace Belnolia.Api
 
             IAppBuilder app = new AppBuilder();
             app.Use<VersionDecodingMiddleware>(new Version(2016, 230));
-            app.UseCorsFromConfig(Settings["allowedOrigins"]);
             if (!string.IsNullOrEmpty(Settings["authority"]))
             {
                 app.UseCloudJwtAuthentication(new CloudJwtAuthenticationOptions

@@ -69,6 +69,28 @@ namespace Api.Tests
             Assert.Equal("C42/late", (string)action["Memo"]);
         }
         /// <summary>
+        /// A browser page of an allowed origin (the shipped http://localhost:3000): the HTTP server answers its preflight,
+        /// and its GET carries one Access-Control-Allow-Origin.
+        /// </summary>
+        [Fact]
+        public void BrowserOfAnAllowedOriginGetsOneCorsAnswer()
+        {
+            var preflight = new HttpRequestMessage(HttpMethod.Options, m_Server.BaseAddress + "workflow/sample/Agent.Qualification/invoke");
+            preflight.Headers.Add("Origin", "http://localhost:3000");
+            preflight.Headers.Add("Access-Control-Request-Method", "POST");
+            preflight.Headers.Add("Access-Control-Request-Headers", "authorization,content-type");
+            var answer = m_Server.Client.SendAsync(preflight).Result;
+            Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+            Assert.Equal(new[] { "http://localhost:3000" }, answer.Headers.GetValues("Access-Control-Allow-Origin"));
+            Assert.Contains("POST", answer.Headers.GetValues("Access-Control-Allow-Methods").Single());
+            Assert.Contains("authorization", answer.Headers.GetValues("Access-Control-Allow-Headers").Single());
+
+            var get = new HttpRequestMessage(HttpMethod.Get, m_Server.BaseAddress + "core");
+            get.Headers.Add("Origin", "http://localhost:3000");
+            Assert.Equal(new[] { "http://localhost:3000" }, m_Server.Client.SendAsync(get).Result.Headers.GetValues("Access-Control-Allow-Origin"));
+        }
+
+        /// <summary>
         /// A versioned media type (application/x-nixxisapi-VERSION+FORMAT) asks for FORMAT.
         /// </summary>
         [Fact]

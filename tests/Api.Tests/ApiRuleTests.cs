@@ -1,72 +1,21 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using Belnolia.Api;
 using Belnolia.Api.Admin;
 using Belnolia.Api.Admin.Models;
 using Belnolia.Api.Realtime.Models;
-using Microsoft.Owin;
-using Microsoft.Owin.Builder;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Owin;
 using Xunit;
-using YourNamespace.Configuration;
 
 namespace Api.Tests
 {
     /// <summary>
-    /// The rules the API's jobs rest on, in this process: CORS, modified-property tracking, workflow manifests.
+    /// The rules the API's jobs rest on, in this process: modified-property tracking, workflow manifests.
     /// </summary>
     public class ApiRuleTests
     {
-        private static IOwinContext Run(Func<IOwinContext, Task> pipeline, string method, string origin, out bool reachedNext, Func<bool> next)
-        {
-            var context = new OwinContext();
-            context.Request.Method = method;
-            if (origin != null)
-                context.Request.Headers.Set("Origin", origin);
-            pipeline(context).Wait();
-            reachedNext = next();
-            return context;
-        }
-
-        /// <summary>
-        /// Listed origins are echoed with credentials, others get no CORS header; a preflight of a listed origin
-        /// is answered by the middleware; "*" allows any origin without credentials.
-        /// </summary>
-        [Fact]
-        public void CorsAllowsListedOriginsAndAnswersTheirPreflight()
-        {
-            bool called = false;
-            IAppBuilder app = new AppBuilder().UseCorsFromConfig("http://a.test; http://b.test");
-            app.Use((context, next) => { called = true; return Task.FromResult(0); });
-            var pipeline = (Func<IOwinContext, Task>)app.Build(typeof(Func<IOwinContext, Task>));
-
-            bool reached;
-            var allowed = Run(pipeline, "GET", "http://b.test", out reached, () => { bool c = called; called = false; return c; });
-            Assert.True(reached);
-            Assert.Equal("http://b.test", allowed.Response.Headers.Get("Access-Control-Allow-Origin"));
-            Assert.Equal("true", allowed.Response.Headers.Get("Access-Control-Allow-Credentials"));
-            Assert.Equal("Origin", allowed.Response.Headers.Get("Vary"));
-
-            var refused = Run(pipeline, "GET", "http://c.test", out reached, () => { bool c = called; called = false; return c; });
-            Assert.True(reached);
-            Assert.Null(refused.Response.Headers.Get("Access-Control-Allow-Origin"));
-
-            var preflight = Run(pipeline, "OPTIONS", "http://a.test", out reached, () => { bool c = called; called = false; return c; });
-            Assert.False(reached);
-            Assert.Equal(200, preflight.Response.StatusCode);
-            Assert.Equal("Authorization, Content-Type", preflight.Response.Headers.Get("Access-Control-Allow-Headers"));
-
-            app = new AppBuilder().UseCorsFromConfig("*");
-            pipeline = (Func<IOwinContext, Task>)app.Build(typeof(Func<IOwinContext, Task>));
-            var any = Run(pipeline, "GET", "http://c.test", out reached, () => true);
-            Assert.Equal("*", any.Response.Headers.Get("Access-Control-Allow-Origin"));
-            Assert.Null(any.Response.Headers.Get("Access-Control-Allow-Credentials"));
-        }
-
         /// <summary>
         /// A tracked model remembers the properties the JSON held (nested ones dotted), gets the defaults of those
         /// it lacked, refuses an incomplete identifier, and is written back as one plain object.

@@ -56,7 +56,7 @@ namespace ContextData.Tests
             DispatcherPort = m_Server.Port("8686");
             m_Server.Rewrite("http.config", "(127\\.0\\.0\\.1|localhost):8098", m => m.Groups[1].Value + ":" + AuthorityPort);
             m_Server.Databases(name => m_Prefix + (name == "DispatcherData" ? "Dispatcher" : name));
-            m_Server.Rewrite("http.config", "<add key=\"allowedOrigins\"", m => "<add key=\"directDataKey\" value=\"dd-key\" /><add key=\"allowedOrigins\"");
+            m_Server.Rewrite("http.config", "<add key=\"workflows\"", m => "<add key=\"directDataKey\" value=\"dd-key\" /><add key=\"workflows\"");
             m_Server.Connections("www/script/page.nsp");
             m_Server.Start();
         }

@@ -3,6 +3,7 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Belnolia.Client
 {
@@ -11,7 +12,7 @@ namespace Belnolia.Client
     /// application such as http://127.0.0.1:8080/agent/. One link is one session (the server's
     /// session cookie is kept). An action is a POST of ?action=NAME&amp;fmt=uri whose body holds the
     /// parameters, one escaped line each. The key=value lines that ~connect and ~login answer are
-    /// the client settings.
+    /// the client settings (ClientApp's client.NAME settings under NAME).
     /// </summary>
     public class HttpLink
     {
@@ -85,8 +86,9 @@ namespace Belnolia.Client
             foreach (string line in answer.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 int separator = line.IndexOf('=');
+                // ClientApp sends its client settings as client.NAME (or client_NAME): the client reads NAME.
                 if (separator > 0)
-                    m_ClientSettings[line.Substring(0, separator)] = line.Substring(separator + 1);
+                    m_ClientSettings[Regex.Replace(line.Substring(0, separator), "^client[._]", "", RegexOptions.IgnoreCase)] = line.Substring(separator + 1);
             }
             return true;
         }

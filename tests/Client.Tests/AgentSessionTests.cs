@@ -1,3 +1,4 @@
+using System;
 using System.Xml;
 using Belnolia.Client;
 using Xunit;
@@ -34,6 +35,8 @@ namespace Client.Tests
 
             HttpLink link = new HttpLink(m_Server.Uri("/agent/"));
             Assert.True(link.Connect(), m_Server.Output);
+            // WebView2Wrapper.Init: the extension of the BrowserExtension client setting (ClientApp's client.BrowserExtension).
+            Assert.IsType<Belnolia.Client.SalesForce.BrowserExtension>(Activator.CreateInstance(Type.GetType(link.ClientSettings["BrowserExtension"] ?? "", true), new SalesForceTests.Browser(), link, null));
             Assert.True(link.Login(ClientServer.Account, token, null), m_Server.Output);
             Assert.Equal(m_Server.AgentId, link.ClientSettings["agentid"]);
 

@@ -12,7 +12,7 @@ namespace Client.Tests
     /// </summary>
     public class SalesForceTests
     {
-        private sealed class Browser : IBelnoliaBrowser
+        internal sealed class Browser : IBelnoliaBrowser
         {
             public event NavigatingEventHandler Navigating;
             public event SourceChangedEventHandler SourceChanged;

@@ -531,6 +531,26 @@ namespace ZalriRex.Admin
 		}
 
 		/// <summary>
+		/// Stores the agent's password, in its stored form, in the admin database (Agents.PassKey)
+		/// and on the agent.
+		/// </summary>
+		public void SetAgentPassKey(Agent agent, string passKey)
+		{
+			using (SqlConnection connection = aq.CreateConnection())
+			{
+				connection.Open();
+				using (SqlCommand command = connection.CreateCommand())
+				{
+					command.CommandText = "update Agents set PassKey = @passkey where Id = @id";
+					command.Parameters.AddWithValue("@passkey", passKey);
+					command.Parameters.AddWithValue("@id", agent.Id);
+					command.ExecuteNonQuery();
+				}
+			}
+			agent.PassKey = passKey;
+		}
+
+		/// <summary>
 		/// The settings of a workflow (a plugin) for an object: the plugin's own settings for the
 		/// general workflow (no object), else the campaign's or the activity's settings of the plugin.
 		/// </summary>

@@ -17,7 +17,9 @@ namespace Belnolia.Applications
     /// encrypted with); ?action=authenticate with an account answers the key again, and with an
     /// account and a password checks them through AuthenticateUser and answers
     /// &lt;AgentLogin&gt;&lt;agent id token validity/&gt;&lt;/AgentLogin&gt;, the token a bearer token of the
-    /// domain. The agents come from the domain's AdminAccess. Settings: "options" (LoginOptions),
+    /// domain; ?action=changePassword with an account, its oldPassword and a newPassword (both
+    /// encrypted with the key) checks the old one as authenticate does and stores the new one
+    /// (StorePassword). The agents come from the domain's AdminAccess. Settings: "options" (LoginOptions),
     /// "cloudAuthority" (the cloud sign-in authority), "requireAuthentication", and
     /// "authenticationProvider" = "bearer", which makes this application's BearerAuthenticationProvider
     /// the domain's authentication provider.
@@ -87,27 +89,9 @@ namespace Belnolia.Applications
                     request.Response.SendText("<Crypto>" + EncryptionService.EphemeralXmlKey + "</Crypto>", ".xml");
                     return;
                 }
-                Agent agent = AdminAccess.GetAgentByAccount(account);
-                if (agent == null || !agent.Active)
-                {
-                    request.Reject(404);
+                Agent agent = CheckPassword(request, account, password);
+                if (agent == null)
                     return;
-                }
-                string plain;
-                try
-                {
-                    plain = EncryptionService.EphemeralDecrypt(password);
-                }
-                catch (Exception)
-                {
-                    request.Reject(400);
-                    return;
-                }
-                if (!AuthenticateUser(agent, plain, false))
-                {
-                    request.Reject(403);
-                    return;
-                }
                 UserCredentials user = new UserCredentials(m_Provider) { UserId = agent.Id, UserAccount = agent.Account, SessionId = request.SessionID };
                 XmlDocument document = new XmlDocument();
                 XmlElement node = (XmlElement)document.AppendChild(document.CreateElement("AgentLogin")).AppendChild(document.CreateElement("agent"));
@@ -116,10 +100,59 @@ namespace Belnolia.Applications
                 node.SetAttribute("validity", DateTime.UtcNow.AddHours(24).ToString("O"));
                 request.Response.SendText(document.OuterXml, ".xml");
             }
+            else if (string.Equals(action, "changePassword", StringComparison.OrdinalIgnoreCase) && account != null)
+            {
+                string oldPassword, newPassword, plain;
+                commands.TryGetValue("oldPassword", out oldPassword);
+                commands.TryGetValue("newPassword", out newPassword);
+                Agent agent = CheckPassword(request, account, oldPassword);
+                if (agent == null)
+                    return;
+                try
+                {
+                    plain = EncryptionService.EphemeralDecrypt(newPassword);
+                }
+                catch (Exception)
+                {
+                    request.Reject(400);
+                    return;
+                }
+                request.Reject(StorePassword(agent, EncryptStorage(agent.Id, plain)) ? 200 : 403);
+            }
             else
             {
                 request.Reject(400);
             }
+        }
+
+        /// <summary>
+        /// The active agent of the account when AuthenticateUser accepts the password (encrypted with
+        /// the key); otherwise null, the request refused: 404 unknown account, 400 unreadable, 403 wrong.
+        /// </summary>
+        private Agent CheckPassword(IHttpRequest request, string account, string password)
+        {
+            Agent agent = AdminAccess.GetAgentByAccount(account);
+            if (agent == null || !agent.Active)
+            {
+                request.Reject(404);
+                return null;
+            }
+            string plain;
+            try
+            {
+                plain = EncryptionService.EphemeralDecrypt(password);
+            }
+            catch (Exception)
+            {
+                request.Reject(400);
+                return null;
+            }
+            if (!AuthenticateUser(agent, plain, false))
+            {
+                request.Reject(403);
+                return null;
+            }
+            return agent;
         }
 
         /// <summary>
@@ -158,6 +191,16 @@ namespace Belnolia.Applications
         public virtual string EncryptStorage(string userId, string passkey)
         {
             return AdminAccess.EncryptPassword(passkey);
+        }
+
+        /// <summary>
+        /// Stores a user's new password, in its stored form, where AuthenticateUser reads it: the
+        /// agent's PassKey in the admin database. False where the sign-on has nowhere to store it.
+        /// </summary>
+        public virtual bool StorePassword(Agent agent, string passkey)
+        {
+            AdminAccess.SetAgentPassKey(agent, passkey);
+            return true;
         }
     }
 }

@@ -146,6 +146,14 @@ namespace Belnolia.Applications
 
             return false;
         }
+
+        /// <summary>
+        /// The passwords are the directory's: a new one has nowhere to be stored.
+        /// </summary>
+        public override bool StorePassword(Agent agent, string passkey)
+        {
+            return false;
+        }
       
     }
 }

@@ -6,7 +6,7 @@ namespace Belnolia.Applications
 {
     /// <summary>
     /// The sign-on of older clients, which send the password already in its stored form (as
-    /// AdminAccess.EncryptPassword makes it); trusted sign-ins as in AuthenticationApp.
+    /// AdminAccess.EncryptPassword makes it), and so a new one to store; trusted sign-ins as in AuthenticationApp.
     /// </summary>
     public class LegacyAuthenticationApp : AuthenticationApp
     {
@@ -17,6 +17,14 @@ namespace Belnolia.Applications
             if (trustedAuthentication)
                 return base.AuthenticateUser(agent, password, true);
             return agent != null && AdminAccess.VerifyAgentPassword(agent, password);
+        }
+
+        /// <summary>
+        /// The password arrives in its stored form.
+        /// </summary>
+        public override string EncryptStorage(string userId, string passkey)
+        {
+            return passkey;
         }
     }
 }

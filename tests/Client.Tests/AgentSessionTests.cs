@@ -8,7 +8,7 @@ namespace Client.Tests
     /// <summary>
     /// The agent client against the server: DefaultAuthentication signs the agent in at the signon
     /// application, the client's link logs in at the client application with the token it got, and
-    /// the agent's commands reach the client application.
+    /// the agent's commands reach the client application; the agent changes its password.
     /// </summary>
     // DefaultAuthentication keeps the server's key in a static field: its tests run one after the other.
     [Collection("DefaultAuthentication")]
@@ -44,6 +44,12 @@ namespace Client.Tests
             Assert.Null(link.Send("NoSuchCommand"));
             // The Salesforce extension's call of a contact, as the client application takes it.
             Assert.True(new Belnolia.Client.Agent.ContactInfo(link, null, null).NewCall("0612345678", Belnolia.Client.Agent.ContactMedia.Phone, null, null, "003AB0000012345", null, null), m_Server.Output);
+
+            // The agent changes its password: the sign-on then takes the new one only.
+            Assert.False(signOn.ChangePassword("Secret-43", "Secret-44"));
+            Assert.True(signOn.ChangePassword(ClientServer.Password, "Secret-44"));
+            Assert.Null(signOn.AuthenticateUser(ClientServer.Password));
+            Assert.NotNull(signOn.AuthenticateUser("Secret-44"));
         }
     }
 }

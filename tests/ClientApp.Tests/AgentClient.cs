@@ -55,7 +55,7 @@ namespace ClientApp.Tests
             return Post("~login", "DOMAIN\\" + account + ":" + password + "\n" + extension + "\nroles=" + roles);
         }
 
-        private Answer Send(string verb, string pathAndQuery, string body)
+        public Answer Send(string verb, string pathAndQuery, string body)
         {
             var request = (HttpWebRequest)WebRequest.Create(m_Base + pathAndQuery);
             request.Method = verb;

@@ -134,7 +134,7 @@ namespace ClientApp.Tests
                 "insert into RoleMembers (AgentId, RoleId) values ('" + Id("sam") + "', '" + Id("suprole") + "')",
             };
             // Agents (account = name): "boss" is of the supervisors' administration level.
-            foreach (string name in new[] { "ann", "bob", "cat", "dan", "sam", "boss" })
+            foreach (string name in new[] { "ann", "bob", "cat", "dan", "eve", "sam", "boss" })
             {
                 sql.Add("insert into Agents (Id, Account, FirstName, LastName, Description, Active, PassKey, PhoneId, AdministrationLevel) values ('"
                     + Id(name) + "', '" + name + "', '" + name + "', 'Agent', '" + name + " Agent', 1, '" + passKey + "', '" + Id("phone1") + "', " + (name == "boss" ? 1000 : 0) + ")");

@@ -175,6 +175,23 @@ namespace ClientApp.Tests
             Assert.NotEqual(200, agent.Get("/agent/?action=ExternalExtension1&__p1=a&__p3=b").Status);
         }
 
+        /// <summary>
+        /// The Salesforce softphone: /agent/salesforce answers its login page until the agent signs in
+        /// there, then its agent page, filled in with the agent's own session (whose URL form reaches it).
+        /// </summary>
+        [Fact]
+        public void SalesforceSoftphonePages()
+        {
+            Assert.Equal(200, m_Server.Client().Get("/agent/login.htm").Status);
+            AgentClient agent = m_Server.Client();
+            string session = System.Text.RegularExpressions.Regex.Match(agent.Action("~connect").Body, "session=(\\w+)").Groups[1].Value;
+            Assert.Contains("name=\"useraccount\"", agent.Get("/agent/salesforce").Body);
+            Assert.Contains("name=\"useraccount\"", agent.Send("POST", "/agent/salesforce", "useraccount=eve&password=wrong&domain=&extension=*").Body);
+            Assert.Contains("Session " + session, agent.Send("POST", "/agent/salesforce", "useraccount=eve&password=" + ClientAppServer.Password + "&domain=&extension=*").Body);
+            Assert.Contains("Session " + session, agent.Get("/agent/salesforce").Body);
+            Assert.Equal(200, m_Server.Client().Get("/~" + session + "/agent/?action=Ready").Status);
+        }
+
         [Fact]
         public void SupervisorsSeeOnlyWhatTheyMaySupervise()
         {

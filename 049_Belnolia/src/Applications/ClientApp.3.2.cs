@@ -59,10 +59,8 @@ namespace Belnolia.Applications
             if (request.Url.Segments.Length == 3 && request.Url.Segments[2].StartsWith("salesforce", StringComparison.OrdinalIgnoreCase))
             {
                 #region SalesForce support
-                if (m_StaticFilesProcessor == null)
-                {
-                    m_StaticFilesProcessor = new StaticFilesProcessor(m_StaticFilesPath, m_StaticFilesSettings + ";sessionid='" + request.SessionID + "'");
-                }
+                // Each request's own session id is filled in (the shared processor would keep the first one's).
+                StaticFilesProcessor salesForceFiles = new StaticFilesProcessor(m_StaticFilesPath, m_StaticFilesSettings + ";sessionid='" + request.SessionID + "'");
 
                 if (!request.Session.ContainsKey("agent") || request.Session["agent"] == null || !((AgentStateMachine)request.Session["agent"]).Valid)
                 {
@@ -147,17 +145,17 @@ namespace Belnolia.Applications
                             }
 
                             request.Session.ClearEvents();
-                            m_StaticFilesProcessor.ProcessRequest(request, m_Settings, m_Settings["sfAgtFile"]);
+                            salesForceFiles.ProcessRequest(request, m_Settings, m_Settings["sfAgtFile"]);
                             return;
                         }
                     }
 
-                    m_StaticFilesProcessor.ProcessRequest(request, m_Settings, m_Settings["sfLoginFile"]);
+                    salesForceFiles.ProcessRequest(request, m_Settings, m_Settings["sfLoginFile"]);
                 }
                 else
                 {
 
-                    m_StaticFilesProcessor.ProcessRequest(request, m_Settings, m_Settings["sfAgtFile"]);
+                    salesForceFiles.ProcessRequest(request, m_Settings, m_Settings["sfAgtFile"]);
                 }
                 #endregion SalesForce support
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -104,6 +105,50 @@ namespace TortaVik.Tests
                 Assert.Equal(0, Exit(customer));
                 Assert.Equal(0, Exit(wait));
             }
+        }
+
+        /// <summary>
+        /// A phone calls an outside number whose gateway never answers: the INVITE is sent again at
+        /// doubling intervals (timer A) until timer B (64*T1) ends the transaction, the gateway's leg
+        /// and its line.
+        /// </summary>
+        [Fact]
+        public void UnansweredOutsideCall_IsRetransmittedUntilTimerB()
+        {
+            int phone = ServerProcess.FreePort();
+            Assert.Equal(0, Exit(Sipp(phone, "-sf " + Scenario("register.xml") + " -s 1001 -au phone -ap secret")));
+            var times = new System.Collections.Generic.List<long>();
+            string callId = null;
+            using (var gateway = new UdpClient(new IPEndPoint(IPAddress.Loopback, m_Server.Port("5070"))))
+            using (Process caller = Sipp(phone, "-sf " + Scenario("call_hangup.xml") + " -inf " + Scenario("phone1001.csv") + " -s 0499123456 -au phone -ap secret"))
+            {
+                var watch = Stopwatch.StartNew();
+                gateway.Client.ReceiveTimeout = 60000;
+                try
+                {
+                    while (true)
+                    {
+                        IPEndPoint from = null;
+                        string invite = System.Text.Encoding.UTF8.GetString(gateway.Receive(ref from));
+                        Assert.StartsWith("INVITE sip:0499123456@", invite);
+                        callId = callId ?? Regex.Match(invite, "Call-ID: *(\\S+)", RegexOptions.IgnoreCase).Groups[1].Value;
+                        times.Add(watch.ElapsedMilliseconds);
+                        gateway.Client.ReceiveTimeout = 10000;
+                    }
+                }
+                catch (SocketException)
+                {
+                }
+                caller.Kill();
+            }
+            // Sent at 0, T1, 3*T1, 7*T1 ... 63*T1 (timer B may come first under load): the gaps double.
+            Assert.InRange(times.Count, 5, 7);
+            Assert.True(times[times.Count - 1] - times[times.Count - 2] > 4 * 200, string.Join(",", times));
+            string diagnostic = null;
+            for (int i = 0; i < 300 && (diagnostic == null || diagnostic.Contains(callId)); i++, Thread.Sleep(100))
+                diagnostic = m_Server.Get("/sip/?action=diagnostic");
+            Assert.DoesNotContain(callId, diagnostic);
+            Assert.EndsWith(" -> 0", Regex.Matches(m_Server.Output, Regex.Escape(ControllerFixture.Id("gateway")) + " -> \\d+").Cast<Match>().Last().Value);
         }
     }
 }

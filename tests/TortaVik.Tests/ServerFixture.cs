@@ -16,7 +16,8 @@ namespace TortaVik.Tests
     /// the SQL Server stand-in that holds a custom-media activity of its own and what calls need (as
     /// the README writes it): the office with two phones, the default carrier's gateway (a sipp on
     /// Port("5070")), the inbound activity 5000 on a queue with its wait resource (a sipp on
-    /// Port("5090")), the agent ann. Agents may hang up calls they are not on (securemanualcalls).
+    /// Port("5090")), the agent ann. Agents may hang up calls they are not on (securemanualcalls); T1 is 200 ms
+    /// (timer B 12.8 s).
     /// </summary>
     public sealed class ServerFixture : IDisposable
     {
@@ -44,7 +45,7 @@ namespace TortaVik.Tests
                 "insert into InboundActivities (Id, Destination, InitialProfit) values ('" + ControllerFixture.Id("sales-in") + "', '" + ControllerFixture.Id("npe5000") + "', 10)",
                 "insert into Agents (Id, Account, FirstName, LastName) values ('" + ControllerFixture.Id("ann") + "', '2001', 'Ann', 'Smith')");
             m_Server.Databases(name => name == "Admin" ? Database : name);
-            m_Server.Rewrite("sip.config", "<domain key=\"default\"", m => m.Value + " securemanualcalls=\"false\"");
+            m_Server.Rewrite("sip.config", "<domain key=\"default\"", m => m.Value + " securemanualcalls=\"false\" t1=\"200\"");
             m_Server.Start();
         }
 

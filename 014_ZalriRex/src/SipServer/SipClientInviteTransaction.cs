@@ -41,7 +41,7 @@ namespace ZalriRex.SipServer
                     case ClientInviteTransactionState.Calling:
                         // The interval doubles on each retransmission. For example, with T1=500 ms
                         // the firings come at 500, then 1000, 2000 and so on. They stop once the
-                        // state has left None, because AEllapsed then does nothing.
+                        // state has left None and Calling, because AEllapsed then does nothing.
                         m_TimerALastIncrement *= 2;
                         if (!ReliableTransport)
                             m_Core.m_AsyncClientInviteTransactionTimer.Add(null, null, m_TimerALastIncrement, new AsyncExecutionTimeoutDelegate(AEllapsed));
@@ -90,7 +90,7 @@ namespace ZalriRex.SipServer
                         Ringing(dialog, m_LastReceived.StatusCode == SipResponse.ResponseStatus.SessionProgress);                         
                     }
                     //RFC 3261 17.1.1.2
-                    if (m_TransactionState == ClientInviteTransactionState.None)
+                    if (m_TransactionState == ClientInviteTransactionState.None || m_TransactionState == ClientInviteTransactionState.Calling)
                     {
                         TransactionState = ClientInviteTransactionState.Proceeding;
                     }
@@ -126,7 +126,7 @@ namespace ZalriRex.SipServer
                     // An ACK is sent for every final error response, including retransmitted ones,
                     // so the server stops retransmitting.
                     SendAck();
-                    if (m_TransactionState == ClientInviteTransactionState.None)
+                    if (m_TransactionState == ClientInviteTransactionState.None || m_TransactionState == ClientInviteTransactionState.Calling)
                     {
                         //RFC 3261 17.1.1.2
                         TransactionState = ClientInviteTransactionState.Completed;
@@ -324,8 +324,8 @@ namespace ZalriRex.SipServer
             try
             {
             // Retransmission is done only while no response has arrived. After that, the
-            // transaction's state has moved away from None, so the timer is left to lapse.
-            if (m_TransactionState == ClientInviteTransactionState.None)
+            // transaction's state has moved away from None and Calling, so the timer is left to lapse.
+            if (m_TransactionState == ClientInviteTransactionState.None || m_TransactionState == ClientInviteTransactionState.Calling)
             {
                 m_Core.Transport.Process(m_InitialRequest);
                 TransactionState = ClientInviteTransactionState.Calling;
@@ -342,9 +342,9 @@ namespace ZalriRex.SipServer
             UACore.Lock(this, "1EFB6184-B033-49D7-80C8-6DA28C7D7AC1", typeof(SipClientInviteTransaction).FullName);
             try
             {
-            // This times out only while no response has been received. Proceeding is not None, so
-            // a transaction that has received a provisional response is never ended by timer B.
-            if (m_TransactionState == ClientInviteTransactionState.None)
+            // This times out only while no response has been received. Proceeding is neither None
+            // nor Calling, so a transaction that has received a provisional response is never ended by timer B.
+            if (m_TransactionState == ClientInviteTransactionState.None || m_TransactionState == ClientInviteTransactionState.Calling)
             {
                 TransactionState = ClientInviteTransactionState.Terminated;
                     Monitoring.Log(string.Format("Invite client transaction ({0}) timed out", m_Id != null ? m_Id : string.Empty), MonitoringLevel.Warning);

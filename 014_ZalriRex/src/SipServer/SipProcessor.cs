@@ -370,6 +370,11 @@ namespace ZalriRex.SipServer
                                 }
                             }
                         }
+                        else if (response.ClientChannel != null)
+                        {
+                            // An answer made before any transaction (PreProcess) goes back on its request's connection.
+                            response.Send(response.ClientChannel);
+                        }
                         else
                         {
                             Monitoring.Log("Could not retrieve sip server transaction associated with the response while trying to send a response",

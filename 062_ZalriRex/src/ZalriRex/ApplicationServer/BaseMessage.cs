@@ -37,7 +37,9 @@ namespace ZalriRex.ApplicationServer
 
         protected BaseMessage(IClientChannel clientChannel, IDomainTypeProvider domainTypeProvider)
         {
-            m_ClientChannel = clientChannel;
+            // A message made from a request (its domain type provider) without a channel of its own
+            // keeps the request's channel, so an answer can go back on the connection it came in on.
+            m_ClientChannel = clientChannel ?? (domainTypeProvider is BaseMessage ? ((BaseMessage)domainTypeProvider).ClientChannel : null);
             m_DomainTypeProvider = domainTypeProvider;
         }
 

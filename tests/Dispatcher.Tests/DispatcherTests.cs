@@ -232,15 +232,17 @@ namespace Dispatcher.Tests
         /// <summary>
         /// The binary form of set and trigger ("+length", then that many bytes of a serialized
         /// value), over TCP and UDP: a chunk whose bytes come in later packets than its line is
-        /// waited for, and the lines after it are read as lines again.
+        /// waited for, and the lines after it are read as lines again; lines may end in LF alone.
         /// </summary>
         [Theory]
-        [InlineData(ProtocolType.Tcp, "tcp")]
-        [InlineData(ProtocolType.Udp, "udp")]
-        public void ChunkArrivingAfterItsLineIsWaitedFor(ProtocolType protocol, string setting)
+        [InlineData(ProtocolType.Tcp, "tcp", "\r\n")]
+        [InlineData(ProtocolType.Udp, "udp", "\r\n")]
+        [InlineData(ProtocolType.Tcp, "tcp", "\n")]
+        public void ChunkArrivingAfterItsLineIsWaitedFor(ProtocolType protocol, string setting, string lineEnd)
         {
-            using (var client = new LineClient(protocol, DispatcherHost.EndPoint(setting)))
+            using (var client = new LineClient(protocol, DispatcherHost.EndPoint(setting)) { LineEnd = lineEnd })
             {
+                setting += lineEnd.Length;
                 string item = "chunk-" + setting;
                 Assert.Equal("res True chunk" + setting, client.Ask("hello chunk" + setting));
                 Assert.Equal("res True", client.Ask("sink Contact All Data"));

@@ -17,6 +17,8 @@ namespace Dispatcher.Tests
         readonly List<string> m_Lines = new List<string>();
         readonly Thread m_Reader;
         readonly StringBuilder m_Pending = new StringBuilder();
+        /// <summary>The end of the lines sent.</summary>
+        public string LineEnd = "\r\n";
 
         public LineClient(ProtocolType protocol, IPEndPoint server)
         {
@@ -55,13 +57,13 @@ namespace Dispatcher.Tests
 
         public void Send(string line)
         {
-            m_Socket.Send(Encoding.UTF8.GetBytes(line + "\r\n"));
+            m_Socket.Send(Encoding.UTF8.GetBytes(line + LineEnd));
         }
 
         /// <summary>Sends a line announcing a chunk ("... +length") with the chunk, in one write.</summary>
         public void Send(string line, byte[] chunk)
         {
-            byte[] head = Encoding.UTF8.GetBytes(line + " +" + chunk.Length + "\r\n");
+            byte[] head = Encoding.UTF8.GetBytes(line + " +" + chunk.Length + LineEnd);
             byte[] all = new byte[head.Length + chunk.Length];
             head.CopyTo(all, 0);
             chunk.CopyTo(all, head.Length);

@@ -269,7 +269,8 @@ namespace ZalriRex.Tools.Communications
 			int off = 0;
 			if (m_SensingDone)
 			{
-				if (m_Buffer[0] == m_IgnoreIf)
+				// 0: lines end in one character (LF alone), nothing to skip before the chunk
+				if (m_IgnoreIf != 0 && m_Buffer[0] == m_IgnoreIf)
 					off = 1;
 			}
 

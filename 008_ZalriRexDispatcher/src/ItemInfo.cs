@@ -96,9 +96,9 @@ namespace ZalriRex.Dispatcher
                     if (this.m_Deleted != true)
                     {
                         this.m_Deleted = true;
-                        // A deleted item must be able to expire, and OutOfTime never expires a
-                        // persistent one.
-                        this.m_Persistent = false;  // clear if-persistent when deleted
+                        // The persistent flag stays: the dispatcher's RemoveItem notification
+                        // deletes a persistent item from the repository, then clears it so that
+                        // the item can expire.
                         // When locks are still held, the clock is restarted instead by the final
                         // Unlock.
                         if (this.m_LockCount == 0)  // not locked, start idle timer

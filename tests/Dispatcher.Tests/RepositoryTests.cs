@@ -12,7 +12,8 @@ namespace Dispatcher.Tests
         /// <summary>
         /// D4: persistent data set on the dispatcher the add-on started is stored through the SQL
         /// repository of its configured connection, and a dispatcher started on a new repository
-        /// reloads the item with that data (and without the transient data).
+        /// reloads the item with that data (and without the transient data); once removed, the item
+        /// leaves the repository and a new dispatcher does not reload it.
         /// </summary>
         [Fact]
         public void PersistentItemDataIsStoredAndReloaded()
@@ -33,6 +34,11 @@ namespace Dispatcher.Tests
             Assert.Equal(new[] { "fr", "nl" }, reloaded.GetItemData(DispatcherItemTypes.Agent, itemId, "Skills"));
             Assert.Equal("kept", reloaded.GetItemData(DispatcherItemTypes.Agent, itemId, "Note"));
             Assert.Null(reloaded.GetItemData(DispatcherItemTypes.Agent, itemId, "Transient"));
+
+            Assert.True(dispatcher.RemoveItem(DispatcherItemTypes.Agent, itemId));
+            for (int i = 0; i < 150 && repository.Retrieve(DispatcherItemTypes.Agent, itemId, "Note") != null; i++)
+                Thread.Sleep(200);
+            Assert.Null(new MainDispatcher(repository).GetItemData(DispatcherItemTypes.Agent, itemId, "Note"));
         }
     }
 }

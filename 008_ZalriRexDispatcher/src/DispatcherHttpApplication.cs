@@ -11,9 +11,10 @@ using ZalriRex.ApplicationServer.Formatting;
 namespace ZalriRex.Dispatcher
 {
 	/// <summary>
-	/// Server side of DispatcherHttpLink: an HTTP application on the domain's dispatcher. One HTTP
-	/// session is one link. GET ?action=hello|sink|unsink|lst|get|coff answer in text lines (a value
-	/// that is no plain one-line string as "=" and its base 64 BinaryFormatter form); a binary post to
+	/// Server side of DispatcherHttpLink and of the reporting client's DispatcherClient (070): an HTTP
+	/// application on the domain's dispatcher. One HTTP session is one link. GET
+	/// ?action=hello|sink|unsink|lst|get|set|coff answer in text lines (a value as "=" and its base 64
+	/// BinaryFormatter form; set adds the item and sets a text value, persistent with persist=true); a binary post to
 	/// the application's address is a DataFormatter command (a DispatcherCommandItems byte, the item
 	/// type byte, the item id, then the command's own fields) or a batch of them; POST ?action=batch
 	/// holds text requests. The session's sink queues each event as a DispatcherHttpEvent (event
@@ -67,7 +68,7 @@ namespace ZalriRex.Dispatcher
 						StringBuilder keys = new StringBuilder();
 						while (++i < lines.Length && lines[i] != "-")
 							keys.AppendLine(lines[i].Split(' ')[0]);
-						Answer(request, head[0], parameters, keys.Length > 0 ? keys.ToString() : null, new StringBuilder());
+						Answer(request, head[0], parameters, keys.Length > 0 ? keys.ToString() : null, reply);
 					}
 				}
 				else if (!Answer(request, action, request.Parameters, body.Length > 0 ? Encoding.UTF8.GetString(body) : null, reply))
@@ -89,7 +90,8 @@ namespace ZalriRex.Dispatcher
 		private bool Answer(IHttpRequest request, string action, NameValueCollection parameters, string body, StringBuilder reply)
 		{
 			IHttpSession session = request.Session;
-			DispatcherItemTypes items = (DispatcherItemTypes)Convert.ToInt32(parameters["items"] ?? "0");
+			// Item types as numbers or names (items=2, items=Data).
+			DispatcherItemTypes items = (DispatcherItemTypes)Enum.Parse(typeof(DispatcherItemTypes), parameters["items"] ?? "0", true);
 			string id = parameters["id"];
 			switch (action)
 			{
@@ -116,6 +118,11 @@ namespace ZalriRex.Dispatcher
 					return true;
 				case "unsink":
 					m_Dispatcher.UnregisterEventSink(parameters["sink"] ?? session[SinkKey] as string);
+					return true;
+				case "set":
+					// The data service's clients set a value on an item they never add: it is added first.
+					reply.AppendLine((m_Dispatcher.AddItem(items, id, null) && m_Dispatcher.SetItemData(items, id, parameters["key"], parameters["value"],
+						string.Equals(parameters["persist"], "true", StringComparison.OrdinalIgnoreCase))).ToString());
 					return true;
 				case "lst":
 					IDispatcherItem[] list = m_Dispatcher.ListItems(items);
@@ -147,14 +154,11 @@ namespace ZalriRex.Dispatcher
 		}
 
 		/// <summary>
-		/// A plain one-line string as it is, anything else (null too) as "=" and its base 64
-		/// serialized form.
+		/// "=" and the value's base 64 serialized form (a null value: "=" alone), which both clients
+		/// read: DispatcherHttpLink and the reporting client's DispatcherClient.
 		/// </summary>
 		private static string Format(object value)
 		{
-			string text = value as string;
-			if (text != null && text.Length > 0 && text[0] != '=' && text.IndexOfAny(LineSeparator) < 0)
-				return text;
 			if (value == null)
 				return "=";
 			FormatterTool formatter = FormatterTool.GetFromPool();

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.Serialization.Formatters.Binary;
 using Dispatcher.Tests;
 using Xunit;
 using ZalriRex.Dispatcher;
@@ -208,6 +210,10 @@ namespace Supervision.Tests
                 Assert.True(client.TriggerItem(DispatcherItemTypes.Contact, id, "@@Go", "now"));
                 Assert.Equal("0612345678", client.GetItemData(DispatcherItemTypes.Contact, id, "@@Originator"));
                 Assert.Contains(id, client.ListItems(DispatcherItemTypes.Contact).Select(i => i.ItemId));
+                // A text batch answers each of its requests.
+                var batch = new WebClient().UploadString(m_Server.Url("/dispatcher/?action=batch"), "?lst 2\r\n-\r\n?get 2 " + id + "\r\n@@Originator\r\n-\r\n").Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                Assert.Contains(id, batch);
+                Assert.Equal("0612345678", new BinaryFormatter().Deserialize(new MemoryStream(Convert.FromBase64String(batch.Last().Substring(1)))));
 
                 Expect(events, "1 " + id + " ");
                 Expect(events, "4 " + id + " @@Originator 0612345678");
@@ -242,6 +248,20 @@ namespace Supervision.Tests
                 Assert.False(client.TriggerItem(DispatcherItemTypes.Contact, NewId(), "@@Go", null));
                 client.RemoveItem(DispatcherItemTypes.Contact, id);
             }
+        }
+
+        /// <summary>
+        /// The reporting client's DispatcherClient (070) saves a value on a Data item, persistent,
+        /// and loads it back.
+        /// </summary>
+        [Fact]
+        public void ReportingClientSavesAndLoadsAValue()
+        {
+            var client = new Belnolia.Client.Reporting.DispatcherClient(m_Server.Url("/dispatcher/"));
+            string id = NewId();
+            client.Save(id, "Columns", "Queue, Agent & Wait time");
+            Assert.Equal("Queue, Agent & Wait time", client.Load(id, "Columns"));
+            m_Server.WaitForRows("DispatcherData", rows => rows.Count == 1, "SELECT DataValue FROM DispatcherStore WHERE ItemId = @p0 AND DataKey = 'Columns'", id);
         }
 
         /// <summary>The contact events a link receives: "type id key value" (a value's type too when it is no string).</summary>

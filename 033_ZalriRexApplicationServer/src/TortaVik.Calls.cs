@@ -75,7 +75,7 @@ namespace ZalriRex.ApplicationServer
                 if (dialId != null)
                 {
                     // A dialed customer answered: the dial is done, the contact goes to its agent or queue.
-                    DispatchDialerSetCallProgress(dialId, DialingState.Processing, DialDisconnectionReason.Unknown);
+                    DispatchDialerSetCallProgress(dialId, DialingState.Connected, DialDisconnectionReason.Unknown);
                     ConnectDialedCustomer(conversation, party, contactId);
                 }
             }

@@ -4,8 +4,8 @@ namespace ZalriRex
     /// The progress of one dial, as the controller reports it to the dialer ("@@DialingProgress"
     /// trigger on the dial's item: state name, end reason name, related agent) and as the dialer
     /// keeps it per contact. The controller's spellings share the value of the dialer's state they
-    /// name: a dial that ended (Idle, NotConnected) is Undialed, a call reached (Processing) is
-    /// Connected.
+    /// name: a dial that ended (Idle, NotConnected) is Undialed. Processing (the customer's leg is
+    /// being placed) is a state of its own, which the dialer's switch passes over.
     /// </summary>
     public enum DialingState
     {
@@ -18,6 +18,6 @@ namespace ZalriRex
         Progressing = 3,
         ProgressDetected = 4,
         Connected = 5,
-        Processing = Connected,
+        Processing = 6,
     }
 }

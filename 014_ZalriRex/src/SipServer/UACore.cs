@@ -592,7 +592,12 @@ namespace ZalriRex.SipServer
                 {
                     case SipRequest.Method.INVITE:
                         if (success) InviteAccepted(request, response, call);
-                        else if (call != null && call.Dialog == null && !call.Dying) call.EvtDisconnected();
+                        else if (call != null && call.Dialog == null && !call.Dying)
+                        {
+                            // Refused before any early dialog: the final status is the clear reason.
+                            call.ClearInfo = response.StatusCode;
+                            call.EvtDisconnected();
+                        }
                         break;
                     case SipRequest.Method.BYE:
                         SipDialog byeDialog = request.Dialog as SipDialog;

@@ -83,29 +83,51 @@ namespace Dialer.Tests
             Assert.Equal(0, data.SystemData(predictive.Contacts["0471100004"])["State"]);
             Assert.Contains("<activity id=\"" + progressive.Id + "\"", m_Server.Get("/dialer/"));
 
-            // With the controller, the dial is placed: the customer answers, then hangs up, and the
-            // controller tells the dialer (connected, then ended by a normal clearing).
+            // With the controller, the dials are placed: one customer answers, then hangs up, and the
+            // controller tells the dialer (dialing, connected once answered, then ended by a normal
+            // clearing); the other refuses at once (486, no 180): ended busy, the Busy rule written back.
             DialerServer.Outbound placed = m_Server.Placed;
-            string scenario = Path.Combine(ServerProcess.RepoRoot, "tests/sipp/customer.xml");
-            using (ServerProcess customer = new ServerProcess("sipp", "-sf " + scenario + " -i 127.0.0.1 -p " + m_Server.CustomerPort + " -m 1 -nostdin", Path.GetTempPath()))
+            string scenarios = Path.Combine(ServerProcess.RepoRoot, "tests/sipp/");
+            using (ServerProcess customer = new ServerProcess("sipp", "-sf " + scenarios + "customer.xml -i 127.0.0.1 -p " + m_Server.CustomerPort + " -m 1 -nostdin", Path.GetTempPath()))
+            using (ServerProcess busyLine = new ServerProcess("sipp", "-sf " + scenarios + "busy.xml -i 127.0.0.1 -p " + m_Server.BusyPort + " -m 1 -nostdin", Path.GetTempPath()))
             using (DispatcherLine line = new DispatcherLine(m_Server.Placing.DispatcherPort))
             {
                 Assert.StartsWith("res True", line.Ask("hello"));
                 Assert.Equal("res True", line.Ask("sink Contact Trigger Data"));
                 line.Ready(placed.Agents);
-                DispatcherLine.Event request = line.NextDial(placed.Id, 90000);
-                Assert.True(request != null, m_Server.Placing.Output);
-                Assert.Equal("sip:customer@127.0.0.1:" + m_Server.CustomerPort, ((object[])request.Value)[4]);
+                Dictionary<string, string> dials = new Dictionary<string, string>();
+                for (int i = 0; i < 2; i++)
+                {
+                    DispatcherLine.Event request = line.NextDial(placed.Id, 90000);
+                    Assert.True(request != null, m_Server.Placing.Output);
+                    dials.Add((string)((object[])request.Value)[4], request.ItemId);
+                }
                 Assert.True(customer.WaitForExit(20000), customer.Output + "\n" + m_Server.Placing.Output);
                 Assert.Matches(@"Successful call\s*\|\s*\d+\s*\|\s*1\s", customer.Output);
-                Func<DialingState, DialDisconnectionReason, bool> progress = (state, reason) => line.Next("@@DialingProgress", 10000, e =>
+                // The states a dial reports up to its end, and the end's reason.
+                Func<string, List<string>> progress = dialId =>
                 {
-                    string[] values = e.ItemId == request.ItemId ? e.Value as string[] : null;
-                    return values != null && (DialingState)Enum.Parse(typeof(DialingState), values[0]) == state && (DialDisconnectionReason)Enum.Parse(typeof(DialDisconnectionReason), values[1]) == reason;
-                }) != null;
-                Assert.True(progress(DialingState.Connected, DialDisconnectionReason._unknown), m_Server.Placing.Output);
-                Assert.True(progress(DialingState.Undialed, DialDisconnectionReason.NormalClearing), m_Server.Placing.Output);
+                    List<string> states = new List<string>();
+                    while (!states.Exists(state => state.StartsWith(DialingState.Undialed + " ")))
+                    {
+                        DispatcherLine.Event e = line.Next("@@DialingProgress", 20000, x => x.ItemId == dialId);
+                        Assert.True(e != null, string.Join(", ", states) + "\n" + m_Server.Placing.Output);
+                        string[] values = (string[])e.Value;
+                        states.Add((DialingState)Enum.Parse(typeof(DialingState), values[0]) + " " + values[1]);
+                    }
+                    return states;
+                };
+                List<string> answered = progress(dials["sip:customer@127.0.0.1:" + m_Server.CustomerPort]);
+                Assert.InRange(answered.IndexOf(DialingState.Connected + " _unknown"), answered.IndexOf(DialingState.Dialing + " _unknown") + 1, answered.Count - 2);
+                Assert.Equal(DialingState.Undialed + " NormalClearing", answered.Last());
+                List<string> busyEnd = progress(dials["sip:busy@127.0.0.1:" + m_Server.BusyPort]);
+                Assert.Equal(DialingState.Undialed + " Busy", busyEnd.Last());
+                Assert.DoesNotContain(DialingState.Connected + " _unknown", busyEnd);
+                Assert.True(busyLine.WaitForExit(20000), busyLine.Output);
             }
+            string busyContact = placed.Contacts["sip:busy@127.0.0.1:" + m_Server.BusyPort];
+            Assert.True(ServerProcess.WaitFor(() => data.SystemData(busyContact)["State"] as int? == (int)ContactState.Busy, 60000), m_Server.Placing.Output);
+            Assert.Equal((int)DialDisconnectionReason.Busy, data.SystemData(busyContact)["LastDialStatus"]);
         }
     }
 }

@@ -20,8 +20,9 @@ namespace Dialer.Tests
     /// a black list of its own) and predictive activity; the pacing test's progressive activity
     /// with two agents and three contacts, preview, power and unattended activities; the
     /// not-reached rules' progressive activity (no callback rule); a progressive activity whose
-    /// contact is a SIP address (the placed call). The server the tests drive as the controller
-    /// has no SIP controller (sip.config) and its dialer gives up a number after one congestion;
+    /// two contacts are SIP addresses (the placed calls: one answered, one busy). The server the
+    /// tests drive as the controller has no SIP controller (sip.config) and its dialer gives up a
+    /// number after one congestion;
     /// Placing has the shipped controller, TortaVik, which places the dial requests.
     /// </summary>
     public sealed class DialerServer : IDisposable
@@ -29,8 +30,8 @@ namespace Dialer.Tests
         internal readonly CampaignData Data;
         public readonly Instance Server, Placing;
         public readonly Outbound Progressive, Predictive, Paced, Preview, Power, Unattended, Rules, Placed;
-        /// <summary>The port of the SIP user agent that answers the placed call (sipp).</summary>
-        public readonly int CustomerPort = ServerProcess.FreePort();
+        /// <summary>The ports of the SIP user agents that answer the placed calls (sipp): 200, and 486 at once.</summary>
+        public readonly int CustomerPort = ServerProcess.FreePort(), BusyPort = ServerProcess.FreePort();
 
         /// <summary>An outbound activity of the campaign, its agents and its contacts by phone number.</summary>
         public sealed class Outbound
@@ -53,7 +54,9 @@ namespace Dialer.Tests
             Rules = Activity(DialingMode.Progressive, 1, null, null, "0471500001", "0471500002", "0471500003", "0471500004", "0471500005");
             // A callback due now, not reached: the callback rule of the settings.
             Data.SetSystemData(Rules.Contacts["0471500005"], "State=@p1, DialStartDate=@p2, DialEndDate=@p3", (int)ContactState.Callback, DateTime.Now.AddMinutes(-5), DateTime.Now.AddMinutes(30));
-            Placed = Activity(DialingMode.Progressive, 1, null, null, "sip:customer@127.0.0.1:" + CustomerPort);
+            // TortaVik reads the general settings row when it places a dial (the README's admin rows).
+            Data.Execute(Data.AdminDatabase, "insert into Settings (Id, Description) values (@p0, 'Settings')", CampaignData.NewId());
+            Placed = Activity(DialingMode.Progressive, 2, null, null, "sip:customer@127.0.0.1:" + CustomerPort, "sip:busy@127.0.0.1:" + BusyPort);
             Data.Admin.Stop();
 
             Server = new Instance(Data.AdminDatabase, false);

@@ -195,6 +195,13 @@ namespace ZalriRex.ApplicationServer.Applications
                 conn.ChangeDatabase(m_DatabaseName);
                 SqlCommand cmd = conn.CreateCommand();
                 cmd.CommandText = "SELECT TEL,LEVEL,CATEGORIES FROM BlackList";
+                // Reload is a mark-and-sweep: every cached entry's Level is made negative before the
+                // table is read, each row read in AsyncLoadItems replaces its entry with a fresh
+                // positive one, and entries still negative afterwards are no longer in the table and
+                // are removed. An entry added while the read runs is not marked, so it stays.
+                lock (m_Entries)
+                    foreach (object o in m_Entries.Keys)
+                        ((DucthBlackListEntry)m_Entries[o]).Level = -Math.Abs(((DucthBlackListEntry)m_Entries[o]).Level);
                 if (sync)
                 {
                     // With CloseConnection, the rd.Close in AsyncLoadItems also closes this
@@ -255,14 +262,6 @@ namespace ZalriRex.ApplicationServer.Applications
             }
             try
             {
-                lock (m_Entries)
-                {
-                    // Reload is a mark-and-sweep: every cached entry's Level is negated here, each
-                    // row read below replaces its entry with a fresh positive one, and entries
-                    // still negative afterwards are no longer in the table and are removed.
-                    foreach (object o in m_Entries.Keys)
-                        ((DucthBlackListEntry)m_Entries[o]).Level = -((DucthBlackListEntry)m_Entries[o]).Level;
-                }
                 while (rd.Read())
                 {
                     // The lock is taken per row, not for the whole read, so CheckNumber can run

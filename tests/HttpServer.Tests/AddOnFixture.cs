@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Tests.Common;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Diagnostics;
 
@@ -21,9 +22,12 @@ namespace HttpServer.Tests
         private readonly TestApplicationServer m_Server = new TestApplicationServer();
         private readonly ZalriRex.HttpServer.HttpServer m_AddOn = new ZalriRex.HttpServer.HttpServer();
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "httpaddon-" + Guid.NewGuid().ToString("N"));
+        /// <summary>The catalog of the black list application's connection string (its Dutch list: this name + "_BL1").</summary>
+        public readonly string BlackListCatalog = "BlRules" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         public AddOnFixture()
         {
+            SqlServerStandIn.EnsureStarted();
             Directory.CreateDirectory(Path.Combine(Folder, "a"));
             Directory.CreateDirectory(Path.Combine(Folder, "b"));
             File.WriteAllText(Path.Combine(Folder, "a", "f.txt"), "from a");
@@ -37,6 +41,7 @@ namespace HttpServer.Tests
                 "<application id='cors' type='StaticFile' sessionless='true' allowedorigins='http://good.test'><add key='localPath' value='" + a + "'/></application>" +
                 "<application id='short' type='StaticFile' sessiontimeout='1'><add key='localPath' value='" + a + "'/></application>" +
                 "<application id='events' type='StaticFile'><add key='localPath' value='" + a + "'/></application>" +
+                "<application id='blacklist' type='BlackList' sessionless='true'><add key='connectionString' value='" + SqlServerStandIn.ConnectionString(BlackListCatalog) + "'/></application>" +
                 "</domain>" +
                 "<domain id='rulesb' host='b.test' type='HttpProcessor' sessiontype='" + SessionMaster + "' defaultapp='x'>" +
                 "<application id='x' type='StaticFile' sessionless='true'><add key='localPath' value='" + b + "'/></application>" +

@@ -1,8 +1,16 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml;
+using AppServer.Tests;
+using Tests.Common;
+using ZalriRex.Admin;
 using ZalriRex.ApplicationServer;
+using ZalriRex.ApplicationServer.Applications;
+using ZalriRex.ApplicationServer.Configuration;
 using Xunit;
 
 namespace HttpServer.Tests
@@ -10,7 +18,7 @@ namespace HttpServer.Tests
     /// <summary>
     /// The rules the jobs rest on, through the add-on's request path (HttpRequest, HttpProcessor,
     /// session master, StaticFile): routing by host and first path segment, CORS and origin checks,
-    /// session expiry and the sequencing of session events.
+    /// session expiry and the sequencing of session events; the black list's cache reload.
     /// </summary>
     public class HttpServerRuleTests : IClassFixture<AddOnFixture>
     {
@@ -99,6 +107,30 @@ namespace HttpServer.Tests
             Assert.Equal(200, empty.Status);
             Assert.Equal(string.Empty, empty.Body);
             Assert.InRange(watch.ElapsedMilliseconds, 900, 5000);
+        }
+
+        /// <summary>
+        /// B4's black list cache: a check on a Dutch list whose cache is 30 minutes old reloads it from
+        /// its table; a number added while the reload reads stays listed once the reload is done.
+        /// </summary>
+        [Fact]
+        public void ABlackListReloadKeepsANumberAddedWhileItReads()
+        {
+            HttpRequest request;
+            Func<string, string> check = number => m_AddOn.Send(Get("a.test", "/blacklist/?action=check&number=" + number), out request, 60000).Body;
+            Assert.Equal("-1", check("0470000001"));
+            // A number written to the table behind the cache: listed once the reload has read the table.
+            SqlServerStandIn.Execute(m_AddOn.BlackListCatalog + "_BL1", "insert into BlackList (TEL, LEVEL, CATEGORIES) values ('0470000002', 1, '')");
+            XmlDocument settings = new XmlDocument();
+            settings.LoadXml("<Root><Config providerid='BL1'/></Root>");
+            IDomain domain = ((HttpSettingsContainer)AppDomain.CurrentDomain.GetData("HttpSettings")).Domains.First(d => d.Key == "rulesa").Domain;
+            IBlackListProvider list = ((IBlackListFactory)domain["BlackListProcessor"]).GetBlackListProvider(settings);
+            // Its last load taken back 30 minutes: the next check starts a reload, the add comes while it reads.
+            typeof(DutchBlackListProvider).GetField("m_LastLoad", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(list, DateTime.Now.AddMinutes(-30));
+            list.CheckNumber("0470000001", FieldMeanings.General, null, DialingMode.Call, null);
+            list.AddNumber("0470000003", 1, "", null, DateTime.Now, 1, null);
+            Assert.True(ServerProcess.WaitFor(() => check("0470000002") == "1", 60000));
+            Assert.False(ServerProcess.WaitFor(() => check("0470000003") != "1", 2000));
         }
     }
 }

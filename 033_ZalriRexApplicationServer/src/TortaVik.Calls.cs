@@ -160,6 +160,11 @@ namespace ZalriRex.ApplicationServer
                 // The customer is gone: the agent, the queue or the IVR it was connected to are released.
                 conversation.Clear();
             }
+            else if (conversation.Customer != null && conversation.Customer.State != PartyState.Connected && conversation.ActiveParties == 1)
+            {
+                // The leg the caller was put through to ended before it answered: the caller is left alone.
+                conversation.Clear();
+            }
 
             CheckAllowedVoiceActions(conversation);
         }

@@ -139,7 +139,8 @@ namespace TortaVik.Tests
                 catch (SocketException)
                 {
                 }
-                caller.Kill();
+                // The caller, left alone, gets a final answer that ends its sipp before sipp's own 30 s timeout.
+                Assert.True(caller.HasExited, "the caller's call was not ended");
             }
             // Sent at 0, T1, 3*T1, 7*T1 ... 63*T1 (timer B may come first under load): the gaps double.
             Assert.InRange(times.Count, 5, 7);

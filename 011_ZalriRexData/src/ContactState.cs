@@ -15,7 +15,9 @@ namespace ZalriRex.Data
         Transferd = 6,
         Closed = 7,
         WorkCompleted = Closed,
-        Connected = 8,
+        // The state every new voice contact is recorded under first (IsDialing, at its offer or its
+        // dialling): a contact's total time runs from it to Disconnected (its end).
+        Connected = Dialling,
         Ended = 9,
         IvrSucces = 10,
         Preview = 11,

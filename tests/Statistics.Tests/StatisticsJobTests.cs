@@ -79,13 +79,14 @@ namespace Statistics.Tests
 
         /// <summary>
         /// H2: the reporting state machine writes the call, its queue and the agent's states to the
-        /// reporting database.
+        /// reporting database; the call's duration runs from its offer to its end.
         /// </summary>
         [Fact]
         public void ReportingWritesContactQueueAndAgentStateRows()
         {
-            var contact = Server.WaitForRows("Reporting", "SELECT ActivityId, Originator FROM VoiceContacts WHERE Id = @p0", m_Call.ContactId).Single();
+            var contact = Server.WaitForRows("Reporting", "SELECT ActivityId, Originator, Duration FROM VoiceContacts WHERE Id = @p0", m_Call.ContactId).Single();
             Assert.Equal(Server.Admin.ActivityId, contact["ActivityId"]);
+            Assert.InRange(Convert.ToInt32(contact["Duration"]), 0, 120);
             Assert.Equal("3211", contact["Originator"]);
             var queue = Server.WaitForRows("Reporting", "SELECT QueueId, Abandoned FROM Queues WHERE ContactId = @p0", m_Call.ContactId).Single();
             Assert.Equal(Server.Admin.QueueId, queue["QueueId"]);

@@ -58,8 +58,13 @@ namespace Statistics.Tests
 
         private void Process(Events e)
         {
+            Process(e, DateTime.UtcNow);
+        }
+
+        private void Process(Events e, DateTime time)
+        {
             e.EventId = ++m_EventId;
-            e.UTCDateTime = DateTime.UtcNow;
+            e.UTCDateTime = time;
             m_Supervisor.ProcessEvent(e);
         }
 
@@ -125,6 +130,28 @@ namespace Statistics.Tests
             Assert.Equal(0, inbound.RealTime.ActiveContacts);
             Assert.Equal(2, inbound.RealTime.PeakActiveContacts);
             Assert.Equal(0, inbound.RealTime.PeakActiveContacts);
+        }
+
+        /// <summary>
+        /// A contact's total time runs from its offer to its end: a call abandoned in the queue after
+        /// 5 s and one answered and hung up after 35 s give the activity's received, abandoned and
+        /// handled times and the agent's handled time.
+        /// </summary>
+        [Fact]
+        public void ContactTimesRunFromOfferToEnd()
+        {
+            Inbound inbound = m_Supervisor.Inbound[m_Admin.ActivityId];
+            DateTime start = DateTime.UtcNow;
+            var dropped = Scenario.Abandoned(m_Admin, "timed-abandoned");
+            var answered = Scenario.Answered(m_Admin, "timed-answered");
+            for (int i = 0; i < dropped.Count; i++)
+                Process(dropped[i].Event, start.AddSeconds(i == dropped.Count - 1 ? 5 : 0));
+            for (int i = 0; i < answered.Count; i++)
+                Process(answered[i].Event, start.AddSeconds(i == answered.Count - 1 ? 40 : 5));
+            Assert.Equal(TimeSpan.FromSeconds(5), inbound.History.AbandonedTime);
+            Assert.Equal(TimeSpan.FromSeconds(35), inbound.History.HandledByAgentTime);
+            Assert.Equal(TimeSpan.FromSeconds(40), inbound.History.ReceievedTime);
+            Assert.Equal(TimeSpan.FromSeconds(35), m_Supervisor.AgentList[m_Admin.AgentId].SupervisionHistory.ContactHandledTime);
         }
 
         /// <summary>

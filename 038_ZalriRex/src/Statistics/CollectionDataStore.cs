@@ -983,11 +983,10 @@ namespace ZalriRex.Statistics
 
 
         /// <summary>
-        /// Wall-clock span from the last Connected entry in the history to the last Disconnected
-        /// entry, or to the current entry's start when the contact is disconnected right now. For
-        /// example, connected at 10:00:00 and disconnected at 10:04:30 gives 4 minutes 30 seconds.
-        /// If either state never occurred, its side stays at the default DateTime value, so the
-        /// result is huge or negative, not zero.
+        /// Wall-clock span from the last Connected entry in the history (the contact's offer or
+        /// dialling) to the last Disconnected entry (its end), or to the current entry's start when
+        /// the contact is disconnected right now. For example, offered at 10:00:00 and disconnected
+        /// at 10:04:30 gives 4 minutes 30 seconds.
         /// </summary>
         public TimeSpan TimeTotalContact
         {

@@ -640,7 +640,7 @@ namespace ZalriRex.ApplicationServer
                     }
                     else if (queryCollection.ContainsKey("action") && (queryCollection["action"] == "getMediaTypeEnum"))
                     {
-                        var sSQjson = JsonConvert.SerializeObject(Enum.GetNames(typeof(MediaType)).Select(t => t.ToUpper()));
+                        var sSQjson = JsonConvert.SerializeObject(Enum.GetValues(typeof(MediaType)).Cast<MediaType>().Distinct().Select(t => EnumText.Of(t).ToUpper()));
                         request.Response.SendText(sSQjson, ".txt");
 
                         return;

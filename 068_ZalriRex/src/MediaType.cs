@@ -6,7 +6,8 @@ namespace ZalriRex
     /// The media of a contact, an activity or an agent's availability. Flags: a set of medias is an OR of
     /// members (MediaType.All, "media &amp; MediaType.eM_PHONE"). The values are those of the API model's
     /// media types (Belnolia.Api.Admin.Models.MediaType), as stored in the admin tables (EnumMediaTypes).
-    /// The other spellings the tree uses share the value of the media they name.
+    /// The other spellings the tree uses share the value of the media they name, declared after the
+    /// name of the API model, which is the one a value is written under (EnumText.Of).
     /// </summary>
     [Flags]
     public enum MediaType
@@ -46,9 +47,9 @@ namespace ZalriRex
         EmailNew = Mail,
         MediaEmail = Mail,
 
-        Custom = 8,
-        Custom1 = Custom,
-        Other = Custom,
+        Custom1 = 8,
+        Custom = Custom1,
+        Other = Custom1,
 
         Custom2 = 16,
         Internal = Custom2,

@@ -78,7 +78,7 @@ namespace ClientApp.Tests
 
             AgentClient supervisor = m_Server.Client();
             AgentClient.Answer supLogin = supervisor.Login("sam", roles: "Agent,Supervisor");
-            Assert.Contains("Supervisor", supLogin.Body.Split('\n').First(l => l.StartsWith("roles=")));
+            Assert.Equal("roles=Agent, Supervisor", supLogin.Body.Split('\n').First(l => l.StartsWith("roles=")).TrimEnd('\r'));
             Assert.Equal(200, supervisor.Action("~supervision").Status);
             string commands = supervisor.Action("SupervisionSelect", "Agent", Id("ann")).Body;
             Assert.Contains("Set%20ready,~supsetready," + Id("ann"), commands);

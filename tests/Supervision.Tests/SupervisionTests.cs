@@ -107,8 +107,8 @@ namespace Supervision.Tests
         }
 
         /// <summary>
-        /// H6 (067): the feed answers the admin lists a supervisor may see and the enums as JSON,
-        /// and the supervision items the event server publishes as CSV, in the columns of
+        /// H6 (067): the feed answers the admin lists a supervisor may see and the enums as JSON
+        /// (the medias once each, by the names of the supervision model), and the supervision items the event server publishes as CSV, in the columns of
         /// ixlavel.config.
         /// </summary>
         [Fact]
@@ -122,6 +122,9 @@ namespace Supervision.Tests
             string states = m_Server.Get("/ixlavel/?action=getUserStateEnum").Item2;
             Assert.Contains("\"READY\"", states);
             Assert.DoesNotContain("\"NOTLOGGED\"", states);
+            Assert.Equal("[\"NONE\",\"VOICE\",\"CHAT\",\"MAIL\",\"CUSTOM1\",\"CUSTOM2\",\"ALL\"]", m_Server.Get("/ixlavel/?action=getMediaTypeEnum").Item2);
+            // The voice activity's media, as its Inbound_ item gives it to the supervision database.
+            m_Server.WaitForRows("Supervision", r => r.Count == 1 && (string)r[0]["MediaType"] == "Voice", "SELECT MediaType FROM Inbounds WHERE Id = @p0", m_Server.Admin.ActivityId);
 
             // The supervisor publishes the admin queue (its parameters, real-time and history parts).
             string csv = null;

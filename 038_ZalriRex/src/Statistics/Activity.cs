@@ -139,7 +139,7 @@ namespace ZalriRex.Statistics
 		{
 			get
 			{
-				return m_MediaType.ToString();
+				return EnumText.Of(m_MediaType);
 			}
 		}
 

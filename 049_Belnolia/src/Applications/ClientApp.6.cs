@@ -700,7 +700,7 @@ namespace Belnolia.Applications
                     if (!string.IsNullOrEmpty(m_Settings["stateSelection"]))
                         SB.Append("stateselection=").AppendLine(m_Settings["stateSelection"]);
 
-                    SB.AppendFormat("roles=").AppendLine(State.Roles.ToString());
+                    SB.AppendFormat("roles=").AppendLine(ZalriRex.EnumText.Of(State.Roles));
 
                     lock (State)
                     {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Tests.Common;
 using Xunit;
@@ -152,6 +153,39 @@ namespace Statistics.Tests
             Assert.Equal(TimeSpan.FromSeconds(35), inbound.History.HandledByAgentTime);
             Assert.Equal(TimeSpan.FromSeconds(40), inbound.History.ReceievedTime);
             Assert.Equal(TimeSpan.FromSeconds(35), m_Supervisor.AgentList[m_Admin.AgentId].SupervisionHistory.ContactHandledTime);
+        }
+
+        /// <summary>
+        /// A start on a saved state, as the event server starts: the saved agent keeps its state, and
+        /// an agent added to the admin database since the save stands beside it, by its account.
+        /// </summary>
+        [Fact]
+        public void AgentAddedSinceTheSaveStandsBesideTheSavedState()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "statsave" + Guid.NewGuid().ToString("N")), newcomer = Guid.NewGuid().ToString("N");
+            var saving = new StateMachineSupervisor(new DispatcherClient(), m_Access, folder);
+            saving.Config.SaveStateMachine = true;
+            foreach (Events e in Scenario.AgentReady(m_Admin))
+            {
+                e.UTCDateTime = DateTime.UtcNow;
+                saving.ProcessEvent(e);
+            }
+            saving.ProcessEvent(new StateMachineSave());
+            SqlServerStandIn.Scalar(m_Admin.Database, "INSERT INTO Agents (Id, Account, Active, AdministrationLevel, State) VALUES (@p0, 'newcomer', 1, 0, 1)", newcomer);
+            AdminAccess access = m_Admin.Open();
+            try
+            {
+                var started = new StateMachineSupervisor(new DispatcherClient(), access, folder);
+                started.Config.SaveStateMachine = true;
+                started.LoadStatMachine();
+                Assert.Equal("newcomer", started.AgentList[newcomer].Parameters.AgentAccount);
+                Assert.Equal(AgentStates.WaitingForNextCall, started.AgentList[m_Admin.AgentId].AgentStateList.Current.Value);
+            }
+            finally
+            {
+                access.Stop();
+                Directory.Delete(folder, true);
+            }
         }
 
         /// <summary>

@@ -379,6 +379,20 @@ namespace ZalriRex.Statistics
         }
 
 
+        /// <summary>
+        /// The saved agents replace those the admin configuration gave at construction; the admin
+        /// configuration's agents are then taken again, so that an agent added while the server was
+        /// stopped stands beside the saved ones, and the saved ones take its current names.
+        /// </summary>
+        public override long LoadStatMachine()
+        {
+            long lastEvent = base.LoadStatMachine();
+            if (m_AdminAccess != null)
+                foreach (Admin.Agent agent in m_AdminAccess.Agents)
+                    AgentAddListener(agent);
+            return lastEvent;
+        }
+
         internal override void SetStateValue(object value)
         {
             // Dispatch is on the runtime type name. An object of any other type is logged as an

@@ -32,6 +32,9 @@ namespace ZalriRex.Statistics
 
 		private bool _Update = true;
 
+		// A cache of the type's properties, built again after a load: the saved state (BinaryFormatter)
+		// cannot hold the attributes.
+		[NonSerialized]
 		List<Tuple<PropertyInfo, ZalriRex.Supervision.DispatcherSerializableFieldAttribute>> m_PropertyInfoList;
 
 		DateTime m_LastPublished = DateTime.MinValue;

@@ -66,7 +66,7 @@ namespace TortaVik.Tests
         }
 
         /// <summary>
-        /// C3 through the server with sipp: (1) phone 1001, over TCP, calls the registered phone 1002: both legs
+        /// C3 through the server with sipp: (1) phone 1001 calls the registered phone 1002, both over TCP: both legs
         /// ring and connect, 1001's BYE clears 1002 with a BYE of its own; (2) a call from the carrier's
         /// gateway to the inbound activity's number becomes a contact on the dispatcher, with its data
         /// and statistics events, is handed to the ACD, waits on the activity's wait resource once the
@@ -77,8 +77,8 @@ namespace TortaVik.Tests
         {
             int phone1 = ServerProcess.FreePort(), phone2 = ServerProcess.FreePort();
             Assert.Equal(0, Exit(Sipp(phone1, "-t t1 -sf " + Scenario("register.xml") + " -s 1001 -au phone -ap secret")));
-            Assert.Equal(0, Exit(Sipp(phone2, "-sf " + Scenario("register.xml") + " -s 1002 -au phone -ap secret")));
-            Process called = Sipp(phone2, "-sn uas");
+            Assert.Equal(0, Exit(Sipp(phone2, "-t t1 -sf " + Scenario("register.xml") + " -s 1002 -au phone -ap secret")));
+            Process called = Sipp(phone2, "-t t1 -sn uas");
             Assert.Equal(0, Exit(Sipp(phone1, "-t t1 -sf " + Scenario("call_hangup.xml") + " -inf " + Scenario("phone1001.csv") + " -s 1002 -au phone -ap secret")));
             Assert.Equal(0, Exit(called));
 

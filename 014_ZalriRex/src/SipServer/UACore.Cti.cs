@@ -240,11 +240,14 @@ namespace ZalriRex.SipServer
         }
 
         /// <summary>
-        /// The best channel to send to uri on: the first of the domain's channels with the wanted
-        /// transport (UDP or not), else the first channel.
+        /// The best channel to send to uri on: the channel a device at uri registered on, else the
+        /// first of the domain's channels with the wanted transport (UDP or not), else the first channel.
         /// </summary>
         public ZalriRex.ApplicationServer.Configuration.ChannelSettings GetBestChannel(SipURI uri, bool udp)
         {
+            Device device = uri == null ? null : m_Devices.GetDeviceById(uri.CanonicalForm);
+            ZalriRex.ApplicationServer.Configuration.ChannelSettings registered = device == null ? null : m_Settings.GetChannel(device.ChannelId);
+            if (registered != null) return registered;
             ZalriRex.ApplicationServer.Configuration.ChannelSettings[] channels = m_Settings.Channels;
             foreach (ZalriRex.ApplicationServer.Configuration.ChannelSettings channel in channels)
                 if (channel.Udp == udp) return channel;

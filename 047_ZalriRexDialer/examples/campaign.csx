@@ -35,7 +35,7 @@ Execute("Admin", "if not exists (select * from Settings) insert into Settings (I
 Execute("Admin", "insert into Queues (Id, Description) values (@p0, 'Outbound')", new object[] { Id("outbound") });
 Execute("Admin", "insert into Teams (Id, Description) values (@p0, 'Sales team')", new object[] { Id("sales") });
 Execute("Admin", "insert into TeamsCrossPoints (Id, QueueId, TeamId, BaseLevel, MaxWaitTime, MinWaitTime) values (@p0, @p1, @p2, 1, 0, 0)", new object[] { Id("salesoutbound"), Id("outbound"), Id("sales") });
-Execute("Admin", "insert into Phones (Id, ShortCode, Description) values (@p0, '201', 'Desk 201')", new object[] { Id("phone201") });
+Execute("Admin", "insert into Phones (Id, ShortCode, Address, Description) values (@p0, '201', 'sip:201@127.0.0.1', 'Desk 201')", new object[] { Id("phone201") });
 Execute("Admin", "insert into Agents (Id, Account, FirstName, LastName, Description, Active, PassKey, PhoneId) values (@p0, 'ann', 'Ann', 'Agent', 'Ann', 1, @p1, @p2)", new object[] { Id("ann"), passKey, Id("phone201") });
 Execute("Admin", "insert into AgentsTeams (AgentId, TeamId, BaseLevel) values (@p0, @p1, 1)", new object[] { Id("ann"), Id("sales") });
 

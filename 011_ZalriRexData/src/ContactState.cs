@@ -16,7 +16,7 @@ namespace ZalriRex.Data
         Closed = 7,
         WorkCompleted = Closed,
         // The state every new voice contact is recorded under first (IsDialing, at its offer or its
-        // dialling): a contact's total time runs from it to Disconnected (its end).
+        // dialling): a call's total time runs from it to Disconnected (its end), a chat's or mail's from its offer.
         Connected = Dialling,
         Ended = 9,
         IvrSucces = 10,

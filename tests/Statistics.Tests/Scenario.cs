@@ -32,19 +32,30 @@ namespace Statistics.Tests
             return steps;
         }
 
-        /// <summary>Offered and enqueued; the customer hangs up while waiting.</summary>
-        public static List<Step> Abandoned(AdminData admin, string contactId)
+        /// <summary>A web chat offered and enqueued, taken by the agent and ended by the agent, as the web chat sends it.</summary>
+        public static List<Step> ChatAnswered(AdminData admin, string contactId)
         {
-            var steps = Offered(admin, contactId);
+            var steps = Offered(admin, contactId, true);
+            steps.Add(Contact(new AgentProcessing { ContactId = contactId, AgentId = admin.AgentId, TeamId = admin.TeamId }));
+            steps.Add(Contact(new Dequeue { ContactId = contactId, QueueId = admin.QueueId, ActivityId = admin.ActivityId, Direction = ContactDirection.Inbound }));
+            steps.Add(Contact(new ContactDisconnected { ContactId = contactId, DisconnectParty = DisconnectParty.ControlingParty }));
+            return steps;
+        }
+
+        /// <summary>Offered and enqueued (a call, or a web chat); the customer leaves while waiting.</summary>
+        public static List<Step> Abandoned(AdminData admin, string contactId, bool chat = false)
+        {
+            var steps = Offered(admin, contactId, chat);
             steps.Add(Contact(new ContactDisconnected { ContactId = contactId, DisconnectParty = DisconnectParty.Customer }));
             return steps;
         }
 
-        public static List<Step> Offered(AdminData admin, string contactId)
+        public static List<Step> Offered(AdminData admin, string contactId, bool chat = false)
         {
             return new List<Step>
             {
-                Contact(new PhoneContactOffered { ContactId = contactId, ActivityId = admin.ActivityId, CampaignId = admin.CampaignId, Originator = "3211", Destination = "100" }),
+                Contact(chat ? (ContactEvents)new ChatContactOffered { ContactId = contactId, ActivityId = admin.ActivityId, CampaignId = admin.CampaignId, ContactType = MediaType.Chat, Originator = "visitor", Destination = "webchat" }
+                    : new PhoneContactOffered { ContactId = contactId, ActivityId = admin.ActivityId, CampaignId = admin.CampaignId, Originator = "3211", Destination = "100" }),
                 Contact(new Enqueue { ContactId = contactId, QueueId = admin.QueueId }),
             };
         }

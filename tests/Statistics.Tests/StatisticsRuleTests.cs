@@ -136,7 +136,8 @@ namespace Statistics.Tests
         /// <summary>
         /// A contact's total time runs from its offer to its end: a call abandoned in the queue after
         /// 5 s and one answered and hung up after 35 s give the activity's received, abandoned and
-        /// handled times and the agent's handled time.
+        /// handled times and the agent's handled time; a web chat left after 10 s and one ended after
+        /// 37 s add theirs, and the agent's chat time.
         /// </summary>
         [Fact]
         public void ContactTimesRunFromOfferToEnd()
@@ -153,6 +154,19 @@ namespace Statistics.Tests
             Assert.Equal(TimeSpan.FromSeconds(35), inbound.History.HandledByAgentTime);
             Assert.Equal(TimeSpan.FromSeconds(40), inbound.History.ReceievedTime);
             Assert.Equal(TimeSpan.FromSeconds(35), m_Supervisor.AgentList[m_Admin.AgentId].SupervisionHistory.ContactHandledTime);
+
+            // A web chat is first recorded queued, not dialling: one left while waiting after 10 s,
+            // one taken by the agent and ended after 37 s.
+            var chatDropped = Scenario.Abandoned(m_Admin, "timed-chat-abandoned", true);
+            var chatAnswered = Scenario.ChatAnswered(m_Admin, "timed-chat-answered");
+            for (int i = 0; i < chatDropped.Count; i++)
+                Process(chatDropped[i].Event, start.AddSeconds(i == chatDropped.Count - 1 ? 50 : 40));
+            for (int i = 0; i < chatAnswered.Count; i++)
+                Process(chatAnswered[i].Event, start.AddSeconds(i == chatAnswered.Count - 1 ? 77 : 40));
+            Assert.Equal(TimeSpan.FromSeconds(15), inbound.History.AbandonedTime);
+            Assert.Equal(TimeSpan.FromSeconds(72), inbound.History.HandledByAgentTime);
+            Assert.Equal(TimeSpan.FromSeconds(87), inbound.History.ReceievedTime);
+            Assert.Equal(TimeSpan.FromSeconds(37), m_Supervisor.AgentList[m_Admin.AgentId].SupervisionHistory.ContactChatHandledTime);
         }
 
         /// <summary>

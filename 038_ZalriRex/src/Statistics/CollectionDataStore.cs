@@ -983,16 +983,17 @@ namespace ZalriRex.Statistics
 
 
         /// <summary>
-        /// Wall-clock span from the last Connected entry in the history (the contact's offer or
-        /// dialling) to the last Disconnected entry (its end), or to the current entry's start when
-        /// the contact is disconnected right now. For example, offered at 10:00:00 and disconnected
-        /// at 10:04:30 gives 4 minutes 30 seconds.
+        /// Wall-clock span from the last Connected entry in the history (a call's offer or
+        /// dialling), or from the first entry when there is none (a chat's or mail's offer), to the
+        /// last Disconnected entry (its end), or to the current entry's start when the contact is
+        /// disconnected right now. For example, offered at 10:00:00 and disconnected at 10:04:30
+        /// gives 4 minutes 30 seconds.
         /// </summary>
         public TimeSpan TimeTotalContact
         {
             get
             {
-                DateTime conn = new DateTime();
+                DateTime conn = ContactStateList.History.Count > 0 ? ContactStateList.History[0].StartTime : ContactStateList.Current.StartTime;
                 DateTime disc = new DateTime();
 
                 // Total Time the Contact was connected

@@ -117,7 +117,7 @@ namespace Belnolia.Applications
                     request.Reject(400);
                     return;
                 }
-                request.Reject(StorePassword(agent, EncryptStorage(agent.Id, plain)) ? 200 : 403);
+                request.Reject(plain != null && StorePassword(agent, EncryptStorage(agent.Id, plain)) ? 200 : 403);
             }
             else
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Xml;
 using Belnolia.Client;
 using Xunit;
@@ -49,6 +50,10 @@ namespace Client.Tests
             Assert.False(signOn.ChangePassword("Secret-43", "Secret-44"));
             Assert.True(signOn.ChangePassword(ClientServer.Password, "Secret-44"));
             Assert.Null(signOn.AuthenticateUser(ClientServer.Password));
+            // Without a new password the change is refused as without an old one, the password kept.
+            var form = new System.Collections.Specialized.NameValueCollection { { "account", ClientServer.Account }, { "oldPassword", signOn.EncryptPassword("Secret-44") } };
+            WebException refused = Assert.Throws<WebException>(() => new WebClient().UploadValues(m_Server.Uri("/signon/?action=changePassword"), form));
+            Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
             Assert.NotNull(signOn.AuthenticateUser("Secret-44"));
         }
     }

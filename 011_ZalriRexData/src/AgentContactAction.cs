@@ -17,7 +17,6 @@ namespace ZalriRex.Data
         AgentWaiting = 9,
         ContactActive = 10,
         Disconnected = 11,
-        Selected = 12,
         CompletedDialing = 13,
         Unreachable = 14,
         CriticalError = 15,
@@ -55,6 +54,9 @@ namespace ZalriRex.Data
         Terminated = End,
         Completed = End,
         ScriptPopup = ScriptPopUp,
+        // The agent taken for a contact: AgentDialing records it for a call, ContactInitiated (ScriptPopup) for a
+        // chat, whose AgentProcessing follows it; no switch tells the two apart.
+        Selected = ScriptPopUp,
         AgentPreview = Preview,
         Pending = Preview,
         MonitoringTalking = Monitoring,

@@ -32,13 +32,19 @@ namespace Statistics.Tests
             return steps;
         }
 
-        /// <summary>A web chat offered and enqueued, taken by the agent and ended by the agent, as the web chat sends it.</summary>
+        /// <summary>
+        /// A web chat offered and enqueued, taken by the agent and ended, as the web chat and the agent's desktop send it:
+        /// the desktop initiates it (@@ContactInitiated on the agent), on which the web chat sends AgentProcessing; the
+        /// web chat ends it (ContactDisconnected), then the agent closes it (@@ContactTerminated).
+        /// </summary>
         public static List<Step> ChatAnswered(AdminData admin, string contactId)
         {
             var steps = Offered(admin, contactId, true);
+            steps.Add(new Step { Item = DispatcherItemTypes.Agent, ItemId = admin.AgentId, Event = new ContactInitiated { ContactId = contactId, AgentId = admin.AgentId } });
             steps.Add(Contact(new AgentProcessing { ContactId = contactId, AgentId = admin.AgentId, TeamId = admin.TeamId }));
             steps.Add(Contact(new Dequeue { ContactId = contactId, QueueId = admin.QueueId, ActivityId = admin.ActivityId, Direction = ContactDirection.Inbound }));
             steps.Add(Contact(new ContactDisconnected { ContactId = contactId, DisconnectParty = DisconnectParty.ControlingParty }));
+            steps.Add(new Step { Item = DispatcherItemTypes.Agent, ItemId = admin.AgentId, Event = new ContactTerminated { ContactId = contactId, AgentId = admin.AgentId } });
             return steps;
         }
 

@@ -166,6 +166,7 @@ namespace Statistics.Tests
             Assert.Equal(TimeSpan.FromSeconds(15), inbound.History.AbandonedTime);
             Assert.Equal(TimeSpan.FromSeconds(72), inbound.History.HandledByAgentTime);
             Assert.Equal(TimeSpan.FromSeconds(87), inbound.History.ReceievedTime);
+            Assert.Equal(1, m_Supervisor.AgentList[m_Admin.AgentId].SupervisionHistory.ContactChatHandled);
             Assert.Equal(TimeSpan.FromSeconds(37), m_Supervisor.AgentList[m_Admin.AgentId].SupervisionHistory.ContactChatHandledTime);
         }
 

@@ -69,6 +69,13 @@ namespace Statistics.Tests
             m_Supervisor.ProcessEvent(e);
         }
 
+        /// <summary>A contact's steps: all at <paramref name="begin"/> but the last, its end, at <paramref name="end"/>.</summary>
+        private void Process(List<Scenario.Step> steps, DateTime begin, DateTime end)
+        {
+            for (int i = 0; i < steps.Count; i++)
+                Process(steps[i].Event, i == steps.Count - 1 ? end : begin);
+        }
+
         private ContactState StateOf(string contactId)
         {
             ContactDescription contact;
@@ -144,12 +151,8 @@ namespace Statistics.Tests
         {
             Inbound inbound = m_Supervisor.Inbound[m_Admin.ActivityId];
             DateTime start = DateTime.UtcNow;
-            var dropped = Scenario.Abandoned(m_Admin, "timed-abandoned");
-            var answered = Scenario.Answered(m_Admin, "timed-answered");
-            for (int i = 0; i < dropped.Count; i++)
-                Process(dropped[i].Event, start.AddSeconds(i == dropped.Count - 1 ? 5 : 0));
-            for (int i = 0; i < answered.Count; i++)
-                Process(answered[i].Event, start.AddSeconds(i == answered.Count - 1 ? 40 : 5));
+            Process(Scenario.Abandoned(m_Admin, "timed-abandoned"), start, start.AddSeconds(5));
+            Process(Scenario.Answered(m_Admin, "timed-answered"), start.AddSeconds(5), start.AddSeconds(40));
             Assert.Equal(TimeSpan.FromSeconds(5), inbound.History.AbandonedTime);
             Assert.Equal(TimeSpan.FromSeconds(35), inbound.History.HandledByAgentTime);
             Assert.Equal(TimeSpan.FromSeconds(40), inbound.History.ReceievedTime);
@@ -157,12 +160,8 @@ namespace Statistics.Tests
 
             // A web chat is first recorded queued, not dialling: one left while waiting after 10 s,
             // one taken by the agent and ended after 37 s.
-            var chatDropped = Scenario.Abandoned(m_Admin, "timed-chat-abandoned", true);
-            var chatAnswered = Scenario.ChatAnswered(m_Admin, "timed-chat-answered");
-            for (int i = 0; i < chatDropped.Count; i++)
-                Process(chatDropped[i].Event, start.AddSeconds(i == chatDropped.Count - 1 ? 50 : 40));
-            for (int i = 0; i < chatAnswered.Count; i++)
-                Process(chatAnswered[i].Event, start.AddSeconds(i == chatAnswered.Count - 1 ? 77 : 40));
+            Process(Scenario.Abandoned(m_Admin, "timed-chat-abandoned", true), start.AddSeconds(40), start.AddSeconds(50));
+            Process(Scenario.ChatAnswered(m_Admin, "timed-chat-answered"), start.AddSeconds(40), start.AddSeconds(77));
             Assert.Equal(TimeSpan.FromSeconds(15), inbound.History.AbandonedTime);
             Assert.Equal(TimeSpan.FromSeconds(72), inbound.History.HandledByAgentTime);
             Assert.Equal(TimeSpan.FromSeconds(87), inbound.History.ReceievedTime);

@@ -1419,6 +1419,8 @@ namespace ZalriRex.Reporting
 					case EventClassData.IsParticipant:
 					case EventClassData.ResetOtherAgents:
 					case EventClassData.Relayed:
+					case EventClassData.IsTransfer:
+					case EventClassData.CallForwardEnabled:
 						try
 						{
 							propValue = bool.Parse(data);

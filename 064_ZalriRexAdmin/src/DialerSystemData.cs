@@ -96,11 +96,11 @@ namespace ZalriRex.Admin
 		[DBSerializableField(Length = 100, Description = "The originator of the last dial.")]
 		public string LastOriginator { get; set; }
 
-		[DBSerializableField(Length = 250, Description = "The originator strategy.")]
-		public string OriginatorStrategy { get; set; }
+		[DBSerializableField(Description = "The originator strategy.")]
+		public int? OriginatorStrategy { get; set; }
 
-		[DBSerializableField(Length = 250, Description = "The destination strategy.")]
-		public string DestinationStrategy { get; set; }
+		[DBSerializableField(Description = "The destination strategy.")]
+		public int? DestinationStrategy { get; set; }
 
 		[DBSerializableField(Length = 250, Description = "The last dials.")]
 		public string DialHistory { get; set; }

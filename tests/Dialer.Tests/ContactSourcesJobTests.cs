@@ -75,7 +75,10 @@ namespace Dialer.Tests
                 Dictionary<string, object> busy = data.SystemData(first);
                 Assert.Equal((int)ContactState.Busy, busy["State"]);
                 Assert.InRange(((DateTime)busy["DialStartDate"] - DateTime.Now).TotalMinutes, 14, 15);
-                Assert.Equal(new[] { second }, list.GetNextContacts(5, MediaType.Voice, activity).Where(c => c != null).Select(c => c.ContactId));
+                // A dial's end as the dialer writes it, with its strategies, read back with the contact.
+                ((IContactsDataSource10)provider.DataSources.Single(s => s.Id == list.Id)).SetContactDialingStatus(second, activity, "dial2", DialDisconnectionReason.NoAnswer, "0471200002", "server1", 2, 3, 1, null);
+                ContactInformation again = list.GetNextContacts(5, MediaType.Voice, activity).Single(c => c != null);
+                Assert.Equal(new object[] { second, 2, 3 }, new object[] { again.ContactId, again.OriginatorStrategy, again.DestinationStrategy });
 
                 // Salesforce: the members of the campaign still to call and not targeted, by
                 // priority, with the phones of their contact or lead; each taken is marked.

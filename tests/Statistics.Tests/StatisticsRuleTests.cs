@@ -220,6 +220,7 @@ namespace Statistics.Tests
                 new AgentDialing { ContactId = "c1", AgentId = m_Admin.AgentId, TeamId = m_Admin.TeamId },
                 new ContactDisconnected { ContactId = "c1", DisconnectParty = DisconnectParty.Customer, MappedReason = MappedReason.Busy },
                 new ContactInitiated { ContactId = "c1", AgentId = m_Admin.AgentId, ScriptId = "script1" },
+                new PhoneContactDialing { ContactId = "c2", ActivityId = m_Admin.ActivityId, Destination = "0471000001", ContactType = MediaType.Voice, LockedDialing = true, EnqueuedCallback = true },
             };
             DateTime time = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc);
             foreach (Events e in sent)
@@ -252,6 +253,9 @@ namespace Statistics.Tests
             Assert.Equal(DisconnectParty.Customer, disconnected.DisconnectParty);
             Assert.Equal(MappedReason.Busy, disconnected.MappedReason);
             Assert.Equal("script1", Assert.IsType<ContactInitiated>(back[4]).ScriptId);
+            var dialed = Assert.IsType<PhoneContactDialing>(back[5]);
+            Assert.Equal("0471000001", dialed.Destination);
+            Assert.True(dialed.LockedDialing && dialed.EnqueuedCallback);
             Assert.Equal(back.Select(e => ((Events)e).EventId), back.Select(e => ((Events)e).EventId).OrderBy(i => i));
         }
 

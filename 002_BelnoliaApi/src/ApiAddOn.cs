@@ -223,7 +223,7 @@ namespace Belnolia.Api
 					}
 					// SyncRoot is skipped to avoid recursing into collection sync objects, and
 					// JToken to avoid walking raw JSON; value types are not recursed.
-					if(!pi.PropertyType.IsValueType && pi.PropertyType != typeof(JToken) && pi.Name != "SyncRoot")
+					if(!pi.PropertyType.IsValueType && pi.PropertyType != typeof(JToken) && pi.Name != "SyncRoot" && pi.GetIndexParameters().Length == 0)
 					{
 						RecurseObject(pi.GetValue(obj), parent + pi.Name, specifiedProperties);
 					}

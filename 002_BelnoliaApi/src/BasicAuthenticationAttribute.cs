@@ -69,11 +69,11 @@ namespace Belnolia.Api
             Encoding encoding = Encoding.GetEncoding("UTF-8");
             var rCred = encoding.GetString(Convert.FromBase64String(rawCred));
 
-            var temp = rCred.Split(':');
+            var temp = rCred.Split(new[] { ':' }, 2);
             if (temp.Length == 2)
                 return temp;
             else
-                return @":".Split(':');
+                return new string[] { string.Empty, null };
         }
 
         private bool ValidCredentials(string clientId, string secret)

@@ -69,14 +69,14 @@ namespace Belnolia.Api
             }
 
             // Check Cloud roles
-            if (!string.IsNullOrEmpty(CloudRoles) && isCloud && principal != null)
+            if (!string.IsNullOrEmpty(CloudRoles))
             {
                 var requiredRoles = CloudRoles
                     .Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries)
                     .Select(r => r.Trim())
                     .Where(r => !string.IsNullOrEmpty(r))
                     .ToArray();
-                if (requiredRoles.Length > 0 && !principal.HasAnyCloudRole(requiredRoles))
+                if (requiredRoles.Length > 0 && (!isCloud || !principal.HasAnyCloudRole(requiredRoles)))
                     return false;
             }
 

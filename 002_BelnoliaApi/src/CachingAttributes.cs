@@ -21,6 +21,10 @@ namespace Belnolia.Api
 
         public override void OnActionExecuted(HttpActionExecutedContext filterContext)
         {
+            if (filterContext.Response == null)
+            {
+                return;
+            }
             if (filterContext.Response.Headers.CacheControl == null)
             {
                 filterContext.Response.Headers.CacheControl = new CacheControlHeaderValue();

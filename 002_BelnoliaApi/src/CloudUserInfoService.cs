@@ -93,8 +93,8 @@ namespace Belnolia.Api
                 return null;
             }
 
-            // Create cache key from token hash
-            string cacheKey = $"clouduserinfo:{accessToken.GetHashCode()}";
+            // Create cache key from the full token
+            string cacheKey = $"clouduserinfo:{accessToken}";
             
             // Check cache first
             if (_cache.Get(cacheKey) is CloudUserInfoResponse cached)
@@ -152,7 +152,7 @@ namespace Belnolia.Api
             {
                 // The key must be built exactly as in GetUserInfoAsync, or removal silently misses
                 // the entry.
-                string cacheKey = $"clouduserinfo:{accessToken.GetHashCode()}";
+                string cacheKey = $"clouduserinfo:{accessToken}";
                 _cache.Remove(cacheKey);
             }
         }

@@ -30,8 +30,8 @@ namespace Belnolia.Api.Realtime
         /// </summary>
         public DynamicParametersApi(ApiApplication apiApplication)
         {
-            // Definitions stays null until the first lookup, so one instance caches definitions
-            // from the first contact it sees.
+            // Definitions stays null until the first lookup, then grows with the keys of each
+            // contact this instance sees.
             this.m_ApiApp = apiApplication;
         }
 
@@ -41,17 +41,18 @@ namespace Belnolia.Api.Realtime
         /// <param name="parameters"></param>
         private void LoadDefinitions(NameValueCollection parameters)
         {
-            // Loading happens only once per instance; keys that a later collection adds are picked
-            // up only through the fallback lookup in the callers.
-            if (Definitions == null)
+            // Definitions are loaded once per key; keys that a later collection adds are loaded
+            // on that call.
+            if (Definitions == null || parameters.AllKeys.Any(K => !Definitions.ContainsKey(K)))
             {
                 var AdminApi = this.m_ApiApp.ApiManager.AdminApi;
 
                 // NameValueCollection keys are case-insensitive, but this dictionary uses default
                 // case-sensitive comparison.
-                Definitions = new Dictionary<string, DynamicParameterDefinition>(parameters.Count);
+                Definitions = Definitions ?? new Dictionary<string, DynamicParameterDefinition>(parameters.Count);
                 foreach (string Key in parameters.AllKeys)
                 {
+                    if (Definitions.ContainsKey(Key)) continue;
                     System.Diagnostics.Trace.WriteLine("Loading defintion " + Key, "API trace");
                     var Definition = AdminApi.GetDynamicParameterDefinition(Key, true);
 
@@ -59,7 +60,7 @@ namespace Belnolia.Api.Realtime
                     {
                         System.Diagnostics.Trace.WriteLine("Defintion is null", "API trace");
                         // A stub definition with just the id keeps every key present in the cache,
-                        // so later indexing never misses for keys from the first load.
+                        // so later indexing never misses for keys already loaded.
                         Definition = new DynamicParameterDefinition()
                         {
                             Id = Key
@@ -99,8 +100,7 @@ namespace Belnolia.Api.Realtime
             if (parameters[parameterId] != null)
             {
                 var aaccess = this.m_ApiApp.AdminAccess;
-                // Throws KeyNotFoundException for a key that was absent when definitions were
-                // first loaded and that the fallback lookup did not resolve.
+                // Every key of the contact's values has been loaded into the cache above.
                 var definition = Definitions[parameterId];
                 var rawvalue = (parameters[parameterId] ?? "").ToString();
                 if (definition == null)
@@ -206,7 +206,11 @@ namespace Belnolia.Api.Realtime
             // Only the first space-separated token of the language is kept; a null language stays
             // null.
             string Language = context[1]?.ToString().Split(' ')[0];
-            // A null collection reaches LoadDefinitions and throws on its first call.
+            // A contact without a parameter collection yields null.
+            if (DParams == null)
+            {
+                return null;
+            }
             var result = GetDynamicParameterValue(DParams, parentId, Language, includeChildren);
 
             // Trace

@@ -541,11 +541,11 @@ namespace Belnolia.Api.Realtime
             }
             if (modified.Contains("CheckPlanning.ActionParameter"))
             {
-                prop.Add(LegacyCRIVIRNaming.CRIVRclosedActionParam.ToName(), data.CheckPlanning.ActionParameter.ToString());
+                prop.Add(LegacyCRIVIRNaming.CRIVRclosedActionParam.ToName(), data.CheckPlanning.ActionParameter?.ToString());
             }
             if (modified.Contains("CheckPlanning.RerouteMessage"))
             {
-                prop.Add(LegacyCRIVIRNaming.CRIVRclosedActionRerouteParam.ToName(), data.CheckPlanning.RerouteMessage.ToString());
+                prop.Add(LegacyCRIVIRNaming.CRIVRclosedActionRerouteParam.ToName(), data.CheckPlanning.RerouteMessage?.ToString());
             }
             if (modified.Contains("Overflow.ForceOverflow"))
             {
@@ -557,11 +557,11 @@ namespace Belnolia.Api.Realtime
             }
             if (modified.Contains("Overflow.ActionParameter"))
             {
-                prop.Add(LegacyCRIVIRNaming.CRIVRoverflowActionParam.ToName(), data.Overflow.ActionParameter.ToString());
+                prop.Add(LegacyCRIVIRNaming.CRIVRoverflowActionParam.ToName(), data.Overflow.ActionParameter?.ToString());
             }
             if (modified.Contains("Overflow.RerouteMessage"))
             {
-                prop.Add(LegacyCRIVIRNaming.CRIVRoverflowActionRerouteParam.ToName(), data.Overflow.RerouteMessage.ToString());
+                prop.Add(LegacyCRIVIRNaming.CRIVRoverflowActionRerouteParam.ToName(), data.Overflow.RerouteMessage?.ToString());
             }
 
             // IVR fields go through UpdateContactProperties rather than SetItemData, so all values

@@ -144,9 +144,9 @@ namespace Belnolia.Api
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(Exception))]
         public IHttpActionResult GetConversationHistory([Description("Unique identifier of the conversation")] string conversationId, [Description("Marker")][DefaultValue(null)] string fromMarker = null)
         {
-            // The declared response type is a list of actions, but this returns an empty
-            // ChatConversation.
-            return Ok(new ChatConversation());
+            // The declared response type is a list of actions, and this returns an empty
+            // list of actions.
+            return Ok(new Models.List<ChatAction>());
         }
 
         [Route("conversations/{conversationId}/actions")]

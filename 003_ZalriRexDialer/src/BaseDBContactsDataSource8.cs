@@ -646,6 +646,10 @@ namespace ZalriRex.Dialer
 							exp),
 						m_ContextTrace,
 						MonitoringLevel.ERROR);
+					for (int i = 0; i < info.Length; i++)
+					{
+						info[i] = null;
+					}
 				}
 				finally
 				{
@@ -1061,6 +1065,10 @@ namespace ZalriRex.Dialer
 							exp),
 						m_ContextTrace,
 						MonitoringLevel.ERROR);
+					for (int i = 0; i < info.Length; i++)
+					{
+						info[i] = null;
+					}
 				}
 				finally
 				{
@@ -1435,15 +1443,28 @@ namespace ZalriRex.Dialer
 						}
 					}
 
-					// Fetched callbacks are locked, but here the affected record count is not
-					// compared, so the batch is never cancelled on a partial lock. A lock error
-					// jumps to the outer catch with the rows still filled in.
+					// Fetched callbacks are locked, and the batch is cancelled if the lock affects a
+					// different number of records. A lock error jumps to the outer catch, which
+					// also cancels the batch.
 					if (ids.Count > 0)
 					{
 						//We need to set them as locked now
 						OpenConnection(m_LockCommand);
 						PrepareLock(ids.ToArray());
-						m_LockCommand.ExecuteNonQuery();
+						int batchRes = m_LockCommand.ExecuteNonQuery();
+						if (batchRes != ids.Count)
+						{
+							Monitoring.Log(
+								String.Format("Cancelling batch because lock request affected {0} records (instead of {1})",
+													batchRes,
+													ids.Count),
+								m_ContextTrace,
+								MonitoringLevel.WARNING);
+							for (int i = 0; i < info.Length; i++)
+							{
+								info[i] = null;
+							}
+						}
 					}
 				}
 				catch (Exception exp)
@@ -1455,6 +1476,10 @@ namespace ZalriRex.Dialer
 							exp),
 						m_ContextTrace,
 						MonitoringLevel.ERROR);
+					for (int i = 0; i < info.Length; i++)
+					{
+						info[i] = null;
+					}
 				}
 				finally
 				{

@@ -131,7 +131,7 @@ namespace ZalriRex.ContextData
                     {
                       // Enum.Parse is case-sensitive here, so a DBType text that differs in case,
                       // or is unknown, throws. The catch below then logs the field as invalid and
-                      // skips its value.
+                      // stores NULL for it.
                       DataFieldsConfiguration.DBTypes dbType = (DataFieldsConfiguration.DBTypes)(Enum.Parse(typeof(DataFieldsConfiguration.DBTypes), fields[i]["DBType"].InnerText));
                       switch (dbType)
                       {
@@ -215,8 +215,10 @@ namespace ZalriRex.ContextData
                     }
                     catch (Exception)
                     {
-                      // null or invalid value, don't put, continue
+                      // null or invalid value, stored as NULL, continue
                       BaseApplication.Monitoring.Log("Invalid value parameter @" + fields[i]["NewFieldName"].InnerText, "CreateContextData", MonitoringLevel.High);
+                      buildInsert.Append(",@").Append(fields[i]["NewFieldName"].InnerText);
+                      commandInsert.Parameters.AddWithValue("@" + fields[i]["NewFieldName"].InnerText, DBNull.Value);
                     }
                     // Stops at the first configured field whose name matches, so a duplicate field
                     // entry never adds a second parameter.
@@ -539,6 +541,7 @@ namespace ZalriRex.ContextData
           }
         }
 
+        if (nbFields == 0) return null;
         SqlCommand commandSelect = conn.CreateCommand();
         commandSelect.CommandType = CommandType.Text;
         commandSelect.CommandText = buildSelect.ToString();
@@ -585,6 +588,7 @@ namespace ZalriRex.ContextData
           }
         }
 
+        if (nbFields == 0) return null;
         SqlCommand commandSelect = conn.CreateCommand();
         commandSelect.CommandType = CommandType.Text;
         commandSelect.CommandText = buildSelect.ToString();
@@ -806,8 +810,8 @@ namespace ZalriRex.ContextData
         {
           try
           {
-            // An accessor is called only when the identity row has a non-empty key for it. Note
-            // that every accessor receives ExternalAppKey, not its own column value.
+            // An accessor is called only when the identity row has a non-empty key for it. Each
+            // accessor receives its own column value as key.
             if (!String.IsNullOrEmpty(keys[loadedAssemblies.Keys[i]]))
             {
               // The type is resolved ignoring case, and a name that does not resolve is skipped
@@ -818,7 +822,7 @@ namespace ZalriRex.ContextData
                 IElementData elementAccessor = (Activator.CreateInstance(accessor) as IContextDataAccessor).GetElementAccessor(loadedAssemblies[loadedAssemblies.Keys[i]].Settings);
                 // Accessors that implement IElementData2 also receive the campaign, activity and
                 // contact. Older ones receive only the key.
-                XmlDocument xmlDoc = (elementAccessor is IElementData2 ? ((IElementData2)elementAccessor).LoadXml(campaignId, activityId, contactId, ExternalAppKey) : elementAccessor.LoadXml(ExternalAppKey));
+                XmlDocument xmlDoc = (elementAccessor is IElementData2 ? ((IElementData2)elementAccessor).LoadXml(campaignId, activityId, contactId, keys[loadedAssemblies.Keys[i]]) : elementAccessor.LoadXml(keys[loadedAssemblies.Keys[i]]));
                 foreach (XmlNode elementNode in xmlDoc.DocumentElement)
                 {
                   root.AppendChild(doc.ImportNode(elementNode, true));

@@ -131,7 +131,36 @@ namespace Belnolia.Applications
 
             xmlconfig.LoadXml(String.Format(GlobalObject.unescape(strCommand), userId));
 
+            if (!IsPermitted(xmlconfig, userId))
+                return;
+
             m_Application.Save(xmlconfig);
+        }
+
+        private bool IsPermitted(XmlDocument xmlconfig, string userId)
+        {
+            AdminAccess admin = m_Application.Domain["AdminAccess"] as AdminAccess;
+            XmlElement root = xmlconfig.DocumentElement;
+            if (admin == null || root == null || root.Name != "Admin")
+                return false;
+
+            foreach (XmlNode node in root.ChildNodes)
+            {
+                XmlElement element = node as XmlElement;
+                if (element == null)
+                    continue;
+                if (element.Name != "OutboundActivity" || element.GetAttribute("operation") != "update")
+                    return false;
+                foreach (XmlNode child in element.ChildNodes)
+                {
+                    if (child is XmlElement && child.Name != "Paused")
+                        return false;
+                }
+                OutboundActivity outboundActivity = admin.GetOutboundActivity(element.GetAttribute("id"));
+                if (outboundActivity == null || !(admin.HasSupervisorPowerRight(userId, outboundActivity) ?? false))
+                    return false;
+            }
+            return true;
         }
 
         public override ExtensionParameter[] Parameters

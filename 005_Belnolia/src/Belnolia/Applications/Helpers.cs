@@ -2601,19 +2601,19 @@ namespace Belnolia.Applications
                 if (modifiedProperties.Contains("GroupKey"))
                     item.GroupKey = data.GroupKey;
 
-                // The nested converters get the whole list unprefixed, so their inner fields match
-                // bare names such as "Action" or "WrapupTime".
+                // The nested converters get their own keys with the settings-name prefix removed,
+                // so their inner fields match bare names such as "Action" or "WrapupTime".
                 if (modifiedProperties.Contains("AddressBookSettings"))
-                    item.AddressBookSettings = ToAddressBookSettings(data.AddressBookSettings, modifiedProperties);
+                    item.AddressBookSettings = ToAddressBookSettings(data.AddressBookSettings, modifiedProperties.Where(str => str.StartsWith("AddressBookSettings.")).Select(str => str.Substring("AddressBookSettings".Length + 1)));
 
                 if (modifiedProperties.Contains("PostWrapupSettings"))
-                    item.PostWrapupSettings = ToPostWrapupSettings(data.PostWrapupSettings, modifiedProperties);
+                    item.PostWrapupSettings = ToPostWrapupSettings(data.PostWrapupSettings, modifiedProperties.Where(str => str.StartsWith("PostWrapupSettings.")).Select(str => str.Substring("PostWrapupSettings".Length + 1)));
 
                 if (modifiedProperties.Contains("ActionSettings"))
-                    item.ActionSettings = ToActionSettings(data.ActionSettings, modifiedProperties);
+                    item.ActionSettings = ToActionSettings(data.ActionSettings, modifiedProperties.Where(str => str.StartsWith("ActionSettings.")).Select(str => str.Substring("ActionSettings".Length + 1)));
 
                 if (modifiedProperties.Contains("RecordingPersistenceSettings"))
-                    item.RecordingPersistenceSettings = ToRecordingPersistenceSettings(data.RecordingPersistenceSettings, modifiedProperties);
+                    item.RecordingPersistenceSettings = ToRecordingPersistenceSettings(data.RecordingPersistenceSettings, modifiedProperties.Where(str => str.StartsWith("RecordingPersistenceSettings.")).Select(str => str.Substring("RecordingPersistenceSettings".Length + 1)));
 
                 if (modifiedProperties.Contains("Argued"))
                 {

@@ -38,13 +38,18 @@ namespace ZalriRex.ApplicationServer
 			}
 			else if (bits.Length == 4)
 			{
-				AddressRange range = new AddressRange();
-				byte[] b = IPAddress.Parse(parts[0]).GetAddressBytes();
+				IPAddress address = IPAddress.Parse(parts[0]);
+				byte[] b = address.GetAddressBytes();
+				byte[] lower = new byte[4];
+				byte[] upper = new byte[4];
+				AddressRange range = new AddressRange(address.AddressFamily, lower, upper);
 
 				for (int i = 0; i < 4; i++)
 				{
 					range.m_RangeValue |= ((uint) b[i]) << (i * 8);
 					range.m_MaskValue |= ((uint) Convert.ToByte(bits[i])) << (i * 8);
+					lower[i] = (byte) (b[i] & Convert.ToByte(bits[i]));
+					upper[i] = (byte) (b[i] | ~Convert.ToByte(bits[i]));
 				}
 
 				return range;

@@ -77,6 +77,7 @@ namespace ZalriRex.ApplicationServer
 			if (source != null)
 			{
 				n = source.Read(Data, Count, n);
+				Count += n;
 			}
 			return n;
 		}

@@ -35,9 +35,9 @@ namespace ZalriRex.Data
 
             if (ar.Length > 1)
             {
-               // Because the design keys are non-empty by now, only their Initial Catalog follows
-               // this part; their other keys keep the first part's values.
-               Load(ar[1]);
+               // Only the runtime keys take this part; the design keys keep the first part's
+               // values, including their Initial Catalog.
+               Load(m_ConnectionKeys, ar[1], false);
             }
 
             if (ar.Length > 2)
@@ -342,13 +342,18 @@ namespace ZalriRex.Data
         }
         public string ToProtectedString()
         {
-            // Only keys spelled "Password" are masked, case-insensitively; aliases such as "Pwd"
-            // are written in clear text.
-            return string.Join(";", m_DesignConnectionKeys.Select(a => a.Key + "=" + (a.Key.Equals("Password", StringComparison.InvariantCultureIgnoreCase) ? "*****" : a.Value))) +
+            // Keys spelled "Password" or its alias "Pwd" are masked, case-insensitively.
+            return string.Join(";", m_DesignConnectionKeys.Select(a => a.Key + "=" + (IsPasswordKey(a.Key) ? "*****" : a.Value))) +
             "<||>" +
-            string.Join(";", m_ConnectionKeys.Select(a => a.Key + "=" + (a.Key.Equals("Password", StringComparison.InvariantCultureIgnoreCase) ? "*****" : a.Value))) +
+            string.Join(";", m_ConnectionKeys.Select(a => a.Key + "=" + (IsPasswordKey(a.Key) ? "*****" : a.Value))) +
             "<||>" +
             string.Join(";", ReplacementList);
+        }
+
+        private static bool IsPasswordKey(string key)
+        {
+            var k = (key ?? "").Trim();
+            return k.Equals("Password", StringComparison.InvariantCultureIgnoreCase) || k.Equals("Pwd", StringComparison.InvariantCultureIgnoreCase);
         }
 
         /// <summary>

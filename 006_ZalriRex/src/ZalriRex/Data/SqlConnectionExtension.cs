@@ -15,7 +15,8 @@ namespace ZalriRex.Data
         }
 
         /// <summary>
-        /// Keeps retrying Open every 100 ms until it succeeds. The default timeout of -1 retries
+        /// Keeps retrying Open every 100 ms after SQL errors until it succeeds; failed logins and
+        /// other errors are thrown to the caller. The default timeout of -1 retries
         /// forever. For other values, the timeout in milliseconds is checked only after a failed
         /// attempt, so timeout 0 still allows one attempt plus a 100 ms sleep.
         /// </summary>
@@ -34,7 +35,7 @@ namespace ZalriRex.Data
 
                     return true;
                 }
-                catch (Exception)
+                catch (SqlException ex) when (ex.Number != 18456)
                 {
                     // This sleep comes before the timeout check, so a false result arrives at
                     // least 100 ms after the last failure.

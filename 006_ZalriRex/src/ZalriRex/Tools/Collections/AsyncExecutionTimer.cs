@@ -158,7 +158,7 @@ namespace ZalriRex.Tools.Collections
 					}
 					#endregion
 				}
-			} while (m_Thread != null && owner != null && owner.Wait(m_CheckTime));
+			} while (owner != null && owner.Wait(m_CheckTime));
 		}
 		#endregion
 

@@ -35,8 +35,9 @@ namespace ZalriRex.Tools.Collections
             //This will be overridden by any supplied method name or the ObjectType.
             if (recycleMethod != null)
             {
-                try { this.m_RecycleMethod = ObjectType.GetMethod(recycleMethod, new Type[0]); if (this.m_RecycleMethod == null) throw new NullReferenceException("Recycle method '" + recycleMethod + "\x28\x29' does not exist in type '" + ObjectType.Name + "'"); }
+                try { this.m_RecycleMethod = ObjectType.GetMethod(recycleMethod, new Type[0]); }
                 catch {}
+                if (this.m_RecycleMethod == null) throw new NullReferenceException("Recycle method '" + recycleMethod + "\x28\x29' does not exist in type '" + ObjectType.Name + "'");
             }
             else
             {
@@ -146,7 +147,7 @@ namespace ZalriRex.Tools.Collections
                     Monitor.Exit(this);
                 }
 
-                if (this.m_Instances > this.m_MaxInstances) MaxInstances = this.m_MinInstances;
+                if (this.m_MaxInstances > 0 && this.m_Instances > this.m_MaxInstances) MaxInstances = this.m_MinInstances;
             }
         }
 
@@ -252,6 +253,7 @@ namespace ZalriRex.Tools.Collections
                     if (this.m_Instances < this.m_MaxInstances || this.m_MaxInstances < 0)
                     {
                         item = CreateInstance();
+                        this.m_Instances++;
                     }
                     //Otherwise wait for one to become available if required
                     else if (Wait)

@@ -171,6 +171,8 @@ namespace ZalriRex.Tools.Communications
 			string s = null;
 			int i, off = 0;
 			byte c;
+			lock(this)
+			{
 			if (m_BufferPos == 0)
 				return null;
 
@@ -258,6 +260,7 @@ namespace ZalriRex.Tools.Communications
 					m_BufferPos = 0;
 				}
 			}
+			}
 			if (s != null)
 				Debug.Write("<-- " + s);
 
@@ -266,6 +269,8 @@ namespace ZalriRex.Tools.Communications
 
 		public byte[] ReadChunk(int chunkSize)
 		{
+			lock(this)
+			{
 			int off = 0;
 			if (m_SensingDone)
 			{
@@ -295,6 +300,7 @@ namespace ZalriRex.Tools.Communications
 
 			// We don't have enough data to read
 			return null;
+			}
 		}
 
 		public int WriteLine(string text)

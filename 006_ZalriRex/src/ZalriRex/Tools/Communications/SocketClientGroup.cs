@@ -85,9 +85,9 @@ namespace ZalriRex.Tools.Communications {
                 // SortedList.Add throw.
                 client.m_SocketGroupKey = client.Socket.GetHashCode();
                 m_Clients.Add(client.m_SocketGroupKey, client);
-                // The first client starts the thread. A later re-add after emptying starts a new
-                // thread even if the queued check has not yet run.
-                if (m_Clients.Count == 1) {
+                // The first client starts the thread. A later re-add after emptying keeps the
+                // running thread if the queued check has not yet run.
+                if (m_Thread == null) {
                     m_Thread = new ControlledThread(SocketClientGroupThread, "Socket Client Group").Start();
                 }
             }

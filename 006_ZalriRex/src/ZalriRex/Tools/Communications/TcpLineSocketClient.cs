@@ -98,7 +98,8 @@ namespace ZalriRex.Tools.Communications
 						{
 							if (m_ExpectedRawData > 0)
 							{
-								if (m_ReceivePos < m_ExpectedRawData)
+								int skip = m_ReceiveBuffer[0] == 0x0A ? 1 : 0;
+								if (m_ReceivePos < m_ExpectedRawData + skip)
 								{
 									// We don't have enough data
 									break;
@@ -107,14 +108,14 @@ namespace ZalriRex.Tools.Communications
 								Debug.Write(string.Format("<-- raw {0} bytes", m_ExpectedRawData));
 
 								// We got enough data, lets send it without touching it
-								CallDataProcessor(m_ReceiveBuffer, m_ReceiveBuffer[0] == 0x0A ? 1 : 0, m_ExpectedRawData);
+								CallDataProcessor(m_ReceiveBuffer, skip, m_ExpectedRawData);
 
 								// Move packet to start of buffer
-								int overflow = m_ReceivePos - m_ExpectedRawData;
+								int overflow = m_ReceivePos - (m_ExpectedRawData + skip);
 								if (overflow > 0)
-									Buffer.BlockCopy(m_ReceiveBuffer, m_ExpectedRawData, m_ReceiveBuffer, 0, overflow);
+									Buffer.BlockCopy(m_ReceiveBuffer, m_ExpectedRawData + skip, m_ReceiveBuffer, 0, overflow);
 
-								m_ReceivePos -= m_ExpectedRawData;
+								m_ReceivePos -= m_ExpectedRawData + skip;
 								m_ExpectedRawData = 0;
 								scanPos = 0;
 							}

@@ -146,7 +146,7 @@ namespace ZalriRex.Tools.Communications
 											stored = 0;
 											while(stored < bytesRead)
 											{
-												added = client.Store(buffer, 0, bytesRead);
+												added = client.Store(buffer, stored, bytesRead - stored);
 												if (added == 0)
 												{
 													// Max buffer reached lets send what we have

@@ -161,10 +161,10 @@ namespace ZalriRex.Tools.Communications
                         int totalStored = 0;
                         while (totalStored < count)
                         {
-                            // The whole datagram is offered again on each pass, and the loop stops
-                            // when Store returns 0. ClientDataReady fires once per successful
-                            // Store.
-                            int stored = client.Store(buffer, 0, count);
+                            // The part of the datagram not yet stored is offered on each pass, and
+                            // the loop stops when Store returns 0. ClientDataReady fires once per
+                            // successful Store.
+                            int stored = client.Store(buffer, totalStored, count - totalStored);
                             if (stored == 0)
                             {
                                 break; // data not stored

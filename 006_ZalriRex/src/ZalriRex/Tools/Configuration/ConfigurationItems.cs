@@ -26,7 +26,7 @@ namespace ZalriRex.Tools.Configuration
 
         public ConfigurationItem this[string name]
         {
-            get { return m_Properties[name] as ConfigurationItem; }
+            get { return m_SubItems[name] as ConfigurationItem; }
         }
 
         public event ConfigurationValueChangeDelegate ConfigurationValueChange
@@ -77,6 +77,12 @@ namespace ZalriRex.Tools.Configuration
                     {
                         modifiedValues.Add(oldValue.Name);
                     }
+                }
+
+                m_Properties.Clear();
+                foreach (DictionaryEntry entry in newProperties)
+                {
+                    m_Properties.Add(entry.Key, entry.Value);
                 }
             }
 

@@ -94,7 +94,7 @@ namespace ZalriRex.Tools.Configuration
                 #region Attempt Container Conversion
                 if (!unresolved)
 				{
-				    if (pri.PropertyType is IList)
+				    if (typeof(IList).IsAssignableFrom(pri.PropertyType))
 					{
 						IList container = (IList)pri.GetValue(target, null);
 						if (container == null)
@@ -114,7 +114,7 @@ namespace ZalriRex.Tools.Configuration
 						}
 						if (container != null)
 						{
-							container.Add(converted);
+							container.Add(child.InnerText);
 							unresolved = true;
 						}
 					}

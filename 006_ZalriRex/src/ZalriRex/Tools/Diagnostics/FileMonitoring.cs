@@ -19,7 +19,7 @@ namespace ZalriRex.Tools.Diagnostics
         /// every FileMonitoring instance.
         /// </summary>
         private static int m_LogSplitMinutes = 24 * 60;
-        private StreamWriter m_LogStream = null;
+        private static StreamWriter m_LogStream = null;
         private static int m_LogLastSplit = 0;
 
         static FileMonitoring()

@@ -20,6 +20,8 @@ namespace ZalriRex.Tools.Threading
 		private PerformanceCounter m_ProcessingCounter = null;
 		private PerformanceCounter m_TotalCounter = null;
 		private bool m_AllowEnqueueBeforeStart = false;
+		private string m_ThreadName = "QueueProcessingThread";
+		private ThreadPriority m_ThreadPriority = ThreadPriority.Normal;
 		internal object SequenceID = null;
 		private static ArrayList m_OutOfPoolThreads = new ArrayList();
 		private static IMonitoring m_Monitoring = null;
@@ -297,7 +299,7 @@ namespace ZalriRex.Tools.Threading
 				try
 				{
 					if (m_Thread != null) m_Thread.Abort();
-					m_QueueEvent.Close();
+					if (m_QueueEvent != null) m_QueueEvent.Close();
 				}
 				finally
 				{
@@ -332,6 +334,9 @@ namespace ZalriRex.Tools.Threading
 							try { m_Thread.Abort(); m_QueueEvent.Close(); }
 							catch {}
 							m_Thread = new Thread(new ThreadStart(this.ProcessingLoop));
+							m_Thread.Name = m_ThreadName;
+							m_Thread.IsBackground = true;
+							m_Thread.Priority = m_ThreadPriority;
 							m_QueueEvent = new ManualResetEvent(m_Queue.Count > 0);
 							m_Thread.Start();
 						}
@@ -406,10 +411,11 @@ namespace ZalriRex.Tools.Threading
 				{
 					while (WorkItem.Count > 0)
 					{
-						this.Enqueue(WorkItem.Dequeue(), Processor);
+						this.Enqueue(WorkItem.Peek(), Processor);
+						WorkItem.Dequeue();
 					}
 				}
-				catch {}
+				catch { throw; }
 			}
 		}
 
@@ -434,10 +440,11 @@ namespace ZalriRex.Tools.Threading
 				{
 					while (WorkItem.Count > 0)
 					{
-						this.Enqueue(WorkItem.Dequeue(), Processor);
+						this.Enqueue(WorkItem.Peek(), Processor);
+						WorkItem.Dequeue();
 					}
 				}
-				catch { }
+				catch { throw; }
 			}
 		}
 
@@ -573,6 +580,8 @@ namespace ZalriRex.Tools.Threading
 			if (m_Pool == null)
 				lock (m_OutOfPoolThreads)
 					m_OutOfPoolThreads.Remove(this);
+			m_ThreadName = Thread.CurrentThread.Name;
+			m_ThreadPriority = Thread.CurrentThread.Priority;
 			// Clearing m_Thread is the signal EndStop polls for a clean exit.
 			m_Thread = null;
 

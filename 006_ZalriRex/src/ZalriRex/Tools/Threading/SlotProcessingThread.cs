@@ -195,7 +195,8 @@ namespace ZalriRex.Tools.Threading
 		{
 			for (int i = 0; i < TimeOut/100; i++)
 			{
-				if (m_Thread == null)
+				Thread t = m_Thread;
+				if (t == null || !t.IsAlive)
                 {
                     break;
                 }
@@ -206,8 +207,8 @@ namespace ZalriRex.Tools.Threading
 				try
 				{
 					if (m_Thread != null) m_Thread.Abort();
-					m_QueueEvent.Close();
-					m_IdleEvent.Close();
+					if (m_QueueEvent != null) m_QueueEvent.Close();
+					if (m_IdleEvent != null) m_IdleEvent.Close();
 				}
 				finally
 				{
@@ -246,6 +247,9 @@ namespace ZalriRex.Tools.Threading
 				WorkItem = ListItem;
 			}
 			
+			if (m_QueueEvent == null || m_IdleEvent == null)
+				throw new InvalidOperationException("The processing thread is not running.");
+
 			bool Blocked = false;
 			while (WorkItem != null)
 			{

@@ -39,9 +39,10 @@ namespace ZenbeTix
 
             try
             {
-                // Out and ref arguments are not copied back; the reply reports zero out arguments.
-                var result = method.Invoke(m_Instance, callMsg.InArgs);
-                return new ReturnMessage(result, null, 0, callMsg.LogicalCallContext, callMsg);
+                // Out and ref arguments are copied back in the reply.
+                object[] args = callMsg.Args;
+                var result = method.Invoke(m_Instance, args);
+                return new ReturnMessage(result, args, args.Length, callMsg.LogicalCallContext, callMsg);
             }
             catch (Exception ex)
             {
@@ -51,7 +52,7 @@ namespace ZenbeTix
 
                 // gloss over the exception - it is in the isolated domain.
                 // also return a blank result just in case callers are expecting to get back something
-                if (method.ReturnType != null && method.ReturnType.IsValueType)
+                if (method.ReturnType != null && method.ReturnType != typeof(void) && method.ReturnType.IsValueType)
                     return new ReturnMessage(Activator.CreateInstance(method.ReturnType), null, 0, callMsg.LogicalCallContext, callMsg);
 
                 // Reference types and void methods get null back; value types got a

@@ -158,8 +158,6 @@ namespace Belnolia.Controls.TaskRunner
                     lvi.ImageIndex = 2;
                     lvi.SubItems["clhStatus"].Text = "Success";
 
-                    task.TaskResult = TaskItem.TaskResults.Success;
-
                     m_TaskInfoSucces++;
                     this.UpdateTaskLabels();
 
@@ -174,8 +172,12 @@ namespace Belnolia.Controls.TaskRunner
                     // Autorun next task when success
                     if (!String.IsNullOrEmpty(task.NextTaskId))
                     {
-                        this.RunTask(task.NextTaskId);
+                        TaskItem next = this.lstTasks.Items.ContainsKey(task.NextTaskId) ? this.lstTasks.Items[task.NextTaskId].Tag as TaskItem : null;
+                        // A task still running leads to this one: a chain back to it is not followed.
+                        if (next == null || next.TaskResult != TaskItem.TaskResults.Running)
+                            this.RunTask(task.NextTaskId);
                     }
+                    task.TaskResult = TaskItem.TaskResults.Success;
                 }
                 catch (Exception ex)
                 {

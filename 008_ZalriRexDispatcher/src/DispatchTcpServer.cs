@@ -42,7 +42,7 @@ namespace ZalriRex.Dispatcher
 
 		void OnLine(IDispatcher dispatcher, string cmd)
 		{
-			if(cmd != null && cmd.Length>0)
+			if(cmd != null && cmd.Trim().Length>0)
 			{
 				string[] args = cmd.Split(new char[] {' '}, 2, StringSplitOptions.RemoveEmptyEntries);
 

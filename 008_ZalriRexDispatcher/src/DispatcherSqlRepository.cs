@@ -249,7 +249,7 @@ END", m_TableName), DbRole.WebAppRole, DbPermission.ExecStoredProc);
 		{
 			if (string.IsNullOrEmpty(key))
 			{
-				return false;
+				return null;
 			}
 
 			SqlConnection conn = m_ConnectionProperties.CreateConnection();
@@ -289,7 +289,7 @@ END", m_TableName), DbRole.WebAppRole, DbPermission.ExecStoredProc);
 				comm.Dispose();
 				conn.Dispose();
 			}
-			return false;
+			return null;
 		}
 
 		public IDispatcherData[] Retrieve(DispatcherItemTypes item, string itemId)

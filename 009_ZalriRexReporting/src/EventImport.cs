@@ -586,8 +586,8 @@ namespace ZalriRex.Reporting
 							(OriginatorType)_Parameters[EventClassData.OriginatorType],
 							(string)_Parameters[EventClassData.OriginatorId],
 							int.Parse((string)_Parameters[EventClassData.TotalAttempts]),
-							(bool)_Parameters[EventClassData.ConsiderForFallback],
-							(bool)_Parameters[EventClassData.IsRouted]
+							bool.Parse((string)_Parameters[EventClassData.ConsiderForFallback]),
+							bool.Parse((string)_Parameters[EventClassData.IsRouted])
 						);
 						break;
 					case EventClassNames.ContactTerminated:
@@ -1042,7 +1042,7 @@ namespace ZalriRex.Reporting
 							(TimeSpan)_Parameters[EventClassData.TimezoneOffset],
 							(string)_Parameters[EventClassData.SiteId],
 							(string)_Parameters[EventClassData.ServerId],
-							(string)_Parameters[EventClassData.Reason]
+							_Parameters[EventClassData.Reason].ToString()
 						);
 						break;
 					case EventClassNames.ContactPreview:
@@ -1125,7 +1125,7 @@ namespace ZalriRex.Reporting
 							(string)_Parameters[EventClassData.LogMessage],
 							(string)_Parameters[EventClassData.CallId],
 							int.Parse((string)_Parameters[EventClassData.Severity]),
-							(string)_Parameters[EventClassData.OriginatorType]
+							_Parameters[EventClassData.OriginatorType].ToString()
 						);
 						break;
 

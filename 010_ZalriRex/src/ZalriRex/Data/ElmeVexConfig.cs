@@ -969,7 +969,10 @@ namespace ZalriRex.Data
                     MonitoringLog("DatabaseTimout=" + aDbTimeout.ToString() + " for " + iCounter.ToString(), MonitoringLevel.Debug);
                     // If this constructor throws, the outer catch ends the loop and the entries
                     // already added stay in the list.
-                    mSecEventServerConnectionInfo.Add(new ConnectionInfo(aConnectionProperties, aDatabaseDBType, false, isMultiTable, aDbTimeout, isDatabaseUpdate));
+                    if (aNext)
+                    {
+                        mSecEventServerConnectionInfo.Add(new ConnectionInfo(aConnectionProperties, aDatabaseDBType, false, isMultiTable, aDbTimeout, isDatabaseUpdate));
+                    }
 
                     iCounter += 1;
                 }

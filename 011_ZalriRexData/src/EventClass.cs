@@ -105,8 +105,11 @@ namespace ZalriRex.Data
                             // Enum.Parse is case-sensitive and throws when no member matches. The
                             // failure is logged, and the plain property name is then used as the
                             // key, so one message can mix numeric and named keys.
-                            m_Monitoring.Log("WRN: converting property name " + paramName + " to enum", "Events.EncodeParameter", MonitoringLevel.Medium);
-                            m_Monitoring.Log(ex.ToString(), "Events.EncodeParameter", MonitoringLevel.Medium);
+                            if (m_Monitoring != null)
+                            {
+                                m_Monitoring.Log("WRN: converting property name " + paramName + " to enum", "Events.EncodeParameter", MonitoringLevel.Medium);
+                                m_Monitoring.Log(ex.ToString(), "Events.EncodeParameter", MonitoringLevel.Medium);
+                            }
                         }
 
 
@@ -123,7 +126,8 @@ namespace ZalriRex.Data
             catch (Exception ex)
             {
                 // A failed encode looks the same to the caller as an event with nothing to encode.
-                m_Monitoring.Log(ex.ToString(), "Events.EncodeParameter", MonitoringLevel.Critical);
+                if (m_Monitoring != null)
+                    m_Monitoring.Log(ex.ToString(), "Events.EncodeParameter", MonitoringLevel.Critical);
                 return "";
             }
         }

@@ -31,7 +31,7 @@ namespace ZalriRex.Data
             // The time is captured once at construction, and the offset is taken for that same
             // instant, so a daylight-saving change is reflected correctly.
             m_UTCDateTime = DateTime.UtcNow;
-            m_TimezoneOffset = TimeZone.CurrentTimeZone.GetUtcOffset(m_UTCDateTime);
+            m_TimezoneOffset = TimeZone.CurrentTimeZone.GetUtcOffset(m_UTCDateTime.ToLocalTime());
         }
 
         /// <summary>

@@ -218,6 +218,7 @@ namespace Belnolia.Applications
 				// The sponsor is not released here; unloading the domain ends the engine
 				// regardless.
 				AppDomain.Unload(m_ReportingDomain);
+				m_ReportingDomain = null;
 				return true;
 			}
 			return false;

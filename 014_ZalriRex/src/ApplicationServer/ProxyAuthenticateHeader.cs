@@ -32,9 +32,9 @@ namespace ZalriRex.ApplicationServer
 
                     System.Collections.Specialized.StringDictionary args = new System.Collections.Specialized.StringDictionary();
 
-                    // Splitting on every comma also breaks quoted values that hold commas; such
-                    // pairs lack '=' and fall into the catch.
-                    string[] pairs = m_HeaderValue.Substring(idxSpace + 1).Split(new char[] { ',' });
+                    // Pairs are split on commas outside quoted values, so quoted commas stay
+                    // within their pair.
+                    string[] pairs = SplitOutsideQuotes(m_HeaderValue.Substring(idxSpace + 1));
                     foreach (string pair in pairs)
                     {
                         string[] nameValue = pair.Split(NAME_VALUE_SEPARATOR, 2);
@@ -50,6 +50,32 @@ namespace ZalriRex.ApplicationServer
                     return null;
                 }
             }
+        }
+
+        private static string[] SplitOutsideQuotes(string value)
+        {
+            System.Collections.Generic.List<string> parts = new System.Collections.Generic.List<string>();
+            bool inQuotes = false;
+            int start = 0;
+            for (int i = 0; i < value.Length; i++)
+            {
+                char c = value[i];
+                if (c == '\\' && inQuotes)
+                {
+                    i++;
+                }
+                else if (c == '\"')
+                {
+                    inQuotes = !inQuotes;
+                }
+                else if (c == ',' && !inQuotes)
+                {
+                    parts.Add(value.Substring(start, i - start));
+                    start = i + 1;
+                }
+            }
+            parts.Add(value.Substring(start));
+            return parts.ToArray();
         }
     }
 }

@@ -128,6 +128,12 @@ namespace ZalriRex.ApplicationServer
             catch (Exception ex)
             {
                 Monitoring.Log(ex);
+                if (m_DisplayName == null)
+                    m_DisplayName = string.Empty;
+                if (m_Uri == null)
+                    m_Uri = new SipURI();
+                if (m_strParams == null)
+                    m_strParams = string.Empty;
             }
         }
 

@@ -576,7 +576,7 @@ namespace ZalriRex.ApplicationServer
       }
 
 			// Check whether there is any trailing data
-			if (i < a.Length)
+			if ((i < a.Length) && !((i == a.Length - 1) && (a[i].Length == 0)))
 			{
 				m_Malformed = true;
 				return;

@@ -782,7 +782,7 @@ namespace ZalriRex.ApplicationServer
         /// <summary>Converts an object to HTTP headers</summary>
         public HttpHeaders ToHttpHeaders()
         {
-            // Output order is fixed: Via, Route, Record-Route (compact branch only), From, To,
+            // Output order is fixed: Via, Route, Record-Route, From, To,
             // Call-ID, CSeq, Max-Forwards, Contact, the pass-through headers, then the optional
             // ones.
             HttpHeaders headers = new HttpHeaders();
@@ -901,8 +901,8 @@ namespace ZalriRex.ApplicationServer
             }
             else
             {
-                // In the full-name branch no Record-Route headers are written, even when the
-                // collection holds entries.
+                // In the full-name branch Record-Route headers are written after Route, as in
+                // the compact branch.
                 for (int i = 0; i < m_ViaHeader.Count; i++)
                 {
                     headers.Add(ViaHeaderCollection.HeaderName, m_ViaHeader[i].ToString());
@@ -911,6 +911,11 @@ namespace ZalriRex.ApplicationServer
                 for (int i = 0; i < m_RouteHeader.Count; i++)
                 {
                     headers.Add(RouteHeaderCollection.HeaderName, m_RouteHeader[i].ToString());
+                }
+
+                for (int i = 0; i < m_RecordRouteHeader.Count; i++)
+                {
+                    headers.Add(RecordRouteHeaderCollection.HeaderName, m_RecordRouteHeader[i].ToString());
                 }
 
                 headers.Add(FromHeader.HeaderName, m_FromHeader.ToString());

@@ -536,11 +536,11 @@ namespace ZalriRex.ApplicationServer
             {
                 sipReq.SipHeaders.Others.Add("Call-Info", uri.Headers["Call-Info"].Value);
             }
-            if (uri.Headers["P-Asserted-Identity"] != null)
+            if (uri.Headers["P-Asserted-Identity"] != null && chanset != null)
             {
                 // The header value is a format template: {0} becomes empty, {1} the channel's
                 // private address and {2} its private port. This runs before the chanset null
-                // check below, so a null chanset throws here instead of returning null.
+                // check below, so it is skipped when chanset is null and the check returns null.
                 sipReq.SipHeaders.Others.Add("P-Asserted-Identity",
                     string.Format(uri.Headers["P-Asserted-Identity"].Value, string.Empty, chanset.PrivateAddress.ToString(), chanset.PrivatePort));
             }
@@ -548,7 +548,7 @@ namespace ZalriRex.ApplicationServer
             {
                 sipReq.SipHeaders.Others.Add("Privacy", uri.Headers["Privacy"].Value);
             }
-            if (uri.Headers["Remote-Party-ID"] != null)
+            if (uri.Headers["Remote-Party-ID"] != null && chanset != null)
             {
                 sipReq.SipHeaders.Others.Add("Remote-Party-ID",
                     string.Format(uri.Headers["Remote-Party-ID"].Value, string.Empty, chanset.PrivateAddress.ToString(), chanset.PrivatePort));

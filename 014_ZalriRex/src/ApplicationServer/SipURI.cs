@@ -87,6 +87,8 @@ namespace ZalriRex.ApplicationServer
 				else if (rawstring.Substring(0, x).Contains("@"))
 				{
 					m_Secure						= false;
+
+					x								= -1;
 				}
 				else
 				{
@@ -194,9 +196,12 @@ namespace ZalriRex.ApplicationServer
 					{
 						m_Host						= hostport.Substring(0, x);
 
-						// int.Parse throws FormatException on a non-numeric port such as
-						// "host:abc", so the constructor fails instead of setting InvalidReason.
-						m_Port						= int.Parse(hostport.Substring(x + 1));
+						// A non-numeric port such as "host:abc" sets InvalidReason and leaves the
+						// port at 0.
+						if (!int.TryParse(hostport.Substring(x + 1), out m_Port))
+						{
+							m_InvalidReason			= string.Format("Invalid port in uri: {0}", rawstring);
+						}
 					}
 					else
 					{
@@ -211,7 +216,10 @@ namespace ZalriRex.ApplicationServer
 					{
 						m_Host						= sHostport.Substring(0, x);
 
-						m_Port						= int.Parse(sHostport.Substring(x + 1));
+						if (!int.TryParse(sHostport.Substring(x + 1), out m_Port))
+						{
+							m_InvalidReason			= string.Format("Invalid port in uri: {0}", rawstring);
+						}
 					}
 					else
 					{
@@ -385,7 +393,7 @@ namespace ZalriRex.ApplicationServer
 		{
 			get
 			{
-				return !string.IsNullOrEmpty(m_Host);
+				return !string.IsNullOrEmpty(m_Host) && string.IsNullOrEmpty(m_InvalidReason);
 			}
 		}
 
@@ -1052,8 +1060,7 @@ namespace ZalriRex.ApplicationServer
 			/// <summary>
 			/// Parameters are walked in sorted-key order. A parameter present on only one side is
 			/// ignored, unless it is method, ttl, user or maddr, in which case the result is -1
-			/// whichever side holds it. Because of that, a.CompareTo(b) and b.CompareTo(a) can both
-			/// be -1.
+			/// when this side holds it and 1 when the other side does.
 			/// </summary>
 			public int CompareTo(UriParametersCollection other)
 			{
@@ -1102,7 +1109,7 @@ namespace ZalriRex.ApplicationServer
 							|| (other.m_Params.Values[rhs] is UserUriParameter)
 							|| (other.m_Params.Values[rhs] is MaddrUriParameter))
 						{
-							return -1;
+							return 1;
 						}
 
 						rhs++;
@@ -1129,7 +1136,7 @@ namespace ZalriRex.ApplicationServer
 						|| (other.m_Params.Values[rhs] is UserUriParameter)
 						|| (other.m_Params.Values[rhs] is MaddrUriParameter))
 					{
-						return -1;
+						return 1;
 					}
 
 					rhs++;

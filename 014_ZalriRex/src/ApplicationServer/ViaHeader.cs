@@ -229,8 +229,8 @@ namespace ZalriRex.ApplicationServer
         /// <summary>
         /// Parses text such as "SIP/2.0/UDP host:5060;branch=x". The first two '/' split off the
         /// version, the first space splits off the transport, and the first ';' splits off the
-        /// parameters. On any failure the error is logged and the fields stay unset, so m_Params
-        /// may be null.
+        /// parameters. On any failure the error is logged and the fields not yet set fall back
+        /// to empty values.
         /// </summary>
         public ViaHeader(string rawstring)
         {
@@ -288,6 +288,14 @@ namespace ZalriRex.ApplicationServer
             catch (Exception ex)
             {
                 Monitoring.Log(ex);
+                if (m_Host == null)
+                    m_Host = string.Empty;
+                if (m_sentBy == null)
+                    m_sentBy = m_Host;
+                if (m_strParams == null)
+                    m_strParams = string.Empty;
+                if (m_Params == null)
+                    m_Params = new ViaHeaderParametersCollection();
             }
         }
 

@@ -33,12 +33,16 @@ namespace ZalriRex.ApplicationServer
 
                     System.Collections.Specialized.StringDictionary args = new System.Collections.Specialized.StringDictionary();
 
-                    // Commas inside quoted values also split here, so a pair can lack '=' and end
-                    // in the catch below.
+                    // Commas inside quoted values also split here, so a pair can lack '='; such
+                    // fragments are skipped.
                     string[] pairs = m_HeaderValue.Substring(idxSpace + 1).Split(new char[] { ',' });
                     foreach (string pair in pairs)
                     {
                         string[] nameValue = pair.Split(NAME_VALUE_SEPARATOR, 2);
+                        if (nameValue.Length < 2)
+                        {
+                            continue;
+                        }
                         // Keys are lowercased so "Realm" and "realm" match; a repeated key throws
                         // and yields null.
                         args.Add(nameValue[0].Trim(PAIR_SEPARATOR).ToLowerInvariant(), nameValue[1].Trim(PAIR_SEPARATOR));

@@ -676,6 +676,7 @@ namespace ZalriRex.SipServer
                     // The user agent is updated even when the id does not change.
                     if (d.ID.Equals(deviceId))
                     {
+                        UACore.UnlockUpgradedWrite("35EFD44F-A667-43A0-91E8-E8BE387D4201");
                         return;
                     }
                     // The device is removed and added again, so all indexes are rebuilt under the
@@ -1544,7 +1545,7 @@ namespace ZalriRex.SipServer
             ResourceSettings rs = m_Resources.GetResourceSettingsByKey(resourceId);
             if (rs != null)
             {
-                return rs.GetResourceRole(ResourceRole.Recording).Uri;
+                return rs.GetResourceRole(ResourceRole.Recording)?.Uri;
             }
             return null;
         }

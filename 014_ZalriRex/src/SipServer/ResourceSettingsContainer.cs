@@ -225,7 +225,8 @@ namespace ZalriRex.SipServer
 
 		/// <summary>
 		/// Works on a snapshot copy so the lock is not held while matching. A sip: or sips: entry
-		/// matches any address containing '@' that ends with the entry's remainder. A bare entry
+		/// matches any address containing '@' that ends with the entry's remainder; a user@host
+		/// remainder must start the address or follow its scheme. A bare entry
 		/// must equal an address with no '@'. The first match in key order wins, and a null uri
 		/// throws.
 		/// </summary>
@@ -271,7 +272,7 @@ namespace ZalriRex.SipServer
 
 				if (bSips)
 				{
-					if (uri.Contains("@") && uri.EndsWith(uristring) && !string.IsNullOrEmpty(uristring))
+					if (uri.Contains("@") && EndsWithAtBoundary(uri, uristring) && !string.IsNullOrEmpty(uristring))
 					{
 						return resources[i].Location;
 					}
@@ -287,7 +288,7 @@ namespace ZalriRex.SipServer
 
 		/// <summary>
 		/// Despite the name, returns a settings key. A sip entry with '@' whose text ends the
-		/// deviceId returns at once, as does an exact match of a bare entry against a deviceId with
+		/// deviceId, starting it or following its scheme, returns at once, as does an exact match of a bare entry against a deviceId with
 		/// no '@'. A sip entry holding only a host records foundByUser. A bare entry equal to the
 		/// user part records foundByPn. Among these recorded matches the last one wins. Returns an
 		/// empty string when nothing matches.
@@ -355,7 +356,7 @@ namespace ZalriRex.SipServer
 					{
 						if (url.Contains("@"))
 						{
-							if (deviceId.EndsWith(url) && !string.IsNullOrEmpty(url))
+							if (EndsWithAtBoundary(deviceId, url) && !string.IsNullOrEmpty(url))
 							{
 								return resources[i].Key;
 							}
@@ -419,6 +420,18 @@ namespace ZalriRex.SipServer
 			}
 
 			return string.Empty;
+		}
+
+		private static bool EndsWithAtBoundary(string value, string suffix)
+		{
+			if (!value.EndsWith(suffix))
+			{
+				return false;
+			}
+
+			int start											= value.Length - suffix.Length;
+
+			return (start == 0) || !suffix.Contains("@") || (value[start - 1] == ':');
 		}
 		
 		#endregion

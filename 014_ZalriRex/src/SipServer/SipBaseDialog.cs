@@ -146,10 +146,10 @@ namespace ZalriRex.SipServer
 
                 m_CallID = InviteOrSubscribe.SipHeaders.CallID.ToString();
                 m_LocalTag = InviteOrSubscribe.SipHeaders.From.Parameters.Tag;
-                m_RemoteTag = ResponseOrNotify.SipHeaders.To.Parameters.Tag;
+                m_RemoteTag = ResponseOrNotify is SipRequest ? ResponseOrNotify.SipHeaders.From.Parameters.Tag : ResponseOrNotify.SipHeaders.To.Parameters.Tag;
 
                 m_LocalUri = InviteOrSubscribe.SipHeaders.From.Uri;
-                m_RemoteUri = ResponseOrNotify.SipHeaders.To.Uri;
+                m_RemoteUri = ResponseOrNotify is SipRequest ? ResponseOrNotify.SipHeaders.From.Uri : ResponseOrNotify.SipHeaders.To.Uri;
                 
                 m_ChannelKey = ResponseOrNotify.ClientChannel.ChannelSettingsKey;
 

@@ -119,6 +119,7 @@ namespace ZalriRex.SipServer
         /// <param name="response">Matched response.</param>
         public override void ProcessResponse(SipResponse response)
         {
+            UACore.Lock(this, "3B8E2A51-6C47-4F0D-9E21-A7D4C58B1F36", "ZalriRex.SipServer.SipClientNonInviteTransaction");
             try
             {
                 //Store received response.
@@ -127,7 +128,7 @@ namespace ZalriRex.SipServer
                 if (m_LastReceived.StatusCode >= 100 && m_LastReceived.StatusCode < 200)
                 {
                     // A provisional response after a final one is ignored. Proceeding on top of
-                    // Proceeding goes through the setter again, which schedules one more Timer E.
+                    // Proceeding leaves the running Timer E as it is.
                     switch (TransactionState)
                     {
                         //If in trying or proceeding, go to proceeding.
@@ -139,7 +140,6 @@ namespace ZalriRex.SipServer
                             TransactionState = NonInviteTransactionState.Proceeding;
                             break;
                         case NonInviteTransactionState.Proceeding:
-                            TransactionState = NonInviteTransactionState.Proceeding;
                             break;
                     }
                 }
@@ -168,6 +168,10 @@ namespace ZalriRex.SipServer
                 // Exceptions are logged and swallowed, so a caller never learns that processing
                 // failed.
                 Monitoring.Log(E.ToString(), "Transactions");
+            }
+            finally
+            {
+                UACore.Unlock(this, "3B8E2A51-6C47-4F0D-9E21-A7D4C58B1F36");
             }
         }
 
@@ -311,7 +315,7 @@ namespace ZalriRex.SipServer
         {
             // A branch carrying the magic cookie is matched on branch and sent-by alone. Without
             // it, the request URI, From tag, Call-ID, CSeq number and full top Via must all agree.
-            // Call-ID is compared as an object reference, not by value. Either way, a match also
+            // Call-ID is compared by its text value. Either way, a match also
             // requires the initial request to be CANCEL.
             if (request.SipHeaders.Via[0].Parameters.Branch != null && request.SipHeaders.Via[0].Parameters.Branch.StartsWith(BranchHeaderParameter.MagicCookie) == true)
             {
@@ -323,7 +327,7 @@ namespace ZalriRex.SipServer
                 //Best Effort    
                 return request.RequestLine.URI.CompareTo(m_InitialRequest.RequestLine.URI) == 0 &&
                 request.SipHeaders.From.Parameters.Tag == m_InitialRequest.SipHeaders.From.Parameters.Tag &&
-                (object)request.SipHeaders.CallID == (object)m_InitialRequest.SipHeaders.CallID &&
+                request.SipHeaders.CallID.ToString() == m_InitialRequest.SipHeaders.CallID.ToString() &&
                 request.SipHeaders.CSeq.Sequence == m_InitialRequest.SipHeaders.CSeq.Sequence &&
                 request.SipHeaders.Via[0].ToString() == m_InitialRequest.SipHeaders.Via[0].ToString() &&
                 m_InitialRequest.RequestLine.Method == SipRequest.Method.CANCEL;

@@ -34,12 +34,12 @@ namespace ZalriRex.SipServer
 
         IEnumerator<SipParty> IEnumerable<SipParty>.GetEnumerator()
         {
-            return m_CtiParties.Values.GetEnumerator();
+            return this.AppearenceList.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return m_CtiParties.Values.GetEnumerator();
+            return this.AppearenceList.GetEnumerator();
         }
 
         #endregion
@@ -106,17 +106,17 @@ namespace ZalriRex.SipServer
                     return true;
                 }
                 party = m_CtiParties[sipCall.Device];
+
+                if (party != null)
+                {
+                    // Runs under the write lock, so a concurrent Remove cannot drop the party
+                    // before the reference is added.
+                    party.AddRef(sipCall);
+                }
             }
             finally
             {
                 m_SyncObject.UnlockWrite("1458AD09-1CAA-4A67-BDC0-327A0208935A" /* DO NOT DELETE OR MODIFY THIS TAG: UA-Core.MRI */);
-            }
-
-            if (party != null)
-            {
-                // Runs outside the write lock. The party was found while the lock was held, so the
-                // lock is not needed to add the reference.
-                party.AddRef(sipCall);
             }
 
             return false;

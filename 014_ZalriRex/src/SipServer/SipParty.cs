@@ -333,7 +333,7 @@ namespace ZalriRex.SipServer
 				UACore.LockRead( m_SyncObject, "A49F5647-F819-46D5-8FE4-F3A08C40686E", "ZalriRex.SipServer.SipParty" );
 				try
 				{
-					m_Refs[m_RefCount - 1].HeldByAssociationId = null;
+					m_Refs[m_RefCount - 1].HeldByAssociationId = value;
 				}
 				finally
 				{

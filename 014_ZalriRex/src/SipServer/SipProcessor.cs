@@ -76,8 +76,11 @@ namespace ZalriRex.SipServer
                 info.AppendFormat("<H2>NAT mode:{0}</H2>", m_Core.Settings.NatMappingMode);
                 info.Append("<TABLE>");
 
-                for (int i = 0; i < m_Mappings.Count; i++)
-                    info.AppendFormat("<TR><TD>{0}</TD><TD>{1}</TD></TR>", m_Mappings.Keys[i], m_Mappings.Values[i]);
+                lock (m_Mappings)
+                {
+                    for (int i = 0; i < m_Mappings.Count; i++)
+                        info.AppendFormat("<TR><TD>{0}</TD><TD>{1}</TD></TR>", m_Mappings.Keys[i], m_Mappings.Values[i]);
+                }
                 
                 info.Append("</TABLE>");
 
@@ -101,7 +104,8 @@ namespace ZalriRex.SipServer
                 {
                     string newValue;
 
-                    m_Mappings.TryGetValue(key, out newValue);
+                    lock (m_Mappings)
+                        m_Mappings.TryGetValue(key, out newValue);
 
                     if (!string.IsNullOrEmpty(newValue))
                         sendPrm.FromString(newValue);
@@ -112,7 +116,8 @@ namespace ZalriRex.SipServer
                 string key = string.Format("{0}:{1}", sendPrm.Address, sendPrm.Port);
                 string newValue;
 
-                m_Mappings.TryGetValue(key, out newValue);
+                lock (m_Mappings)
+                    m_Mappings.TryGetValue(key, out newValue);
 
                 if (!string.IsNullOrEmpty(newValue))
                     sendPrm.FromString(newValue);
@@ -192,10 +197,13 @@ namespace ZalriRex.SipServer
                     if (mappingKey != null)
                     {
                         // Add a mapping
-                        if (m_Mappings.ContainsKey(mappingKey))
-                            m_Mappings[mappingKey] = mappingValue;
-                        else if (!mappingKey.Equals(mappingValue))
-                            m_Mappings.Add(mappingKey, mappingValue);
+                        lock (m_Mappings)
+                        {
+                            if (m_Mappings.ContainsKey(mappingKey))
+                                m_Mappings[mappingKey] = mappingValue;
+                            else if (!mappingKey.Equals(mappingValue))
+                                m_Mappings.Add(mappingKey, mappingValue);
+                        }
                     }
 
                     m_Core.Process(request);
@@ -292,7 +300,8 @@ namespace ZalriRex.SipServer
                         sigBuilder.Append("D");
                         request.SipHeaders.Via[0].Protocol = Protocol.TCP;
                     }
-                    else if (m_Core.Settings.IgnorePublic)
+
+                    if (m_Core.Settings.IgnorePublic)
                     {
                         request.SipHeaders.Via[0].SentBy = channel.PrivateSentBy;
                     }

@@ -107,6 +107,10 @@ namespace ZalriRex.SipServer
 		/// </summary>
 		public SipResponse ProcessRegistrationRequest(SipRequest request)
 		{
+			// Requests are handled one at a time, so each clone is taken from the latest stored
+			// registration.
+			lock (m_RequestLock)
+			{
             // With registration disabled, every REGISTER is answered with 500.
             if (m_Core.Settings.RegisterDisabled)
                 return new SipResponse(request, new SipResponse.ResponseStatus(500, "Server error"));
@@ -436,6 +440,7 @@ namespace ZalriRex.SipServer
             {
                 UACore.Unlock(m_Registrations, "A1FA0F9A-D34C-4DB2-893B-3B415A8150CA");
             }
+			}
 		}
 
 		/// <summary>
@@ -806,6 +811,7 @@ namespace ZalriRex.SipServer
         /// </summary>
         private List<SipRegistrationBinding> m_Bindings = new List<SipRegistrationBinding>();
         private SortedList<string, GruuData> m_GruusByKeys = new SortedList<string, GruuData>();
+        private readonly object m_RequestLock = new object();
 		private static ControlledThread m_VerifierThread ;
 		private static List<SipRegistrar> m_Registrars;
 	}

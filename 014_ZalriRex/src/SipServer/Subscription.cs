@@ -187,9 +187,9 @@ namespace ZalriRex.SipServer
             else
             {
                 // The subscriber starts refreshing 20 seconds before expiry and keeps asking on
-                // every check until a response moves ExpireAt. Because this test is true whenever
-                // the one below is, the timeout branch is never reached.
-                if (now > m_ExpireAt.AddSeconds(-20))
+                // every check until a response moves ExpireAt. Once ExpireAt itself has passed,
+                // the subscription ends with a timeout instead.
+                if (now > m_ExpireAt.AddSeconds(-20) && now <= m_ExpireAt)
                 {
                     m_Dialog.RefreshSubscription(this);
                     return true;
@@ -281,9 +281,14 @@ namespace ZalriRex.SipServer
                     }
                     break;
                 case SubscriptionState.terminated:
-                    // Parses the reason without a guard; a missing or unknown reason makes
-                    // Enum.Parse throw after the state is already set to terminated.
-                    m_EndReason = (EndReason)Enum.Parse(typeof(EndReason), notifyRequest.SipHeaders.SubscriptionState.Params.Reason, true);
+                    // A missing or unknown reason is recorded as unknown.
+                    EndReason reason = EndReason.unknown;
+                    try
+                    {
+                        reason = (EndReason)Enum.Parse(typeof(EndReason), notifyRequest.SipHeaders.SubscriptionState.Params.Reason, true);
+                    }
+                    catch { }
+                    m_EndReason = reason;
                     m_Dialog.SubscriptionExpired(this);
                     break;
             }

@@ -295,7 +295,7 @@ namespace ZalriRex.Dispatcher
                 else
                 {
                     // Agent case: the source id is the agent, and the format is at index 0.
-                    warningHandlerDelegate(null, eventInfo.SourceId, args[0] as string, args.Skip(1).ToArray());
+                    warningHandlerDelegate(eventInfo, eventInfo.SourceId, args[0] as string, args.Skip(1).ToArray());
                 }
             });
         }

@@ -704,7 +704,7 @@ namespace ZalriRex
                         }
 
                         if(null != content && content != DBNull.Value)
-                            tagValue = content.ToString();
+                            tagValue = HttpUtility.HtmlEncode(content.ToString());
                     }
                 }
 
@@ -714,9 +714,9 @@ namespace ZalriRex
                     tag = tag.Substring("General.".Length);
 
                     if (tag.Equals("UrlParameters"))
-                        tagValue = requestUriQuery;
+                        tagValue = HttpUtility.HtmlEncode(requestUriQuery);
                     else if (tag.Equals("Autoexec"))
-                        tagValue = autoexecValue;
+                        tagValue = HttpUtility.HtmlEncode(autoexecValue);
                 }
 
 				if (tag.Equals("Qualifications.List"))
@@ -726,7 +726,7 @@ namespace ZalriRex
 
 				if (tag.Equals("Qualification.Description"))
 				{
-					tagValue = currentQualificationDescription;
+					tagValue = HttpUtility.HtmlEncode(currentQualificationDescription);
 				}
 
                 builder.Append(tagValue);

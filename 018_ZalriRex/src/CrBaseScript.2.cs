@@ -311,6 +311,7 @@ namespace ZalriRex
                 HomePhone = l_Row["HomePhone"];
                 OfficePhone = l_Row["OfficePhone"];
                 Address = l_Row["Address"];
+                Country = l_Row["Country"];
                 PostCode = l_Row["PostCode"];
                 HomeEmail = l_Row["HomeEmail"];
                 OfficeEmail = l_Row["OfficeEmail"];

@@ -110,6 +110,7 @@ namespace ZalriRex {
 
             } catch (Exception ex) {
                 System.Diagnostics.Trace.WriteLine(ex.ToString(), "CrBaseDataScript");
+                throw;
             } finally {
                 if (SQLConn != null)
                     SQLConn.Close();

@@ -71,8 +71,8 @@ namespace Belnolia.Client.Admin.FacebookPlugin
                     builder.AppendFormat(Translate("User id: {0}\n"), _managingUserId);
                     builder.AppendFormat(Translate("Application Id: {0}\n"), _applicationId);
                     builder.AppendFormat(Translate("Application secret: {0}\n"), _applicationSecret);
-                    builder.AppendFormat(Translate("Page id: {0}\n"), _page.Id);
-                    builder.AppendFormat(Translate("Page Name: {0}\n"), _page.Name);
+                    builder.AppendFormat(Translate("Page id: {0}\n"), _page != null ? _page.Id : null);
+                    builder.AppendFormat(Translate("Page Name: {0}\n"), _page != null ? _page.Name : null);
                     builder.AppendFormat(Translate("Page AccessToken: {0}\n"), txtPageAccessToken.Text);
                     text.Text = builder.ToString();
                 }

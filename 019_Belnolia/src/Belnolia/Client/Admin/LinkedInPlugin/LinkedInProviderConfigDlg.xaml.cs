@@ -147,7 +147,18 @@ namespace Belnolia.Client.Admin.LinkedInPlugin
                 if (_stepModel.CurrentStep == 2)
                 {
                     _stepModel.ResetStep();
-                    Task.Factory.StartNew(ValidateInput);
+                    Task.Factory.StartNew(() =>
+                    {
+                        try
+                        {
+                            ValidateInput();
+                        }
+                        catch (Exception ex)
+                        {
+                            Debug.WriteLine(ex);
+                            ResetPlugin(Translate("The group could not be checked"));
+                        }
+                    });
                 }
             }
         }

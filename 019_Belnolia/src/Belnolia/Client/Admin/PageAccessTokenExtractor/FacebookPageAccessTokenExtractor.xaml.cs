@@ -190,7 +190,8 @@ namespace Belnolia.Client.Admin.PageAccessTokenExtractor
             if (hasValidFacebookResponse)
             {
                 _tokenExtractorModel.Information = "App id is valid, now checking for remote script validity";
-                if (txtRemoteScriptUlr.GetTextCrossThreaded(Dispatcher).Contains("http://"))
+                var scriptUrl = txtRemoteScriptUlr.GetTextCrossThreaded(Dispatcher);
+                if (scriptUrl.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || scriptUrl.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
                 {
                     _tokenExtractorModel.Information = "Valid remote script url";
                     ExtractTokens();

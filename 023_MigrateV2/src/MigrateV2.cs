@@ -1826,9 +1826,8 @@ namespace MigrateV2
             }
         }
         /// <summary>
-        /// When closedReasonId is null the WHERE clause compares with "= NULL", which matches no
-        /// row under the default SQL Server settings. UpdateClosedParam switches to "is null" for
-        /// that case.
+        /// When closedReasonId is null the WHERE clause uses "is null", as UpdateClosedParam does
+        /// for that case.
         /// </summary>
         private void UpdateClosedPreprocessorParams(string activityId, string preprocessorParams, string closedReasonId)
         {
@@ -1838,7 +1837,10 @@ namespace MigrateV2
                 conn.Open();
                 using (SqlCommand cmd = conn.CreateCommand())
                 {
-                    cmd.CommandText = "update closedactions set PreprocessorParams = @preprocessorparams where Activityid = @id and PlanningId is not null and ClosedReasonId=@reason";
+                    if (closedReasonId == null)
+                        cmd.CommandText = "update closedactions set PreprocessorParams = @preprocessorparams where Activityid = @id and PlanningId is not null and ClosedReasonId is null";
+                    else
+                        cmd.CommandText = "update closedactions set PreprocessorParams = @preprocessorparams where Activityid = @id and PlanningId is not null and ClosedReasonId=@reason";
                     cmd.Parameters.AddWithValue("@id", activityId);
                     cmd.Parameters.AddWithValue("@preprocessorparams", preprocessorParams);
                     if (closedReasonId == null)
@@ -2111,11 +2113,11 @@ namespace MigrateV2
                                     break;
                                 case "c":
                                     AddWarning(string.Format("---- Could not retrieve closed preprocessor configuration file on activity {0}, removing IVR ...", activityId));
-                                    cmd.CommandText = "delete closedactions where activityid = @id and planningid is null and closedreasonid is null";
+                                    cmd.CommandText = "delete closedactions where activityid = @id and planningid is not null and closedreasonid is null";
                                     break;
                                 default:
                                     AddWarning(string.Format("---- Could not retrieve closed (with reason {1}) preprocessor configuration file on activity {0}, removing IVR ...", activityId,type));
-                                    cmd.CommandText = "delete closedactions where activityid = @id and planningid is null and closedreasonid = @reason";
+                                    cmd.CommandText = "delete closedactions where activityid = @id and planningid is not null and closedreasonid = @reason";
                                     cmd.Parameters.AddWithValue("@reason", (object)type ?? string.Empty);
                                     break;
 
@@ -2594,7 +2596,7 @@ namespace MigrateV2
         private string[] ListFiles(string ftpUrl, string folder, string user, string password)
         {
             bool passive = false;
-            if (ftpUrl.StartsWith("aftp://", StringComparison.OrdinalIgnoreCase))
+            if (ftpUrl != null && ftpUrl.StartsWith("aftp://", StringComparison.OrdinalIgnoreCase))
             {
                 ftpUrl = ftpUrl.Substring(1);
                 passive = false;

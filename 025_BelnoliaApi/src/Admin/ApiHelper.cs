@@ -1,6 +1,6 @@
 using Belnolia.Api.ContextData;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace Belnolia.Api.Admin
 {
@@ -8,11 +8,9 @@ namespace Belnolia.Api.Admin
     public static class ApiHelper
     {
         /// <summary>
-        /// Keyed by GetHashCode, not by reference: two objects with equal hash codes share one
-        /// entry, and an object whose hash code changes after its fields change can no longer find
-        /// its entry.
+        /// Keyed by object reference; an entry is released when its object is collected.
         /// </summary>
-        private static ConcurrentDictionary<int, IEnumerable<string>> m_objectsModifiedProperties = new ConcurrentDictionary<int, IEnumerable<string>>();
+        private static ConditionalWeakTable<object, IEnumerable<string>> m_objectsModifiedProperties = new ConditionalWeakTable<object, IEnumerable<string>>();
 
         /// <summary>
         /// return properties that have a changed value since the last GET,
@@ -24,7 +22,7 @@ namespace Belnolia.Api.Admin
             // A null object has no entry, so null is returned rather than throwing.
             if (obj == null)
                 return null;
-            if (m_objectsModifiedProperties.TryGetValue(obj.GetHashCode(), out IEnumerable<string> modProp))
+            if (m_objectsModifiedProperties.TryGetValue(obj, out IEnumerable<string> modProp))
             {
                 return modProp;
             }
@@ -43,7 +41,7 @@ namespace Belnolia.Api.Admin
             if (obj == null)
                 return null;
             // Removing consumes the entry, so a later Get for the same object returns null.
-            if (m_objectsModifiedProperties.TryRemove(obj.GetHashCode(), out IEnumerable<string> modProp))
+            if (m_objectsModifiedProperties.TryGetValue(obj, out IEnumerable<string> modProp) && m_objectsModifiedProperties.Remove(obj))
             {
                 return modProp;
             }
@@ -60,9 +58,9 @@ namespace Belnolia.Api.Admin
         {
             if (obj == null)
                 return;
-            // TryAdd keeps the first list; a second call for an object whose hash code is already
-            // present does not replace it until RemoveModifiedProperties clears that key.
-            m_objectsModifiedProperties.TryAdd(obj.GetHashCode(), properties);
+            // The first list is kept; a second call for an object that is already
+            // present does not replace it until RemoveModifiedProperties clears that entry.
+            m_objectsModifiedProperties.GetValue(obj, key => properties);
         }
     }
 }

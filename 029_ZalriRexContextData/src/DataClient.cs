@@ -93,16 +93,16 @@ namespace ZalriRex.ContextData
                 case DataParameterType.Null:
                     return this.Name + "=n";
                 case DataParameterType.Integer:
-                    // Only string values are URI-escaped. The other types use culture-dependent
-                    // ToString, so a double in a comma-decimal culture adds an extra comma to the
-                    // value, and the name is never escaped.
+                    // Only string values are URI-escaped. Doubles and dates are written with the
+                    // invariant culture; the other types use culture-dependent ToString, and the
+                    // name is never escaped.
                     return this.Name + "=i," + this.Value.ToString();
                 case DataParameterType.Double:
-                    return this.Name + "=f," + this.Value.ToString();
+                    return this.Name + "=f," + Convert.ToString(this.Value, System.Globalization.CultureInfo.InvariantCulture);
                 case DataParameterType.DateTime:
                     // The DateTime is formatted without any offset or kind, so the receiver sees
                     // local clock digits only.
-                    return this.Name + "=d," + ((DateTime)this.Value).ToString("yyyyMMddHHmmss");
+                    return this.Name + "=d," + ((DateTime)this.Value).ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
                 case DataParameterType.Boolean:
                     return this.Name + "=b," + this.Value.ToString();
                 case DataParameterType.String:

@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.Reflection;
 using System.Data;
+using System.Globalization;
 
 namespace ZalriRex.ContextData
 {
@@ -254,17 +255,17 @@ namespace ZalriRex.ContextData
                     XmlNode nNode = CreateChildNode(parent, "datetime", name, format);
                     // "zzzzzz" repeats the "zzz" offset specifier, so the text carries an offset
                     // like +02:00 and GetValue reads it back with the same pattern.
-                    nNode.AppendChild(nNode.OwnerDocument.CreateTextNode(value.ToString("yyyy-MM-ddTHH:mm:sszzzzzz")));
+                    nNode.AppendChild(nNode.OwnerDocument.CreateTextNode(value.ToString("yyyy-MM-ddTHH:mm:sszzzzzz", CultureInfo.InvariantCulture)));
                     return;
                 }
                 XmlNode nNode2 = CreateChildNode(parent, "date", name, format);
-                nNode2.AppendChild(nNode2.OwnerDocument.CreateTextNode(value.ToString("yyyy-MM-dd")));
+                nNode2.AppendChild(nNode2.OwnerDocument.CreateTextNode(value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)));
                 return;
             }
             if (includeTime)
             {
                 XmlNode nNode = CreateChildNode(parent, "time", name, format);
-                nNode.AppendChild(nNode.OwnerDocument.CreateTextNode(value.ToString("HH:mm:sszzzzzz")));
+                nNode.AppendChild(nNode.OwnerDocument.CreateTextNode(value.ToString("HH:mm:sszzzzzz", CultureInfo.InvariantCulture)));
             }
         }
 

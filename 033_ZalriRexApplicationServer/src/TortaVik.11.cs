@@ -140,8 +140,8 @@ namespace ZalriRex.ApplicationServer
 				}
 
 				// An exception in the agent, queue or activity branches is logged and not
-				// rethrown. Control then falls through to the outside-number path with the
-				// destination as it stands.
+				// rethrown. Unless an internal transfer was already issued, control then falls
+				// through to the outside-number path with the destination as it stands.
 				try
 				{
 					if (agent != null)
@@ -274,6 +274,11 @@ namespace ZalriRex.ApplicationServer
 						catch { }
 
 						ICtiConversation lowerLevel = m_Core.GetConversation(conversationId);
+						if (lowerLevel == null)
+						{
+							return result;
+						}
+
 						if (m_Settings.ResetSkillsOnQueueForward)
 						{
 							lowerLevel.Properties.Remove("CRIVRskills");
@@ -386,7 +391,14 @@ namespace ZalriRex.ApplicationServer
 						}
 					}
 				}
-				catch (Exception ex) { Monitoring.Log(ex, "TortaVik"); }
+				catch (Exception ex)
+				{
+					Monitoring.Log(ex, "TortaVik");
+					if (result)
+					{
+						return result;
+					}
+				}
 
 				Carrier selectedCarrier = null;
 				Carrier defaultCarrier = m_Admin.GetCarrier("defaultcarrier++++++++++++++++++");

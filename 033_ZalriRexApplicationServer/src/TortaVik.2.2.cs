@@ -740,12 +740,12 @@ namespace ZalriRex.ApplicationServer
 
                     m_DispatcherClient.SetItemData(DispatcherItemTypes.Contact, conversation.GetUserData(ConversationExtraData.ZalriRexdId) as string, "@@RecordingForbidden", RecordingAuthorizationMode.ContactStop);
 
+                    // As on the inbound paths, the destination is flagged as an outside line
+                    // before it is used for dialling or stored.
+                    dest.ExternalLine = true;
+
                     if (string.IsNullOrEmpty(ca.RerouteParam))
                     {
-                        // On the outbound path, only the direct transfer is flagged as an outside
-                        // line. A destination stored for the reroute prompt is left without the
-                        // flag.
-                        dest.ExternalLine = true;
                         EnqueueDelayedRequest(new DelayedConversationMakeCallOrReconnect(this, conversation, conversation.Customer, dest, dialCarrier, null), true);
                     }
                     else

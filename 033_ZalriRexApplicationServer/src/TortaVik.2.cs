@@ -119,7 +119,7 @@ namespace ZalriRex.ApplicationServer
                                     break;
                                 case OverflowCondition.RealAgentsCheckedHigherThan:
                                     {
-                                        queueOverflow = realAgentsInGroup > queue.OverflowConditionParam;
+                                        queueOverflow = realAgentsCheked > queue.OverflowConditionParam;
                                     }
                                     break;
                                 case OverflowCondition.RealAgentRoutable:

@@ -515,7 +515,12 @@ namespace ZalriRex.ApplicationServer
 
           callerId = GetCallerIdentification(party.ANI, m_Core.GetAssociationId(party.ANI), false);
           Destination destinationTmp = InterpretDestination(association, party.Location);
-          if (destinationTmp == null || destinationTmp.CarrierNeeded)
+          if (destinationTmp == null)
+          {
+            conversation.Clear(486);
+            return;
+          }
+          if (destinationTmp.CarrierNeeded)
           {
             destinationTmp.RawValue = IncludeHeaders(destinationTmp.RawValue, "x-cr-prov=" + m_Admin.GetCarrier("defaultcarrier++++++++++++++++++").Code);
           }

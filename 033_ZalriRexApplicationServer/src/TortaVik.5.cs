@@ -619,7 +619,7 @@ namespace ZalriRex.ApplicationServer
                             !conversation.Properties.Contains("x-cr-mongroup") &&
                             conversation.Customer != null &&
                             conversation.Properties["x-cr-act"] != null &&
-                            conversation.Agent == null)
+                            conversation.Agent != null)
                             {
                                 conversation.Properties.Add("x-cr-mongroup", conversation.Properties["x-cr-act"]);
                                 if (m_Settings.SendMonGroupDelay > 0)

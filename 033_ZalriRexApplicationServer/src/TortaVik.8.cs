@@ -430,7 +430,8 @@ namespace ZalriRex.ApplicationServer
                         {
                             Monitoring.Log(string.Format("Consulted conversation id {0}", consultedTransferConv), "ActivityTransfer");
                             ICtiConversation cons = m_Core.GetConversation(consultedTransferConv);
-                            cons.Replace(cons.Customer, conv.Customer);
+                            if (cons != null)
+                                cons.Replace(cons.Customer, conv.Customer);
                             conv.Clear(conv.ConsultedAgent, 487);
                         }
                         else

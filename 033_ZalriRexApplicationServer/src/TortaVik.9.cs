@@ -376,9 +376,9 @@ namespace ZalriRex.ApplicationServer
 						Destination dest = InterpretDestination(destination, originalDestinationParty.Location, "defaultcarrier++++++++++++++++++");
 						string destSpecProvider = dest.RawValue;
 
-						if (dest == null || dest.CarrierNeeded)
+						if (defCarrier != null && (dest == null || dest.CarrierNeeded))
 						{
-							destination = IncludeHeaders(destSpecProvider, string.Format("x-cr-prov={0}", m_Admin.GetCarrier("defaultcarrier++++++++++++++++++").Code));
+							destination = IncludeHeaders(destSpecProvider, string.Format("x-cr-prov={0}", defCarrier.Code));
 							headerForCarrierAdded = true;
 						}
 						
@@ -580,8 +580,8 @@ namespace ZalriRex.ApplicationServer
                     
 					if (agent != null) {
                         // originator is always empty at this point, so the default carrier's
-                        // originator is always tried first.
-                        if (string.IsNullOrEmpty(originator))
+                        // originator is tried first whenever a default carrier exists.
+                        if (string.IsNullOrEmpty(originator) && defaultCarrier != null)
                         {
                             originator = string.IsNullOrEmpty(defaultCarrier.DefaultOriginator) ? null : m_Admin.GetOriginator(defaultCarrier.DefaultOriginator, "defaultcarrier++++++++++++++++++");                                
                         }

@@ -62,7 +62,7 @@ namespace ZalriRex.ApplicationServer
                                                            PluginId,
                                                            m_Settings.AgentConnectionTimeout,
                                                            Originator,
-                                                           true,
+                                                           dialFromSearch,
                                                            1,
                                                            DateTime.UtcNow.ToString("yyyyMMddHHmmss") + ":" + Destination
                                                            });
@@ -74,7 +74,7 @@ namespace ZalriRex.ApplicationServer
                 {
                     locationId = oa.LocationId;
                 }
-                EvaluateAndPublishDynamicParameters(Id, Location, locationId, ActivityId);
+                EvaluateAndPublishDynamicParameters(contactId, Location, locationId, ActivityId);
             }
             else
             {
@@ -99,7 +99,7 @@ namespace ZalriRex.ApplicationServer
                                                            Location,
                                                            IgnoreNextRecordingSingleFileMode,
                                                            Originator});
-                EvaluateAndPublishDynamicParameters(Id, Location, null, null);
+                EvaluateAndPublishDynamicParameters(contactId, Location, null, null);
             }
             Monitoring.Log(string.Format("DialerManualDial {0}", contactId), "DispatcherCmd");
             // The trigger comes last, so the dispatcher sees all data set above.
@@ -634,7 +634,7 @@ namespace ZalriRex.ApplicationServer
                     {
                         // The carrier code travels as an x-cr-prov header on the dial string.
                         destination = IncludeHeaders(strPrefixApplied, "x-cr-prov=" + strCarrierCode);
-                        if (HandleExtendedCarrierSettings(m_Admin, outact.Id, carrierInfo, ref destination))
+                        if (HandleExtendedCarrierSettings(m_Admin, outact != null ? outact.Id : null, carrierInfo, ref destination))
                         {
                             selectedCarrier = carrierInfo.Id;
                         }
@@ -645,7 +645,7 @@ namespace ZalriRex.ApplicationServer
                     }
                     else
                     {
-                        if (HandleExtendedCarrierSettings(m_Admin, outact.Id, carrierInfo, ref strPrefixApplied))
+                        if (HandleExtendedCarrierSettings(m_Admin, outact != null ? outact.Id : null, carrierInfo, ref strPrefixApplied))
                         {
                             destination = strPrefixApplied;
                             selectedCarrier = carrierInfo.Id;
@@ -715,7 +715,7 @@ namespace ZalriRex.ApplicationServer
                     if (!string.IsNullOrEmpty(strCarrierCode) && (destinationData == null || destinationData.CarrierNeeded))
                     {
                         destination = IncludeHeaders(strPrefixApplied, "x-cr-prov=" + strCarrierCode);
-                        if (HandleExtendedCarrierSettings(m_Admin, outact.Id, carrierInfo, ref destination))
+                        if (HandleExtendedCarrierSettings(m_Admin, outact != null ? outact.Id : null, carrierInfo, ref destination))
                         {
                             selectedCarrier = carrierInfo.Id;
                         }
@@ -726,7 +726,7 @@ namespace ZalriRex.ApplicationServer
                     }
                     else
                     {
-                        if (HandleExtendedCarrierSettings(m_Admin, outact.Id, carrierInfo, ref strPrefixApplied))
+                        if (HandleExtendedCarrierSettings(m_Admin, outact != null ? outact.Id : null, carrierInfo, ref strPrefixApplied))
                         {
                             destination = strPrefixApplied;
                             selectedCarrier = carrierInfo.Id;

@@ -345,7 +345,11 @@ namespace ZalriRex.ApplicationServer
                             {
                                 map = "sip:" + destination;
                             }
-                            // else formatted correctly to find the AOR
+                            else
+                            {
+                                // formatted correctly to find the AOR
+                                map = destination;
+                            }
                         }
                         else
                         {

@@ -221,7 +221,7 @@ namespace ZalriRex.ApplicationServer
                                     from = ExtractUserFromUriString(from);
                                     if (!string.IsNullOrEmpty(from))
                                     {
-                                        rule = m_Admin.GetMatchingNumberingRule(location, from, destination, NumberingCallType.InboundCR);
+                                        rule = m_Admin.GetMatchingNumberingRule(location, from, destPart, NumberingCallType.InboundCR);
                                     }
                                 }
                             }

@@ -331,11 +331,11 @@ namespace ZalriRex.ApplicationServer
                         Destination destObj = InterpretDestination(destination, ageParty.Location, "defaultcarrier++++++++++++++++++");
                         string dest1 = destObj.RawValue;
 
-                        if (destObj == null || destObj.CarrierNeeded)
+                        if (defCarrier != null && (destObj == null || destObj.CarrierNeeded))
                         {
-                            // The default carrier is fetched again here, so its Code must be
-                            // readable at this point.
-                            destination = IncludeHeaders(dest1, new string[] { "x-cr-prov=" + m_Admin.GetCarrier("defaultcarrier++++++++++++++++++").Code });
+                            // The default carrier's Code is sent only when a default carrier
+                            // is configured.
+                            destination = IncludeHeaders(dest1, new string[] { "x-cr-prov=" + defCarrier.Code });
                             selectedCarrier = true;
                         }
                     }
@@ -558,7 +558,7 @@ namespace ZalriRex.ApplicationServer
                         if( String.IsNullOrEmpty(callerIdentification))
                         {
                             //last attempt to fill in callerIdentification
-                            callerIdentification = String.IsNullOrEmpty(carrier.DefaultOriginator) ? null : m_Admin.GetOriginator(carrier.DefaultOriginator /*Carrier Originator*/, "defaultcarrier++++++++++++++++++");
+                            callerIdentification = (carrier == null || String.IsNullOrEmpty(carrier.DefaultOriginator)) ? null : m_Admin.GetOriginator(carrier.DefaultOriginator /*Carrier Originator*/, "defaultcarrier++++++++++++++++++");
                         }
 
                         rule = m_Admin.GetMatchingNumberingRule(location, callerIdentification, formattedDestination, NumberingCallType.Consult);
@@ -689,6 +689,10 @@ namespace ZalriRex.ApplicationServer
 
                 // Uses Application Server
                 ICtiConversation conv = m_Core.GetConversation(uniqueId);
+                if (conv == null)
+                {
+                    return;
+                }
 
                 IActivity activity = null;
                 try
@@ -805,7 +809,7 @@ namespace ZalriRex.ApplicationServer
                     }
                 }
 
-                conv.StopRecording(recAuthorization);
+                conv?.StopRecording(recAuthorization);
             }
         }
 

@@ -25,7 +25,7 @@ namespace ZalriRex.Recording.Config
         /// </summary>
         public override bool Load()
         {
-            base.Load();
+            if (!base.Load()) return false;
 
             // After migration the old list is set to an empty array, so a later Load that sees it
             // still empty adds nothing again.

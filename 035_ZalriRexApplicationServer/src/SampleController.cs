@@ -277,6 +277,10 @@ namespace ZalriRex.ApplicationServer
                         break;
                     }
                 }
+                if (outMember == null)
+                {
+                    return "member not found";
+                }
                 conversation.RemoveMember(outMember, string.Format("{0} left the conversation", outMember.DisplayName));
 
 

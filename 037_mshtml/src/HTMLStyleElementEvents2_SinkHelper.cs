@@ -12,7 +12,7 @@ namespace mshtml {
 	/// </summary>
 	[ClassInterface(ClassInterfaceType.None)]
 	[TypeLibType(TypeLibTypeFlags.FHidden)]
-	public sealed class HTMLStyleElementEvents2_SinkHelper 
+	public sealed class HTMLStyleElementEvents2_SinkHelper : HTMLStyleElementEvents2
 	{
 		/// <summary>
 		/// Holds the connection cookie for this sink, and it starts at zero in the constructor.

@@ -691,12 +691,12 @@ namespace ZalriRex.Statistics
 
                 // Topics are keyed by TopicId. ContactQualification writes to the same list with
                 // qualification ids as keys. The originator type is stored as its int value.
-                lContactDescription.TopicList.Add(info.TopicId,
+                lContactDescription.TopicList[info.TopicId] =
                                                 new db_Topic(
                                                     info.ContactId,
                                                     lTopic,
                                                             (int)info.OriginatorType,
-                                                            info.OriginatorId));
+                                                            info.OriginatorId);
             }
             else
             {

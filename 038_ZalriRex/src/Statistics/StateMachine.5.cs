@@ -110,10 +110,13 @@ namespace ZalriRex.Statistics
 				{
 					this.MonitoringLog(this.m_MessageList.Message(21200), MonitoringLevel.Error);
 				}
-				if (this.m_AgentList[info.AgentId].AgentStateChange(this.CheckAgentState(this.m_AgentList[info.AgentId]), info.UTCDateTime, info.TimezoneOffset, value.Parameters.CurrentPauseId, value.CurrentWaitingId) && this.AgentStateChanged(this.m_AgentList[info.AgentId]))
+				if (this.m_AgentList.ContainsKey(info.AgentId))
 				{
+					if (this.m_AgentList[info.AgentId].AgentStateChange(this.CheckAgentState(this.m_AgentList[info.AgentId]), info.UTCDateTime, info.TimezoneOffset, value.Parameters.CurrentPauseId, value.CurrentWaitingId) && this.AgentStateChanged(this.m_AgentList[info.AgentId]))
+					{
+					}
+					MonitoringLog(string.Format(global::A.YN.A(9876), info.AgentId, this.m_AgentList[info.AgentId].AgentStateList.Current.Value.ToString()), MonitoringLevel.Debug);
 				}
-				MonitoringLog(string.Format(global::A.YN.A(9876), info.AgentId, this.m_AgentList[info.AgentId].AgentStateList.Current.Value.ToString()), MonitoringLevel.Debug);
 				if (ContactWorkingAgentCount(contactDescription) == 0 && contactDescription.CurrentIvrList.Count == 0 && (contactDescription.IsDisconnected || !contactDescription.IsConnected))
 				{
 					// The link to the related contact is set before ContactFinished runs. If the

@@ -671,6 +671,9 @@ namespace ZalriRex.Statistics
         {
             base.ContactRemovedFromAgent(agent, contactDescription, timeZoneOffset, eventTime);
 
+            if (this.m_CurrentEventId <= this.m_LastProcessedEvent || this.m_ReportingDatabase == null)
+                return;
+
             string teamId = string.Empty;
             ContactAgentActionList teamIdList = null;
 
@@ -751,7 +754,7 @@ namespace ZalriRex.Statistics
         protected override void LogEvent(LogEvent info)
         {
             base.LogEvent(info);
-            if (this.m_Config.WriteLogEvents)
+            if (this.m_Config.WriteLogEvents && this.m_CurrentEventId > this.m_LastProcessedEvent)
             {
                 var toIns = new db_LogEvent(info.UTCDateTime, info.TimezoneOffset, info.UserId, info.Id, info.Category,
                     info.Type, info.Message);
@@ -759,12 +762,14 @@ namespace ZalriRex.Statistics
             }
         }
         /// <summary>
-        /// Recording events are written on every call, including replay, because there is no event
-        /// position check here.
+        /// Recording events are written only above the saved position, so a replay does not write
+        /// them twice.
         /// </summary>
         protected override void RecordingEvent(RecordingEvent info)
         {
             base.RecordingEvent(info);
+            if (this.m_CurrentEventId <= this.m_LastProcessedEvent)
+                return;
             var toIns = new db_RecordingEvent(info.UTCDateTime, info.TimezoneOffset, info.UserId, info.ContactId, info.RecordingId, info.Type);
             var recId = this.m_ReportingDatabase.AddRecordingEvent(toIns);
         }
@@ -776,8 +781,11 @@ namespace ZalriRex.Statistics
         protected override void TranscriptionStartedEvent(TranscriptionStartedEvent info)
         {
             base.TranscriptionStartedEvent(info);
-            var toIns = new db_Transcription(info.UTCDateTime, info.TimezoneOffset, info.Id, info.Requestor, info.ContactId, info.RecordingId, info.RuleSet, 0, null, null, null, null, null, null, null);
-            this.m_ReportingDatabase.AddTranscription(toIns);
+            if (this.m_CurrentEventId > this.m_LastProcessedEvent)
+            {
+                var toIns = new db_Transcription(info.UTCDateTime, info.TimezoneOffset, info.Id, info.Requestor, info.ContactId, info.RecordingId, info.RuleSet, 0, null, null, null, null, null, null, null);
+                this.m_ReportingDatabase.AddTranscription(toIns);
+            }
         }
         protected override void TranscriptionFailedEvent(TranscriptionFailedEvent info)
         {
@@ -1993,10 +2001,10 @@ namespace ZalriRex.Statistics
             if (info.SoftphoneSessionId == null || info.SoftphoneSessionId == "")
                 return;
 
-            var ad = this.m_AgentList[info.AgentId];
+            this.m_AgentList.TryGetValue(info.AgentId, out AgentDescription ad);
             if (ad != null)
             {
-                if(info.TimezoneOffset == TimeSpan.FromTicks(0))
+                if(info.TimezoneOffset == TimeSpan.FromTicks(0) && System.Diagnostics.Debugger.IsAttached)
                 {
                     System.Diagnostics.Debugger.Break();
                 }

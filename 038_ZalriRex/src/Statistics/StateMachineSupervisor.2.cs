@@ -52,8 +52,7 @@ namespace ZalriRex.Statistics
                             break;
                     }
 
-                    if (agent.AgentStateList.Previous == null)
-                        return;
+                    if (agent.AgentStateList.Previous != null)
 
                     switch (agent.AgentStateList.Previous.Value)
                     {

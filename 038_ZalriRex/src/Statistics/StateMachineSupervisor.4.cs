@@ -165,7 +165,7 @@ namespace ZalriRex.Statistics
 
             Outbound oOutbound;
             if (!af.TryGetValue(info.ActivityId, out oOutbound)) {
-                if (string.IsNullOrEmpty(info.ActivityId)) {
+                if (!string.IsNullOrEmpty(info.ActivityId)) {
                     try {
                         af.Add(info.ActivityId, new Outbound());
                         af[info.ActivityId].Id = info.ActivityId;
@@ -210,7 +210,7 @@ namespace ZalriRex.Statistics
             Inbound oInbound;
             if (!ad.TryGetValue(info.ActivityId, out oInbound)) {
                 this.MonitoringLog(string.Format(RM.GetString("StateMachineMsgNewActivityId"), new Object[] { info.ActivityId, info.ContactId }), MonitoringLevel.Warning);
-                if (string.IsNullOrEmpty(info.ActivityId)) {
+                if (!string.IsNullOrEmpty(info.ActivityId)) {
                     try {
                         ad.Add(info.ActivityId, new Inbound());
                         ad[info.ActivityId].Id = info.ActivityId;
@@ -253,7 +253,7 @@ namespace ZalriRex.Statistics
             Inbound oInbound;
             if (!ad.TryGetValue(info.ActivityId, out oInbound)) {
                 this.MonitoringLog(String.Format(RM.GetString("StateMachineMsgChatActivityId"), new Object[] { info.ActivityId, info.ContactId }), MonitoringLevel.Warning);
-                if (string.IsNullOrEmpty(info.ActivityId)) {
+                if (!string.IsNullOrEmpty(info.ActivityId)) {
                     try {
                         ad.Add(info.ActivityId, new Inbound());
                         ad[info.ActivityId].Id = info.ActivityId;
@@ -289,7 +289,7 @@ namespace ZalriRex.Statistics
             Inbound oInbound;
             if (!ad.TryGetValue(info.ActivityId, out oInbound)) {
                 this.MonitoringLog(String.Format(RM.GetString("StateMachineMsgEmailActivityId"), new Object[] { info.ActivityId, info.ContactId }), MonitoringLevel.Warning);
-                if (string.IsNullOrEmpty(info.ActivityId)) {
+                if (!string.IsNullOrEmpty(info.ActivityId)) {
                     try {
                         ad.Add(info.ActivityId, new Inbound());
                         ad[info.ActivityId].Id = info.ActivityId;

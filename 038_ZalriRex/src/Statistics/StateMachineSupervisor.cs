@@ -45,7 +45,7 @@ namespace ZalriRex.Statistics
                     m_AgentList[B.Id].Parameters.Active = B.Active;
                     
                     // set delete flag of corresponding queue               
-                    CreateAgentPersonnelQueue(B.Id);
+                    DeleteAgentPersonnelQueue(B.Id);
 
                     OnSupervisionItemChanged(new SupervisionChangeEventArgs(B.Id, SupervisionDataClass.Agent, SupervisionRefreshType.Parameter));
                 }

@@ -224,13 +224,13 @@ namespace ZalriRex.Statistics
 					else if (property.Item1.PropertyType == typeof(List<String>))
 					{
 						// The list must not be null, because Count is read without a check.
-						List<String> values = (List<String>)property.Item1.GetValue(this, new object[] { });
+						List<String> values = new List<String>((List<String>)property.Item1.GetValue(this, new object[] { }));
 						for (int Index = 0; Index < values.Count; Index++)
 						{
 							try
 							{
-								// Escaped items are written back into the list the property
-								// returns.
+								// Escaped items are written into a copy of the list the
+								// property returns.
 								values[Index] = GlobalObject.escape(values[Index]);
 							}
 							catch { }

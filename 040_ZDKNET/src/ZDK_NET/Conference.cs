@@ -37,12 +37,14 @@ namespace ZDK_NET
 
         /// <summary>
         /// Frees the native IConference that cppRef points to. cppRef must be a live pointer from
-        /// the native side. Nothing here nulls it afterwards, so it must not be used after this
-        /// call.
+        /// the native side. It is set to null afterwards, so a repeated call frees nothing.
         /// </summary>
         private unsafe void ReleaseOnDispose()
         {
+            if (cppRef == null)
+                return;
             Module1.delPtr(cppRef);
+            cppRef = null;
             // Keeps this wrapper reachable until delPtr has returned. Without it, the GC could
             // treat the object as dead as soon as cppRef has been read, in the middle of the
             // native call.
@@ -165,6 +167,7 @@ namespace ZDK_NET
         private unsafe void ReleaseOnDispose()
         {
             Module1.delPtr(cppRef);
+            cppRef = null;
             // Keeps the wrapper alive until the native delete has completed.
             GC.KeepAlive(this);
         }
@@ -245,6 +248,7 @@ namespace ZDK_NET
         private unsafe void ReleaseOnDispose()
         {
             Module1.delPtr(cppRef);
+            cppRef = null;
             GC.KeepAlive(this);
         }
 
@@ -328,6 +332,7 @@ namespace ZDK_NET
         private unsafe void ReleaseOnDispose()
         {
             Module1.delPtr(cppRef);
+            cppRef = null;
             GC.KeepAlive(this);
         }
 
@@ -407,6 +412,7 @@ namespace ZDK_NET
         private unsafe void ReleaseOnDispose()
         {
             Module1.delPtr(cppRef);
+            cppRef = null;
             GC.KeepAlive(this);
         }
 
@@ -458,6 +464,7 @@ namespace ZDK_NET
         private unsafe void ReleaseOnDispose()
         {
             Module1.delPtr(cppRef);
+            cppRef = null;
             GC.KeepAlive(this);
         }
 
@@ -508,6 +515,7 @@ namespace ZDK_NET
         private unsafe void ReleaseOnDispose()
         {
             Module1.delPtr(cppRef);
+            cppRef = null;
             GC.KeepAlive(this);
         }
 
@@ -553,6 +561,7 @@ namespace ZDK_NET
         private unsafe void ReleaseOnDispose()
         {
             Module1.delPtr(cppRef);
+            cppRef = null;
             GC.KeepAlive(this);
         }
 
@@ -598,6 +607,7 @@ namespace ZDK_NET
         private unsafe void ReleaseOnDispose()
         {
             Module1.delPtr(cppRef);
+            cppRef = null;
             GC.KeepAlive(this);
         }
 
@@ -643,6 +653,7 @@ namespace ZDK_NET
         private unsafe void ReleaseOnDispose()
         {
             Module1.delPtr(cppRef);
+            cppRef = null;
             GC.KeepAlive(this);
         }
 
@@ -744,6 +755,7 @@ namespace ZDK_NET
         private unsafe void ReleaseOnDispose()
         {
             Module1.delPtr(cppRef);
+            cppRef = null;
             GC.KeepAlive(this);
         }
 
@@ -798,6 +810,7 @@ namespace ZDK_NET
         private unsafe void ReleaseOnDispose()
         {
             Module1.delPtr(cppRef);
+            cppRef = null;
             GC.KeepAlive(this);
         }
 
@@ -843,6 +856,7 @@ namespace ZDK_NET
         private unsafe void ReleaseOnDispose()
         {
             Module1.delPtr(cppRef);
+            cppRef = null;
             GC.KeepAlive(this);
         }
 
@@ -888,6 +902,7 @@ namespace ZDK_NET
         private unsafe void ReleaseOnDispose()
         {
             Module1.delPtr(cppRef);
+            cppRef = null;
             GC.KeepAlive(this);
         }
 
@@ -933,6 +948,7 @@ namespace ZDK_NET
         private unsafe void ReleaseOnDispose()
         {
             Module1.delPtr(cppRef);
+            cppRef = null;
             GC.KeepAlive(this);
         }
 
@@ -978,6 +994,7 @@ namespace ZDK_NET
         private unsafe void ReleaseOnDispose()
         {
             Module1.delPtr(cppRef);
+            cppRef = null;
             GC.KeepAlive(this);
         }
 
@@ -1023,6 +1040,7 @@ namespace ZDK_NET
         private unsafe void ReleaseOnDispose()
         {
             Module1.delPtr(cppRef);
+            cppRef = null;
             GC.KeepAlive(this);
         }
 
@@ -1180,6 +1198,7 @@ namespace ZDK_NET
         private unsafe void ReleaseOnDispose()
         {
             Module1.delPtr(cppRef);
+            cppRef = null;
             GC.KeepAlive(this);
         }
 
@@ -1230,6 +1249,7 @@ namespace ZDK_NET
         private unsafe void ReleaseOnDispose()
         {
             Module1.delPtr(cppRef);
+            cppRef = null;
             GC.KeepAlive(this);
         }
 

@@ -12,7 +12,11 @@ namespace ZDK_NET
 	public ZDK.IExtendedError *cppRef;
         void delPtr()
         {
-            Module1.delPtr(cppRef);
+            if (cppRef != null)
+            {
+                Module1.delPtr(cppRef);
+                cppRef = null;
+            }
             // Keeps this wrapper reachable until delPtr returns, so the finalizer cannot run while
             // the native release is still in progress.
             GC.KeepAlive(this);

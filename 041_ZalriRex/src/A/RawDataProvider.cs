@@ -329,9 +329,9 @@ namespace ZalriRex.ApplicationServer
                             try
                             {
                                 nextRequest.Session.ClearEventRequest();
-                                state.Requests.RemoveAt(0);
                             }
                             catch { } // ignore stale request
+                            state.Requests.RemoveAt(0);
                         }
                         else
                             break;

@@ -189,7 +189,7 @@ namespace ZalriRex.ApplicationServer.Applications
 					List<int> flags = new List<int>();
 					List<string> sourceContactIds = new List<string>();
 
-					if (fileLines[0].Contains(";"))
+					if (fileLines.Length > 0 && fileLines[0].Contains(";"))
 					{
 						for (int i = 1; i < fileLines.Length; i++)
 						{
@@ -349,7 +349,7 @@ namespace ZalriRex.ApplicationServer.Applications
 				foreach (string arg in args)
 				{
 					string[] value = arg.Split(ValueSeparator, 2);
-					param.Add(value[0].ToLowerInvariant(), value[1]);
+					param[HttpUtility.UrlDecode(value[0]).ToLowerInvariant()] = value.Length > 1 ? HttpUtility.UrlDecode(value[1]) : "";
 				}
 
 				if (!param.ContainsKey("action"))
@@ -408,7 +408,7 @@ namespace ZalriRex.ApplicationServer.Applications
 
 					if (resfvals == null || resfvals.Length != 3)
 					{
-						request.Reject(404, "<html><head></head><body>Invalid contactid " + contactId + "</body></html>");
+						request.Reject(404, "<html><head></head><body>Invalid contactid " + HttpUtility.HtmlEncode(contactId) + "</body></html>");
 						return;
 					}
 
@@ -500,7 +500,7 @@ namespace ZalriRex.ApplicationServer.Applications
 				}
 				else
 				{
-					request.Reject(404, "<html><head></head><body>Invalid action: " + action + "</body></html>");
+					request.Reject(404, "<html><head></head><body>Invalid action: " + HttpUtility.HtmlEncode(action) + "</body></html>");
 					return;
 				}
 			}

@@ -133,7 +133,10 @@ namespace ZalriRex.ApplicationServer.Applications
 
         private void ListFiles(string folder, XmlTextWriter w, bool includeCommon)
         {
-            string path = Path.Combine(m_StaticFilesPath, folder).TrimEnd('\\');
+            string root = m_StaticFilesPath.TrimEnd(Path.DirectorySeparatorChar);
+            string path = Path.GetFullPath(Path.Combine(m_StaticFilesPath, folder)).TrimEnd('\\');
+            if (!path.Equals(root, StringComparison.OrdinalIgnoreCase) && !path.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                throw new UnauthorizedAccessException("Folder is outside of files path: " + folder);
 
             string[] files = Directory.GetFiles(path, "*.*", SearchOption.AllDirectories);
 

@@ -420,7 +420,7 @@ namespace ZalriRex.ApplicationServer.Applications
                     cmd.Parameters.AddWithValue("@TEL", number);
                     cmd.Parameters.AddWithValue("@LEVEL", level);
                     cmd.Parameters.AddWithValue("@CATEGORIES", categories ?? "");
-                    cmd.Parameters.AddWithValue("@ADDEDDATE", addedDate);
+                    cmd.Parameters.AddWithValue("@ADDEDDATE", (object)addedDate ?? DBNull.Value);
                     cmd.Parameters.AddWithValue("@SOURCE", source);
                     if(contactId != null)
                         cmd.Parameters.AddWithValue("@CONTACTID", contactId); 
@@ -438,7 +438,7 @@ namespace ZalriRex.ApplicationServer.Applications
                     cmd.Parameters.AddWithValue("@TEL", number);
                     cmd.Parameters.AddWithValue("@LEVEL", level);
                     cmd.Parameters.AddWithValue("@CATEGORIES", categories ?? "");
-                    cmd.Parameters.AddWithValue("@ADDEDDATE", addedDate);
+                    cmd.Parameters.AddWithValue("@ADDEDDATE", (object)addedDate ?? DBNull.Value);
                     cmd.Parameters.AddWithValue("@SOURCE", source);
                     if (contactId != null)
                         cmd.Parameters.AddWithValue("@CONTACTID", contactId);
@@ -456,7 +456,7 @@ namespace ZalriRex.ApplicationServer.Applications
                     cmd.Parameters.AddWithValue("@TEL", number);
                     cmd.Parameters.AddWithValue("@LEVEL", level);
                     cmd.Parameters.AddWithValue("@CATEGORIES", categories ?? "");
-                    cmd.Parameters.AddWithValue("@ADDEDDATE", addedDate);
+                    cmd.Parameters.AddWithValue("@ADDEDDATE", (object)addedDate ?? DBNull.Value);
                     cmd.Parameters.AddWithValue("@SOURCE", source);
                     if (contactId != null)
                         cmd.Parameters.AddWithValue("@CONTACTID", contactId);

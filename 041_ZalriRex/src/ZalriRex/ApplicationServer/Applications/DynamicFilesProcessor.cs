@@ -389,7 +389,7 @@ namespace ZalriRex.ApplicationServer.Applications
 				foreach (string query in queries)
 				{
 					string[] keyValue = query.Split(ValueSeparator, 2);
-					variables.Add(keyValue[0].ToLowerInvariant(), keyValue[1]);
+					variables[keyValue[0].ToLowerInvariant()] = (keyValue.Length > 1) ? WebUtility.UrlDecode(keyValue[1]) : "";
 				}
 			}
 
@@ -449,7 +449,8 @@ namespace ZalriRex.ApplicationServer.Applications
 				request.Response.Headers.Add("Expires", currDateTime);
 				{
 					int i;
-					while ((i = webpageBody.IndexOf("/*[")) >= 0)
+					int start = 0;
+					while ((i = webpageBody.IndexOf("/*[", start)) >= 0)
 					{
 						int j = webpageBody.IndexOf("]*/", i);
 						if (j < 0)
@@ -460,9 +461,12 @@ namespace ZalriRex.ApplicationServer.Applications
 						{
 							string variable = webpageBody.Substring(i + 3, j - (i + 3));
 							webpageBody = webpageBody.Remove(i, (j + 3) - i);
+							start = i;
 							if (variables.ContainsKey(variable))
 							{
-								webpageBody = webpageBody.Insert(i, EncodeScriptValue(variables[variable]));
+								string encoded = EncodeScriptValue(variables[variable]);
+								webpageBody = webpageBody.Insert(i, encoded);
+								start = i + encoded.Length;
 							}
 						}
 					}

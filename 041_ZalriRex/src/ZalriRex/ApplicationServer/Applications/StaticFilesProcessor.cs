@@ -257,8 +257,8 @@ namespace ZalriRex.ApplicationServer.Applications {
 				request.Response.Headers.Add("Cache-Control", m_CacheControl);
 				request.Response.Headers.Add("Expires", expiresDate);
 
-				int startPos;
-				while ((startPos = content.IndexOf("/*[")) >= 0) {
+				int startPos = 0;
+				while ((startPos = content.IndexOf("/*[", startPos)) >= 0) {
 					int endPos = content.IndexOf("]*/", startPos);
 					if (endPos < 0) break;
 					string key = content.Substring(startPos + 3, endPos - (startPos + 3));
@@ -266,11 +266,14 @@ namespace ZalriRex.ApplicationServer.Applications {
 
 					if (queryData.ContainsKey(key)) {
 						content = content.Insert(startPos, queryData[key]);
+						startPos += queryData[key].Length;
 					} else if (m_ReplaceValues[key] != null) {
 						content = content.Insert(startPos, m_ReplaceValues[key]);
+						startPos += m_ReplaceValues[key].Length;
 					}
 				}
-				while ((startPos = content.IndexOf("<!--[")) >= 0) {
+				startPos = 0;
+				while ((startPos = content.IndexOf("<!--[", startPos)) >= 0) {
 					int endPos = content.IndexOf("]-->", startPos);
 					if (endPos < 0) break;
 					string key = content.Substring(startPos + 5, endPos - (startPos + 5));
@@ -278,8 +281,10 @@ namespace ZalriRex.ApplicationServer.Applications {
 
 					if (queryData.ContainsKey(key)) {
 						content = content.Insert(startPos, queryData[key]);
+						startPos += queryData[key].Length;
 					} else if (m_ReplaceValues[key] != null) {
 						content = content.Insert(startPos, m_ReplaceValues[key]);
+						startPos += m_ReplaceValues[key].Length;
 					}
 				}
 

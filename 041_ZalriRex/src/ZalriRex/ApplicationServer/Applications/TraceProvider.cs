@@ -68,7 +68,7 @@ namespace ZalriRex.ApplicationServer.Applications {
 					if (((IHttpPacket)request).RawData != null) { Monitoring.Log(strLocation + System.Text.Encoding.Default.GetString(((IHttpPacket)request).RawData), "TraceProvider"); }
 				}
 			} else {
-				Monitoring.Log(strLocation + request.Url.Query.Substring(1), "TraceProvider");
+				Monitoring.Log(strLocation + (request.Url.Query.Length > 0 ? request.Url.Query.Substring(1) : string.Empty), "TraceProvider");
 			}
 			
 			request.Reject(200);

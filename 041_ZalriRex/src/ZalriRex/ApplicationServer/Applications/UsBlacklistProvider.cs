@@ -620,18 +620,23 @@ namespace ZalriRex.ApplicationServer.Applications
             lock (m_Entries)
             {
                 // Hashtable.Add throws on an existing key, so the old entry is removed first.
+                int cacheLevel = level;
                 if (m_Entries.ContainsKey(number))
                 {
+                    int oldLevel = ((UsBlackListEntry)m_Entries[number]).Level;
+                    if (oldLevel < 0)
+                        oldLevel = -oldLevel;
+                    if ((level == 1 && (oldLevel == 2 || oldLevel == 3)) || (level == 2 && (oldLevel == 1 || oldLevel == 3)))
+                        cacheLevel = 3;
                     m_Entries.Remove(number);
                 }
 
-                // The cache keeps the level as passed while the table merges 1 and 2 into 3, so
-                // the two can differ until the next reload. Without addedDate the cache uses the
-                // current time even when the UPDATE keeps an older ADDEDDATE.
+                // The cache merges 1 and 2 into 3 the same way the table does. Without addedDate
+                // the cache uses the current time even when the UPDATE keeps an older ADDEDDATE.
                 if(addedDate.HasValue)
-                    m_Entries.Add(number, new UsBlackListEntry(level, optin,addedDate.Value));
+                    m_Entries.Add(number, new UsBlackListEntry(cacheLevel, optin,addedDate.Value));
                 else
-                    m_Entries.Add(number, new UsBlackListEntry(level, optin, DateTime.Now));
+                    m_Entries.Add(number, new UsBlackListEntry(cacheLevel, optin, DateTime.Now));
             }
 
             SqlConnection sqlConn = m_ConnectionProperties.CreateConnectionNoInitialCatalog();

@@ -269,7 +269,8 @@ namespace ZalriRex.ApplicationServer
 			}
 			catch (Exception ex)
 			{
-				new HttpResponse(this).SendError(500, String.Format("<html><head></head><body><h2>{0}</h2></body></html>", ex.ToString()));
+				Monitoring.Log(ex);
+				new HttpResponse(this).SendError(500);
 			}
 
 		}

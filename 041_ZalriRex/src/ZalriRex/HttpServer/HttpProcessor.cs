@@ -582,7 +582,7 @@ namespace ZalriRex.HttpServer
                   }
                   if (!string.IsNullOrEmpty(forwarded))
                   {
-                    string scheme = request.Url.Scheme;
+                    string scheme = request.Url.Scheme + "://";
                     string authority = request.Url.Authority;
                     foreach (string pair in forwarded.Replace(" ", "").Replace("\t", "").Split(new char[] { ';' }))
                     {

@@ -118,7 +118,7 @@ namespace TranslateTool
                 TranslateData.Clear();
                 // The first three grid columns are fixed. Every column after them is a language
                 // column added by AddLanguage, so all of those are dropped before loading.
-                while (DBGrid.Columns.Count != 3)
+                while (DBGrid.Columns.Count > 3)
                 {
                     DBGrid.Columns.RemoveAt(DBGrid.Columns.Count - 1);
                 }
@@ -285,7 +285,7 @@ namespace TranslateTool
         {
             // Refresh collection
             ICollectionView view = CollectionViewSource.GetDefaultView(DBGrid.ItemsSource);
-            view.Refresh();
+            if (view != null) view.Refresh();
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)

@@ -368,9 +368,8 @@ namespace ZalriRex.ApplicationServer
                         string destination = distributionResult[4] as string;
 
                         // When the direction value equals "I" the originator is reported as Info;
-                        // any other value, including null, reports the destination. A null
-                        // direction value here throws.
-                        string info = (distributionResult[5].Equals("I")) ? originator : destination;
+                        // any other value, including null, reports the destination.
+                        string info = ("I".Equals(distributionResult[5])) ? originator : destination;
 
                         DistributionFoundArgs args = new DistributionFoundArgs { AgentId = agentId, ContactId = itemId, Info = info, TeamId = teamId };
                         OnDistributionFound(args);

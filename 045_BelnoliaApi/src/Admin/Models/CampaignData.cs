@@ -118,6 +118,8 @@ namespace Belnolia.Api.Admin.Models
     {
     }
 
+    [Serializable]
+    [DataContractAttribute, Description("Represents a field's quota definition")]
     public class QuotaDefinition
     {
         [DataMember(Order = 1, IsRequired = true), Description("Quota computation method")]

@@ -13,12 +13,12 @@ namespace Belnolia.Api.Admin.Models
     public abstract class FilterNode
     {
         /// <summary>
-        /// Discriminator that is serialised; each subclass returns a fixed value, and its getter
-        /// has no setter.
+        /// Discriminator that is serialised; each subclass returns a fixed value, and its setter
+        /// ignores incoming values.
         /// </summary>
         [DataMember(Order = 0, IsRequired = true)]
         [Description("Field discriminator")]
-        public abstract FilterNodeKind NodeType { get; }
+        public abstract FilterNodeKind NodeType { get; protected set; }
     }
 
     // Defines a filter element
@@ -32,7 +32,7 @@ namespace Belnolia.Api.Admin.Models
         /// </summary>
         [DataMember(Order = 0, IsRequired = true)]
         [Description("Field discriminator")]
-        public override FilterNodeKind NodeType { get { return FilterNodeKind.Element; } }
+        public override FilterNodeKind NodeType { get { return FilterNodeKind.Element; } protected set { } }
 
         [DataMember(Order = 1, IsRequired = true)]
         [Description("The field's identifier")]
@@ -65,7 +65,7 @@ namespace Belnolia.Api.Admin.Models
         /// </summary>
         [DataMember(Order = 0, IsRequired = true)]
         [Description("Field discriminator")]
-        public override FilterNodeKind NodeType { get { return FilterNodeKind.Group; } }
+        public override FilterNodeKind NodeType { get { return FilterNodeKind.Group; } protected set { } }
 
         [DataMember(Order = 1, IsRequired = true)]
         [Description("Logical operator")]

@@ -73,7 +73,7 @@ namespace Belnolia.Api.Models.Chat
 	/// Collection type for lists of messages; it adds no members to List.
 	/// </summary>
 	[Serializable]
-	[DataContract]
+	[CollectionDataContract]
 	[Description("Chat messages list")]
 	public class SimpleChatMessageList : List<SimpleChatMessage>
 	{

@@ -151,12 +151,16 @@ namespace Belnolia.Api.Models
     [DataContract]
     public class ContactDestination
     {
+        [DataMember]
         public int Cost;
 
+        [DataMember]
         public MediaType Media { get; set; }
 
+        [DataMember]
         public ContactAddressType AddressType { get; set; }
 
+        [DataMember]
         public string Address { get; set; }
     }
 

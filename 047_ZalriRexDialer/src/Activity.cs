@@ -127,7 +127,10 @@ namespace ZalriRex.Dialer
                 if (m_MainDialerEngine.MaxDialCounter == 0)
                     return true;
                 else
-                    return m_DialCounter < this.ActivityEngine.InitialProfit;
+                {
+                    var ae = ActivityEngine;
+                    return ae == null || m_DialCounter < ae.InitialProfit;
+                }
 			}
 		}
 
@@ -360,7 +363,7 @@ namespace ZalriRex.Dialer
 
                 if (m_Lines >= 0)
                 {
-                    int nbMaxActLines = m_Lines - this.ActivityEngine.LinesInUse;
+                    int nbMaxActLines = m_Lines - this.LinesInUse;
 
                     if (bLimited)
                     {

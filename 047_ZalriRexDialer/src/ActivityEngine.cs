@@ -2013,7 +2013,7 @@ namespace ZalriRex.Dialer
 				// dials are not consulted.
 				if (string.IsNullOrEmpty(activityChange) && HasCallbackActivityIdForced)
 				{
-					contactsManager.SuggestCallback(null, internalId, dialId, agentId, targetAgentId, Act.CallbackActivityId, Act.CallbackActivityId, targetDestination, startDate, endDate, dialingModeOverride, increaseDialed, voicemail, voicemailResource, uui);
+					contactsManager.SuggestCallback(null, internalId, dialId, agentId, targetAgentId, Act.CallbackActivityId, Act.Id, targetDestination, startDate, endDate, dialingModeOverride, increaseDialed, voicemail, voicemailResource, uui);
 					if (immediateLock)
 					{
 						contactsManager.LockContact(null, internalId);

@@ -182,6 +182,8 @@ namespace ZalriRex.Data
 			} else {
 				if (value == null) {
 					m_FieldParams[propertyName].SqlValue = DBNull.Value;
+				} else if (m_FieldParams[propertyName].SqlDbType == SqlDbType.Xml) {
+					m_FieldParams[propertyName].SqlValue = (value as XmlDocument).InnerXml;
 				} else {
 					m_FieldParams[propertyName].SqlValue = value;
 				}

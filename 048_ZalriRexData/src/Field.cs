@@ -355,7 +355,7 @@ namespace ZalriRex.Data
 				m_DefaultOk = String.IsNullOrEmpty( val );
 				return;
 			}
-			if ( val.Length == 0 && m_Default != null )
+			if ( String.IsNullOrEmpty( val ) && m_Default != null )
 			{
 				m_DefaultOk = false;
 				return;

@@ -444,12 +444,14 @@ namespace ZalriRex.Data
                     continue;
 
                 var val = m_Fields[idx].PropertyInfo.GetValue( obj, null );
-                // On reuse a property that is now null is skipped, so its parameter keeps the
-                // value from the previous object.
-                if( val != null )
+                // On reuse a property that is now null sets its parameter to NULL, and Xml
+                // columns are sent as InnerXml text as on initialisation.
                 {
                     var parm = "@" + m_Fields[idx].Name;
-                    command.Parameters[parm].SqlValue = (val==null)?(object)DBNull.Value:val;
+                    if( m_Fields[idx].DbType == SqlDbType.Xml )
+                        command.Parameters[parm].SqlValue = (val != null)?((XmlDocument)val).InnerXml:(object)DBNull.Value;
+                    else
+                        command.Parameters[parm].SqlValue = (val==null)?(object)DBNull.Value:val;
                 }
             }
 

@@ -86,6 +86,8 @@ namespace ZalriRex.Data
 			} else {
 				if (value == null) {
 					m_UpdateParams[propertyName].SqlValue = DBNull.Value;
+				} else if (m_UpdateParams[propertyName].SqlDbType == SqlDbType.Xml) {
+					m_UpdateParams[propertyName].SqlValue = (value as XmlDocument).InnerXml;
 				} else {
 					m_UpdateParams[propertyName].SqlValue = value;
 				}

@@ -35,13 +35,21 @@ namespace Belnolia.Applications
             {
                 Headers.Add(m_Request.Headers[i].Name, m_Request.Headers[i].Value);
             }
-            base.Method = m_Request.Verb;
+            Method = m_Request.Verb;
         }
+
+        public override System.Net.WebHeaderCollection Headers { get { return m_Headers; } set { m_Headers = value; } }
+
+        public override string Method { get { return m_Method; } set { m_Method = value; } }
 
         public override Uri RequestUri { get { return m_Request.Url; } }
 
         public override string ContentType { get { return m_Request.Headers["content-type"].Value; } set { base.ContentType = value; } }
 
         private ZalriRex.ApplicationServer.IHttpRequest m_Request;
+
+        private System.Net.WebHeaderCollection m_Headers = new System.Net.WebHeaderCollection();
+
+        private string m_Method;
     }
 }

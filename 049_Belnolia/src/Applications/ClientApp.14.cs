@@ -162,13 +162,13 @@ namespace Belnolia.Applications
                 }
                 
 
-                // Only agents who are not supervisors get recording controls. The calls below use
-                // contact, which may be null on this path.
+                // Only agents who are not supervisors get recording controls; without a contact
+                // the recording toggles are off.
                 if((agent.Roles & ClientRoles.Supervisor) != ClientRoles.Supervisor)
                 {
                     EnableAction(session, CommandCodes.VoiceRecord,        false, false);
-                    EnableAction(session, CommandCodes.ForbidRecording,    RecordingForbiddenAllowed(contact, agent), contact.RecordingForbidden == RecordingAuthorizationMode.Forbidden);
-                    EnableAction(session, CommandCodes.SuspendRecording,   RecordingSuspendedAllowed(contact, agent), contact.RecordingForbidden == RecordingAuthorizationMode.Suspended);
+                    EnableAction(session, CommandCodes.ForbidRecording,    contact != null && RecordingForbiddenAllowed(contact, agent), contact != null && contact.RecordingForbidden == RecordingAuthorizationMode.Forbidden);
+                    EnableAction(session, CommandCodes.SuspendRecording,   contact != null && RecordingSuspendedAllowed(contact, agent), contact != null && contact.RecordingForbidden == RecordingAuthorizationMode.Suspended);
                 }
 
                 SetAvailableVoice(session, agent, agent.AvailableVoice);
@@ -230,8 +230,8 @@ namespace Belnolia.Applications
                     if ((agent.Roles & ClientRoles.Supervisor) != ClientRoles.Supervisor)
                     {
                         EnableAction(session, CommandCodes.VoiceRecord, false, false);
-                        EnableAction(session, CommandCodes.ForbidRecording, RecordingForbiddenAllowed(contact, agent), contact.RecordingForbidden == RecordingAuthorizationMode.Forbidden);
-                        EnableAction(session, CommandCodes.SuspendRecording, RecordingSuspendedAllowed(contact, agent), contact.RecordingForbidden == RecordingAuthorizationMode.Suspended);
+                        EnableAction(session, CommandCodes.ForbidRecording, contact != null && RecordingForbiddenAllowed(contact, agent), contact != null && contact.RecordingForbidden == RecordingAuthorizationMode.Forbidden);
+                        EnableAction(session, CommandCodes.SuspendRecording, contact != null && RecordingSuspendedAllowed(contact, agent), contact != null && contact.RecordingForbidden == RecordingAuthorizationMode.Suspended);
                     }
 
                     SetAvailableVoice(session, agent, agent.AvailableVoice);
@@ -603,6 +603,8 @@ namespace Belnolia.Applications
 						contact.RealContact = true;
                     }
 
+                    if (contact != null)
+                    {
                     if (contact.OnHold)
                     {
                         contact.OnHold = false;
@@ -636,6 +638,7 @@ namespace Belnolia.Applications
                         EnableAction(session, CommandCodes.SuspendRecording, RecordingSuspendedAllowed(contact, agent), contact.RecordingForbidden == RecordingAuthorizationMode.Suspended);                        
                     }
 
+                    }
                     SetAvailableVoice(session, agent, agent.AvailableVoice);
                     SetAvailableMail(session, agent, agent.AvailableMail);
                     SetAvailableChat(session, agent, agent.AvailableChat);

@@ -529,10 +529,13 @@ namespace Belnolia.Applications
                 if ((agent.Roles & ClientRoles.Supervisor) != ClientRoles.Supervisor)
                 {
                     EnableAction(identifiedSession, CommandCodes.VoiceRecord, false, false);
-                    // Unlike the disconnect path, cInfo is dereferenced here even when it was not
-                    // found.
-                    EnableAction(identifiedSession, CommandCodes.ForbidRecording, RecordingForbiddenAllowed(cInfo, agent), (RecordingAuthorizationMode)cInfo.RecordingForbidden == RecordingAuthorizationMode.Cancelled);
-                    EnableAction(identifiedSession, CommandCodes.SuspendRecording, RecordingSuspendedAllowed(cInfo, agent), (RecordingAuthorizationMode)cInfo.RecordingForbidden == RecordingAuthorizationMode.Suspended);
+                    // Like the disconnect path, the recording toggles are refreshed only when the
+                    // contact was found.
+                    if (cInfo != null)
+                    {
+                        EnableAction(identifiedSession, CommandCodes.ForbidRecording, RecordingForbiddenAllowed(cInfo, agent), (RecordingAuthorizationMode)cInfo.RecordingForbidden == RecordingAuthorizationMode.Cancelled);
+                        EnableAction(identifiedSession, CommandCodes.SuspendRecording, RecordingSuspendedAllowed(cInfo, agent), (RecordingAuthorizationMode)cInfo.RecordingForbidden == RecordingAuthorizationMode.Suspended);
+                    }
                 }
                 SetAvailableVoice(identifiedSession, agent, agent.AvailableVoice);
             }

@@ -143,7 +143,7 @@ namespace Belnolia.Applications
 
           // Recording controls are set only for non-supervisors; a supervisor's recording buttons
           // are left as they were.
-          if ((state.Roles & Client.ClientRoles.Supervisor) != Client.ClientRoles.Supervisor)
+          if (contact != null && (state.Roles & Client.ClientRoles.Supervisor) != Client.ClientRoles.Supervisor)
           {
             EnableAction(session, Client.CommandCodes.VoiceRecord, AgentRecordingAllowed(contact, state), AgentRecordingFeedback(contact, state));
             EnableAction(session, Client.CommandCodes.ForbidRecording, RecordingForbiddenAllowed(contact, state), contact.RecordingForbidden == RecordingAuthorizationMode.Forbidden);

@@ -269,12 +269,14 @@ namespace Belnolia.Applications
                     // The private admin access is rebuilt only when the configured connection
                     // string differs from the one in use, so a settings event with an unchanged
                     // string does not restart it.
-                    if (m_Settings.Settings["adminConnection"] != m_AdminConnectionProperties.GetConnectionString(null, null))
+                    if (m_AdminConnectionProperties == null || m_Settings.Settings["adminConnection"] != m_AdminConnectionProperties.GetConnectionString(null, null))
                     {
                         m_AdminConnectionProperties = DBConnectionHelper.GetDBConnectionProperties(m_DomainSettings, m_ApplicationDefinition, "adminConnection");
                         Monitoring.Log("\tUsing private admin access", MonitoringLevel.INFORMATIONAL);
                         m_AdminAccess = new AdminAccess(m_AdminConnectionProperties);
                         m_AdminAccess.InitializedEvent += new InitializedDelegate(AdminAccess_Initialized);
+                        if (m_Dispatcher != null)
+                            m_AdminAccess.AgentTeamChangedEvent += new AgentTeamChangedDelegate(AdminAccess_AgentTeamChangedEvent);
                         m_AdminAccess.Start(true, false);
                     }
                 }

@@ -584,25 +584,28 @@ namespace Belnolia.Applications
                         {
                             suspectLitigant = true;
                             filterAction = 0;
-                            callDestination = ci.Destination;
+                            callDestination = ci == null ? null : ci.Destination;
 
-                            abEntries.Add("ABE" + (iOrder++).ToString("D8") + "=" + string.Join(",", GlobalObject.escape(callDestination), GlobalObject.escape("Main"), string.Empty, GlobalObject.escape((0).ToString()), GlobalObject.escape("Activity"), "-1", GlobalObject.escape(callDestination), string.Empty, string.Empty));
+                            if (ci != null)
+                                abEntries.Add("ABE" + (iOrder++).ToString("D8") + "=" + string.Join(",", GlobalObject.escape(callDestination), GlobalObject.escape("Main"), string.Empty, GlobalObject.escape((0).ToString()), GlobalObject.escape("Activity"), "-1", GlobalObject.escape(callDestination), string.Empty, string.Empty));
                         }
 
                         if ((filterAction & AddressBookGoal.Liveware) != 0)
                         {
                             filterAction = 0;
-                            callDestination = ci.Destination;
+                            callDestination = ci == null ? null : ci.Destination;
 
-                            abEntries.Add("ABE" + (iOrder++).ToString("D8") + "=" + string.Join(",", GlobalObject.escape(callDestination), GlobalObject.escape("Main"), string.Empty, GlobalObject.escape((0).ToString()), GlobalObject.escape("Activity"), "-1", GlobalObject.escape(callDestination), string.Empty, string.Empty));
+                            if (ci != null)
+                                abEntries.Add("ABE" + (iOrder++).ToString("D8") + "=" + string.Join(",", GlobalObject.escape(callDestination), GlobalObject.escape("Main"), string.Empty, GlobalObject.escape((0).ToString()), GlobalObject.escape("Activity"), "-1", GlobalObject.escape(callDestination), string.Empty, string.Empty));
                         }
 
                         if ((filterAction & AddressBookGoal.Service) != 0)
                         {
                             filterAction = 0;
-                            callDestination = (ci.Direction == "O") ? ci.Destination : ci.Origin;
+                            callDestination = ci == null ? null : ((ci.Direction == "O") ? ci.Destination : ci.Origin);
 
-                            abEntries.Add("ABE" + (iOrder++).ToString("D8") + "=" + string.Join(",", GlobalObject.escape(callDestination), GlobalObject.escape("Main"), string.Empty, GlobalObject.escape((0).ToString()), GlobalObject.escape("Activity"), "-1", GlobalObject.escape(callDestination), string.Empty, string.Empty));
+                            if (ci != null)
+                                abEntries.Add("ABE" + (iOrder++).ToString("D8") + "=" + string.Join(",", GlobalObject.escape(callDestination), GlobalObject.escape("Main"), string.Empty, GlobalObject.escape((0).ToString()), GlobalObject.escape("Activity"), "-1", GlobalObject.escape(callDestination), string.Empty, string.Empty));
                         }
 
                         bool limitToList = false;
@@ -839,8 +842,8 @@ ShowAdvanced={8}
                 case InfoCodes.SaveABHistory:
                     if (parameters.Length > 1)
                     {
-                        List<string> history = new List<string>(parameters[0].Split(ProtocolOptions.LineSeparator, StringSplitOptions.RemoveEmptyEntries));
-                        history.Add(parameters[1]);
+                        List<string> history = new List<string>();
+                        history.AddRange(parameters[1].Split(ProtocolOptions.LineSeparator, StringSplitOptions.RemoveEmptyEntries));
 
                         while (history.Count > m_MaxHistorySize)
                         {
@@ -921,9 +924,9 @@ ShowAdvanced={8}
                             }
                         }
 
-                        q = m_AdminAccess.GetQualification(parameters[2]);
+                        q = parameters.Length > 2 ? m_AdminAccess.GetQualification(parameters[2]) : null;
 
-                        if (!String.IsNullOrEmpty(q.NewActivity))
+                        if (q != null && !String.IsNullOrEmpty(q.NewActivity))
                         {
                             OutboundActivity ca2 = m_AdminAccess.GetActivity(q.NewActivity) as OutboundActivity;
                             ca = ca2;

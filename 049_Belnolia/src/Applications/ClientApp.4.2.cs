@@ -684,7 +684,7 @@ namespace Belnolia.Applications
                             // to the placeholder. The value is taken from the memory item of the agent, so this 
                             // must be evaluated while handling an event from the agent.
                             case string p when p.StartsWith("@@AgentData."):
-                                res[placeholder] = m_Dispatcher.GetItemData(DispatcherItemTypes.Agent, agentId, p)?.ToString();
+                                res[placeholder] = m_Dispatcher.GetItemData(DispatcherItemTypes.Agent, agentId, p.Substring(12))?.ToString();
                                 break;
                             // Return the state of the specified queue (parameter).
                             case string p when p.StartsWith("@@QueueItems."):

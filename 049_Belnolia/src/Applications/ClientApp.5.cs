@@ -831,8 +831,7 @@ namespace Belnolia.Applications
 				case InfoCodes.SaveABHistory:
 					if (parameters.Length > 1)
 					{
-						List<string> historyEntries = new List<string>(parameters[0].Split(ProtocolOptions.LineSeparator, StringSplitOptions.RemoveEmptyEntries));
-						historyEntries.Add(parameters[1]);
+						List<string> historyEntries = new List<string>(parameters[1].Split(ProtocolOptions.LineSeparator, StringSplitOptions.RemoveEmptyEntries));
 						while (historyEntries.Count > this.m_MaxHistorySize)
 						{
 							historyEntries.RemoveAt(0);
@@ -906,8 +905,8 @@ namespace Belnolia.Applications
 								}
 							}
 						}
-						Qualification qualification = this.m_AdminAccess.GetQualification(parameters[2]);
-						if (!string.IsNullOrEmpty(qualification.NewActivity))
+						Qualification qualification = (parameters.Length > 2) ? this.m_AdminAccess.GetQualification(parameters[2]) : null;
+						if (qualification != null && !string.IsNullOrEmpty(qualification.NewActivity))
 						{
 							OutboundActivity outboundActivity;
 							callbackActivity = (outboundActivity = (this.m_AdminAccess.GetActivity(qualification.NewActivity) as OutboundActivity));

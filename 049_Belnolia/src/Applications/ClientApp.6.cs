@@ -768,6 +768,7 @@ namespace Belnolia.Applications
 
             SB.Append("actions=");
 
+            if (State != null)
             foreach (KeyValuePair<CommandCodes, ActionInfo> entry in State.StandardActions)
             {
                 ActionInfo ai = entry.Value;

@@ -291,6 +291,11 @@ namespace Belnolia.Applications
             }
 
             ContactInfo cc = agent.Contacts.Find(contactId);
+            if (cc == null)
+            {
+                request.Reject(404);
+                return;
+            }
             cc.WasConnectedForListenAndRecording = 2;
 
             string activityId = cc.ActivityId;

@@ -40,6 +40,7 @@ namespace Belnolia.Applications
 
             var completedWithoutQualification = false;
             var qualifying = false;
+            var delayedAutoReady = false;
             string? disposition = null;
             // A non-null second parameter (even an empty string) counts as closing with a
             // disposition.
@@ -223,8 +224,7 @@ namespace Belnolia.Applications
                                             }
                                             // The pattern fails for null, so only a delay above
                                             // 200 takes this branch. Ready is then set later by
-                                            // DelayedAutoReady, so the request is answered here
-                                            // and SetReady below is not reached.
+                                            // DelayedAutoReady, so SetReady below is skipped.
                                             if (delay is > 200)
                                             {
                                                 state.PauseCodeId = WellknownPauseIds.AutoReadyDelay;
@@ -233,9 +233,7 @@ namespace Belnolia.Applications
                                                 DelayedAutoReady(session, delay.Value);
 
                                                 // Enable/disable actions
-                                                session.AddEvent(new ContactStateEvent(contact));
-                                                request?.Reject(200);
-                                                return;
+                                                delayedAutoReady = true;
                                             }
                                             else if (!delay.HasValue)
                                             {
@@ -253,8 +251,11 @@ namespace Belnolia.Applications
                                 }
                             }
 
-                            // Reached for every media type unless the delayed path above returned.
-                            SetReady(session, state, false);
+                            // Reached for every media type unless the delayed path above was taken.
+                            if (!delayedAutoReady)
+                            {
+                                SetReady(session, state, false);
+                            }
                         }
                         else
                         {

@@ -198,6 +198,7 @@ namespace Belnolia.Applications
 
                 // When objecttype is Agent, then set selected property.
                 string previousAgentId = null;
+                bool selectionChanged = false;
 
                 supervisor.SupervisionSelectedObjectId = objectId;
                 // A missing or non-numeric third parameter leaves SupervisionSelectedProperty at
@@ -217,6 +218,7 @@ namespace Belnolia.Applications
                     {
                         previousAgentId = supervisor.SupervisionSelectedAgentId;
                         supervisor.SupervisionSelectedAgentId = objectId;
+                        selectionChanged = true;
                     }
                 }
                 else
@@ -225,13 +227,14 @@ namespace Belnolia.Applications
                     {
                         previousAgentId = supervisor.SupervisionSelectedAgentId;
                         supervisor.SupervisionSelectedAgentId = null;
+                        selectionChanged = true;
                     }
                 }
-                // The block runs whenever a selected agent is set or one was just replaced, so
+                // The block runs only when the selected agent has just changed, so
                 // both the newly selected and the previously selected agent's SupervisorsSelecting
                 // counters are adjusted under a single lock on m_IdentifiedSessions. Agents
                 // without an identified session are skipped and their counters are left alone.
-                if (!string.IsNullOrEmpty(supervisor.SupervisionSelectedAgentId) || !string.IsNullOrEmpty(previousAgentId))
+                if (selectionChanged)
                 {
                     lock (m_IdentifiedSessions)
                     {
@@ -663,8 +666,10 @@ namespace Belnolia.Applications
                         return;
                     }
                     request.Reject(200);
+                    return;
                 }
             }
+            request.Reject(200);
         }
 
         void SimulateChatContact(IHttpSession session)

@@ -266,7 +266,7 @@ namespace Belnolia.Applications {
                 sb.Append("&Customer=").Append(GlobalObject.escape(this.CustomerId));
             }
 
-            if (this.CustomerId != null) {
+            if (this.CustomerDescription != null) {
                 sb.Append("&CustomerDescription=").Append(GlobalObject.escape(this.CustomerDescription));
             }
 

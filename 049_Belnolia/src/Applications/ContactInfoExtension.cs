@@ -57,13 +57,13 @@ namespace Belnolia.Applications {
         {
             if (apiCinfo == null) { return; }
 
-            cinfo.CustomerDescription = apiCinfo.CustomerDescription;
             cinfo.CustomerId = apiCinfo.CustomerId;
-            cinfo.Destination = apiCinfo.Destination;
+            // The numbers are compared through the getters before the description (their mask
+            // under HideNumbers) changes: a masked number sent back unchanged keeps the real one.
+            if (apiCinfo.Destination != cinfo.Destination) { cinfo.Destination = apiCinfo.Destination; }
             cinfo.Language = apiCinfo.Language;
-            // These setters write the stored values directly, bypassing the HideNumbers
-            // substitution done in the getters.
-            cinfo.Origin = apiCinfo.Origin;
+            if (apiCinfo.Origin != cinfo.Origin) { cinfo.Origin = apiCinfo.Origin; }
+            cinfo.CustomerDescription = apiCinfo.CustomerDescription;
             cinfo.Script = apiCinfo.Script;
             cinfo.UUI = apiCinfo.UUI;
             cinfo.ScriptParams = apiCinfo.ScriptParams;

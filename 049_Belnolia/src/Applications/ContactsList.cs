@@ -20,7 +20,7 @@ namespace Belnolia.Applications
 
 		/// <summary>
 		/// Returns every session indexed for the contact, or null if none or on error. A single
-		/// stored session is wrapped in a new one-element list; a stored list is returned as is.
+		/// stored session is wrapped in a new one-element list; a stored list is returned as a copy.
 		/// </summary>
 		public static List<IHttpSession> GetAssociatedSession(string contactId)
 		{
@@ -40,7 +40,7 @@ namespace Belnolia.Applications
 								sessions.Add(oneSession);
 							}
 						}
-						return sessions;
+						return sessions == null ? null : new List<IHttpSession>(sessions);
 					}
 				}
 				catch { }
@@ -171,11 +171,7 @@ namespace Belnolia.Applications
 					{
 						while (m_List.Count > 0)
 						{
-							if (m_GlobalContacts.ContainsKey(m_List[0].Id))
-							{
-								m_GlobalContacts.Remove(m_List[0].Id);
-							}
-							m_List.RemoveAt(0);
+							Remove(m_List[0]);
 						}
 					}
 				}

@@ -53,8 +53,8 @@ namespace Belnolia.Applications
             }
             else
             {
-                data[33] = data[28] / (data[4] / 100000); //outbound service lvl
-                data[34] = data[32] / (data[4] / 100000); //outbound service done lvl
+                data[33] = (int)(data[28] * 100000L / data[4]); //outbound service lvl
+                data[34] = (int)(data[32] * 100000L / data[4]); //outbound service done lvl
             }
 
             // inbound service level offered = direct answered + redirection done+ hangup while waiting in queue
@@ -64,7 +64,7 @@ namespace Belnolia.Applications
             }
             else
             {
-                data[52] = data[25] / (data[51] / 100000); //inbound service lvl offered
+                data[52] = (int)(data[25] * 100000L / data[51]); //inbound service lvl offered
             }
 
             //inbound service level = direct answered
@@ -75,8 +75,8 @@ namespace Belnolia.Applications
             }
             else
             {
-                data[35] = data[26] / (data[0] / 100000); //inbound service lvl
-                data[36] = data[30] / (data[0] / 100000); //inbound service lvl done
+                data[35] = (int)(data[26] * 100000L / data[0]); //inbound service lvl
+                data[36] = (int)(data[30] * 100000L / data[0]); //inbound service lvl done
             }
 
             // site inbound service level
@@ -87,8 +87,8 @@ namespace Belnolia.Applications
             }
             else
             {
-                data[37] = data[27] / (data[2] / 100000); //site inbound lvl
-                data[38] = data[31] / (data[2] / 100000); //site inbound lvl done
+                data[37] = (int)(data[27] * 100000L / data[2]); //site inbound lvl
+                data[38] = (int)(data[31] * 100000L / data[2]); //site inbound lvl done
             }
 
             //inbound agent utilisation ( received / (received + dialed) )

@@ -244,8 +244,10 @@ namespace ZalriRex.ApplicationServer.Configuration
 							keyValues.Set(node.Name, node.InnerText);
 						}
 					}
-					catch
-					{ }
+					catch (Exception ex)
+					{
+						BaseSettings.Monitoring.Log(ex, "SeldeZa", ZalriRex.ApplicationServer.Diagnostics.MonitoringLevel.Error);
+					}
 				}
 
 				for (int i = 0; i < xmlConfigFile.DocumentElement.Attributes.Count; i++)

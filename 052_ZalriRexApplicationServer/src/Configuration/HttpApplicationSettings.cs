@@ -715,8 +715,7 @@ namespace ZalriRex.ApplicationServer.Configuration
                             ClientType = ConfigurationHandler.AttributeValue(node, "clienttype", string.Empty)
                         };
                         // A service element takes its client settings from every "add" child of
-                        // the application element, not from its own children, and the built
-                        // description is not added to the service list.
+                        // the application element, not from its own children.
                         foreach (XmlNode userNode in xmlNode.ChildNodes)
                         {
                             if (userNode.Name == "add")
@@ -728,6 +727,7 @@ namespace ZalriRex.ApplicationServer.Configuration
                                 }
                             }
                         }
+                        m_Services.Add(sd);
                     }                    
                 }
                 else if (node.NodeType == XmlNodeType.Element)
@@ -866,9 +866,16 @@ namespace ZalriRex.ApplicationServer.Configuration
             try
             {
                 // Errors from the handler's own unload are swallowed so the reference is always
-                // cleared; a shared handler is unloaded too but stays in the domain's list.
-                if (m_Application != null)
+                // cleared; a shared handler is unloaded, and leaves the domain's list, only with the
+                // last application of the domain that uses it.
+                if (m_Application != null && (!m_SharedHandler || !m_DomainSettings.Applications.Any(a => a != this && a.m_Application == m_Application)))
                 {
+                    if (m_SharedHandler)
+                    {
+                        var handlers = Domain["SharedHttpApplicationHandlers"] as SortedList;
+                        lock (handlers)
+                            handlers.Remove(m_Application.GetType().FullName);
+                    }
                     m_Application.Unload();
                 }
             }

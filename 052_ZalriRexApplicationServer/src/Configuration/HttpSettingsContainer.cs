@@ -65,6 +65,14 @@ namespace ZalriRex.ApplicationServer.Configuration
 
                     if (!settings.Valid)
                     {
+                        if (iFind >= 0)
+                            try
+                            {
+                                settings.Unload();
+                            }
+                            catch
+                            {
+                            }
                         m_Domains.Remove(settings);
                         // A domain that turned invalid right after loading is only reported as
                         // removed when it existed before; a new one is dropped silently.

@@ -15,7 +15,7 @@ namespace ZalriRex.ApplicationServer.Configuration
 	public class ThreadingSettings: BaseSettings
 	{
 		private int m_ProcessingThreads = 1;
-		private ThreadPriority m_Priority;
+		private ThreadPriority m_Priority = ThreadPriority.Normal;
 
         public ThreadingSettings()
             : base(string.Empty) { }

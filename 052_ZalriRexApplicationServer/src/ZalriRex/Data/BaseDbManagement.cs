@@ -108,9 +108,9 @@ namespace ZalriRex.Data
                                         {
                                             // quotename with a single quote doubles any quote
                                             // inside the password. The dynamic text is
-                                            // varchar(250), so a long name and password may not
-                                            // fit.
-                                            command.CommandText = "declare @cmd varchar(250);set @cmd ='CREATE LOGIN ' + quotename(@user) + ' WITH PASSWORD=N' + quotename(@pwd, '''') + ', CHECK_EXPIRATION=OFF, CHECK_POLICY=OFF'; EXEC(@cmd)";
+                                            // nvarchar(max), so it keeps every character of
+                                            // the name and password.
+                                            command.CommandText = "declare @cmd nvarchar(max);set @cmd ='CREATE LOGIN ' + quotename(@user) + ' WITH PASSWORD=N' + quotename(@pwd, '''') + ', CHECK_EXPIRATION=OFF, CHECK_POLICY=OFF'; EXEC(@cmd)";
                                             // @pwd is added only here, because the lookup query
                                             // above has no such parameter.
                                             command.Parameters.AddWithValue("@pwd", string.Format("{0}", credential.Password));

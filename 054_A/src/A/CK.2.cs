@@ -65,9 +65,10 @@ namespace A
                     atMember = o.GetAppointmentsMember(D["member"]);
                 }
 
-                if (asContext == null && atMember == null)
+                if (asContext == null || atMember == null)
                 {
                     A.Reject(400, "Parameters \"Context\" and \"Member\" are missing.");
+                    return;
                 }
             }
             catch (Exception ex)
@@ -88,7 +89,7 @@ namespace A
 
                 // Build a table of requested data - Some initilisations
                 adData.AppendLine(@"var appointment;");
-                adData.AppendLine(@"AppData = {{ }};");
+                adData.AppendLine(@"AppData = { };");
                 adData.AppendLine(@"AppData.Data = [];");
                 adData.AppendLine(@"AppData.Appointments = [];");
                 adData.AppendLine(@"AppData.Timeslots = [];");
@@ -243,10 +244,10 @@ namespace A
                 atData.AppendLine(@"}}");
                 atData.AppendLine();
 
-                atData.AppendLine(@"AppData = {{");
+                atData.AppendLine(@"AppData = {");
                 atData.AppendLine(@"   Timeslots: [], Appointments: [],");
                 atData.AppendLine(@"   SortCollumn: 0, SortDirection:0,");
-                atData.AppendLine(@"   Update: false }};");
+                atData.AppendLine(@"   Update: false };");
                 atData.AppendLine();
                 atData.AppendLine();
 
@@ -260,7 +261,7 @@ namespace A
 
                 atData.AppendLine(@"   AppData.Update = true; ");
                 atData.AppendLine();
-                atData.AppendFormat(@"   setTimeout({2}location.href = '?appointment=&amp;context={0}&amp;member={1}';{2},150); ", asContext.Id, C.Id, '"');
+                atData.AppendFormat(@"   setTimeout({2}location.href = '?appointment=&context={0}&member={1}';{2},150); ", asContext.Id, C.Id, '"');
                 atData.AppendLine();
                 atData.AppendLine();
                 atData.AppendLine();
@@ -315,6 +316,7 @@ namespace A
                 sqlcTarget.ChangeDatabase(n.GetInitialCatalog(C.Context));
 
                 SqlCommand cmd = sqlcTarget.CreateCommand();
+                cmd.CommandType = System.Data.CommandType.StoredProcedure;
                 cmd.CommandText = "AgendaPlanning_ListToBeFollowUps";
 
                 SqlParameter prId = cmd.Parameters.AddWithValue("@id", C.Id);
@@ -330,8 +332,8 @@ namespace A
                                             @"</td><td>{1}</td><td>{2}</td><td>{3}</td></tr>",
                             ((DateTime)SDr["DtmStart"]).ToString(),
                             ((DateTime)SDr["DtmEnd"]).ToString(),
-                            SDr["StFirstName"].ToString(),
-                            SDr["Description"].ToString()
+                            System.Net.WebUtility.HtmlEncode(SDr["StFirstName"].ToString()),
+                            System.Net.WebUtility.HtmlEncode(SDr["Description"].ToString())
                             );
                         atData.AppendLine();
                     }
@@ -470,7 +472,7 @@ namespace A
             {
                 if (g.Member != null)
                 {
-                    CurrentLocation += "?member=" + g.Member.Description;
+                    CurrentLocation += "?member=" + Uri.EscapeDataString(g.Member.Id);
                 }
 
                 if (g.System.UrlCommands["Action"].ToLower() == "default")

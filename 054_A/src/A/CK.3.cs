@@ -741,7 +741,7 @@ namespace A
 						sValue = "&nbsp;";
 					}
 
-					sbRetour.AppendFormat("RequestType:[u].[MACTIONERID]:[<div class='appt-actioner'>{0}</div>]\n", sValue);
+					sbRetour.AppendFormat("RequestType:[u].[MCAMPAIGNNAME]:[<div class='appt-campaign'>{0}</div>]\n", sValue);
 
 					DateTime dtT = (DateTime)r["MDateCreated"];
 					sbRetour.AppendFormat("RequestType:[u].[MDateCreated]:[<div class='appt-beginhour'>{0}</div>]\n", dtT.ToShortTimeString());

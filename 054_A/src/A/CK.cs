@@ -243,7 +243,7 @@ namespace A
                 sb = output.AppendLine(@"");
                 sb = output.AppendFormat(@"<result contextid={0}{1}{0} memberid={0}{2}{0} />", context.Id, member.Id, '"');
                 sb = output.AppendLine(@"");
-                sb = output.AppendLine(@"</appointmentsfile>");
+                sb = output.AppendLine(@"</appointmentsFile>");
                 sb = output.AppendLine(@"</response>");
 
                 request.Response.SendText(output.ToString(), "text/xml");
@@ -291,9 +291,14 @@ namespace A
                 {
                     requestedMember = _admin.GetAppointmentsMember(parameters[@"memberid"]);
                 }
-                if (context == null && requestedMember == null)
+                if (context == null && requestedMember != null)
+                {
+                    context = _admin.GetAppointmentsContext(requestedMember.Context);
+                }
+                if (context == null)
                 {
                     request.Reject(400, @"Must specify a context or member ");
+                    return;
                 }
             }
             catch (Exception ex)
@@ -404,10 +409,10 @@ namespace A
                     sb = output.AppendLine(@"");
                     sb = output.AppendLine(@"");
                     sb = output.AppendLine(@"");
-                    sb = output.AppendFormat(@"<putintojs message=""tmp_fileid = '{0} - {1}';"" />", JsLiteral(requestedMember.Description), JsLiteral(context.Description));
+                    sb = output.AppendFormat(@"<putintojs message=""tmp_fileid = '{0} - {1}';"" />", JsLiteral(requestedMember != null ? requestedMember.Description : null), JsLiteral(context.Description));
                     sb = output.AppendLine(@"");
                     sb = output.AppendFormat(@"<putintojs message=""tmp_sheetname = '{0}';"" />", JsLiteral(contactId));
-                    output.AppendFormat(@"<putintojs message=""tmp_memberid = '{0}';"" />", JsLiteral(requestedMember.Id));
+                    output.AppendFormat(@"<putintojs message=""tmp_memberid = '{0}';"" />", JsLiteral(requestedMember != null ? (object)requestedMember.Id : null));
                     sb = output.AppendFormat(@"<putintojs message=""tmp_contextid = '{0}';"" />", JsLiteral(context.Id));
                     output.AppendLine(@"");
                     sb = output.AppendLine(@"");
@@ -448,14 +453,13 @@ namespace A
                     sb = output.AppendLine(@"");
                     sb = output.AppendLine(@"<result errorcode='0' />");
                 }
-                sb = output.AppendLine(@"</import></appointmentsfile>");
+                sb = output.AppendLine(@"</import></appointmentsFile></response>");
                 request.Response.SendText(output.ToString(), "text/xml");
             }
             catch (Exception ex)
             {
                 Monitoring.Log(@"Exception in getAppointmentsFile" + ex);
-                output.AppendLine(@"</import></appointmentsfile>");
-                request.Response.SendText(output.ToString(), "text/xml");
+                request.Reject(500, @"Internal Error in getAppointmentsFile");
             }
             finally
             {

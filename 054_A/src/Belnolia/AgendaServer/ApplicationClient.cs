@@ -398,8 +398,8 @@ namespace A
                          * Each new table will have to be verified */
 
                         var verifydbTableExists = link.CreateCommand();
-                        verifydbTableExists.CommandText = String.Format(@"IF NOT EXISTS (SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_SCHEMA='{0}' AND TABLE_NAME='BaseMonitoring')
-CREATE TABLE [{0}].[BaseMonitoring](
+                        verifydbTableExists.CommandText = String.Format(@"IF NOT EXISTS (SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_SCHEMA='dbo' AND TABLE_NAME='BaseMonitoring')
+CREATE TABLE [dbo].[BaseMonitoring](
 [Id] [uniqueidentifier] NOT NULL CONSTRAINT [DF_BaseMonitoring_Id] DEFAULT (newid()),
 [InstanceId] [uniqueidentifier] NOT NULL,
 [ExternalKey] [varchar](50) NOT NULL,
@@ -522,9 +522,9 @@ SELECT DISTINCT [Category]=CAST([Category] AS varchar(50)) FROM [dbo].[AddonsMon
                         {
                             designMonitoring.ExecuteNonQuery();
 
-                            DataManager.GrantPermissions(link, "AddonsMonitoringCategory", DbRole.db_datareader, DbPermission.Execute);
-                            DataManager.GrantPermissions(link, "AddonsMonitoringCategory", DbRole.ncrdesign, DbPermission.Execute);
-                            DataManager.GrantPermissions(link, "AddonsMonitoringCategory", DbRole.ncrdesignadmin, DbPermission.Execute);
+                            DataManager.GrantPermissions(link, "AddonsMonitoringCategory", DbRole.db_datareader, DbPermission.Select);
+                            DataManager.GrantPermissions(link, "AddonsMonitoringCategory", DbRole.ncrdesign, DbPermission.Select);
+                            DataManager.GrantPermissions(link, "AddonsMonitoringCategory", DbRole.ncrdesignadmin, DbPermission.Select);
                         }
                         catch { }
                         designMonitoring.Dispose();
@@ -563,9 +563,9 @@ SELECT DISTINCT [Company]=CAST([Company] AS varchar(20)) FROM [dbo].[AddonsMonit
                         {
                             designMonitoring.ExecuteNonQuery();
 
-                            DataManager.GrantPermissions(link, "AddonsMonitoringCompany", DbRole.db_datareader, DbPermission.Execute);
-                            DataManager.GrantPermissions(link, "AddonsMonitoringCompany", DbRole.ncrdesign, DbPermission.Execute);
-                            DataManager.GrantPermissions(link, "AddonsMonitoringCompany", DbRole.ncrdesignadmin, DbPermission.Execute);
+                            DataManager.GrantPermissions(link, "AddonsMonitoringCompany", DbRole.db_datareader, DbPermission.Select);
+                            DataManager.GrantPermissions(link, "AddonsMonitoringCompany", DbRole.ncrdesign, DbPermission.Select);
+                            DataManager.GrantPermissions(link, "AddonsMonitoringCompany", DbRole.ncrdesignadmin, DbPermission.Select);
                         }
                         catch { }
                         designMonitoring.Dispose();
@@ -580,9 +580,9 @@ SELECT DISTINCT [Department]=CAST([Department] AS varchar(20)) FROM [dbo].[Addon
                         {
                             designMonitoring.ExecuteNonQuery();
 
-                            DataManager.GrantPermissions(link, "AddonsMonitoringDepartment", DbRole.db_datareader, DbPermission.Execute);
-                            DataManager.GrantPermissions(link, "AddonsMonitoringDepartment", DbRole.ncrdesign, DbPermission.Execute);
-                            DataManager.GrantPermissions(link, "AddonsMonitoringDepartment", DbRole.ncrdesignadmin, DbPermission.Execute);
+                            DataManager.GrantPermissions(link, "AddonsMonitoringDepartment", DbRole.db_datareader, DbPermission.Select);
+                            DataManager.GrantPermissions(link, "AddonsMonitoringDepartment", DbRole.ncrdesign, DbPermission.Select);
+                            DataManager.GrantPermissions(link, "AddonsMonitoringDepartment", DbRole.ncrdesignadmin, DbPermission.Select);
                         }
                         catch { }
                         designMonitoring.Dispose();
@@ -597,9 +597,9 @@ SELECT DISTINCT [Team]=CAST([Team] AS varchar(20)) FROM [dbo].[AddonsMonitoring]
                         {
                             designMonitoring.ExecuteNonQuery();
 
-                            DataManager.GrantPermissions(link, "AddonsMonitoringTeam", DbRole.db_datareader, DbPermission.Execute);
-                            DataManager.GrantPermissions(link, "AddonsMonitoringTeam", DbRole.ncrdesign, DbPermission.Execute);
-                            DataManager.GrantPermissions(link, "AddonsMonitoringTeam", DbRole.ncrdesignadmin, DbPermission.Execute);
+                            DataManager.GrantPermissions(link, "AddonsMonitoringTeam", DbRole.db_datareader, DbPermission.Select);
+                            DataManager.GrantPermissions(link, "AddonsMonitoringTeam", DbRole.ncrdesign, DbPermission.Select);
+                            DataManager.GrantPermissions(link, "AddonsMonitoringTeam", DbRole.ncrdesignadmin, DbPermission.Select);
                         }
                         catch { }
                         designMonitoring.Dispose();
@@ -616,9 +616,9 @@ SELECT Team=CAST([Name] AS varchar(20)), TeamDesc='''' FROM [{0}].[dbo].[acdGrou
                             {
                                 designMonitoring.ExecuteNonQuery();
 
-                                DataManager.GrantPermissions(link, "AddonsMonitoringTeamList", DbRole.db_datareader, DbPermission.Execute);
-                                DataManager.GrantPermissions(link, "AddonsMonitoringTeamList", DbRole.ncrdesign, DbPermission.Execute);
-                                DataManager.GrantPermissions(link, "AddonsMonitoringTeamList", DbRole.ncrdesignadmin, DbPermission.Execute);
+                                DataManager.GrantPermissions(link, "AddonsMonitoringTeamList", DbRole.db_datareader, DbPermission.Select);
+                                DataManager.GrantPermissions(link, "AddonsMonitoringTeamList", DbRole.ncrdesign, DbPermission.Select);
+                                DataManager.GrantPermissions(link, "AddonsMonitoringTeamList", DbRole.ncrdesignadmin, DbPermission.Select);
                             }
                             catch { }
                             designMonitoring.Dispose();
@@ -858,7 +858,7 @@ AND [a].[End] >= @StartDate AND [a].[UserName] IN (");
                                             {
                                                 status = 1;
                                             }
-                                            sb.Append("<appointment time=\"").Append(items[i].TimeName).Append(',').Append((int)items[i].OccupationLevel).Append(',').Append(status).Append(',').Append(string.IsNullOrEmpty(items[i].Label) ? "" : GlobalObject.escape(items[i].Label)).Append("\">");
+                                            sb.Append("<appointment time=\"").Append(items[i].TimeName).Append(',').Append((int)items[i].OccupationLevel).Append(',').Append(status).Append(',').Append(string.IsNullOrEmpty(items[i].Label) ? "" : GlobalObject.escape(items[i].Label)).Append("\"/>");
                                         }
 
                                         sb.AppendLine("</appointments>");

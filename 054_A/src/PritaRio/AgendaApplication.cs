@@ -109,7 +109,7 @@ namespace A
 					'\r',
 					'\n'
 				}, StringSplitOptions.RemoveEmptyEntries);
-				if (parameters.ContainsKey("contentencoding") && parameters["contentencoding"] == "urlencoded")
+				if (parameters != null && parameters.ContainsKey("contentencoding") && parameters["contentencoding"] == "urlencoded")
 				{
 					for (int i = 0; i < array.Length; i++)
 					{
@@ -263,6 +263,7 @@ namespace A
 						appointmentsMember = this.adminAccess.GetAppointmentsMember(parameters["member"]);
 				}
 				if (appointmentsMember != null && appointmentsContext != null)
+				{
 					if (parameters["member"].Equals("all", StringComparison.OrdinalIgnoreCase))
 						this.SendAppointments(request, showIndex, appointmentsContext.Members.ToArray(), parameters);
 					else
@@ -270,6 +271,8 @@ namespace A
 				{
 					appointmentsMember
 				}, parameters);
+					return;
+				}
 			}
 			catch
 			{
@@ -323,7 +326,7 @@ namespace A
 							{
 								str2 = "checked";
 							}
-							sb.AppendLine(string.Format("<td class=\"bg1\"><input type=\"radio\" name=\"context\" value=\"{0}\" {1}>{2}</td>", appointmentsMember2.Id, str2, appointmentsMember2.Description));
+							sb.AppendLine(string.Format("<td class=\"bg1\"><input type=\"radio\" name=\"member\" value=\"{0}\" {1}>{2}</td>", appointmentsMember2.Id, str2, appointmentsMember2.Description));
 						}
 						sb.AppendLine("</tr>");
 						sb.AppendLine("table.tb0 {border-collapse:separate; border-spacing:2px; background-color:#cccccc;}");
@@ -492,13 +495,13 @@ namespace A
 							{
 								text3 = "?";
 							}
-							stringBuilder.AppendLine(string.Format("<td class=\"{0}\">{1}</td>", str, text3));
+							stringBuilder.AppendLine(string.Format("<td class=\"{0}\">{1}</td>", str, System.Net.WebUtility.HtmlEncode(text3)));
 							text3 = sqlDataReader["LocationZon"].ToString();
 							if (string.IsNullOrEmpty(text3))
 							{
 								text3 = "?";
 							}
-							stringBuilder.AppendLine(string.Format("<td class=\"{0}\">{1}</td>", str, text3));
+							stringBuilder.AppendLine(string.Format("<td class=\"{0}\">{1}</td>", str, System.Net.WebUtility.HtmlEncode(text3)));
 							stringBuilder.AppendLine(string.Format("<td class=\"{0}\">{1}</td>", str, sqlDataReader["Flag"].ToString()));
 							stringBuilder.AppendLine("</tr>");
 						}
@@ -553,12 +556,16 @@ namespace A
 					appointmentsMember = this.adminAccess.GetAppointmentsMember(parameters["member"]);
 				}
 				if (appointmentsContext == null && appointmentsMember == null)
+				{
 					request.Reject(400, "Invalid parameters received");
+					return;
+				}
 			}
 			catch (Exception ex)
 			{
 				Monitoring.Log("Exception in DesktopRegistrationProcessor.Connect " + ex);
 				request.Reject(500, "Internal server error");
+				return;
 			}
 			try
 			{
@@ -596,10 +603,10 @@ namespace A
 				sb.AppendLine("</table>");
 				sb.AppendLine("or select Context and Member:");
 				sb.AppendLine("<table><tr><td align=\"right\">Context:</td>");
-				sb.AppendFormat("<td align=\"left\">{0}</td><td align=\"right\">Member:</td><td align=\"left\">{1}</td>", appointmentsMember.Description, appointmentsContext.Description);
+				sb.AppendFormat("<td align=\"left\">{0}</td><td align=\"right\">Member:</td><td align=\"left\">{1}</td>", appointmentsContext != null ? (object)appointmentsContext.Description : "", appointmentsMember != null ? (object)appointmentsMember.Description : "");
 				sb.AppendLine("</tr><tr><td align=\"right\">Contextid:</td>");
-				sb.AppendFormat("<td align=\"left\">{0}</td>", appointmentsMember.Id);
-				sb.AppendFormat("<td align=\"right\">Memberid:</td><td align=\"left\">{0}</td>", appointmentsContext.Id);
+				sb.AppendFormat("<td align=\"left\">{0}</td>", appointmentsContext != null ? (object)appointmentsContext.Id : "");
+				sb.AppendFormat("<td align=\"right\">Memberid:</td><td align=\"left\">{0}</td>", appointmentsMember != null ? (object)appointmentsMember.Id : "");
 				sb.AppendLine("</tr>");
 				sb.AppendLine("<tr>");
 				sb.AppendLine("<td align=\"right\">Number of Members:</td><td align=\"left\"></td>");

@@ -579,11 +579,18 @@ namespace CRReportingServer
                 if (m_EventImport.GetQueueCount() <= m_ConfigReportingServer.EventLoadingAmount)
                 {
                     // The load runs inside a reporting-database transaction that is committed
-                    // below. An exception from LoadEventFormDB leaves the loop before
-                    // CommitTransaction is reached.
+                    // below. An exception from LoadEventFormDB is logged and the events read
+                    // before it are committed and saved as usual.
                     m_ReportingProcessing.ReportingDatabase.BeginTransaction();
 
-                    m_EventImport.LoadEventFormDB();
+                    try
+                    {
+                        m_EventImport.LoadEventFormDB();
+                    }
+                    catch (Exception ex)
+                    {
+                        Trace.WriteLine(ex.ToString(), "CRReportingEngine");
+                    }
 
                     // Backoff applies only when EventLoadingCycleTries is positive. With zero or a
                     // negative value the interval stays at whatever _CurrentCycleTime holds.

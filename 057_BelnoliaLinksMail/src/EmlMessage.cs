@@ -67,6 +67,10 @@ namespace Belnolia.Links.Mail
 						{
 							this.To.Add(new BaseMailAddress(value));
 						}
+						else if (header.Equals("Cc", StringComparison.OrdinalIgnoreCase))
+						{
+							this.Cc.Add(new BaseMailAddress(value));
+						}
 						else if (header.Equals("Subject", StringComparison.OrdinalIgnoreCase))
 						{
 							this.Subject = value;

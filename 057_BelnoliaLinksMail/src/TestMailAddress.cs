@@ -99,7 +99,7 @@ namespace Belnolia.Links.Mail
 				{
 					// A separator before any '@' is taken to be part of a display name such as
 					// "Doe, Ann", so it is kept in the name.
-					if (sbName.ToString().IndexOf('@') < 0)
+					if (address == null && sbName.ToString().IndexOf('@') < 0)
 					{
 						sbName.Append(fullName[pos]);
 					}
@@ -124,9 +124,10 @@ namespace Belnolia.Links.Mail
 						{
 						}
 
-						// Only the name buffer is cleared, so an entry without brackets after a
-						// bracketed one still reuses the earlier address.
+						// The name buffer and the address are cleared, so the next entry starts
+						// without the earlier address.
 						sbName.Remove(0, sbName.Length);
+						address = null;
 					}
 				}
 				else if (fullName[pos] == '<' || fullName[pos] == '[')

@@ -1787,6 +1787,34 @@ namespace Belnolia.Plugins
             return (isIdentifier ? "orgID=" : "org=") + Uri.EscapeDataString(organization);
         }
 
+        // The organization's hex ID: the setting itself when it is one, else looked up by name.
+        private string OrganizationId()
+        {
+            var settings = PluginSettings;
+            var organization = settings != null ? settings.Organization : null;
+            if (string.IsNullOrEmpty(organization))
+                return null;
+
+            if (OrgParameter().StartsWith("orgID=", StringComparison.Ordinal))
+                return organization;
+
+            string response;
+            int status;
+            if (!Call("GET", string.Format("{0}/api/v2/orgs?{1}", m_BaseUri, OrgParameter()),
+                      null, "application/json", null, out response, out status))
+                return null;
+
+            try
+            {
+                var orgs = JObject.Parse(response)["orgs"] as JArray;
+                return orgs != null && orgs.Count > 0 ? (string)orgs[0]["id"] : null;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
         private bool Call(string method, string uri, string contentType, string accept, string body, out string response, out int status)
         {
             response = null;
@@ -3048,6 +3076,13 @@ namespace Belnolia.Plugins
         {
             var settings = PluginSettings;
 
+            var orgId = OrganizationId();
+            if (string.IsNullOrEmpty(orgId))
+            {
+                SendError(request, 502, "could not resolve the organization ID");
+                return;
+            }
+
             Dictionary<string, KeyValuePair<string, long>> existing;
             string error;
             if (!ListServerBuckets(out existing, out error))
@@ -3073,7 +3108,7 @@ namespace Belnolia.Plugins
                     .Append("{\"action\":\"read\",\"resource\":{\"type\":\"buckets\",\"id\":")
                     .Append(JsonConvert.ToString(found.Key))
                     .Append(",\"orgID\":")
-                    .Append(JsonConvert.ToString(settings.Organization ?? string.Empty))
+                    .Append(JsonConvert.ToString(orgId))
                     .Append("}}");
 
                 grantedBuckets.Add(plan.All[i].Name);
@@ -3087,7 +3122,7 @@ namespace Belnolia.Plugins
 
             var body = string.Format(
                 "{{\"orgID\":{0},\"description\":{1},\"status\":\"active\",\"permissions\":[{2}]}}",
-                JsonConvert.ToString(settings.Organization ?? string.Empty),
+                JsonConvert.ToString(orgId),
                 JsonConvert.ToString(string.IsNullOrEmpty(description) ? "read only" : description),
                 permissions);
 

@@ -602,12 +602,12 @@ namespace ZalriRex.ApplicationServer {
                         if(addOn == null) m_Monitoring.Log(string.Format("Addon module '{0}' not loaded", plugin.Name), "CrAppServer", Diagnostics.MonitoringLevel.Information);
                         else {
                             // addOn2 holds the IApplicationServerAddOn3 view and is tested first.
-                            // That view gets null as its fourth argument, while
-                            // IApplicationServerAddOn2 gets plugin.ExtraSettings.
+                            // That view and IApplicationServerAddOn2 both get
+                            // plugin.ExtraSettings as their fourth argument.
                             var addOn2 = addOn as IApplicationServerAddOn3;
                             var addOn3 = addOn as IApplicationServerAddOn2;
                             if (addOn2 != null)
-                                addOn2.OnLoad(this, args, plugin.Settings, null);
+                                addOn2.OnLoad(this, args, plugin.Settings, plugin.ExtraSettings);
                             else if (addOn3 != null)
                                 addOn3.OnLoad(this, args, plugin.Settings, plugin.ExtraSettings);
                             else

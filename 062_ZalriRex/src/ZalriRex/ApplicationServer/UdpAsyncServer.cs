@@ -78,15 +78,26 @@ namespace ZalriRex.ApplicationServer
             AsyncBuffer ab = (AsyncBuffer)e.UserToken;
 
             UdpAsyncServer server = (UdpAsyncServer)ab.Owner;
-            while (e.BytesTransferred > 0 && e.SocketError == SocketError.Success)
+            while (true)
             {
                 ab.Count = e.BytesTransferred;
 
                 try
                 {
+                    // Skip empty datagrams and failed receives, but keep receiving
+                    if (e.BytesTransferred == 0 || e.SocketError != SocketError.Success)
+                    {
+                        if (!socket.ReceiveFromAsync(e))
+                            continue;
+                        else
+                            break;
+                    }
+
                     EndPoint endPoint = e.RemoteEndPoint;
                     IpService state = null;
-                    IClientChannel client = server.m_Clients[endPoint.ToString()] as IClientChannel;
+                    IClientChannel client;
+                    lock (server.m_Clients)
+                        client = server.m_Clients[endPoint.ToString()] as IClientChannel;
                     if (client == null)
                     {
                         // Get associated sercice in order to get client type
@@ -102,11 +113,17 @@ namespace ZalriRex.ApplicationServer
                                 IpServer.Monitoring.Log(CRAppServer.GetString("NoClientChannelType"));
                             else
                             {
-                                // Create client
-                                client = (IClientChannel)Activator.CreateInstance(state.ClientType, server, null, socket, state.OutSock, state.Sock.LocalEndPoint, endPoint, state.Settings, state);
+                                lock (server.m_Clients)
+                                    client = server.m_Clients[endPoint.ToString()] as IClientChannel;
+                                if (client == null)
+                                {
+                                    // Create client
+                                    client = (IClientChannel)Activator.CreateInstance(state.ClientType, server, null, socket, state.OutSock, state.Sock.LocalEndPoint, endPoint, state.Settings, state);
 
-                                // Register client
-                                server.m_Clients.Add(endPoint.ToString(), client);
+                                    // Register client
+                                    lock (server.m_Clients)
+                                        server.m_Clients.Add(endPoint.ToString(), client);
+                                }
                             }
                         }
                     }
@@ -197,6 +214,15 @@ namespace ZalriRex.ApplicationServer
                 catch (Exception e1)
                 {
                     IpServer.Monitoring.Log(e1);
+
+                    // Drop the packet and wait for the next one
+                    try
+                    {
+                        if (socket.ReceiveFromAsync(e))
+                            break;
+                    }
+                    catch (Exception)
+                    { break; }
                 }
             }
 
@@ -225,7 +251,7 @@ namespace ZalriRex.ApplicationServer
                             break;
                         }
 
-                        IClientChannel channel = server.m_Clients.GetByIndex(i) as IClientChannel;
+                        IClientChannel channel = server.m_Clients.GetByIndex(server.LastClientCheck) as IClientChannel;
                         IpService state = channel.ServerState as IpService;
 
                         if ((DateTime.UtcNow - channel.LastActivity).TotalSeconds > state.Timeout)
@@ -234,11 +260,12 @@ namespace ZalriRex.ApplicationServer
                             try { channel.Disconnect(); } catch (Exception ce) { IpServer.Monitoring.Log(ce); }
 
                             // Erase disconnected client
-                            server.m_Clients.RemoveAt(i);
+                            server.m_Clients.RemoveAt(server.LastClientCheck);
 
                             // Return no more than 1 client in every event
                             break;
                         }
+                        server.LastClientCheck++;
                     }
                 }
             }

@@ -139,7 +139,7 @@ namespace ZalriRex.ApplicationServer
 							for(int i = 0; i < timeout; i++)
 							{
 								if (prevProcCount >= count) { prevProcCount = 0; break; }
-								IClientChannel client = (IClientChannel)m_Clients.GetByIndex(i);
+								IClientChannel client = (IClientChannel)m_Clients.GetByIndex(prevProcCount);
 								IpService      service = (IpService)client.ServerState;
 								if ((now - client.LastActivity).TotalSeconds > service.Timeout)
 								{
@@ -149,10 +149,11 @@ namespace ZalriRex.ApplicationServer
 									{
 										// Removal is in finally so the entry goes even if
 										// Disconnect throws.
-										m_Clients.RemoveAt(i);
+										m_Clients.RemoveAt(prevProcCount);
 									}
 									break;
 								}
+								prevProcCount++;
 							}
 						}
 						finally
@@ -172,10 +173,10 @@ namespace ZalriRex.ApplicationServer
 						{
 							try
 							{
-								// A socket reported readable with nothing available is taken as
-								// closed and is unlistened. The lock on this serializes those
-								// calls.
-								if (sock.Available == 0) 
+								// A socket with nothing available that is no longer readable is
+								// taken as closed and is unlistened. The lock on this serializes
+								// those calls.
+								if (sock.Available == 0 && !sock.Poll(0, SelectMode.SelectRead)) 
 								{
 									try
 									{
@@ -420,7 +421,7 @@ namespace ZalriRex.ApplicationServer
 		{
 			IClientChannel client  = null;
 
-			Monitor.Enter(m_Services); try
+			Monitor.Enter(m_Services); Monitor.Enter(m_Clients); try
 			{ 
 				client = (IClientChannel)m_Clients[clientEndPoint.ToString()];
 				// A cached channel with no ClientEndPoint is treated as disconnected and is
@@ -449,6 +450,7 @@ namespace ZalriRex.ApplicationServer
 			}
 			finally
 			{
+				Monitor.Exit(m_Clients);
 				Monitor.Exit(m_Services);
 			}
 
@@ -467,7 +469,7 @@ namespace ZalriRex.ApplicationServer
 		{
 			IClientChannel client  = null;
 
-			Monitor.Enter(m_Services); try
+			Monitor.Enter(m_Services); Monitor.Enter(m_Clients); try
 			{ 
 				client = (IClientChannel)m_Clients[source.ClientEndPoint.ToString()];
 
@@ -492,6 +494,7 @@ namespace ZalriRex.ApplicationServer
 			}
 			finally
 			{
+				Monitor.Exit(m_Clients);
 				Monitor.Exit(m_Services);
 			}
 

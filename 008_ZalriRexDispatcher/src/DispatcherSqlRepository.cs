@@ -212,6 +212,10 @@ END", m_TableName), DbRole.WebAppRole, DbPermission.ExecStoredProc);
 				if (value != null)
 				{
 					formatter.Serialize(value);
+					if (formatter.DataSize == 0)
+					{
+						return false;
+					}
 					strval = formatter.GetData();
 				}
 				

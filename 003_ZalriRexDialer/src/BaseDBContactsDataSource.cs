@@ -1931,6 +1931,10 @@ namespace ZalriRex.Dialer
 						string.Format("While executing {0}: {1}",
 							m_RetrievalCommand.CommandText, ex),
 						m_ContextTrace, MonitoringLevel.Warning);
+					for (int i = 0; i < result.Length; i++)
+					{
+						result[i] = null;
+					}
 				}
 				finally
 				{
@@ -2250,6 +2254,10 @@ namespace ZalriRex.Dialer
 						string.Format("While executing {0}: {1}",
 							m_RetrievalCommand.CommandText, ex),
 						m_ContextTrace, MonitoringLevel.Warning);
+					for (int i = 0; i < result.Length; i++)
+					{
+						result[i] = null;
+					}
 				}
 				finally
 				{
@@ -2540,13 +2548,23 @@ namespace ZalriRex.Dialer
 							ids.Add(result[i].ContactId);
 						}
 					}
-					// Here the lock's affected-row count is not checked, so contacts are returned
-					// even if fewer rows were locked.
+					// A lock that affects another number of rows than fetched cancels the batch.
 					if (ids.Count > 0)
 					{
 						OpenConnection(m_LockCommand);
 						PrepareLock(ids.ToArray());
-						m_LockCommand.ExecuteNonQuery();
+						int changed = m_LockCommand.ExecuteNonQuery();
+						if (changed != ids.Count)
+						{
+							Monitoring.Log(
+								string.Format("Cancelling batch because lock request affected {0} records (instead of {1})",
+									changed, ids.Count),
+								m_ContextTrace, MonitoringLevel.Debug);
+							for (int i = 0; i < result.Length; i++)
+							{
+								result[i] = null;
+							}
+						}
 					}
 				}
 				catch (Exception ex)
@@ -2555,6 +2573,10 @@ namespace ZalriRex.Dialer
 						string.Format("While executing {0}: {1}",
 							m_RetrievalCommand.CommandText, ex),
 						m_ContextTrace, MonitoringLevel.Warning);
+					for (int i = 0; i < result.Length; i++)
+					{
+						result[i] = null;
+					}
 				}
 				finally
 				{

@@ -62,6 +62,19 @@ namespace ContextData.Tests
             Assert.Equal(id, m_Server.Get("/contextdata/?action=getinternalidentity&context=" + Campaign + "&customerid=C3"));
         }
 
+        /// <summary>
+        /// A value that does not convert to its field's type (text in an integer field) is stored as NULL: the
+        /// record is still created with its other fields.
+        /// </summary>
+        [Fact]
+        public void RecordIsCreatedBesideAValueOfTheWrongType()
+        {
+            XmlDocument created = Xml(m_Server.Post("/contextdata/?action=createcontextdata&activity=" + Escaped(CampaignServer.Activity),
+                "<contextdata><campaigndata><CustomerId>C4</CustomerId><Name>Grace Hopper</Name><Visits>many</Visits></campaigndata></contextdata>"));
+            string id = created.DocumentElement.GetAttribute("internalId");
+            Assert.Equal("Grace Hopper", SqlServerStandIn.Scalar(m_Server.CampaignDatabase, "select Name from Data where Internal__Id__ = '" + id + "'"));
+        }
+
         [Fact]
         public void InternalIdentityIsFoundByNumberMailCustomerFieldOrTheContactsOrigin()
         {

@@ -230,6 +230,20 @@ namespace Dispatcher.Tests
         }
 
         /// <summary>
+        /// A line of spaces (as a client pads its requests) is passed over like an empty one: the
+        /// request after it is answered.
+        /// </summary>
+        [Fact]
+        public void LineOfSpacesIsPassedOver()
+        {
+            using (var client = new LineClient(ProtocolType.Tcp, DispatcherHost.EndPoint("tcp")))
+            {
+                client.Send("   ");
+                Assert.Equal("res True spaces", client.Ask("hello spaces"));
+            }
+        }
+
+        /// <summary>
         /// The binary form of set and trigger ("+length", then that many bytes of a serialized
         /// value), over TCP and UDP: a chunk whose bytes come in later packets than its line is
         /// waited for, and the lines after it are read as lines again; lines may end in LF alone.

@@ -103,6 +103,7 @@ namespace ZalriRex.ApplicationServer
             if (source != null)
             {
                 copied = source.Read(Data, Count, copied);
+                Count += copied;
             }
 
             return copied;

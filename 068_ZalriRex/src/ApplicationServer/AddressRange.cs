@@ -107,13 +107,13 @@ namespace ZalriRex.ApplicationServer
         /// <summary>première adresse IP</summary>
         public IPAddress First
         {
-            get { return new IPAddress(LowerBytes); }
+            get { return LowerBytes == null ? new IPAddress(m_RangeValue & m_MaskValue) : new IPAddress(LowerBytes); }
         }
 
         /// <summary>dernière adresse IP</summary>
         public IPAddress Last
         {
-            get { return new IPAddress(UpperBytes); }
+            get { return UpperBytes == null ? new IPAddress(m_RangeValue | ~m_MaskValue) : new IPAddress(UpperBytes); }
         }
 
 

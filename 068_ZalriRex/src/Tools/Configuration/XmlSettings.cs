@@ -155,7 +155,7 @@ namespace ZalriRex.Tools.Configuration
 					//This might be a collection so we need to figure out how to fill it
 					if (!hasvalue)
 					{
-						if (property.PropertyType is IList)
+						if (typeof(IList).IsAssignableFrom(property.PropertyType))
 						{
 							IList ilist = (IList)property.GetValue(target, null);
 							if (ilist == null)
@@ -178,7 +178,7 @@ namespace ZalriRex.Tools.Configuration
 							// replacing the property.
 							if (ilist != null)
 							{
-								ilist.Add(value);
+								ilist.Add(child.InnerText);
 								hasvalue = true;
 							}
 						}

@@ -22,6 +22,8 @@ namespace ZalriRex.Tools.Threading
         private PerformanceCounter m_ProcessingCounter;
         private PerformanceCounter m_TotalCounter;
         private Boolean m_AllowEnqueueBeforeStart;
+        private String m_ThreadName = "QueueProcessingThread";
+        private ThreadPriority m_ThreadPriority = ThreadPriority.Normal;
         internal Object SequenceID;
 
         private const Int32 ProcessMinTimeSlice = 100;
@@ -265,7 +267,7 @@ namespace ZalriRex.Tools.Threading
             Monitor.Enter(m_Queue); try
             {	
                 if (m_Thread!=null) { m_Thread.Abort(); }
-                m_QueueEvent.Close();
+                if (m_QueueEvent!=null) { m_QueueEvent.Close(); }
             }
             finally
             {
@@ -293,6 +295,7 @@ namespace ZalriRex.Tools.Threading
                     try { m_Thread.Abort(); m_QueueEvent.Close(); }
                     catch {}
                     m_Thread = new Thread(new ThreadStart(ProcessingLoop));
+                    m_Thread.Name = m_ThreadName; m_Thread.IsBackground = true; m_Thread.Priority = m_ThreadPriority;
                     m_QueueEvent = new ManualResetEvent(m_Queue.Count>0);
                     m_Thread.Start();
                 }
@@ -338,9 +341,8 @@ namespace ZalriRex.Tools.Threading
             {
                 // The queue lock is held across the whole batch so its items stay together in
                 // order; Monitor is re-entrant, so the inner Enqueue can take the same lock again.
-                while (WorkItem.Count>0) { Enqueue(WorkItem.Dequeue(), Processor); }
+                while (WorkItem.Count>0) { Enqueue(WorkItem.Peek(), Processor); WorkItem.Dequeue(); }
             }
-            catch {}
             finally { Monitor.Exit(m_Queue); }
         }
 
@@ -353,9 +355,8 @@ namespace ZalriRex.Tools.Threading
         {
             Monitor.Enter(m_Queue); try
             {
-                while (WorkItem.Count > 0) { Enqueue(WorkItem.Dequeue(), Processor); }
+                while (WorkItem.Count > 0) { Enqueue(WorkItem.Peek(), Processor); WorkItem.Dequeue(); }
             }
-            catch { }
             finally { Monitor.Exit(m_Queue); }
         }
 
@@ -465,6 +466,7 @@ namespace ZalriRex.Tools.Threading
             // Removing itself from the list is what lets EndStopAll end its wait early, and
             // clearing m_Thread lets EndStop see that the thread has finished.
             if (m_Pool==null) { Monitor.Enter(m_OutOfPoolThreads); try { m_OutOfPoolThreads.Remove(this); } finally { Monitor.Exit(m_OutOfPoolThreads); } }
+            m_ThreadName = Thread.CurrentThread.Name; m_ThreadPriority = Thread.CurrentThread.Priority;
             m_Thread = null;
             if (m_Monitoring!=null)
             {
@@ -674,12 +676,12 @@ namespace ZalriRex.Tools.Threading
 
         internal void EndStop(Int32 TimeOut)
         {
-            for (Int32 i=0;i<TimeOut/ProcessMinTimeSlice;i++) { if (m_Thread==null) { break; } Thread.Sleep(ProcessMinTimeSlice); }
+            for (Int32 i=0;i<TimeOut/ProcessMinTimeSlice;i++) { Thread t = m_Thread; if (t==null || !t.IsAlive) { break; } Thread.Sleep(ProcessMinTimeSlice); }
             Monitor.Enter(this); try
             {	
                 if (m_Thread!=null) { m_Thread.Abort(); }
-                m_QueueEvent.Close();
-                m_IdleEvent.Close();
+                if (m_QueueEvent!=null) { m_QueueEvent.Close(); }
+                if (m_IdleEvent!=null) { m_IdleEvent.Close(); }
             }
             finally
             {
@@ -717,6 +719,7 @@ namespace ZalriRex.Tools.Threading
                 item = it;
             }
             else { item = WorkItem; }
+            if (m_QueueEvent==null || m_IdleEvent==null) { throw new InvalidOperationException("The processing thread is not running."); }
             // Loops until the slot is free; each time it is taken the worker sets m_IdleEvent,
             // which wakes one blocked caller to try again.
             while (item!=null)

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using ZalriRex.ApplicationServer;
 using ZalriRex.ApplicationServer.Configuration;
 using ZalriRex.Data;
@@ -110,6 +112,30 @@ namespace AppServer.Tests
 
                 // A protocol the channel does not serve gets no answer: the connection is closed.
                 Assert.Equal(string.Empty, ServerProcess.TcpExchange(port, "GET / HTTP/1.1\r\n\r\n", out local));
+            }
+        }
+
+        /// <summary>
+        /// A4: an empty datagram on the UDP channel, with the synchronous or the asynchronous UDP
+        /// server, does not end the channel: the next request is still answered.
+        /// </summary>
+        [Theory]
+        [InlineData("UdpServer", "sync")]
+        [InlineData("UdpAsyncServer", "async")]
+        public void A4_UdpChannelStillAnswersAfterAnEmptyDatagram(string server, string mode)
+        {
+            int port = ServerProcess.FreePort();
+            string dir = ServerProcess.NewServerFolder(port);
+            string config = Path.Combine(dir, "CrAppServer.exe.config");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("<appSettings>", "<appSettings><add key=\"UdpServerMode\" value=\"" + mode + "\" />"));
+            using (ServerProcess process = ServerProcess.Mono(dir, "-console"))
+            {
+                Assert.True(process.WaitForOutput(server + " started", 120000), process.Output);
+                using (UdpClient empty = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                    empty.Send(new byte[0], 0, new IPEndPoint(IPAddress.Loopback, port));
+
+                int local;
+                Assert.StartsWith("NATCHECK/1.0 200 OK", ServerProcess.UdpExchange(port, NatCheck, out local));
             }
         }
 

@@ -94,6 +94,35 @@ namespace Dispatcher.Tests
             }
         }
 
+        /// <summary>
+        /// D2: requests that come faster than the server reads them (a batch larger than its 4 KB
+        /// read, at once over TCP, in 4000-byte datagrams over UDP) are each taken once, in order.
+        /// </summary>
+        [Theory]
+        [InlineData(ProtocolType.Tcp, "tcp", 15000)]
+        [InlineData(ProtocolType.Udp, "udp", 4000)]
+        public void BatchLargerThanOneReadIsTakenOnce(ProtocolType protocol, string setting, int packet)
+        {
+            using (var client = new LineClient(protocol, DispatcherHost.EndPoint(setting)))
+            {
+                string item = "batch-" + setting;
+                Assert.Equal("res True", client.Ask("add Contact " + item));
+                // 100 lines of 150 bytes: "set Contact batch-tcp Key007 007vvv...".
+                var batch = new System.Text.StringBuilder();
+                for (int i = 0; i < 100; i++)
+                    batch.Append(("set Contact " + item + " Key" + i.ToString("D3") + " " + i.ToString("D3")).PadRight(148, 'v') + "\r\n");
+                byte[] data = System.Text.Encoding.ASCII.GetBytes(batch.ToString());
+                for (int offset = 0; offset < data.Length; offset += packet)
+                    client.Send(data.Skip(offset).Take(packet).ToArray());
+
+                for (int i = 0; i < 100; i++)
+                    Assert.Equal("res True ", client.Take(l => !l.StartsWith("event ", StringComparison.Ordinal), "reply " + i));
+                for (int i = 0; i < 100; i++)
+                    Assert.Equal(i.ToString("D3").PadRight(148 - ("set Contact " + item + " Key000 ").Length, 'v'), DispatcherHost.Dispatcher.GetItemData(DispatcherItemTypes.Contact, item, "Key" + i.ToString("D3")));
+                Assert.Equal("res True", client.Ask("del Contact " + item));
+            }
+        }
+
         static Tuple<DispatcherEventTypes, DispatcherItemTypes, string> Describe(string eventInfo)
         {
             var info = new DispatcherEventInfo(eventInfo);

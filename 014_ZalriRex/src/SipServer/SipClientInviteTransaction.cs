@@ -67,6 +67,7 @@ namespace ZalriRex.SipServer
 
         public override void ProcessResponse(SipResponse response)
         {
+            UACore.Lock(this, "5D0C3B7E-2A94-4E61-B8F3-19C7A6E4D205", typeof(SipClientInviteTransaction).FullName);
             try
             {
                 m_LastReceived = response;
@@ -144,6 +145,10 @@ namespace ZalriRex.SipServer
             catch (Exception ex)
             {
                 Monitoring.Log(ex.ToString(), "Transactions");
+            }
+            finally
+            {
+                UACore.Unlock(this, "5D0C3B7E-2A94-4E61-B8F3-19C7A6E4D205");
             }
         }
 
@@ -305,7 +310,7 @@ namespace ZalriRex.SipServer
             {
                 if (request.RequestLine.URI.CompareTo(m_InitialRequest.RequestLine.URI) == 0 &&
                     request.SipHeaders.From.Parameters.Tag == m_InitialRequest.SipHeaders.From.Parameters.Tag &&
-                    request.SipHeaders.CallID == m_InitialRequest.SipHeaders.CallID &&
+                    request.SipHeaders.CallID.ToString() == m_InitialRequest.SipHeaders.CallID.ToString() &&
                     request.SipHeaders.CSeq.Sequence == m_InitialRequest.SipHeaders.CSeq.Sequence &&
                     request.SipHeaders.Via[0].ToString().Equals(m_InitialRequest.SipHeaders.Via[0].ToString()))
                 {

@@ -93,6 +93,43 @@ namespace SipServer.Tests
         }
 
         [Fact]
+        public void NotifyAnsweredWithProvisionalsIsResentOnceAtT2UntilTimerF()
+        {
+            using (SipClient phone = new SipClient(m_Server.SipPort))
+            {
+                string callId = Guid.NewGuid().ToString("N");
+                phone.Send("SUBSCRIBE sip:bob@127.0.0.1:" + m_Server.SipPort + " SIP/2.0\r\n" +
+                    "Via: SIP/2.0/UDP 127.0.0.1:" + phone.Port + ";branch=z9hG4bK" + callId + ";rport\r\n" +
+                    "From: <sip:bob@127.0.0.1>;tag=" + callId.Substring(0, 6) + "\r\nTo: <sip:bob@127.0.0.1>\r\nCall-ID: " + callId + "\r\n" +
+                    "CSeq: 1 SUBSCRIBE\r\nContact: <sip:bob@127.0.0.1:" + phone.Port + ">\r\nEvent: message-summary\r\nExpires: 60\r\nContent-Length: 0\r\n\r\n");
+                SipReply notify = null;
+                while (notify == null)
+                {
+                    SipReply message = phone.Receive(30000);
+                    Assert.NotNull(message);
+                    if (message.FirstLine.StartsWith("NOTIFY ")) notify = message;
+                }
+                // The phone answers the NOTIFY, and each copy of it, with 100 Trying (RFC 3261 17.2.2).
+                string trying = "SIP/2.0 100 Trying\r\nVia: " + notify["Via"] + "\r\nFrom: " + notify["From"] + "\r\nTo: " + notify["To"] +
+                    "\r\nCall-ID: " + notify["Call-ID"] + "\r\nCSeq: " + notify["CSeq"] + "\r\nContent-Length: 0\r\n\r\n";
+                for (int i = 0; i < 4; i++)
+                    phone.Send(trying);
+                Thread.Sleep(1000);
+                while (phone.Receive(100) != null) { }
+
+                // Proceeding: timer E resends every T2 (4 s) until timer F (64*T1) ends the transaction,
+                // so one copy comes, however many provisional answers there were.
+                int copies = 0;
+                for (SipReply message = phone.Receive(7000); message != null; message = phone.Receive(7000))
+                {
+                    Assert.StartsWith("NOTIFY ", message.FirstLine);
+                    copies++;
+                }
+                Assert.Equal(1, copies);
+            }
+        }
+
+        [Fact]
         public void RegistrationBelowTheMinimumIsRefusedAndABindingExpires()
         {
             using (SipClient phone = new SipClient(m_Server.SipPort))

@@ -25,6 +25,16 @@ namespace SipServer.Tests
         }
 
         [Fact]
+        public void UriWithoutSchemeKeepsItsUserHostAndPort()
+        {
+            SipURI uri = new SipURI("alice@example.org:5070");
+            Assert.True(uri.IsValid);
+            Assert.Equal("alice", uri.User);
+            Assert.Equal("example.org", uri.Host);
+            Assert.Equal(5070, uri.Port);
+        }
+
+        [Fact]
         public void NameAddrAndAddrSpecHeadersKeepTheirParameters()
         {
             FromHeader from = new FromHeader("\"Alice Smith\" <sip:alice@example.org;transport=udp>;tag=1234;x=\"a;b\"");

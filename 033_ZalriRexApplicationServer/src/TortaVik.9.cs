@@ -724,6 +724,10 @@ namespace ZalriRex.ApplicationServer
 				}
 			
 				ICtiConversation conv = m_Core.GetConversation(conversationId);
+				if (conv == null)
+				{
+					return;
+				}
 
 				ZalriRex.Admin.IActivity act = null;
 
@@ -857,7 +861,10 @@ namespace ZalriRex.ApplicationServer
 					}
 				}
 
-				conv.StopRecording(recordingAuthorizationMode);
+				if (conv != null)
+				{
+					conv.StopRecording(recordingAuthorizationMode);
+				}
 			}
 		}
 

@@ -426,7 +426,7 @@ namespace ZalriRex.ContextData
                                     sp = new SqlParameter(p, int.Parse(val));
                                     break;
                                 case "f":
-                                    sp = new SqlParameter(p, double.Parse(val));
+                                    sp = new SqlParameter(p, double.Parse(val, System.Globalization.CultureInfo.InvariantCulture));
                                     break;
                                 case "b":
                                     sp = new SqlParameter(p, bool.Parse(val));

@@ -199,7 +199,7 @@ namespace ZalriRex
         (ci.Data.Count > 0)
        {
         tagName = tagName.Substring("Data.".Length);
-        tagValue = ci.Data[0][tagName];
+        tagValue = disableHtmlEncode ? ci.Data[0][tagName] : HttpUtility.HtmlEncode(ci.Data[0][tagName]);
        }
        else
        {
@@ -230,7 +230,7 @@ namespace ZalriRex
 
      if(tagName.Equals("UrlParameters")) 
      {
-      tagValue = requestUri.Query;
+      tagValue = disableHtmlEncode ? requestUri.Query : HttpUtility.HtmlEncode(requestUri.Query);
      }
      else if(tagName.Equals("AutoExec")) 
      {

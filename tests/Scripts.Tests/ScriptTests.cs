@@ -43,7 +43,7 @@ namespace Scripts.Tests
                 line.Ask("sink Contact All Data");
                 string query = "?AcId=" + CampaignServer.Activity + "&AgId=ann&CtId=sc1";
                 string page = m_Server.Get("/datascript/contact.nsp" + query);
-                Assert.Contains("<h1>Ada <Lovelace></h1>", page);
+                Assert.Contains("<h1>Ada &lt;Lovelace&gt;</h1>", page);
                 Assert.Contains("Phone: 0612345678, city: London", page);
                 Assert.Contains("href=\"contact.nsp" + query + "&RequireQualification=" + CampaignServer.Sold + "\">Sold</A>", page);
                 Assert.Contains(">Call back</A>", page);
@@ -66,7 +66,7 @@ namespace Scripts.Tests
             Assert.Contains("<h1>Welcome &amp; hello</h1>", page);                                   // CurrentPage.Title, encoded
             Assert.Contains("<LI><A href=\"/script/page.nsp?AcId=" + CampaignServer.Activity + "&PgId=offer\">Present the offer</A>", page); // ListLinks, markup
             Assert.Contains("javascript:QualifyAndClose('" + CampaignServer.Later + "'", page);
-            Assert.Contains("Parameters: ?AcId=" + CampaignServer.Activity + "&PgId=welcome&x=%3Cb%3E", page);
+            Assert.Contains("Parameters: ?AcId=" + CampaignServer.Activity + "&amp;PgId=welcome&amp;x=%3Cb%3E", page);
             Assert.Contains("Customer:  (), city ", page);                                            // no contact yet
 
             // The page's query finds one contact: the session keeps it and the page goes on to its result page.

@@ -123,6 +123,25 @@ namespace ContextData.Tests
             Assert.Equal(xml.SelectSingleNode("NewDataSet/Table1").OuterXml, client.SelectSingleNode("NewDataSet/Table1").OuterXml);
         }
 
+        /// <summary>A double that DataClient sends from a comma-decimal culture reaches the procedure as the same number.</summary>
+        [Fact]
+        public void DataClientSendsADoubleTheSameInACommaDecimalCulture()
+        {
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+            try
+            {
+                XmlDocument client = new DataClient(m_Server.Url("/contextdata/")).Execute("local", "Echo",
+                    new DataParameter("@name", "x"), new DataParameter("@n", 0), new DataParameter("@f", 1.25),
+                    new DataParameter("@b", false), new DataParameter("@d", new DateTime(2026, 1, 1)), new DataParameter("@z", null));
+                Assert.Equal("2.5", client.SelectSingleNode("NewDataSet/Table1/Twice").InnerText);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
         [Fact]
         public void ParametersAreTypedByTheirLetter()
         {

@@ -99,5 +99,20 @@ namespace TortaVik.Tests
             Assert.Empty(call.Made);
             Assert.Equal(new[] { "1001 404" }, call.Cleared);
         }
+
+        /// <summary>
+        /// An agent's manual dial of a number on an outbound activity is handed to the dialer as a
+        /// manual dial, not as a dial from a search.
+        /// </summary>
+        [Fact]
+        public void ManualDial_IsNotADialFromSearch()
+        {
+            string dialId = Guid.NewGuid().ToString("N");
+            m_F.Dispatcher.AddItem(DispatcherItemTypes.Agent, Id("ann"), null);
+            m_F.Dispatcher.TriggerItem(DispatcherItemTypes.Agent, Id("ann"), "@@DoNewCall", new string[] { dialId, "0499123457", Id("sales-out"), null, null });
+            WaitFor(() => { lock (m_F.Triggers) return m_F.Triggers.Any(t => t.Item1 == dialId && t.Item2 == "@@DialerManualDial"); });
+            Assert.Equal(true, m_F.Data(DispatcherItemTypes.Action, dialId, "@@Manual"));
+            Assert.Equal(false, m_F.Data(DispatcherItemTypes.Action, dialId, "@@DialFromSearch"));
+        }
     }
 }

@@ -6,7 +6,7 @@ namespace mshtml
 
 	[System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
 	[System.Runtime.InteropServices.TypeLibType(System.Runtime.InteropServices.TypeLibTypeFlags.FHidden)]
-	public sealed partial class HTMLAreaEvents2_SinkHelper
+	public sealed partial class HTMLAreaEvents2_SinkHelper : HTMLAreaEvents2
 	{
 		/// <summary>
 		/// Events that return nothing call their handler only when one is set and otherwise drop

@@ -5,7 +5,7 @@ namespace mshtml {
     /// <summary>Контейнер-помощник обработчиков событий.</summary>
     [ClassInterface(ClassInterfaceType.None)]
     [TypeLibType(TypeLibTypeFlags.FHidden)]
-    public sealed class HTMLAreaEvents_SinkHelper {
+    public sealed class HTMLAreaEvents_SinkHelper : HTMLAreaEvents {
         
         /// <summary>
         /// Void events have no answer to pass back, so a missing handler only means the event is

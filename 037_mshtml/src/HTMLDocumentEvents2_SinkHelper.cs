@@ -3,7 +3,7 @@ namespace mshtml
 {
 	/// <summary>Exposes the methods of an event-handling object implemented by the caller to handle events triggered by <see cref="N:mshtml.HTMLDocumentEvents2"></see>.</summary>
 	[ClassInterface(ClassInterfaceType.None), TypeLibType(TypeLibTypeFlags.FHidden)]
-	public sealed partial class HTMLDocumentEvents2_SinkHelper
+	public sealed partial class HTMLDocumentEvents2_SinkHelper : HTMLDocumentEvents2
 	{
 		/// <summary>Fires on a target element just before it receives focus. This event is the opposite of onfocusout.</summary>
 		public void onfocusin(IHTMLEventObj a)

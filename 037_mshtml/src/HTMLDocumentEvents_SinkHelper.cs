@@ -4,7 +4,7 @@ namespace mshtml
 {
     [TypeLibType(TypeLibTypeFlags.FHidden)]
     [ClassInterface(ClassInterfaceType.None)]
-    public sealed partial class HTMLDocumentEvents_SinkHelper
+    public sealed partial class HTMLDocumentEvents_SinkHelper : HTMLDocumentEvents
     {
         // call the delegate for onfocusin, if not null.
         public void onfocusin()

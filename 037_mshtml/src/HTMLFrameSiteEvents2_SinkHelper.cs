@@ -8,7 +8,7 @@ using Microsoft.Win32;
 	/// </summary>
 	[ClassInterface(ClassInterfaceType.None)]
 	[TypeLibType(TypeLibTypeFlags.FHidden)]
-	public sealed partial class HTMLFrameSiteEvents2_SinkHelper
+	public sealed partial class HTMLFrameSiteEvents2_SinkHelper : HTMLFrameSiteEvents2
 	{
 		/// <summary>
 		/// Void events have no result to report. The handler is invoked for its side effects, and

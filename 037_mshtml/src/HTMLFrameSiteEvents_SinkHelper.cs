@@ -4,7 +4,7 @@ namespace mshtml
 
     [ClassInterface(ClassInterfaceType.None)]
     [TypeLibType(TypeLibTypeFlags.FHidden)]
-    public sealed partial class HTMLFrameSiteEvents_SinkHelper
+    public sealed partial class HTMLFrameSiteEvents_SinkHelper : HTMLFrameSiteEvents
     {
         /// <summary>
         /// Events with a void signature give the caller nothing back, so a missing handler simply

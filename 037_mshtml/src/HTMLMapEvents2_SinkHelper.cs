@@ -3,7 +3,7 @@ namespace mshtml
     using System.Runtime.InteropServices;
 
     [ClassInterface(ClassInterfaceType.None), TypeLibType(TypeLibTypeFlags.FHidden)]
-    public sealed partial class HTMLMapEvents2_SinkHelper
+    public sealed partial class HTMLMapEvents2_SinkHelper : HTMLMapEvents2
     {
         /// <summary>
         /// Starts with no event connection: cookie 0 and every handler null, so each forwarding

@@ -3,7 +3,7 @@ namespace mshtml
     using System.Runtime.InteropServices;
 
     [TypeLibType(TypeLibTypeFlags.FHidden), ClassInterface(ClassInterfaceType.None)]
-    public sealed partial class HTMLMarqueeElementEvents2_SinkHelper
+    public sealed partial class HTMLMarqueeElementEvents2_SinkHelper : HTMLMarqueeElementEvents2
     {
         /// <summary>
         /// The void-event pattern used by every void method: the delegate is only invoked when set,

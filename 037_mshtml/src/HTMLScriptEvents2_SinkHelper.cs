@@ -4,7 +4,7 @@ namespace mshtml
 {
 	[ClassInterface(ClassInterfaceType.None)]
 	[TypeLibType(TypeLibTypeFlags.FHidden)]
-	public sealed partial class HTMLScriptEvents2_SinkHelper
+	public sealed partial class HTMLScriptEvents2_SinkHelper : HTMLScriptEvents2
 	{
 		/// <summary>
 		/// Events come in two shapes. Those returning void only notify, so the result of the

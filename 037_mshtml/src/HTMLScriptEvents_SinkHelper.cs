@@ -4,7 +4,7 @@ namespace mshtml{
 
     [ClassInterface(ClassInterfaceType.None)]
     [TypeLibType(TypeLibTypeFlags.FHidden)]
-    public sealed partial class HTMLScriptEvents_SinkHelper
+    public sealed partial class HTMLScriptEvents_SinkHelper : HTMLScriptEvents
     {
         /// <summary>
         /// Fire-and-forget event: the browser expects no answer. With no handler registered, the

@@ -6,7 +6,7 @@ namespace mshtml
       TypeLibType(TypeLibTypeFlags.FHidden),
       ClassInterface(ClassInterfaceType.None)
     ]
-    public sealed partial class HTMLStyleElementEvents_SinkHelper
+    public sealed partial class HTMLStyleElementEvents_SinkHelper : HTMLStyleElementEvents
     {
         /// <summary>
         /// Every handler with no return value follows this pattern: when no delegate is set, the

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace mshtml
 {
     [TypeLibType(TypeLibTypeFlags.FHidden), ClassInterface(ClassInterfaceType.None)]
-    public sealed partial class HTMLTableEvents2_SinkHelper
+    public sealed partial class HTMLTableEvents2_SinkHelper : HTMLTableEvents2
     {
 
 		public void ondragleave(mshtml.IHTMLEventObj pEvtObj)

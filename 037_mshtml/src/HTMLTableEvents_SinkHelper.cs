@@ -4,7 +4,7 @@ namespace mshtml
     using System.Runtime.InteropServices;
 
     [ClassInterface(ClassInterfaceType.None), TypeLibType(TypeLibTypeFlags.FHidden)]
-    public sealed partial class HTMLTableEvents_SinkHelper
+    public sealed partial class HTMLTableEvents_SinkHelper : HTMLTableEvents
     {
         public void ondragleave()
         {

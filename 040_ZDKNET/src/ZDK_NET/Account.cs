@@ -36,6 +36,7 @@ namespace ZDK_NET
         public void Dispose()
         {
             Dispose(true);
+            cppRef = null;
             // The native account is already released, so finalization is skipped.
             GC.SuppressFinalize(this);
             GC.KeepAlive(this);

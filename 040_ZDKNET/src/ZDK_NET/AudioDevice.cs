@@ -37,6 +37,7 @@ namespace ZDK_NET
         public void Dispose()
         {
             Dispose(true);
+            cppRef = null;
             // The native object is already released, so finalization is suppressed.
             GC.SuppressFinalize(this);
             GC.KeepAlive(this);

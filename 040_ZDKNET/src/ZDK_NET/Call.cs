@@ -34,6 +34,7 @@ namespace ZDK_NET
         public void Dispose()
         {
             Dispose(true);
+            cppRef = null;
             // The native call is already released, so finalization is skipped.
             GC.SuppressFinalize(this);
             GC.KeepAlive(this);

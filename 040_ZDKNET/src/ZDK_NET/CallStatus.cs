@@ -37,6 +37,7 @@ namespace ZDK_NET
         public void Dispose()
         {
             Dispose(true);
+            cppRef = null;
             // The native object was released just above, so finalization is no longer needed.
             GC.SuppressFinalize(this);
             GC.KeepAlive(this);

@@ -36,6 +36,7 @@ namespace ZDK_NET
         public void Dispose()
         {
             Dispose(true);
+            cppRef = null;
             // The native object is already released, so finalization is suppressed.
             GC.SuppressFinalize(this);
             GC.KeepAlive(this);
@@ -78,6 +79,7 @@ namespace ZDK_NET
         public void Dispose()
         {
             Dispose(true);
+            cppRef = null;
             // The native object is already released, so finalization is suppressed.
             GC.SuppressFinalize(this);
             GC.KeepAlive(this);

@@ -35,6 +35,7 @@ namespace ZDK_NET
         public void Dispose()
         {
             Dispose(true);
+            cppRef = null;
             // The native message is already released, so finalization is skipped.
             GC.SuppressFinalize(this);
             GC.KeepAlive(this);

@@ -170,6 +170,21 @@ namespace Statistics.Tests
         }
 
         /// <summary>
+        /// A call offered on an inbound activity the supervisor does not know yet (not in the admin
+        /// configuration it started with) gets its activity item, which counts the call.
+        /// </summary>
+        [Fact]
+        public void CallOnAnActivityNotYetKnownMakesItsInboundItem()
+        {
+            string activityId = Guid.NewGuid().ToString("N");
+            Process(new PhoneContactOffered { ContactId = "unknown-activity", ActivityId = activityId, CampaignId = m_Admin.CampaignId, Originator = "3211", Destination = "100" });
+            Inbound inbound;
+            Assert.True(m_Supervisor.Inbound.TryGetValue(activityId, out inbound));
+            Assert.Equal(activityId, inbound.Id);
+            Assert.Equal(1, inbound.RealTime.ActiveContacts);
+        }
+
+        /// <summary>
         /// A start on a saved state, as the event server starts: the saved agent keeps its state, and
         /// an agent added to the admin database since the save stands beside it, by its account.
         /// </summary>

@@ -513,19 +513,18 @@ namespace ZalriRex.ApplicationServer.Applications
                 for (int i = 0; i < numbers.Count; i++)
                 {
 
-                    // The cache takes the level and date as given, not the merged level the SQL
-                    // stores. Cache and table can therefore differ until the next reload: level 2
-                    // added to a stored 1 is stored as 3 but cached as 2. The cache is updated
-                    // even for rows whose write fails below.
+                    // The cache takes the date as given and merges levels 1 and 2 into 3 as the
+                    // SQL does. The cache is updated even for rows whose write fails below.
                     lock (m_Entries)
                     {
+                        int cacheLevel = CacheLevel(numbers[i], levels[i]);
                         if (m_Entries.ContainsKey(numbers[i]))
                             m_Entries.Remove(numbers[i]);
 
                         if (addedDates[i] == null)
-                            m_Entries.Add(numbers[i], new BelgianBlackListEntry(levels[i], categories[i], DateTime.Now));
+                            m_Entries.Add(numbers[i], new BelgianBlackListEntry(cacheLevel, categories[i], DateTime.Now));
                         else
-                            m_Entries.Add(numbers[i], new BelgianBlackListEntry(levels[i], categories[i], (DateTime)addedDates[i]));
+                            m_Entries.Add(numbers[i], new BelgianBlackListEntry(cacheLevel, categories[i], (DateTime)addedDates[i]));
                     }
                     try
                     {
@@ -550,20 +549,29 @@ namespace ZalriRex.ApplicationServer.Applications
             return result;
         }
 
+        // The level the table stores: 1 or 2 added to a row holding the other one, or 3, gives 3.
+        private int CacheLevel(string number, int level)
+        {
+            BelgianBlackListEntry old = (BelgianBlackListEntry)m_Entries[number];
+            int oldLevel = old == null ? 0 : Math.Abs(old.Level);
+            return (level == 1 || level == 2) && (oldLevel == 3 || oldLevel == 3 - level) ? 3 : level;
+        }
+
         public void AddNumber(string number, int level, string optin, string description, DateTime? addedDate, int source, string contactId)
         {
-            // The cache gets the level as given and, without a date, the current time, even where
-            // the table keeps the merged level and the old date. The table values reach the cache
-            // at the next reload.
+            // The cache merges levels 1 and 2 into 3 as the table does and, without a date, takes
+            // the current time, even where the table keeps the old date. The table's date reaches
+            // the cache at the next reload.
             lock (m_Entries)
             {
+                int cacheLevel = CacheLevel(number, level);
                 if (m_Entries.ContainsKey(number))
                     m_Entries.Remove(number);
 
                 if (addedDate == null)
-                    m_Entries.Add(number, new BelgianBlackListEntry(level, optin, DateTime.Now));
+                    m_Entries.Add(number, new BelgianBlackListEntry(cacheLevel, optin, DateTime.Now));
                 else
-                    m_Entries.Add(number, new BelgianBlackListEntry(level, optin, (DateTime)addedDate));
+                    m_Entries.Add(number, new BelgianBlackListEntry(cacheLevel, optin, (DateTime)addedDate));
             }
 
             SqlConnection conn = m_ConnectionProperties.CreateConnectionNoInitialCatalog();

@@ -389,12 +389,17 @@ namespace ZalriRex.ApplicationServer.Applications
             }
             lock (m_Entries)
             {
+                // The cache merges levels 1 and 2 into 3 as the SQL below does. If the database
+                // write fails, the next reload reverts this entry.
+                int cacheLevel = level;
                 if (m_Entries.ContainsKey(number))
+                {
+                    int oldLevel = Math.Abs(((DucthBlackListEntry)m_Entries[number]).Level);
+                    if ((level == 1 || level == 2) && (oldLevel == 3 || oldLevel == 3 - level))
+                        cacheLevel = 3;
                     m_Entries.Remove(number);
-                // The cache keeps the level as passed, not the merged value written by the SQL
-                // below; the merged level reaches the cache on the next reload. If the database
-                // write fails, the next reload also reverts this entry.
-                m_Entries.Add(number, new DucthBlackListEntry(level, categories));
+                }
+                m_Entries.Add(number, new DucthBlackListEntry(cacheLevel, categories));
             }
             SqlConnection conn = m_ConnectionProperties.CreateConnectionNoInitialCatalog();
             try

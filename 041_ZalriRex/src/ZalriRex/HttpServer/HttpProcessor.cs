@@ -955,7 +955,7 @@ namespace ZalriRex.HttpServer
       {
         if (settings.DebugMode)
         {
-          request.Reject(500, string.Format(@"<html><head></head><body><h2>{0}</h2></body></html>", ex.ToString()));
+          request.Reject(500, string.Format(@"<html><head></head><body><h2>{0}</h2></body></html>", System.Net.WebUtility.HtmlEncode(ex.ToString())));
         }
         else
         {

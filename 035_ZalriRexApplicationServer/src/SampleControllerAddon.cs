@@ -131,11 +131,11 @@ namespace ZalriRex.ApplicationServer
                     var p = f.Split(ValueSeparator, 2);
                     if (p.Length > 1)
                     {
-                        fields.Add(p[0].ToLowerInvariant(), p[1]);
+                        fields[p[0].ToLowerInvariant()] = p[1];
                     }
                     else
                     {
-                        fields.Add(p[0].ToLowerInvariant(), null);
+                        fields[p[0].ToLowerInvariant()] = null;
                     }
                 }
                 if (fields.ContainsKey("action") && fields["action"].Equals("test"))

@@ -273,9 +273,8 @@ namespace ZalriRex.ApplicationServer
 
                 if (request.Url.Query.Length > 0)
                 {
-                    // Substring(1) drops the leading '?'. Keys are lower-cased, so repeated keys
-                    // such as "From" and "from" make Add throw. The outer catch then sends the
-                    // exception text back as the response.
+                    // Substring(1) drops the leading '?'. Keys are lower-cased; of repeated keys
+                    // such as "From" and "from" the last one counts.
                     string[] commands = request.Url.Query.Substring(1).Split(QuerySeparator, StringSplitOptions.RemoveEmptyEntries);
                     SortedDictionary<string, string> values = new SortedDictionary<string, string>();
 
@@ -283,9 +282,9 @@ namespace ZalriRex.ApplicationServer
                     {
                         string[] keyValue = item.Split(ValueSeparator, 2);
                         if (keyValue.Length > 1)
-                            values.Add(keyValue[0].ToLowerInvariant(), keyValue[1]);
+                            values[keyValue[0].ToLowerInvariant()] = keyValue[1];
                         else
-                            values.Add(keyValue[0].ToLowerInvariant(), null);
+                            values[keyValue[0].ToLowerInvariant()] = null;
                     }
 
                     // Only the key is lower-cased; the action value is compared case-sensitively.

@@ -563,11 +563,11 @@ namespace ZalriRex.ApplicationServer
 
                         if (qa.Length > 1)
                         {
-                            queryCollection.Add(qa[0].ToLowerInvariant(), qa[1]);
+                            queryCollection[qa[0].ToLowerInvariant()] = qa[1];
                         }
                         else
                         {
-                            queryCollection.Add(qa[0].ToLowerInvariant(), null);
+                            queryCollection[qa[0].ToLowerInvariant()] = null;
                         }
                     }
 

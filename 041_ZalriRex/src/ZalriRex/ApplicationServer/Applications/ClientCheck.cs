@@ -97,7 +97,7 @@ namespace ZalriRex.ApplicationServer.Applications
             foreach (string Segment in QuerySegments)
             {
                 string[] SegmentSplit = Segment.Split(ValueSeparator, 2);
-                QueryValues.Add(SegmentSplit[0].ToLowerInvariant(), SegmentSplit.Length > 1 ? SegmentSplit[1] : string.Empty);
+                QueryValues[SegmentSplit[0].ToLowerInvariant()] = SegmentSplit.Length > 1 ? SegmentSplit[1] : string.Empty;
             }
 
             if (!QueryValues.ContainsKey("action"))

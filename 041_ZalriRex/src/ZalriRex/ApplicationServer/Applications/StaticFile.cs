@@ -78,9 +78,9 @@ namespace ZalriRex.ApplicationServer.Applications {
 					values = segments[i].Split(ValueSeparator, 2);
 					
 					if (values.Length > 1) {
-						queryData.Add(values[0].ToLowerInvariant(), values[1]);
+						queryData[values[0].ToLowerInvariant()] = values[1];
 					} else {
-						queryData.Add(values[0].ToLowerInvariant(), null);
+						queryData[values[0].ToLowerInvariant()] = null;
 					}
 				}
 

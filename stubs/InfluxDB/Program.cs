@@ -16,9 +16,11 @@
 //                                             shardGroupDurationSeconds}]}]}
 //   POST   /api/v2/buckets                    {orgID, name, retentionRules}: 201 with the bucket (422 when it exists)
 //   PATCH  /api/v2/buckets/{id}               {name, retentionRules}: the updated bucket
+//   GET    /api/v2/orgs?org=|orgID=           {"orgs":[{id, name}]}
 //   GET    /api/v2/authorizations?org=|orgID=  {"authorizations":[{id, token, status, description, orgID, org,
 //                                             permissions:[{action, resource:{type, id, name, orgID}}]}]}
-//   POST   /api/v2/authorizations             {orgID, description, status, permissions}: 201 with a new token
+//   POST   /api/v2/authorizations             {orgID, description, status, permissions}: 201 with a new token (404
+//                                             when orgID is not the organization's id)
 //   GET    /api/v2/authorizations/{id}, DELETE /api/v2/authorizations/{id} (204)
 //
 //   dotnet stubs/InfluxDB/bin/Debug/net10.0/InfluxDB.dll [--port 8086] [--org belnolia] [--token influxdb-token]
@@ -139,7 +141,7 @@ namespace InfluxDBStandIn
             string resource = path[2];
             string id = path.Length > 3 ? Uri.UnescapeDataString(path[3]) : null;
             string verb = request.HttpMethod;
-            if ((resource == "write" || resource == "query" || (resource == "buckets" && verb == "GET") || (resource == "authorizations" && verb == "GET" && id == null))
+            if ((resource == "write" || resource == "query" || (resource == "buckets" && verb == "GET") || (resource == "authorizations" && verb == "GET" && id == null) || (resource == "orgs" && verb == "GET"))
                 && request.QueryString["org"] != s_Org && request.QueryString["orgID"] != s_OrgId)
             {
                 Error(response, 404, "not found", "organization not found");
@@ -203,6 +205,10 @@ namespace InfluxDBStandIn
                     Send(response, 200, bucket.ToJson());
                 }
             }
+            else if (resource == "orgs" && verb == "GET" && id == null)
+            {
+                Send(response, 200, new JsonObject { ["orgs"] = new JsonArray(new JsonObject { ["id"] = s_OrgId, ["name"] = s_Org }) });
+            }
             else if (resource == "authorizations")
             {
                 JsonObject found = id == null ? null : s_Authorizations.FirstOrDefault(a => a["id"].GetValue<string>() == id);
@@ -210,6 +216,8 @@ namespace InfluxDBStandIn
                     Error(response, 403, "forbidden", "insufficient permissions for authorizations");
                 else if (verb == "GET" && id == null)
                     Send(response, 200, new JsonObject { ["authorizations"] = new JsonArray(s_Authorizations.Select(a => a.DeepClone()).ToArray()) });
+                else if (verb == "POST" && id == null && JsonNode.Parse(body)["orgID"]?.GetValue<string>() != s_OrgId)
+                    Error(response, 404, "not found", "organization not found");
                 else if (verb == "POST" && id == null)
                     Send(response, 201, Authorize(JsonNode.Parse(body).AsObject()));
                 else if (found == null)

@@ -95,6 +95,20 @@ namespace HttpServer.Tests
         }
 
         [Fact]
+        public void B1_ServiceListBehindAProxyNamesFullAddresses()
+        {
+            Reply services = m_Server.Send("GET", "/?service", "Forwarded: for=192.0.2.60");
+            Assert.Equal(200, services.Status);
+            Assert.Contains("<service id=\"files\">http://" + m_Server.Host + "/files/</service>", services.Body);
+        }
+
+        [Fact]
+        public void B5_TraceLogsAGetWithoutQuery()
+        {
+            Assert.Equal(200, m_Server.Send("GET", "/trace/").Status);
+        }
+
+        [Fact]
         public void B6_DynamicFileServesItsPageToTwoUserAgents()
         {
             Reply firefox = m_Server.Send("GET", "/dynamic/index.htm", "User-Agent: Mozilla/5.0 (X11; Linux x86_64; rv:115.0) Gecko/20100101 Firefox/115.0");

@@ -132,5 +132,19 @@ namespace HttpServer.Tests
             Assert.True(ServerProcess.WaitFor(() => check("0470000002") == "1", 60000));
             Assert.False(ServerProcess.WaitFor(() => check("0470000003") != "1", 2000));
         }
+
+        /// <summary>
+        /// B4's black list levels: levels 1 and 2 added to one number make 3, in the table and in the
+        /// check, which reads the cache.
+        /// </summary>
+        [Fact]
+        public void ABlackListNumberAddedAtLevelsOneAndTwoChecksAsThree()
+        {
+            Func<string, string> send = query => m_AddOn.Send(Get("a.test", "/blacklist/?" + query), out HttpRequest request, 60000).Body;
+            send("action=add&number=0470000011&level=1");
+            send("action=add&number=0470000011&level=2");
+            Assert.Equal(3, SqlServerStandIn.Scalar(m_AddOn.BlackListCatalog + "_BL1", "select LEVEL from BlackList where TEL = @p0", "0470000011"));
+            Assert.Equal("3", send("action=check&number=0470000011"));
+        }
     }
 }

@@ -77,7 +77,7 @@ namespace ZalriRex.Data
                                             // CREATE LOGIN cannot take a parameter as its name, so
                                             // the statement is built in SQL with quotename around
                                             // the name and then run with EXEC.
-                                            command.CommandText = "declare @cmd varchar(250);set @cmd ='CREATE LOGIN ' + quotename(@user) + ' FROM WINDOWS'; EXEC(@cmd)";
+                                            command.CommandText = "declare @cmd nvarchar(max);set @cmd ='CREATE LOGIN ' + quotename(@user) + ' FROM WINDOWS'; EXEC(@cmd)";
                                             command.ExecuteNonQuery();
                                         }
                                     }

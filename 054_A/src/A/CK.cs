@@ -200,6 +200,10 @@ namespace A
                 monitoring.Log(source + ((ex2 != null) ? ex2.ToString() : null));
                 request.Reject(404, @"Cannot determine parameters");
             }
+            if (context == null || member == null)
+            {
+                return;
+            }
 
             SqlConnection sqlconnection = config.CreateConnectionNoInitialCatalog(context.Id);
 
@@ -666,6 +670,10 @@ namespace A
                 monitoring.Log(source + ((ex2 != null) ? ex2.ToString() : null));
                 request.Reject(404, @"Cannot determine parameters");
             }
+            if (context == null || member == null)
+            {
+                return;
+            }
 
             SqlConnection sqlconnection = config.CreateConnectionNoInitialCatalog(context.Id);
             SqlConnectionExtension.MonitorConnection(sqlconnection);
@@ -704,7 +712,7 @@ namespace A
                 sb = output.AppendLine(@"");
                 output.AppendFormat(@"<result contextid={0}{1}{0} memberid={0}{2}{0} />", context.Id, member.Id, '"');
                 sb = output.AppendLine(@"");
-                sb = output.AppendLine(@"</appointmentsfile>");
+                sb = output.AppendLine(@"</appointmentsFile>");
                 sb = output.AppendLine(@"</response>");
 
                 request.Response.SendText(output.ToString(), "text/xml");

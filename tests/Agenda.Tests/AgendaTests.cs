@@ -82,7 +82,7 @@ namespace Agenda.Tests
             Assert.Equal(fields[0] + ";" + Ms(m_Monday.AddHours(9)) + ";" + Ms(m_Monday.AddHours(10)) + ";" + CampaignServer.Eve + ";First%20visit", listed.Trim());
 
             // The agent function GetMemberAppointments answers the member's week with the booking.
-            Assert.Contains("<appointment time=\"09:00,4,1,First%20visit\">", m_Server.Post("/agent/?action=GetMemberAppointments", Ms(m_Monday) + "\n" + CampaignServer.Eve + "\n"));
+            Assert.Contains("<appointment time=\"09:00,4,1,First%20visit\"/>", m_Server.Post("/agent/?action=GetMemberAppointments", Ms(m_Monday) + "\n" + CampaignServer.Eve + "\n"));
 
             // The agent function GetAppointments answers the week schedule of the context.
             string week = m_Server.Post("/agent/?action=GetAppointments", CampaignServer.Context + "\n" + Ms(m_Monday) + "\n\n");

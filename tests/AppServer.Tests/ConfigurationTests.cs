@@ -143,5 +143,47 @@ namespace AppServer.Tests
             Assert.Contains("credential.main.role", connection);
             container.Dispose();
         }
+
+        /// <summary>
+        /// A handler shared by two applications of a domain stays loaded, and keeps serving the
+        /// other, when one of them leaves http.config; it is unloaded with the last of them.
+        /// </summary>
+        [Fact]
+        public void ASharedHandlerIsUnloadedOnlyWithItsLastApplication()
+        {
+            TestHost.Server.RegisterTypeFactory("SharedCounted", new CountedFactory());
+            string domain = @"<http><domain id=""shared"" host=""shared.test"">{0}</domain></http>";
+            string one = @"<application id=""one"" type=""SharedCounted"" shared=""true"" />";
+            string two = @"<application id=""two"" type=""SharedCounted"" shared=""true"" />";
+            string file = TestHost.WriteFile("http.config", string.Format(domain, one + two));
+            HttpSettingsContainer container = new HttpSettingsContainer(file, TestHost.Server);
+            container.Reload();
+            HttpDomainSettings settings = container.Domains.Single(d => d.Key == "shared");
+            CountedHandler handler = (CountedHandler)settings.GetApplicationSettings("one").Application;
+            Assert.Same(handler, settings.GetApplicationSettings("two").Application);
+
+            File.WriteAllText(file, string.Format(domain, two));
+            container.Reload();
+            Assert.Equal(0, handler.Unloads);
+            Assert.Same(handler, settings.GetApplicationSettings("two").Application);
+
+            File.WriteAllText(file, string.Format(domain, ""));
+            container.Reload();
+            Assert.Equal(1, handler.Unloads);
+            container.Dispose();
+        }
+
+        public class CountedHandler : BaseApplication
+        {
+            public int Unloads;
+            public override bool Unload() { Unloads++; return base.Unload(); }
+            public override void ProcessRequest(IHttpRequest request) { }
+        }
+
+        private class CountedFactory : IApplicationServerTypeFactory
+        {
+            public Type GetRealType() { return typeof(CountedHandler); }
+            public object CreateInstance(object[] activationData) { return new CountedHandler(); }
+        }
     }
 }

@@ -275,7 +275,7 @@ namespace A
 
                 atData.AppendLine();
                 atData.AppendLine();
-                atData.AppendFormat(@"   setTimeout({2}location.href = '?appointment=&amp;context={0}&amp;member={1}';{2},150); ", asContext.Id, C.Id, '"');
+                atData.AppendFormat(@"   setTimeout({2}location.href = '?appointment=&context={0}&member={1}';{2},150); ", asContext.Id, C.Id, '"');
                 atData.AppendLine();
                 atData.AppendLine();
                 atData.AppendLine();

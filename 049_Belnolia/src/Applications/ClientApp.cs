@@ -254,6 +254,8 @@ namespace Belnolia.Applications
                         Monitoring.Log("\tUsing private admin access", MonitoringLevel.Low);
                         m_AdminAccess = new AdminAccess(m_AdminConnectionProperties);
                         m_AdminAccess.InitializedEvent += new InitializedDelegate(AdminAccess_Initialized);
+                        if (m_Dispatcher != null)
+                            m_AdminAccess.AgentTeamChangedEvent += new AgentTeamChangedDelegate(AdminAccess_AgentTeamChangedEvent);
                         m_AdminAccess.Start();
                     }
                 }

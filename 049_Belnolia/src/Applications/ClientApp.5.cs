@@ -519,7 +519,8 @@ namespace Belnolia.Applications
 						{
 							outbound = true;
 							addressBookGoal = AddressBookGoal.None;
-							defaultDestination = contactInfo.Destination;
+							defaultDestination = contactInfo?.Destination;
+							if (contactInfo != null)
 							entries.Add("ABE" + (entryIndex++).ToString("D8") + "=" + string.Join(",", new string[]
 							{
 								Microsoft.JScript.GlobalObject.escape(defaultDestination),
@@ -536,7 +537,8 @@ namespace Belnolia.Applications
 						if ((addressBookGoal & AddressBookGoal.Repatriation) != AddressBookGoal.None)
 						{
 							addressBookGoal = AddressBookGoal.None;
-							defaultDestination = contactInfo.Destination;
+							defaultDestination = contactInfo?.Destination;
+							if (contactInfo != null)
 							entries.Add("ABE" + (entryIndex++).ToString("D8") + "=" + string.Join(",", new string[]
 							{
 								Microsoft.JScript.GlobalObject.escape(defaultDestination),
@@ -553,7 +555,8 @@ namespace Belnolia.Applications
 						if ((addressBookGoal & AddressBookGoal.Callback) != AddressBookGoal.None)
 						{
 							addressBookGoal = AddressBookGoal.None;
-							defaultDestination = ((contactInfo.Direction == "O") ? contactInfo.Destination : contactInfo.Origin);
+							defaultDestination = (contactInfo == null) ? null : ((contactInfo.Direction == "O") ? contactInfo.Destination : contactInfo.Origin);
+							if (contactInfo != null)
 							entries.Add("ABE" + (entryIndex++).ToString("D8") + "=" + string.Join(",", new string[]
 							{
 								Microsoft.JScript.GlobalObject.escape(defaultDestination),

@@ -185,6 +185,7 @@ namespace Belnolia.Applications
 				string id = parameters[1];
 				string prop = parameters.Length > 2 ? parameters[2] : null;
 				string previousAgentId = null;
+				bool selectionChanged = false;
 
 				led.SupervisionSelectedObjectId = id;
 				// TryParse writes straight into the field even when it fails, so the fallback
@@ -202,18 +203,19 @@ namespace Belnolia.Applications
 					{
 						previousAgentId = led.SupervisionSelectedAgentId;
 						led.SupervisionSelectedAgentId = id;
+						selectionChanged = true;
 					}
 				}
 				else if (led.SupervisionSelectedAgentId != null)
 				{
 					previousAgentId = led.SupervisionSelectedAgentId;
 					led.SupervisionSelectedAgentId = null;
+					selectionChanged = true;
 				}
 				// The counter is raised for the agent now selected and lowered for the one just
 				// left, inside the same lock as the session lookups. An agent with no identified
-				// session has no counter changed. Reselecting the same agent leaves
-				// previousAgentId null, so only the increment runs.
-				if (!string.IsNullOrEmpty(led.SupervisionSelectedAgentId) || !string.IsNullOrEmpty(previousAgentId))
+				// session has no counter changed. Reselecting the same agent changes nothing.
+				if (selectionChanged)
 				{
 					lock (m_IdentifiedSessions)
 					{

@@ -119,11 +119,10 @@ namespace Belnolia.Applications {
                         }
                         PublishActiveTeams(asm.AgentID, asm.Teams);
                         session.AddEvent(new AgentTeamsChangedEvent(asm.Teams));
-                        request.Reject(200);
-                    } else
-                        request.Reject(200);
+                    }
                 }
             }
+            request.Reject(200);
         }
 
         void SimulateChatContact(IHttpSession session) {

@@ -858,7 +858,7 @@ namespace Belnolia.Applications
 				// this general case covers both types of contacts, passive and active
 				EnableAction(session, CommandCodes.VoiceNewCall, true);
 				EnableAction(session, CommandCodes.VoicePersonalCall, false);
-                EnableAction(session, CommandCodes.VoiceTrialCall, (contactInfo.ContactListId != null));
+                EnableAction(session, CommandCodes.VoiceTrialCall, (contactInfo != null && contactInfo.ContactListId != null));
 				EnableActionIfChanged(session, CommandCodes.VoiceRebootCall, false);
 				EnableActionIfChanged(session, CommandCodes.VoiceReconnectCall, false);
                 EnableAction(session, CommandCodes.VoiceHold, false);
@@ -869,8 +869,8 @@ namespace Belnolia.Applications
 				EnableAction(session, CommandCodes.VoiceForward, false);
 				EnableAction(session, CommandCodes.VoiceHangup, true);
 				EnableAction(session, CommandCodes.VoiceRecord, false, false);
-				EnableAction(session, CommandCodes.ForbidRecording, RecordingForbiddenAllowed(contactInfo, state), contactInfo.RecordingForbidden == RecordingAuthorizationMode.Forbidden);
-				EnableAction(session, CommandCodes.SuspendRecording, RecordingSuspendedAllowed(contactInfo, state), contactInfo.RecordingForbidden == RecordingAuthorizationMode.Suspended);
+				EnableAction(session, CommandCodes.ForbidRecording, contactInfo != null && RecordingForbiddenAllowed(contactInfo, state), contactInfo != null && contactInfo.RecordingForbidden == RecordingAuthorizationMode.Forbidden);
+				EnableAction(session, CommandCodes.SuspendRecording, contactInfo != null && RecordingSuspendedAllowed(contactInfo, state), contactInfo != null && contactInfo.RecordingForbidden == RecordingAuthorizationMode.Suspended);
 				EnableAction(session, CommandCodes.VoicemailListen, (!string.IsNullOrEmpty(state.SelectedRecording) || !string.IsNullOrEmpty(vm)));
 				EnableAction(session, CommandCodes.LastConversationListen, !string.IsNullOrEmpty(lcr));
 

@@ -208,5 +208,67 @@ namespace ClientApp.Tests
             Assert.DoesNotContain(supervisor.TakeEvents(), e => e.Contains("Agent_" + Id("boss")));
             Assert.DoesNotContain(agent.TakeEvents(), e => e.Contains(",14,"));
         }
+
+        /// <summary>
+        /// The address book history a desktop saves through ~getinfo SaveABHistory (the history in the
+        /// second parameter, one entry a line) is what LoadABHistory gives back.
+        /// </summary>
+        [Fact]
+        public void AddressBookHistoryIsStoredAsSent()
+        {
+            AgentClient agent = m_Server.Client();
+            agent.Login("eve");
+            Assert.Equal(200, agent.Post("~getinfo", "SaveABHistory\n0611111111%0D%0A0622222222", "uri").Status);
+            Assert.Equal("History=0611111111%0D%0A0622222222", agent.Action("~getinfo", "LoadABHistory").Body.Trim());
+        }
+
+        /// <summary>
+        /// The production counters of a supervised agent reach the supervisor with the period's
+        /// ratios: the outbound service level is the argued time per argued contact, in 1/100000.
+        /// </summary>
+        [Fact]
+        public void SupervisorsGetThePeriodProduction()
+        {
+            AgentClient supervisor = m_Server.Client();
+            supervisor.Login("sam", roles: "Agent,Supervisor");
+            string[] production = Enumerable.Repeat("0", 53).ToArray();
+            production[4] = "2";     // argued contacts
+            production[14] = "10";   // online argued time
+            m_Server.SetData("Supervision", "Agent_" + Id("cat"), "@@Production", production);
+            string[] period = supervisor.Expect("14,Agent_" + Id("cat") + ",@@PeriodProduction,").Split(',')[4].Split('|');
+            Assert.Equal("500000", period[33]);
+        }
+
+        /// <summary>
+        /// A contact ended by its wrap-up, the agent made ready after the auto-ready delay, has its
+        /// dial counters taken from the dispatcher's item like any other ended contact.
+        /// </summary>
+        [Fact]
+        public void EndedContactReleasesItsDialCounters()
+        {
+            AgentClient agent = m_Server.Client();
+            agent.Login("dan");
+            agent.Action("Ready");
+            agent.Expect("0,0,1,1");
+            m_Server.SetData("Contact", "c-dan", "@@TryCount", 1);
+            m_Server.Offer(Id("dan"), "c-dan", "@@Alerting", "@@VoiceConnected");
+            agent.Expect("2,c-dan,V,C");
+            using (LineClient line = m_Server.Dispatcher())
+            {
+                line.Ask("sink Contact All Data");
+                m_Server.Offer(Id("dan"), "c-dan", "@@VoiceDisconnected");
+                agent.Expect("2,c-dan,V,X");
+                WaitLine(line, "c-dan", "@@TryCount");
+            }
+        }
+
+        /// <summary>A team activation an agent may not make is answered, as the others are.</summary>
+        [Fact]
+        public void TeamsActivationIsAnswered()
+        {
+            AgentClient agent = m_Server.Client();
+            agent.Login("bob");
+            Assert.Equal(200, agent.Action("~activateteams", Id("bob"), ClientAppServer.Team + ":1").Status);
+        }
     }
 }

@@ -53,11 +53,7 @@ namespace SipServer.Tests
         {
             using (SipClient phone = new SipClient(m_Server.SipPort))
             {
-                string callId = Guid.NewGuid().ToString("N");
-                phone.Send("SUBSCRIBE sip:bob@127.0.0.1:" + m_Server.SipPort + " SIP/2.0\r\n" +
-                    "Via: SIP/2.0/UDP 127.0.0.1:" + phone.Port + ";branch=z9hG4bK" + callId + ";rport\r\n" +
-                    "From: <sip:bob@127.0.0.1>;tag=" + callId.Substring(0, 6) + "\r\nTo: <sip:bob@127.0.0.1>\r\nCall-ID: " + callId + "\r\n" +
-                    "CSeq: 1 SUBSCRIBE\r\nContact: <sip:bob@127.0.0.1:" + phone.Port + ">\r\nEvent: message-summary\r\nExpires: 60\r\nContent-Length: 0\r\n\r\n");
+                Subscribe(phone);
                 List<SipReply> notifies = new List<SipReply>();
                 List<long> times = new List<long>();
                 Stopwatch watch = Stopwatch.StartNew();
@@ -97,11 +93,7 @@ namespace SipServer.Tests
         {
             using (SipClient phone = new SipClient(m_Server.SipPort))
             {
-                string callId = Guid.NewGuid().ToString("N");
-                phone.Send("SUBSCRIBE sip:bob@127.0.0.1:" + m_Server.SipPort + " SIP/2.0\r\n" +
-                    "Via: SIP/2.0/UDP 127.0.0.1:" + phone.Port + ";branch=z9hG4bK" + callId + ";rport\r\n" +
-                    "From: <sip:bob@127.0.0.1>;tag=" + callId.Substring(0, 6) + "\r\nTo: <sip:bob@127.0.0.1>\r\nCall-ID: " + callId + "\r\n" +
-                    "CSeq: 1 SUBSCRIBE\r\nContact: <sip:bob@127.0.0.1:" + phone.Port + ">\r\nEvent: message-summary\r\nExpires: 60\r\nContent-Length: 0\r\n\r\n");
+                Subscribe(phone);
                 SipReply notify = null;
                 while (notify == null)
                 {
@@ -169,6 +161,16 @@ namespace SipServer.Tests
                 Assert.Equal(401, direct.Status);
                 Assert.DoesNotContain("received=", direct["Via"]);
             }
+        }
+
+        /// <summary>A mailbox subscription of bob's, which the server answers with 200 and a NOTIFY.</summary>
+        private void Subscribe(SipClient phone)
+        {
+            string callId = Guid.NewGuid().ToString("N");
+            phone.Send("SUBSCRIBE sip:bob@127.0.0.1:" + m_Server.SipPort + " SIP/2.0\r\n" +
+                "Via: SIP/2.0/UDP 127.0.0.1:" + phone.Port + ";branch=z9hG4bK" + callId + ";rport\r\n" +
+                "From: <sip:bob@127.0.0.1>;tag=" + callId.Substring(0, 6) + "\r\nTo: <sip:bob@127.0.0.1>\r\nCall-ID: " + callId + "\r\n" +
+                "CSeq: 1 SUBSCRIBE\r\nContact: <sip:bob@127.0.0.1:" + phone.Port + ">\r\nEvent: message-summary\r\nExpires: 60\r\nContent-Length: 0\r\n\r\n");
         }
     }
 }

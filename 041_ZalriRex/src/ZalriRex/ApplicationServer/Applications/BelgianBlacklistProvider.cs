@@ -553,8 +553,7 @@ namespace ZalriRex.ApplicationServer.Applications
         private int CacheLevel(string number, int level)
         {
             BelgianBlackListEntry old = (BelgianBlackListEntry)m_Entries[number];
-            int oldLevel = old == null ? 0 : Math.Abs(old.Level);
-            return (level == 1 || level == 2) && (oldLevel == 3 || oldLevel == 3 - level) ? 3 : level;
+            return old == null ? level : BlackListProvider.MergedLevel(old.Level, level);
         }
 
         public void AddNumber(string number, int level, string optin, string description, DateTime? addedDate, int source, string contactId)

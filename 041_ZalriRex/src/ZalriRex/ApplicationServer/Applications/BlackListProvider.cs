@@ -27,6 +27,16 @@ namespace ZalriRex.ApplicationServer.Applications
 		private IApplicationDefinition m_ApplicationDefinition;
 		private AdminAccess m_Admin;
 
+		/// <summary>
+		/// The level a black list table stores when a number is added again: 1 or 2 added to a row
+		/// holding the other one, or 3, gives 3.
+		/// </summary>
+		internal static int MergedLevel(int oldLevel, int level)
+		{
+			oldLevel = Math.Abs(oldLevel);
+			return (level == 1 || level == 2) && (oldLevel == 3 || oldLevel == 3 - level) ? 3 : level;
+		}
+
 		public BlackListProvider(IDomain domain, HttpDomainSettings domainSettings)
 		{
 			m_DomainSettings = domainSettings;

@@ -394,9 +394,7 @@ namespace ZalriRex.ApplicationServer.Applications
                 int cacheLevel = level;
                 if (m_Entries.ContainsKey(number))
                 {
-                    int oldLevel = Math.Abs(((DucthBlackListEntry)m_Entries[number]).Level);
-                    if ((level == 1 || level == 2) && (oldLevel == 3 || oldLevel == 3 - level))
-                        cacheLevel = 3;
+                    cacheLevel = BlackListProvider.MergedLevel(((DucthBlackListEntry)m_Entries[number]).Level, level);
                     m_Entries.Remove(number);
                 }
                 m_Entries.Add(number, new DucthBlackListEntry(cacheLevel, categories));

@@ -623,11 +623,7 @@ namespace ZalriRex.ApplicationServer.Applications
                 int cacheLevel = level;
                 if (m_Entries.ContainsKey(number))
                 {
-                    int oldLevel = ((UsBlackListEntry)m_Entries[number]).Level;
-                    if (oldLevel < 0)
-                        oldLevel = -oldLevel;
-                    if ((level == 1 && (oldLevel == 2 || oldLevel == 3)) || (level == 2 && (oldLevel == 1 || oldLevel == 3)))
-                        cacheLevel = 3;
+                    cacheLevel = BlackListProvider.MergedLevel(((UsBlackListEntry)m_Entries[number]).Level, level);
                     m_Entries.Remove(number);
                 }
 

@@ -407,15 +407,11 @@ namespace ZalriRex.Tools.Threading
 				    }
                 }
                     
-				try
+				while (WorkItem.Count > 0)
 				{
-					while (WorkItem.Count > 0)
-					{
-						this.Enqueue(WorkItem.Peek(), Processor);
-						WorkItem.Dequeue();
-					}
+					this.Enqueue(WorkItem.Peek(), Processor);
+					WorkItem.Dequeue();
 				}
-				catch { throw; }
 			}
 		}
 
@@ -436,15 +432,11 @@ namespace ZalriRex.Tools.Threading
 					}
 				}
 
-				try
+				while (WorkItem.Count > 0)
 				{
-					while (WorkItem.Count > 0)
-					{
-						this.Enqueue(WorkItem.Peek(), Processor);
-						WorkItem.Dequeue();
-					}
+					this.Enqueue(WorkItem.Peek(), Processor);
+					WorkItem.Dequeue();
 				}
-				catch { throw; }
 			}
 		}
 

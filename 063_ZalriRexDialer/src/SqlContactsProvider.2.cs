@@ -599,7 +599,10 @@ namespace ZalriRex.Dialer
                     if (strFilter == null)
                         strFilter = new StringBuilder(512);
                     else
-                        strFilter.Append(" AND ");
+                    {
+                        strFilter.Insert(0, "(");
+                        strFilter.Append(") AND ");
+                    }
 
                     for (int i = 0; i < m_SystemFilter.Parts.Count; i++)
                     {
@@ -1575,6 +1578,11 @@ namespace ZalriRex.Dialer
                             }
                         }
                     }
+                    string strTail = strFilter.ToString();
+                    if (strTail.EndsWith(" AND "))
+                        strFilter.Length -= 5;
+                    else if (strTail.EndsWith(" OR "))
+                        strFilter.Length -= 4;
                 }
             }
             return strFilter?.ToString();

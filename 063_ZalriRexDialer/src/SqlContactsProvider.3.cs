@@ -230,7 +230,7 @@ namespace ZalriRex.Dialer
                         else
                         {
                             if(canBeNull)
-                                sortParts.Add(string.Format("(SELECT COALESCE({0}(V), (select max(target) from Quotas)) FROM (VALUES {2}) AS B(v)) {3}", isMax ? "MAX" : "MIN", isMax ? int.MaxValue : int.MinValue, string.Join(",", dynamicParts), m_SystemSortOrder.Parts[i].Ascending ? "ASC" : "DESC"));
+                                sortParts.Add(string.Format("(SELECT COALESCE({0}(V), (select max(target) from {4})) FROM (VALUES {2}) AS B(v)) {3}", isMax ? "MAX" : "MIN", isMax ? int.MaxValue : int.MinValue, string.Join(",", dynamicParts), m_SystemSortOrder.Parts[i].Ascending ? "ASC" : "DESC", m_QuotasTable));
                             else
                                 sortParts.Add(string.Format("(SELECT COALESCE({0}(V), 0) FROM (VALUES {2}) AS B(v)) {3}", isMax ? "MAX" : "MIN", isMax ? int.MaxValue : int.MinValue, string.Join(",", dynamicParts), m_SystemSortOrder.Parts[i].Ascending ? "ASC" : "DESC"));
                         }

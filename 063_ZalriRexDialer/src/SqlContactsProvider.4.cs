@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
 using System.Data.SqlClient;
+using System.Data.SqlTypes;
 using System.Diagnostics;
+using System.Globalization;
 using System.Text;
 using System.Xml;
 
@@ -87,6 +89,7 @@ namespace ZalriRex.Dialer
       // cC, cF, cB) stay unfiltered in both branches.
       if (!string.IsNullOrEmpty(filter))
       {
+        filter = filter.Replace("{", "{{").Replace("}", "}}");
         aT = string.Format("(select count(*) from {0} where (({1}) AND ({2})) OR ( substring(SD.CurrentActivity,1,1) = '_' and SD.LastHandlerActivity=@currentActivity )) as ActTotal", "{0}", activityFilter, filter);
         aC = string.Format("(select count(*) from {0} where ({1}) AND ({2})) as ActToDial", "{0}", dataFilterActivity, filter);
         aF = string.Format("(select count(*) from {0} where SD.TotalDialed=0 AND SD.State<>15 AND ({1}) AND ({2})) as ActFresh", "{0}", dataFilterActivity, filter);
@@ -504,7 +507,7 @@ namespace ZalriRex.Dialer
 
                 case SqlDbType.Bit:
                   sp.AppendFormat("declare {0} bit;\n", p.ParameterName);
-                  body.Add(string.Format("set {0} = {1};", p.ParameterName, p.SqlValue));
+                  body.Add(string.Format("set {0} = {1};", p.ParameterName, p.SqlValue is SqlBoolean && !((SqlBoolean)p.SqlValue).IsNull ? (object)((SqlBoolean)p.SqlValue).ByteValue : p.SqlValue));
                   continue;
                 case SqlDbType.Char:
                   sp.AppendFormat("declare {0} char({1});\n", p.ParameterName, p.Size);
@@ -513,10 +516,13 @@ namespace ZalriRex.Dialer
                 case SqlDbType.DateTime:
                   sp.AppendFormat("declare {0} datetime;\n", p.ParameterName);
                   // The DateTime value is quoted so that SQL converts it from text.
-                  body.Add(string.Format("set {0} = '{1}';", p.ParameterName, p.SqlValue));
+                  body.Add(string.Format("set {0} = '{1}';", p.ParameterName, p.SqlValue is SqlDateTime && !((SqlDateTime)p.SqlValue).IsNull ? (object)((SqlDateTime)p.SqlValue).Value.ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture) : p.SqlValue));
                   continue;
                 case SqlDbType.Decimal:
-                  sp.AppendFormat("declare {0} decimal;\n", p.ParameterName);
+                  if (p.SqlValue is SqlDecimal && !((SqlDecimal)p.SqlValue).IsNull)
+                    sp.AppendFormat("declare {0} decimal({1},{2});\n", p.ParameterName, ((SqlDecimal)p.SqlValue).Precision, ((SqlDecimal)p.SqlValue).Scale);
+                  else
+                    sp.AppendFormat("declare {0} decimal;\n", p.ParameterName);
                   body.Add(string.Format("set {0} = {1};", p.ParameterName, p.SqlValue));
                   continue;
                 case SqlDbType.Float:
@@ -534,7 +540,7 @@ namespace ZalriRex.Dialer
                   else
                     sp.AppendFormat("declare {0} nvarchar({1});\n", p.ParameterName, p.Size);
                   // DBNull becomes NULL instead of a quoted literal.
-                  if (p.SqlValue == DBNull.Value)
+                  if (p.SqlValue is INullable && ((INullable)p.SqlValue).IsNull)
                     body.Add(string.Format("set {0} = NULL;", p.ParameterName));
                   else
                     body.Add(string.Format("set {0} = '{1}';", p.ParameterName, EscapeSqlLiteral(p.SqlValue)));
@@ -544,7 +550,7 @@ namespace ZalriRex.Dialer
                     sp.AppendFormat("declare {0} varchar(MAX);\n", p.ParameterName);
                   else
                     sp.AppendFormat("declare {0} varchar({1});\n", p.ParameterName, p.Size);
-                  if (p.SqlValue == DBNull.Value)
+                  if (p.SqlValue is INullable && ((INullable)p.SqlValue).IsNull)
                     body.Add(string.Format("set {0} = NULL;", p.ParameterName));
                   else
                     body.Add(string.Format("set {0} = '{1}';", p.ParameterName, EscapeSqlLiteral(p.SqlValue)));

@@ -241,10 +241,12 @@ namespace ZalriRex.Dialer
 
             m_RetrievalTargetedCallbacksCommand.Parameters.Add(new SqlParameter("@now", DateTime.Now));
 
-            // For phone media the command text is not rebuilt here. Only the quota and date filter
-            // parameters are bound, so the stored text must reference no other filter names.
+            // For phone media the command text is rebuilt with no destination condition. Only the
+            // quota and date filter parameters are bound, so the text must reference no other filter names.
             if (media == ZalriRex.MediaType.Phone)
             {
+                m_RetrievalTargetedCallbacksCommand.CommandText = string.Format("{0} {1}",
+                    m_BaseTargetedCallbacksRetrievalCommandRequest, m_BaseTargetedCallbacksRetrievalCommandRequestSuffix);
                 for (int i = 0; i < m_filterParams.Count; i++)
                 {
                     // Only filter parameters whose names start with @sortquota, @minDate or
@@ -498,11 +500,12 @@ namespace ZalriRex.Dialer
             base.m_DialiableNowCountCmd.Parameters.Add(l_CurrentActivity);
             base.m_DialiableNowCountCmd.Parameters.Add(new SqlParameter("@now", DateTime.Now));
 
-            // Phone media adds no destination condition. The command text is whatever it already
-            // holds from its earlier set-up or a previous call, and the count rewrite below is
-            // applied to it.
+            // Phone media adds no destination condition. The command text is rebuilt from the base
+            // request and suffix alone, and the count rewrite below is applied to it.
             if (media == ZalriRex.MediaType.Phone)
             {
+                m_DialiableNowCountCmd.CommandText = string.Format("{0} {1}",
+                    m_BaseRetrievalCommandRequest, m_BaseRetrievalCommandRequestSuffix);
                 for (int i = 0; i < m_filterParams.Count; i++)
                 {
                     // Only the name and value of each filter parameter are copied. Type, size and
@@ -585,6 +588,8 @@ namespace ZalriRex.Dialer
 
             if (media == ZalriRex.MediaType.Phone)
             {
+                m_DialiableNextHourCountCmd.CommandText = string.Format("{0} {1}",
+                    m_BaseRetrievalCommandRequest, m_BaseRetrievalCommandRequestSuffix);
                 for (int i = 0; i < m_filterParams.Count; i++)
                 {
                     base.m_DialiableNextHourCountCmd.Parameters.Add(new SqlParameter(m_filterParams[i].ParameterName, m_filterParams[i].Value));

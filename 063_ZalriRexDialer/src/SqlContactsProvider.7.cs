@@ -72,7 +72,7 @@ namespace ZalriRex.Dialer
             // The media is inlined as its integer value for SD.TargetMedia; a NULL TargetMedia
             // accepts any media as long as a target destination exists.
             if (conditions3s.Length > 0)
-                m_RetrievalCommand.CommandText = string.Format("{0} and ({1} or {2} or (SD.TargetDestination is not null and (SD.TargetMedia={4} or SD.TargetMedia is null) ) ) {3}", m_BaseRetrievalCommandRequest, string.Join(" or ", conditions2s), string.Join(" or ", conditions3s), m_BaseRetrievalCommandRequestSuffix, (int)media);
+                m_RetrievalCommand.CommandText = string.Format("{0} and ({1} or (SD.TargetDestination is not null and (SD.TargetMedia={3} or SD.TargetMedia is null) ) ) {2}", m_BaseRetrievalCommandRequest, string.Join(" or ", conditions2s.Concat(conditions3s)), m_BaseRetrievalCommandRequestSuffix, (int)media);
             else if (conditions2s.Length > 0)
                 m_RetrievalCommand.CommandText = string.Format("{0} and ({1} or (SD.TargetDestination is not null and (SD.TargetMedia={3} or SD.TargetMedia is null))) {2}", m_BaseRetrievalCommandRequest, string.Join(" or ", conditions2s), m_BaseRetrievalCommandRequestSuffix, (int)media);
             else

@@ -95,7 +95,7 @@ namespace ZalriRex.Admin
                         {
                             if (!string.IsNullOrEmpty(er[i].Address) && !tmp.ContainsKey(er[i].Address))
                             {
-                                tmp.Add(er[i].Address, ce[i]);
+                                tmp.Add(er[i].Address, er[i]);
                             }
                         }
                     }

@@ -44,11 +44,19 @@ namespace ZalriRex.Admin
             command.ExecuteNonQuery();
             command.CommandText = string.Format("ALTER TABLE [dbo].[{0}] CHECK CONSTRAINT [FK_{0}_{1}]", (object) systemTableName, (object) tableName);
             command.ExecuteNonQuery();
-            command.CommandText = string.Format("CREATE NONCLUSTERED INDEX [IX_{0}] ON [{0}] (Internal__Profit__)", (object) tableName);
-            command.ExecuteNonQuery();
+            try
+            {
+              command.CommandText = string.Format("CREATE NONCLUSTERED INDEX [IX_{0}] ON [{0}] (Internal__Profit__)", (object) tableName);
+              command.ExecuteNonQuery();
+            }
+            catch (SqlException ex) when (ex.Number == 1911)
+            {
+              // Internal__Profit__ is no column of the new table: the index is not made, the grants are.
+            }
             DataManager.GrantPermissions(connection, tableName, DbRole.BillingAccess, DbPermission.Read);
             DataManager.GrantPermissions(connection, tableName, DbRole.Importer, DbPermission.InsertUpdateDelete);
             DataManager.GrantPermissions(connection, tableName, DbRole.Observer, DbPermission.Execute);
+            connection.Close();
           }
           catch
           {

@@ -67,7 +67,10 @@ namespace ZalriRex.Admin
                 if (create)
                     this.ClusterCreateDatabase(dt);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Monitoring.Log(ex.ToString(), "DataManager", ZalriRex.ApplicationServer.Diagnostics.MonitoringLevel.Error);
+            }
 
 
             SqlConnection connection_alter1 = null;

@@ -32,6 +32,8 @@ namespace ZalriRex.Admin
                 var aoid_prop = admobj.GetType().GetProperty("Id");
                 if (aoid_prop != null)
                     aoid = aoid_prop.GetValue(admobj) as string;
+                if (aoid == null)
+                    return false;
 
                 // 
                 // First and foremost, I can always see my own teams and even
@@ -411,8 +413,8 @@ namespace ZalriRex.Admin
             AdminObject activity = GetActivity(activityId) as AdminObject;
             AdminObject queue = GetQueue(queueId);
 
-            Nullable<Boolean> hasRightOnActivity = HasAgentPowerRight(userid, activity).GetValueOrDefault();
-            Nullable<Boolean> hasRightOnQueue = HasAgentPowerRight(userid, queue).GetValueOrDefault();
+            Nullable<Boolean> hasRightOnActivity = HasAgentPowerRight(userid, activity);
+            Nullable<Boolean> hasRightOnQueue = HasAgentPowerRight(userid, queue);
 
             Boolean grantedRight = false;
 
@@ -454,8 +456,8 @@ namespace ZalriRex.Admin
             AdminObject activity = GetActivity(activityId) as AdminObject;
             AdminObject queue = GetQueue(queueId);
 
-            Nullable<Boolean> hasRightOnActivity = HasAgentFullRight(userid, activity).GetValueOrDefault();
-            Nullable<Boolean> hasRightOnQueue = HasAgentFullRight(userid, queue).GetValueOrDefault();
+            Nullable<Boolean> hasRightOnActivity = HasAgentFullRight(userid, activity);
+            Nullable<Boolean> hasRightOnQueue = HasAgentFullRight(userid, queue);
 
             Boolean grantedRight = false;
 

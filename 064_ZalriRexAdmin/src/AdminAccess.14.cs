@@ -71,15 +71,23 @@ namespace ZalriRex.Admin
                             {
                                 sortedList.Add(num, null);
                                 list2.Add(string.Format("[{0}]", campaign.DataFieldsConfiguration.Fields[i].Name));
-                                list3.Add(string.Format("dt.[{0}]=@param{1}", campaign.DataFieldsConfiguration.Fields[i].Name, list3.Count));
+                                list3.Add(string.Format("(dt.[{0}]=@param{1} OR (dt.[{0}] IS NULL AND @param{1} IS NULL))", campaign.DataFieldsConfiguration.Fields[i].Name, list3.Count));
                                 break;
                             }
                         }
                     }
+                    if (list2.Count == 0)
+                    {
+                        if (jobStatus != null)
+                        {
+                            jobStatus.StepsStates[0] = JobStatus.JobState.Finished;
+                        }
+                        return;
+                    }
                     // The number of distinct value combinations equals the number of loop passes
                     // below, so it serves as the progress maximum. For example, 3 regions × 4
                     // cities that occur gives 12.
-                    string cmdText = string.Format("SELECT count(DISTINCT {0}) FROM [{1}]", string.Join(",", list2.ToArray()), dataTable);
+                    string cmdText = string.Format("SELECT count(*) FROM (SELECT DISTINCT {0} FROM [{1}]) dc", string.Join(",", list2.ToArray()), dataTable);
                     sqlConnection3 = new SqlConnection(GetConnectionString());
                     sqlConnection3.MonitorConnection();
                     sqlConnection3.Open();

@@ -69,7 +69,7 @@ namespace ZalriRex.Admin
                     // The stream is expected to hold an inline XSD schema followed by the data
                     // rows. The schema must come first, because column names, types and the output
                     // layout are all fixed when it is read.
-                    using(XmlReader xr = XmlReader.Create(stream)) {
+                    using(XmlReader xr = XmlReader.Create(stream, new XmlReaderSettings { IgnoreWhitespace = true })) {
                         XmlSchema schema = null;
                         List<string> columnTypes = new List<string>();
                         List<string> columnNames = new List<string>();
@@ -326,10 +326,9 @@ namespace ZalriRex.Admin
                                                     xr.Skip();
                                                 }
                                                 if(!shouldSkip) {
-                                                    string name = xr.Name;
-                                                    // CSV looks the column up by the raw element name,
-                                                    // so names XML-encoded in the stream will not match
-                                                    // here. An index of -1 throws, the empty catch
+                                                    string name = XmlConvert.DecodeName(xr.Name);
+                                                    // CSV looks the column up by the XML-decoded element
+                                                    // name, as the Excel path does. An index of -1 throws, the empty catch
                                                     // swallows it, and that field is silently left
                                                     // empty.
                                                     int index = columnNames.IndexOf(name);
@@ -598,8 +597,7 @@ namespace ZalriRex.Admin
                     if((extensions == null || extensions.Length == 0)) {
                         // Offset used when no filter is given: folder.Length -
                         // folder.LastIndexOf('/'). For example, "a/b" gives 3 - 1 = 2 characters
-                        // removed. This differs from the folder.Length + 1 used in the filtered
-                        // branch.
+                        // removed, the "b/" in front of each name that the listing of "b" gives.
                         results[i] =
                             results[i].Substring(folder.Length - folder.LastIndexOf('/'));
                     } else {
@@ -607,16 +605,16 @@ namespace ZalriRex.Admin
                         for(int j = 0; j < extensions.Length; j++) {
                             if(results[i].EndsWith(extensions[j], StringComparison.OrdinalIgnoreCase)) {
                                 found = true;
-                                // Removes the "folder/" prefix. For example, folder "data" and
-                                // entry "data/x.csv" give "x.csv".
+                                // Removes the folder's last name and its slash, as above. For
+                                // example, folder "data" and entry "data/x.csv" give "x.csv".
                                 results[i] =
-                                    results[i].Substring(folder.Length + 1);
+                                    results[i].Substring(folder.Length - folder.LastIndexOf('/'));
                                 // filter the extension if necessary
                                 if(removeExtension)
                                     results[i] =
                                         results[i].Substring(
                                             0,
-                                            results[i].Length - extensions[j].Length - folder.LastIndexOf('/') - 1);
+                                            results[i].Length - extensions[j].Length);
                                 break;
                             }
                         }

@@ -585,7 +585,7 @@ public partial class AdminAccess
 
                         if (!newReverseLookup.ContainsKey(this.er[p].Address))
                         {
-                            newReverseLookup.Add(this.er[p].Address, this.ce[p]);
+                            newReverseLookup.Add(this.er[p].Address, this.er[p]);
                         }
                     }
                 }

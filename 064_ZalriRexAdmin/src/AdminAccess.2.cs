@@ -1007,6 +1007,8 @@ namespace ZalriRex.Admin {
 			// Blocks with no timeout until the writer lock is granted. All published references
 			// are replaced while it is held, and finally releases it even when an assignment
 			// throws.
+			var previousAppointments = Appointments_11;
+
 			m_lock_x.AcquireWriterLock ( Timeout.Infinite );
 
 			try {
@@ -1152,7 +1154,7 @@ namespace ZalriRex.Admin {
 				|| CheckIncompleteSkillsInRuleScript ( InboundResources_ );
 
 			bool needAppointmentContextsChange
-				= CheckAppointmentsContexts ( AppointmentsContexts_, Appointments_11 );
+				= CheckAppointmentsContexts ( AppointmentsContexts_, previousAppointments );
 
 			// The handler is raised only when appointment contexts differ and a handler is
 			// attached.

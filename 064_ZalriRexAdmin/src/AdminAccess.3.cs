@@ -45,8 +45,8 @@ namespace ZalriRex.Admin
             if (!_needsUpdating)
                 return;
             // The flag is cleared before the lock is tried. If TryEnter fails below, this call
-            // returns without refreshing anything, and the request is not carried over to the next
-            // call.
+            // returns without refreshing anything, and the flag is set again so the next call
+            // retries.
             _needsUpdating = false;
             //	Otherwise, update the data.
             bool changed = false;
@@ -67,7 +67,10 @@ namespace ZalriRex.Admin
             // later call takes the first-pass branch again and repeats the one-time
             // initialization.
             if (!Monitor.TryEnter(_updateLock))
+            {
+                _needsUpdating = true;
                 return;
+            }
             try
             {
                 // This is diagnostics only, behind _debugMemory. A forced full collection blocks

@@ -160,7 +160,7 @@ namespace ZalriRex.Admin
                   // teamList receives the team once per matching cross-point and may hold
                   // duplicates. Only Contains is used on it, so duplicates do not change the
                   // result.
-                  if (queueList.ContainsKey(cp.QueueId))
+                  if (cp.QueueId != null && queueList.ContainsKey(cp.QueueId))
                   {
                      count++;
                      teamList.Add(team.Id);

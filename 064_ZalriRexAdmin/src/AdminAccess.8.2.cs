@@ -921,7 +921,7 @@ namespace ZalriRex.Admin
 				{
 					// An empty or null languageId matches only translations with no language.
 					// Otherwise the language must be equal.
-					if (ex[i].Id.Equals(id) && ((ex[i].Language.Equals(languageId) ||
+					if (ex[i].Id.Equals(id) && ((string.Equals(ex[i].Language, languageId) ||
 						(string.IsNullOrEmpty(languageId) && string.IsNullOrEmpty(ex[i].Language)))))
 					{
 						return ex[i];

@@ -58,13 +58,15 @@ namespace ZalriRex.Admin
                 cmd.CommandText = string.Format("ALTER TABLE [dbo].[{0}] CHECK CONSTRAINT [FK_{0}_{1}]", quotedPrefix, quotedViewName);
                 res = cmd.ExecuteNonQuery();
                 cmd.CommandText = string.Format("CREATE NONCLUSTERED INDEX [IX_{0}] ON [{0}] (Internal__Profit__)", quotedViewName);
-                res = cmd.ExecuteNonQuery();
+                try { res = cmd.ExecuteNonQuery(); }
+                catch (SqlException ex) when (ex.Number == 1911) { } // Internal__Profit__ is no column of the new table
 
                 // Operators get Select and SelectOverride, supervisors only Select, dialers Select
                 // and Update.
                 DataManager.GrantPermissions(cnn, DataViewName, DbRole.Operator, DbPermission.Select | DbPermission.SelectOverride);
                 DataManager.GrantPermissions(cnn, DataViewName, DbRole.Supervisor, DbPermission.Select);                
                 DataManager.GrantPermissions(cnn, DataViewName, DbRole.Dialer, DbPermission.Select | DbPermission.Update);
+                cnn.Close();
             }
             catch
             {

@@ -79,7 +79,9 @@ namespace ZalriRex.Admin
                                 }
                             }
                         }
-                        string getCountSql = string.Format("SELECT count(DISTINCT {0}) FROM [{1}]", string.Join(",", cols.ToArray()), _EscapeSqlIdentifier(WorkTable));
+                        if (cols.Count > 0)
+                        {
+                        string getCountSql = string.Format("SELECT count(*) FROM (SELECT DISTINCT {0} FROM [{1}]) AS d", string.Join(",", cols.ToArray()), _EscapeSqlIdentifier(WorkTable));
                         cWork = new SqlConnection(_GetCampaign());
                         cWork.MonitorConnection();
                         cWork.Open();
@@ -178,6 +180,7 @@ namespace ZalriRex.Admin
                             {
                                 Monitoring.Log(e.ToString(), "FillAreaId");
                             }
+                        }
                         }
                     }
                 }

@@ -58,6 +58,18 @@ namespace ZalriRex.Admin
             this.m_RetrievePrompt = src.m_RetrievePrompt;
             this.m_ForwardPrompt = src.m_ForwardPrompt;
             this.m_AgentInitialPrompt = src.m_AgentInitialPrompt;
+            this.m_AlternateInitialProfit = src.m_AlternateInitialProfit;
+            this.m_AlternateInitialProfitRule = src.m_AlternateInitialProfitRule;
+            this.m_OverflowActionType = src.m_OverflowActionType;
+            this.m_OverflowActionParam = src.m_OverflowActionParam;
+            this.m_SlaPercentageToHandle = src.m_SlaPercentageToHandle;
+            this.m_SlaPercentageHandledInTime = src.m_SlaPercentageHandledInTime;
+            this.m_SlaTime = src.m_SlaTime;
+            this.m_SlaMode = src.m_SlaMode;
+            this.m_SlaIncludeOverflow = src.m_SlaIncludeOverflow;
+            this.m_UsePreferredAgent = src.m_UsePreferredAgent;
+            this.m_PreferredAgentQueueTime = src.m_PreferredAgentQueueTime;
+            this.m_PreferredAgentValidity = src.m_PreferredAgentValidity;
         }
 
 

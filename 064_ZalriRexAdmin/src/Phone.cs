@@ -138,6 +138,7 @@ namespace ZalriRex.Admin
             this.m_IntegratedSoftphone = src.m_IntegratedSoftphone;
             this.m_UserAgent = src.m_UserAgent;
             this.m_Register = src.m_Register;
+            this.m_External = src.m_External;
             // The Location reference is shared with the source rather than looked up again, so it
             // matches the copied LocationId only if the source was resolved.
             this.m_Location = src.m_Location;

@@ -52,6 +52,8 @@ namespace ZalriRex.Admin
 				m_EditorParams = src.m_EditorParams;
 				m_MediaType = src.m_MediaType;
 				m_GroupKey = src.m_GroupKey;		
+				m_Drop = src.m_Drop;
+				m_ConfigurationAssemblyType = src.m_ConfigurationAssemblyType;
 				}
 	    #endregion
 		#region Properties

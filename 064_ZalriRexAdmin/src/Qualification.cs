@@ -337,6 +337,15 @@ namespace ZalriRex.Admin
 			copy.m_PositiveUpdatable = m_PositiveUpdatable;
 			copy.m_Children = new List<Qualification>();
 			copy.m_WorkflowId = m_WorkflowId;
+			copy.m_SystemMapping = m_SystemMapping;
+			copy.m_Exportable = m_Exportable;
+			copy.m_TriggerHangup = m_TriggerHangup;
+			copy.m_IgnoreMaxDialAttempts = m_IgnoreMaxDialAttempts;
+			copy.m_AddressBookOptionsValue = m_AddressBookOptionsValue;
+			copy.m_AddressBookId = m_AddressBookId;
+			copy.m_KeepRecording = m_KeepRecording;
+			copy.m_AutomaticTranscriptionBehaviorValue = m_AutomaticTranscriptionBehaviorValue;
+			copy.m_TranscriptionRuleSet = m_TranscriptionRuleSet;
 			for (int i = 0; i < Children.Length; i++)
 				copy.m_Children.Add(m_Children[i].DeepCopy());
 			

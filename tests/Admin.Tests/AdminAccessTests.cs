@@ -169,5 +169,20 @@ namespace Admin.Tests
 			Assert.Equal(false, m_Db.Admin.HasSupervisorReadRight(Id("sup2"), queue));
 			Assert.Null(m_Db.Admin.HasSupervisorReadRight(Id("nobody"), queue));
 		}
+
+		/// <summary>
+		/// A campaign's qualification tree is its own copy of the qualification and keeps its settings.
+		/// </summary>
+		[Fact]
+		public void ACampaignsQualificationKeepsItsSettings()
+		{
+			m_Db.Execute("insert into Qualifications (Id, Description, SystemMapping, Exportable, TriggerHangup, AddressBookId, KeepRecording, TranscriptionRuleSet) values ('" + Id("q-root") + "', 'Results', 3, 1, 1, '" + Id("book") + "', 2, 'rules')");
+			m_Db.Execute("insert into Campaigns (Id, Description, Qualification) values ('" + Id("survey") + "', 'Survey', '" + Id("q-root") + "')");
+			m_Db.Admin.SyncUpdate();
+
+			Qualification copy = m_Db.Admin.GetCampaign(Id("survey")).QualificationValue;
+			Assert.NotSame(m_Db.Admin.GetQualification(Id("q-root")), copy);
+			Assert.Equal(new object[] { 3, true, true, Id("book"), 2, "rules" }, new object[] { copy.SystemMapping, copy.Exportable, copy.TriggerHangup, copy.AddressBookId, copy.KeepRecording, copy.TranscriptionRuleSet });
+		}
 	}
 }

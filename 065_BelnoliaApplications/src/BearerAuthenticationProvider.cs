@@ -122,19 +122,23 @@ namespace Belnolia.Applications
 
                     // Check if we can validate input through Cloud Authority
                     string tpLogin = authInfo[1];
-                    if (_CredentialCache.TryGetValue(tpLogin, out var cachedCred))
+                    UserCredentials cachedCred;
+                    lock (_CredentialCache)
                     {
-                        if (cachedCred.ExpiresAt > DateTime.UtcNow)
+                        if (_CredentialCache.TryGetValue(tpLogin, out cachedCred))
                         {
-                            if (request is HttpRequest)
+                            if (cachedCred.ExpiresAt > DateTime.UtcNow)
                             {
-                                ((HttpRequest)request).User = cachedCred;
-                                ((HttpRequest)request).SetSessionLess(true);
+                                if (request is HttpRequest)
+                                {
+                                    ((HttpRequest)request).User = cachedCred;
+                                    ((HttpRequest)request).SetSessionLess(true);
+                                }
+                                return cachedCred;
                             }
-                            return cachedCred;
-                        }
 
-                        _CredentialCache.Remove(tpLogin);
+                            _CredentialCache.Remove(tpLogin);
+                        }
                     }
 
                     if (_CloudValidator != null)
@@ -193,7 +197,10 @@ namespace Belnolia.Applications
                                                         ExpiresAt = expiresAt,
                                                     };
 
-                                                    _CredentialCache[tpLogin] = cachedCred;
+                                                    lock (_CredentialCache)
+                                                    {
+                                                        _CredentialCache[tpLogin] = cachedCred;
+                                                    }
 
                                                     // assign user ...
                                                     if (request is HttpRequest)
@@ -233,8 +240,9 @@ namespace Belnolia.Applications
                 {
                     try
                     {
+                        string endPoint = request.ClientChannel.ClientEndPoint.ToString();
                         eventId = request.ClientChannel.ClientEndPoint.AddressFamily.ToString().ToUpperInvariant()
-                            .Substring(0, 2) + "@" + request.ClientChannel.ClientEndPoint.ToString().Split(new[] { ':' })[0];
+                            .Substring(0, 2) + "@" + endPoint.Substring(0, endPoint.LastIndexOf(':'));
                     }
                     catch
                     {

@@ -80,6 +80,9 @@ namespace Belnolia.Applications
                 if (!Enum.TryParse<AuthType>(Settings["contextOptions"], out var contextOptions))
                     contextOptions = AuthType.Negotiate;
 
+                if (string.IsNullOrEmpty(pwd))
+                    return false;
+
                 var creds = new NetworkCredential(agent.Account, pwd, Settings["domain"]);
 
                 LdapDirectoryIdentifier ldid;
@@ -90,8 +93,8 @@ namespace Belnolia.Applications
 
                 using (var ldapConnection = new LdapConnection(ldid, creds, contextOptions))
                 {
-                    // Sealing and signing are only requested when the Kerberos flag is set.
-                    if ((contextOptions & AuthType.Kerberos) != 0)
+                    // Sealing and signing are only requested for Kerberos or Negotiate.
+                    if (contextOptions == AuthType.Kerberos || contextOptions == AuthType.Negotiate)
                     {
                         ldapConnection.SessionOptions.Sealing = true;
                         ldapConnection.SessionOptions.Signing = true;

@@ -137,13 +137,14 @@ namespace SignOn.Tests
         }
 
         /// <summary>
-        /// slapd on a free port with a directory of its own: dc=example,dc=org holding uid=lou.
+        /// slapd on a free port with a directory of its own: dc=example,dc=org holding uid=lou. Like Active
+        /// Directory, it takes a name without a password as an unauthenticated bind, and answers it.
         /// </summary>
         private ServerProcess StartSlapd()
         {
             string ldap = Path.Combine(Folder, "ldap");
             File.WriteAllText(Path.Combine(ldap, "slapd.conf"),
-                "include /etc/ldap/schema/core.schema\ninclude /etc/ldap/schema/cosine.schema\ninclude /etc/ldap/schema/inetorgperson.schema\n" +
+                "include /etc/ldap/schema/core.schema\ninclude /etc/ldap/schema/cosine.schema\ninclude /etc/ldap/schema/inetorgperson.schema\nallow bind_anon_dn\n" +
                 "modulepath /usr/lib/ldap\nmoduleload back_mdb\ndatabase mdb\nsuffix \"dc=example,dc=org\"\nrootdn \"cn=admin,dc=example,dc=org\"\ndirectory " + ldap + "\n");
             File.WriteAllText(Path.Combine(ldap, "data.ldif"),
                 "dn: dc=example,dc=org\nobjectClass: dcObject\nobjectClass: organization\no: Example\ndc: example\n\n" +

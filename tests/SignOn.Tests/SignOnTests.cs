@@ -94,6 +94,7 @@ namespace SignOn.Tests
             // LDAP binds to slapd as the agent's account, then as its employee id when that is refused.
             Assert.True(ClientAppLogin(App("ldap"), Agent("lou"), "lou-secret"));
             Assert.False(ClientAppLogin(App("ldap"), Agent("lou"), "lou-wrong"));
+            Assert.False(ClientAppLogin(App("ldap"), Agent("lou"), ""));
             Assert.True(ClientAppLogin(App("ldap"), Agent("max"), "lou-secret"));
         }
 

@@ -407,6 +407,7 @@ namespace ZalriRex.ApplicationServer
                     {
                         Monitoring.Log(ex.ToString(), "TELBEVEXHistoricalSupervision");
                         m_MainConnectionProperties.RollbackTransactedOpenedDesignConnection();
+                        throw;
                     }
 
                     // read all tables and show as content

@@ -468,11 +468,11 @@ namespace ZalriRex.ApplicationServer
                                         {
                                             if (f[j].IsPositive)
                                             {
-                                                total += (int)v[j];
+                                                total += (v[j] as int?) ?? 0;
                                             }
                                             else
                                             {
-                                                total -= (int)v[j];
+                                                total -= (v[j] as int?) ?? 0;
                                             }
                                         }
 
@@ -1481,7 +1481,7 @@ namespace ZalriRex.ApplicationServer
                 }
             }
 
-            if (parts[0].StartsWith("Inbound_"))
+            if (parts[0].StartsWith("Inbound_") && (filter == IxlaVelSimpleCategory.Inbound || filter == IxlaVelSimpleCategory.None))
             {
                 extractedId = parts[0].Substring("Inbound_".Length);
                 fields = m_Inbounds;
@@ -1527,7 +1527,7 @@ namespace ZalriRex.ApplicationServer
                 }
             }
 
-            if (parts[0].StartsWith("Outbound_"))
+            if (parts[0].StartsWith("Outbound_") && (filter == IxlaVelSimpleCategory.Outbound || filter == IxlaVelSimpleCategory.None))
             {
                 extractedId = parts[0].Substring("Outbound_".Length);
                 fields = m_Outbounds;
@@ -1638,7 +1638,7 @@ namespace ZalriRex.ApplicationServer
                 }
             }
 
-            if (parts[0].StartsWith("Campaign_"))
+            if (parts[0].StartsWith("Campaign_") && (filter == IxlaVelSimpleCategory.Campaign || filter == IxlaVelSimpleCategory.None))
             {
                 extractedId = parts[0].Substring("Campaign_".Length);
                 fields = m_Campaigns;
@@ -1676,7 +1676,7 @@ namespace ZalriRex.ApplicationServer
                 }
             }
 
-            if (parts[0].StartsWith("Team_"))
+            if (parts[0].StartsWith("Team_") && (filter == IxlaVelSimpleCategory.Team || filter == IxlaVelSimpleCategory.None))
             {
                 extractedId = parts[0].Substring("Team_".Length);
                 fields = m_Teams;

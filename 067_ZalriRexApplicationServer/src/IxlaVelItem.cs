@@ -81,7 +81,7 @@ namespace ZalriRex.ApplicationServer
     {
       lock (this.m_SyncObject)
       {
-        if (forcePublishAll || IsDirty(lastPublishedValues))
+        if (m_RawValues != null && (forcePublishAll || IsDirty(lastPublishedValues)))
         {
           string[] values = new string[m_RawValues.Length];
           Array.Copy(this.m_RawValues, values, m_RawValues.Length);

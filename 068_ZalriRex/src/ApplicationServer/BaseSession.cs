@@ -146,6 +146,8 @@ namespace ZalriRex.ApplicationServer
 					return;
 				}
 
+				if (m_EventHandler != null && m_EventRequest != request)
+					try { m_EventHandler(m_EventRequest, null); } catch { }
 				m_EventRequest = request;
 				m_EventHandler = handler;
 

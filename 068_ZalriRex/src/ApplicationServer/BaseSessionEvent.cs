@@ -101,10 +101,12 @@ namespace ZalriRex.ApplicationServer
                 sb_line.Append("\r\n");
                 if (sb == null)
                     m_FormattedData = sb_line.ToString();
+                else
+                    m_FormattedData = null;
             }
             else if (sb != null)
             {
-                sb.Append(m_FormattedData).Append("\r\n");
+                sb.Append(m_FormattedData);
             }
         }
 

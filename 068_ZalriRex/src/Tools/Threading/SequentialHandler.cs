@@ -54,7 +54,7 @@ namespace ZalriRex.Tools.Threading {
                             // The thread pulls its next item before it marks itself free, so an
                             // item for the same group queued meanwhile lands in m_ToDo rather than
                             // on a second thread.
-                            if (!m_SequentialHandler.ProcessNextWork(this)) GroupId = null; /* it didn't find anything else to do, unset groupId */
+                            m_SequentialHandler.ProcessNextWork(this); /* if it didn't find anything else to do, it unset groupId under the lock */
                         }
                     }
                 }
@@ -356,6 +356,7 @@ namespace ZalriRex.Tools.Threading {
                         break;
                     }
                 }
+                if (!handled) th.GroupId = null;
             } finally {
                 m_ReaderWriterLock.ExitUpgradeableReadLock();
             }

@@ -70,7 +70,10 @@ namespace Belnolia.Install
             w.WriteStartDocument();
             w.WriteStartElement("versionSettings");
 
-            RecurseFolder(w, context.Request.PhysicalPath, "");
+            var folder = context.Request.PhysicalPath;
+            if (!Directory.Exists(folder))
+                folder = System.IO.Path.GetDirectoryName(folder);
+            RecurseFolder(w, folder, "");
 
             w.WriteEndElement();
             w.Close();

@@ -60,7 +60,9 @@ namespace Belnolia.Client.Reporting
 				// Get the response
 				try
 				{
-					lastResp = wr.GetResponse() as HttpWebResponse;
+					HttpWebResponse resp = wr.GetResponse() as HttpWebResponse;
+					if (lastResp != null) lastResp.Close();
+					lastResp = resp;
 				}
 				catch (WebException wex)
 				{
@@ -69,6 +71,7 @@ namespace Belnolia.Client.Reporting
 					// null if none arrived.
 					if (wex.Response is HttpWebResponse)
 					{
+						if (lastResp != null) lastResp.Close();
 						lastResp = wex.Response as HttpWebResponse;
 						Trace.WriteLine(string.Format("Received http status: {0}", lastResp.StatusCode), "DataClient");
 					}
@@ -185,7 +188,7 @@ namespace Belnolia.Client.Reporting
 			// Do the actual request.
 			using (HttpWebResponse wr = DoRequest(request))
 			{
-				// A missing or non-OK response is ignored without notice, and the body is opened
+				// A missing or non-OK response throws; an OK body is opened
 				// and discarded.
 				if (wr != null && wr.StatusCode == HttpStatusCode.OK)
 				{
@@ -195,6 +198,10 @@ namespace Belnolia.Client.Reporting
 
 					} // End: using.
 				} // End: if.
+				else
+				{
+					throw new WebException("Data could not be saved to the dispatcher.");
+				}
 			} // End: using.
 		}
 

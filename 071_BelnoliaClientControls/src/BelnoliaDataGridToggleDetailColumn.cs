@@ -37,7 +37,7 @@ namespace Belnolia.Client.Controls
 
         /// <summary>
         /// Every generated button is kept here so that SingleDetail can uncheck the others; buttons
-        /// are added on each generation and never removed.
+        /// are added on each generation or load and removed once unloaded.
         /// </summary>
         List<ToggleButton> m_CreatedToggleButtons = new List<ToggleButton>();
 
@@ -59,6 +59,8 @@ namespace Belnolia.Client.Controls
             tbn.Unchecked += tbn_Unchecked;
 
             m_CreatedToggleButtons.Add(tbn);
+            tbn.Loaded += (s, e) => { if (!m_CreatedToggleButtons.Contains(tbn)) m_CreatedToggleButtons.Add(tbn); };
+            tbn.Unloaded += (s, e) => m_CreatedToggleButtons.Remove(tbn);
 
             return tbn;
         }

@@ -98,7 +98,14 @@ namespace Belnolia.Client.Controls
 
         protected override Size MeasureOverride(Size availableSize)
         {
-            return availableSize;
+            foreach (UIElement child in this.Children)
+                child.Measure(new Size(this.ItemsWidth, this.ItemsHeight));
+
+            int count = this.Children.Cast<UIElement>().Count(child => child.Visibility != Visibility.Collapsed);
+            double width = double.IsInfinity(availableSize.Width) ? count * this.ItemsWidth : availableSize.Width;
+            int cols = (int)(width / this.ItemsWidth);
+            double height = double.IsInfinity(availableSize.Height) ? (cols > 0 ? Math.Ceiling((double)count / cols) * this.ItemsHeight : 0) : availableSize.Height;
+            return new Size(width, height);
         }
 
        

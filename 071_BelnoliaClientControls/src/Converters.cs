@@ -85,19 +85,19 @@ namespace Belnolia.Client.Controls
             // A null receiver yields null instead of throwing. A missing or mistyped member still
             // throws.
             if (obj == null) return null;
-            return obj.GetType().InvokeMember(propertyName, System.Reflection.BindingFlags.Instance |
+            return obj.GetType().InvokeMember(propertyName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public |
        System.Reflection.BindingFlags.GetProperty, null, obj, new object[] { });
         }
         public static void SetProp(this object obj, string propertyName, object val)
         {
             if (obj == null) return;
-            obj.GetType().InvokeMember(propertyName, System.Reflection.BindingFlags.Instance |
+            obj.GetType().InvokeMember(propertyName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public |
        System.Reflection.BindingFlags.SetProperty, null, obj, new[] { val });
         }
         public static object InvokeMethod(this object obj, string propertyName, params object[] val)
         {
             if (obj == null) return null;
-            return obj.GetType().InvokeMember(propertyName, System.Reflection.BindingFlags.Instance |
+            return obj.GetType().InvokeMember(propertyName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public |
             System.Reflection.BindingFlags.InvokeMethod, null, obj, val);
         }
     }

@@ -17,6 +17,24 @@ namespace Belnolia.Client.Controls.Theme
     public static class CurrentTheme
     {
         static IDictionary<string, Brush> m_BrushesList = null;
+        static readonly Dictionary<string, XmlSerializer> m_Serializers = new Dictionary<string, XmlSerializer>();
+
+        static XmlSerializer GetSerializer(Type type, Type[] extra)
+        {
+            string key = type.AssemblyQualifiedName;
+            if (extra != null)
+                foreach (var t in extra) key += "|" + t.AssemblyQualifiedName;
+            lock (m_Serializers)
+            {
+                XmlSerializer xs;
+                if (!m_Serializers.TryGetValue(key, out xs))
+                {
+                    xs = new XmlSerializer(type, extra);
+                    m_Serializers[key] = xs;
+                }
+                return xs;
+            }
+        }
         
         #region Serialization
 
@@ -57,7 +75,7 @@ namespace Belnolia.Client.Controls.Theme
                     // settings, so they are skipped by name.
                     if (fld.Name != "StaticPropertyChanged" && fld.Name != "NotifyStaticPropertyChanged")
                     {
-                        XmlSerializer xs = new XmlSerializer(fld.FieldType, extra);
+                        XmlSerializer xs = GetSerializer(fld.FieldType, extra);
                         using (var xw = new StringWriter())
                         {
                             // The writer is disposed before the StringWriter is read, so the
@@ -111,7 +129,7 @@ namespace Belnolia.Client.Controls.Theme
                 {
                     if (fld.Name != "StaticPropertyChanged" && fld.Name != "NotifyStaticPropertyChanged")
                     {
-                        XmlSerializer xs = new XmlSerializer(fld.FieldType, new Type[] { typeof(Brush), typeof(SolidColorBrush), typeof(LinearGradientBrush), typeof(RadialGradientBrush), typeof(MatrixTransform) });
+                        XmlSerializer xs = GetSerializer(fld.FieldType, new Type[] { typeof(Brush), typeof(SolidColorBrush), typeof(LinearGradientBrush), typeof(RadialGradientBrush), typeof(MatrixTransform) });
                         // Fields without a matching element keep their current value.
                         XmlNode rootNode = nde.SelectSingleNode(fld.Name.Substring(2));
                         if (rootNode != null)

@@ -275,6 +275,7 @@ namespace ZalriRex.ApplicationServer
                             if (IdentifySupItem(removedItem, out removedId, out objModel, out existing, out supCategory, out collection))
                             {
                                 Delete(supConnection, supCategory.ToString(), removedId);
+                                collection.Remove(removedId);
                             }
                         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlClient;
+using System.Linq;
 
 namespace ZalriRex.Dialer
 {
@@ -295,8 +296,8 @@ namespace ZalriRex.Dialer
                     // The static "is not null" checks and the dynamic media checks are joined with
                     // OR. A contact qualifies if any one destination suitable for the media is
                     // filled.
-                    m_RetrievalTargetedCallbacksCommand.CommandText = string.Format("{0} and ({1} or {2} ) {3}",
-                        m_BaseTargetedCallbacksRetrievalCommandRequest, string.Join(" or ", l_StaticParams), string.Join(" or ", l_DynamicParams), m_BaseTargetedCallbacksRetrievalCommandRequestSuffix);
+                    m_RetrievalTargetedCallbacksCommand.CommandText = string.Format("{0} and ({1} ) {2}",
+                        m_BaseTargetedCallbacksRetrievalCommandRequest, string.Join(" or ", l_StaticParams.Concat(l_DynamicParams)), m_BaseTargetedCallbacksRetrievalCommandRequestSuffix);
                 }
                 else if (l_StaticParams.Length > 0)
                 {
@@ -544,10 +545,10 @@ namespace ZalriRex.Dialer
                 {
                     // The media-type value is written into the text as an integer literal, not as
                     // a parameter. Targeted contacts count when their target media matches or is
-                    // unset. Placeholders {3} and {4} are in swapped order on purpose: the suffix
+                    // unset. Placeholders {2} and {3} are in swapped order on purpose: the suffix
                     // must stay last.
-                    m_DialiableNowCountCmd.CommandText = string.Format("{0} and ({1} or {2} or (SD.TargetDestination is not null and (SD.TargetMedia={4} or SD.TargetMedia is null) ) ) {3}",
-                        m_BaseRetrievalCommandRequest, string.Join(" or ", l_StaticParams), string.Join(" or ", l_DynamicParams), m_BaseRetrievalCommandRequestSuffix, (int)media);
+                    m_DialiableNowCountCmd.CommandText = string.Format("{0} and ({1} or (SD.TargetDestination is not null and (SD.TargetMedia={3} or SD.TargetMedia is null) ) ) {2}",
+                        m_BaseRetrievalCommandRequest, string.Join(" or ", l_StaticParams.Concat(l_DynamicParams)), m_BaseRetrievalCommandRequestSuffix, (int)media);
                 }
                 else if (l_StaticParams.Length > 0)
                 {
@@ -620,8 +621,8 @@ namespace ZalriRex.Dialer
 
                 if (l_DynamicParams.Length > 0)
                 {
-                    m_DialiableNextHourCountCmd.CommandText = string.Format("{0} and ({1} or {2} or (SD.TargetDestination is not null and (SD.TargetMedia={4} or SD.TargetMedia is null) ) ) {3}",
-                        m_BaseRetrievalCommandRequest, string.Join(" or ", l_StaticParams), string.Join(" or ", l_DynamicParams), m_BaseRetrievalCommandRequestSuffix, (int)media);
+                    m_DialiableNextHourCountCmd.CommandText = string.Format("{0} and ({1} or (SD.TargetDestination is not null and (SD.TargetMedia={3} or SD.TargetMedia is null) ) ) {2}",
+                        m_BaseRetrievalCommandRequest, string.Join(" or ", l_StaticParams.Concat(l_DynamicParams)), m_BaseRetrievalCommandRequestSuffix, (int)media);
                 }
                 else if (l_StaticParams.Length > 0)
                 {

@@ -126,7 +126,7 @@ namespace ZalriRex.Dialer
             // The OR group is wrapped in parentheses so it combines with the base request's
             // conditions as a single AND term.
             if (conditions3s.Length > 0)
-                m_RetrievalProgressiveCommand.CommandText = string.Format("{0} and ({1} or {2} or (SD.TargetDestination is not null and (SD.TargetMedia={4} or SD.TargetMedia is null)) ) {3}", m_BaseProgressiveRetrievalCommandRequest, string.Join(" or ", conditions2s), string.Join(" or ", conditions3s), m_BaseProgressiveRetrievalCommandRequestSuffix, (int)media);
+                m_RetrievalProgressiveCommand.CommandText = string.Format("{0} and ({1} or (SD.TargetDestination is not null and (SD.TargetMedia={3} or SD.TargetMedia is null)) ) {2}", m_BaseProgressiveRetrievalCommandRequest, string.Join(" or ", conditions2s.Concat(conditions3s)), m_BaseProgressiveRetrievalCommandRequestSuffix, (int)media);
             else if (conditions2s.Length > 0)
                 m_RetrievalProgressiveCommand.CommandText = string.Format("{0} and ({1} or (SD.TargetDestination is not null and (SD.TargetMedia={3} or SD.TargetMedia is null))) {2}", m_BaseProgressiveRetrievalCommandRequest, string.Join(" or ", conditions2s), m_BaseProgressiveRetrievalCommandRequestSuffix, (int)media);
             else
@@ -180,7 +180,7 @@ namespace ZalriRex.Dialer
             // With no static or dynamic fields the query keeps only the base request and suffix,
             // so no destination check is applied.
             if (conditions3s.Length > 0)
-                m_RetrievalNonTargetedCallbacksCommand.CommandText = string.Format("{0} and ({1} or {2} or (SD.TargetDestination is not null and (SD.TargetMedia={4} or SD.TargetMedia is null)) ) {3}", m_BaseNonTargetedCallbacksRetrievalCommandRequest, string.Join(" or ", conditions2s), string.Join(" or ", conditions3s), m_BaseNonTargetedCallbacksRetrievalCommandRequestSuffix, (int)media);
+                m_RetrievalNonTargetedCallbacksCommand.CommandText = string.Format("{0} and ({1} or (SD.TargetDestination is not null and (SD.TargetMedia={3} or SD.TargetMedia is null)) ) {2}", m_BaseNonTargetedCallbacksRetrievalCommandRequest, string.Join(" or ", conditions2s.Concat(conditions3s)), m_BaseNonTargetedCallbacksRetrievalCommandRequestSuffix, (int)media);
             else if (conditions2s.Length > 0)
                 m_RetrievalNonTargetedCallbacksCommand.CommandText = string.Format("{0} and ({1} or (SD.TargetDestination is not null and (SD.TargetMedia={3} or SD.TargetMedia is null))) {2}", m_BaseNonTargetedCallbacksRetrievalCommandRequest, string.Join(" or ", conditions2s), m_BaseNonTargetedCallbacksRetrievalCommandRequestSuffix, (int)media);
             else

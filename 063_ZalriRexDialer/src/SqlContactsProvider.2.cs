@@ -596,12 +596,14 @@ namespace ZalriRex.Dialer
             {
                 if (m_SystemFilter.Parts.Count > 0)
                 {
+                    int iSystemStart = 0;
                     if (strFilter == null)
                         strFilter = new StringBuilder(512);
                     else
                     {
                         strFilter.Insert(0, "(");
                         strFilter.Append(") AND ");
+                        iSystemStart = strFilter.Length;
                     }
 
                     for (int i = 0; i < m_SystemFilter.Parts.Count; i++)
@@ -1583,6 +1585,11 @@ namespace ZalriRex.Dialer
                         strFilter.Length -= 5;
                     else if (strTail.EndsWith(" OR "))
                         strFilter.Length -= 4;
+                    if (iSystemStart > 0 && strFilter.Length > iSystemStart)
+                    {
+                        strFilter.Insert(iSystemStart, "(");
+                        strFilter.Append(")");
+                    }
                 }
             }
             return strFilter?.ToString();

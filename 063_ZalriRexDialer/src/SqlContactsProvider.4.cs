@@ -527,7 +527,7 @@ namespace ZalriRex.Dialer
                   continue;
                 case SqlDbType.Float:
                   sp.AppendFormat("declare {0} float;\n", p.ParameterName);
-                  body.Add(string.Format("set {0} = {1};", p.ParameterName, p.SqlValue));
+                  body.Add(string.Format("set {0} = {1};", p.ParameterName, p.SqlValue is SqlDouble && !((SqlDouble)p.SqlValue).IsNull ? (object)((SqlDouble)p.SqlValue).Value.ToString("R", CultureInfo.InvariantCulture) : p.SqlValue));
                   continue;
                 case SqlDbType.Int:
                   sp.AppendFormat("declare {0} int;\n", p.ParameterName);

@@ -68,6 +68,51 @@ namespace Dialer.Tests
         }
 
         [Fact]
+        public void Filters_UserAndSystemFiltersWithOrParts_HoldTogether_AnAppointmentPartWithoutContextLeftOut()
+        {
+            CampaignData data = m_Campaign.Data;
+            string activity = m_Campaign.AddActivity();
+            Func<string, int, string> contact = (name, dialed) =>
+            {
+                string id = data.AddContact(activity, name, "0471800000");
+                data.SetSystemData(id, "TotalDialed=@p1", dialed);
+                return id;
+            };
+            contact("Anna", 1);
+            string bert = contact("Bert", 0), dora = contact("Dora", 5);
+            contact("Carl", 5);
+
+            // Name Anna or Bert or Dora, and dialed 0 or 5 times, then a part of the agenda, which
+            // a source without appointment context leaves out.
+            using (DBContactsProvider provider = m_Campaign.Sources(activity, sources =>
+            {
+                Func<string, string[][], XmlElement> filter = (name, parts) =>
+                {
+                    XmlElement element = sources.CreateElement(name);
+                    foreach (string[] part in parts)
+                    {
+                        XmlElement child = sources.CreateElement("FilterPart");
+                        child.SetAttribute("FieldName", part[0]);
+                        child.SetAttribute("Operator", "Equal");
+                        child.SetAttribute("Operand", part[1]);
+                        child.SetAttribute("DBType", part[2]);
+                        child.SetAttribute("NextPart", part[3]);
+                        if (part.Length > 4)
+                            child.SetAttribute("AppointmentFunction", "true");
+                        element.AppendChild(child);
+                    }
+                    return element;
+                };
+                sources.DocumentElement.FirstChild.AppendChild(filter("UserFilter", new[] { new[] { "Name", "Anna", "String", "1" }, new[] { "Name", "Bert", "String", "1" }, new[] { "Name", "Dora", "String", "0" } }));
+                sources.DocumentElement.FirstChild.AppendChild(filter("SystemFilter", new[] { new[] { "TotalDialed", "0", "Integer", "1" }, new[] { "TotalDialed", "5", "Integer", "0" }, new[] { "NextAppointment", "1", "Integer", "0", "agenda" } }));
+            }))
+            {
+                IContactsDataSource11 list = (IContactsDataSource11)provider.DataSources.Single();
+                Assert.Equal(new[] { bert, dora }.OrderBy(id => id), list.GetNextContacts(20, MediaType.Voice, activity, null).Where(c => c != null).Select(c => c.ContactId).OrderBy(id => id));
+            }
+        }
+
+        [Fact]
         public void Cache_SourcesRankByTheProfitOfTheirLastFiveContacts()
         {
             SqlContactsProvider list = new SqlContactsProvider();

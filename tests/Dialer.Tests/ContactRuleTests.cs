@@ -113,6 +113,30 @@ namespace Dialer.Tests
         }
 
         [Fact]
+        public void Destinations_APhoneWhoseMediaIsAFieldOfTheContact_GivesTheContactsOfThatMedia()
+        {
+            CampaignData data = m_Campaign.Data;
+            string activity = m_Campaign.AddActivity();
+            data.Execute(data.CampaignDatabase, "alter table ContactData add Media int");
+            string voice = data.AddContact(activity, "Eve", "0471900001");
+            data.Execute(data.CampaignDatabase, "update ContactData set Media=@p1 where Internal__Id__=@p0", voice, (int)MediaType.Voice);
+            string chat = data.AddContact(activity, "Finn", "0471900002");
+            data.Execute(data.CampaignDatabase, "update ContactData set Media=@p1 where Internal__Id__=@p0", chat, (int)MediaType.Chat);
+
+            // The destination's media in the contact's own Media field, with no fixed media.
+            using (DBContactsProvider provider = m_Campaign.Sources(activity, sources =>
+            {
+                XmlElement destination = (XmlElement)sources.SelectSingleNode("//destination[@value='Phone']");
+                destination.RemoveAttribute("mediavalue");
+                destination.SetAttribute("mediafield", "Media");
+            }))
+            {
+                IContactsDataSource11 list = (IContactsDataSource11)provider.DataSources.Single();
+                Assert.Equal(new[] { voice }, list.GetNextContacts(20, MediaType.Voice, activity, null).Where(c => c != null).Select(c => c.ContactId));
+            }
+        }
+
+        [Fact]
         public void Cache_SourcesRankByTheProfitOfTheirLastFiveContacts()
         {
             SqlContactsProvider list = new SqlContactsProvider();

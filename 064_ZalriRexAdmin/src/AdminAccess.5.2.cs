@@ -38,7 +38,7 @@ namespace ZalriRex.Admin {
                 }
                 Monitoring.Log(string.Format("Updating data {0}", this.ae), "AdminAccess");
                 // TryEnter rather than lock: if SyncUpdate or another pass already holds av, this
-                // whole update is skipped instead of waiting, and an has already been cleared.
+                // whole update is skipped instead of waiting, and an is set again for the next call.
                 if (Monitor.TryEnter(this.av)) {
                     try {
                         // When aa is set, a forced collection before each reading makes the two
@@ -82,6 +82,8 @@ namespace ZalriRex.Admin {
                         Monitor.Exit(this.av);
                     }
                 }
+                else
+                    this.an = true;
                 // This block runs outside the lock, and runs on the first load even if the guarded
                 // update above was skipped or threw.
                 if (flag) {

@@ -61,7 +61,7 @@ namespace ZalriRex.Admin
                     // Rows are ignored until the schema element has been read, because the schema
                     // supplies the column names and types. If the stream has no schema element, no
                     // output file is created, exported stays 0 and the method returns true.
-                    using (XmlReader cReader = XmlReader.Create(stream))
+                    using (XmlReader cReader = XmlReader.Create(stream, new XmlReaderSettings { IgnoreWhitespace = true }))
                     {
                         XmlSchema xsd = null;
                         List<String> aTypes = new List<String>();
@@ -524,8 +524,9 @@ namespace ZalriRex.Admin
         }
 
         /// <summary>
-        /// Lists the names under folder using NLST, with each entry expected to start with folder
-        /// plus a slash. With no extensions, every entry is kept. Otherwise only entries ending in
+        /// Lists the names under folder using NLST, with each entry expected to start with the
+        /// folder's last name plus a slash (the request changes to the folder's parent first: a/b
+        /// lists b/x). With no extensions, every entry is kept. Otherwise only entries ending in
         /// one of the extensions are kept, matched without regard to case. Returns an empty array
         /// on any failure.
         /// </summary>
@@ -576,15 +577,14 @@ namespace ZalriRex.Admin
                             if (aContents[i].EndsWith(extensions[j], StringComparison.OrdinalIgnoreCase))
                             {
                                 bFound = true;
-                                // Strips the folder and the slash after it. Folder in and entry
-                                // in/a.csv give a.csv.
-                                aContents[i] = aContents[i].Substring(folder.Length + 1);
+                                // Strips the folder's last name and the slash after it, as
+                                // above. Folder in and entry in/a.csv give a.csv.
+                                aContents[i] = aContents[i].Substring(folder.Length - folder.LastIndexOf('/'));
                                 if (removeExtension)
                                 {
-                                    // For folder in, LastIndexOf returns -1, so the cut is 5 - 4 +
-                                    // 1 - 1 = 1 character kept. The entry a.csv with extension
-                                    // .csv becomes a.
-                                    aContents[i] = aContents[i].Substring(0, aContents[i].Length - extensions[j].Length - folder.LastIndexOf('/') - 1);
+                                    // The folder is already cut, so only the extension goes.
+                                    // The entry a.csv with extension .csv becomes a.
+                                    aContents[i] = aContents[i].Substring(0, aContents[i].Length - extensions[j].Length);
                                 }
                                 // The first matching extension wins.
                                 break;

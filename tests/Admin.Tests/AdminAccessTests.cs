@@ -143,7 +143,8 @@ namespace Admin.Tests
 		/// <summary>
 		/// Rights come from the roles an agent belongs to: the administration rights count on the
 		/// default setting, the supervision right on any object, and for an object one role denying
-		/// the right beats every role granting it.
+		/// the right beats every role granting it. An agent's power on a contact that no role decides
+		/// for its activity is what its queue's security context grants.
 		/// </summary>
 		[Fact]
 		public void RightsFollowTheRoleTables()
@@ -158,6 +159,12 @@ namespace Admin.Tests
 			m_Db.Execute("insert into ObjectsSecurity (RoleId, SecuredAdminObjectId, RightId, ReadAllowed) values ('" + Id("blocked") + "', '" + setting + "', '" + Id("supervisor") + "', 0)");
 			m_Db.Execute("insert into RoleMembers (AgentId, RoleId) values ('" + Id("boss") + "', '" + Id("hr") + "'), ('" + Id("sup") + "', '" + Id("readers") + "'), ('" + Id("sup2") + "', '" + Id("readers") + "'), ('" + Id("sup2") + "', '" + Id("blocked") + "')");
 			m_Db.Execute("insert into Queues (Id, Description) values ('" + Id("watched") + "', 'Watched')");
+			m_Db.Execute("insert into Roles (Id, Description) values ('" + Id("callers") + "', 'callers')");
+			m_Db.Execute("insert into ObjectsSecurity (RoleId, SecuredAdminObjectId, RightId, PowerUser) values ('" + Id("callers") + "', '" + Id("line-ctx") + "', '" + Id("agent") + "', 1)");
+			m_Db.Execute("insert into RoleMembers (AgentId, RoleId) values ('" + Id("caller") + "', '" + Id("callers") + "')");
+			m_Db.Execute("insert into Queues (Id, Description, SecurityContextId) values ('" + Id("line") + "', 'Line', '" + Id("line-ctx") + "')");
+			m_Db.Execute("insert into Activities (Id, Description) values ('" + Id("line-in") + "', 'Line calls')");
+			m_Db.Execute("insert into InboundActivities (Id) values ('" + Id("line-in") + "')");
 			m_Db.Admin.SyncUpdate();
 			Queue queue = m_Db.Admin.GetQueue(Id("watched"));
 
@@ -168,6 +175,7 @@ namespace Admin.Tests
 			Assert.Equal(true, m_Db.Admin.HasSupervisorReadRight(Id("sup"), queue));
 			Assert.Equal(false, m_Db.Admin.HasSupervisorReadRight(Id("sup2"), queue));
 			Assert.Null(m_Db.Admin.HasSupervisorReadRight(Id("nobody"), queue));
+			Assert.True(m_Db.Admin.AgentPowerFlag(Id("caller"), Id("line-in"), Id("line")));
 		}
 
 		/// <summary>

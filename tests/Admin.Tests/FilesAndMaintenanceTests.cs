@@ -110,7 +110,8 @@ namespace Admin.Tests
 		/// The columns are the schema's elements under the row element, whatever their type, in
 		/// the schema's order and under their decoded names; a row's values go to their columns by
 		/// name, a nil or missing value leaves its field empty, and a field holding a comma, a quote,
-		/// a line break or outer spaces is quoted. A stream without a schema exports nothing.
+		/// a line break or outer spaces is quoted; indentation between a row's columns is no value. A
+		/// stream without a schema exports nothing.
 		/// </summary>
 		[Fact]
 		public void ExportedColumnsFollowTheSchema()
@@ -123,6 +124,9 @@ namespace Admin.Tests
 			Assert.Equal(2, Export(data, "columns.csv"));
 			Assert.Equal(new[] { "Id,First Name,Score,Rate,Active,Note", "7,\" Ann\",1.5,2,true,\"says \"\"hi\"\", twice\"", "8,Bob,,,," },
 				File.ReadAllLines(Path.Combine(m_Folder, "columns.csv")));
+			data = DataStream(Column("Id", "int") + Column("Name", "string"), "\r\n    <Id>1</Id>\r\n    <Name>Ann</Name>\r\n  ");
+			Assert.Equal(1, Export(data, "indented.csv"));
+			Assert.Equal(new[] { "Id,Name", "1,Ann" }, File.ReadAllLines(Path.Combine(m_Folder, "indented.csv")));
 
 			byte[] plain = Encoding.UTF8.GetBytes("<NewDataSet><Table1><Id>1</Id></Table1></NewDataSet>");
 			Assert.Equal(0, Export(plain, "plain.csv"));
@@ -158,6 +162,7 @@ namespace Admin.Tests
 			Assert.Equal(new[] { "busy", "hello" }, admin.ListDirectoryContents(url, "prompts", user, password, ".WAV", true));
 			Assert.Equal(new[] { "busy.wav", "fr", "hello.wav", "welcome.txt" }, admin.ListDirectoryContents(url, "prompts", user, password, (string[])null, false));
 			Assert.Equal(new[] { "fr" }, admin.ListSubDirectories(url, "prompts", user, password));
+			Assert.Equal(new[] { "bonjour" }, admin.ListDirectoryContents(url, "prompts/fr", user, password, ".wav", true));
 			Assert.Equal("Welcome, caller", admin.OpenFile(url + "/prompts/welcome.txt", user, password));
 			Assert.Equal(hello, admin.OpenBinaryFile(url + "/attachments/contract.pdf", user, password));
 			string downloaded = Path.Combine(m_Folder, "downloaded.wav");

@@ -72,7 +72,7 @@ namespace ZalriRex.Admin
                                     // The index is taken from the count before the add, so the
                                     // fragments get @param0, @param1 and so on, in the same order
                                     // as cols.
-                                    whereClauseFrags.Add(string.Format("dt.[{0}]=@param{1}", _EscapeSqlIdentifier(campaign.DataFieldsConfiguration.Fields[i].Name), whereClauseFrags.Count));
+                                    whereClauseFrags.Add(string.Format("(dt.[{0}]=@param{1} OR (dt.[{0}] IS NULL AND @param{1} IS NULL))", _EscapeSqlIdentifier(campaign.DataFieldsConfiguration.Fields[i].Name), whereClauseFrags.Count));
                                     // If several fields carry the same meaning, only the first one
                                     // in configuration order is used.
                                     break;

@@ -1026,7 +1026,7 @@ namespace ZalriRex.Admin
 						// The language must match exactly. Only when no language is requested is
 						// an entry with an empty language, the default, accepted. A requested
 						// language with no entry yields null rather than the default.
-						if (!ex[n].Language.Equals(languageId))
+						if (!string.Equals(ex[n].Language, languageId))
 						{
 							if (!String.IsNullOrEmpty(languageId))
 								continue;

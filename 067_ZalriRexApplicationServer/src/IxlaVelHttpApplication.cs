@@ -772,6 +772,8 @@ namespace ZalriRex.ApplicationServer
                             if (IdentifySupItem(supItemKey, filter, out var extrId, out var extrTy, out var prev, out var supCat, out var supCol, out var fields, out var values, (new Dictionary<string, string[]>[] { agents, queues, inbounds, outbounds, campaigns, teams }), request.Session))
                             {
                                 values[0] = m_DeletionIdentifier;
+                                request.Session.Remove(supItemKey);
+                                supCol.Remove(extrId);
                             }
                             //keep only entries that should be deleted eventually
                             else

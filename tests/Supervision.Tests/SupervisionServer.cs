@@ -64,9 +64,10 @@ namespace Supervision.Tests
         }
 
         /// <summary>A GET of the server: the status and the body.</summary>
-        public Tuple<int, string> Get(string path)
+        public Tuple<int, string> Get(string path, CookieContainer session = null)
         {
             var request = (HttpWebRequest)WebRequest.Create(Url(path));
+            request.CookieContainer = session;
             request.Timeout = 60000;
             HttpWebResponse response;
             try { response = (HttpWebResponse)request.GetResponse(); }

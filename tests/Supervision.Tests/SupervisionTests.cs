@@ -57,6 +57,12 @@ namespace Supervision.Tests
                 Assert.StartsWith("res True", line.Ask("del Supervision Queue_" + id));
                 m_Server.WaitForRows("Supervision", r => r.Count == 0, "SELECT Id FROM Queues WHERE Id = @p0", id);
                 m_Server.WaitForRows("Supervision", r => r.Count == 0, "SELECT Id FROM QueuesRealTime WHERE Id = @p0", id);
+
+                // The same item published again, with the same values, is a new row again.
+                Assert.StartsWith("res True", line.Ask("add Supervision Queue_" + id));
+                SupervisionServer.Publish(line, "Queue_" + id, "@@Parameters", id, "Sales%20queue", "north");
+                m_Server.WaitForRows("Supervision", r => r.Count == 1 && (string)r[0]["Description"] == "Sales queue", "SELECT Description FROM Queues WHERE Id = @p0", id);
+                line.Ask("del Supervision Queue_" + id);
             }
         }
 
@@ -163,6 +169,52 @@ namespace Supervision.Tests
             string agent = m_Server.Get("/ixlavel/?filter=queue&mode=init&userid=" + m_Server.Admin.AgentId).Item2;
             Assert.DoesNotContain(m_Server.Admin.QueueId, agent);
             Assert.DoesNotContain(m_Server.OtherQueueId, agent);
+        }
+
+        /// <summary>
+        /// A session that asks for one kind at a time gets each kind's changes when it asks for that
+        /// kind, whatever it asked for in between.
+        /// </summary>
+        [Fact]
+        public void IxlaVelKeepsOtherKindsChangesForTheSession()
+        {
+            string id = m_Server.Admin.ActivityId;
+            var session = new CookieContainer();
+            Func<string, string[]> inbound = description => new[] { id, description, "", "", "", "Voice", "1", "" };
+            using (LineClient line = m_Server.Connect())
+            {
+                line.Ask("add Supervision Inbound_" + id);
+                SupervisionServer.Publish(line, "Inbound_" + id, "@@Parameters", inbound("Before"));
+                Assert.True(AppServer.Tests.ServerProcess.WaitFor(() => m_Server.Get("/ixlavel/?filter=inbound&mode=init", session).Item2.Contains("\"Before\""), 30000));
+
+                SupervisionServer.Publish(line, "Inbound_" + id, "@@Parameters", inbound("After"));
+                Assert.True(AppServer.Tests.ServerProcess.WaitFor(() => m_Server.Get("/ixlavel/?filter=inbound&mode=init").Item2.Contains("\"After\""), 30000));
+            }
+            m_Server.Get("/ixlavel/?filter=queue", session);
+            Assert.Contains("\"" + id + "\",\"After\"", m_Server.Get("/ixlavel/?filter=inbound", session).Item2);
+        }
+
+        /// <summary>
+        /// A session told of an item's removal gets the item again when it is published again, with
+        /// the same values.
+        /// </summary>
+        [Fact]
+        public void IxlaVelSendsAnItemPublishedAgainAfterItsRemoval()
+        {
+            string id = m_Server.OtherQueueId, row = "\"" + m_Server.OtherQueueId + "\",\"Other\"";
+            var session = new CookieContainer();
+            using (LineClient line = m_Server.Connect())
+            {
+                line.Ask("add Supervision Queue_" + id);
+                SupervisionServer.Publish(line, "Queue_" + id, "@@Parameters", id, "Other", "");
+                Assert.True(AppServer.Tests.ServerProcess.WaitFor(() => m_Server.Get("/ixlavel/?filter=queue&mode=init", session).Item2.Contains(row), 30000));
+                line.Ask("del Supervision Queue_" + id);
+                Assert.True(AppServer.Tests.ServerProcess.WaitFor(() => m_Server.Get("/ixlavel/?filter=queue", session).Item2.Split('\n').Contains("\"" + id + "\""), 30000));
+
+                line.Ask("add Supervision Queue_" + id);
+                SupervisionServer.Publish(line, "Queue_" + id, "@@Parameters", id, "Other", "");
+                Assert.True(AppServer.Tests.ServerProcess.WaitFor(() => m_Server.Get("/ixlavel/?filter=queue", session).Item2.Contains(row), 10000));
+            }
         }
 
         /// <summary>

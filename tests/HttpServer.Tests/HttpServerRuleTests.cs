@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
@@ -100,13 +101,23 @@ namespace HttpServer.Tests
             session.AddEvent(new BaseSessionEvent("d"));
             Assert.Equal("4,d\r\n", poll.Result.Body);
             Assert.InRange(watch.ElapsedMilliseconds, 0, 4000);
+            // An event already sent by the poll reads the same when buffered: one line break.
+            StringBuilder buffered = new StringBuilder();
+            session.LockEvents();
+            session.ReleaseEvents(HttpSessionEventFormat.PlainText, buffered);
+            Assert.Equal("event=4,d\r\n", buffered.ToString());
 
+            // A poll that comes while another waits answers the waiting one empty at once.
+            Task<Reply> replaced = Task.Run(() => m_AddOn.Send(Get("a.test", "/events/__events?fmt=plaintext&seq=4&to=30", cookie)));
+            Thread.Sleep(300);
             // With nothing new, the poll ends empty after its time.
             watch.Restart();
             Reply empty = m_AddOn.Send(Get("a.test", "/events/__events?fmt=plaintext&seq=4&to=1", cookie));
             Assert.Equal(200, empty.Status);
             Assert.Equal(string.Empty, empty.Body);
             Assert.InRange(watch.ElapsedMilliseconds, 900, 5000);
+            Assert.True(replaced.IsCompleted);
+            Assert.Equal(string.Empty, replaced.Result.Body);
         }
 
         /// <summary>

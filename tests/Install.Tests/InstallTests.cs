@@ -50,7 +50,8 @@ namespace Install.Tests
         /// <summary>
         /// The version listing of a site folder, through the handler and the module of its web.config:
         /// every file under the requested folder with its version and size, sub-folders by their path
-        /// from it, the site's own web.config and bin/ left out.
+        /// from it, the site's own web.config and bin/ left out; a request for a file (the handler's
+        /// own address) lists the file's folder.
         /// </summary>
         [Fact]
         public void HandlerListsTheVersions()
@@ -60,10 +61,10 @@ namespace Install.Tests
             File.WriteAllText(Path.Combine(m_Dir, "agent", "sub", "x.txt"), "x");
             File.Copy(Path.Combine(ServerProcess.RepoRoot, "bin", "ZenbeTix.dll"), Path.Combine(m_Dir, "agent", "ZenbeTix.dll"));
 
-            string output = Run("IISHost.exe", m_Dir + " / /agent");
+            string output = Run("IISHost.exe", m_Dir + " / /agent /versions.axd");
 
             string[] answers = output.Split(new[] { "HTTP/1.1 " }, StringSplitOptions.RemoveEmptyEntries);
-            Assert.Equal(2, answers.Length);
+            Assert.Equal(3, answers.Length);
             Assert.StartsWith("200 OK", answers[0]);
             Assert.Contains("X-Belnolia-InstallerVersion: ", answers[0]);
             var site = Listing(answers[0]);
@@ -76,6 +77,7 @@ namespace Install.Tests
 
             var agent = Listing(answers[1]);
             Assert.Equal(new[] { "", "sub" }, agent.SelectNodes("/versionSettings/modules").Cast<XmlElement>().Select(m => m.GetAttribute("location")));
+            Assert.Equal(site.OuterXml, Listing(answers[2]).OuterXml);
         }
 
         static XmlDocument Listing(string answer)

@@ -140,12 +140,15 @@ namespace Belnolia.Client.Reporting
 					}
 
 					// Get the response
-					lastResp = wr.GetResponse() as HttpWebResponse;
+					HttpWebResponse resp = wr.GetResponse() as HttpWebResponse;
+					if (lastResp != null) lastResp.Close();
+					lastResp = resp;
 				}
 				catch (WebException wex)
 				{
 					if (wex.Response is HttpWebResponse)
 					{
+						if (lastResp != null) lastResp.Close();
 						lastResp = wex.Response as HttpWebResponse;
 						Trace.WriteLine(string.Format("Received http status: {0}", lastResp.StatusCode), "DataClient");
 					}

@@ -307,7 +307,7 @@ namespace Supervision.Tests
 
         /// <summary>
         /// The reporting client's DispatcherClient (070) saves a value on a Data item, persistent,
-        /// and loads it back.
+        /// and loads it back; a save that reaches no dispatcher throws.
         /// </summary>
         [Fact]
         public void ReportingClientSavesAndLoadsAValue()
@@ -317,6 +317,7 @@ namespace Supervision.Tests
             client.Save(id, "Columns", "Queue, Agent & Wait time");
             Assert.Equal("Queue, Agent & Wait time", client.Load(id, "Columns"));
             m_Server.WaitForRows("DispatcherData", rows => rows.Count == 1, "SELECT DataValue FROM DispatcherStore WHERE ItemId = @p0 AND DataKey = 'Columns'", id);
+            Assert.Throws<WebException>(() => new Belnolia.Client.Reporting.DispatcherClient("http://127.0.0.1:1/dispatcher/").Save(id, "Columns", "Queue"));
         }
 
         /// <summary>The contact events a link receives: "type id key value" (a value's type too when it is no string).</summary>

@@ -16,10 +16,10 @@ namespace ZalriRex.Admin
 	/// pieces call and no piece holds.
 	///
 	/// How a refresh runs: the constructor starts a thread that invokes ap every 100 ms; Start
-	/// attaches Initialize to ap. Initialize (AdminAccess.5.2.cs) does nothing until an update is
+	/// attaches Initialize to ap. Initialize (AdminAccess.Refresh.cs) does nothing until an update is
 	/// requested (an): the constructor requests the first one, EnqueueUpdate the next ones, and
 	/// SyncUpdate runs one at once. An update loads every table into the "new" arrays (bk..dx), and
-	/// sh (AdminAccess.4.2.cs) links the objects, publishes them in the "current" arrays (dy..gk)
+	/// sh (AdminAccess.Rebuild.cs) links the objects, publishes them in the "current" arrays (dy..gk)
 	/// under the lock au and raises the Added, Updated and Deleted events.
 	/// </summary>
 	public partial class AdminAccess
@@ -238,7 +238,7 @@ namespace ZalriRex.Admin
 
 		#endregion
 
-		#region Event handlers (the accessors are in AdminAccess.9.2.cs and AdminAccess2.cs)
+		#region Event handlers (the accessors are in AdminAccess.WarningsAndEvents.cs and AdminAccess.Lifecycle.cs)
 
 		private CampaignAddedDelegate nb;
 		private CampaignUpdatedDelegate nc;
@@ -295,7 +295,7 @@ namespace ZalriRex.Admin
 
 		#endregion
 
-		#region Data managers (created by InitializeDataManagers, AdminAccess.A.cs)
+		#region Data managers (created by InitializeDataManagers, AdminAccess.DataManagers.cs)
 
 		private DataManager staticFrequencyManager, staticAppointmentRuleManager, staticNumberingCallTypeManager, staticOverflowActionManager,
 			staticOutboundClosingActionManager, staticOverflowConditionManager, staticQualificationActionManager, staticMediaTypesManager,
@@ -352,7 +352,7 @@ namespace ZalriRex.Admin
 
 		/// <summary>
 		/// The shared constructor of AdminAccess(DBConnectionProperties) and
-		/// AdminAccess(IDbManagementAddon, DBConnectionProperties) (AdminAccess.18.cs): the admin
+		/// AdminAccess(IDbManagementAddon, DBConnectionProperties) (AdminAccess.FieldsAndConstructors.cs): the admin
 		/// database, the add-on told of the databases created, and the domain id that campaign
 		/// database names are made of (CampaignDatabasePatern). Nothing is read yet: Start (or
 		/// SyncUpdate) loads.
@@ -761,7 +761,7 @@ namespace ZalriRex.Admin
 
 		/// <summary>
 		/// Adds to a campaign's contact table the fields of its configuration (CreateUserDataTable,
-		/// AdminAccess.12.2.cs); the extra table, when given, gets the same fields.
+		/// AdminAccess.UserDataTable.cs); the extra table, when given, gets the same fields.
 		/// </summary>
 		private void AddFieldsToDataStructureCore(DataFieldsConfiguration configuration, string campaignId, string systemDataTableName, string userDataTableName, string extraTableName = null)
 		{

@@ -6,14 +6,14 @@ namespace ZalriRex.Admin
 {
 	/// <summary>
 	/// The pieces of AdminAccess name the same fields in three ways: the short names of most pieces
-	/// (declared in AdminAccess.Core.cs), the names of AdminAccess.A.cs (the loaders of the first
-	/// tables and the data managers) and the names of AdminAccess.6.2.cs (the array properties and
+	/// (declared in AdminAccess.Core.cs), the names of AdminAccess.DataManagers.cs (the loaders of the first
+	/// tables and the data managers) and the names of AdminAccess.Collections.cs (the array properties and
 	/// the comparisons). These properties join the three, so that every piece reads and writes the
 	/// one field.
 	/// </summary>
 	public partial class AdminAccess
 	{
-		#region AdminAccess.A.cs
+		#region AdminAccess.DataManagers.cs
 
 		private IDbManagementAddon dataConnection { get { return at; } }
 		private DBConnectionProperties dataSession { get { return aq; } }
@@ -38,7 +38,7 @@ namespace ZalriRex.Admin
 
 		#endregion
 
-		#region Retrievers and managers as AdminAccess.2.2.cs, AdminAccess.12.cs and AdminAccess.5.2.cs name them
+		#region Retrievers and managers as AdminAccess.Loaders.cs, AdminAccess.PromptsAndRights.cs and AdminAccess.Refresh.cs name them
 
 		private RetrieveManager ld { get { return qualificationRetriever; } }
 		private RetrieveManager le { get { return phoneRetriever; } }
@@ -91,7 +91,7 @@ namespace ZalriRex.Admin
 
 		#endregion
 
-		#region AdminAccess.6.2.cs
+		#region AdminAccess.Collections.cs
 
 		private Attachment[] mAttachments { get { return dy; } }
 		private PredefinedText[] mPredefinedTexts { get { return dz; } }
@@ -195,7 +195,7 @@ namespace ZalriRex.Admin
 
 		#endregion
 
-		#region The events of AdminAccess.10.2.cs, as the comparisons of AdminAccess.5.2.cs raise them
+		#region The events of AdminAccess.Events.cs, as the comparisons of AdminAccess.Refresh.cs raise them
 
 		private PhoneAddedDelegate nz { get { return PhoneAddedEvent; } }
 		private PhoneUpdatedDelegate oa { get { return PhoneUpdatedEvent; } }

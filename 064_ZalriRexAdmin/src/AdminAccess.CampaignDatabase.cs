@@ -57,9 +57,9 @@ namespace ZalriRex.Admin
                 // The V2 system-data type is chosen according to IsV2. The table named by tb is
                 // verified or updated against that type.
                 if (IsV2)
-                    manager = new ZalriRex.Data.DataManager(ZalriRex.Data.DatabasePurpose.ZalriRexProject, at, connectionProperties, typeof(DialerSystemDataV2), tb, 1200);
+                    manager = new ZalriRex.Data.DataManager(ZalriRex.Data.DatabasePurpose.ZalriRexProject, dataConnection, connectionProperties, typeof(DialerSystemDataV2), tb, 1200);
                 else
-                    manager = new ZalriRex.Data.DataManager(ZalriRex.Data.DatabasePurpose.ZalriRexProject, at, connectionProperties, typeof(DialerSystemData), tb, 1200);
+                    manager = new ZalriRex.Data.DataManager(ZalriRex.Data.DatabasePurpose.ZalriRexProject, dataConnection, connectionProperties, typeof(DialerSystemData), tb, 1200);
 
 
                 manager.VerifyAndUpdateStructure();

@@ -13,143 +13,143 @@ namespace ZalriRex.Admin
 			// Every count must match before any element is compared, so the index loops below can
 			// read both sides without running past either end; any count mismatch falls through to
 			// the final return true.
-			if( fk.Length == cx.Length && dy.Length == bk.Length )
+			if( mPrompts.Length == cx.Length && mAttachments.Length == attachments.Length )
 			{
-				if( dz.Length == bl.Length && fm.Length == cz.Length && fl.Length == cy.Length && eb.Length == bn.Length && ec.Length == bo.Length && ed.Length == bp.Length && ee.Length == bq.Length && ef.Length == br.Length && eg.Length == bs.Length && eh.Length == bt.Length && ei.Length == bu.Length && ej.Length == bv.Length && ek.Length == bw.Length && el.Length == bx.Length && em.Length == bz.Length && en.Length == ca.Length && eo.Length == cb.Length && ep.Length == cc.Length && eq.Length == cd.Length && er.Length == ce.Length && es.Length == cf.Length && et.Length == cg.Length && eu.Length == ch.Length && ev.Length == ci.Length && ew.Length == cj.Length && ex.Length == ck.Length && ey.Length == cl.Length && ez.Length == cm.Length && fa.Length == cn.Length && fb.Length == co.Length && fo.Length == db.Length && fp.Length == dc.Length && fq.Length == dd.Length && fr.Length == de.Length && fs.Length == df.Length && ft.Length == dg.Length && fi.Length == cv.Length && fj.Length == cw.Length && fn.Length == da.Length && fc.Length == cp.Length && fd.Length == cq.Length && ff.Length == cs.Length && fg.Length == ct.Length && fe.Length == cr.Length && fh.Length == cu.Length && fz.Length == dk.Length && ga.Length == dl.Length && fu.Length == dh.Length && fv.Length == di.Length )
+				if( mPredefinedTexts.Length == predefinedTexts.Length && mAgents.Length == cz.Length && mCrossPoints.Length == cy.Length && mQueues.Length == queues.Length && mPauses.Length == pauses.Length && mDynamicParameterLinks.Length == dynamicParameterLinks.Length && mSettings.Length == settings.Length && mCarriers.Length == carriers.Length && mNumberingPlanEntries.Length == numberingPlanEntries.Length && mResourcesCarriers.Length == resourceCarriers.Length && mNumberFormats.Length == numberFormats.Length && mViewRestrictions.Length == viewRestrictions.Length && mCallbackRules.Length == callbackRules.Length && mAddressBooks.Length == addressBooks.Length && em.Length == callbackRuleActions.Length && en.Length == addressBookEntries.Length && mImportModels.Length == importModels.Length && mImportModelSteps.Length == importModelSteps.Length && mQualifications.Length == cd.Length && mPhones.Length == ce.Length && mNumberingRules.Length == cf.Length && mPlannings.Length == cg.Length && eu.Length == ch.Length && ev.Length == ci.Length && mReportsSettings.Length == cj.Length && mTranslations.Length == ck.Length && mResources.Length == cl.Length && mLocations.Length == cm.Length && mLocationCosts.Length == cn.Length && mTopics.Length == co.Length && mAgentsSkills.Length == db.Length && mActivitiesQualificationsExclusions.Length == dc.Length && mAgentLanguages.Length == dd.Length && mActivitiesSkills.Length == de.Length && mActivitiesLanguages.Length == df.Length && mActivitiesQueues.Length == dg.Length && mSkills.Length == cv.Length && mLanguages.Length == cw.Length && mAgentsTeams.Length == da.Length && mTeams.Length == cp.Length && fd.Length == cq.Length && ff.Length == cs.Length && fg.Length == ct.Length && fe.Length == cr.Length && fh.Length == cu.Length && mPreprocessors.Length == dk.Length && mPlugins.Length == dl.Length && fu.Length == dh.Length && mInboundActivities.Length == di.Length )
 				{
-					// fw is a dictionary, so its Count is checked against dj instead of a Length;
+					// mOutboundActivities is a dictionary, so its Count is checked against dj instead of a Length;
 					// equal counts with matching keys mean no entry was added or removed.
-					if( fw.Count == dj.Length && ea.Length == bm.Length && gb.Length == dm.Length && gc.Length == dn.Length && gd.Length == dp.Length && ge.Length == dq.Length && gf.Length == dr.Length && gg.Length == ds.Length && gh.Length == du.Length && gi.Length == dv.Length && gj.Length == dw.Length && gk.Length == dx.Length )
+					if( mOutboundActivities.Count == dj.Length && mCampaigns.Length == campaigns.Length && mAmdSettings.Length == dm.Length && mClosedActions.Length == dn.Length && mAppointmentsAreas.Length == dp.Length && mAppointmentsContexts.Length == dq.Length && mAppointmentsMembers.Length == dr.Length && mAppointmentsRelations.Length == ds.Length && mAppointmentsSkills.Length == du.Length && mAppointmentsMemberSkills.Length == dv.Length && mAppointmentsLanguages.Length == dw.Length && mAppointmentsMemberLanguages.Length == dx.Length )
 					{
-						for(  int i = 0;i < fk.Length;i++  )
+						for(  int i = 0;i < mPrompts.Length;i++  )
 						{
 							// EqualsTimeStamp is called on the working element with the earlier copy as
 							// argument; a false result means this item was changed.
-							if( !fk[ i ].EqualsTimeStamp( (object)cx[ i ] ) )
+							if( !mPrompts[ i ].EqualsTimeStamp( (object)cx[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < dz.Length;i++  )
+						for(  int i = 0;i < mPredefinedTexts.Length;i++  )
 						{
-							if( !dz[ i ].EqualsTimeStamp( (object)bl[ i ] ) )
+							if( !mPredefinedTexts[ i ].EqualsTimeStamp( (object)predefinedTexts[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < fm.Length;i++  )
+						for(  int i = 0;i < mAgents.Length;i++  )
 						{
 							// The cast to AdminObject selects EqualsTimeStamp on that type for this pair, as in
 							// the other cast loops below.
-							if( !( (AdminObject)fm[ i ] ).EqualsTimeStamp( (object)cz[ i ] ) )
+							if( !( (AdminObject)mAgents[ i ] ).EqualsTimeStamp( (object)cz[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < fl.Length;i++  )
+						for(  int i = 0;i < mCrossPoints.Length;i++  )
 						{
-							if( !( (AdminObject)fl[ i ] ).EqualsTimeStamp( (object)cy[ i ] ) )
+							if( !( (AdminObject)mCrossPoints[ i ] ).EqualsTimeStamp( (object)cy[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < eb.Length;i++  )
+						for(  int i = 0;i < mQueues.Length;i++  )
 						{
-							if( !eb[ i ].EqualsTimeStamp( (object)bn[ i ] ) )
+							if( !mQueues[ i ].EqualsTimeStamp( (object)queues[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < ec.Length;i++  )
+						for(  int i = 0;i < mPauses.Length;i++  )
 						{
-							if( !ec[ i ].EqualsTimeStamp( (object)bo[ i ] ) )
+							if( !mPauses[ i ].EqualsTimeStamp( (object)pauses[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < ed.Length;i++  )
+						for(  int i = 0;i < mDynamicParameterLinks.Length;i++  )
 						{
-							if( !ed[ i ].EqualsTimeStamp( (object)bp[ i ] ) )
+							if( !mDynamicParameterLinks[ i ].EqualsTimeStamp( (object)dynamicParameterLinks[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < ee.Length;i++  )
+						for(  int i = 0;i < mSettings.Length;i++  )
 						{
-							if( !ee[ i ].EqualsTimeStamp( (object)bq[ i ] ) )
+							if( !mSettings[ i ].EqualsTimeStamp( (object)settings[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < ef.Length;i++  )
+						for(  int i = 0;i < mCarriers.Length;i++  )
 						{
-							if( !ef[ i ].EqualsTimeStamp( (object)br[ i ] ) )
+							if( !mCarriers[ i ].EqualsTimeStamp( (object)carriers[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < eg.Length;i++  )
+						for(  int i = 0;i < mNumberingPlanEntries.Length;i++  )
 						{
-							if( !eg[ i ].EqualsTimeStamp( (object)bs[ i ] ) )
+							if( !mNumberingPlanEntries[ i ].EqualsTimeStamp( (object)numberingPlanEntries[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < eh.Length;i++  )
+						for(  int i = 0;i < mResourcesCarriers.Length;i++  )
 						{
-							if( !eh[ i ].EqualsTimeStamp( (object)bt[ i ] ) )
+							if( !mResourcesCarriers[ i ].EqualsTimeStamp( (object)resourceCarriers[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < ei.Length;i++  )
+						for(  int i = 0;i < mNumberFormats.Length;i++  )
 						{
-							if( !ei[ i ].EqualsTimeStamp( (object)bu[ i ] ) )
+							if( !mNumberFormats[ i ].EqualsTimeStamp( (object)numberFormats[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < ej.Length;i++  )
+						for(  int i = 0;i < mViewRestrictions.Length;i++  )
 						{
-							if( !ej[ i ].EqualsTimeStamp( (object)bv[ i ] ) )
+							if( !mViewRestrictions[ i ].EqualsTimeStamp( (object)viewRestrictions[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < ek.Length;i++  )
+						for(  int i = 0;i < mCallbackRules.Length;i++  )
 						{
-							if( !( (AdminObject)ek[ i ] ).EqualsTimeStamp( (object)bw[ i ] ) )
+							if( !( (AdminObject)mCallbackRules[ i ] ).EqualsTimeStamp( (object)callbackRules[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						// em is compared before el here, unlike the order of the count checks; the
+						// em is compared before mAddressBooks here, unlike the order of the count checks; the
 						// order only changes which difference is found first, not the result.
 						for(  int i = 0;i < em.Length;i++  )
 						{
-							if( !em[ i ].EqualsTimeStamp( (object)bz[ i ] ) )
+							if( !em[ i ].EqualsTimeStamp( (object)callbackRuleActions[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < el.Length;i++  )
+						for(  int i = 0;i < mAddressBooks.Length;i++  )
 						{
-							if( !( (AdminObject)el[ i ] ).EqualsTimeStamp( (object)bx[ i ] ) )
+							if( !( (AdminObject)mAddressBooks[ i ] ).EqualsTimeStamp( (object)addressBooks[ i ] ) )
 							{
 								return true;
 							}
@@ -157,55 +157,55 @@ namespace ZalriRex.Admin
 
 						for(  int i = 0;i < en.Length;i++  )
 						{
-							if( !en[ i ].EqualsTimeStamp( (object)ca[ i ] ) )
+							if( !en[ i ].EqualsTimeStamp( (object)addressBookEntries[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < eo.Length;i++  )
+						for(  int i = 0;i < mImportModels.Length;i++  )
 						{
-							if( !eo[ i ].EqualsTimeStamp( (object)cb[ i ] ) )
+							if( !mImportModels[ i ].EqualsTimeStamp( (object)importModels[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < ep.Length;i++  )
+						for(  int i = 0;i < mImportModelSteps.Length;i++  )
 						{
-							if( !ep[ i ].EqualsTimeStamp( (object)cc[ i ] ) )
+							if( !mImportModelSteps[ i ].EqualsTimeStamp( (object)importModelSteps[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < eq.Length;i++  )
+						for(  int i = 0;i < mQualifications.Length;i++  )
 						{
-							if( !( (AdminObject)eq[ i ] ).EqualsTimeStamp( (object)cd[ i ] ) )
+							if( !( (AdminObject)mQualifications[ i ] ).EqualsTimeStamp( (object)cd[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < er.Length;i++  )
+						for(  int i = 0;i < mPhones.Length;i++  )
 						{
-							if( !( (AdminObject)er[ i ] ).EqualsTimeStamp( (object)ce[ i ] ) )
+							if( !( (AdminObject)mPhones[ i ] ).EqualsTimeStamp( (object)ce[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < es.Length;i++  )
+						for(  int i = 0;i < mNumberingRules.Length;i++  )
 						{
-							if( !( (AdminObject)es[ i ] ).EqualsTimeStamp( (object)cf[ i ] ) )
+							if( !( (AdminObject)mNumberingRules[ i ] ).EqualsTimeStamp( (object)cf[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < et.Length;i++  )
+						for(  int i = 0;i < mPlannings.Length;i++  )
 						{
-							if( !( (AdminObject)et[ i ] ).EqualsTimeStamp( (object)cg[ i ] ) )
+							if( !( (AdminObject)mPlannings[ i ] ).EqualsTimeStamp( (object)cg[ i ] ) )
 							{
 								return true;
 							}
@@ -227,121 +227,121 @@ namespace ZalriRex.Admin
 							}
 						}
 
-						for(  int i = 0;i < ex.Length;i++  )
+						for(  int i = 0;i < mTranslations.Length;i++  )
 						{
-							if( !ex[ i ].EqualsTimeStamp( (object)ck[ i ] ) )
+							if( !mTranslations[ i ].EqualsTimeStamp( (object)ck[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < ey.Length;i++  )
+						for(  int i = 0;i < mResources.Length;i++  )
 						{
-							if( !( (AdminObject)ey[ i ] ).EqualsTimeStamp( (object)cl[ i ] ) )
+							if( !( (AdminObject)mResources[ i ] ).EqualsTimeStamp( (object)cl[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < ez.Length;i++  )
+						for(  int i = 0;i < mLocations.Length;i++  )
 						{
-							if( !ez[ i ].EqualsTimeStamp( (object)cm[ i ] ) )
+							if( !mLocations[ i ].EqualsTimeStamp( (object)cm[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < fa.Length;i++  )
+						for(  int i = 0;i < mLocationCosts.Length;i++  )
 						{
-							if( !( (AdminObject)fa[ i ] ).EqualsTimeStamp( (object)cn[ i ] ) )
+							if( !( (AdminObject)mLocationCosts[ i ] ).EqualsTimeStamp( (object)cn[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < fb.Length;i++  )
+						for(  int i = 0;i < mTopics.Length;i++  )
 						{
-							if( !fb[ i ].EqualsTimeStamp( (object)co[ i ] ) )
+							if( !mTopics[ i ].EqualsTimeStamp( (object)co[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < fo.Length;i++  )
+						for(  int i = 0;i < mAgentsSkills.Length;i++  )
 						{
-							if( !( (AdminObject)fo[ i ] ).EqualsTimeStamp( (object)db[ i ] ) )
+							if( !( (AdminObject)mAgentsSkills[ i ] ).EqualsTimeStamp( (object)db[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < fp.Length;i++  )
+						for(  int i = 0;i < mActivitiesQualificationsExclusions.Length;i++  )
 						{
-							if( !fp[ i ].EqualsTimeStamp( (object)dc[ i ] ) )
+							if( !mActivitiesQualificationsExclusions[ i ].EqualsTimeStamp( (object)dc[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < fq.Length;i++  )
+						for(  int i = 0;i < mAgentLanguages.Length;i++  )
 						{
-							if( !fq[ i ].EqualsTimeStamp( (object)dd[ i ] ) )
+							if( !mAgentLanguages[ i ].EqualsTimeStamp( (object)dd[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < fr.Length;i++  )
+						for(  int i = 0;i < mActivitiesSkills.Length;i++  )
 						{
-							if( !( (AdminObject)fr[ i ] ).EqualsTimeStamp( (object)de[ i ] ) )
+							if( !( (AdminObject)mActivitiesSkills[ i ] ).EqualsTimeStamp( (object)de[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < fs.Length;i++  )
+						for(  int i = 0;i < mActivitiesLanguages.Length;i++  )
 						{
-							if( !fs[ i ].EqualsTimeStamp( (object)df[ i ] ) )
+							if( !mActivitiesLanguages[ i ].EqualsTimeStamp( (object)df[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < ft.Length;i++  )
+						for(  int i = 0;i < mActivitiesQueues.Length;i++  )
 						{
-							if( !( (AdminObject)ft[ i ] ).EqualsTimeStamp( (object)dg[ i ] ) )
+							if( !( (AdminObject)mActivitiesQueues[ i ] ).EqualsTimeStamp( (object)dg[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < fi.Length;i++  )
+						for(  int i = 0;i < mSkills.Length;i++  )
 						{
-							if( !fi[ i ].EqualsTimeStamp( (object)cv[ i ] ) )
+							if( !mSkills[ i ].EqualsTimeStamp( (object)cv[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < fj.Length;i++  )
+						for(  int i = 0;i < mLanguages.Length;i++  )
 						{
-							if( !fj[ i ].EqualsTimeStamp( (object)cw[ i ] ) )
+							if( !mLanguages[ i ].EqualsTimeStamp( (object)cw[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < fn.Length;i++  )
+						for(  int i = 0;i < mAgentsTeams.Length;i++  )
 						{
-							if( !( (AdminObject)fn[ i ] ).EqualsTimeStamp( (object)da[ i ] ) )
+							if( !( (AdminObject)mAgentsTeams[ i ] ).EqualsTimeStamp( (object)da[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < fc.Length;i++  )
+						for(  int i = 0;i < mTeams.Length;i++  )
 						{
-							if( !( (AdminObject)fc[ i ] ).EqualsTimeStamp( (object)cp[ i ] ) )
+							if( !( (AdminObject)mTeams[ i ] ).EqualsTimeStamp( (object)cp[ i ] ) )
 							{
 								return true;
 							}
@@ -387,17 +387,17 @@ namespace ZalriRex.Admin
 							}
 						}
 
-						for(  int i = 0;i < fz.Length;i++  )
+						for(  int i = 0;i < mPreprocessors.Length;i++  )
 						{
-							if( !fz[ i ].EqualsTimeStamp( (object)dk[ i ] ) )
+							if( !mPreprocessors[ i ].EqualsTimeStamp( (object)dk[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < ga.Length;i++  )
+						for(  int i = 0;i < mPlugins.Length;i++  )
 						{
-							if( !ga[ i ].EqualsTimeStamp( (object)dl[ i ] ) )
+							if( !mPlugins[ i ].EqualsTimeStamp( (object)dl[ i ] ) )
 							{
 								return true;
 							}
@@ -411,22 +411,22 @@ namespace ZalriRex.Admin
 							}
 						}
 
-						for(  int i = 0;i < fv.Length;i++  )
+						for(  int i = 0;i < mInboundActivities.Length;i++  )
 						{
-							if( !( (AdminObject)fv[ i ] ).EqualsTimeStamp( (object)di[ i ] ) )
+							if( !( (AdminObject)mInboundActivities[ i ] ).EqualsTimeStamp( (object)di[ i ] ) )
 							{
 								return true;
 							}
 						}
 
 						// dj is matched by Id rather than by position, so a reordered dictionary
-						// still compares equal. An Id missing from fw, or a present entry that
+						// still compares equal. An Id missing from mOutboundActivities, or a present entry that
 						// does not match, both reach the return true below.
 						for(  int i = 0;i < dj.Length;i++  )
 						{
-							if( fw.ContainsKey( dj[ i ].Id ) )
+							if( mOutboundActivities.ContainsKey( dj[ i ].Id ) )
 							{
-								if( ( (AdminObject)fw[ dj[ i ].Id ] ).EqualsTimeStamp( (object)dj[ i ] ) )
+								if( ( (AdminObject)mOutboundActivities[ dj[ i ].Id ] ).EqualsTimeStamp( (object)dj[ i ] ) )
 								{
 									continue;
 								}
@@ -437,89 +437,89 @@ namespace ZalriRex.Admin
 							return true;
 						}
 
-						for(  int i = 0;i < ea.Length;i++  )
+						for(  int i = 0;i < mCampaigns.Length;i++  )
 						{
-							if( !( (AdminObject)ea[ i ] ).EqualsTimeStamp( (object)bm[ i ] ) )
+							if( !( (AdminObject)mCampaigns[ i ] ).EqualsTimeStamp( (object)campaigns[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < gb.Length;i++  )
+						for(  int i = 0;i < mAmdSettings.Length;i++  )
 						{
-							if( !gb[ i ].EqualsTimeStamp( (object)dm[ i ] ) )
+							if( !mAmdSettings[ i ].EqualsTimeStamp( (object)dm[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < gc.Length;i++  )
+						for(  int i = 0;i < mClosedActions.Length;i++  )
 						{
-							if( !gc[ i ].EqualsTimeStamp( (object)dn[ i ] ) )
+							if( !mClosedActions[ i ].EqualsTimeStamp( (object)dn[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < gd.Length;i++  )
+						for(  int i = 0;i < mAppointmentsAreas.Length;i++  )
 						{
-							if( !gd[ i ].EqualsTimeStamp( (object)dp[ i ] ) )
+							if( !mAppointmentsAreas[ i ].EqualsTimeStamp( (object)dp[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < ge.Length;i++  )
+						for(  int i = 0;i < mAppointmentsContexts.Length;i++  )
 						{
-							if( !( (AdminObject)ge[ i ] ).EqualsTimeStamp( (object)dq[ i ] ) )
+							if( !( (AdminObject)mAppointmentsContexts[ i ] ).EqualsTimeStamp( (object)dq[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < gf.Length;i++  )
+						for(  int i = 0;i < mAppointmentsMembers.Length;i++  )
 						{
-							if( !( (AdminObject)gf[ i ] ).EqualsTimeStamp( (object)dr[ i ] ) )
+							if( !( (AdminObject)mAppointmentsMembers[ i ] ).EqualsTimeStamp( (object)dr[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < gg.Length;i++  )
+						for(  int i = 0;i < mAppointmentsRelations.Length;i++  )
 						{
-							if( !gg[ i ].EqualsTimeStamp( (object)ds[ i ] ) )
+							if( !mAppointmentsRelations[ i ].EqualsTimeStamp( (object)ds[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < gh.Length;i++  )
+						for(  int i = 0;i < mAppointmentsSkills.Length;i++  )
 						{
-							if( !gh[ i ].EqualsTimeStamp( (object)du[ i ] ) )
+							if( !mAppointmentsSkills[ i ].EqualsTimeStamp( (object)du[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < gi.Length;i++  )
+						for(  int i = 0;i < mAppointmentsMemberSkills.Length;i++  )
 						{
-							if( !( (AdminObject)gi[ i ] ).EqualsTimeStamp( (object)dv[ i ] ) )
+							if( !( (AdminObject)mAppointmentsMemberSkills[ i ] ).EqualsTimeStamp( (object)dv[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < gj.Length;i++  )
+						for(  int i = 0;i < mAppointmentsLanguages.Length;i++  )
 						{
-							if( !gj[ i ].EqualsTimeStamp( (object)dw[ i ] ) )
+							if( !mAppointmentsLanguages[ i ].EqualsTimeStamp( (object)dw[ i ] ) )
 							{
 								return true;
 							}
 						}
 
-						for(  int i = 0;i < gk.Length;i++  )
+						for(  int i = 0;i < mAppointmentsMemberLanguages.Length;i++  )
 						{
-							if( !( (AdminObject)gk[ i ] ).EqualsTimeStamp( (object)dx[ i ] ) )
+							if( !( (AdminObject)mAppointmentsMemberLanguages[ i ] ).EqualsTimeStamp( (object)dx[ i ] ) )
 							{
 								return true;
 							}

@@ -1133,8 +1133,8 @@ namespace ZalriRex.Admin
                         if (!act[j].Equals(old[i]))
                         {
                             b = true;
-                            if (topicDataChanged != null)
-                                topicDataChanged(old[i], act[j]);
+                            if (TopicUpdatedEvent != null)
+                                TopicUpdatedEvent(old[i], act[j]);
                         }
                         break;
                     }
@@ -1142,8 +1142,8 @@ namespace ZalriRex.Admin
                 if (!found)
                 {
                     b = true;
-                    if (topicDeleted != null)
-                        topicDeleted(old[i]);
+                    if (TopicDeletedEvent != null)
+                        TopicDeletedEvent(old[i]);
                 }
             }
 
@@ -1153,8 +1153,8 @@ namespace ZalriRex.Admin
             for (int i = 0; i < brandNewList.Count; i++)
             {
                 b = true;
-                if (topicAdded != null)
-                    topicAdded(brandNewList.Values[i]);
+                if (TopicAddedEvent != null)
+                    TopicAddedEvent(brandNewList.Values[i]);
             }
 
             return b;
@@ -1216,8 +1216,8 @@ namespace ZalriRex.Admin
                             {
                                 Phone fs = GetPhone(oneObject);
                                 if (fs != null)
-                                    if (phoneDataChanged != null)
-                                        phoneDataChanged(fs, fs);
+                                    if (PhoneUpdatedEvent != null)
+                                        PhoneUpdatedEvent(fs, fs);
                             }
                             break;
                         case 'a':
@@ -1234,8 +1234,8 @@ namespace ZalriRex.Admin
                             {
                                 Topic to = GetTopic(oneObject);
                                 if (to != null)
-                                    if (topicDataChanged != null)
-                                        topicDataChanged(to, to);
+                                    if (TopicUpdatedEvent != null)
+                                        TopicUpdatedEvent(to, to);
                             }
                             break;
                     }
@@ -1248,8 +1248,8 @@ namespace ZalriRex.Admin
                             {
                                 NumberingRule nr = GetNumberingRule(oneObject);
                                 if (nr != null)
-                                    if (numberingRuleDataChanged != null)
-                                        numberingRuleDataChanged(nr, nr);
+                                    if (NumberingRuleUpdatedEvent != null)
+                                        NumberingRuleUpdatedEvent(nr, nr);
                             }
                             break;
                         case 'Q':
@@ -1271,8 +1271,8 @@ namespace ZalriRex.Admin
                             {
                                 Planning pg = GetPlanning(oneObject);
                                 if (pg != null)
-                                    if (planningDataChanged != null)
-                                        planningDataChanged(pg, pg);
+                                    if (PlanningUpdatedEvent != null)
+                                        PlanningUpdatedEvent(pg, pg);
                             }
                             break;
                         case 'R':
@@ -1280,8 +1280,8 @@ namespace ZalriRex.Admin
                             {
                                 Resource re = GetResource(oneObject);
                                 if (re != null)
-                                    if (resourceDataChanged != null)
-                                        resourceDataChanged(re, re);
+                                    if (ResourceUpdatedEvent != null)
+                                        ResourceUpdatedEvent(re, re);
                             }
                             break;
                         case 'C':
@@ -1298,8 +1298,8 @@ namespace ZalriRex.Admin
                             {
                                 Location lo = GetLocation(oneObject);
                                 if (lo != null)
-                                    if (locationDataChanged != null)
-                                        locationDataChanged(lo, lo);
+                                    if (LocationUpdatedEvent != null)
+                                        LocationUpdatedEvent(lo, lo);
                             }
                             break;
                     }
@@ -1312,8 +1312,8 @@ namespace ZalriRex.Admin
                             {
                                 CallbackRule cb = GetCallbackRule(oneObject);
                                 if (cb != null)
-                                    if (callbackRuleDataChanged != null)
-                                        callbackRuleDataChanged(cb, cb);
+                                    if (CallbackRuleUpdatedEvent != null)
+                                        CallbackRuleUpdatedEvent(cb, cb);
                             }
                             break;
                         case 'P':
@@ -1380,8 +1380,8 @@ namespace ZalriRex.Admin
                     {
                         ViewRestriction vr = GetViewRestriction(oneObject);
                         if (vr != null)
-                            if (viewRestrictionDataChanged != null)
-                                viewRestrictionDataChanged(vr, vr);
+                            if (ViewRestrictionUpdatedEvent != null)
+                                ViewRestrictionUpdatedEvent(vr, vr);
                     }
                     break;
                 case 12:
@@ -1389,8 +1389,8 @@ namespace ZalriRex.Admin
                     {
                         AddressBook adb = GetAddressBook(oneObject);
                         if (adb != null)
-                            if (addressBookDataChanged != null)
-                                addressBookDataChanged(adb, adb);
+                            if (AddressBookUpdatedEvent != null)
+                                AddressBookUpdatedEvent(adb, adb);
                     }
                     break;
                 case 11:
@@ -1466,8 +1466,8 @@ namespace ZalriRex.Admin
             for (int i = 0; i < brandNewList.Count; i++)
             {
                 b = true;
-                if (teamAdded != null)
-                    teamAdded(brandNewList.Values[i]);
+                if (TeamAddedEvent != null)
+                    TeamAddedEvent(brandNewList.Values[i]);
             }
 
             return b;

@@ -18,23 +18,23 @@ namespace ZalriRex.Admin
 	/// How a refresh runs: the constructor starts a thread that invokes ap every 100 ms; Start
 	/// attaches Initialize to ap. Initialize (AdminAccess.Refresh.cs) does nothing until an update is
 	/// requested (an): the constructor requests the first one, EnqueueUpdate the next ones, and
-	/// SyncUpdate runs one at once. An update loads every table into the "new" arrays (bk..dx), and
-	/// sh (AdminAccess.Rebuild.cs) links the objects, publishes them in the "current" arrays (dy..gk)
-	/// under the lock au and raises the Added, Updated and Deleted events.
+	/// SyncUpdate runs one at once. An update loads every table into the "new" arrays (attachments..dx), and
+	/// sh (AdminAccess.Rebuild.cs) links the objects, publishes them in the "current" arrays (mAttachments..gk)
+	/// under the lock mLock and raises the Added, Updated and Deleted events.
 	/// </summary>
 	public partial class AdminAccess
 	{
 		#region Fields
 
 		/// <summary>Guards the published arrays: readers take the reader lock, sh the writer lock.</summary>
-		private ReaderWriterLock au = new ReaderWriterLock();
+		private ReaderWriterLock mLock = new ReaderWriterLock();
 		/// <summary>Held by a refresh, so Initialize and SyncUpdate never load at the same time.</summary>
 		private object av = new object();
 
 		/// <summary>The management add-on told of the databases the admin creates.</summary>
-		private IDbManagementAddon at;
+		private IDbManagementAddon dataConnection;
 		/// <summary>The admin database.</summary>
-		private DBConnectionProperties aq;
+		private DBConnectionProperties dataSession;
 		/// <summary>The admin database, as design connection (the same properties).</summary>
 		private DBConnectionProperties ar;
 
@@ -52,7 +52,7 @@ namespace ZalriRex.Admin
 		private bool al;                    // the first load is done
 		private volatile bool an;           // a refresh is requested
 		private Action ap;                  // run by the refresh thread on every tick
-		private int aw;                     // highest numeric agent account
+		private int mLastAgentAccount;                     // highest numeric agent account
 		private bool ax;                    // RestrictedGroups
 		private string na;                  // AdminDbPrefix
 		private string qf;                  // SyncCredentials
@@ -98,24 +98,24 @@ namespace ZalriRex.Admin
 
 		#region Loaded arrays (filled by the Load methods, read by sh)
 
-		private Attachment[] bk = new Attachment[0];
-		private PredefinedText[] bl = new PredefinedText[0];
-		private Campaign[] bm = new Campaign[0];
-		private Queue[] bn = new Queue[0];
-		private Pause[] bo = new Pause[0];
-		private DynamicParameterLink[] bp = new DynamicParameterLink[0];
-		private Setting[] bq = new Setting[0];
-		private Carrier[] br = new Carrier[0];
-		private NumberingPlanEntry[] bs = new NumberingPlanEntry[0];
-		private ResourceCarrier[] bt = new ResourceCarrier[0];
-		private NumberFormat[] bu = new NumberFormat[0];
-		private ViewRestriction[] bv = new ViewRestriction[0];
-		private CallbackRule[] bw = new CallbackRule[0];
-		private AddressBook[] bx = new AddressBook[0];
-		private CallbackRuleAction[] bz = new CallbackRuleAction[0];
-		private AddressBookEntry[] ca = new AddressBookEntry[0];
-		private ImportModel[] cb = new ImportModel[0];
-		private ImportModelStep[] cc = new ImportModelStep[0];
+		private Attachment[] attachments = new Attachment[0];
+		private PredefinedText[] predefinedTexts = new PredefinedText[0];
+		private Campaign[] campaigns = new Campaign[0];
+		private Queue[] queues = new Queue[0];
+		private Pause[] pauses = new Pause[0];
+		private DynamicParameterLink[] dynamicParameterLinks = new DynamicParameterLink[0];
+		private Setting[] settings = new Setting[0];
+		private Carrier[] carriers = new Carrier[0];
+		private NumberingPlanEntry[] numberingPlanEntries = new NumberingPlanEntry[0];
+		private ResourceCarrier[] resourceCarriers = new ResourceCarrier[0];
+		private NumberFormat[] numberFormats = new NumberFormat[0];
+		private ViewRestriction[] viewRestrictions = new ViewRestriction[0];
+		private CallbackRule[] callbackRules = new CallbackRule[0];
+		private AddressBook[] addressBooks = new AddressBook[0];
+		private CallbackRuleAction[] callbackRuleActions = new CallbackRuleAction[0];
+		private AddressBookEntry[] addressBookEntries = new AddressBookEntry[0];
+		private ImportModel[] importModels = new ImportModel[0];
+		private ImportModelStep[] importModelSteps = new ImportModelStep[0];
 		private Qualification[] cd = new Qualification[0];
 		private Phone[] ce = new Phone[0];
 		private NumberingRule[] cf = new NumberingRule[0];
@@ -166,125 +166,125 @@ namespace ZalriRex.Admin
 
 		#region Published arrays (swapped in by sh under the writer lock, read by the lookups)
 
-		private Attachment[] dy = new Attachment[0];
-		private PredefinedText[] dz = new PredefinedText[0];
-		private Campaign[] ea = new Campaign[0];
-		private Queue[] eb = new Queue[0];
-		private Pause[] ec = new Pause[0];
-		private DynamicParameterLink[] ed = new DynamicParameterLink[0];
-		private Setting[] ee = new Setting[0];
-		private Carrier[] ef = new Carrier[0];
-		private NumberingPlanEntry[] eg = new NumberingPlanEntry[0];
-		private ResourceCarrier[] eh = new ResourceCarrier[0];
-		private NumberFormat[] ei = new NumberFormat[0];
-		private ViewRestriction[] ej = new ViewRestriction[0];
-		private CallbackRule[] ek = new CallbackRule[0];
-		private AddressBook[] el = new AddressBook[0];
+		private Attachment[] mAttachments = new Attachment[0];
+		private PredefinedText[] mPredefinedTexts = new PredefinedText[0];
+		private Campaign[] mCampaigns = new Campaign[0];
+		private Queue[] mQueues = new Queue[0];
+		private Pause[] mPauses = new Pause[0];
+		private DynamicParameterLink[] mDynamicParameterLinks = new DynamicParameterLink[0];
+		private Setting[] mSettings = new Setting[0];
+		private Carrier[] mCarriers = new Carrier[0];
+		private NumberingPlanEntry[] mNumberingPlanEntries = new NumberingPlanEntry[0];
+		private ResourceCarrier[] mResourcesCarriers = new ResourceCarrier[0];
+		private NumberFormat[] mNumberFormats = new NumberFormat[0];
+		private ViewRestriction[] mViewRestrictions = new ViewRestriction[0];
+		private CallbackRule[] mCallbackRules = new CallbackRule[0];
+		private AddressBook[] mAddressBooks = new AddressBook[0];
 		private CallbackRuleAction[] em = new CallbackRuleAction[0];
 		private AddressBookEntry[] en = new AddressBookEntry[0];
-		private ImportModel[] eo = new ImportModel[0];
-		private ImportModelStep[] ep = new ImportModelStep[0];
-		private Qualification[] eq = new Qualification[0];
-		private Phone[] er = new Phone[0];
-		private NumberingRule[] es = new NumberingRule[0];
-		private Planning[] et = new Planning[0];
+		private ImportModel[] mImportModels = new ImportModel[0];
+		private ImportModelStep[] mImportModelSteps = new ImportModelStep[0];
+		private Qualification[] mQualifications = new Qualification[0];
+		private Phone[] mPhones = new Phone[0];
+		private NumberingRule[] mNumberingRules = new NumberingRule[0];
+		private Planning[] mPlannings = new Planning[0];
 		private PlanningTimeSpan[] eu = new PlanningTimeSpan[0];
 		private SpecialDay[] ev = new SpecialDay[0];
-		private ReportSettings[] ew = new ReportSettings[0];
-		private Translation[] ex = new Translation[0];
-		private Resource[] ey = new Resource[0];
-		private Location[] ez = new Location[0];
-		private LocationCost[] fa = new LocationCost[0];
-		private Topic[] fb = new Topic[0];
-		private Team[] fc = new Team[0];
+		private ReportSettings[] mReportsSettings = new ReportSettings[0];
+		private Translation[] mTranslations = new Translation[0];
+		private Resource[] mResources = new Resource[0];
+		private Location[] mLocations = new Location[0];
+		private LocationCost[] mLocationCosts = new LocationCost[0];
+		private Topic[] mTopics = new Topic[0];
+		private Team[] mTeams = new Team[0];
 		private Role[] fd = new Role[0];
 		private SecurityContext[] fe = new SecurityContext[0];
 		private RoleMember[] ff = new RoleMember[0];
 		private ObjectSecurity[] fg = new ObjectSecurity[0];
 		private Right[] fh = new Right[0];
-		private Skill[] fi = new Skill[0];
-		private Language[] fj = new Language[0];
-		private Prompt[] fk = new Prompt[0];
-		private TeamCrossPoint[] fl = new TeamCrossPoint[0];
-		private Agent[] fm = new Agent[0];
-		private AgentTeam[] fn = new AgentTeam[0];
-		private AgentSkill[] fo = new AgentSkill[0];
-		private ActivityQualificationExclusion[] fp = new ActivityQualificationExclusion[0];
-		private AgentLanguage[] fq = new AgentLanguage[0];
-		private ActivitySkill[] fr = new ActivitySkill[0];
-		private ActivityLanguage[] fs = new ActivityLanguage[0];
-		private ActivityQueue[] ft = new ActivityQueue[0];
+		private Skill[] mSkills = new Skill[0];
+		private Language[] mLanguages = new Language[0];
+		private Prompt[] mPrompts = new Prompt[0];
+		private TeamCrossPoint[] mCrossPoints = new TeamCrossPoint[0];
+		private Agent[] mAgents = new Agent[0];
+		private AgentTeam[] mAgentsTeams = new AgentTeam[0];
+		private AgentSkill[] mAgentsSkills = new AgentSkill[0];
+		private ActivityQualificationExclusion[] mActivitiesQualificationsExclusions = new ActivityQualificationExclusion[0];
+		private AgentLanguage[] mAgentLanguages = new AgentLanguage[0];
+		private ActivitySkill[] mActivitiesSkills = new ActivitySkill[0];
+		private ActivityLanguage[] mActivitiesLanguages = new ActivityLanguage[0];
+		private ActivityQueue[] mActivitiesQueues = new ActivityQueue[0];
 		private Activity[] fu = new Activity[0];
-		private InboundActivity[] fv = new InboundActivity[0];
-		private Dictionary<string, OutboundActivity> fw = new Dictionary<string, OutboundActivity>();
+		private InboundActivity[] mInboundActivities = new InboundActivity[0];
+		private Dictionary<string, OutboundActivity> mOutboundActivities = new Dictionary<string, OutboundActivity>();
 		/// <summary>Phones by address, or by the canonical form of their address (fy).</summary>
 		private Dictionary<string, Phone> fx = new Dictionary<string, Phone>();
 		/// <summary>CanonicalFormater.</summary>
 		private Func<string, string> fy;
-		private Preprocessor[] fz = new Preprocessor[0];
-		private Plugin[] ga = new Plugin[0];
-		private AmdSettings[] gb = new AmdSettings[0];
-		private ClosedAction[] gc = new ClosedAction[0];
-		private AppointmentsArea[] gd = new AppointmentsArea[0];
-		private AppointmentsContext[] ge = new AppointmentsContext[0];
-		private AppointmentsMember[] gf = new AppointmentsMember[0];
-		private AppointmentsRelation[] gg = new AppointmentsRelation[0];
-		private AppointmentsSkill[] gh = new AppointmentsSkill[0];
-		private AppointmentsMemberSkill[] gi = new AppointmentsMemberSkill[0];
-		private AppointmentsLanguage[] gj = new AppointmentsLanguage[0];
-		private AppointmentsMemberLanguage[] gk = new AppointmentsMemberLanguage[0];
-		private string[] gl = new string[0];
-		private SortedList<string, List<string>> gm;
+		private Preprocessor[] mPreprocessors = new Preprocessor[0];
+		private Plugin[] mPlugins = new Plugin[0];
+		private AmdSettings[] mAmdSettings = new AmdSettings[0];
+		private ClosedAction[] mClosedActions = new ClosedAction[0];
+		private AppointmentsArea[] mAppointmentsAreas = new AppointmentsArea[0];
+		private AppointmentsContext[] mAppointmentsContexts = new AppointmentsContext[0];
+		private AppointmentsMember[] mAppointmentsMembers = new AppointmentsMember[0];
+		private AppointmentsRelation[] mAppointmentsRelations = new AppointmentsRelation[0];
+		private AppointmentsSkill[] mAppointmentsSkills = new AppointmentsSkill[0];
+		private AppointmentsMemberSkill[] mAppointmentsMemberSkills = new AppointmentsMemberSkill[0];
+		private AppointmentsLanguage[] mAppointmentsLanguages = new AppointmentsLanguage[0];
+		private AppointmentsMemberLanguage[] mAppointmentsMemberLanguages = new AppointmentsMemberLanguage[0];
+		private string[] mGroupKeys = new string[0];
+		private SortedList<string, List<string>> mTypedGroupKeys;
 
 		#endregion
 
 		#region Event handlers (the accessors are in AdminAccess.WarningsAndEvents.cs and AdminAccess.Lifecycle.cs)
 
 		private CampaignAddedDelegate nb;
-		private CampaignUpdatedDelegate nc;
+		private CampaignUpdatedDelegate campaignDataChanged;
 		private CampaignDeletedDelegate nd;
 		private QueueAddedDelegate ne;
-		private QueueUpdatedDelegate nf;
+		private QueueUpdatedDelegate queueDataChanged;
 		private QueueDeletedDelegate ng;
 		private PauseAddedDelegate nh;
-		private PauseUpdatedDelegate ni;
+		private PauseUpdatedDelegate pauseDataChanged;
 		private PauseDeletedDelegate nj;
 		private SettingAddedDelegate nk;
-		private SettingUpdatedDelegate nl;
+		private SettingUpdatedDelegate settingDataChanged;
 		private SettingDeletedDelegate nm;
 		private PreprocessorAddedDelegate nn;
-		private PreprocessorUpdatedDelegate no;
+		private PreprocessorUpdatedDelegate preprocessorDataChanged;
 		private PreprocessorDeletedDelegate np;
 		private PluginAddedDelegate nq;
-		private PluginUpdatedDelegate nr;
+		private PluginUpdatedDelegate pluginDataChanged;
 		private PluginDeletedDelegate ns;
 		private AmdSettingsAddedDelegate nt;
-		private AmdSettingsUpdatedDelegate nu;
+		private AmdSettingsUpdatedDelegate amdSettingsDataChanged;
 		private AmdSettingsDeletedDelegate nv;
 		private QualificationAddedDelegate nw;
-		private QualificationUpdateDelegate nx;
+		private QualificationUpdateDelegate qualificationDataChanged;
 		private QualificationDeletedDelegate ny;
-		private TeamUpdatedDelegate pf;
-		private TeamDeletedDelegate pg;
-		private SkillAddedDelegate ph;
-		private SkillUpdatedDelegate pi;
-		private SkillDeletedDelegate pj;
-		private LanguageAddedDelegate pk;
-		private LanguageUpdatedDelegate pl;
-		private LanguageDeletedDelegate pm;
-		private AppointmentsContextAddedDelegate pn;
-		private AppointmentsContextUpdatedDelegate po;
-		private AppointmentsContextDeletedDelegate pp;
-		private AgentAddedDelegate pq;
-		private AgentUpdatedDelegate pr;
-		private AgentDeletedDelegate ps;
-		private AgentTeamChangedDelegate pt;
-		private InboundActivityAddedDelegate pu;
-		private InboundActivityUpdatedDelegate pv;
-		private InboundActivityDeletedDelegate pw;
-		private OutboundActivityAddedDelegate px;
-		private OutboundActivityUpdatedDelegate py;
-		private OutboundActivityDeletedDelegate pz;
+		private TeamUpdatedDelegate teamDataChanged;
+		private TeamDeletedDelegate teamDeleted;
+		private SkillAddedDelegate skillAdded;
+		private SkillUpdatedDelegate skillDataChanged;
+		private SkillDeletedDelegate skillDeleted;
+		private LanguageAddedDelegate languageAdded;
+		private LanguageUpdatedDelegate languageDataChanged;
+		private LanguageDeletedDelegate languageDeleted;
+		private AppointmentsContextAddedDelegate appointmentsContextAdded;
+		private AppointmentsContextUpdatedDelegate appointmentsContextChanged;
+		private AppointmentsContextDeletedDelegate appointmentsContextDeleted;
+		private AgentAddedDelegate agentAdded;
+		private AgentUpdatedDelegate agentDataChanged;
+		private AgentDeletedDelegate agentDeleted;
+		private AgentTeamChangedDelegate agentTeamDataChanged;
+		private InboundActivityAddedDelegate inboundActivityAdded;
+		private InboundActivityUpdatedDelegate inboundActivityDataChanged;
+		private InboundActivityDeletedDelegate inboundActivityDeleted;
+		private OutboundActivityAddedDelegate outboundActivityAdded;
+		private OutboundActivityUpdatedDelegate outboundActivityDataChanged;
+		private OutboundActivityDeletedDelegate outboundActivityDeleted;
 		private InitializedDelegate qa;
 		private DialingGroupComputationNeededDelegate qb;
 		private CarrierAddedDelegate qc;
@@ -359,8 +359,8 @@ namespace ZalriRex.Admin
 		/// </summary>
 		public AdminAccess(IDbManagementAddon dbManagementAddon, DBConnectionProperties connectionProperties, string domainId)
 		{
-			at = dbManagementAddon;
-			aq = ar = connectionProperties;
+			dataConnection = dbManagementAddon;
+			dataSession = ar = connectionProperties;
 			ae = domainId;
 			InitializeDataManagers();
 			an = true;
@@ -536,7 +536,7 @@ namespace ZalriRex.Admin
 		/// </summary>
 		public void SetAgentPassKey(Agent agent, string passKey)
 		{
-			using (SqlConnection connection = aq.CreateConnection())
+			using (SqlConnection connection = dataSession.CreateConnection())
 			{
 				connection.Open();
 				using (SqlCommand command = connection.CreateCommand())
@@ -613,7 +613,7 @@ namespace ZalriRex.Admin
 		/// </summary>
 		private string GetConnectionString()
 		{
-			return aq.GetDesignConnectionStringNoInitialCatalog();
+			return dataSession.GetDesignConnectionStringNoInitialCatalog();
 		}
 
 		/// <summary>
@@ -629,7 +629,7 @@ namespace ZalriRex.Admin
 		/// </summary>
 		private DBConnectionProperties GetConnectionProperties(string databaseName)
 		{
-			DBConnectionProperties properties = new DBConnectionProperties(aq);
+			DBConnectionProperties properties = new DBConnectionProperties(dataSession);
 			properties.Load(string.Format("Initial Catalog={0};", RemoveProcess(databaseName)));
 			return properties;
 		}
@@ -640,7 +640,7 @@ namespace ZalriRex.Admin
 		/// </summary>
 		private Campaign sl(string campaignId)
 		{
-			Campaign[] loaded = bm;
+			Campaign[] loaded = campaigns;
 			for (int i = 0; i < loaded.Length; i++)
 				if (loaded[i] != null && loaded[i].Id == campaignId)
 					return loaded[i];
@@ -670,12 +670,12 @@ namespace ZalriRex.Admin
 		/// </summary>
 		private void ClusterCreateDatabase(string databaseName)
 		{
-			if (at == null)
+			if (dataConnection == null)
 				return;
 			using (SqlConnection connection = GetConnectionProperties(databaseName).CreateConnection())
 			{
 				connection.Open();
-				at.DatabaseCreated(connection, DatabasePurpose.ZalriRexProject);
+				dataConnection.DatabaseCreated(connection, DatabasePurpose.ZalriRexProject);
 			}
 		}
 
@@ -731,7 +731,7 @@ namespace ZalriRex.Admin
 						}
 					}
 				}
-				using (SqlConnection connection = aq.CreateConnection())
+				using (SqlConnection connection = dataSession.CreateConnection())
 				{
 					connection.Open();
 					using (SqlCommand command = connection.CreateCommand())

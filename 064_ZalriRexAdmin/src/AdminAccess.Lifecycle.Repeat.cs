@@ -55,128 +55,128 @@ namespace ZalriRex.Admin
 
         public event TeamUpdatedDelegate TeamUpdatedEvent
         {
-            add { CombineHandler(ref pf, value); }
-            remove { RemoveHandlerFrom(ref pf, value); }
+            add { CombineHandler(ref teamDataChanged, value); }
+            remove { RemoveHandlerFrom(ref teamDataChanged, value); }
         }
 
         public event TeamDeletedDelegate TeamDeletedEvent
         {
-            add { CombineHandler(ref pg, value); }
-            remove { RemoveHandlerFrom(ref pg, value); }
+            add { CombineHandler(ref teamDeleted, value); }
+            remove { RemoveHandlerFrom(ref teamDeleted, value); }
         }
 
         public event SkillAddedDelegate SkillAddedEvent
         {
-            add { CombineHandler(ref ph, value); }
-            remove { RemoveHandlerFrom(ref ph, value); }
+            add { CombineHandler(ref skillAdded, value); }
+            remove { RemoveHandlerFrom(ref skillAdded, value); }
         }
 
         public event SkillUpdatedDelegate SkillUpdatedEvent
         {
-            add { CombineHandler(ref pi, value); }
-            remove { RemoveHandlerFrom(ref pi, value); }
+            add { CombineHandler(ref skillDataChanged, value); }
+            remove { RemoveHandlerFrom(ref skillDataChanged, value); }
         }
 
         public event SkillDeletedDelegate SkillDeletedEvent
         {
-            add { CombineHandler(ref pj, value); }
-            remove { RemoveHandlerFrom(ref pj, value); }
+            add { CombineHandler(ref skillDeleted, value); }
+            remove { RemoveHandlerFrom(ref skillDeleted, value); }
         }
 
         public event LanguageAddedDelegate LanguageAddedEvent
         {
-            add { CombineHandler(ref pk, value); }
-            remove { RemoveHandlerFrom(ref pk, value); }
+            add { CombineHandler(ref languageAdded, value); }
+            remove { RemoveHandlerFrom(ref languageAdded, value); }
         }
 
         public event LanguageUpdatedDelegate LanguageUpdatedEvent
         {
-            add { CombineHandler(ref pl, value); }
-            remove { RemoveHandlerFrom(ref pl, value); }
+            add { CombineHandler(ref languageDataChanged, value); }
+            remove { RemoveHandlerFrom(ref languageDataChanged, value); }
         }
 
         public event LanguageDeletedDelegate LanguageDeletedEvent
         {
-            add { CombineHandler(ref pm, value); }
-            remove { RemoveHandlerFrom(ref pm, value); }
+            add { CombineHandler(ref languageDeleted, value); }
+            remove { RemoveHandlerFrom(ref languageDeleted, value); }
         }
 
         public event AppointmentsContextAddedDelegate AppointmentsContextAddedEvent
         {
-            add { CombineHandler(ref pn, value); }
-            remove { RemoveHandlerFrom(ref pn, value); }
+            add { CombineHandler(ref appointmentsContextAdded, value); }
+            remove { RemoveHandlerFrom(ref appointmentsContextAdded, value); }
         }
 
         public event AppointmentsContextUpdatedDelegate AppointmentsContextUpdatedEvent
         {
-            add { CombineHandler(ref po, value); }
-            remove { RemoveHandlerFrom(ref po, value); }
+            add { CombineHandler(ref appointmentsContextChanged, value); }
+            remove { RemoveHandlerFrom(ref appointmentsContextChanged, value); }
         }
 
         public event AppointmentsContextDeletedDelegate AppointmentsContextDeletedEvent
         {
-            add { CombineHandler(ref pp, value); }
-            remove { RemoveHandlerFrom(ref pp, value); }
+            add { CombineHandler(ref appointmentsContextDeleted, value); }
+            remove { RemoveHandlerFrom(ref appointmentsContextDeleted, value); }
         }
 
         public event AgentAddedDelegate AgentAddedEvent
         {
-            add { CombineHandler(ref pq, value); }
-            remove { RemoveHandlerFrom(ref pq, value); }
+            add { CombineHandler(ref agentAdded, value); }
+            remove { RemoveHandlerFrom(ref agentAdded, value); }
         }
 
         public event AgentUpdatedDelegate AgentUpdatedEvent
         {
-            add { CombineHandler(ref pr, value); }
-            remove { RemoveHandlerFrom(ref pr, value); }
+            add { CombineHandler(ref agentDataChanged, value); }
+            remove { RemoveHandlerFrom(ref agentDataChanged, value); }
         }
 
         public event AgentDeletedDelegate AgentDeletedEvent
         {
-            add { CombineHandler(ref ps, value); }
-            remove { RemoveHandlerFrom(ref ps, value); }
+            add { CombineHandler(ref agentDeleted, value); }
+            remove { RemoveHandlerFrom(ref agentDeleted, value); }
         }
 
         public event AgentTeamChangedDelegate AgentTeamChangedEvent
         {
-            add { CombineHandler(ref pt, value); }
-            remove { RemoveHandlerFrom(ref pt, value); }
+            add { CombineHandler(ref agentTeamDataChanged, value); }
+            remove { RemoveHandlerFrom(ref agentTeamDataChanged, value); }
         }
 
         public event InboundActivityAddedDelegate InboundActivityAddedEvent
         {
-            add { CombineHandler(ref pu, value); }
-            remove { RemoveHandlerFrom(ref pu, value); }
+            add { CombineHandler(ref inboundActivityAdded, value); }
+            remove { RemoveHandlerFrom(ref inboundActivityAdded, value); }
         }
 
         public event InboundActivityUpdatedDelegate InboundActivityUpdatedEvent
         {
-            add { CombineHandler(ref pv, value); }
-            remove { RemoveHandlerFrom(ref pv, value); }
+            add { CombineHandler(ref inboundActivityDataChanged, value); }
+            remove { RemoveHandlerFrom(ref inboundActivityDataChanged, value); }
         }
 
         public event InboundActivityDeletedDelegate InboundActivityDeletedEvent
         {
-            add { CombineHandler(ref pw, value); }
-            remove { RemoveHandlerFrom(ref pw, value); }
+            add { CombineHandler(ref inboundActivityDeleted, value); }
+            remove { RemoveHandlerFrom(ref inboundActivityDeleted, value); }
         }
 
         public event OutboundActivityAddedDelegate OutboundActivityAddedEvent
         {
-            add { CombineHandler(ref px, value); }
-            remove { RemoveHandlerFrom(ref px, value); }
+            add { CombineHandler(ref outboundActivityAdded, value); }
+            remove { RemoveHandlerFrom(ref outboundActivityAdded, value); }
         }
 
         public event OutboundActivityUpdatedDelegate OutboundActivityUpdatedEvent
         {
-            add { CombineHandler(ref py, value); }
-            remove { RemoveHandlerFrom(ref py, value); }
+            add { CombineHandler(ref outboundActivityDataChanged, value); }
+            remove { RemoveHandlerFrom(ref outboundActivityDataChanged, value); }
         }
 
         public event OutboundActivityDeletedDelegate OutboundActivityDeletedEvent
         {
-            add { CombineHandler(ref pz, value); }
-            remove { RemoveHandlerFrom(ref pz, value); }
+            add { CombineHandler(ref outboundActivityDeleted, value); }
+            remove { RemoveHandlerFrom(ref outboundActivityDeleted, value); }
         }
 
         public event InitializedDelegate InitializedEvent
@@ -287,7 +287,7 @@ namespace ZalriRex.Admin
             // The namespace declaration is written as a plain attribute named "xmlns:xsi" rather
             // than created in the xmlns namespace.
             root.Attributes.Append(doc.CreateAttribute("xmlns:xsi")).Value = "http://www.w3.org/2000/10/XMLSchema-instance";
-            ZalriRex.Data.XmlManager.ToXml(doc, root.AppendChild(doc.CreateElement("agents")), fm, 1);
+            ZalriRex.Data.XmlManager.ToXml(doc, root.AppendChild(doc.CreateElement("agents")), mAgents, 1);
             return doc;
         }
 

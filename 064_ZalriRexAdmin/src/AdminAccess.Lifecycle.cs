@@ -15,32 +15,32 @@ namespace ZalriRex.Admin
         /// Each event accessor adds or removes the handler on its own private delegate field, so
         /// subscribing to one event never affects another.
         /// </summary>
-        public event TeamUpdatedDelegate TeamUpdatedEvent { add { pf += value; } remove { pf -= value; } }
-        public event TeamDeletedDelegate TeamDeletedEvent { add { pg += value; } remove { pg -= value; } }
+        public event TeamUpdatedDelegate TeamUpdatedEvent { add { teamDataChanged += value; } remove { teamDataChanged -= value; } }
+        public event TeamDeletedDelegate TeamDeletedEvent { add { teamDeleted += value; } remove { teamDeleted -= value; } }
 
-        public event SkillAddedDelegate SkillAddedEvent { add { ph += value; } remove { ph -= value; } }
-        public event SkillUpdatedDelegate SkillUpdatedEvent { add { pi += value; } remove { pi -= value; } }
-        public event SkillDeletedDelegate SkillDeletedEvent { add { pj += value; } remove { pj -= value; } }
+        public event SkillAddedDelegate SkillAddedEvent { add { skillAdded += value; } remove { skillAdded -= value; } }
+        public event SkillUpdatedDelegate SkillUpdatedEvent { add { skillDataChanged += value; } remove { skillDataChanged -= value; } }
+        public event SkillDeletedDelegate SkillDeletedEvent { add { skillDeleted += value; } remove { skillDeleted -= value; } }
 
-        public event LanguageAddedDelegate LanguageAddedEvent { add { pk += value; } remove { pk -= value; } }
-        public event LanguageUpdatedDelegate LanguageUpdatedEvent { add { pl += value; } remove { pl -= value; } }
-        public event LanguageDeletedDelegate LanguageDeletedEvent { add { pm += value; } remove { pm -= value; } }
+        public event LanguageAddedDelegate LanguageAddedEvent { add { languageAdded += value; } remove { languageAdded -= value; } }
+        public event LanguageUpdatedDelegate LanguageUpdatedEvent { add { languageDataChanged += value; } remove { languageDataChanged -= value; } }
+        public event LanguageDeletedDelegate LanguageDeletedEvent { add { languageDeleted += value; } remove { languageDeleted -= value; } }
 
-        public event AppointmentsContextAddedDelegate AppointmentsContextAddedEvent { add { pn += value; } remove { pn -= value; } }
-        public event AppointmentsContextUpdatedDelegate AppointmentsContextUpdatedEvent { add { po += value; } remove { po -= value; } }
-        public event AppointmentsContextDeletedDelegate AppointmentsContextDeletedEvent { add { pp += value; } remove { pp -= value; } }
+        public event AppointmentsContextAddedDelegate AppointmentsContextAddedEvent { add { appointmentsContextAdded += value; } remove { appointmentsContextAdded -= value; } }
+        public event AppointmentsContextUpdatedDelegate AppointmentsContextUpdatedEvent { add { appointmentsContextChanged += value; } remove { appointmentsContextChanged -= value; } }
+        public event AppointmentsContextDeletedDelegate AppointmentsContextDeletedEvent { add { appointmentsContextDeleted += value; } remove { appointmentsContextDeleted -= value; } }
 
-        public event AgentAddedDelegate AgentAddedEvent { add { pq += value; } remove { pq -= value; } }
-        public event AgentUpdatedDelegate AgentUpdatedEvent { add { pr += value; } remove { pr -= value; } }
-        public event AgentDeletedDelegate AgentDeletedEvent { add { ps += value; } remove { ps -= value; } }
-        public event AgentTeamChangedDelegate AgentTeamChangedEvent { add { pt += value; } remove { pt -= value; } }
+        public event AgentAddedDelegate AgentAddedEvent { add { agentAdded += value; } remove { agentAdded -= value; } }
+        public event AgentUpdatedDelegate AgentUpdatedEvent { add { agentDataChanged += value; } remove { agentDataChanged -= value; } }
+        public event AgentDeletedDelegate AgentDeletedEvent { add { agentDeleted += value; } remove { agentDeleted -= value; } }
+        public event AgentTeamChangedDelegate AgentTeamChangedEvent { add { agentTeamDataChanged += value; } remove { agentTeamDataChanged -= value; } }
 
-        public event InboundActivityAddedDelegate InboundActivityAddedEvent { add { pu += value; } remove { pu -= value; } }
-        public event InboundActivityUpdatedDelegate InboundActivityUpdatedEvent { add { pv += value; } remove { pv -= value; } }
-        public event InboundActivityDeletedDelegate InboundActivityDeletedEvent { add { pw += value; } remove { pw -= value; } }
-        public event OutboundActivityAddedDelegate OutboundActivityAddedEvent { add { px += value; } remove { px -= value; } }
-        public event OutboundActivityUpdatedDelegate OutboundActivityUpdatedEvent { add { py += value; } remove { py -= value; } }
-        public event OutboundActivityDeletedDelegate OutboundActivityDeletedEvent { add { pz += value; } remove { pz -= value; } }
+        public event InboundActivityAddedDelegate InboundActivityAddedEvent { add { inboundActivityAdded += value; } remove { inboundActivityAdded -= value; } }
+        public event InboundActivityUpdatedDelegate InboundActivityUpdatedEvent { add { inboundActivityDataChanged += value; } remove { inboundActivityDataChanged -= value; } }
+        public event InboundActivityDeletedDelegate InboundActivityDeletedEvent { add { inboundActivityDeleted += value; } remove { inboundActivityDeleted -= value; } }
+        public event OutboundActivityAddedDelegate OutboundActivityAddedEvent { add { outboundActivityAdded += value; } remove { outboundActivityAdded -= value; } }
+        public event OutboundActivityUpdatedDelegate OutboundActivityUpdatedEvent { add { outboundActivityDataChanged += value; } remove { outboundActivityDataChanged -= value; } }
+        public event OutboundActivityDeletedDelegate OutboundActivityDeletedEvent { add { outboundActivityDeleted += value; } remove { outboundActivityDeleted -= value; } }
 
         public event InitializedDelegate InitializedEvent { add { qa += value; } remove { qa -= value; } }
 
@@ -151,7 +151,7 @@ namespace ZalriRex.Admin
             parentNode.Attributes.Append(xmlDoc.CreateAttribute("xmlns:xsi")).Value = "http://www.w3.org/2000/10/XMLSchema-instance";
 
             // Only the agents collection is exported, under one "agents" element.
-            XmlManager.ToXml(xmlDoc, parentNode.AppendChild(xmlDoc.CreateElement("agents")), fm, 1);
+            XmlManager.ToXml(xmlDoc, parentNode.AppendChild(xmlDoc.CreateElement("agents")), mAgents, 1);
 
             return xmlDoc;
         }

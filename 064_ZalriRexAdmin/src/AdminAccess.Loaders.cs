@@ -18,8 +18,8 @@ namespace ZalriRex.Admin
         {
             // Execute runs before the error flag is read. When ErrorHasOccured is set, whatever it
             // returned is discarded and cd keeps its previous contents rather than being cleared.
-            object[] objs = ld.Execute();
-            if (ld.ErrorHasOccured)
+            object[] objs = qualificationRetriever.Execute();
+            if (qualificationRetriever.ErrorHasOccured)
             {
                 // String.Format with no arguments just returns its text. The log message names the
                 // record set so the failing load can be identified.
@@ -41,9 +41,9 @@ namespace ZalriRex.Admin
 
         private bool LoadPhones()
         {
-			object[]objs=le.Execute();
+			object[]objs=phoneRetriever.Execute();
 			// On error, ce is left as it was, so an earlier successful load stays visible.
-			if(le.ErrorHasOccured)
+			if(phoneRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading Phones"),"AdminAccess");
 				return false;
@@ -58,8 +58,8 @@ namespace ZalriRex.Admin
 
         private bool LoadNumberingRules()
         {
-			object[]objs=lf.Execute();
-			if(lf.ErrorHasOccured)
+			object[]objs=numberingRuleRetriever.Execute();
+			if(numberingRuleRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading NumberingRules"),"AdminAccess");
 				return false;
@@ -74,8 +74,8 @@ namespace ZalriRex.Admin
 
         private bool LoadPlannings()
         {
-			object[]objs=lg.Execute();
-			if(lg.ErrorHasOccured)
+			object[]objs=planningRetriever.Execute();
+			if(planningRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading Plannings"),"AdminAccess");
 				return false;
@@ -91,8 +91,8 @@ namespace ZalriRex.Admin
 
         private bool LoadPlanningTimeSpans()
         {
-			object[]objs=lh.Execute();
-			if(lh.ErrorHasOccured)
+			object[]objs=planningTimeSpanRetriever.Execute();
+			if(planningTimeSpanRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading PlanningTimeSpans"),"AdminAccess");
 				return false;
@@ -107,8 +107,8 @@ namespace ZalriRex.Admin
 
         private bool LoadSpecialDays()
         {
-			object[]objs=li.Execute();
-			if(li.ErrorHasOccured)
+			object[]objs=specialDayRetriever.Execute();
+			if(specialDayRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading SpecialDays"),"AdminAccess");
 				return false;
@@ -123,8 +123,8 @@ namespace ZalriRex.Admin
 
         private bool LoadReportSettings()
         {
-			object[]objs=lj.Execute();
-			if(lj.ErrorHasOccured)
+			object[]objs=reportSettingsRetriever.Execute();
+			if(reportSettingsRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading ReportingSettings"),"AdminAccess");
 				return false;
@@ -139,8 +139,8 @@ namespace ZalriRex.Admin
 
         private bool LoadTranslations()
         {
-            object[] objs = lk.Execute();
-            if (lk.ErrorHasOccured)
+            object[] objs = translationRetriever.Execute();
+            if (translationRetriever.ErrorHasOccured)
             {
                 Monitoring.Log(String.Format("Aborting update process due to error occured when loading Translations"), "AdminAccess");
                 return false;
@@ -156,8 +156,8 @@ namespace ZalriRex.Admin
 
         private bool LoadClosedActions()
         {
-			object[]objs=mn.Execute();
-			if(mn.ErrorHasOccured)
+			object[]objs=closedActionRetriever.Execute();
+			if(closedActionRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading ClosedActions"),"AdminAccess");
 				return false;
@@ -176,8 +176,8 @@ namespace ZalriRex.Admin
         /// </summary>
         private bool LoadAppointmentsAreas()
         {
-			object[]objs=mo.Execute();
-			if(mo.ErrorHasOccured)
+			object[]objs=appointmentsAreaRetriever.Execute();
+			if(appointmentsAreaRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading AppointmentsAreas"),"AdminAccess");
 				return false;
@@ -209,8 +209,8 @@ namespace ZalriRex.Admin
 
         private bool LoadAppointmentsMembers()
         {
-			object[]objs=mq.Execute();
-			if(mq.ErrorHasOccured)
+			object[]objs=appointmentsMemberRetriever.Execute();
+			if(appointmentsMemberRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading AppointmentsMembers"),"AdminAccess");
 				return false;
@@ -225,8 +225,8 @@ namespace ZalriRex.Admin
 
         private bool LoadAppointmentsSkills()
         {
-			object[]objs=ms.Execute();
-			if(ms.ErrorHasOccured)
+			object[]objs=appointmentsSkillRetriever.Execute();
+			if(appointmentsSkillRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading AppointmentsSkills"),"AdminAccess");
 				return false;
@@ -241,8 +241,8 @@ namespace ZalriRex.Admin
 
         private bool LoadAppointmentsMemberSkills()
         {
-			object[]objs=mt.Execute();
-			if(mt.ErrorHasOccured)
+			object[]objs=appointmentsMemberSkillRetriever.Execute();
+			if(appointmentsMemberSkillRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading AppointmentsMembersSkills"),"AdminAccess");
 				return false;
@@ -258,8 +258,8 @@ namespace ZalriRex.Admin
 
         private bool LoadAppointmentsLanguages()
         {
-			object[]objs=mu.Execute();
-			if(mu.ErrorHasOccured)
+			object[]objs=appointmentsLanguageRetriever.Execute();
+			if(appointmentsLanguageRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading AppointmentsLanguages"),"AdminAccess");
 				return false;
@@ -274,8 +274,8 @@ namespace ZalriRex.Admin
 
         private bool LoadAppointmentsMemberLanguages()
         {
-			object[]objs=mv.Execute();
-			if(mv.ErrorHasOccured)
+			object[]objs=appointmentsMemberLanguageRetriever.Execute();
+			if(appointmentsMemberLanguageRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading AppointmentsMemberLanguages"),"AdminAccess");
 				return false;
@@ -290,8 +290,8 @@ namespace ZalriRex.Admin
 
         private bool LoadAppointmentsContexts()
         {
-			object[]objs=mp.Execute();
-			if(mp.ErrorHasOccured)
+			object[]objs=appointmentsContextRetriever.Execute();
+			if(appointmentsContextRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading AppointmentsContexts"),"AdminAccess");
 				return false;
@@ -306,8 +306,8 @@ namespace ZalriRex.Admin
 
         private bool LoadAppointmentsRelations()
         {
-			object[]objs=mr.Execute();
-			if(mr.ErrorHasOccured)
+			object[]objs=appointmentsRelationRetriever.Execute();
+			if(appointmentsRelationRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading AppointmentsRelations"),"AdminAccess");
 				return false;
@@ -322,8 +322,8 @@ namespace ZalriRex.Admin
 
         private bool LoadResources()
         {
-            object[] objs = ll.Execute();
-            if (ll.ErrorHasOccured)
+            object[] objs = resourceRetriever.Execute();
+            if (resourceRetriever.ErrorHasOccured)
             {
                 Monitoring.Log(String.Format("Aborting update process due to error occured when loading Resources"), "AdminAccess");
                 return false;
@@ -339,8 +339,8 @@ namespace ZalriRex.Admin
 
         private bool LoadLocations()
         {
-			object[]objs=lm.Execute();
-			if(lm.ErrorHasOccured)
+			object[]objs=locationRetriever.Execute();
+			if(locationRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading Locations"),"AdminAccess");
 				return false;
@@ -355,8 +355,8 @@ namespace ZalriRex.Admin
 
         private bool LoadLocationCosts()
         {
-			object[]objs=ln.Execute();
-			if(ln.ErrorHasOccured)
+			object[]objs=locationCostRetriever.Execute();
+			if(locationCostRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading LocationCosts"),"AdminAccess");
 				return false;
@@ -371,8 +371,8 @@ namespace ZalriRex.Admin
 
         private bool LoadTopics()
         {
-			object[]objs=lo.Execute();
-			if(lo.ErrorHasOccured)
+			object[]objs=topicRetriever.Execute();
+			if(topicRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading Topics"),"AdminAccess");
 				return false;
@@ -387,8 +387,8 @@ namespace ZalriRex.Admin
 
         private bool LoadTeams()
         {
-			object[]objs=lp.Execute();
-			if(lp.ErrorHasOccured)
+			object[]objs=teamRetriever.Execute();
+			if(teamRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading Teams"),"AdminAccess");
 				return false;
@@ -406,8 +406,8 @@ namespace ZalriRex.Admin
 
         private bool LoadRoles()
         {
-			object[]objs=lq.Execute();
-			if(lq.ErrorHasOccured)
+			object[]objs=roleRetriever.Execute();
+			if(roleRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading Roles"),"AdminAccess");
 				return false;
@@ -422,8 +422,8 @@ namespace ZalriRex.Admin
 
         private bool LoadSecurityContexts()
         {
-			object[]objs=lr.Execute();
-			if(lr.ErrorHasOccured)
+			object[]objs=securityContextRetriever.Execute();
+			if(securityContextRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading security context"),"AdminAccess");
 				return false;
@@ -440,8 +440,8 @@ namespace ZalriRex.Admin
 
         private bool LoadRoleMembers()
         {
-			object[]objs=ls.Execute();
-			if(ls.ErrorHasOccured)
+			object[]objs=roleMemberRetriever.Execute();
+			if(roleMemberRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading RoleMembers"),"AdminAccess");
 				return false;
@@ -456,8 +456,8 @@ namespace ZalriRex.Admin
 
         private bool LoadObjectsSecurity()
         {
-			object[]objs=lt.Execute();
-			if(lt.ErrorHasOccured)
+			object[]objs=objectSecurityRetriever.Execute();
+			if(objectSecurityRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading ObjectsSecurity"),"AdminAccess");
 				return false;
@@ -472,8 +472,8 @@ namespace ZalriRex.Admin
 
         private bool LoadRights()
         {
-			object[]objs=lu.Execute();
-			if(lu.ErrorHasOccured)
+			object[]objs=rightRetriever.Execute();
+			if(rightRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading Rights"),"AdminAccess");
 				return false;
@@ -488,8 +488,8 @@ namespace ZalriRex.Admin
 
         private bool LoadSkills()
         {
-			object[]objs=lv.Execute();
-			if(lv.ErrorHasOccured)
+			object[]objs=skillRetriever.Execute();
+			if(skillRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading Skills"),"AdminAccess");
 				return false;
@@ -504,8 +504,8 @@ namespace ZalriRex.Admin
 
         private bool LoadLanguages()
         {
-			object[]objs=lw.Execute();
-			if(lw.ErrorHasOccured)
+			object[]objs=languageRetriever.Execute();
+			if(languageRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading Languages"),"AdminAccess");
 				return false;
@@ -520,8 +520,8 @@ namespace ZalriRex.Admin
 
         private bool LoadPrompts()
         {
-			object[]objs=lx.Execute();
-			if(lx.ErrorHasOccured)
+			object[]objs=promptRetriever.Execute();
+			if(promptRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading Prompts"),"AdminAccess");
 				return false;
@@ -536,8 +536,8 @@ namespace ZalriRex.Admin
 
         private bool LoadCrossPoints()
         {
-			object[]objs=ly.Execute();
-			if(ly.ErrorHasOccured)
+			object[]objs=teamCrossPointRetriever.Execute();
+			if(teamCrossPointRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading CrossPoints"),"AdminAccess");
 				return false;
@@ -552,8 +552,8 @@ namespace ZalriRex.Admin
 
         private bool LoadAgentsTeams()
         {
-			object[]objs=ma.Execute();
-			if(ma.ErrorHasOccured)
+			object[]objs=agentTeamRetriever.Execute();
+			if(agentTeamRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading AgentsTeams"),"AdminAccess");
 				return false;
@@ -568,8 +568,8 @@ namespace ZalriRex.Admin
 
         private bool LoadAgentsSkills()
         {
-			object[]objs=mb.Execute();
-			if(mb.ErrorHasOccured)
+			object[]objs=agentSkillRetriever.Execute();
+			if(agentSkillRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading AgentsSkills"),"AdminAccess");
 				return false;
@@ -584,8 +584,8 @@ namespace ZalriRex.Admin
 
         private bool LoadQualificationsExclusions()
         {
-			object[]objs=mc.Execute();
-			if(mc.ErrorHasOccured)
+			object[]objs=activityQualificationExclusionRetriever.Execute();
+			if(activityQualificationExclusionRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading QualificationsExclusions"),"AdminAccess");
 				return false;
@@ -600,8 +600,8 @@ namespace ZalriRex.Admin
 
         private bool LoadAgentsLanguages()
         {
-			object[]objs=md.Execute();
-			if(md.ErrorHasOccured)
+			object[]objs=agentLanguageRetriever.Execute();
+			if(agentLanguageRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading AgentsLanguages"),"AdminAccess");
 				return false;
@@ -616,8 +616,8 @@ namespace ZalriRex.Admin
 
         private bool LoadActivitiesSkills()
         {
-			object[]objs=me.Execute();
-			if(me.ErrorHasOccured)
+			object[]objs=activitySkillRetriever.Execute();
+			if(activitySkillRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading ActivitiesSkills"),"AdminAccess");
 				return false;
@@ -632,8 +632,8 @@ namespace ZalriRex.Admin
 
         private bool LoadActivitiesLanguages()
         {
-			object[]objs=mf.Execute();
-			if(mf.ErrorHasOccured)
+			object[]objs=activityLanguageRetriever.Execute();
+			if(activityLanguageRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading ActivitiesLanguages"),"AdminAccess");
 				return false;
@@ -648,8 +648,8 @@ namespace ZalriRex.Admin
 
         private bool LoadActivitiesQueues()
         {
-			object[]objs=mg.Execute();
-			if(mg.ErrorHasOccured)
+			object[]objs=activityQueueRetriever.Execute();
+			if(activityQueueRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading ActivitiesQueues"),"AdminAccess");
 				return false;
@@ -664,8 +664,8 @@ namespace ZalriRex.Admin
 
         private bool LoadAgents()
         {
-			object[]objs=lz.Execute();
-			if(lz.ErrorHasOccured)
+			object[]objs=agentRetriever.Execute();
+			if(agentRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading Agents"),"AdminAccess");
 				return false;
@@ -680,8 +680,8 @@ namespace ZalriRex.Admin
 
         private bool LoadPreprocessors()
         {
-			object[]objs=mk.Execute();
-			if(mk.ErrorHasOccured)
+			object[]objs=preprocessorRetriever.Execute();
+			if(preprocessorRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading Preprocessors"),"AdminAccess");
 				return false;
@@ -696,8 +696,8 @@ namespace ZalriRex.Admin
 
         private bool LoadPlugins()
         {
-			object[]objs=ml.Execute();
-			if(ml.ErrorHasOccured)
+			object[]objs=pluginRetriever.Execute();
+			if(pluginRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading Plugins"),"AdminAccess");
 				return false;
@@ -712,8 +712,8 @@ namespace ZalriRex.Admin
 
         private bool LoadActivities()
         {
-			object[]objs=mh.Execute();
-			if(mh.ErrorHasOccured)
+			object[]objs=activityRetriever.Execute();
+			if(activityRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading Activities"),"AdminAccess");
 				return false;
@@ -728,8 +728,8 @@ namespace ZalriRex.Admin
 
         private bool LoadInboundActivities()
         {
-			object[]objs=mi.Execute();
-			if(mi.ErrorHasOccured)
+			object[]objs=inboundActivityRetriever.Execute();
+			if(inboundActivityRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading InboundActivities"),"AdminAccess");
 				return false;
@@ -744,8 +744,8 @@ namespace ZalriRex.Admin
 
         private bool LoadOutboundActivities()
         {
-			object[]objs=mj.Execute();
-			if(mj.ErrorHasOccured)
+			object[]objs=outboundActivityRetriever.Execute();
+			if(outboundActivityRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading OutboundActivities"),"AdminAccess");
 				return false;
@@ -762,8 +762,8 @@ namespace ZalriRex.Admin
         {
 			// Same contract as the other loaders. False means the loader reported an error and dm
 			// was not touched. True means dm holds every returned record, or is empty.
-			object[]objs=mm.Execute();
-			if(mm.ErrorHasOccured)
+			object[]objs=amdSettingsRetriever.Execute();
+			if(amdSettingsRetriever.ErrorHasOccured)
 			{
 				Monitoring.Log(String.Format("Aborting update process due to error occured when loading AmdSettings"),"AdminAccess");
 				return false;

@@ -19,18 +19,18 @@ namespace ZalriRex.Admin
 
       // The return inside try still runs finally, so the reader lock is released on every path.
       // The same holds for every lookup below.
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
         // Hidden preprocessors are stored with the negated media type: a media value of 2 matches
         // MediaType -2.
-        for (int i = 0; i < fz.Length; i++)
-          if (fz[i].MediaType == -(int)media)
-            return fz[i];
+        for (int i = 0; i < mPreprocessors.Length; i++)
+          if (mPreprocessors[i].MediaType == -(int)media)
+            return mPreprocessors[i];
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -41,22 +41,22 @@ namespace ZalriRex.Admin
     {
       List<AppointmentsArea> list = new List<AppointmentsArea>();
 
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
         // Linear scan that keeps every match in array order. No match gives an empty array, never
         // null.
-        for(int i=0; i<this.gd.Length; i++)
+        for(int i=0; i<this.mAppointmentsAreas.Length; i++)
         {
-          if(this.gd[i].Context.Equals(id))
+          if(this.mAppointmentsAreas[i].Context.Equals(id))
           {
-              list.Add(this.gd[i]);
+              list.Add(this.mAppointmentsAreas[i]);
           }
         }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return list.ToArray();
@@ -67,20 +67,20 @@ namespace ZalriRex.Admin
     {
       List<AppointmentsMember> list = new List<AppointmentsMember>();
 
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for(int i=0; i<this.gf.Length; i++)
+        for(int i=0; i<this.mAppointmentsMembers.Length; i++)
         {
-          if(this.gf[i].Context.Equals(id))
+          if(this.mAppointmentsMembers[i].Context.Equals(id))
           {
-            list.Add(this.gf[i]);
+            list.Add(this.mAppointmentsMembers[i]);
           }
         }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return list.ToArray();
@@ -91,20 +91,20 @@ namespace ZalriRex.Admin
     {
       List<AppointmentsSkill> list = new List<AppointmentsSkill>();
 
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for(int i=0; i<this.gh.Length; i++)
+        for(int i=0; i<this.mAppointmentsSkills.Length; i++)
         {
-          if(this.gh[i].Context.Equals(id))
+          if(this.mAppointmentsSkills[i].Context.Equals(id))
           {
-              list.Add(this.gh[i]);
+              list.Add(this.mAppointmentsSkills[i]);
           }
         }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return list.ToArray();
@@ -115,20 +115,20 @@ namespace ZalriRex.Admin
     {
       List<AppointmentsLanguage> list = new List<AppointmentsLanguage>();
 
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for(int i=0; i<this.gj.Length; i++)
+        for(int i=0; i<this.mAppointmentsLanguages.Length; i++)
         {
-          if(this.gj[i].Context.Equals(id))
+          if(this.mAppointmentsLanguages[i].Context.Equals(id))
           {
-              list.Add(this.gj[i]);
+              list.Add(this.mAppointmentsLanguages[i]);
           }
         }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return list.ToArray();
@@ -139,21 +139,21 @@ namespace ZalriRex.Admin
     {
       List<AppointmentsMember> list = new List<AppointmentsMember>();
 
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
 
-        // gg links members to areas. GetAppointmentsMember takes the reader lock again on this
+        // mAppointmentsRelations links members to areas. GetAppointmentsMember takes the reader lock again on this
         // thread, which ReaderWriterLock allows as a nested acquisition. A MemberId with no
         // matching member adds a null element.
-        for (int i = 0; i < this.gg.Length; i++)
-          if (this.gg[i].AreaId.Equals(id))
-              list.Add(GetAppointmentsMember(this.gg[i].MemberId));
+        for (int i = 0; i < this.mAppointmentsRelations.Length; i++)
+          if (this.mAppointmentsRelations[i].AreaId.Equals(id))
+              list.Add(GetAppointmentsMember(this.mAppointmentsRelations[i].MemberId));
         
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return list.ToArray();
@@ -164,21 +164,21 @@ namespace ZalriRex.Admin
     {
       List<AppointmentsMember> list = new List<AppointmentsMember>();
 
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
         // Same nested lock use as the area lookup; an unresolved MemberId adds a null element.
-        for(int i=0; i<this.gi.Length; i++)
+        for(int i=0; i<this.mAppointmentsMemberSkills.Length; i++)
         {
-          if(this.gi[i].SkillId.Equals(id))
+          if(this.mAppointmentsMemberSkills[i].SkillId.Equals(id))
           {
-              list.Add(GetAppointmentsMember(this.gi[i].MemberId));
+              list.Add(GetAppointmentsMember(this.mAppointmentsMemberSkills[i].MemberId));
           }
         }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return list.ToArray();
@@ -189,20 +189,20 @@ namespace ZalriRex.Admin
     {
       List<AppointmentsMember> list = new List<AppointmentsMember>();
 
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for(int i=0; i<this.gk.Length; i++)
+        for(int i=0; i<this.mAppointmentsMemberLanguages.Length; i++)
         {
-          if(this.gk[i].LanguageId.Equals(id))
+          if(this.mAppointmentsMemberLanguages[i].LanguageId.Equals(id))
           {
-            list.Add(GetAppointmentsMember(this.gk[i].MemberId));
+            list.Add(GetAppointmentsMember(this.mAppointmentsMemberLanguages[i].MemberId));
           }
         }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return list.ToArray();
@@ -213,21 +213,21 @@ namespace ZalriRex.Admin
     {
       List<AppointmentsArea> list = new List<AppointmentsArea>();
 
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
         // Same nested lock use; an AreaId with no matching area adds a null element.
-        for(int i=0; i<this.gg.Length; i++)
+        for(int i=0; i<this.mAppointmentsRelations.Length; i++)
         {
-          if(this.gg[i].MemberId.Equals(id))
+          if(this.mAppointmentsRelations[i].MemberId.Equals(id))
           {
-              list.Add(GetAppointmentsArea(this.gg[i].AreaId));
+              list.Add(GetAppointmentsArea(this.mAppointmentsRelations[i].AreaId));
           }
         }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return list.ToArray();
@@ -247,15 +247,15 @@ namespace ZalriRex.Admin
       {
         string campId = activity.CampaignId;
 
-        au.AcquireReaderLock(Timeout.Infinite);
+        mLock.AcquireReaderLock(Timeout.Infinite);
         try
         {
-          foreach (var outba in this.fw)
+          foreach (var outba in this.mOutboundActivities)
           {
             if (outba.Value.CampaignId.Equals(campId))
             {
               // The activity itself is left out. All others in its campaign are returned, those
-              // from fw first and then those from fv.
+              // from mOutboundActivities first and then those from mInboundActivities.
               if (!outba.Value.Id.Equals(activityId))
               {
                 list.Add(outba.Value);
@@ -263,20 +263,20 @@ namespace ZalriRex.Admin
             }
           }
 
-          for (int i = 0; i < this.fv.Length; i++)
+          for (int i = 0; i < this.mInboundActivities.Length; i++)
           {
-            if (this.fv[i].CampaignId.Equals(campId))
+            if (this.mInboundActivities[i].CampaignId.Equals(campId))
             {
-              if (!this.fv[i].Id.Equals(activityId))
+              if (!this.mInboundActivities[i].Id.Equals(activityId))
               {
-                list.Add(this.fv[i]);
+                list.Add(this.mInboundActivities[i]);
               }
             }
           }
         }
         finally
         {
-          au.ReleaseReaderLock();
+          mLock.ReleaseReaderLock();
         }
       }
 
@@ -292,10 +292,10 @@ namespace ZalriRex.Admin
       {
         string campId = activity.CampaignId;
 
-        au.AcquireReaderLock(Timeout.Infinite);
+        mLock.AcquireReaderLock(Timeout.Infinite);
         try
         {
-          foreach (var outba in this.fw)
+          foreach (var outba in this.mOutboundActivities)
           {
             if (outba.Value.CampaignId.Equals(campId))
             {
@@ -308,7 +308,7 @@ namespace ZalriRex.Admin
         }
         finally
         {
-          au.ReleaseReaderLock();
+          mLock.ReleaseReaderLock();
         }
       }
 
@@ -320,10 +320,10 @@ namespace ZalriRex.Admin
     {
       List<OutboundActivity> list = new List<OutboundActivity>();
 
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-          foreach (var outba in this.fw)
+          foreach (var outba in this.mOutboundActivities)
           {
           if (outba.Value.CampaignId.Equals(campId))
           {
@@ -333,7 +333,7 @@ namespace ZalriRex.Admin
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return list.ToArray();
@@ -344,10 +344,10 @@ namespace ZalriRex.Admin
     {
       List<OutboundActivity> list = new List<OutboundActivity>();
 
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-          foreach (var outba in this.fw)
+          foreach (var outba in this.mOutboundActivities)
           {
           if (outba.Value.CampaignId.Equals(campId))
           {
@@ -359,7 +359,7 @@ namespace ZalriRex.Admin
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return list.ToArray();
@@ -369,16 +369,16 @@ namespace ZalriRex.Admin
     {
       List<ActivitySkill> list = new List<ActivitySkill>();
 
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.fr.Length; i++)
-          if (this.fr[i].ActivityId.Equals(activityId))
-            list.Add(this.fr[i]);
+        for (int i = 0; i < this.mActivitiesSkills.Length; i++)
+          if (this.mActivitiesSkills[i].ActivityId.Equals(activityId))
+            list.Add(this.mActivitiesSkills[i]);
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return list.ToArray();
@@ -389,16 +389,16 @@ namespace ZalriRex.Admin
     {
       List<ActivityLanguage> list = new List<ActivityLanguage>();
 
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.fs.Length; i++)
-          if (this.fs[i].ActivityId.Equals(activityId))
-            list.Add(this.fs[i]);
+        for (int i = 0; i < this.mActivitiesLanguages.Length; i++)
+          if (this.mActivitiesLanguages[i].ActivityId.Equals(activityId))
+            list.Add(this.mActivitiesLanguages[i]);
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return list.ToArray();
@@ -409,22 +409,22 @@ namespace ZalriRex.Admin
     {
       List<IActivity> list = new List<IActivity>();
 
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-          foreach (var outba in this.fw)
+          foreach (var outba in this.mOutboundActivities)
           {
           if (outba.Value.CampaignId.Equals(campId))
             list.Add(outba.Value);
         }
 
-        for (int i = 0; i < this.fv.Length; i++)
-          if (this.fv[i].CampaignId.Equals(campId))
-            list.Add(this.fv[i]);
+        for (int i = 0; i < this.mInboundActivities.Length; i++)
+          if (this.mInboundActivities[i].CampaignId.Equals(campId))
+            list.Add(this.mInboundActivities[i]);
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return list.ToArray();
@@ -666,18 +666,18 @@ namespace ZalriRex.Admin
     {
       List<ClosedAction> list = new List<ClosedAction>();
 
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        // Filters the gc array by ActivityId. It does not read an activity's own ClosedActions,
+        // Filters the mClosedActions array by ActivityId. It does not read an activity's own ClosedActions,
         // which is what CheckPlanning uses.
-        for (int i = 0; i < this.gc.Length; i++)
-          if (this.gc[i].ActivityId.Equals(activityId))
-            list.Add(this.gc[i]);
+        for (int i = 0; i < this.mClosedActions.Length; i++)
+          if (this.mClosedActions[i].ActivityId.Equals(activityId))
+            list.Add(this.mClosedActions[i]);
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return list.ToArray();
@@ -686,20 +686,20 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public Attachment GetAttachment(string attachId)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
         // The first entry with a matching Id wins. No match, or a null id, returns null, because
         // Equals(null) is false.
-        for (int i = 0; i < this.dy.Length; i++)
-          if (this.dy[i].Id.Equals(attachId))
+        for (int i = 0; i < this.mAttachments.Length; i++)
+          if (this.mAttachments[i].Id.Equals(attachId))
           {
-            return this.dy[i];
+            return this.mAttachments[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -708,18 +708,18 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public PredefinedText GetPredefinedText(string predefinedId)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.dz.Length; i++)
-          if (this.dz[i].Id.Equals(predefinedId))
+        for (int i = 0; i < this.mPredefinedTexts.Length; i++)
+          if (this.mPredefinedTexts[i].Id.Equals(predefinedId))
           {
-            return this.dz[i];
+            return this.mPredefinedTexts[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -728,16 +728,16 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public Campaign GetCampaign(string campaignId)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.ea.Length; i++)
-          if (this.ea[i].Id.Equals(campaignId))
-                return this.ea[i];
+        for (int i = 0; i < this.mCampaigns.Length; i++)
+          if (this.mCampaigns[i].Id.Equals(campaignId))
+                return this.mCampaigns[i];
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -745,26 +745,26 @@ namespace ZalriRex.Admin
 
     private Campaign FindCampaign(string campaignId)
     {
-      // Scans bm rather than the ea array that GetCampaign uses, and takes no lock.
-      for (int i = 0; i < this.bm.Length; i++)
-        if (this.bm[i].Id.Equals(campaignId))
-          return this.bm[i];
+      // Scans campaigns rather than the mCampaigns array that GetCampaign uses, and takes no lock.
+      for (int i = 0; i < this.campaigns.Length; i++)
+        if (this.campaigns[i].Id.Equals(campaignId))
+          return this.campaigns[i];
       return null;
     }
 
     ////////////////////////////////////////////////////////// 
     public virtual Agent GetAgent(string agentId)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.fm.Length; i++)
-          if (this.fm[i].Id.Equals(agentId))
-                return this.fm[i];
+        for (int i = 0; i < this.mAgents.Length; i++)
+          if (this.mAgents[i].Id.Equals(agentId))
+                return this.mAgents[i];
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -773,7 +773,7 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public Right GetRight(string rightId)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
         for (int i = 0; i < this.fh.Length; i++)
@@ -784,7 +784,7 @@ namespace ZalriRex.Admin
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -793,18 +793,18 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public Language GetLanguage(string languageId)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.fj.Length; i++)
-          if (this.fj[i].Id.Equals(languageId))
+        for (int i = 0; i < this.mLanguages.Length; i++)
+          if (this.mLanguages[i].Id.Equals(languageId))
           {
-            return this.fj[i];
+            return this.mLanguages[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -813,18 +813,18 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public Skill GetSkill(string skillId)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.fi.Length; i++)
-          if (this.fi[i].Id.Equals(skillId))
+        for (int i = 0; i < this.mSkills.Length; i++)
+          if (this.mSkills[i].Id.Equals(skillId))
           {
-            return this.fi[i];
+            return this.mSkills[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -833,18 +833,18 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public Prompt GetPrompt(string skillId)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.fk.Length; i++)
-          if (this.fk[i].Id.Equals(skillId))
+        for (int i = 0; i < this.mPrompts.Length; i++)
+          if (this.mPrompts[i].Id.Equals(skillId))
           {
-            return this.fk[i];
+            return this.mPrompts[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -853,18 +853,18 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public Queue GetQueue(string queueId)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.eb.Length; i++)
-          if (this.eb[i].Id.Equals(queueId))
+        for (int i = 0; i < this.mQueues.Length; i++)
+          if (this.mQueues[i].Id.Equals(queueId))
           {
-            return this.eb[i];
+            return this.mQueues[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -873,18 +873,18 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public Pause GetPause(string pauseId)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.ec.Length; i++)
-          if (this.ec[i].Id.Equals(pauseId))
+        for (int i = 0; i < this.mPauses.Length; i++)
+          if (this.mPauses[i].Id.Equals(pauseId))
           {
-            return this.ec[i];
+            return this.mPauses[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -893,18 +893,18 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public Setting GetSetting(string pauseId)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.ee.Length; i++)
-          if (this.ee[i].Id.Equals(pauseId))
+        for (int i = 0; i < this.mSettings.Length; i++)
+          if (this.mSettings[i].Id.Equals(pauseId))
           {
-            return this.ee[i];
+            return this.mSettings[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -913,18 +913,18 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public Carrier GetCarrier(string carrierId)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.ef.Length; i++)
-          if (this.ef[i].Id.Equals(carrierId))
+        for (int i = 0; i < this.mCarriers.Length; i++)
+          if (this.mCarriers[i].Id.Equals(carrierId))
           {
-            return ef[i];
+            return mCarriers[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -933,21 +933,21 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public NumberingPlanEntry GetNumberingPlanEntry(string numberingPlanEntryId, string carrierID)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
         // Both the entry id and the carrier must match, so the same id under another carrier is
         // not returned.
-        for (int i = 0; i < this.eg.Length; i++)
-          if (this.eg[i].Id.Equals(numberingPlanEntryId))
+        for (int i = 0; i < this.mNumberingPlanEntries.Length; i++)
+          if (this.mNumberingPlanEntries[i].Id.Equals(numberingPlanEntryId))
           {
-            if (this.eg[i].CarrierId.Equals(carrierID))
-              return this.eg[i];
+            if (this.mNumberingPlanEntries[i].CarrierId.Equals(carrierID))
+              return this.mNumberingPlanEntries[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -1148,7 +1148,7 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public NumberFormat GetNumberFormat(string numberFormatId)
     {
-      // The three built-in formats are answered without the lock and without reading ei, so they
+      // The three built-in formats are answered without the lock and without reading mNumberFormats, so they
       // take precedence over a configured format with the same id. Each is built on first request
       // and then reused from mx, my or mz.
       if ("Global++++++++++++++++++++++++++".Equals(numberFormatId))
@@ -1187,18 +1187,18 @@ namespace ZalriRex.Admin
         return mz;
       }
 
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.ei.Length; i++)
-          if (this.ei[i].Id.Equals(numberFormatId))
+        for (int i = 0; i < this.mNumberFormats.Length; i++)
+          if (this.mNumberFormats[i].Id.Equals(numberFormatId))
           {
-            return ei[i];
+            return mNumberFormats[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -1207,20 +1207,20 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public virtual Qualification GetQualification(string qualificationId)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.eq.Length; i++)
-          if (this.eq[i].Id.Equals(qualificationId))
+        for (int i = 0; i < this.mQualifications.Length; i++)
+          if (this.mQualifications[i].Id.Equals(qualificationId))
           {
             // PrepareTree runs on every lookup, on the shared entry, before it is returned.
-            eq[i].PrepareTree(Qualifications);
-            return eq[i];
+            mQualifications[i].PrepareTree(Qualifications);
+            return mQualifications[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -1229,18 +1229,18 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public Phone GetPhone(string phoneId)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.er.Length; i++)
-          if (this.er[i].Id.Equals(phoneId))
+        for (int i = 0; i < this.mPhones.Length; i++)
+          if (this.mPhones[i].Id.Equals(phoneId))
           {
-            return this.er[i];
+            return this.mPhones[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -1249,18 +1249,18 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public Location GetLocation(string locationId)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.ez.Length; i++)
-          if (this.ez[i].Id.Equals(locationId))
+        for (int i = 0; i < this.mLocations.Length; i++)
+          if (this.mLocations[i].Id.Equals(locationId))
           {
-            return (Location)this.ez[i];
+            return (Location)this.mLocations[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -1269,18 +1269,18 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public AppointmentsContext GetAppointmentsContext(string id)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.ge.Length; i++)
-          if (this.ge[i].Id.Equals(id))
+        for (int i = 0; i < this.mAppointmentsContexts.Length; i++)
+          if (this.mAppointmentsContexts[i].Id.Equals(id))
           {
-            return this.ge[i];
+            return this.mAppointmentsContexts[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -1289,18 +1289,18 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public AppointmentsArea GetAppointmentsArea(string id)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.gd.Length; i++)
-          if (this.gd[i].Id.Equals(id))
+        for (int i = 0; i < this.mAppointmentsAreas.Length; i++)
+          if (this.mAppointmentsAreas[i].Id.Equals(id))
           {
-              return this.gd[i];
+              return this.mAppointmentsAreas[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -1309,18 +1309,18 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public AppointmentsMember GetAppointmentsMember(string id)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.gf.Length; i++)
-          if (this.gf[i].Id.Equals(id))
+        for (int i = 0; i < this.mAppointmentsMembers.Length; i++)
+          if (this.mAppointmentsMembers[i].Id.Equals(id))
           {
-            return this.gf[i];
+            return this.mAppointmentsMembers[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -1329,18 +1329,18 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public AppointmentsSkill GetAppointmentsSkill(string id)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.gh.Length; i++)
-          if (this.gh[i].Id.Equals(id))
+        for (int i = 0; i < this.mAppointmentsSkills.Length; i++)
+          if (this.mAppointmentsSkills[i].Id.Equals(id))
           {
-            return this.gh[i];
+            return this.mAppointmentsSkills[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -1349,18 +1349,18 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public AppointmentsLanguage GetAppointmentsLanguage(string id)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.gj.Length; i++)
-          if (this.gj[i].Id.Equals(id))
+        for (int i = 0; i < this.mAppointmentsLanguages.Length; i++)
+          if (this.mAppointmentsLanguages[i].Id.Equals(id))
           {
-            return this.gj[i];
+            return this.mAppointmentsLanguages[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -1374,26 +1374,26 @@ namespace ZalriRex.Admin
       if (activityId == null)
         return null;
             
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
         OutboundActivity outAct;
-        // fw is keyed by activity id and searched first, so an id present in both fw and fv
+        // mOutboundActivities is keyed by activity id and searched first, so an id present in both mOutboundActivities and mInboundActivities
         // resolves to the outbound entry.
-        if (this.fw.TryGetValue(activityId, out outAct))
+        if (this.mOutboundActivities.TryGetValue(activityId, out outAct))
         {
           return outAct;
         }
 
-        for (int i = 0; i < this.fv.Length; i++)
-          if (this.fv[i].Id.Equals(activityId))
+        for (int i = 0; i < this.mInboundActivities.Length; i++)
+          if (this.mInboundActivities[i].Id.Equals(activityId))
           {
-              return this.fv[i];
+              return this.mInboundActivities[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -1402,18 +1402,18 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public virtual Team GetTeam(string teamId)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.fc.Length; i++)
-          if (this.fc[i].Id.Equals(teamId))
+        for (int i = 0; i < this.mTeams.Length; i++)
+          if (this.mTeams[i].Id.Equals(teamId))
           {
-            return this.fc[i];
+            return this.mTeams[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;
@@ -1422,18 +1422,18 @@ namespace ZalriRex.Admin
     ////////////////////////////////////////////////////////// 
     public Resource GetResource(string resourceId)
     {
-      au.AcquireReaderLock(Timeout.Infinite);
+      mLock.AcquireReaderLock(Timeout.Infinite);
       try
       {
-        for (int i = 0; i < this.ey.Length; i++)
-          if (this.ey[i].Id.Equals(resourceId))
+        for (int i = 0; i < this.mResources.Length; i++)
+          if (this.mResources[i].Id.Equals(resourceId))
           {
-            return (Resource)this.ey[i];
+            return (Resource)this.mResources[i];
           }
       }
       finally
       {
-        au.ReleaseReaderLock();
+        mLock.ReleaseReaderLock();
       }
 
       return null;

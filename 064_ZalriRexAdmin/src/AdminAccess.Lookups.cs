@@ -12,7 +12,7 @@ namespace ZalriRex.Admin
         #region Get
 
         /// <summary>
-        /// All lookups in this class read the cached arrays under the au reader lock with an
+        /// All lookups in this class read the cached arrays under the mLock reader lock with an
         /// infinite timeout (-1), and release it in finally so an exception cannot leave the lock
         /// held. Results are copied into new arrays, but the objects inside them are shared with
         /// the cache.
@@ -23,25 +23,25 @@ namespace ZalriRex.Admin
 
             // The -1 timeout means this call waits for a writer indefinitely instead of timing
             // out.
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < eb.Length; i++)
+                for (int i = 0; i < mQueues.Length; i++)
                 {
                     // Only queues that are both active and of the requested media type are
                     // returned.
-                    if (eb[i].Active)
+                    if (mQueues[i].Active)
                     {
-                        if (eb[i].Type == media)
+                        if (mQueues[i].Type == media)
                         {
-                            Found.Add(eb[i]);
+                            Found.Add(mQueues[i]);
                         }
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
 
             return (Found.ToArray());
@@ -49,11 +49,11 @@ namespace ZalriRex.Admin
 
         private Campaign GetCampaignInLockedZone(string A)
         {
-            for (int i = 0; i < bm.Length; i++)
+            for (int i = 0; i < campaigns.Length; i++)
             {
-                if (bm[i].Id.Equals(A))
+                if (campaigns[i].Id.Equals(A))
                 {
-                    return (bm[i]);
+                    return (campaigns[i]);
                 }
             }
             return (null);
@@ -65,20 +65,20 @@ namespace ZalriRex.Admin
         {
             List<Preprocessor> Found = new List<Preprocessor>();
 
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < fz.Length; i++)
+                for (int i = 0; i < mPreprocessors.Length; i++)
                 {
-                    if (fz[i].Type == media)
+                    if (mPreprocessors[i].Type == media)
                     {
-                        Found.Add(fz[i]);
+                        Found.Add(mPreprocessors[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
 
             return (Found.ToArray());
@@ -90,20 +90,20 @@ namespace ZalriRex.Admin
         /// </summary>
         public Preprocessor GetHiddenPreprocessor(MediaType media)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < fz.Length; i++)
+                for (int i = 0; i < mPreprocessors.Length; i++)
                 {
-                    if (fz[i].MediaType == -(int)media)
+                    if (mPreprocessors[i].MediaType == -(int)media)
                     {
-                        return (fz[i]);
+                        return (mPreprocessors[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
 
             return (null);
@@ -121,20 +121,20 @@ namespace ZalriRex.Admin
         {
             List<AppointmentsArea> Found = new List<AppointmentsArea>();
 
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < gd.Length; i++)
+                for (int i = 0; i < mAppointmentsAreas.Length; i++)
                 {
-                    if (gd[i].Context.Equals(id))
+                    if (mAppointmentsAreas[i].Context.Equals(id))
                     {
-                        Found.Add(gd[i]);
+                        Found.Add(mAppointmentsAreas[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
 
             return (Found.ToArray());
@@ -144,20 +144,20 @@ namespace ZalriRex.Admin
         {
             List<AppointmentsMember> Found = new List<AppointmentsMember>();
 
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < gf.Length; i++)
+                for (int i = 0; i < mAppointmentsMembers.Length; i++)
                 {
-                    if (gf[i].Context.Equals(id))
+                    if (mAppointmentsMembers[i].Context.Equals(id))
                     {
-                        Found.Add(gf[i]);
+                        Found.Add(mAppointmentsMembers[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
 
             return (Found.ToArray());
@@ -167,20 +167,20 @@ namespace ZalriRex.Admin
         {
             List<AppointmentsSkill> Found = new List<AppointmentsSkill>();
 
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < gh.Length; i++)
+                for (int i = 0; i < mAppointmentsSkills.Length; i++)
                 {
-                    if (gh[i].Context.Equals(id))
+                    if (mAppointmentsSkills[i].Context.Equals(id))
                     {
-                        Found.Add(gh[i]);
+                        Found.Add(mAppointmentsSkills[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
 
             return (Found.ToArray());
@@ -190,20 +190,20 @@ namespace ZalriRex.Admin
         {
             List<AppointmentsLanguage> Found = new List<AppointmentsLanguage>();
 
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < gj.Length; i++)
+                for (int i = 0; i < mAppointmentsLanguages.Length; i++)
                 {
-                    if (gj[i].Context.Equals(id))
+                    if (mAppointmentsLanguages[i].Context.Equals(id))
                     {
-                        Found.Add(gj[i]);
+                        Found.Add(mAppointmentsLanguages[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
 
             return (Found.ToArray());
@@ -218,20 +218,20 @@ namespace ZalriRex.Admin
         {
             List<AppointmentsMember> Found = new List<AppointmentsMember>();
 
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < gg.Length; i++)
+                for (int i = 0; i < mAppointmentsRelations.Length; i++)
                 {
-                    if (gg[i].AreaId.Equals(id))
+                    if (mAppointmentsRelations[i].AreaId.Equals(id))
                     {
-                        Found.Add(GetAppointmentsMember(gg[i].MemberId));
+                        Found.Add(GetAppointmentsMember(mAppointmentsRelations[i].MemberId));
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
 
             return (Found.ToArray());
@@ -244,20 +244,20 @@ namespace ZalriRex.Admin
         {
             List<AppointmentsMember> Found = new List<AppointmentsMember>();
 
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < gi.Length; i++)
+                for (int i = 0; i < mAppointmentsMemberSkills.Length; i++)
                 {
-                    if (gi[i].SkillId.Equals(id))
+                    if (mAppointmentsMemberSkills[i].SkillId.Equals(id))
                     {
-                        Found.Add(GetAppointmentsMember(gi[i].MemberId));
+                        Found.Add(GetAppointmentsMember(mAppointmentsMemberSkills[i].MemberId));
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
 
             return (Found.ToArray());
@@ -270,20 +270,20 @@ namespace ZalriRex.Admin
         {
             List<AppointmentsMember> Found = new List<AppointmentsMember>();
 
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < gk.Length; i++)
+                for (int i = 0; i < mAppointmentsMemberLanguages.Length; i++)
                 {
-                    if (gk[i].LanguageId.Equals(id))
+                    if (mAppointmentsMemberLanguages[i].LanguageId.Equals(id))
                     {
-                        Found.Add(GetAppointmentsMember(gk[i].MemberId));
+                        Found.Add(GetAppointmentsMember(mAppointmentsMemberLanguages[i].MemberId));
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
 
             return (Found.ToArray());
@@ -296,20 +296,20 @@ namespace ZalriRex.Admin
         {
             List<AppointmentsArea> Found = new List<AppointmentsArea>();
 
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < gg.Length; i++)
+                for (int i = 0; i < mAppointmentsRelations.Length; i++)
                 {
-                    if (gg[i].MemberId.Equals(id))
+                    if (mAppointmentsRelations[i].MemberId.Equals(id))
                     {
-                        Found.Add(GetAppointmentsArea(gg[i].AreaId));
+                        Found.Add(GetAppointmentsArea(mAppointmentsRelations[i].AreaId));
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
 
             return (Found.ToArray());
@@ -320,7 +320,7 @@ namespace ZalriRex.Admin
         #region Activities
 
         /// <summary>
-        /// Returns the other activities in the same campaign, outbound first and then those in fv,
+        /// Returns the other activities in the same campaign, outbound first and then those in mInboundActivities,
         /// excluding the given activity itself. An unknown activity gives an empty array. The
         /// campaign is read before the lock is taken.
         /// </summary>
@@ -333,27 +333,27 @@ namespace ZalriRex.Admin
             {
                 string campaignId = activity.CampaignId;
 
-                au.AcquireReaderLock(-1);
+                mLock.AcquireReaderLock(-1);
                 try
                 {
-                    foreach (KeyValuePair<string, OutboundActivity> kvp in fw)
+                    foreach (KeyValuePair<string, OutboundActivity> kvp in mOutboundActivities)
                     {
                         if (kvp.Value.CampaignId.Equals(campaignId) && !kvp.Value.Id.Equals(activityId))
                         {
                             Found.Add(kvp.Value);
                         }
                     }
-                    for (int i = 0; i < fv.Length; i++)
+                    for (int i = 0; i < mInboundActivities.Length; i++)
                     {
-                        if (fv[i].CampaignId.Equals(campaignId) && !fv[i].Id.Equals(activityId))
+                        if (mInboundActivities[i].CampaignId.Equals(campaignId) && !mInboundActivities[i].Id.Equals(activityId))
                         {
-                            Found.Add(fv[i]);
+                            Found.Add(mInboundActivities[i]);
                         }
                     }
                 }
                 finally
                 {
-                    au.ReleaseReaderLock();
+                    mLock.ReleaseReaderLock();
                 }
             }
 
@@ -373,10 +373,10 @@ namespace ZalriRex.Admin
             {
                 string campaignId = activity.CampaignId;
 
-                au.AcquireReaderLock(-1);
+                mLock.AcquireReaderLock(-1);
                 try
                 {
-                    foreach (KeyValuePair<string, OutboundActivity> kvp in fw)
+                    foreach (KeyValuePair<string, OutboundActivity> kvp in mOutboundActivities)
                     {
                         if (kvp.Value.CampaignId.Equals(campaignId) && !kvp.Key.Equals(activityId))
                         {
@@ -386,7 +386,7 @@ namespace ZalriRex.Admin
                 }
                 finally
                 {
-                    au.ReleaseReaderLock();
+                    mLock.ReleaseReaderLock();
                 }
             }
 
@@ -397,10 +397,10 @@ namespace ZalriRex.Admin
         {
             List<OutboundActivity> Found = new List<OutboundActivity>();
 
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                foreach (KeyValuePair<string, OutboundActivity> kvp in fw)
+                foreach (KeyValuePair<string, OutboundActivity> kvp in mOutboundActivities)
                 {
                     if (kvp.Value.CampaignId.Equals(campId))
                     {
@@ -410,7 +410,7 @@ namespace ZalriRex.Admin
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
 
             return (Found.ToArray());
@@ -423,10 +423,10 @@ namespace ZalriRex.Admin
         {
             List<OutboundActivity> Found = new List<OutboundActivity>();
 
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                foreach (KeyValuePair<string, OutboundActivity> kvp in fw)
+                foreach (KeyValuePair<string, OutboundActivity> kvp in mOutboundActivities)
                 {
                     if (kvp.Value.CampaignId.Equals(campId) && kvp.Value.State > 0)
                     {
@@ -436,7 +436,7 @@ namespace ZalriRex.Admin
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
 
             return (Found.ToArray());
@@ -446,10 +446,10 @@ namespace ZalriRex.Admin
         {
             List<ActivitySkill> Found = new List<ActivitySkill>();
 
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                foreach (ActivitySkill activitySkill in fr)
+                foreach (ActivitySkill activitySkill in mActivitiesSkills)
                 {
                     if (activitySkill.ActivityId.Equals(activityId))
                     {
@@ -459,7 +459,7 @@ namespace ZalriRex.Admin
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
 
             return (Found.ToArray());
@@ -469,10 +469,10 @@ namespace ZalriRex.Admin
         {
             List<ActivityLanguage> Found = new List<ActivityLanguage>();
 
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                foreach (ActivityLanguage activityLanguage in fs)
+                foreach (ActivityLanguage activityLanguage in mActivitiesLanguages)
                 {
                     if (activityLanguage.ActivityId.Equals(activityId))
                     {
@@ -482,40 +482,40 @@ namespace ZalriRex.Admin
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
 
             return (Found.ToArray());
         }
 
         /// <summary>
-        /// Outbound activities come first in the result, followed by those from fv.
+        /// Outbound activities come first in the result, followed by those from mInboundActivities.
         /// </summary>
         public IActivity[] GetActivities(string campId)
         {
             List<IActivity> Found = new List<IActivity>();
 
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                foreach (KeyValuePair<string, OutboundActivity> kvp in fw)
+                foreach (KeyValuePair<string, OutboundActivity> kvp in mOutboundActivities)
                 {
                     if (kvp.Value.CampaignId.Equals(campId))
                     {
                         Found.Add(kvp.Value);
                     }
                 }
-                for (int i = 0; i < fv.Length; i++)
+                for (int i = 0; i < mInboundActivities.Length; i++)
                 {
-                    if (fv[i].CampaignId.Equals(campId))
+                    if (mInboundActivities[i].CampaignId.Equals(campId))
                     {
-                        Found.Add(fv[i]);
+                        Found.Add(mInboundActivities[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
 
             return (Found.ToArray());
@@ -750,27 +750,27 @@ namespace ZalriRex.Admin
         }
 
         /// <summary>
-        /// Reads gc directly, unlike CheckPlanning, which uses the activity's own ClosedActions
+        /// Reads mClosedActions directly, unlike CheckPlanning, which uses the activity's own ClosedActions
         /// list.
         /// </summary>
         public ClosedAction[] GetClosedActions(string activityId)
         {
             List<ClosedAction> Found = new List<ClosedAction>();
 
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < gc.Length; i++)
+                for (int i = 0; i < mClosedActions.Length; i++)
                 {
-                    if (gc[i].ActivityId.Equals(activityId))
+                    if (mClosedActions[i].ActivityId.Equals(activityId))
                     {
-                        Found.Add(gc[i]);
+                        Found.Add(mClosedActions[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
 
             return (Found.ToArray());
@@ -783,60 +783,60 @@ namespace ZalriRex.Admin
         /// </summary>
         public Attachment GetAttachment(string attachId)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < dy.Length; i++)
+                for (int i = 0; i < mAttachments.Length; i++)
                 {
-                    if (dy[i].Id.Equals(attachId))
+                    if (mAttachments[i].Id.Equals(attachId))
                     {
-                        return (dy[i]);
+                        return (mAttachments[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }
 
         public PredefinedText GetPredefinedText(string predefinedId)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < dz.Length; i++)
+                for (int i = 0; i < mPredefinedTexts.Length; i++)
                 {
-                    if (dz[i].Id.Equals(predefinedId))
+                    if (mPredefinedTexts[i].Id.Equals(predefinedId))
                     {
-                        return (dz[i]);
+                        return (mPredefinedTexts[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }
 
         public Campaign GetCampaign(string campaignId)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < ea.Length; i++)
+                for (int i = 0; i < mCampaigns.Length; i++)
                 {
-                    if (ea[i].Id.Equals(campaignId))
+                    if (mCampaigns[i].Id.Equals(campaignId))
                     {
-                        return (ea[i]);
+                        return (mCampaigns[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }
@@ -845,27 +845,27 @@ namespace ZalriRex.Admin
 
         public virtual Agent GetAgent(string agentId)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < fm.Length; i++)
+                for (int i = 0; i < mAgents.Length; i++)
                 {
-                    if (fm[i].Id.Equals(agentId))
+                    if (mAgents[i].Id.Equals(agentId))
                     {
-                        return (fm[i]);
+                        return (mAgents[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }
 
         public Right GetRight(string rightId)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
                 for (int i = 0; i < fh.Length; i++)
@@ -878,47 +878,47 @@ namespace ZalriRex.Admin
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }
 
         public Language GetLanguage(string languageId)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < fj.Length; i++)
+                for (int i = 0; i < mLanguages.Length; i++)
                 {
-                    if (fj[i].Id.Equals(languageId))
+                    if (mLanguages[i].Id.Equals(languageId))
                     {
-                        return (fj[i]);
+                        return (mLanguages[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }
 
         public Skill GetSkill(string skillId)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < fi.Length; i++)
+                for (int i = 0; i < mSkills.Length; i++)
                 {
-                    if (fi[i].Id.Equals(skillId))
+                    if (mSkills[i].Id.Equals(skillId))
                     {
-                        return (fi[i]);
+                        return (mSkills[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }
@@ -928,60 +928,60 @@ namespace ZalriRex.Admin
         /// </summary>
         public Prompt GetPrompt(string skillId)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < fk.Length; i++)
+                for (int i = 0; i < mPrompts.Length; i++)
                 {
-                    if (fk[i].Id.Equals(skillId))
+                    if (mPrompts[i].Id.Equals(skillId))
                     {
-                        return (fk[i]);
+                        return (mPrompts[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }
 
         public Queue GetQueue(string queueId)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < eb.Length; i++)
+                for (int i = 0; i < mQueues.Length; i++)
                 {
-                    if (eb[i].Id.Equals(queueId))
+                    if (mQueues[i].Id.Equals(queueId))
                     {
-                        return (eb[i]);
+                        return (mQueues[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }
 
         public Pause GetPause(string pauseId)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < ec.Length; i++)
+                for (int i = 0; i < mPauses.Length; i++)
                 {
-                    if (ec[i].Id.Equals(pauseId))
+                    if (mPauses[i].Id.Equals(pauseId))
                     {
-                        return (ec[i]);
+                        return (mPauses[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }
@@ -991,40 +991,40 @@ namespace ZalriRex.Admin
         /// </summary>
         public Setting GetSetting(string pauseId)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < ee.Length; i++)
+                for (int i = 0; i < mSettings.Length; i++)
                 {
-                    if (ee[i].Id.Equals(pauseId))
+                    if (mSettings[i].Id.Equals(pauseId))
                     {
-                        return (ee[i]);
+                        return (mSettings[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }
 
         public Carrier GetCarrier(string carrierId)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < ef.Length; i++)
+                for (int i = 0; i < mCarriers.Length; i++)
                 {
-                    if (ef[i].Id.Equals(carrierId))
+                    if (mCarriers[i].Id.Equals(carrierId))
                     {
-                        return (ef[i]);
+                        return (mCarriers[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }
@@ -1037,20 +1037,20 @@ namespace ZalriRex.Admin
         /// </summary>
         public NumberingPlanEntry GetNumberingPlanEntry(string numberingPlanEntryId, string carrierID)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < eg.Length; i++)
+                for (int i = 0; i < mNumberingPlanEntries.Length; i++)
                 {
-                    if (eg[i].Id.Equals(numberingPlanEntryId) && eg[i].CarrierId.Equals(carrierID))
+                    if (mNumberingPlanEntries[i].Id.Equals(numberingPlanEntryId) && mNumberingPlanEntries[i].CarrierId.Equals(carrierID))
                     {
-                        return (eg[i]);
+                        return (mNumberingPlanEntries[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }
@@ -1231,7 +1231,7 @@ namespace ZalriRex.Admin
         }
 
         /// <summary>
-        /// The three built-in format ids are answered without consulting ei or taking the lock.
+        /// The three built-in format ids are answered without consulting mNumberFormats or taking the lock.
         /// Each is created on first request and the same instance is returned afterwards.
         /// </summary>
         public NumberFormat GetNumberFormat(string numberFormatId)
@@ -1265,20 +1265,20 @@ namespace ZalriRex.Admin
 
             // Ids other than the built-in ones are looked up in the cached formats. An unknown id
             // gives null.
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < ei.Length; i++)
+                for (int i = 0; i < mNumberFormats.Length; i++)
                 {
-                    if (ei[i].Id.Equals(numberFormatId))
+                    if (mNumberFormats[i].Id.Equals(numberFormatId))
                     {
-                        return (ei[i]);
+                        return (mNumberFormats[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }
@@ -1291,161 +1291,161 @@ namespace ZalriRex.Admin
         /// </summary>
         public virtual Qualification GetQualification(string qualificationId)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < eq.Length; i++)
+                for (int i = 0; i < mQualifications.Length; i++)
                 {
-                    if (eq[i].Id.Equals(qualificationId))
+                    if (mQualifications[i].Id.Equals(qualificationId))
                     {
-                        eq[i].PrepareTree(Qualifications);
-                        return (eq[i]);
+                        mQualifications[i].PrepareTree(Qualifications);
+                        return (mQualifications[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }
 
         public Phone GetPhone(string phoneId)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < er.Length; i++)
+                for (int i = 0; i < mPhones.Length; i++)
                 {
-                    if (er[i].Id.Equals(phoneId))
+                    if (mPhones[i].Id.Equals(phoneId))
                     {
-                        return (er[i]);
+                        return (mPhones[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }
 
         public Location GetLocation(string locationId)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < ez.Length; i++)
+                for (int i = 0; i < mLocations.Length; i++)
                 {
-                    if (ez[i].Id.Equals(locationId))
+                    if (mLocations[i].Id.Equals(locationId))
                     {
-                        return (ez[i]);
+                        return (mLocations[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }
 
         public AppointmentsContext GetAppointmentsContext(string id)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < ge.Length; i++)
+                for (int i = 0; i < mAppointmentsContexts.Length; i++)
                 {
-                    if (ge[i].Id.Equals(id))
+                    if (mAppointmentsContexts[i].Id.Equals(id))
                     {
-                        return (ge[i]);
+                        return (mAppointmentsContexts[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }
 
         public AppointmentsArea GetAppointmentsArea(string id)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < gd.Length; i++)
+                for (int i = 0; i < mAppointmentsAreas.Length; i++)
                 {
-                    if (gd[i].Id.Equals(id))
+                    if (mAppointmentsAreas[i].Id.Equals(id))
                     {
-                        return (gd[i]);
+                        return (mAppointmentsAreas[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }
 
         public AppointmentsMember GetAppointmentsMember(string id)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < gf.Length; i++)
+                for (int i = 0; i < mAppointmentsMembers.Length; i++)
                 {
-                    if (gf[i].Id.Equals(id))
+                    if (mAppointmentsMembers[i].Id.Equals(id))
                     {
-                        return (gf[i]);
+                        return (mAppointmentsMembers[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }
 
         public AppointmentsSkill GetAppointmentsSkill(string id)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < gh.Length; i++)
+                for (int i = 0; i < mAppointmentsSkills.Length; i++)
                 {
-                    if (gh[i].Id.Equals(id))
+                    if (mAppointmentsSkills[i].Id.Equals(id))
                     {
-                        return (gh[i]);
+                        return (mAppointmentsSkills[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }
 
         public AppointmentsLanguage GetAppointmentsLanguage(string id)
         {
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
-                for (int i = 0; i < gj.Length; i++)
+                for (int i = 0; i < mAppointmentsLanguages.Length; i++)
                 {
-                    if (gj[i].Id.Equals(id))
+                    if (mAppointmentsLanguages[i].Id.Equals(id))
                     {
-                        return (gj[i]);
+                        return (mAppointmentsLanguages[i]);
                     }
                 }
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
             return (null);
         }

@@ -553,56 +553,56 @@ public partial class AdminAccess
         {
             this.fy = value;
 
-            this.au.AcquireReaderLock(-1);
+            this.mLock.AcquireReaderLock(-1);
             try
             {
                 var newReverseLookup = new Dictionary<string, Phone>();
                 if (this.fy != null)
                 {
-                    for (var p = 0; p < this.er.Length; p++)
+                    for (var p = 0; p < this.mPhones.Length; p++)
                     {
-                        if (string.IsNullOrEmpty(this.er[p].Address))
+                        if (string.IsNullOrEmpty(this.mPhones[p].Address))
                         {
                             continue;
                         }
 
-                        var key = this.fy(this.er[p].Address);
+                        var key = this.fy(this.mPhones[p].Address);
 
                         if (!newReverseLookup.ContainsKey(key))
                         {
-                            newReverseLookup.Add(key, this.er[p]);
+                            newReverseLookup.Add(key, this.mPhones[p]);
                         }
                     }
                 }
                 else
                 {
-                    for (var p = 0; p < this.er.Length; p++)
+                    for (var p = 0; p < this.mPhones.Length; p++)
                     {
-                        if (string.IsNullOrEmpty(this.er[p].Address))
+                        if (string.IsNullOrEmpty(this.mPhones[p].Address))
                         {
                             continue;
                         }
 
-                        if (!newReverseLookup.ContainsKey(this.er[p].Address))
+                        if (!newReverseLookup.ContainsKey(this.mPhones[p].Address))
                         {
-                            newReverseLookup.Add(this.er[p].Address, this.er[p]);
+                            newReverseLookup.Add(this.mPhones[p].Address, this.mPhones[p]);
                         }
                     }
                 }
 
-                var lc = this.au.UpgradeToWriterLock(-1);
+                var lc = this.mLock.UpgradeToWriterLock(-1);
                 try
                 {
                     this.fx = newReverseLookup;
                 }
                 finally
                 {
-                    this.au.DowngradeFromWriterLock(ref lc);
+                    this.mLock.DowngradeFromWriterLock(ref lc);
                 }
             }
             finally
             {
-                this.au.ReleaseReaderLock();
+                this.mLock.ReleaseReaderLock();
             }
         }
     }
@@ -855,7 +855,7 @@ public partial class AdminAccess
 
         if (this.go != null && this.go != string.Empty)
         {
-            var sqlConnection = this.aq.CreateConnection(null);
+            var sqlConnection = this.dataSession.CreateConnection(null);
             sqlConnection.FireInfoMessageEventOnUserErrors = true;
             sqlConnection.InfoMessage += this.SqlConnection_InfoMessage;
             var sqlCommand = new SqlCommand();

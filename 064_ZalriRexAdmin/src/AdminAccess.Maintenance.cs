@@ -72,7 +72,7 @@ namespace ZalriRex.Admin
 
                 fy = value;
 
-                au.AcquireReaderLock(-1);
+                mLock.AcquireReaderLock(-1);
                 try
                 {
 
@@ -80,39 +80,39 @@ namespace ZalriRex.Admin
                     if (fy != null)
                     {
 
-                        for (int i = 0; i < er.Length; i++)
+                        for (int i = 0; i < mPhones.Length; i++)
                         {
-                            if (!string.IsNullOrEmpty(er[i].Address))
+                            if (!string.IsNullOrEmpty(mPhones[i].Address))
                             {
-                                string ep = fy(er[i].Address);
-                                if (!tmp.ContainsKey(ep)) tmp.Add(ep, er[i]);
+                                string ep = fy(mPhones[i].Address);
+                                if (!tmp.ContainsKey(ep)) tmp.Add(ep, mPhones[i]);
                             }
                         }
                     }
                     else
                     {
-                        for (int i = 0; i < er.Length; i++)
+                        for (int i = 0; i < mPhones.Length; i++)
                         {
-                            if (!string.IsNullOrEmpty(er[i].Address) && !tmp.ContainsKey(er[i].Address))
+                            if (!string.IsNullOrEmpty(mPhones[i].Address) && !tmp.ContainsKey(mPhones[i].Address))
                             {
-                                tmp.Add(er[i].Address, er[i]);
+                                tmp.Add(mPhones[i].Address, mPhones[i]);
                             }
                         }
                     }
 
-                    LockCookie lc = au.UpgradeToWriterLock(-1);
+                    LockCookie lc = mLock.UpgradeToWriterLock(-1);
                     try
                     {
                         fx = tmp;
                     }
                     finally
                     {
-                        au.DowngradeFromWriterLock(ref lc);
+                        mLock.DowngradeFromWriterLock(ref lc);
                     }
                 }
                 finally
                 {
-                    au.ReleaseReaderLock();
+                    mLock.ReleaseReaderLock();
                 }
             }
         }
@@ -163,7 +163,7 @@ namespace ZalriRex.Admin
 
 			if (go != null && go!= string.Empty)
 			{
-				SqlConnection conn = aq.CreateConnection();
+				SqlConnection conn = dataSession.CreateConnection();
 				conn.FireInfoMessageEventOnUserErrors = true;
 				conn.InfoMessage += new SqlInfoMessageEventHandler(conn_InfoMessage);
 				System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand();

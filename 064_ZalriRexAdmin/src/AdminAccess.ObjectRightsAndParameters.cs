@@ -51,7 +51,7 @@ namespace ZalriRex.Admin
                     }
 
                     // Other agents with common teams
-                    foreach (var commonAgent in fm)
+                    foreach (var commonAgent in mAgents)
                     {
                         // Matching the Id alone is not enough. That agent only counts when one of
                         // its own teams is the team being checked.
@@ -142,7 +142,7 @@ namespace ZalriRex.Admin
             // role decides either way, which leaves the decision to the caller. For example, if
             // role A grants Read and role B has Read explicitly false, the answer is false in
             // either order. If B is reached first, A is never examined.
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
                 // Every membership held by the user is visited, so a user in several roles is
@@ -269,7 +269,7 @@ namespace ZalriRex.Admin
             {
                 // Every early return inside the loops passes through this finally, so the reader
                 // lock is released on all paths.
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
 
             // 
@@ -329,7 +329,7 @@ namespace ZalriRex.Admin
             // here. We use a generic right to test if the settings object can be accessed.
             // 
             bool hasGrantedTheRight = false;
-            au.AcquireReaderLock(-1);
+            mLock.AcquireReaderLock(-1);
             try
             {
                 foreach (var roleMember in ff)
@@ -388,7 +388,7 @@ namespace ZalriRex.Admin
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
 
             // 

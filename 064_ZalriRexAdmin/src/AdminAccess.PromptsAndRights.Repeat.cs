@@ -724,10 +724,10 @@ namespace ZalriRex.Admin
 
                 resultIds.Add(campaigns[i].Id);
 
-                hb.AddAllFields();
-                hb.SetObject(campaigns[i]);
+                campaignAdder.AddAllFields();
+                campaignAdder.SetObject(campaigns[i]);
 
-                int nbRawRowsEffected = hb.Execute();
+                int nbRawRowsEffected = campaignAdder.Execute();
 
                 // Campaigns are written one at a time. An exception partway leaves the earlier
                 // campaigns written and SyncUpdate not called.
@@ -749,7 +749,7 @@ namespace ZalriRex.Admin
         {
             string safeDatabaseName = (databaseName ?? string.Empty).Replace("'", "''");
             string safeContextId = (contextId ?? string.Empty).Replace("'", "''");
-            Object result = jo.ExecuteScalar(String.Format("UPDATE AppointmentsContexts SET DatabaseName ='{0}' WHERE Id='{1}'", safeDatabaseName, safeContextId));
+            Object result = appointmentsContextManager.ExecuteScalar(String.Format("UPDATE AppointmentsContexts SET DatabaseName ='{0}' WHERE Id='{1}'", safeDatabaseName, safeContextId));
         }        
         #endregion
 
@@ -813,7 +813,7 @@ namespace ZalriRex.Admin
 
             // The rights are looked up before the reader lock is taken. The finally releases the
             // lock on every early return from the loops.
-            au.AcquireReaderLock(Timeout.Infinite);
+            mLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
                 for (int i = 0; i < ff.Length; i++)
@@ -863,7 +863,7 @@ namespace ZalriRex.Admin
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
         }
 
@@ -876,7 +876,7 @@ namespace ZalriRex.Admin
         /// </summary>
         public bool IsSupervisor(string agentId)
         {
-            au.AcquireReaderLock(Timeout.Infinite);
+            mLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
                 Right supervisorownrights = GetRight("supervisorown+++++++++++++++++++");
@@ -906,7 +906,7 @@ namespace ZalriRex.Admin
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
         }
         #endregion
@@ -914,7 +914,7 @@ namespace ZalriRex.Admin
         #region IsAgent
         public bool IsAgent(string agentId)
         {
-            au.AcquireReaderLock(Timeout.Infinite);
+            mLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
                 Right agentRights = GetRight("agent+++++++++++++++++++++++++++");
@@ -937,7 +937,7 @@ namespace ZalriRex.Admin
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
         }
         #endregion
@@ -945,7 +945,7 @@ namespace ZalriRex.Admin
         #region IsReporter
         public bool IsReporter(string agentId)
         {
-            au.AcquireReaderLock(Timeout.Infinite);
+            mLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
                 Right reportingRights = GetRight("reporting+++++++++++++++++++++++");
@@ -968,7 +968,7 @@ namespace ZalriRex.Admin
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
         }
         #endregion
@@ -976,7 +976,7 @@ namespace ZalriRex.Admin
         #region IsRecorder
         public bool IsRecorder(string agentId)
         {
-            au.AcquireReaderLock(Timeout.Infinite);
+            mLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
                 Right recordingRights = GetRight("recording+++++++++++++++++++++++");
@@ -998,7 +998,7 @@ namespace ZalriRex.Admin
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
         }
         #endregion
@@ -1010,7 +1010,7 @@ namespace ZalriRex.Admin
         /// </summary>
         public bool IsPowerRecorder(string agentId)
         {
-            au.AcquireReaderLock(Timeout.Infinite);
+            mLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
                 Right recordingRights = GetRight("recording+++++++++++++++++++++++");
@@ -1033,7 +1033,7 @@ namespace ZalriRex.Admin
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
         }
         #endregion
@@ -1046,7 +1046,7 @@ namespace ZalriRex.Admin
         /// </summary>
         public int CustomerVisibilityLevel(string agentId)
         {
-            au.AcquireReaderLock(Timeout.Infinite);
+            mLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
                 for (int i = 0; i < ff.Length; i++)
@@ -1067,7 +1067,7 @@ namespace ZalriRex.Admin
             }
             finally
             {
-                au.ReleaseReaderLock();
+                mLock.ReleaseReaderLock();
             }
         }
         #endregion

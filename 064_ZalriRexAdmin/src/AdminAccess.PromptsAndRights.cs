@@ -770,9 +770,9 @@ namespace ZalriRex.Admin
                     campaigns[i].Id = System.Guid.NewGuid().ToString("N");
                 }
                 ids.Add(campaigns[i].Id);
-                this.hb.AddAllFields();
-                this.hb.SetObject(campaigns[i]);
-                int number = this.hb.Execute();
+                this.campaignAdder.AddAllFields();
+                this.campaignAdder.SetObject(campaigns[i]);
+                int number = this.campaignAdder.Execute();
 
 
                 this.A(campaigns[i]);
@@ -793,7 +793,7 @@ namespace ZalriRex.Admin
         /// </summary>
         public void UpdateAppointmentContextDatabase(string contextId, string databaseName)
         {
-            this.jo.ExecuteScalar($"UPDATE AppointmentsContexts SET DatabaseName ='{databaseName?.Replace("'", "''")}' WHERE Id='{contextId?.Replace("'", "''")}'");
+            this.appointmentsContextManager.ExecuteScalar($"UPDATE AppointmentsContexts SET DatabaseName ='{databaseName?.Replace("'", "''")}' WHERE Id='{contextId?.Replace("'", "''")}'");
 
         }
 
@@ -881,7 +881,7 @@ namespace ZalriRex.Admin
             }
             // A timeout of -1 waits without limit. The finally block releases the lock on every
             // path, including the early returns inside the loops.
-            this.au.AcquireReaderLock(-1);
+            this.mLock.AcquireReaderLock(-1);
             bool result;
             try
             {
@@ -944,7 +944,7 @@ namespace ZalriRex.Admin
             }
             finally
             {
-                this.au.ReleaseReaderLock();
+                this.mLock.ReleaseReaderLock();
             }
             return result;
         }
@@ -955,7 +955,7 @@ namespace ZalriRex.Admin
         /// </summary>
         public bool IsSupervisor(string agentId)
         {
-            this.au.AcquireReaderLock(-1);
+            this.mLock.AcquireReaderLock(-1);
             bool result;
             try
             {
@@ -1001,7 +1001,7 @@ namespace ZalriRex.Admin
             }
             finally
             {
-                this.au.ReleaseReaderLock();
+                this.mLock.ReleaseReaderLock();
             }
             return result;
         }
@@ -1011,7 +1011,7 @@ namespace ZalriRex.Admin
         /// </summary>
         public bool IsAgent(string agentId)
         {
-            this.au.AcquireReaderLock(-1);
+            this.mLock.AcquireReaderLock(-1);
             bool result;
             try
             {
@@ -1044,13 +1044,13 @@ namespace ZalriRex.Admin
             }
             finally
             {
-                this.au.ReleaseReaderLock();
+                this.mLock.ReleaseReaderLock();
             }
             return result;
         }
         public bool IsReporter(string agentId)
         {
-            this.au.AcquireReaderLock(-1);
+            this.mLock.AcquireReaderLock(-1);
             bool result;
             try
             {
@@ -1083,13 +1083,13 @@ namespace ZalriRex.Admin
             }
             finally
             {
-                this.au.ReleaseReaderLock();
+                this.mLock.ReleaseReaderLock();
             }
             return result;
         }
         public bool IsRecorder(string agentId)
         {
-            this.au.AcquireReaderLock(-1);
+            this.mLock.AcquireReaderLock(-1);
             bool result;
             try
             {
@@ -1122,7 +1122,7 @@ namespace ZalriRex.Admin
             }
             finally
             {
-                this.au.ReleaseReaderLock();
+                this.mLock.ReleaseReaderLock();
             }
             return result;
         }
@@ -1132,7 +1132,7 @@ namespace ZalriRex.Admin
         /// </summary>
         public bool IsPowerRecorder(string agentId)
         {
-            this.au.AcquireReaderLock(-1);
+            this.mLock.AcquireReaderLock(-1);
             bool result;
             try
             {
@@ -1165,7 +1165,7 @@ namespace ZalriRex.Admin
             }
             finally
             {
-                this.au.ReleaseReaderLock();
+                this.mLock.ReleaseReaderLock();
             }
             return result;
         }
@@ -1177,7 +1177,7 @@ namespace ZalriRex.Admin
         /// </summary>
         public int CustomerVisibilityLevel(string agentId)
         {
-            this.au.AcquireReaderLock(-1);
+            this.mLock.AcquireReaderLock(-1);
             int result;
             try
             {
@@ -1202,7 +1202,7 @@ namespace ZalriRex.Admin
             }
             finally
             {
-                this.au.ReleaseReaderLock();
+                this.mLock.ReleaseReaderLock();
             }
             return result;
         }

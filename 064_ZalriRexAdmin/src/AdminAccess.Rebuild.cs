@@ -60,14 +60,14 @@ namespace ZalriRex.Admin
 			{
 				Monitoring.Log(string.Format("*** Change detected -> rebuilding objects"), "AdminAccess");
 				// groupKeys collects distinct, non-empty keys from all types, in first-seen order.
-				// gl receives it as an array.
+				// mGroupKeys receives it as an array.
 				groupKeys = new List<string>();
 				groupKeysByType = new SortedList<string, List<string>>();
 				maxAccount = 0;
 				account = 0;
 				foreach (TeamCrossPoint crossPoint in cy)
 				{
-					crossPoint.LinkQueue(bn);
+					crossPoint.LinkQueue(queues);
 				}
 				agentNames = new Dictionary<string, string>(cz.Length);
 				for (int i = 0; i < cz.Length; i++)
@@ -144,7 +144,7 @@ namespace ZalriRex.Admin
 				}
 				for (int i = 0; i < dg.Length; i++)
 				{
-					dg[i].Init(bn);
+					dg[i].Init(queues);
 				}
 				groupKeysByType.Add(typeof(Planning).ToString(), new List<string>());
 				for (int i = 0; i < cg.Length; i++)
@@ -257,40 +257,40 @@ namespace ZalriRex.Admin
 					ce[i].LastModifiedByDescription = A(ce[i].LastModifiedBy, agentNames);
 				}
 				groupKeysByType.Add(typeof(CallbackRule).ToString(), new List<string>());
-				for (int i = 0; i < bw.Length; i++)
+				for (int i = 0; i < callbackRules.Length; i++)
 				{
-					if (!(string.IsNullOrEmpty(bw[i].GroupKey)))
+					if (!(string.IsNullOrEmpty(callbackRules[i].GroupKey)))
 					{
-						if (!(groupKeys.Contains(bw[i].GroupKey)))
+						if (!(groupKeys.Contains(callbackRules[i].GroupKey)))
 						{
-							groupKeys.Add(bw[i].GroupKey);
+							groupKeys.Add(callbackRules[i].GroupKey);
 						}
-						if (!(groupKeysByType[typeof(CallbackRule).ToString()].Contains(bw[i].GroupKey)))
+						if (!(groupKeysByType[typeof(CallbackRule).ToString()].Contains(callbackRules[i].GroupKey)))
 						{
-							groupKeysByType[typeof(CallbackRule).ToString()].Add(bw[i].GroupKey);
+							groupKeysByType[typeof(CallbackRule).ToString()].Add(callbackRules[i].GroupKey);
 						}
 					}
-					bw[i].Load(bz);
-					bw[i].CreatorDescription = A(bw[i].CreatorId, agentNames);
-					bw[i].LastModifiedByDescription = A(bw[i].LastModifiedBy, agentNames);
+					callbackRules[i].Load(callbackRuleActions);
+					callbackRules[i].CreatorDescription = A(callbackRules[i].CreatorId, agentNames);
+					callbackRules[i].LastModifiedByDescription = A(callbackRules[i].LastModifiedBy, agentNames);
 				}
 				groupKeysByType.Add(typeof(AddressBook).ToString(), new List<string>());
-				for (int i = 0; i < bx.Length; i++)
+				for (int i = 0; i < addressBooks.Length; i++)
 				{
-					if (!(string.IsNullOrEmpty(bx[i].GroupKey)))
+					if (!(string.IsNullOrEmpty(addressBooks[i].GroupKey)))
 					{
-						if (!(groupKeys.Contains(bx[i].GroupKey)))
+						if (!(groupKeys.Contains(addressBooks[i].GroupKey)))
 						{
-							groupKeys.Add(bx[i].GroupKey);
+							groupKeys.Add(addressBooks[i].GroupKey);
 						}
-						if (!(groupKeysByType[typeof(AddressBook).ToString()].Contains(bx[i].GroupKey)))
+						if (!(groupKeysByType[typeof(AddressBook).ToString()].Contains(addressBooks[i].GroupKey)))
 						{
-							groupKeysByType[typeof(AddressBook).ToString()].Add(bx[i].GroupKey);
+							groupKeysByType[typeof(AddressBook).ToString()].Add(addressBooks[i].GroupKey);
 						}
 					}
-					bx[i].Load(ca);
-					bx[i].CreatorDescription = A(bx[i].CreatorId, agentNames);
-					bx[i].LastModifiedByDescription = A(bx[i].LastModifiedBy, agentNames);
+					addressBooks[i].Load(addressBookEntries);
+					addressBooks[i].CreatorDescription = A(addressBooks[i].CreatorId, agentNames);
+					addressBooks[i].LastModifiedByDescription = A(addressBooks[i].LastModifiedBy, agentNames);
 				}
 				for (int i = 0; i < cf.Length; i++)
 				{
@@ -313,7 +313,7 @@ namespace ZalriRex.Admin
 						}
 					}
 					cl[i].Load(cm);
-					cl[i].Load(bt);
+					cl[i].Load(resourceCarriers);
 					cl[i].CreatorDescription = A(cl[i].CreatorId, agentNames);
 					cl[i].LastModifiedByDescription = A(cl[i].LastModifiedBy, agentNames);
 				}
@@ -335,9 +335,9 @@ namespace ZalriRex.Admin
 				}
 				for (int i = 0; i < dh.Length; i++)
 				{
-					dh[i].Load(bn);
+					dh[i].Load(queues);
 					dh[i].Load(dk);
-					dh[i].Load(bm);
+					dh[i].Load(campaigns);
 					dh[i].CreatorDescription = A(dh[i].CreatorId, agentNames);
 					dh[i].LastModifiedByDescription = A(dh[i].LastModifiedBy, agentNames);
 					dh[i].Load(de);
@@ -362,7 +362,7 @@ namespace ZalriRex.Admin
 					}
 				}
 				// When t is 0, the inbound activities are cut down before anything later reads di.
-				// Campaigns (644) and the swapped field fv (822) only ever see the reduced array.
+				// Campaigns (644) and the swapped field mInboundActivities (822) only ever see the reduced array.
 				if (t == 0)
 				{
 					List<InboundActivity> activities = new List<InboundActivity>(di);
@@ -407,7 +407,7 @@ namespace ZalriRex.Admin
 					dj[i].Load(dh);
 					dj[i].Load(dm);
 					dj[i].Load(cm);
-					dj[i].Load(bw);
+					dj[i].Load(callbackRules);
 					dj[i].Load(dn);
 					if (!(string.IsNullOrEmpty(dj[i].GroupKey)))
 					{
@@ -420,9 +420,9 @@ namespace ZalriRex.Admin
 						}
 					}
 				}
-				for (int i = 0; i < bq.Length; i++)
+				for (int i = 0; i < settings.Length; i++)
 				{
-					bq[i].FillPreprocessors(dk);
+					settings[i].FillPreprocessors(dk);
 				}
 				if (t == 0)
 				{
@@ -479,98 +479,98 @@ namespace ZalriRex.Admin
 					cv[i].LastModifiedByDescription = A(cv[i].LastModifiedBy, agentNames);
 				}
 				groupKeysByType.Add(typeof(Queue).ToString(), new List<string>());
-				for (int i = 0; i < bn.Length; i++)
+				for (int i = 0; i < queues.Length; i++)
 				{
-					if (!(string.IsNullOrEmpty(bn[i].GroupKey)))
+					if (!(string.IsNullOrEmpty(queues[i].GroupKey)))
 					{
-						if (bn[i].Active)
+						if (queues[i].Active)
 						{
-							if (!(groupKeys.Contains(bn[i].GroupKey)))
+							if (!(groupKeys.Contains(queues[i].GroupKey)))
 							{
-								groupKeys.Add(bn[i].GroupKey);
+								groupKeys.Add(queues[i].GroupKey);
 							}
-							if (!(groupKeysByType[typeof(Queue).ToString()].Contains(bn[i].GroupKey)))
+							if (!(groupKeysByType[typeof(Queue).ToString()].Contains(queues[i].GroupKey)))
 							{
-								groupKeysByType[typeof(Queue).ToString()].Add(bn[i].GroupKey);
+								groupKeysByType[typeof(Queue).ToString()].Add(queues[i].GroupKey);
 							}
 						}
 					}
-					bn[i].CreatorDescription = A(bn[i].CreatorId, agentNames);
-					bn[i].LastModifiedByDescription = A(bn[i].LastModifiedBy, agentNames);
+					queues[i].CreatorDescription = A(queues[i].CreatorId, agentNames);
+					queues[i].LastModifiedByDescription = A(queues[i].LastModifiedBy, agentNames);
 				}
 				groupKeysByType.Add(typeof(Pause).ToString(), new List<string>());
-				for (int i = 0; i < bo.Length; i++)
+				for (int i = 0; i < pauses.Length; i++)
 				{
-					if (!(string.IsNullOrEmpty(bo[i].GroupKey)))
+					if (!(string.IsNullOrEmpty(pauses[i].GroupKey)))
 					{
-						if (bo[i].Active)
+						if (pauses[i].Active)
 						{
-							if (!(groupKeys.Contains(bo[i].GroupKey)))
+							if (!(groupKeys.Contains(pauses[i].GroupKey)))
 							{
-								groupKeys.Add(bo[i].GroupKey);
+								groupKeys.Add(pauses[i].GroupKey);
 							}
-							if (!(groupKeysByType[typeof(Pause).ToString()].Contains(bo[i].GroupKey)))
+							if (!(groupKeysByType[typeof(Pause).ToString()].Contains(pauses[i].GroupKey)))
 							{
-								groupKeysByType[typeof(Pause).ToString()].Add(bo[i].GroupKey);
+								groupKeysByType[typeof(Pause).ToString()].Add(pauses[i].GroupKey);
 							}
 						}
 					}
-					bo[i].CreatorDescription = A(bo[i].CreatorId, agentNames);
-					bo[i].LastModifiedByDescription = A(bo[i].LastModifiedBy, agentNames);
+					pauses[i].CreatorDescription = A(pauses[i].CreatorId, agentNames);
+					pauses[i].LastModifiedByDescription = A(pauses[i].LastModifiedBy, agentNames);
 				}
 				groupKeysByType.Add(typeof(Setting).ToString(), new List<string>());
-				for (int i = 0; i < bq.Length; i++)
+				for (int i = 0; i < settings.Length; i++)
 				{
-					if (!(string.IsNullOrEmpty(bq[i].GroupKey)))
+					if (!(string.IsNullOrEmpty(settings[i].GroupKey)))
 					{
-						if (!(groupKeys.Contains(bq[i].GroupKey)))
+						if (!(groupKeys.Contains(settings[i].GroupKey)))
 						{
-							groupKeys.Add(bq[i].GroupKey);
+							groupKeys.Add(settings[i].GroupKey);
 						}
-						if (!(groupKeysByType[typeof(Setting).ToString()].Contains(bq[i].GroupKey)))
+						if (!(groupKeysByType[typeof(Setting).ToString()].Contains(settings[i].GroupKey)))
 						{
-							groupKeysByType[typeof(Setting).ToString()].Add(bq[i].GroupKey);
+							groupKeysByType[typeof(Setting).ToString()].Add(settings[i].GroupKey);
 						}
 					}
-					bq[i].CreatorDescription = A(bq[i].CreatorId, agentNames);
-					bq[i].LastModifiedByDescription = A(bq[i].LastModifiedBy, agentNames);
+					settings[i].CreatorDescription = A(settings[i].CreatorId, agentNames);
+					settings[i].LastModifiedByDescription = A(settings[i].LastModifiedBy, agentNames);
 				}
 				groupKeysByType.Add(typeof(Carrier).ToString(), new List<string>());
-				for (int i = 0; i < br.Length; i++)
+				for (int i = 0; i < carriers.Length; i++)
 				{
-					if (!(string.IsNullOrEmpty(br[i].GroupKey)))
+					if (!(string.IsNullOrEmpty(carriers[i].GroupKey)))
 					{
-						if (!(groupKeys.Contains(br[i].GroupKey)))
+						if (!(groupKeys.Contains(carriers[i].GroupKey)))
 						{
-							groupKeys.Add(br[i].GroupKey);
+							groupKeys.Add(carriers[i].GroupKey);
 						}
-						if (!(groupKeysByType[typeof(Carrier).ToString()].Contains(br[i].GroupKey)))
+						if (!(groupKeysByType[typeof(Carrier).ToString()].Contains(carriers[i].GroupKey)))
 						{
-							groupKeysByType[typeof(Carrier).ToString()].Add(br[i].GroupKey);
+							groupKeysByType[typeof(Carrier).ToString()].Add(carriers[i].GroupKey);
 						}
 					}
-					br[i].CreatorDescription = A(br[i].CreatorId, agentNames);
-					br[i].LastModifiedByDescription = A(br[i].LastModifiedBy, agentNames);
+					carriers[i].CreatorDescription = A(carriers[i].CreatorId, agentNames);
+					carriers[i].LastModifiedByDescription = A(carriers[i].LastModifiedBy, agentNames);
 				}
 				groupKeysByType.Add(typeof(NumberFormat).ToString(), new List<string>());
-				for (int i = 0; i < bu.Length; i++)
+				for (int i = 0; i < numberFormats.Length; i++)
 				{
-					if (!(string.IsNullOrEmpty(bu[i].GroupKey)))
+					if (!(string.IsNullOrEmpty(numberFormats[i].GroupKey)))
 					{
-						if (!(groupKeys.Contains(bu[i].GroupKey)))
+						if (!(groupKeys.Contains(numberFormats[i].GroupKey)))
 						{
-							groupKeys.Add(bu[i].GroupKey);
+							groupKeys.Add(numberFormats[i].GroupKey);
 						}
-						if (!(groupKeysByType[typeof(NumberFormat).ToString()].Contains(bu[i].GroupKey)))
+						if (!(groupKeysByType[typeof(NumberFormat).ToString()].Contains(numberFormats[i].GroupKey)))
 						{
-							groupKeysByType[typeof(NumberFormat).ToString()].Add(bu[i].GroupKey);
+							groupKeysByType[typeof(NumberFormat).ToString()].Add(numberFormats[i].GroupKey);
 						}
 					}
-					bu[i].CreatorDescription = A(bu[i].CreatorId, agentNames);
-					bu[i].LastModifiedByDescription = A(bu[i].LastModifiedBy, agentNames);
+					numberFormats[i].CreatorDescription = A(numberFormats[i].CreatorId, agentNames);
+					numberFormats[i].LastModifiedByDescription = A(numberFormats[i].LastModifiedBy, agentNames);
 				}
 				// The entries for AmdSettings, Preprocessor and Plugin are created but never
-				// filled here. gm therefore holds empty lists under these type names.
+				// filled here. mTypedGroupKeys therefore holds empty lists under these type names.
 				groupKeysByType.Add(typeof(AmdSettings).ToString(), new List<string>());
 				for (int i = 0; i < dm.Length; i++)
 				{
@@ -662,31 +662,31 @@ namespace ZalriRex.Admin
 					co[i].LastModifiedByDescription = A(co[i].LastModifiedBy, agentNames);
 				}
 				groupKeysByType.Add(typeof(Campaign).ToString(), new List<string>());
-				for (int i = 0; i < bm.Length; i++)
+				for (int i = 0; i < campaigns.Length; i++)
 				{
-					bm[i].SetConnectionProperties(sr(bm[i].Id));
-					if (!(string.IsNullOrEmpty(bm[i].GroupKey)))
+					campaigns[i].SetConnectionProperties(sr(campaigns[i].Id));
+					if (!(string.IsNullOrEmpty(campaigns[i].GroupKey)))
 					{
-						if (bm[i].Active)
+						if (campaigns[i].Active)
 						{
-							if (!(groupKeys.Contains(bm[i].GroupKey)))
+							if (!(groupKeys.Contains(campaigns[i].GroupKey)))
 							{
-								groupKeys.Add(bm[i].GroupKey);
+								groupKeys.Add(campaigns[i].GroupKey);
 							}
-							if (!(groupKeysByType[typeof(Campaign).ToString()].Contains(bm[i].GroupKey)))
+							if (!(groupKeysByType[typeof(Campaign).ToString()].Contains(campaigns[i].GroupKey)))
 							{
-								groupKeysByType[typeof(Campaign).ToString()].Add(bm[i].GroupKey);
+								groupKeysByType[typeof(Campaign).ToString()].Add(campaigns[i].GroupKey);
 							}
 						}
 					}
-					bm[i].SetLinkedCampaigns(di);
-					bm[i].SetLinkedOutboundActivities(dj);
-					bm[i].SetAppointmentsContext(dq);
-					bm[i].SetLinkedAttachments(bk);
-					bm[i].SetLinkedPredefinedTexts(bl);
-					bm[i].SetQualifications(cd);
-					bm[i].CreatorDescription = A(bm[i].CreatorId, agentNames);
-					bm[i].LastModifiedByDescription = A(bm[i].LastModifiedBy, agentNames);
+					campaigns[i].SetLinkedCampaigns(di);
+					campaigns[i].SetLinkedOutboundActivities(dj);
+					campaigns[i].SetAppointmentsContext(dq);
+					campaigns[i].SetLinkedAttachments(attachments);
+					campaigns[i].SetLinkedPredefinedTexts(predefinedTexts);
+					campaigns[i].SetQualifications(cd);
+					campaigns[i].CreatorDescription = A(campaigns[i].CreatorId, agentNames);
+					campaigns[i].LastModifiedByDescription = A(campaigns[i].LastModifiedBy, agentNames);
 				}
 				// dh is linked to dc only after the campaign loop. It follows the earlier dh pass
 				// at 322.
@@ -738,39 +738,39 @@ namespace ZalriRex.Admin
 				}
 				// The current field values are captured before the swap below overwrites them. The
 				// change handlers after the lock then compare the previous set with the new one.
-				oldCampaigns = ea;
-				oldQueues = eb;
-				oldPauses = ec;
-				oldSettings = ee;
-				oldCarriers = ef;
-				oldNumberingPlanEntries = eg;
-				oldResourceCarriers = eh;
-				oldNumberFormats = ei;
-				oldViewRestrictions = ej;
-				oldCallbackRules = ek;
-				oldAddressBooks = el;
-				oldImportModels = eo;
-				oldImportModelSteps = ep;
-				oldQualifications = eq;
-				oldPhones = er;
-				oldNumberingRules = es;
-				oldPlannings = et;
-				oldTranslations = ex;
-				oldResources = ey;
-				oldLocations = ez;
-				oldLocationCosts = fa;
-				oldTopics = fb;
-				oldTeams = fc;
-				oldSkills = fi;
-				oldLanguages = fj;
-				oldAgents = fm;
-				oldPreprocessors = fz;
-				oldPlugins = ga;
-				oldInboundActivities = fv;
-				oldOutboundActivities = fw;
-				oldAmdSettings = gb;
-				oldClosedActions = gc;
-				oldAppointmentsContexts = ge;
+				oldCampaigns = mCampaigns;
+				oldQueues = mQueues;
+				oldPauses = mPauses;
+				oldSettings = mSettings;
+				oldCarriers = mCarriers;
+				oldNumberingPlanEntries = mNumberingPlanEntries;
+				oldResourceCarriers = mResourcesCarriers;
+				oldNumberFormats = mNumberFormats;
+				oldViewRestrictions = mViewRestrictions;
+				oldCallbackRules = mCallbackRules;
+				oldAddressBooks = mAddressBooks;
+				oldImportModels = mImportModels;
+				oldImportModelSteps = mImportModelSteps;
+				oldQualifications = mQualifications;
+				oldPhones = mPhones;
+				oldNumberingRules = mNumberingRules;
+				oldPlannings = mPlannings;
+				oldTranslations = mTranslations;
+				oldResources = mResources;
+				oldLocations = mLocations;
+				oldLocationCosts = mLocationCosts;
+				oldTopics = mTopics;
+				oldTeams = mTeams;
+				oldSkills = mSkills;
+				oldLanguages = mLanguages;
+				oldAgents = mAgents;
+				oldPreprocessors = mPreprocessors;
+				oldPlugins = mPlugins;
+				oldInboundActivities = mInboundActivities;
+				oldOutboundActivities = mOutboundActivities;
+				oldAmdSettings = mAmdSettings;
+				oldClosedActions = mClosedActions;
+				oldAppointmentsContexts = mAppointmentsContexts;
 				try
 				{
 					// An exception from CompareAgentsTeams is only logged. The rebuild still continues, so one
@@ -815,122 +815,122 @@ namespace ZalriRex.Admin
 				// A timeout of -1 waits without limit. Every cached field is replaced while the
 				// writer lock is held, so readers holding the reader lock see either the whole old
 				// set or the whole new set.
-				au.AcquireWriterLock(-1);
+				mLock.AcquireWriterLock(-1);
 				try
 				{
-					dy = bk;
-					dz = bl;
-					fm = cz;
-					fl = cy;
-					eb = bn;
-					ec = bo;
-					ed = bp;
-					ee = bq;
-					ef = br;
-					eg = bs;
-					eh = bt;
-					ei = bu;
-					ej = bv;
-					ek = bw;
-					em = bz;
-					el = bx;
-					en = ca;
-					eo = cb;
-					ep = cc;
-					eq = cd;
-					er = ce;
+					mAttachments = attachments;
+					mPredefinedTexts = predefinedTexts;
+					mAgents = cz;
+					mCrossPoints = cy;
+					mQueues = queues;
+					mPauses = pauses;
+					mDynamicParameterLinks = dynamicParameterLinks;
+					mSettings = settings;
+					mCarriers = carriers;
+					mNumberingPlanEntries = numberingPlanEntries;
+					mResourcesCarriers = resourceCarriers;
+					mNumberFormats = numberFormats;
+					mViewRestrictions = viewRestrictions;
+					mCallbackRules = callbackRules;
+					em = callbackRuleActions;
+					mAddressBooks = addressBooks;
+					en = addressBookEntries;
+					mImportModels = importModels;
+					mImportModelSteps = importModelSteps;
+					mQualifications = cd;
+					mPhones = ce;
 					fx = phonesByAddress;
-					es = cf;
-					et = cg;
+					mNumberingRules = cf;
+					mPlannings = cg;
 					eu = ch;
 					ev = ci;
-					ew = cj;
-					ex = ck;
-					ey = cl;
-					ez = cm;
-					fa = cn;
-					fb = co;
-					fo = db;
-					fp = dc;
-					fq = dd;
-					fr = de;
-					fs = df;
-					ft = dg;
-					fi = cv;
-					fj = cw;
-					fk = cx;
-					fn = da;
-					fc = cp;
-					fz = dk;
-					ga = dl;
+					mReportsSettings = cj;
+					mTranslations = ck;
+					mResources = cl;
+					mLocations = cm;
+					mLocationCosts = cn;
+					mTopics = co;
+					mAgentsSkills = db;
+					mActivitiesQualificationsExclusions = dc;
+					mAgentLanguages = dd;
+					mActivitiesSkills = de;
+					mActivitiesLanguages = df;
+					mActivitiesQueues = dg;
+					mSkills = cv;
+					mLanguages = cw;
+					mPrompts = cx;
+					mAgentsTeams = da;
+					mTeams = cp;
+					mPreprocessors = dk;
+					mPlugins = dl;
 					fd = cq;
 					ff = cs;
 					fg = ct;
 					fe = cr;
 					fh = cu;
 					fu = dh;
-					fv = di;
-					// fw is rebuilt inside the lock, keyed by activity Id. A duplicate Id throws
+					mInboundActivities = di;
+					// mOutboundActivities is rebuilt inside the lock, keyed by activity Id. A duplicate Id throws
 					// at this point. The finally block still releases the lock, but the fields
 					// after this one keep their old values.
-					fw = new Dictionary<string, OutboundActivity>();
+					mOutboundActivities = new Dictionary<string, OutboundActivity>();
 					foreach (OutboundActivity act in dj)
-						fw.Add(act.Id, act);
-					ea = bm;
-					gb = dm;
-					gc = dn;
-					gd = dp;
-					ge = dq;
-					gf = dr;
-					gg = ds;
-					gh = du;
-					gi = dv;
-					gj = dw;
-					gk = dx;
-					gl = groupKeys.ToArray();
-					gm = groupKeysByType;
-					aw = maxAccount;
+						mOutboundActivities.Add(act.Id, act);
+					mCampaigns = campaigns;
+					mAmdSettings = dm;
+					mClosedActions = dn;
+					mAppointmentsAreas = dp;
+					mAppointmentsContexts = dq;
+					mAppointmentsMembers = dr;
+					mAppointmentsRelations = ds;
+					mAppointmentsSkills = du;
+					mAppointmentsMemberSkills = dv;
+					mAppointmentsLanguages = dw;
+					mAppointmentsMemberLanguages = dx;
+					mGroupKeys = groupKeys.ToArray();
+					mTypedGroupKeys = groupKeysByType;
+					mLastAgentAccount = maxAccount;
 				}
 				finally
 				{
-					au.ReleaseWriterLock();
+					mLock.ReleaseWriterLock();
 				}
 				// Only the queue, resource, planning, team, skill, language, agent, outbound and
 				// campaign comparisons feed changed. The other handlers run for their own effects,
 				// and qb fires at most once, after all handlers have run.
-				bool changed = OC(oldQueues, eb);
-				CD(oldAmdSettings, gb);
-				PC(oldPauses, ec);
-				QC(oldSettings, ee);
-				RC(oldCarriers, ef);
-				SC(oldNumberingPlanEntries, eg);
-				TC(oldResourceCarriers, eh);
-				UC(oldNumberFormats, ei);
-				VC(oldViewRestrictions, ej);
-				WC(oldCallbackRules, ek);
-				XC(oldAddressBooks, el);
-				YC(oldImportModels, eo);
-				ZC(oldImportModelSteps, ep);
-				AD(oldPreprocessors, fz);
-				BD(oldPlugins, ga);
-				DD(oldQualifications, eq);
-				KD(oldLocations, ez);
-				LD(oldLocationCosts, fa);
-				changed |= JD(oldResources, ey);
-				CompareClosedActions(oldClosedActions, gc);
-				CompareAppointmentsContexts(oldAppointmentsContexts, ge);
-				ED(oldPhones, er);
-				FD(oldNumberingRules, es);
-				changed |= GD(oldPlannings, et);
-				CompareTopics(oldTopics, fb);
-				changed |= CompareTeams(oldTeams, fc);
-				changed |= CompareSkills(oldSkills, fi);
-				changed |= CompareLanguages(oldLanguages, fj);
-				changed |= CompareAgents(oldAgents, fm);
-				CompareInboundActivities(oldInboundActivities, fv);
-				changed |= CompareOutboundActivities(oldOutboundActivities, fw);
-				changed |= NC(oldCampaigns, ea);
-				HD(oldTranslations, ex);
+				bool changed = OC(oldQueues, mQueues);
+				CD(oldAmdSettings, mAmdSettings);
+				PC(oldPauses, mPauses);
+				QC(oldSettings, mSettings);
+				RC(oldCarriers, mCarriers);
+				SC(oldNumberingPlanEntries, mNumberingPlanEntries);
+				TC(oldResourceCarriers, mResourcesCarriers);
+				UC(oldNumberFormats, mNumberFormats);
+				VC(oldViewRestrictions, mViewRestrictions);
+				WC(oldCallbackRules, mCallbackRules);
+				XC(oldAddressBooks, mAddressBooks);
+				YC(oldImportModels, mImportModels);
+				ZC(oldImportModelSteps, mImportModelSteps);
+				AD(oldPreprocessors, mPreprocessors);
+				BD(oldPlugins, mPlugins);
+				DD(oldQualifications, mQualifications);
+				KD(oldLocations, mLocations);
+				LD(oldLocationCosts, mLocationCosts);
+				changed |= JD(oldResources, mResources);
+				CompareClosedActions(oldClosedActions, mClosedActions);
+				CompareAppointmentsContexts(oldAppointmentsContexts, mAppointmentsContexts);
+				ED(oldPhones, mPhones);
+				FD(oldNumberingRules, mNumberingRules);
+				changed |= GD(oldPlannings, mPlannings);
+				CompareTopics(oldTopics, mTopics);
+				changed |= CompareTeams(oldTeams, mTeams);
+				changed |= CompareSkills(oldSkills, mSkills);
+				changed |= CompareLanguages(oldLanguages, mLanguages);
+				changed |= CompareAgents(oldAgents, mAgents);
+				CompareInboundActivities(oldInboundActivities, mInboundActivities);
+				changed |= CompareOutboundActivities(oldOutboundActivities, mOutboundActivities);
+				changed |= NC(oldCampaigns, mCampaigns);
+				HD(oldTranslations, mTranslations);
 				if (changed && qb != null)
 					qb();
 				Monitoring.Log(String.Format("Admin data {0} updated", ae), "AdminAccess");
@@ -951,7 +951,7 @@ namespace ZalriRex.Admin
 
 		public void ContentUpdate(string uploadPublicPath)
 		{
-			int res = hc.ExecuteCommand(string.Format("update prompts set Path = '{0}'+ Substring(Path, len('http://{0}/' + '{1}' + '/') + 1 , 1000 )  where  LEFT(Path, len('http://{0}/' + '{1}' + '/')  ) = 'http://{0}/' + '{1}' + '/'", "{0}", (uploadPublicPath ?? string.Empty).Replace("'", "''")));
+			int res = campaignManager.ExecuteCommand(string.Format("update prompts set Path = '{0}'+ Substring(Path, len('http://{0}/' + '{1}' + '/') + 1 , 1000 )  where  LEFT(Path, len('http://{0}/' + '{1}' + '/')  ) = 'http://{0}/' + '{1}' + '/'", "{0}", (uploadPublicPath ?? string.Empty).Replace("'", "''")));
 		}
 	}
 }

@@ -88,10 +88,10 @@ namespace ZalriRex.Admin {
                 // update above was skipped or threw.
                 if (flag) {
                     if (this.aj) {
-                        // Entries in bm may be null; only non-null, active campaigns get G() and
+                        // Entries in campaigns may be null; only non-null, active campaigns get G() and
                         // A() with their system, user and quotas tables.
-                        for (int i = 0; i < this.bm.Length; i++) {
-                            Campaign campaign = this.bm[i];
+                        for (int i = 0; i < this.campaigns.Length; i++) {
+                            Campaign campaign = this.campaigns[i];
                             if ((campaign != null) && campaign.Active) {
                                 this.G(campaign.Id, campaign.SystemTable, campaign.UserTable, campaign.QuotasTable);
                                 this.A(campaign);
@@ -99,12 +99,12 @@ namespace ZalriRex.Admin {
                         }
                         // A no-op update that rewrites every Description with its own value, so
                         // every Campaigns row is touched once.
-                        this.hc.ExecuteCommand("Update Campaigns set Description = Description");
+                        this.campaignManager.ExecuteCommand("Update Campaigns set Description = Description");
                         // For each inactive campaign whose database exists and whose UserTable is
                         // set, regenerates FieldsConfig through GenerateFieldsConfig. Errors are
                         // caught per row and only printed, so one bad campaign does not stop the
                         // cursor.
-                        this.hc.ExecuteCommand("declare @id char(32)    \r\ndeclare @userTable nvarchar(250)\r\ndeclare @dbName nvarchar(250)\r\ndeclare @xmlval xml\r\n\r\ndeclare dblist2 cursor STATIC FORWARD_ONLY for select c.UserTable, c.DatabaseName, c.id from Campaigns c where c.Active = 0\r\n\r\n\r\nopen dblist2\r\nfetch next from dblist2 into @userTable, @dbName, @id\r\nwhile @@FETCH_STATUS = 0\r\nbegin\r\n    begin try\r\n        if DB_ID(@dbName) > 0 and @userTable is not null\r\n        begin\r\n            EXEC GenerateFieldsConfig @dbName, @userTable, @xmlval output\r\n\r\n            update Campaigns set FieldsConfig = @xmlval where id = @id\r\n\r\n        end\r\n    end try\r\n    begin catch\r\n        print ERROR_MESSAGE()\r\n    end catch\r\n    fetch next from dblist2 into @userTable, @dbName, @id\r\nend\r\n\r\nclose dblist2\r\ndeallocate dblist2");
+                        this.campaignManager.ExecuteCommand("declare @id char(32)    \r\ndeclare @userTable nvarchar(250)\r\ndeclare @dbName nvarchar(250)\r\ndeclare @xmlval xml\r\n\r\ndeclare dblist2 cursor STATIC FORWARD_ONLY for select c.UserTable, c.DatabaseName, c.id from Campaigns c where c.Active = 0\r\n\r\n\r\nopen dblist2\r\nfetch next from dblist2 into @userTable, @dbName, @id\r\nwhile @@FETCH_STATUS = 0\r\nbegin\r\n    begin try\r\n        if DB_ID(@dbName) > 0 and @userTable is not null\r\n        begin\r\n            EXEC GenerateFieldsConfig @dbName, @userTable, @xmlval output\r\n\r\n            update Campaigns set FieldsConfig = @xmlval where id = @id\r\n\r\n        end\r\n    end try\r\n    begin catch\r\n        print ERROR_MESSAGE()\r\n    end catch\r\n    fetch next from dblist2 into @userTable, @dbName, @id\r\nend\r\n\r\nclose dblist2\r\ndeallocate dblist2");
                     }
                     // qa is raised once, after the first completed load, and al then blocks any
                     // repeat from here or from SyncUpdate.
@@ -154,7 +154,7 @@ namespace ZalriRex.Admin {
         #region update delegate callers
         /// <summary>
         /// Compares two campaign snapshots by Id. Every current item whose Id matches a previous
-        /// one and is not Equal raises nc(current, previous). Every current item with no match
+        /// one and is not Equal raises campaignDataChanged(current, previous). Every current item with no match
         /// raises nd. Every previous Id left over raises nb, in SortedList key order. Returns true
         /// if any of these happened.
         /// </summary>
@@ -177,8 +177,8 @@ namespace ZalriRex.Admin {
                         flag2 = true;
                         if (!previous[k].Equals(current[i])) {
                             flag = true;
-                            if (this.nc != null) {
-                                this.nc(current[i], previous[k]);
+                            if (this.campaignDataChanged != null) {
+                                this.campaignDataChanged(current[i], previous[k]);
                             }
                         }
                         break;
@@ -201,7 +201,7 @@ namespace ZalriRex.Admin {
             return flag;
         }
         /// <summary>
-        /// The same diff for queues: nf on change, ng on add, ne on remove.
+        /// The same diff for queues: queueDataChanged on change, ng on add, ne on remove.
         /// </summary>
         private bool OC(Queue[] current, Queue[] previous) {
             bool flag = false;
@@ -217,8 +217,8 @@ namespace ZalriRex.Admin {
                         flag2 = true;
                         if (!previous[k].Equals(current[i])) {
                             flag = true;
-                            if (this.nf != null) {
-                                this.nf(current[i], previous[k]);
+                            if (this.queueDataChanged != null) {
+                                this.queueDataChanged(current[i], previous[k]);
                             }
                         }
                         break;
@@ -240,7 +240,7 @@ namespace ZalriRex.Admin {
             return flag;
         }
         /// <summary>
-        /// The same diff for pauses: ni on change, nj on add, nh on remove.
+        /// The same diff for pauses: pauseDataChanged on change, nj on add, nh on remove.
         /// </summary>
         private bool PC(Pause[] current, Pause[] previous) {
             bool flag = false;
@@ -256,8 +256,8 @@ namespace ZalriRex.Admin {
                         flag2 = true;
                         if (!previous[k].Equals(current[i])) {
                             flag = true;
-                            if (this.ni != null) {
-                                this.ni(current[i], previous[k]);
+                            if (this.pauseDataChanged != null) {
+                                this.pauseDataChanged(current[i], previous[k]);
                             }
                         }
                         break;
@@ -279,7 +279,7 @@ namespace ZalriRex.Admin {
             return flag;
         }
         /// <summary>
-        /// The same diff for settings: nl on change, nm on add, nk on remove.
+        /// The same diff for settings: settingDataChanged on change, nm on add, nk on remove.
         /// </summary>
         private bool QC(Setting[] current, Setting[] previous) {
             bool flag = false;
@@ -295,8 +295,8 @@ namespace ZalriRex.Admin {
                         flag2 = true;
                         if (!previous[k].Equals(current[i])) {
                             flag = true;
-                            if (this.nl != null) {
-                                this.nl(current[i], previous[k]);
+                            if (this.settingDataChanged != null) {
+                                this.settingDataChanged(current[i], previous[k]);
                             }
                         }
                         break;
@@ -453,7 +453,7 @@ namespace ZalriRex.Admin {
         }
         /// <summary>
         /// Keyed by UserId and Precedence together, formatted as "{UserId}-{Precedence}" (for
-        /// example "u1-2"). Raises og on change, oh on add, of on remove.
+        /// example "u1-2"). Raises ViewRestrictionUpdatedEvent on change, ViewRestrictionDeletedEvent on add, ViewRestrictionAddedEvent on remove.
         /// </summary>
         private bool VC(ViewRestriction[] current, ViewRestriction[] previous) {
             bool flag = false;
@@ -471,8 +471,8 @@ namespace ZalriRex.Admin {
                         flag2 = true;
                         if (!previous[k].Equals(current[i])) {
                             flag = true;
-                            if (this.og != null) {
-                                this.og(current[i], previous[k]);
+                            if (this.ViewRestrictionUpdatedEvent != null) {
+                                this.ViewRestrictionUpdatedEvent(current[i], previous[k]);
                             }
                         }
                         break;
@@ -480,21 +480,21 @@ namespace ZalriRex.Admin {
                 }
                 if (!flag2) {
                     flag = true;
-                    if (this.oh != null) {
-                        this.oh(current[i]);
+                    if (this.ViewRestrictionDeletedEvent != null) {
+                        this.ViewRestrictionDeletedEvent(current[i]);
                     }
                 }
             }
             for (int i = 0; i < list.Count; i++) {
                 flag = true;
-                if (this.of != null) {
-                    this.of(list.Values[i]);
+                if (this.ViewRestrictionAddedEvent != null) {
+                    this.ViewRestrictionAddedEvent(list.Values[i]);
                 }
             }
             return flag;
         }
         /// <summary>
-        /// The same diff for callback rules: oj on change, ok on add, oi on remove.
+        /// The same diff for callback rules: CallbackRuleUpdatedEvent on change, CallbackRuleDeletedEvent on add, CallbackRuleAddedEvent on remove.
         /// </summary>
         private bool WC(CallbackRule[] current, CallbackRule[] previous) {
             bool flag = false;
@@ -510,8 +510,8 @@ namespace ZalriRex.Admin {
                         flag2 = true;
                         if (!previous[k].Equals(current[i])) {
                             flag = true;
-                            if (this.oj != null) {
-                                this.oj(current[i], previous[k]);
+                            if (this.CallbackRuleUpdatedEvent != null) {
+                                this.CallbackRuleUpdatedEvent(current[i], previous[k]);
                             }
                         }
                         break;
@@ -519,21 +519,21 @@ namespace ZalriRex.Admin {
                 }
                 if (!flag2) {
                     flag = true;
-                    if (this.ok != null) {
-                        this.ok(current[i]);
+                    if (this.CallbackRuleDeletedEvent != null) {
+                        this.CallbackRuleDeletedEvent(current[i]);
                     }
                 }
             }
             for (int i = 0; i < list.Count; i++) {
                 flag = true;
-                if (this.oi != null) {
-                    this.oi(list.Values[i]);
+                if (this.CallbackRuleAddedEvent != null) {
+                    this.CallbackRuleAddedEvent(list.Values[i]);
                 }
             }
             return flag;
         }
         /// <summary>
-        /// The same diff for address books: om on change, oo on add, ol on remove.
+        /// The same diff for address books: AddressBookUpdatedEvent on change, AddressBookDeletedEvent on add, AddressBookAddedEvent on remove.
         /// </summary>
         private bool XC(AddressBook[] current, AddressBook[] previous) {
             bool flag = false;
@@ -549,8 +549,8 @@ namespace ZalriRex.Admin {
                         flag2 = true;
                         if (!previous[k].Equals(current[i])) {
                             flag = true;
-                            if (this.om != null) {
-                                this.om(current[i], previous[k]);
+                            if (this.AddressBookUpdatedEvent != null) {
+                                this.AddressBookUpdatedEvent(current[i], previous[k]);
                             }
                         }
                         break;
@@ -558,15 +558,15 @@ namespace ZalriRex.Admin {
                 }
                 if (!flag2) {
                     flag = true;
-                    if (this.oo != null) {
-                        this.oo(current[i]);
+                    if (this.AddressBookDeletedEvent != null) {
+                        this.AddressBookDeletedEvent(current[i]);
                     }
                 }
             }
             for (int i = 0; i < list.Count; i++) {
                 flag = true;
-                if (this.ol != null) {
-                    this.ol(list.Values[i]);
+                if (this.AddressBookAddedEvent != null) {
+                    this.AddressBookAddedEvent(list.Values[i]);
                 }
             }
             return flag;
@@ -585,7 +585,7 @@ namespace ZalriRex.Admin {
             return true;
         }
         /// <summary>
-        /// The same diff for preprocessors: no on change, np on add, nn on remove.
+        /// The same diff for preprocessors: preprocessorDataChanged on change, np on add, nn on remove.
         /// </summary>
         private bool AD(Preprocessor[] current, Preprocessor[] previous) {
             bool flag = false;
@@ -601,8 +601,8 @@ namespace ZalriRex.Admin {
                         flag2 = true;
                         if (!previous[k].Equals(current[i])) {
                             flag = true;
-                            if (this.no != null) {
-                                this.no(current[i], previous[k]);
+                            if (this.preprocessorDataChanged != null) {
+                                this.preprocessorDataChanged(current[i], previous[k]);
                             }
                         }
                         break;
@@ -624,7 +624,7 @@ namespace ZalriRex.Admin {
             return flag;
         }
         /// <summary>
-        /// The same diff for plugins: nr on change, ns on add, nq on remove.
+        /// The same diff for plugins: pluginDataChanged on change, ns on add, nq on remove.
         /// </summary>
         private bool BD(Plugin[] current, Plugin[] previous) {
             bool flag = false;
@@ -640,8 +640,8 @@ namespace ZalriRex.Admin {
                         flag2 = true;
                         if (!previous[k].Equals(current[i])) {
                             flag = true;
-                            if (this.nr != null) {
-                                this.nr(current[i], previous[k]);
+                            if (this.pluginDataChanged != null) {
+                                this.pluginDataChanged(current[i], previous[k]);
                             }
                         }
                         break;
@@ -663,7 +663,7 @@ namespace ZalriRex.Admin {
             return flag;
         }
         /// <summary>
-        /// The same diff for AMD settings: nu on change, nv on add, nt on remove.
+        /// The same diff for AMD settings: amdSettingsDataChanged on change, nv on add, nt on remove.
         /// </summary>
         private bool CD(AmdSettings[] current, AmdSettings[] previous) {
             bool flag = false;
@@ -679,8 +679,8 @@ namespace ZalriRex.Admin {
                         flag2 = true;
                         if (!previous[k].Equals(current[i])) {
                             flag = true;
-                            if (this.nu != null) {
-                                this.nu(current[i], previous[k]);
+                            if (this.amdSettingsDataChanged != null) {
+                                this.amdSettingsDataChanged(current[i], previous[k]);
                             }
                         }
                         break;
@@ -702,7 +702,7 @@ namespace ZalriRex.Admin {
             return flag;
         }
         /// <summary>
-        /// The same diff for qualifications: nx on change, ny on add, nw on remove.
+        /// The same diff for qualifications: qualificationDataChanged on change, ny on add, nw on remove.
         /// </summary>
         private bool DD(Qualification[] current, Qualification[] previous) {
             bool flag = false;
@@ -718,8 +718,8 @@ namespace ZalriRex.Admin {
                         flag2 = true;
                         if (!previous[k].Equals(current[i])) {
                             flag = true;
-                            if (this.nx != null) {
-                                this.nx(current[i], previous[k]);
+                            if (this.qualificationDataChanged != null) {
+                                this.qualificationDataChanged(current[i], previous[k]);
                             }
                         }
                         break;
@@ -741,7 +741,7 @@ namespace ZalriRex.Admin {
             return flag;
         }
         /// <summary>
-        /// The same diff for phones: oa on change, ob on add, nz on remove.
+        /// The same diff for phones: PhoneUpdatedEvent on change, PhoneDeletedEvent on add, PhoneAddedEvent on remove.
         /// </summary>
         private bool ED(Phone[] current, Phone[] previous) {
             bool flag = false;
@@ -757,8 +757,8 @@ namespace ZalriRex.Admin {
                         flag2 = true;
                         if (!previous[k].Equals(current[i])) {
                             flag = true;
-                            if (this.oa != null) {
-                                this.oa(current[i], previous[k]);
+                            if (this.PhoneUpdatedEvent != null) {
+                                this.PhoneUpdatedEvent(current[i], previous[k]);
                             }
                         }
                         break;
@@ -766,21 +766,21 @@ namespace ZalriRex.Admin {
                 }
                 if (!flag2) {
                     flag = true;
-                    if (this.ob != null) {
-                        this.ob(current[i]);
+                    if (this.PhoneDeletedEvent != null) {
+                        this.PhoneDeletedEvent(current[i]);
                     }
                 }
             }
             for (int i = 0; i < list.Count; i++) {
                 flag = true;
-                if (this.nz != null) {
-                    this.nz(list.Values[i]);
+                if (this.PhoneAddedEvent != null) {
+                    this.PhoneAddedEvent(list.Values[i]);
                 }
             }
             return flag;
         }
         /// <summary>
-        /// The same diff for numbering rules: od on change, oe on add, oc on remove.
+        /// The same diff for numbering rules: NumberingRuleUpdatedEvent on change, NumberingRuleDeletedEvent on add, NumberingRuleAddedEvent on remove.
         /// </summary>
         private bool FD(NumberingRule[] current, NumberingRule[] previous) {
             bool flag = false;
@@ -796,8 +796,8 @@ namespace ZalriRex.Admin {
                         flag2 = true;
                         if (!previous[k].Equals(current[i])) {
                             flag = true;
-                            if (this.od != null) {
-                                this.od(current[i], previous[k]);
+                            if (this.NumberingRuleUpdatedEvent != null) {
+                                this.NumberingRuleUpdatedEvent(current[i], previous[k]);
                             }
                         }
                         break;
@@ -805,21 +805,21 @@ namespace ZalriRex.Admin {
                 }
                 if (!flag2) {
                     flag = true;
-                    if (this.oe != null) {
-                        this.oe(current[i]);
+                    if (this.NumberingRuleDeletedEvent != null) {
+                        this.NumberingRuleDeletedEvent(current[i]);
                     }
                 }
             }
             for (int i = 0; i < list.Count; i++) {
                 flag = true;
-                if (this.oc != null) {
-                    this.oc(list.Values[i]);
+                if (this.NumberingRuleAddedEvent != null) {
+                    this.NumberingRuleAddedEvent(list.Values[i]);
                 }
             }
             return flag;
         }
         /// <summary>
-        /// The same diff for plannings: oq on change, os on add, op on remove.
+        /// The same diff for plannings: PlanningUpdatedEvent on change, PlanningDeletedEvent on add, PlanningAddedEvent on remove.
         /// </summary>
         private bool GD(Planning[] current, Planning[] previous) {
             bool flag = false;
@@ -835,8 +835,8 @@ namespace ZalriRex.Admin {
                         flag2 = true;
                         if (!previous[k].Equals(current[i])) {
                             flag = true;
-                            if (this.oq != null) {
-                                this.oq(current[i], previous[k]);
+                            if (this.PlanningUpdatedEvent != null) {
+                                this.PlanningUpdatedEvent(current[i], previous[k]);
                             }
                         }
                         break;
@@ -844,15 +844,15 @@ namespace ZalriRex.Admin {
                 }
                 if (!flag2) {
                     flag = true;
-                    if (this.os != null) {
-                        this.os(current[i]);
+                    if (this.PlanningDeletedEvent != null) {
+                        this.PlanningDeletedEvent(current[i]);
                     }
                 }
             }
             for (int i = 0; i < list.Count; i++) {
                 flag = true;
-                if (this.op != null) {
-                    this.op(list.Values[i]);
+                if (this.PlanningAddedEvent != null) {
+                    this.PlanningAddedEvent(list.Values[i]);
                 }
             }
             return flag;
@@ -864,7 +864,7 @@ namespace ZalriRex.Admin {
             return false;
         }
         /// <summary>
-        /// The same diff for resources: ov on change, ow on add, ot on remove.
+        /// The same diff for resources: ResourceUpdatedEvent on change, ResourceDeletedEvent on add, ResourceAddedEvent on remove.
         /// </summary>
         private bool JD(Resource[] current, Resource[] previous) {
             bool flag = false;
@@ -880,8 +880,8 @@ namespace ZalriRex.Admin {
                         flag2 = true;
                         if (!previous[k].Equals(current[i])) {
                             flag = true;
-                            if (this.ov != null) {
-                                this.ov(current[i], previous[k]);
+                            if (this.ResourceUpdatedEvent != null) {
+                                this.ResourceUpdatedEvent(current[i], previous[k]);
                             }
                         }
                         break;
@@ -889,21 +889,21 @@ namespace ZalriRex.Admin {
                 }
                 if (!flag2) {
                     flag = true;
-                    if (this.ow != null) {
-                        this.ow(current[i]);
+                    if (this.ResourceDeletedEvent != null) {
+                        this.ResourceDeletedEvent(current[i]);
                     }
                 }
             }
             for (int i = 0; i < list.Count; i++) {
                 flag = true;
-                if (this.ot != null) {
-                    this.ot(list.Values[i]);
+                if (this.ResourceAddedEvent != null) {
+                    this.ResourceAddedEvent(list.Values[i]);
                 }
             }
             return flag;
         }
         /// <summary>
-        /// The same diff for locations: oy on change, pa on add, ox on remove.
+        /// The same diff for locations: LocationUpdatedEvent on change, LocationDeletedEvent on add, LocationAddedEvent on remove.
         /// </summary>
         private bool KD(Location[] current, Location[] previous) {
             bool flag = false;
@@ -919,8 +919,8 @@ namespace ZalriRex.Admin {
                         flag2 = true;
                         if (!previous[k].Equals(current[i])) {
                             flag = true;
-                            if (this.oy != null) {
-                                this.oy(current[i], previous[k]);
+                            if (this.LocationUpdatedEvent != null) {
+                                this.LocationUpdatedEvent(current[i], previous[k]);
                             }
                         }
                         break;
@@ -928,21 +928,21 @@ namespace ZalriRex.Admin {
                 }
                 if (!flag2) {
                     flag = true;
-                    if (this.pa != null) {
-                        this.pa(current[i]);
+                    if (this.LocationDeletedEvent != null) {
+                        this.LocationDeletedEvent(current[i]);
                     }
                 }
             }
             for (int i = 0; i < list.Count; i++) {
                 flag = true;
-                if (this.ox != null) {
-                    this.ox(list.Values[i]);
+                if (this.LocationAddedEvent != null) {
+                    this.LocationAddedEvent(list.Values[i]);
                 }
             }
             return flag;
         }
         /// <summary>
-        /// Matches on the source and destination pair and reports only changes through oz. Pairs
+        /// Matches on the source and destination pair and reports only changes through LocationCostsUpdatedEvent. Pairs
         /// present on just one side do not set the result.
         /// </summary>
         private bool LD(LocationCost[] current, LocationCost[] previous) {
@@ -952,8 +952,8 @@ namespace ZalriRex.Admin {
                     if (previous[j].SourceLocation.Equals(current[i].SourceLocation) && previous[j].DestinationLocation.Equals(current[i].DestinationLocation)) {
                         if (!previous[j].Equals(current[i])) {
                             flag = true;
-                            if (this.oz != null) {
-                                this.oz(current[i], previous[j]);
+                            if (this.LocationCostsUpdatedEvent != null) {
+                                this.LocationCostsUpdatedEvent(current[i], previous[j]);
                             }
                         }
                         break;

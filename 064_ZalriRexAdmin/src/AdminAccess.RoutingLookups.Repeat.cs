@@ -20,16 +20,16 @@ namespace ZalriRex.Admin
 
 			// Waits for the reader lock without a timeout. Every lookup here releases it in
 			// finally, so an early return inside the try still frees it.
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
 				OutboundActivity activity;
-				if (fw.TryGetValue(activityId, out activity))
+				if (mOutboundActivities.TryGetValue(activityId, out activity))
 					return (activity);
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (null);
 		}
@@ -39,18 +39,18 @@ namespace ZalriRex.Admin
 		/// <summary>
 		public NumberingRule GetNumberingRule(string numberingRuleId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < es.Length; n = (n + 1))
+				for (int n = 0; n < mNumberingRules.Length; n = (n + 1))
 				{
-					if (es[n].Id.Equals(numberingRuleId))
-						return (es[n]);
+					if (mNumberingRules[n].Id.Equals(numberingRuleId))
+						return (mNumberingRules[n]);
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (null);
 		}
@@ -60,20 +60,20 @@ namespace ZalriRex.Admin
 		/// <summary>
 		public ViewRestriction GetViewRestriction(string id)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < ej.Length; n = (n + 1))
+				for (int n = 0; n < mViewRestrictions.Length; n = (n + 1))
 				{
 					// The id has the form "UserId-Precedence": user "u7" with precedence 2 answers
 					// to "u7-2".
-					if (String.Format("{0}-{1}", ej[n].UserId, ej[n].Precedence).Equals(id))
-						return (ej[n]);
+					if (String.Format("{0}-{1}", mViewRestrictions[n].UserId, mViewRestrictions[n].Precedence).Equals(id))
+						return (mViewRestrictions[n]);
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (null);
 		}
@@ -83,18 +83,18 @@ namespace ZalriRex.Admin
 		/// <summary>
 		public CallbackRule GetCallbackRule(string id)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < ek.Length; n = (n + 1))
+				for (int n = 0; n < mCallbackRules.Length; n = (n + 1))
 				{
-					if (ek[n].Id.Equals(id))
-						return (ek[n]);
+					if (mCallbackRules[n].Id.Equals(id))
+						return (mCallbackRules[n]);
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (null);
 		}
@@ -104,18 +104,18 @@ namespace ZalriRex.Admin
 		/// <summary>
 		public AddressBook GetAddressBook(string id)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < el.Length; n = (n + 1))
+				for (int n = 0; n < mAddressBooks.Length; n = (n + 1))
 				{
-					if (el[n].Id.Equals(id))
-						return (el[n]);
+					if (mAddressBooks[n].Id.Equals(id))
+						return (mAddressBooks[n]);
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (null);
 		}
@@ -125,18 +125,18 @@ namespace ZalriRex.Admin
 		/// <summary>
 		public Planning GetPlanning(string planningId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < et.Length; n = (n + 1))
+				for (int n = 0; n < mPlannings.Length; n = (n + 1))
 				{
-					if (et[n].Id.Equals(planningId))
-						return (et[n]);
+					if (mPlannings[n].Id.Equals(planningId))
+						return (mPlannings[n]);
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (null);
 		}
@@ -146,18 +146,18 @@ namespace ZalriRex.Admin
 		/// <summary>
 		public ReportSettings GetReportSettings(string reportId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < ew.Length; n = (n + 1))
+				for (int n = 0; n < mReportsSettings.Length; n = (n + 1))
 				{
-					if (ew[n].Id.Equals(reportId))
-						return (ew[n]);
+					if (mReportsSettings[n].Id.Equals(reportId))
+						return (mReportsSettings[n]);
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (null);
 		}
@@ -167,18 +167,18 @@ namespace ZalriRex.Admin
 		/// <summary>
 		public string GetReportPath(string reportId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < ew.Length; n = (n + 1))
+				for (int n = 0; n < mReportsSettings.Length; n = (n + 1))
 				{
-					if (ew[n].Id.Equals(reportId))
-						return (ew[n].ReportPath);
+					if (mReportsSettings[n].Id.Equals(reportId))
+						return (mReportsSettings[n].ReportPath);
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (null);
 		}
@@ -189,18 +189,18 @@ namespace ZalriRex.Admin
 		/// <summary>
 		public Topic GetTopic(string topicId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < fb.Length; n = (n + 1))
+				for (int n = 0; n < mTopics.Length; n = (n + 1))
 				{
-					if (fb[n].Id.Equals(topicId))
-						return (fb[n]);
+					if (mTopics[n].Id.Equals(topicId))
+						return (mTopics[n]);
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (null);
 		}
@@ -210,18 +210,18 @@ namespace ZalriRex.Admin
 		/// <summary>
 		public TeamCrossPoint GetTeamCrossPoint(string crossPointId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < fl.Length; n = (n + 1))
+				for (int n = 0; n < mCrossPoints.Length; n = (n + 1))
 				{
-					if (fl[n].Id.Equals(crossPointId))
-						return (fl[n]);
+					if (mCrossPoints[n].Id.Equals(crossPointId))
+						return (mCrossPoints[n]);
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (null);
 		}
@@ -231,18 +231,18 @@ namespace ZalriRex.Admin
 		/// <summary>
 		public Preprocessor GetPreprocessor(string preprocessorId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < fz.Length; n = (n + 1))
+				for (int n = 0; n < mPreprocessors.Length; n = (n + 1))
 				{
-					if (fz[n].Id.Equals(preprocessorId))
-						return (fz[n]);
+					if (mPreprocessors[n].Id.Equals(preprocessorId))
+						return (mPreprocessors[n]);
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (null);
 		}
@@ -252,18 +252,18 @@ namespace ZalriRex.Admin
 		/// <summary>
 		public Plugin GetPlugin(string pluginId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < ga.Length; n = (n + 1))
+				for (int n = 0; n < mPlugins.Length; n = (n + 1))
 				{
-					if (ga[n].Id.Equals(pluginId))
-						return (ga[n]);
+					if (mPlugins[n].Id.Equals(pluginId))
+						return (mPlugins[n]);
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (null);
 		}
@@ -273,18 +273,18 @@ namespace ZalriRex.Admin
 		/// <summary>
 		public AmdSettings GetAmdSettings(string amdSettingsId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < gb.Length; n = (n + 1))
+				for (int n = 0; n < mAmdSettings.Length; n = (n + 1))
 				{
-					if (gb[n].Id.Equals(amdSettingsId))
-						return (gb[n]);
+					if (mAmdSettings[n].Id.Equals(amdSettingsId))
+						return (mAmdSettings[n]);
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (null);
 		}
@@ -293,18 +293,18 @@ namespace ZalriRex.Admin
 
 		private ImportModel GetImportModel(string importModelId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < eo.Length; n = (n + 1))
+				for (int n = 0; n < mImportModels.Length; n = (n + 1))
 				{
-					if (eo[n].Id.Equals(importModelId))
-						return (eo[n]);
+					if (mImportModels[n].Id.Equals(importModelId))
+						return (mImportModels[n]);
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (null);
 		}
@@ -312,20 +312,20 @@ namespace ZalriRex.Admin
 		private ImportModelStep[] GetImportModelSteps(string importModelId)
 		{
 			List<ImportModelStep> list = new List<ImportModelStep>();
-			this.au.AcquireReaderLock(-1);
+			this.mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < ep.Length; n = (n + 1))
+				for (int n = 0; n < mImportModelSteps.Length; n = (n + 1))
 				{
 					// Steps carry their import model's id, so every step with a matching Id is
 					// returned in array order. No match gives an empty array.
-					if (ep[n].Id.Equals(importModelId))
-						list.Add(ep[n]);
+					if (mImportModelSteps[n].Id.Equals(importModelId))
+						list.Add(mImportModelSteps[n]);
 				}
 			}
 			finally
 			{
-				this.au.ReleaseReaderLock();
+				this.mLock.ReleaseReaderLock();
 			}
 			return (list.ToArray());
 		}
@@ -360,15 +360,15 @@ namespace ZalriRex.Admin
 
 			List<Agent> list = new List<Agent>();
 			List<AgentTeam> teams = new List<AgentTeam>(agent.AgentTeams);
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
 				// The agent itself is skipped. Another agent is added once, as soon as any of its
 				// teams matches one of the agent's teams.
-				for (int n = 0; n < fm.Length; n = (n + 1))
+				for (int n = 0; n < mAgents.Length; n = (n + 1))
 				{
-					if (fm[n].Id == agentId) continue;
-					foreach (AgentTeam at in fm[n].AgentTeams)
+					if (mAgents[n].Id == agentId) continue;
+					foreach (AgentTeam at in mAgents[n].AgentTeams)
 					{
 						bool found = false;
 						foreach (AgentTeam at2 in teams)
@@ -376,8 +376,8 @@ namespace ZalriRex.Admin
 							if (at.TeamId == at2.TeamId)
 							{
 								found = true;
-								if (!list.Contains(fm[n]))
-									list.Add(fm[n]);
+								if (!list.Contains(mAgents[n]))
+									list.Add(mAgents[n]);
 								break;
 							}
 						}
@@ -388,7 +388,7 @@ namespace ZalriRex.Admin
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 
 			return list.ToArray();
@@ -400,20 +400,20 @@ namespace ZalriRex.Admin
 		public Agent[] GetAgentsInTeam(string teamId)
 		{
 			List<Agent> at = new List<Agent>();
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < fm.Length; n = (n + 1))
+				for (int n = 0; n < mAgents.Length; n = (n + 1))
 				{
 					// Only the first matching team entry of each agent counts, so an agent listed
 					// twice for the team is returned once.
-					foreach (AgentTeam x in fm[n].AgentTeams)
+					foreach (AgentTeam x in mAgents[n].AgentTeams)
 					{
 						if (x.TeamId == teamId)
 						{
-							if (at.Contains(fm[n]))
+							if (at.Contains(mAgents[n]))
 								break;
-							at.Add(fm[n]);
+							at.Add(mAgents[n]);
 							break;
 						}
 					}
@@ -421,7 +421,7 @@ namespace ZalriRex.Admin
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 
 			return (at.ToArray());
@@ -432,23 +432,23 @@ namespace ZalriRex.Admin
 		/// <summary>
 		public ClosedAction GetNoAgentAction(string activityId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < gc.Length; n = (n + 1))
+				for (int n = 0; n < mClosedActions.Length; n = (n + 1))
 				{
 					// The no-agent action is the entry for this activity with no planning id.
 					// ClosedReasonId is not checked, and the first such entry wins.
-					if (gc[n].ActivityId.Equals(activityId))
+					if (mClosedActions[n].ActivityId.Equals(activityId))
 					{
-						if (gc[n].PlanningId == null)
-							return (gc[n]);
+						if (mClosedActions[n].PlanningId == null)
+							return (mClosedActions[n]);
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (null);
 		}
@@ -459,26 +459,26 @@ namespace ZalriRex.Admin
 		public IEnumerable<IActivity> GetActivitiesByPluginId(string pluginId)
 		{
 			List<IActivity> activities = new List<IActivity>();
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < fv.Length; n = (n + 1))
+				for (int n = 0; n < mInboundActivities.Length; n = (n + 1))
 				{
 					// Inactive activities and those without a plugin id are left out. When none
 					// match, an empty list comes back.
-					if (fv[n].Active)
+					if (mInboundActivities[n].Active)
 					{
-						if (fv[n].PluginId != null)
+						if (mInboundActivities[n].PluginId != null)
 						{
-							if (fv[n].PluginId.Equals(pluginId))
-								activities.Add((IActivity)fv[n]);
+							if (mInboundActivities[n].PluginId.Equals(pluginId))
+								activities.Add((IActivity)mInboundActivities[n]);
 						}
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (activities);
 		}
@@ -498,32 +498,32 @@ namespace ZalriRex.Admin
 		{
 			// Phone destinations go through numbering plan entries and honour provider. Other
 			// media match against the activity's own Destination and ignore provider. In both
-			// paths the order of fv sets precedence.
+			// paths the order of mInboundActivities sets precedence.
 			if (media == MediaType.Phone)
 			{
-				au.AcquireReaderLock(-1);
+				mLock.AcquireReaderLock(-1);
 				try
 				{
-					for (int n = 0; n < fv.Length; n = (n + 1))
+					for (int n = 0; n < mInboundActivities.Length; n = (n + 1))
 					{
-						if (fv[n].Active)
+						if (mInboundActivities[n].Active)
 						{
-							if (fv[n].Type.Equals(media))
+							if (mInboundActivities[n].Type.Equals(media))
 							{
-								if (String.IsNullOrEmpty(fv[n].Destination))
+								if (String.IsNullOrEmpty(mInboundActivities[n].Destination))
 									continue;
 
 								// Destination holds numbering plan entry ids separated by ';',
-								// with empty segments dropped. The first eg entry with that id
-								// decides; break leaves the eg scan and moves on to the next id.
-								string[] destinationIds = fv[n].Destination.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+								// with empty segments dropped. The first mNumberingPlanEntries entry with that id
+								// decides; break leaves the mNumberingPlanEntries scan and moves on to the next id.
+								string[] destinationIds = mInboundActivities[n].Destination.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 								foreach (string destinationId in destinationIds)
 								{
-									for (int i = 0; i < eg.Length; i = (i + 1))
+									for (int i = 0; i < mNumberingPlanEntries.Length; i = (i + 1))
 									{
-										if (eg[i].Id == destinationId)
+										if (mNumberingPlanEntries[i].Id == destinationId)
 										{
-											NumberingPlanEntry npe = eg[i];
+											NumberingPlanEntry npe = mNumberingPlanEntries[i];
 											// Only the part of the carrier code before the first
 											// '/' is compared with provider, so a code "x/y"
 											// counts as provider "x".
@@ -544,7 +544,7 @@ namespace ZalriRex.Admin
 											if (npe.EntryIsRegexp)
 											{
 												if (npe.Entry.Trim().Equals(destination))
-													return (fv[n]);
+													return (mInboundActivities[n]);
 
 												Regex rx = null;
 												try
@@ -558,12 +558,12 @@ namespace ZalriRex.Admin
 													break;
 												if (!rx.Match(destination).Success)
 													break;
-												return (fv[n]);
+												return (mInboundActivities[n]);
 											}
 
 											if (!npe.Entry.Trim().Equals(destination))
 												break;
-											return (fv[n]);
+											return (mInboundActivities[n]);
 										}
 									}
 								}
@@ -576,23 +576,23 @@ namespace ZalriRex.Admin
 					// carrier-neutral entries act as the fallback for any provider.
 					if (!String.IsNullOrEmpty(provider))
 					{      /* caller id specified, but we found no match for that provider. */
-						for (int n = 0; n < fv.Length; n = (n + 1))
+						for (int n = 0; n < mInboundActivities.Length; n = (n + 1))
 						{
-							if (fv[n].Active)
+							if (mInboundActivities[n].Active)
 							{
-								if (fv[n].Type.Equals(media))
+								if (mInboundActivities[n].Type.Equals(media))
 								{
-									if (String.IsNullOrEmpty(fv[n].Destination))
+									if (String.IsNullOrEmpty(mInboundActivities[n].Destination))
 										continue;
 
-									string[] destinationIds = fv[n].Destination.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+									string[] destinationIds = mInboundActivities[n].Destination.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 									foreach (string destinationId in destinationIds)
 									{
-										for (int i = 0; i < eg.Length; i = (i + 1))
+										for (int i = 0; i < mNumberingPlanEntries.Length; i = (i + 1))
 										{
-											if (eg[i].Id == destinationId)
+											if (mNumberingPlanEntries[i].Id == destinationId)
 											{
-												NumberingPlanEntry npe = eg[i];
+												NumberingPlanEntry npe = mNumberingPlanEntries[i];
 												string cr = GetCarrier(npe.CarrierId).Code;
 												if (cr != null)
 													cr = cr.Split(new String[] { "/" }, StringSplitOptions.None)[0];
@@ -604,7 +604,7 @@ namespace ZalriRex.Admin
 												if (npe.EntryIsRegexp)
 												{
 													if (npe.Entry.Trim().Equals(destination))
-														return (fv[n]);
+														return (mInboundActivities[n]);
 
 													Regex rx = null;
 													try
@@ -618,12 +618,12 @@ namespace ZalriRex.Admin
 														break;
 													if (!rx.Match(destination).Success)
 														break;
-													return (fv[n]);
+													return (mInboundActivities[n]);
 												}
 
 												if (!npe.Entry.Trim().Equals(destination))
 													break;
-												return (fv[n]);
+												return (mInboundActivities[n]);
 											}
 										}
 									}
@@ -634,17 +634,17 @@ namespace ZalriRex.Admin
 				}
 				finally
 				{
-					au.ReleaseReaderLock();
+					mLock.ReleaseReaderLock();
 				}
 			}
 			else
 			{
-				au.AcquireReaderLock(-1);
+				mLock.AcquireReaderLock(-1);
 				try
 				{
-					for (int n = 0; n < fv.Length; n = (n + 1))
+					for (int n = 0; n < mInboundActivities.Length; n = (n + 1))
 					{
-						if (String.IsNullOrEmpty(fv[n].Destination))
+						if (String.IsNullOrEmpty(mInboundActivities[n].Destination))
 							continue;
 
 						// The activity's Destination is itself a pattern here. When it compiles,
@@ -654,7 +654,7 @@ namespace ZalriRex.Admin
 						Regex rx = null;
 						try
 						{
-							rx = new Regex(fv[n].Destination.Trim());
+							rx = new Regex(mInboundActivities[n].Destination.Trim());
 						}
 						catch
 						{
@@ -663,26 +663,26 @@ namespace ZalriRex.Admin
 						{
 							if (!rx.Match(destination).Success)
 								continue;
-							if (!fv[n].Type.Equals(media))
+							if (!mInboundActivities[n].Type.Equals(media))
 								continue;
-							if (!fv[n].Active)
+							if (!mInboundActivities[n].Active)
 								continue;
-							return (fv[n]);
+							return (mInboundActivities[n]);
 						}
 						
-						if (fv[n].Destination.Trim().Equals(destination))
+						if (mInboundActivities[n].Destination.Trim().Equals(destination))
 						{
-							if (fv[n].Type.Equals(media))
+							if (mInboundActivities[n].Type.Equals(media))
 							{
-								if (fv[n].Active)
-									return (fv[n]);
+								if (mInboundActivities[n].Active)
+									return (mInboundActivities[n]);
 							}
 						}
 					}
 				}
 				finally
 				{
-					au.ReleaseReaderLock();
+					mLock.ReleaseReaderLock();
 				}
 			}
 			return (null);
@@ -694,25 +694,25 @@ namespace ZalriRex.Admin
 		/// <summary>
 		public Agent GetAgentByAccount(string account)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < fm.Length; n = (n + 1))
+				for (int n = 0; n < mAgents.Length; n = (n + 1))
 				{
-					if (fm[n].Account == null)
+					if (mAgents[n].Account == null)
 						continue;
-					if (fm[n].Account.Equals(account))
+					if (mAgents[n].Account.Equals(account))
 					{
 						// An inactive agent with this account is skipped and the search goes on,
 						// so a later active agent sharing the account is returned.
-						if (fm[n].Active)
-							return (fm[n]);
+						if (mAgents[n].Active)
+							return (mAgents[n]);
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (null);
 		}
@@ -722,24 +722,24 @@ namespace ZalriRex.Admin
 		/// <summary>
 		public Prompt GetPromptByShortCode(string shortcode)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < fk.Length; n = (n + 1))
+				for (int n = 0; n < mPrompts.Length; n = (n + 1))
 				{
-					if (fk[n].ShortCode == null)
+					if (mPrompts[n].ShortCode == null)
 						continue;
-					if (fk[n].ShortCode.Equals(shortcode))
+					if (mPrompts[n].ShortCode.Equals(shortcode))
 					{
 						// A State above zero counts as active.
-						if (fk[n].State > 0)
-							return (fk[n]);
+						if (mPrompts[n].State > 0)
+							return (mPrompts[n]);
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (null);
 		}
@@ -750,23 +750,23 @@ namespace ZalriRex.Admin
 		/// <summary>
 		public Queue GetQueueByShortCode(string shortCode)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < eb.Length; n = (n + 1))
+				for (int n = 0; n < mQueues.Length; n = (n + 1))
 				{
-					if (eb[n].ShortCode == null)
+					if (mQueues[n].ShortCode == null)
 						continue;
-					if (eb[n].ShortCode.Equals(shortCode))
+					if (mQueues[n].ShortCode.Equals(shortCode))
 					{
-						if (eb[n].Active)
-							return (eb[n]);
+						if (mQueues[n].Active)
+							return (mQueues[n]);
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (null);
 		}
@@ -776,28 +776,28 @@ namespace ZalriRex.Admin
 		/// <summary>
 		public ClosedAction GetClosedAction(string activityId, string closedReason)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < gc.Length; n = (n + 1))
+				for (int n = 0; n < mClosedActions.Length; n = (n + 1))
 				{
 					// An entry with a null ClosedReasonId matches any reason. The first match in
 					// array order wins, so a catch-all entry placed before a specific one hides
 					// it.
-					if (gc[n].ActivityId.Equals(activityId))
+					if (mClosedActions[n].ActivityId.Equals(activityId))
 					{
-						if (gc[n].ClosedReasonId != null)
+						if (mClosedActions[n].ClosedReasonId != null)
 						{
-							if (!gc[n].ClosedReasonId.Equals(closedReason))
+							if (!mClosedActions[n].ClosedReasonId.Equals(closedReason))
 								continue;
 						}
-						return (gc[n]);
+						return (mClosedActions[n]);
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (null);
 		}
@@ -1016,30 +1016,30 @@ namespace ZalriRex.Admin
 		/// <summary>
 		public Translation GetTranslation(string id, string languageId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < ex.Length; n = (n + 1))
+				for (int n = 0; n < mTranslations.Length; n = (n + 1))
 				{
-					if (ex[n].Id.Equals(id))
+					if (mTranslations[n].Id.Equals(id))
 					{
 						// The language must match exactly. Only when no language is requested is
 						// an entry with an empty language, the default, accepted. A requested
 						// language with no entry yields null rather than the default.
-						if (!string.Equals(ex[n].Language, languageId))
+						if (!string.Equals(mTranslations[n].Language, languageId))
 						{
 							if (!String.IsNullOrEmpty(languageId))
 								continue;
-							if (!String.IsNullOrEmpty(ex[n].Language))
+							if (!String.IsNullOrEmpty(mTranslations[n].Language))
 								continue;
 						}
-						return (ex[n]);
+						return (mTranslations[n]);
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (null);
 		}
@@ -1050,20 +1050,20 @@ namespace ZalriRex.Admin
 		public Translation[] GetTranslations(string id)
 		{
 			List<Translation> translations = new List<Translation>();
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < ex.Length; n = (n + 1))
+				for (int n = 0; n < mTranslations.Length; n = (n + 1))
 				{
-					if (ex[n].Id.Equals(id))
+					if (mTranslations[n].Id.Equals(id))
 					{
-						translations.Add(ex[n]);
+						translations.Add(mTranslations[n]);
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (translations.ToArray());
 		}
@@ -1074,23 +1074,23 @@ namespace ZalriRex.Admin
 		public Translation[] GetLocalizedTranslations(string id)
 		{
 			List<Translation> translations = new List<Translation>();
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < ex.Length; n = (n + 1))
+				for (int n = 0; n < mTranslations.Length; n = (n + 1))
 				{
-					if (ex[n].Id.Equals(id))
+					if (mTranslations[n].Id.Equals(id))
 					{
-						if (!String.IsNullOrEmpty(ex[n].Language))
+						if (!String.IsNullOrEmpty(mTranslations[n].Language))
 						{
-							translations.Add(ex[n]);
+							translations.Add(mTranslations[n]);
 						}
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (translations.ToArray());
 		}
@@ -1103,18 +1103,18 @@ namespace ZalriRex.Admin
 		/// <summary>
 		public Phone GetPhoneByCode(string shortCode)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < er.Length; n = (n + 1))
+				for (int n = 0; n < mPhones.Length; n = (n + 1))
 				{
-					if (!String.IsNullOrEmpty(er[n].ShortCode) && er[n].ShortCode.Equals(shortCode))
-						return (er[n]);
+					if (!String.IsNullOrEmpty(mPhones[n].ShortCode) && mPhones[n].ShortCode.Equals(shortCode))
+						return (mPhones[n]);
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (null);
 		}
@@ -1125,7 +1125,7 @@ namespace ZalriRex.Admin
 		/// <summary>
 		public Phone GetPhoneByAddress(string address)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
 				Phone phone = null;
@@ -1141,7 +1141,7 @@ namespace ZalriRex.Admin
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 		}
 
@@ -1151,20 +1151,20 @@ namespace ZalriRex.Admin
 		public Phone[] GetPhonesAtLocation(string locationId)
 		{
 			List<Phone> phones = new List<Phone>();
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < er.Length; n = (n + 1))
+				for (int n = 0; n < mPhones.Length; n = (n + 1))
 				{
 					// locationId is the receiver of Equals, so it must not be null. Phones with a
 					// null LocationId simply don't match.
-					if (locationId.Equals(er[n].LocationId))
-						phones.Add(er[n]);
+					if (locationId.Equals(mPhones[n].LocationId))
+						phones.Add(mPhones[n]);
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (phones.ToArray());
 		}
@@ -1175,18 +1175,18 @@ namespace ZalriRex.Admin
 		public NumberingRule[] GetNumberingRulesAtLocation(string locationId)
 		{
 			List<NumberingRule> rules = new List<NumberingRule>();
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < es.Length; n = (n + 1))
+				for (int n = 0; n < mNumberingRules.Length; n = (n + 1))
 				{
-					if (locationId.Equals(es[n].LocationId))
-						rules.Add(es[n]);
+					if (locationId.Equals(mNumberingRules[n].LocationId))
+						rules.Add(mNumberingRules[n]);
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 
 			// Sorted with NumberingRule's own comparison, on this local list after the lock is
@@ -1201,18 +1201,18 @@ namespace ZalriRex.Admin
 		public Resource[] GetResourcesAtLocation(string locationId)
 		{
 			List<Resource> resources = new List<Resource>();
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int n = 0; n < ey.Length; n = (n + 1))
+				for (int n = 0; n < mResources.Length; n = (n + 1))
 				{
-					if (locationId.Equals(ey[n].LocationId))
-						resources.Add(ey[n]);
+					if (locationId.Equals(mResources[n].LocationId))
+						resources.Add(mResources[n]);
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (resources.ToArray());
 		}
@@ -1235,7 +1235,7 @@ namespace ZalriRex.Admin
 				}
 			}
 
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
 				// Entries are directional: a from-to row does not price to-from. When no row
@@ -1256,7 +1256,7 @@ namespace ZalriRex.Admin
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return (0);
 		}

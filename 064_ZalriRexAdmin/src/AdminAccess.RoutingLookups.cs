@@ -16,21 +16,21 @@ namespace ZalriRex.Admin
 			{
 				return null;
 			}
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
 				OutboundActivity value;
 				// Outbound activities are looked up by key first, and the array is scanned only
 				// when the key is absent.
-				if (fw.TryGetValue(activityId, out value))
+				if (mOutboundActivities.TryGetValue(activityId, out value))
 				{
 					return value;
 				}
-				for (int i = 0; i < fv.Length; i++)
+				for (int i = 0; i < mInboundActivities.Length; i++)
 				{
-					if (fv[i].Id.Equals(activityId))
+					if (mInboundActivities[i].Id.Equals(activityId))
 					{
-						return fv[i];
+						return mInboundActivities[i];
 					}
 				}
 			}
@@ -38,46 +38,46 @@ namespace ZalriRex.Admin
 			{
 				// The lock is released in finally, so an early return or an exception during the
 				// scan does not leave it held.
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
 
 		public virtual Team GetTeam(string teamId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < fc.Length; i++)
+				for (int i = 0; i < mTeams.Length; i++)
 				{
-					if (fc[i].Id.Equals(teamId))
+					if (mTeams[i].Id.Equals(teamId))
 					{
-						return fc[i];
+						return mTeams[i];
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
 		public Resource GetResource(string resourceId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < ey.Length; i++)
+				for (int i = 0; i < mResources.Length; i++)
 				{
-					if (ey[i].Id.Equals(resourceId))
+					if (mResources[i].Id.Equals(resourceId))
 					{
-						return ey[i];
+						return mResources[i];
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
@@ -87,18 +87,18 @@ namespace ZalriRex.Admin
 			{
 				return null;
 			}
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
 				OutboundActivity value;
-				if (fw.TryGetValue(activityId, out value))
+				if (mOutboundActivities.TryGetValue(activityId, out value))
 				{
 					return value;
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
@@ -106,278 +106,278 @@ namespace ZalriRex.Admin
 		
 		public NumberingRule GetNumberingRule(string numberingRuleId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < es.Length; i++)
+				for (int i = 0; i < mNumberingRules.Length; i++)
 				{
-					if (es[i].Id.Equals(numberingRuleId))
+					if (mNumberingRules[i].Id.Equals(numberingRuleId))
 					{
-						return es[i];
+						return mNumberingRules[i];
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
 
 		public ViewRestriction GetViewRestriction(string id)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < ej.Length; i++)
+				for (int i = 0; i < mViewRestrictions.Length; i++)
 				{
 					// The id has the form "UserId-Precedence". For example user "u1" with
 					// precedence 3 gives "u1-3".
-					if (string.Format("{0}-{1}", ej[i].UserId, ej[i].Precedence).Equals(id))
+					if (string.Format("{0}-{1}", mViewRestrictions[i].UserId, mViewRestrictions[i].Precedence).Equals(id))
 					{
-						return ej[i];
+						return mViewRestrictions[i];
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
 
 		public CallbackRule GetCallbackRule(string id)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < ek.Length; i++)
+				for (int i = 0; i < mCallbackRules.Length; i++)
 				{
-					if(ek[i].Id.Equals(id)) {
-						return ek[i];
+					if(mCallbackRules[i].Id.Equals(id)) {
+						return mCallbackRules[i];
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
 
 		public AddressBook GetAddressBook(string id)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < el.Length; i++)
+				for (int i = 0; i < mAddressBooks.Length; i++)
 				{
-					if (el[i].Id.Equals(id))
+					if (mAddressBooks[i].Id.Equals(id))
 					{
-						return el[i];
+						return mAddressBooks[i];
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
 
 		public Planning GetPlanning(string planningId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < et.Length; i++)
+				for (int i = 0; i < mPlannings.Length; i++)
 				{
-					if (et[i].Id.Equals(planningId))
+					if (mPlannings[i].Id.Equals(planningId))
 					{
-						return et[i];
+						return mPlannings[i];
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
 		public ReportSettings GetReportSettings(string reportId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < ew.Length; i++)
+				for (int i = 0; i < mReportsSettings.Length; i++)
 				{
-					if (ew[i].Id.Equals(reportId))
+					if (mReportsSettings[i].Id.Equals(reportId))
 					{
-						return ew[i];
+						return mReportsSettings[i];
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
 		public string GetReportPath(string reportId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < ew.Length; i++)
+				for (int i = 0; i < mReportsSettings.Length; i++)
 				{
-					if (ew[i].Id.Equals(reportId))
+					if (mReportsSettings[i].Id.Equals(reportId))
 					{
-						return ew[i].ReportPath;
+						return mReportsSettings[i].ReportPath;
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
 		public Topic GetTopic(string topicId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < fb.Length; i++)
+				for (int i = 0; i < mTopics.Length; i++)
 				{
-					if (fb[i].Id.Equals(topicId))
+					if (mTopics[i].Id.Equals(topicId))
 					{
-						return fb[i];
+						return mTopics[i];
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
 		public TeamCrossPoint GetTeamCrossPoint(string crossPointId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < fl.Length; i++)
+				for (int i = 0; i < mCrossPoints.Length; i++)
 				{
-					if (fl[i].Id.Equals(crossPointId))
+					if (mCrossPoints[i].Id.Equals(crossPointId))
 					{
-						return fl[i];
+						return mCrossPoints[i];
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
 		public Preprocessor GetPreprocessor(string preprocessorId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < fz.Length; i++)
+				for (int i = 0; i < mPreprocessors.Length; i++)
 				{
-					if (fz[i].Id.Equals(preprocessorId))
+					if (mPreprocessors[i].Id.Equals(preprocessorId))
 					{
-						return fz[i];
+						return mPreprocessors[i];
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
 		public Plugin GetPlugin(string pluginId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < ga.Length; i++)
+				for (int i = 0; i < mPlugins.Length; i++)
 				{
-					if (ga[i].Id.Equals(pluginId))
+					if (mPlugins[i].Id.Equals(pluginId))
 					{
-						return ga[i];
+						return mPlugins[i];
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
 
 		public AmdSettings GetAmdSettings(string amdSettingsId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			
 			try
 			{
-				for (int i = 0; i < gb.Length; i++)
+				for (int i = 0; i < mAmdSettings.Length; i++)
 				{
-					if (gb[i].Id.Equals(amdSettingsId))
+					if (mAmdSettings[i].Id.Equals(amdSettingsId))
 					{
-						return gb[i];
+						return mAmdSettings[i];
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
 
 		private ImportModel GetImportModel(string importModelId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < eo.Length; i++)
+				for (int i = 0; i < mImportModels.Length; i++)
 				{
-					if (eo[i].Id.Equals(importModelId))
+					if (mImportModels[i].Id.Equals(importModelId))
 					{
-						return eo[i];
+						return mImportModels[i];
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
 		private ImportModelStep[] GetImportModelSteps(string importModelId)
 		{
 			List<ImportModelStep> list = new List<ImportModelStep>();
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < ep.Length; i++)
+				for (int i = 0; i < mImportModelSteps.Length; i++)
 				{
 					// Steps are matched on their Id equal to the import model id and keep their
 					// array order. No match gives an empty array.
-					if (ep[i].Id.Equals(importModelId))
+					if (mImportModelSteps[i].Id.Equals(importModelId))
 					{
-						list.Add(ep[i]);
+						list.Add(mImportModelSteps[i]);
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return list.ToArray();
 		}
@@ -405,18 +405,18 @@ namespace ZalriRex.Admin
 			List<Agent> list = new List<Agent>();
 			// The agent's teams are copied before the lock is taken.
 			List<AgentTeam> list2 = new List<AgentTeam>(agent.AgentTeams);
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try {
-				for (int i = 0; i < fm.Length; i++) {
+				for (int i = 0; i < mAgents.Length; i++) {
 					// The agent itself is never listed as its own coworker.
-					if (fm[i].Id != agentId) {
-						foreach (AgentTeam current in fm[i].AgentTeams) {
+					if (mAgents[i].Id != agentId) {
+						foreach (AgentTeam current in mAgents[i].AgentTeams) {
 							bool flag = false;
 							foreach (AgentTeam current2 in list2) {
 								if (current.TeamId == current2.TeamId) {
 									flag = true;
-									if (!list.Contains(fm[i])) {
-										list.Add(fm[i]);
+									if (!list.Contains(mAgents[i])) {
+										list.Add(mAgents[i]);
 									}
 									break;
 								}
@@ -431,20 +431,20 @@ namespace ZalriRex.Admin
 				}
 			}
 			finally {
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return list.ToArray();
 		}
 
 		public Agent[] GetAgentsInTeam(string teamId) {
 			List<Agent> list = new List<Agent>();
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try {
-				for (int i = 0; i < fm.Length; i++) {
-					foreach (AgentTeam current in fm[i].AgentTeams) {
+				for (int i = 0; i < mAgents.Length; i++) {
+					foreach (AgentTeam current in mAgents[i].AgentTeams) {
 						if (current.TeamId == teamId) {
-							if (!list.Contains(fm[i])) {
-								list.Add(fm[i]);
+							if (!list.Contains(mAgents[i])) {
+								list.Add(mAgents[i]);
 							}
 							break;
 						}
@@ -452,27 +452,27 @@ namespace ZalriRex.Admin
 				}
 			}
 			finally {
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return list.ToArray();
 		}
 		public ClosedAction GetNoAgentAction(string activityId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < gc.Length; i++)
+				for (int i = 0; i < mClosedActions.Length; i++)
 				{
 					// Only the entry with no planning counts as the no-agent action.
-					if (gc[i].ActivityId.Equals(activityId) && gc[i].PlanningId == null)
+					if (mClosedActions[i].ActivityId.Equals(activityId) && mClosedActions[i].PlanningId == null)
 					{
-						return gc[i];
+						return mClosedActions[i];
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
@@ -480,21 +480,21 @@ namespace ZalriRex.Admin
 		{
 
 			List<IActivity> list = new List<IActivity>();
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < fv.Length; i++)
+				for (int i = 0; i < mInboundActivities.Length; i++)
 				{
 					// Only active activities with a plugin are returned.
-					if (fv[i].Active && fv[i].PluginId != null && fv[i].PluginId.Equals(pluginId))
+					if (mInboundActivities[i].Active && mInboundActivities[i].PluginId != null && mInboundActivities[i].PluginId.Equals(pluginId))
 					{
-						list.Add(fv[i]);
+						list.Add(mInboundActivities[i]);
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return list;
 		}
@@ -506,19 +506,19 @@ namespace ZalriRex.Admin
 
 		public InboundActivity GetInboundActivity(string destination, MediaType media,string provider) { 
 			if (media == MediaType.Voice) { 
-				au.AcquireReaderLock(-1);
+				mLock.AcquireReaderLock(-1);
 				try {
-					for (int i = 0; i < fv.Length; i++) {
-						if (fv[i].Active) {
-							if (fv[i].Type.Equals(media) && !string.IsNullOrEmpty(fv[i].Destination)) {
+					for (int i = 0; i < mInboundActivities.Length; i++) {
+						if (mInboundActivities[i].Active) {
+							if (mInboundActivities[i].Type.Equals(media) && !string.IsNullOrEmpty(mInboundActivities[i].Destination)) {
 								// The destination holds numbering plan entry ids separated by ';',
 								// and empty items are dropped. For example "e1;;e2" is checked as
 								// e1, then e2.
-								string[] array = fv[i].Destination.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+								string[] array = mInboundActivities[i].Destination.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 								foreach (string id in array) {
-									for (int j = 0; j < eg.Length; j++) {
-										if (eg[j].Id == id) {
-											NumberingPlanEntry entry = eg[j];
+									for (int j = 0; j < mNumberingPlanEntries.Length; j++) {
+										if (mNumberingPlanEntries[j].Id == id) {
+											NumberingPlanEntry entry = mNumberingPlanEntries[j];
 											string text = GetCarrier(entry.CarrierId).Code;
 											if (text != null) {
 												// Only the part of the carrier code before the first
@@ -540,7 +540,7 @@ namespace ZalriRex.Admin
 												// a destination equal to the pattern source still
 												// matches even if the pattern would not.
 												if (entry.Entry.Trim().Equals(destination)) {
-													return fv[i];
+													return mInboundActivities[i];
 												}
 												Regex regex = null;
 												try {
@@ -554,17 +554,17 @@ namespace ZalriRex.Admin
 													if (!regex.Match(destination).Success) {
 														break;
 													}
-													return fv[i];
+													return mInboundActivities[i];
 												}
 												if (!entry.Entry.Trim().Equals(destination)) {
 													break;
 												}
-												return fv[i];
+												return mInboundActivities[i];
 											}
 											if (!entry.Entry.Trim().Equals(destination)) {
 												break;
 											}
-											return fv[i];
+											return mInboundActivities[i];
 										}
 									}
 								}
@@ -576,14 +576,14 @@ namespace ZalriRex.Admin
 					// nothing. It then accepts entries whose carrier has no code, so
 					// carrier-neutral numbers still route.
 					if (!string.IsNullOrEmpty(provider)) {
-						for (int i = 0; i < fv.Length; i++) {
-							if (fv[i].Active) {
-								if (fv[i].Type.Equals(media) && !string.IsNullOrEmpty(fv[i].Destination)) {
-									string[] array = fv[i].Destination.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+						for (int i = 0; i < mInboundActivities.Length; i++) {
+							if (mInboundActivities[i].Active) {
+								if (mInboundActivities[i].Type.Equals(media) && !string.IsNullOrEmpty(mInboundActivities[i].Destination)) {
+									string[] array = mInboundActivities[i].Destination.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 									foreach (string text in array) {
-										for (int k = 0; k < eg.Length; k++) {
-											if (eg[k].Id == text) {
-												NumberingPlanEntry numberingPlanEntry2 = eg[k];
+										for (int k = 0; k < mNumberingPlanEntries.Length; k++) {
+											if (mNumberingPlanEntries[k].Id == text) {
+												NumberingPlanEntry numberingPlanEntry2 = mNumberingPlanEntries[k];
 												string code = GetCarrier(numberingPlanEntry2.CarrierId).Code;
 												if (code != null) {
 													code = code.Split(new string[] { "/" }, StringSplitOptions.None)[0];
@@ -591,7 +591,7 @@ namespace ZalriRex.Admin
 												if (string.IsNullOrEmpty(code)) {
 													if (numberingPlanEntry2.EntryIsRegexp) {
 														if (numberingPlanEntry2.Entry.Trim().Equals(destination)) {
-															return fv[i];
+															return mInboundActivities[i];
 														}
 														Regex regex2 = null;
 														try {
@@ -602,17 +602,17 @@ namespace ZalriRex.Admin
 															if (!regex2.Match(destination).Success) {
 																break;
 															}
-															return fv[i];
+															return mInboundActivities[i];
 														}
 														if (!numberingPlanEntry2.Entry.Trim().Equals(destination)) {
 															break;
 														}
-														return fv[i];
+														return mInboundActivities[i];
 													} else {
 														if (!numberingPlanEntry2.Entry.Trim().Equals(destination)) {
 															break;
 														}
-														return fv[i];
+														return mInboundActivities[i];
 													}
 												} else {
 													// A carrier with a code was already handled in the
@@ -627,43 +627,43 @@ namespace ZalriRex.Admin
 						}
 					}
 				} finally {
-					au.ReleaseReaderLock();
+					mLock.ReleaseReaderLock();
 				}
 			} else {
-				au.AcquireReaderLock(-1);
+				mLock.AcquireReaderLock(-1);
 				try {
-					for (int i = 0; i < fv.Length; i++) {
+					for (int i = 0; i < mInboundActivities.Length; i++) {
 						// Outside voice, the activity's own Destination is the pattern, and there
 						// are no numbering plan entries. Type and Active are checked only after
 						// the pattern matches.
-						if (!string.IsNullOrEmpty(fv[i].Destination)) {
+						if (!string.IsNullOrEmpty(mInboundActivities[i].Destination)) {
 							Regex regex3 = null;
 							try {
-								regex3 = new Regex(fv[i].Destination.Trim());
+								regex3 = new Regex(mInboundActivities[i].Destination.Trim());
 							} catch {
 							}
 							if (regex3 != null) {
 								if (!regex3.Match(destination).Success) {
 									continue;
 								}
-								if (!fv[i].Type.Equals(media) || !fv[i].Active) {
+								if (!mInboundActivities[i].Type.Equals(media) || !mInboundActivities[i].Active) {
 									continue;
 								}
-								return fv[i];
+								return mInboundActivities[i];
 							}
 							// This plain comparison is reached only when the Destination is not a
 							// valid pattern.
-							if (fv[i].Destination.Trim().Equals(destination)) {
-								if (fv[i].Type.Equals(media)) {
-									if (fv[i].Active) {
-										return fv[i];
+							if (mInboundActivities[i].Destination.Trim().Equals(destination)) {
+								if (mInboundActivities[i].Type.Equals(media)) {
+									if (mInboundActivities[i].Active) {
+										return mInboundActivities[i];
 									}
 								}
 							}
 						}
 					}
 				} finally {
-					au.ReleaseReaderLock();
+					mLock.ReleaseReaderLock();
 				}
 			}
 			return null;
@@ -671,83 +671,83 @@ namespace ZalriRex.Admin
 
 		public Agent GetAgentByAccount(string account)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < fm.Length; i++)
+				for (int i = 0; i < mAgents.Length; i++)
 				{
 					// Inactive agents are skipped. The first active agent with the account wins.
-					if (fm[i].Account != null && fm[i].Account.Equals(account) && fm[i].Active)
+					if (mAgents[i].Account != null && mAgents[i].Account.Equals(account) && mAgents[i].Active)
 					{
-						return fm[i];
+						return mAgents[i];
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
 		public Prompt GetPromptByShortCode(string shortcode)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < fk.Length; i++)
+				for (int i = 0; i < mPrompts.Length; i++)
 				{
 					// Only prompts with a State above zero are returned.
-					if (fk[i].ShortCode != null && fk[i].ShortCode.Equals(shortcode) && fk[i].State > 0)
+					if (mPrompts[i].ShortCode != null && mPrompts[i].ShortCode.Equals(shortcode) && mPrompts[i].State > 0)
 					{
-						return fk[i];
+						return mPrompts[i];
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
 
 		public Queue GetQueueByShortCode(string shortCode)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < eb.Length; i++)
+				for (int i = 0; i < mQueues.Length; i++)
 				{
 					// Inactive queues are skipped even when their short code matches.
-					if (eb[i].ShortCode != null && eb[i].ShortCode.Equals(shortCode) && eb[i].Active)
+					if (mQueues[i].ShortCode != null && mQueues[i].ShortCode.Equals(shortCode) && mQueues[i].Active)
 					{
-						return eb[i];
+						return mQueues[i];
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
 		public ClosedAction GetClosedAction(string activityId, string closedReason)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < gc.Length; i++)
+				for (int i = 0; i < mClosedActions.Length; i++)
 				{
 					// A null ClosedReasonId matches any reason. Since the first entry in array
 					// order wins, a catch-all placed before a specific entry hides it.
-					if (gc[i].ActivityId.Equals(activityId) && (gc[i].ClosedReasonId == null || gc[i].ClosedReasonId.Equals(closedReason)))
+					if (mClosedActions[i].ActivityId.Equals(activityId) && (mClosedActions[i].ClosedReasonId == null || mClosedActions[i].ClosedReasonId.Equals(closedReason)))
 					{
-						return gc[i];
+						return mClosedActions[i];
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
@@ -914,23 +914,23 @@ namespace ZalriRex.Admin
 		}
 		public Translation GetTranslation(string id,string languageId)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < ex.Length; i++)
+				for (int i = 0; i < mTranslations.Length; i++)
 				{
 					// An empty or null languageId matches only translations with no language.
 					// Otherwise the language must be equal.
-					if (ex[i].Id.Equals(id) && ((string.Equals(ex[i].Language, languageId) ||
-						(string.IsNullOrEmpty(languageId) && string.IsNullOrEmpty(ex[i].Language)))))
+					if (mTranslations[i].Id.Equals(id) && ((string.Equals(mTranslations[i].Language, languageId) ||
+						(string.IsNullOrEmpty(languageId) && string.IsNullOrEmpty(mTranslations[i].Language)))))
 					{
-						return ex[i];
+						return mTranslations[i];
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
@@ -938,20 +938,20 @@ namespace ZalriRex.Admin
 		public Translation[] GetTranslations(string id)
 		{
 			List<Translation> list = new List<Translation>();
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < ex.Length; i++)
+				for (int i = 0; i < mTranslations.Length; i++)
 				{
-					if (ex[i].Id.Equals(id))
+					if (mTranslations[i].Id.Equals(id))
 					{
-						list.Add(ex[i]);
+						list.Add(mTranslations[i]);
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return list.ToArray();
 		}
@@ -959,47 +959,47 @@ namespace ZalriRex.Admin
 		public Translation[] GetLocalizedTranslations(string id)
 		{
 			List<Translation> list = new List<Translation>();
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < ex.Length; i++)
+				for (int i = 0; i < mTranslations.Length; i++)
 				{
 					// Translations with no language are left out, so only language-specific ones
 					// are returned.
-					if (ex[i].Id.Equals(id) && !string.IsNullOrEmpty(ex[i].Language))
+					if (mTranslations[i].Id.Equals(id) && !string.IsNullOrEmpty(mTranslations[i].Language))
 					{
-						list.Add(ex[i]);
+						list.Add(mTranslations[i]);
 					}
 				}
 			} finally {
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return list.ToArray();
 		}
 
 		public Phone GetPhoneByCode(string shortCode)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < er.Length; i++)
+				for (int i = 0; i < mPhones.Length; i++)
 				{
 					// Phones with no short code are skipped, so an empty shortCode never matches.
-					if (!string.IsNullOrEmpty(er[i].ShortCode) && er[i].ShortCode.Equals(shortCode))
+					if (!string.IsNullOrEmpty(mPhones[i].ShortCode) && mPhones[i].ShortCode.Equals(shortCode))
 					{
-						return er[i];
+						return mPhones[i];
 					}
 				}
 			}
 			finally { 
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return null;
 		}
 
 		public Phone GetPhoneByAddress(string address)
 		{
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			Phone result;
 			
 			try
@@ -1021,40 +1021,40 @@ namespace ZalriRex.Admin
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return result;
 		}
 
 		public Phone[] GetPhonesAtLocation(string locationId) {
 			List<Phone> list = new List<Phone>();
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try {
-				for (int i = 0; i < er.Length; i++) {
-					if (locationId.Equals(er[i].LocationId)) {
-						list.Add(er[i]);
+				for (int i = 0; i < mPhones.Length; i++) {
+					if (locationId.Equals(mPhones[i].LocationId)) {
+						list.Add(mPhones[i]);
 					}
 				}
 			}
 			finally {
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			return list.ToArray();
 		}
 
 		public NumberingRule[] GetNumberingRulesAtLocation(string locationId) {
 			List<NumberingRule> list = new List<NumberingRule>();
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try {
-				for (int i = 0; i < es.Length; i++) {
+				for (int i = 0; i < mNumberingRules.Length; i++) {
 					// locationId must not be null, because Equals is called on it.
-					if (locationId.Equals(es[i].LocationId)) {
-						list.Add(es[i]);
+					if (locationId.Equals(mNumberingRules[i].LocationId)) {
+						list.Add(mNumberingRules[i]);
 					}
 				}
 			}
 			finally {
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			// The sort uses NumberingRule's own ordering and runs on the copy after the lock is
 			// released.
@@ -1064,20 +1064,20 @@ namespace ZalriRex.Admin
 		public Resource[] GetResourcesAtLocation(string locationId)
 		{
 			List<Resource> list = new List<Resource>();
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try
 			{
-				for (int i = 0; i < ey.Length; i++)
+				for (int i = 0; i < mResources.Length; i++)
 				{
-					if (locationId.Equals(ey[i].LocationId))
+					if (locationId.Equals(mResources[i].LocationId))
 					{
-						list.Add(ey[i]);
+						list.Add(mResources[i]);
 					}
 				}
 			}
 			finally
 			{
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 
 			return list.ToArray();
@@ -1094,7 +1094,7 @@ namespace ZalriRex.Admin
 				}
 				return 0f;
 			}
-			au.AcquireReaderLock(-1);
+			mLock.AcquireReaderLock(-1);
 			try {
 				for (int i = 0; i < cn.Length; i++) {
 					if (cn[i].SourceLocation.Equals(from) && cn[i].DestinationLocation.Equals(to)) {
@@ -1110,7 +1110,7 @@ namespace ZalriRex.Admin
 				}
 			}
 			finally {
-				au.ReleaseReaderLock();
+				mLock.ReleaseReaderLock();
 			}
 			// Location pairs with no cost entry cost 0.
 			return 0f;

@@ -121,12 +121,12 @@ namespace ZalriRex.Admin
 
          // A timeout of -1 waits for the reader lock without limit. The finally block releases it
          // even if formatting a warning throws.
-         au.AcquireReaderLock(-1);
+         mLock.AcquireReaderLock(-1);
          try
          {
             // Now look for outbound activities and teams that share the same queue
             OutboundActivity activity;
-            foreach (KeyValuePair<string, OutboundActivity> item in fw)
+            foreach (KeyValuePair<string, OutboundActivity> item in mOutboundActivities)
             {
                // Should we examine this activity at all
                if (!item.Value.Active)
@@ -150,7 +150,7 @@ namespace ZalriRex.Admin
             }
 
             // Examine teams for duplicate queues in the team/cross points
-            foreach (Team team in fc)
+            foreach (Team team in mTeams)
             {
                // Iterate through the team's cross-points to see if they refer to a
                // queue defined by any outbound activity
@@ -173,7 +173,7 @@ namespace ZalriRex.Admin
             }
 
             // Examine agentTeams for duplicate queue access
-            foreach (Agent agent in fm)
+            foreach (Agent agent in mAgents)
             {
                // Inactive agents are skipped and never warned about.
                if (agent.Active)
@@ -198,7 +198,7 @@ namespace ZalriRex.Admin
          }
          finally
          {
-            au.ReleaseReaderLock();
+            mLock.ReleaseReaderLock();
          }
 
          // All done now, return the array of warnings
@@ -216,16 +216,16 @@ namespace ZalriRex.Admin
 
       private DBConnectionProperties GetRuntimeDbProperties(string tenantName)
       {
-         DBConnectionProperties connection = new DBConnectionProperties(aq);
+         DBConnectionProperties connection = new DBConnectionProperties(dataSession);
          // Only the tenant's runtime database name is given here, as the Initial Catalog. The rest
-         // of the settings come from the DBConnectionProperties built on aq.
+         // of the settings come from the DBConnectionProperties built on dataSession.
          connection.Load($"Initial Catalog={GetRuntimeDb(tenantName)};");
          return connection;
       }
 
       private DBConnectionProperties GetDesignDbProperties(string tenantName)
       {
-         DBConnectionProperties connection = new DBConnectionProperties(aq);
+         DBConnectionProperties connection = new DBConnectionProperties(dataSession);
          // Same as the runtime variant, but with the tenant's design database as the catalog.
          connection.Load($"Initial Catalog={GetDesignDb(tenantName)};");
          return connection;
@@ -282,8 +282,8 @@ namespace ZalriRex.Admin
       }
       public event CampaignUpdatedDelegate CampaignUpdatedEvent
       {
-         add { CombineHandler(ref nc, value); }
-         remove { RemoveHandler(ref nc, value); }
+         add { CombineHandler(ref campaignDataChanged, value); }
+         remove { RemoveHandler(ref campaignDataChanged, value); }
       }
       public event CampaignDeletedDelegate CampaignDeletedEvent
       {
@@ -302,8 +302,8 @@ namespace ZalriRex.Admin
       }
       public event QueueUpdatedDelegate QueueUpdatedEvent
       {
-         add { CombineHandler(ref nf, value); }
-         remove { RemoveHandler(ref nf, value); }
+         add { CombineHandler(ref queueDataChanged, value); }
+         remove { RemoveHandler(ref queueDataChanged, value); }
       }
       public event QueueDeletedDelegate QueueDeletedEvent
       {
@@ -322,8 +322,8 @@ namespace ZalriRex.Admin
       }
       public event PauseUpdatedDelegate PauseUpdatedEvent
       {
-         add { CombineHandler(ref ni, value); }
-         remove { RemoveHandler(ref ni, value); }
+         add { CombineHandler(ref pauseDataChanged, value); }
+         remove { RemoveHandler(ref pauseDataChanged, value); }
       }
       public event PauseDeletedDelegate PauseDeletedEvent
       {
@@ -342,8 +342,8 @@ namespace ZalriRex.Admin
       }
       public event SettingUpdatedDelegate SettingUpdatedEvent
       {
-         add { CombineHandler(ref nl, value); }
-         remove { RemoveHandler(ref nl, value); }
+         add { CombineHandler(ref settingDataChanged, value); }
+         remove { RemoveHandler(ref settingDataChanged, value); }
       }
       public event SettingDeletedDelegate SettingDeletedEvent
       {
@@ -362,8 +362,8 @@ namespace ZalriRex.Admin
       }
       public event PreprocessorUpdatedDelegate PreprocessorUpdatedEvent
       {
-         add { CombineHandler(ref no, value); }
-         remove { RemoveHandler(ref no, value); }
+         add { CombineHandler(ref preprocessorDataChanged, value); }
+         remove { RemoveHandler(ref preprocessorDataChanged, value); }
       }
       public event PreprocessorDeletedDelegate PreprocessorDeletedEvent
       {
@@ -382,8 +382,8 @@ namespace ZalriRex.Admin
       }
       public event PluginUpdatedDelegate PluginUpdatedEvent
       {
-         add { CombineHandler(ref nr, value); }
-         remove { RemoveHandler(ref nr, value); }
+         add { CombineHandler(ref pluginDataChanged, value); }
+         remove { RemoveHandler(ref pluginDataChanged, value); }
       }
       public event PluginDeletedDelegate PluginDeletedEvent
       {
@@ -402,8 +402,8 @@ namespace ZalriRex.Admin
       }
       public event AmdSettingsUpdatedDelegate AmdSettingsUpdatedEvent
       {
-         add { CombineHandler(ref nu, value); }
-         remove { RemoveHandler(ref nu, value); }
+         add { CombineHandler(ref amdSettingsDataChanged, value); }
+         remove { RemoveHandler(ref amdSettingsDataChanged, value); }
       }
       public event AmdSettingsDeletedDelegate AmdSettingsDeletedEvent
       {
@@ -422,8 +422,8 @@ namespace ZalriRex.Admin
       }
       public event QualificationUpdateDelegate QualificationUpdatedEvent
       {
-         add { CombineHandler(ref nx, value); }
-         remove { RemoveHandler(ref nx, value); }
+         add { CombineHandler(ref qualificationDataChanged, value); }
+         remove { RemoveHandler(ref qualificationDataChanged, value); }
       }
       public event QualificationDeletedDelegate QualificationDeletedEvent
       {

@@ -96,9 +96,9 @@ namespace ZalriRex.Admin {
             teamsSharingQueue = new System.Collections.Generic.List<string>();
             // A timeout of -1 waits indefinitely for the reader lock. The lock is released in
             // finally, so a failing format or a null Queue does not leave it held.
-            this.au.AcquireReaderLock(-1);
+            this.mLock.AcquireReaderLock(-1);
             try {
-                foreach (System.Collections.Generic.KeyValuePair<string, OutboundActivity> entry in this.fw) {
+                foreach (System.Collections.Generic.KeyValuePair<string, OutboundActivity> entry in this.mOutboundActivities) {
                     if (entry.Value.Active) {
                         if (!entry.Value.Paused) {
                             if (!string.IsNullOrEmpty(entry.Value.QueueId)) {
@@ -117,7 +117,7 @@ namespace ZalriRex.Admin {
                         }
                     }
                 }
-                Team[] teams = this.fc;
+                Team[] teams = this.mTeams;
                 for (int i = 0; i < teams.Length; i = i + 1) {
                     Team team;
                     team = teams[i];
@@ -139,7 +139,7 @@ namespace ZalriRex.Admin {
                         warnings.Add(string.Format(ZalriRex.Admin.Resources.ResourceManager.GetString("WarningTeamSameQueue", culture), team.Description, queueCount));
                     }
                 }
-                Agent[] agents = this.fm;
+                Agent[] agents = this.mAgents;
                 for (int i = 0; i < agents.Length; i = i + 1) {
                     Agent agent;
                     agent = agents[i];
@@ -168,7 +168,7 @@ namespace ZalriRex.Admin {
                 }
             }
             finally {
-                this.au.ReleaseReaderLock();
+                this.mLock.ReleaseReaderLock();
             }
             return warnings.ToArray();
         }
@@ -178,19 +178,19 @@ namespace ZalriRex.Admin {
         }
     
         /// <summary>
-        /// Starts from the settings held in aq and loads only the Initial Catalog. The admin and
+        /// Starts from the settings held in dataSession and loads only the Initial Catalog. The admin and
         /// activity properties therefore differ only in the database name.
         /// </summary>
         private ZalriRex.Data.DBConnectionProperties ConstructConnectionProperties(string dbName) {
             ZalriRex.Data.DBConnectionProperties dBConnectionProperties;
-            dBConnectionProperties = new ZalriRex.Data.DBConnectionProperties(this.aq);
+            dBConnectionProperties = new ZalriRex.Data.DBConnectionProperties(this.dataSession);
             dBConnectionProperties.Load(string.Format("Initial Catalog={0};", GetAdminDatabaseName(dbName)));
             return dBConnectionProperties;
         }
 
         private ZalriRex.Data.DBConnectionProperties ConstructActivityConnectionProperties(string dbName) {
             ZalriRex.Data.DBConnectionProperties dBConnectionProperties;
-            dBConnectionProperties = new ZalriRex.Data.DBConnectionProperties(this.aq);
+            dBConnectionProperties = new ZalriRex.Data.DBConnectionProperties(this.dataSession);
             dBConnectionProperties.Load(string.Format("Initial Catalog={0};", GetActivityDatabaseName(dbName)));
             return dBConnectionProperties;
         }
@@ -234,8 +234,8 @@ namespace ZalriRex.Admin {
         }
 
         public event CampaignUpdatedDelegate CampaignUpdatedEvent {
-            add { CombineHandler(ref this.nc, value); }
-            remove { RemoveHandler(ref this.nc, value); }
+            add { CombineHandler(ref this.campaignDataChanged, value); }
+            remove { RemoveHandler(ref this.campaignDataChanged, value); }
         }
 
         public event CampaignDeletedDelegate CampaignDeletedEvent {
@@ -249,8 +249,8 @@ namespace ZalriRex.Admin {
         }
 
         public event QueueUpdatedDelegate QueueUpdatedEvent {
-            add { CombineHandler(ref this.nf, value); }
-            remove { RemoveHandler(ref this.nf, value); }
+            add { CombineHandler(ref this.queueDataChanged, value); }
+            remove { RemoveHandler(ref this.queueDataChanged, value); }
         }
 
         public event QueueDeletedDelegate QueueDeletedEvent {
@@ -264,8 +264,8 @@ namespace ZalriRex.Admin {
         }
 
         public event PauseUpdatedDelegate PauseUpdatedEvent {
-            add { CombineHandler(ref this.ni, value); }
-            remove { RemoveHandler(ref this.ni, value); }
+            add { CombineHandler(ref this.pauseDataChanged, value); }
+            remove { RemoveHandler(ref this.pauseDataChanged, value); }
         }
 
         public event PauseDeletedDelegate PauseDeletedEvent {
@@ -279,8 +279,8 @@ namespace ZalriRex.Admin {
         }
 
         public event SettingUpdatedDelegate SettingUpdatedEvent {
-            add { CombineHandler(ref this.nl, value); }
-            remove { RemoveHandler(ref this.nl, value); }
+            add { CombineHandler(ref this.settingDataChanged, value); }
+            remove { RemoveHandler(ref this.settingDataChanged, value); }
         }
 
         public event SettingDeletedDelegate SettingDeletedEvent {
@@ -294,8 +294,8 @@ namespace ZalriRex.Admin {
         }
 
         public event PreprocessorUpdatedDelegate PreprocessorUpdatedEvent {
-            add { CombineHandler(ref this.no, value); }
-            remove { RemoveHandler(ref this.no, value); }
+            add { CombineHandler(ref this.preprocessorDataChanged, value); }
+            remove { RemoveHandler(ref this.preprocessorDataChanged, value); }
         }
 
         public event PreprocessorDeletedDelegate PreprocessorDeletedEvent {
@@ -309,8 +309,8 @@ namespace ZalriRex.Admin {
         }
 
         public event PluginUpdatedDelegate PluginUpdatedEvent {
-            add { CombineHandler(ref this.nr, value); }
-            remove { RemoveHandler(ref this.nr, value); }
+            add { CombineHandler(ref this.pluginDataChanged, value); }
+            remove { RemoveHandler(ref this.pluginDataChanged, value); }
         }
 
         public event PluginDeletedDelegate PluginDeletedEvent {
@@ -324,8 +324,8 @@ namespace ZalriRex.Admin {
         }
 
         public event AmdSettingsUpdatedDelegate AmdSettingsUpdatedEvent {
-            add { CombineHandler(ref this.nu, value); }
-            remove { RemoveHandler(ref this.nu, value); }
+            add { CombineHandler(ref this.amdSettingsDataChanged, value); }
+            remove { RemoveHandler(ref this.amdSettingsDataChanged, value); }
         }
 
         public event AmdSettingsDeletedDelegate AmdSettingsDeletedEvent {
@@ -339,8 +339,8 @@ namespace ZalriRex.Admin {
         }
 
         public event QualificationUpdateDelegate QualificationUpdatedEvent {
-            add { CombineHandler(ref this.nx, value); }
-            remove { RemoveHandler(ref this.nx, value); }
+            add { CombineHandler(ref this.qualificationDataChanged, value); }
+            remove { RemoveHandler(ref this.qualificationDataChanged, value); }
         }
 
         public event QualificationDeletedDelegate QualificationDeletedEvent {

@@ -898,30 +898,30 @@ namespace ZalriRex.Admin
 				// Only the queue, resource, planning, team, skill, language, agent, outbound and
 				// campaign comparisons feed changed. The other handlers run for their own effects,
 				// and qb fires at most once, after all handlers have run.
-				bool changed = OC(oldQueues, mQueues);
-				CD(oldAmdSettings, mAmdSettings);
-				PC(oldPauses, mPauses);
-				QC(oldSettings, mSettings);
-				RC(oldCarriers, mCarriers);
-				SC(oldNumberingPlanEntries, mNumberingPlanEntries);
-				TC(oldResourceCarriers, mResourcesCarriers);
-				UC(oldNumberFormats, mNumberFormats);
-				VC(oldViewRestrictions, mViewRestrictions);
-				WC(oldCallbackRules, mCallbackRules);
-				XC(oldAddressBooks, mAddressBooks);
-				YC(oldImportModels, mImportModels);
-				ZC(oldImportModelSteps, mImportModelSteps);
-				AD(oldPreprocessors, mPreprocessors);
-				BD(oldPlugins, mPlugins);
-				DD(oldQualifications, mQualifications);
-				KD(oldLocations, mLocations);
-				LD(oldLocationCosts, mLocationCosts);
-				changed |= JD(oldResources, mResources);
+				bool changed = CompareQueues(oldQueues, mQueues);
+				CompareAMDSettings(oldAmdSettings, mAmdSettings);
+				ComparePauses(oldPauses, mPauses);
+				CompareSettings(oldSettings, mSettings);
+				CompareCarriers(oldCarriers, mCarriers);
+				CompareNumberingPlanEntries(oldNumberingPlanEntries, mNumberingPlanEntries);
+				CompareResourceCarriers(oldResourceCarriers, mResourcesCarriers);
+				CompareNumberFormats(oldNumberFormats, mNumberFormats);
+				CompareViewRestrictions(oldViewRestrictions, mViewRestrictions);
+				CompareCallbackRules(oldCallbackRules, mCallbackRules);
+				CompareAddressBooks(oldAddressBooks, mAddressBooks);
+				CompareImportModels(oldImportModels, mImportModels);
+				CompareImportModelSteps(oldImportModelSteps, mImportModelSteps);
+				ComparePreprocessors(oldPreprocessors, mPreprocessors);
+				ComparePlugins(oldPlugins, mPlugins);
+				CompareQualifications(oldQualifications, mQualifications);
+				CompareLocations(oldLocations, mLocations);
+				CompareLocationCosts(oldLocationCosts, mLocationCosts);
+				changed |= CompareResources(oldResources, mResources);
 				CompareClosedActions(oldClosedActions, mClosedActions);
 				CompareAppointmentsContexts(oldAppointmentsContexts, mAppointmentsContexts);
-				ED(oldPhones, mPhones);
-				FD(oldNumberingRules, mNumberingRules);
-				changed |= GD(oldPlannings, mPlannings);
+				ComparePhones(oldPhones, mPhones);
+				CompareNumberingRules(oldNumberingRules, mNumberingRules);
+				changed |= ComparePlannings(oldPlannings, mPlannings);
 				CompareTopics(oldTopics, mTopics);
 				changed |= CompareTeams(oldTeams, mTeams);
 				changed |= CompareSkills(oldSkills, mSkills);
@@ -929,8 +929,8 @@ namespace ZalriRex.Admin
 				changed |= CompareAgents(oldAgents, mAgents);
 				CompareInboundActivities(oldInboundActivities, mInboundActivities);
 				changed |= CompareOutboundActivities(oldOutboundActivities, mOutboundActivities);
-				changed |= NC(oldCampaigns, mCampaigns);
-				HD(oldTranslations, mTranslations);
+				changed |= CompareCampaigns(oldCampaigns, mCampaigns);
+				CompareTranslations(oldTranslations, mTranslations);
 				if (changed && qb != null)
 					qb();
 				Monitoring.Log(String.Format("Admin data {0} updated", ae), "AdminAccess");

@@ -158,7 +158,7 @@ namespace ZalriRex.Admin {
         /// raises nd. Every previous Id left over raises nb, in SortedList key order. Returns true
         /// if any of these happened.
         /// </summary>
-        private bool NC(Campaign[] current, Campaign[] previous) {
+        private bool CompareCampaigns(Campaign[] current, Campaign[] previous) {
             bool flag = false;
             // Ids must be unique within previous, because SortedList.Add throws on a duplicate
             // key. A duplicate Id in current would be matched twice and the second time reported
@@ -203,7 +203,7 @@ namespace ZalriRex.Admin {
         /// <summary>
         /// The same diff for queues: queueDataChanged on change, ng on add, ne on remove.
         /// </summary>
-        private bool OC(Queue[] current, Queue[] previous) {
+        private bool CompareQueues(Queue[] current, Queue[] previous) {
             bool flag = false;
             SortedList<string, Queue> list = new SortedList<string, Queue>();
             for (int j = 0; j < previous.Length; j++) {
@@ -242,7 +242,7 @@ namespace ZalriRex.Admin {
         /// <summary>
         /// The same diff for pauses: pauseDataChanged on change, nj on add, nh on remove.
         /// </summary>
-        private bool PC(Pause[] current, Pause[] previous) {
+        private bool ComparePauses(Pause[] current, Pause[] previous) {
             bool flag = false;
             SortedList<string, Pause> list = new SortedList<string, Pause>();
             for (int j = 0; j < previous.Length; j++) {
@@ -281,7 +281,7 @@ namespace ZalriRex.Admin {
         /// <summary>
         /// The same diff for settings: settingDataChanged on change, nm on add, nk on remove.
         /// </summary>
-        private bool QC(Setting[] current, Setting[] previous) {
+        private bool CompareSettings(Setting[] current, Setting[] previous) {
             bool flag = false;
             SortedList<string, Setting> list = new SortedList<string, Setting>();
             for (int j = 0; j < previous.Length; j++) {
@@ -320,7 +320,7 @@ namespace ZalriRex.Admin {
         /// <summary>
         /// The same diff for carriers: qd on change, qe on add, qc on remove.
         /// </summary>
-        private bool RC(Carrier[] current, Carrier[] previous) {
+        private bool CompareCarriers(Carrier[] current, Carrier[] previous) {
             bool flag = false;
             SortedList<string, Carrier> list = new SortedList<string, Carrier>();
             for (int j = 0; j < previous.Length; j++) {
@@ -360,7 +360,7 @@ namespace ZalriRex.Admin {
         /// Detects only whether anything differs and raises no events; it returns at the first
         /// change or addition found, so later items are never examined.
         /// </summary>
-        private bool SC(NumberingPlanEntry[] current, NumberingPlanEntry[] previous) {
+        private bool CompareNumberingPlanEntries(NumberingPlanEntry[] current, NumberingPlanEntry[] previous) {
             bool flag;
             SortedList<string, NumberingPlanEntry> list = new SortedList<string, NumberingPlanEntry>();
             for (int j = 0; j < previous.Length; j++) {
@@ -393,7 +393,7 @@ namespace ZalriRex.Admin {
         /// give the same key. A collision makes Add throw on previous, or makes two different pairs
         /// match each other.
         /// </summary>
-        private bool TC(ResourceCarrier[] current, ResourceCarrier[] previous) {
+        private bool CompareResourceCarriers(ResourceCarrier[] current, ResourceCarrier[] previous) {
             bool flag;
             SortedList<string, ResourceCarrier> list = new SortedList<string, ResourceCarrier>();
             for (int j = 0; j < previous.Length; j++) {
@@ -424,7 +424,7 @@ namespace ZalriRex.Admin {
         /// Same test as the other diffs but with no events; unlike SC it always walks the whole
         /// list before returning.
         /// </summary>
-        private bool UC(NumberFormat[] current, NumberFormat[] previous) {
+        private bool CompareNumberFormats(NumberFormat[] current, NumberFormat[] previous) {
             bool flag = false;
             SortedList<string, NumberFormat> list = new SortedList<string, NumberFormat>();
             for (int j = 0; j < previous.Length; j++) {
@@ -455,7 +455,7 @@ namespace ZalriRex.Admin {
         /// Keyed by UserId and Precedence together, formatted as "{UserId}-{Precedence}" (for
         /// example "u1-2"). Raises ViewRestrictionUpdatedEvent on change, ViewRestrictionDeletedEvent on add, ViewRestrictionAddedEvent on remove.
         /// </summary>
-        private bool VC(ViewRestriction[] current, ViewRestriction[] previous) {
+        private bool CompareViewRestrictions(ViewRestriction[] current, ViewRestriction[] previous) {
             bool flag = false;
             SortedList<string, ViewRestriction> list = new SortedList<string, ViewRestriction>();
             for (int j = 0; j < previous.Length; j++) {
@@ -496,7 +496,7 @@ namespace ZalriRex.Admin {
         /// <summary>
         /// The same diff for callback rules: CallbackRuleUpdatedEvent on change, CallbackRuleDeletedEvent on add, CallbackRuleAddedEvent on remove.
         /// </summary>
-        private bool WC(CallbackRule[] current, CallbackRule[] previous) {
+        private bool CompareCallbackRules(CallbackRule[] current, CallbackRule[] previous) {
             bool flag = false;
             SortedList<string, CallbackRule> list = new SortedList<string, CallbackRule>();
             for (int j = 0; j < previous.Length; j++) {
@@ -535,7 +535,7 @@ namespace ZalriRex.Admin {
         /// <summary>
         /// The same diff for address books: AddressBookUpdatedEvent on change, AddressBookDeletedEvent on add, AddressBookAddedEvent on remove.
         /// </summary>
-        private bool XC(AddressBook[] current, AddressBook[] previous) {
+        private bool CompareAddressBooks(AddressBook[] current, AddressBook[] previous) {
             bool flag = false;
             SortedList<string, AddressBook> list = new SortedList<string, AddressBook>();
             for (int j = 0; j < previous.Length; j++) {
@@ -574,20 +574,20 @@ namespace ZalriRex.Admin {
         /// <summary>
         /// Always reports a change regardless of input, and raises no events.
         /// </summary>
-        private bool YC(ImportModel[] current, ImportModel[] previous) {
+        private bool CompareImportModels(ImportModel[] current, ImportModel[] previous) {
             return true;
         }
 
         /// <summary>
         /// Always reports a change regardless of input, and raises no events.
         /// </summary>
-        private bool ZC(ImportModelStep[] current, ImportModelStep[] previous) {
+        private bool CompareImportModelSteps(ImportModelStep[] current, ImportModelStep[] previous) {
             return true;
         }
         /// <summary>
         /// The same diff for preprocessors: preprocessorDataChanged on change, np on add, nn on remove.
         /// </summary>
-        private bool AD(Preprocessor[] current, Preprocessor[] previous) {
+        private bool ComparePreprocessors(Preprocessor[] current, Preprocessor[] previous) {
             bool flag = false;
             SortedList<string, Preprocessor> list = new SortedList<string, Preprocessor>();
             for (int j = 0; j < previous.Length; j++) {
@@ -626,7 +626,7 @@ namespace ZalriRex.Admin {
         /// <summary>
         /// The same diff for plugins: pluginDataChanged on change, ns on add, nq on remove.
         /// </summary>
-        private bool BD(Plugin[] current, Plugin[] previous) {
+        private bool ComparePlugins(Plugin[] current, Plugin[] previous) {
             bool flag = false;
             SortedList<string, Plugin> list = new SortedList<string, Plugin>();
             for (int j = 0; j < previous.Length; j++) {
@@ -665,7 +665,7 @@ namespace ZalriRex.Admin {
         /// <summary>
         /// The same diff for AMD settings: amdSettingsDataChanged on change, nv on add, nt on remove.
         /// </summary>
-        private bool CD(AmdSettings[] current, AmdSettings[] previous) {
+        private bool CompareAMDSettings(AmdSettings[] current, AmdSettings[] previous) {
             bool flag = false;
             SortedList<string, AmdSettings> list = new SortedList<string, AmdSettings>();
             for (int j = 0; j < previous.Length; j++) {
@@ -704,7 +704,7 @@ namespace ZalriRex.Admin {
         /// <summary>
         /// The same diff for qualifications: qualificationDataChanged on change, ny on add, nw on remove.
         /// </summary>
-        private bool DD(Qualification[] current, Qualification[] previous) {
+        private bool CompareQualifications(Qualification[] current, Qualification[] previous) {
             bool flag = false;
             SortedList<string, Qualification> list = new SortedList<string, Qualification>();
             for (int j = 0; j < previous.Length; j++) {
@@ -743,7 +743,7 @@ namespace ZalriRex.Admin {
         /// <summary>
         /// The same diff for phones: PhoneUpdatedEvent on change, PhoneDeletedEvent on add, PhoneAddedEvent on remove.
         /// </summary>
-        private bool ED(Phone[] current, Phone[] previous) {
+        private bool ComparePhones(Phone[] current, Phone[] previous) {
             bool flag = false;
             SortedList<string, Phone> list = new SortedList<string, Phone>();
             for (int j = 0; j < previous.Length; j++) {
@@ -782,7 +782,7 @@ namespace ZalriRex.Admin {
         /// <summary>
         /// The same diff for numbering rules: NumberingRuleUpdatedEvent on change, NumberingRuleDeletedEvent on add, NumberingRuleAddedEvent on remove.
         /// </summary>
-        private bool FD(NumberingRule[] current, NumberingRule[] previous) {
+        private bool CompareNumberingRules(NumberingRule[] current, NumberingRule[] previous) {
             bool flag = false;
             SortedList<string, NumberingRule> list = new SortedList<string, NumberingRule>();
             for (int j = 0; j < previous.Length; j++) {
@@ -821,7 +821,7 @@ namespace ZalriRex.Admin {
         /// <summary>
         /// The same diff for plannings: PlanningUpdatedEvent on change, PlanningDeletedEvent on add, PlanningAddedEvent on remove.
         /// </summary>
-        private bool GD(Planning[] current, Planning[] previous) {
+        private bool ComparePlannings(Planning[] current, Planning[] previous) {
             bool flag = false;
             SortedList<string, Planning> list = new SortedList<string, Planning>();
             for (int j = 0; j < previous.Length; j++) {
@@ -860,13 +860,13 @@ namespace ZalriRex.Admin {
         /// <summary>
         /// Always reports no change regardless of input.
         /// </summary>
-        private bool HD(Translation[] current, Translation[] previous) {
+        private bool CompareTranslations(Translation[] current, Translation[] previous) {
             return false;
         }
         /// <summary>
         /// The same diff for resources: ResourceUpdatedEvent on change, ResourceDeletedEvent on add, ResourceAddedEvent on remove.
         /// </summary>
-        private bool JD(Resource[] current, Resource[] previous) {
+        private bool CompareResources(Resource[] current, Resource[] previous) {
             bool flag = false;
             SortedList<string, Resource> list = new SortedList<string, Resource>();
             for (int j = 0; j < previous.Length; j++) {
@@ -905,7 +905,7 @@ namespace ZalriRex.Admin {
         /// <summary>
         /// The same diff for locations: LocationUpdatedEvent on change, LocationDeletedEvent on add, LocationAddedEvent on remove.
         /// </summary>
-        private bool KD(Location[] current, Location[] previous) {
+        private bool CompareLocations(Location[] current, Location[] previous) {
             bool flag = false;
             SortedList<string, Location> list = new SortedList<string, Location>();
             for (int j = 0; j < previous.Length; j++) {
@@ -945,7 +945,7 @@ namespace ZalriRex.Admin {
         /// Matches on the source and destination pair and reports only changes through LocationCostsUpdatedEvent. Pairs
         /// present on just one side do not set the result.
         /// </summary>
-        private bool LD(LocationCost[] current, LocationCost[] previous) {
+        private bool CompareLocationCosts(LocationCost[] current, LocationCost[] previous) {
             bool flag = false;
             for (int i = 0; i < current.Length; i++) {
                 for (int j = 0; j < previous.Length; j++) {

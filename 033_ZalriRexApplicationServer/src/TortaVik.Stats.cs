@@ -1,7 +1,7 @@
 namespace ZalriRex.ApplicationServer
 {
     /// <summary>
-    /// The statistics events of TortaVik.7.cs's builders that had no sender: each goes to the
+    /// The statistics events of TortaVik.StatEvents.cs's builders that had no sender: each goes to the
     /// reporting side as an @@StatEvent trigger, on the contact's item (the agent's for an agent event),
     /// as its siblings do.
     /// </summary>

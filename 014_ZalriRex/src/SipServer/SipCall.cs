@@ -776,7 +776,6 @@ namespace ZalriRex.SipServer {
 		/// Every re-INVITE received is rejected with 488, and the call itself continues.
 		/// </summary>
 		public void EvtReinvited () {
-			// fix bad call #196496
 			Monitoring.Log("Reinvite processing: danger...cancelling it...", MonitoringLevel.Warnings);
 			// on reinvite detection, we just reject the call
 			SipResponse response = new SipResponse(Dialog.CurrentTransaction.InitialRequest, new SipResponse.ResponseStatus(488, "Not Acceptable Here"));

@@ -45,7 +45,7 @@ namespace ZalriRex.SipServer {
             {
                 // The indexer reads the binding's URI, while enumeration yields the separate
                 // StrBindings strings.
-                return (string)(this.m_Bindings[index].m_Address.ToString());
+                return this.m_Bindings[index].m_Address.ToString();
             }
         }
         public int Count

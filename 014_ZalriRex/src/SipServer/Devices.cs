@@ -1631,9 +1631,9 @@ namespace ZalriRex.SipServer
                         // Only resources in the same domain as the device are considered. For
                         // "sip:100@host", the text after '@' is "host". An id or URI without '@'
                         // matches nothing.
-                        var value1 = deviceId.Split('@');
-                        var value2 = res.Uri.Split('@');
-                        if (value1.Length >= 2 && value2.Length>=2 && value1[1].Equals(value2[1]))
+                        var deviceIdParts = deviceId.Split('@');
+                        var resourceUriParts = res.Uri.Split('@');
+                        if (deviceIdParts.Length >= 2 && resourceUriParts.Length>=2 && deviceIdParts[1].Equals(resourceUriParts[1]))
                         {                     
                             if (res.UriValue == 0)
                             {

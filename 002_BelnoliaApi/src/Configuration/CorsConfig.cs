@@ -1,11 +1,11 @@
-namespace YourNamespace.Configuration
+namespace Belnolia.Api.Configuration
 {
     using System.Linq;
     using Owin;
 
     /// <summary>
-    /// CORS configuration for P4.API
-    /// Allows retrieving origins from Web.config
+    /// CORS configuration for the Web API
+    /// Takes the allowed origins from the caller's setting
     /// </summary>
     public static class CorsConfig
     {
@@ -17,7 +17,7 @@ namespace YourNamespace.Configuration
         private static bool _allowAnyOrigin = false;
 
         /// <summary>
-        /// Configure CORS for P4.API from app settings
+        /// Configure CORS for the Web API from the given setting
         /// </summary>
         public static IAppBuilder UseCorsFromConfig(this IAppBuilder app, string allowedOrigins = null)
         {

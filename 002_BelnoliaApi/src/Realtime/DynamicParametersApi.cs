@@ -340,7 +340,6 @@ namespace Belnolia.Api.Realtime
             }
 
             // Get list of child definitions, in other words where ParentId matches parameterIf
-            // Implement enhancement #5910 List variables through WS API 
             foreach (string paramId in Definitions
                 .Where(D => D.Value.ParentId == parentId && D.Key != null)
                 .Select(D => D.Key))
@@ -385,7 +384,6 @@ namespace Belnolia.Api.Realtime
                 }
 
                 // Get list of child definitions, in other words where ParentId matches parameterIf
-                // Implement enhancement #5910 List variables through WS API 
                 foreach (string paramId in Definitions
                     .Where(D => D.Value.ParentId == parentId && D.Key != null)
                     .Select(D => D.Key))

@@ -866,7 +866,7 @@ namespace MigrateV2
                                         // the key already holds the same value, the entry is
                                         // removed so that touching spans merge instead of leaving
                                         // a redundant switch.
-                                        if (currentPlanning.ContainsKey((n * 24 * 60) + (int)reader.GetInt32(1)))
+                                        if (currentPlanning.ContainsKey((n * 24 * 60) + reader.GetInt32(1)))
                                         {
                                             if (currentPlanning[(n * 24 * 60) + reader.GetInt32(1)] == reader.GetBoolean(4))
                                                 currentPlanning.Remove((n * 24 * 60) + reader.GetInt32(1));
@@ -878,13 +878,13 @@ namespace MigrateV2
                                         // value, the two spans join and the switch point is
                                         // removed. Example: 08:00-12:00 followed by 12:00-17:00 on
                                         // the same day leaves only the 480 and 1020 boundaries.
-                                        if (currentPlanning.ContainsKey((n * 24 * 60) + (int)reader.GetInt32(2)))
+                                        if (currentPlanning.ContainsKey((n * 24 * 60) + reader.GetInt32(2)))
                                         {
                                             if (currentPlanning[(n * 24 * 60) + reader.GetInt32(2)] != reader.GetBoolean(4))
                                                 currentPlanning.Remove((n * 24 * 60) + reader.GetInt32(2));
                                         }
                                         else
-                                            currentPlanning.Add(((n * 24 * 60) + (int)reader.GetInt32(2)), reader.GetBoolean(4));
+                                            currentPlanning.Add(((n * 24 * 60) + reader.GetInt32(2)), reader.GetBoolean(4));
                                     }
                                 }
                             }

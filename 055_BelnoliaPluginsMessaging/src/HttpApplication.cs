@@ -2057,7 +2057,7 @@ namespace Belnolia.Plugins.Messaging
                     if (conversationEvents[i].Content != null)
                     {
                         sb.Append(conversationEvents[i].EventIndex).Append('&')
-                          .Append(((int)((conversationEvents[i].Flags << 8) | (int)conversationEvents[i].EventType)).ToString())
+                          .Append(((conversationEvents[i].Flags << 8) | (int)conversationEvents[i].EventType).ToString())
                           .Append('&').Append(GlobalObject.escape(conversationEvents[i].From == null ? string.Empty : conversationEvents[i].From.DisplayName))
                           .Append('&').Append(GlobalObject.escape(conversationEvents[i].To == null ? string.Empty : conversationEvents[i].To.DisplayName))
                           .Append('&').Append(GlobalObject.escape(conversationEvents[i].Content.Text ?? ""))
@@ -2068,7 +2068,7 @@ namespace Belnolia.Plugins.Messaging
                     else
                     {
                         sb.Append(conversationEvents[i].EventIndex).Append('&')
-                          .Append(((int)((conversationEvents[i].Flags << 8) | (int)conversationEvents[i].EventType)).ToString())
+                          .Append(((conversationEvents[i].Flags << 8) | (int)conversationEvents[i].EventType).ToString())
                           .Append('&').Append(GlobalObject.escape(conversationEvents[i].From == null ? string.Empty : conversationEvents[i].From.DisplayName))
                           .Append('&').Append(GlobalObject.escape(conversationEvents[i].To == null ? string.Empty : conversationEvents[i].To.DisplayName))
                           .Append('&');

@@ -63,7 +63,7 @@ namespace Belnolia.Client.Controls
                 double y = (double)values[1];
                 double z = (double)values[2];
                 // x * (y - z): 2, 10, 4 gives 12.
-                return (double)(x * (y - z));
+                return x * (y - z);
             }
             catch { }
 

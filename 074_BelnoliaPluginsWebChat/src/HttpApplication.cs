@@ -1508,7 +1508,7 @@ namespace Belnolia.Plugins.WebChat
 					else
 						sb.Append("HISTORY:");
 					sb.Append(newHistory[hi].EventIndex).Append('&')
-						.Append((((int)newHistory[hi].Flags << 8) | ((int)newHistory[hi].EventType)).ToString()).Append('&')
+						.Append(((newHistory[hi].Flags << 8) | ((int)newHistory[hi].EventType)).ToString()).Append('&')
 						.Append(Microsoft.JScript.GlobalObject.escape(newHistory[hi].From == null ? string.Empty : newHistory[hi].From.DisplayName)).Append('&')
 						.Append(Microsoft.JScript.GlobalObject.escape(newHistory[hi].To == null ? string.Empty : newHistory[hi].To.DisplayName)).Append('&')
 						.Append(Microsoft.JScript.GlobalObject.escape(newHistory[hi].Content));

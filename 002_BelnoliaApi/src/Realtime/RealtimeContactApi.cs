@@ -39,7 +39,7 @@ namespace Belnolia.Api.Realtime
             // Values come back in the same order as the requested ids, which is why each field is
             // later read by the enum's ToIndex position; adding or reordering enum members shifts
             // every index used below.
-            object[] contactValues = m_ApiApp.Dispatcher.GetItemData((DispatcherItemTypes)(int)DispatcherItemTypes.Call, contactId, itemIds.ToArray());
+            object[] contactValues = m_ApiApp.Dispatcher.GetItemData(DispatcherItemTypes.Call, contactId, itemIds.ToArray());
 
             // A null array means the dispatcher has no such call, and callers receive null rather
             // than an empty contact.
@@ -195,7 +195,7 @@ namespace Belnolia.Api.Realtime
 
             // Keys and Values of the same dictionary enumerate in matching order, which keeps each
             // name paired with its value.
-            if (!m_ApiApp.Dispatcher.SetItemData((DispatcherItemTypes)(int)DispatcherItemTypes.Call, contactId, prop.Keys.ToArray(), prop.Values.ToArray()))
+            if (!m_ApiApp.Dispatcher.SetItemData(DispatcherItemTypes.Call, contactId, prop.Keys.ToArray(), prop.Values.ToArray()))
                 return null;
 
             // The contact is re-read after writing, so the result reflects what the dispatcher
@@ -217,7 +217,7 @@ namespace Belnolia.Api.Realtime
             }
             // Both enum name lists are concatenated into one request, so the XCR fields' ToIndex
             // positions must account for the CRIV fields placed before them.
-            object[] contactValues = m_ApiApp.Dispatcher.GetItemData((DispatcherItemTypes)(int)DispatcherItemTypes.Call, contactId, itemIds.ToArray());
+            object[] contactValues = m_ApiApp.Dispatcher.GetItemData(DispatcherItemTypes.Call, contactId, itemIds.ToArray());
 
             if (contactValues == null)
                 return null;
@@ -577,7 +577,7 @@ namespace Belnolia.Api.Realtime
         {
             try
             {
-                IDispatcherData[] IData = m_ApiApp.Dispatcher.ListItemData((DispatcherItemTypes)(int)DispatcherItemTypes.Call, contactId);
+                IDispatcherData[] IData = m_ApiApp.Dispatcher.ListItemData(DispatcherItemTypes.Call, contactId);
                 if (IData == null)
                     return null;
 
@@ -601,7 +601,7 @@ namespace Belnolia.Api.Realtime
         {
             try
             {
-                var val = m_ApiApp.Dispatcher.GetItemData((DispatcherItemTypes)(int)DispatcherItemTypes.Call, contactId, key);
+                var val = m_ApiApp.Dispatcher.GetItemData(DispatcherItemTypes.Call, contactId, key);
                 if (val == null)
                     return null;
 
@@ -617,7 +617,7 @@ namespace Belnolia.Api.Realtime
             {
                 // The value is echoed from the request rather than re-read, so it shows what was
                 // sent, not how the dispatcher stored it.
-                if (!m_ApiApp.Dispatcher.SetItemData((DispatcherItemTypes)(int)DispatcherItemTypes.Call, contactId, key, value))
+                if (!m_ApiApp.Dispatcher.SetItemData(DispatcherItemTypes.Call, contactId, key, value))
                     return null;
 
                 return new ContactMetadata() { Key = key, Value = value };
@@ -630,7 +630,7 @@ namespace Belnolia.Api.Realtime
         {
             // Qualification is a trigger on the call, not a stored value, and no result or failure
             // is reported back.
-            m_ApiApp.Dispatcher.TriggerItem((DispatcherItemTypes)(int)DispatcherItemTypes.Call, contactId, "@@SetQualification", data);
+            m_ApiApp.Dispatcher.TriggerItem(DispatcherItemTypes.Call, contactId, "@@SetQualification", data);
         }
 
         /// <inheritdoc/>
@@ -644,7 +644,7 @@ namespace Belnolia.Api.Realtime
                 DateTime time = DateTime.Now;
                 if (currentTime.HasValue)
                     time = DateTime.SpecifyKind(currentTime.Value, DateTimeKind.Utc).ToLocalTime();
-                var activityId = m_ApiApp.Dispatcher.GetItemData((DispatcherItemTypes)(int)DispatcherItemTypes.Call, contactId, "@@ActivityId") as string;
+                var activityId = m_ApiApp.Dispatcher.GetItemData(DispatcherItemTypes.Call, contactId, "@@ActivityId") as string;
                 // A null action means the activity's planning is open at that time; a non-null one
                 // describes what to do while closed.
                 ZalriRex.Admin.ClosedAction action = m_ApiApp.AdminAccess.CheckPlanning(activityId, time);
@@ -685,7 +685,7 @@ namespace Belnolia.Api.Realtime
         {
             try
             {
-                var activityId = m_ApiApp.Dispatcher.GetItemData((DispatcherItemTypes)(int)DispatcherItemTypes.Call, contactId, "@@ActivityId") as string;
+                var activityId = m_ApiApp.Dispatcher.GetItemData(DispatcherItemTypes.Call, contactId, "@@ActivityId") as string;
                 var planningId = m_ApiApp.AdminAccess.GetPlanningFromActivity(activityId);
                 ZalriRex.Admin.Planning plan = m_ApiApp.AdminAccess.GetPlanning(planningId);
                 // A missing activity or planning leads to null; exceptions from the admin lookups

@@ -76,8 +76,7 @@ namespace Belnolia.Api
             var engine = BelnoliaWorkflowEngine.GetEngineById(workflowId);
             // The handler is addressed by the enum member's name, so renaming a WorkflowEventCodes
             // member changes which handler is called.
-            var result = engine.Invoke(handler.ToString(), parameters);
-            return result;
+            return engine.Invoke(handler.ToString(), parameters);
         }
 
         /// <summary>
@@ -88,8 +87,7 @@ namespace Belnolia.Api
         {
             // Guid.Parse throws FormatException on a malformed id and ArgumentNullException on
             // null, before any engine lookup.
-            var result = Invoke(Guid.Parse(workflowId), handler, parameters);
-            return result;
+            return Invoke(Guid.Parse(workflowId), handler, parameters);
         }
     }
 }

@@ -25,7 +25,7 @@ namespace ZalriRex.Statistics
             for (int I = 0; I <= agent.Parameters.Teams.Count - 1; I++)
             {
                 TeamDescription team;
-                if (ag.TryGetValue(agent.Parameters.Teams[I], out team))
+                if (_Team.TryGetValue(agent.Parameters.Teams[I], out team))
                 {
                     // Returning here leaves the whole method, so later teams of the agent are not
                     // counted and no notice is raised for this team.
@@ -90,7 +90,7 @@ namespace ZalriRex.Statistics
         {
             // A queue listed in several teams counts once per team, and once per entry if a team
             // lists it twice. Each match raises its own notice.
-            foreach (TeamDescription team in ag.Values)
+            foreach (TeamDescription team in _Team.Values)
             {
                 for (int I = 0; I <= team.Queues.Count - 1; I++)
                 {
@@ -118,7 +118,7 @@ namespace ZalriRex.Statistics
                 s = enumerator.Current;
                 // The agent id is added once, and a notice is raised only when it is new to the
                 // team.
-                if (ag.TryGetValue(s, out team))
+                if (_Team.TryGetValue(s, out team))
                 {
                     if (!team.Agents.Contains(item.Parameters.AgentId))
                     {
@@ -130,8 +130,8 @@ namespace ZalriRex.Statistics
                 {
                     // A team not yet known is created with a placeholder description. The agent is
                     // not added to it in this pass and no notice is raised.
-                    ag.Add(s, new TeamDescription());
-                    team = ag[s];
+                    _Team.Add(s, new TeamDescription());
+                    team = _Team[s];
                     team.Description = "Team: " + s;
                 }
             }
@@ -145,7 +145,7 @@ namespace ZalriRex.Statistics
         {
             // Matching is on team.Id. AgentsLogon drops by one for each matching entry in the
             // agent's team list.
-            foreach (TeamDescription team in ag.Values)
+            foreach (TeamDescription team in _Team.Values)
             {
                 for (int I = 0; I <= item.Parameters.Teams.Count - 1; I++)
                 {
@@ -169,7 +169,7 @@ namespace ZalriRex.Statistics
             CampaignDescription campaign;
             // An unknown campaign is registered with its own id as Id and Description, an empty
             // group, and this activity as its only inbound entry.
-            if (ah.TryGetValue(campaignId, out campaign) == false)
+            if (_Campaign.TryGetValue(campaignId, out campaign) == false)
             {
                 this.MonitoringLog(string.Format("[CheckCampaign] Adding unknown campaign: {0}", campaignId), MonitoringLevel.Information);
 
@@ -182,7 +182,7 @@ namespace ZalriRex.Statistics
 
                     item.Inbound.Add(activityId);
 
-                    ah.Add(campaignId, item);
+                    _Campaign.Add(campaignId, item);
 
                     this.UpdateCampaignName(campaignId, item.Description);
 
@@ -663,7 +663,7 @@ namespace ZalriRex.Statistics
             if (refreshItem == DispatcherRefreshItem.Teams)
             {
                 TeamDescription team = null;
-                this.ag.TryGetValue(teamId, out team);
+                this._Team.TryGetValue(teamId, out team);
                 // quando non trova l'elemento non deve cambiare il realtime
                 if (team != null)
                 {
@@ -675,7 +675,7 @@ namespace ZalriRex.Statistics
             else if (refreshItem == DispatcherRefreshItem.Queues)
             {
                 Queue queue = null;
-                this.ae.TryGetValue(teamId, out queue);
+                this._Queue.TryGetValue(teamId, out queue);
                 // quando non trova l'elemento non deve cambiare il realtime
                 if (queue != null)
                 {
@@ -687,7 +687,7 @@ namespace ZalriRex.Statistics
             else if (refreshItem == DispatcherRefreshItem.Inbound)
             {
                 Inbound inbound = null;
-                var c1 = this.ad.TryGetValue(teamId, out inbound);
+                var c1 = this._Inbound.TryGetValue(teamId, out inbound);
                 // quando non trova l'elemento non deve cambiare il realtime
                 if (inbound != null)
                 {

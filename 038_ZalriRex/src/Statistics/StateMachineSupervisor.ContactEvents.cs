@@ -150,7 +150,7 @@ namespace ZalriRex.Statistics
 				if( contact.Parameters.ContactDirection == ContactDirection.Inbound)
 				{
 					Inbound inbound;
-					if( m_InboundList.TryGetValue( contact.Parameters.ActivityId, out inbound))
+					if( _Inbound.TryGetValue( contact.Parameters.ActivityId, out inbound))
 					{
 						// Announcements are never counted in either direction, but the inbound
 						// notification below is still raised.
@@ -200,7 +200,7 @@ namespace ZalriRex.Statistics
 
 					// History is keyed by contact id, so an id already in history ends the handler
 					// before the Add, and the contact stays in the live list.
-					if( m_HistoryContactList.TryGetValue( info.ContactId, out completedContact))
+					if( _Contact.TryGetValue( info.ContactId, out completedContact))
 					{
 						MonitoringLog( string.Format( m_MessageList.Message( 21007), info.ContactId), MonitoringLevel.Error);
 						return;
@@ -209,7 +209,7 @@ namespace ZalriRex.Statistics
 					{
 						// The contact is copied to history before it leaves the live list, so both
 						// lists hold the same object for a moment.
-						m_HistoryContactList.Add( info.ContactId, contact);
+						_Contact.Add( info.ContactId, contact);
 					}
 					bool removed = m_ContactList.Remove( info.ContactId);
 					m_ContactInitiatedReceivedTooEarly.Remove( info.ContactId);
@@ -328,14 +328,14 @@ namespace ZalriRex.Statistics
 						MonitoringLog( string.Format( m_MessageList.Message( 23230)));
 						ContactDescription completedContact;
 											
-						if( m_HistoryContactList.TryGetValue( info.ContactId, out completedContact))
+						if( _Contact.TryGetValue( info.ContactId, out completedContact))
 						{
 							MonitoringLog( string.Format( m_MessageList.Message( 21007), info.ContactId), MonitoringLevel.Error);
 							return;
 						}
 						if( m_Config.ContactKeepHistory)
 						{
-							m_HistoryContactList.Add( info.ContactId, contact);
+							_Contact.Add( info.ContactId, contact);
 						}
 
 						m_ContactList.Remove( info.ContactId);
@@ -413,7 +413,7 @@ namespace ZalriRex.Statistics
 					return;
 				}
 				ContactDescription completedContactA;
-				if( m_HistoryContactList.TryGetValue( info.ContactId, out completedContactA))
+				if( _Contact.TryGetValue( info.ContactId, out completedContactA))
 				{
 					MonitoringLog( string.Format( m_MessageList.Message( 21007), info.ContactId), MonitoringLevel.Error);
 					return;
@@ -421,7 +421,7 @@ namespace ZalriRex.Statistics
 				MonitoringLog( string.Format( m_MessageList.Message( 24152), info.ContactId));
 				if( m_Config.ContactKeepHistory)
 				{
-					m_HistoryContactList.Add( info.ContactId, contact);
+					_Contact.Add( info.ContactId, contact);
 				}
 				bool res = m_ContactList.Remove( info.ContactId);
 				bool rem_init = m_ContactInitiatedReceivedTooEarly.Remove( info.ContactId);
@@ -450,7 +450,7 @@ namespace ZalriRex.Statistics
 					MonitoringLog( m_MessageList.Message( 21003), MonitoringLevel.Error);
 					break;
 				case ContactDirection.Inbound:
-					if( m_InboundList.TryGetValue( info.ActivityId, out inbound))
+					if( _Inbound.TryGetValue( info.ActivityId, out inbound))
 					{
 						inbound.RealTime.Waiting += info.Adjustment;
 						// For inbound contacts the adjustment applies to both Waiting and
@@ -463,7 +463,7 @@ namespace ZalriRex.Statistics
 					if( info.ActivityId != null)
 					{
 						Outbound qt;
-						if( m_TeamQueueList.TryGetValue( info.ActivityId, out qt))
+						if( _Outbound.TryGetValue( info.ActivityId, out qt))
 						{
 							qt.RealTime.Waiting += info.Adjustment;
 						}
@@ -514,7 +514,7 @@ namespace ZalriRex.Statistics
 						break;
 					case ContactDirection.Inbound:
 						Inbound inbound;
-						if( m_InboundList.TryGetValue( contact.Parameters.ActivityId, out inbound))
+						if( _Inbound.TryGetValue( contact.Parameters.ActivityId, out inbound))
 						{
 							inbound.RealTime.Waiting += info.RepresentativeCountAdjustment;
 							inbound.RealTime.ActiveContacts += info.RepresentativeCountAdjustment;
@@ -522,7 +522,7 @@ namespace ZalriRex.Statistics
 						break;
 					case ContactDirection.Outbound:
 						Outbound qt;
-						if( m_TeamQueueList.TryGetValue( contact.Parameters.ActivityId, out qt))
+						if( _Outbound.TryGetValue( contact.Parameters.ActivityId, out qt))
 						{
 							qt.RealTime.Waiting += info.RepresentativeCountAdjustment;
 						}
@@ -545,7 +545,7 @@ namespace ZalriRex.Statistics
 						Queue queueStats;
 						Inbound inbound;
 
-						if( m_QueueList.TryGetValue( info.QueueId, out queueStats))
+						if( _Queue.TryGetValue( info.QueueId, out queueStats))
 						{
 							// The contact itself counts as one, plus its representative
 							// adjustment. For example, an adjustment of 2 adds 3.
@@ -581,7 +581,7 @@ namespace ZalriRex.Statistics
 								OnSupervisionItemChanged( new SupervisionChangeEventArgs( info.QueueId, SupervisionDataClass.Queue, SupervisionRefreshType.Realtime|SupervisionRefreshType.History));
 							}
 
-							if( m_InboundList.TryGetValue( contact.Parameters.ActivityId, out inbound))
+							if( _Inbound.TryGetValue( contact.Parameters.ActivityId, out inbound))
 							{
 								inbound.RealTime.OldestEnqueue = GetOldestCurrentContactQueueInformationInActivity( contact.Parameters.ActivityId)/TimeSpan.TicksPerSecond;
 								this.OnSupervisionItemChanged( new SupervisionChangeEventArgs( inbound.Id, SupervisionDataClass.Inbound, SupervisionRefreshType.Realtime));
@@ -594,29 +594,29 @@ namespace ZalriRex.Statistics
 								// An unknown queue is created here with a placeholder description
 								// and the type carried by the event, and then gets the same
 								// counter updates as a known queue.
-								m_QueueList.Add( info.QueueId, new Queue());
-								m_QueueList[ info.QueueId].Id = info.QueueId;
-								m_QueueList[ info.QueueId].Description = m_MessageList.Message( 20600);
-								m_QueueList[ info.QueueId].Type = info.QueueType;
-								m_QueueList[ info.QueueId].RealTime.Waiting += info.RepresentativeCountAdjustment + 1;
-								if( m_QueueList[ info.QueueId].RealTime.Waiting > m_QueueList[ info.QueueId].History.MaxQueueSize)
+								_Queue.Add( info.QueueId, new Queue());
+								_Queue[ info.QueueId].Id = info.QueueId;
+								_Queue[ info.QueueId].Description = m_MessageList.Message( 20600);
+								_Queue[ info.QueueId].Type = info.QueueType;
+								_Queue[ info.QueueId].RealTime.Waiting += info.RepresentativeCountAdjustment + 1;
+								if( _Queue[ info.QueueId].RealTime.Waiting > _Queue[ info.QueueId].History.MaxQueueSize)
 								{
-									m_QueueList[ info.QueueId].History.MaxQueueSize = m_QueueList[ info.QueueId].RealTime.Waiting;
+									_Queue[ info.QueueId].History.MaxQueueSize = _Queue[ info.QueueId].RealTime.Waiting;
 								}
 
-								m_QueueList[ info.QueueId].RealTime.OldestEnqueue = GetOldestCurrentContactQueueInformationInQueue( info.QueueId)/TimeSpan.TicksPerSecond;
-								if( info.UTCDateTime.Subtract( new DateTime( m_QueueList[ info.QueueId].RealTime.OldestEnqueue*10000000)) > m_QueueList[ info.QueueId].History.MaxWaitingTime)
+								_Queue[ info.QueueId].RealTime.OldestEnqueue = GetOldestCurrentContactQueueInformationInQueue( info.QueueId)/TimeSpan.TicksPerSecond;
+								if( info.UTCDateTime.Subtract( new DateTime( _Queue[ info.QueueId].RealTime.OldestEnqueue*10000000)) > _Queue[ info.QueueId].History.MaxWaitingTime)
 								{
-									m_QueueList[ info.QueueId].History.MaxWaitingTime = info.UTCDateTime.Subtract( new DateTime( m_QueueList[ info.QueueId].RealTime.OldestEnqueue*10000000));
+									_Queue[ info.QueueId].History.MaxWaitingTime = info.UTCDateTime.Subtract( new DateTime( _Queue[ info.QueueId].RealTime.OldestEnqueue*10000000));
 								}
 
-								if( m_QueueList[ info.QueueId].Type == QueueType.Personnel)
+								if( _Queue[ info.QueueId].Type == QueueType.Personnel)
 								{
 									if( m_AgentList.ContainsKey( info.QueueId))
 									{
 										// A newly created personnel queue is linked to its agent,
 										// whose id is the queue id.
-										m_AgentList[ info.QueueId].PersonnelQueue = m_QueueList[ info.QueueId];
+										m_AgentList[ info.QueueId].PersonnelQueue = _Queue[ info.QueueId];
 										OnSupervisionItemChanged( new SupervisionChangeEventArgs( info.QueueId, SupervisionDataClass.Agent, SupervisionRefreshType.Realtime));
 									}
 								}
@@ -626,7 +626,7 @@ namespace ZalriRex.Statistics
 									// changed.
 									OnSupervisionItemAdded( new SupervisionEventArgs( info.QueueId, SupervisionDataClass.Queue));
 								}
-								if( m_InboundList.TryGetValue( contact.Parameters.ActivityId, out inbound))
+								if( _Inbound.TryGetValue( contact.Parameters.ActivityId, out inbound))
 								{
 									inbound.RealTime.OldestEnqueue = GetOldestCurrentContactQueueInformationInActivity( contact.Parameters.ActivityId)/TimeSpan.TicksPerSecond;
 									this.OnSupervisionItemChanged( new SupervisionChangeEventArgs( inbound.Id, SupervisionDataClass.Inbound, SupervisionRefreshType.Realtime));

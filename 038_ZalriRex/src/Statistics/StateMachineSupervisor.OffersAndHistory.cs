@@ -43,7 +43,7 @@ namespace ZalriRex.Statistics
                     case ContactDirection.Inbound:
                         // Report back to the team the amount in the queue
                         Inbound oInbound;
-                        if (ad.TryGetValue(oContact.Parameters.ActivityId, out oInbound)) {
+                        if (_Inbound.TryGetValue(oContact.Parameters.ActivityId, out oInbound)) {
                             // The adjustment is added as given, so a negative value lowers both
                             // Waiting and ActiveContacts together.
                             oInbound.RealTime.Waiting += info.RepresentativeCountAdjustment;
@@ -53,7 +53,7 @@ namespace ZalriRex.Statistics
                         break;
                     case ContactDirection.Both:
                         Outbound oOutbound;
-                        if (af.TryGetValue(oContact.Parameters.ActivityId, out oOutbound)) {
+                        if (_Outbound.TryGetValue(oContact.Parameters.ActivityId, out oOutbound)) {
                             oOutbound.RealTime.Waiting += info.RepresentativeCountAdjustment;
                             OnSupervisionItemChanged(new SupervisionChangeEventArgs(oContact.Parameters.ActivityId, SupervisionDataClass.Outbound, SupervisionRefreshType.Realtime));
                         }
@@ -73,7 +73,7 @@ namespace ZalriRex.Statistics
                 if (m_ContactList.TryGetValue(info.ContactId, out oContact)) {
                     Queue oQueue;
                     // update the queue waiting count
-                    if (ae.TryGetValue(info.QueueId, out oQueue)) {
+                    if (_Queue.TryGetValue(info.QueueId, out oQueue)) {
                         oQueue.RealTime.Waiting += info.RepresentativeCountAdjustment;
 
                         AddRealTimeTeamQueueInfo(oQueue);
@@ -118,7 +118,7 @@ namespace ZalriRex.Statistics
                         // The inbound activity's oldest arrival is refreshed whenever the
                         // contact's activity is in the inbound list, whatever the contact's
                         // direction.
-                        if (ad.TryGetValue(oContact.Parameters.ActivityId, out oInbound)) {
+                        if (_Inbound.TryGetValue(oContact.Parameters.ActivityId, out oInbound)) {
                             oInbound.RealTime.OldestEnqueue = GetOldestCurrentContactQueueInformationInActivity(oContact.Parameters.ActivityId) / TimeSpan.TicksPerSecond;
                             OnSupervisionItemChanged(new SupervisionChangeEventArgs(oInbound.Id, SupervisionDataClass.Inbound, SupervisionRefreshType.Realtime));
                         }
@@ -164,13 +164,13 @@ namespace ZalriRex.Statistics
             bool isInContactList = m_ContactList.ContainsKey(info.ContactId);
 
             Outbound oOutbound;
-            if (!af.TryGetValue(info.ActivityId, out oOutbound)) {
+            if (!_Outbound.TryGetValue(info.ActivityId, out oOutbound)) {
                 if (!string.IsNullOrEmpty(info.ActivityId)) {
                     try {
-                        af.Add(info.ActivityId, new Outbound());
-                        af[info.ActivityId].Id = info.ActivityId;
-                        af[info.ActivityId].Description = m_MessageList.Message(20400);
-                        af[info.ActivityId].MediaType = MediaType.PhoneCall;
+                        _Outbound.Add(info.ActivityId, new Outbound());
+                        _Outbound[info.ActivityId].Id = info.ActivityId;
+                        _Outbound[info.ActivityId].Description = m_MessageList.Message(20400);
+                        _Outbound[info.ActivityId].MediaType = MediaType.PhoneCall;
                         MonitoringLog(m_MessageList.Message(21401));
                         OnSupervisionItemAdded(new SupervisionEventArgs(info.ActivityId, SupervisionDataClass.Outbound));
                     }
@@ -208,16 +208,16 @@ namespace ZalriRex.Statistics
             bool isInContactList = m_ContactList.ContainsKey(info.ContactId);
 
             Inbound oInbound;
-            if (!ad.TryGetValue(info.ActivityId, out oInbound)) {
+            if (!_Inbound.TryGetValue(info.ActivityId, out oInbound)) {
                 this.MonitoringLog(string.Format(RM.GetString("StateMachineMsgNewActivityId"), new Object[] { info.ActivityId, info.ContactId }), MonitoringLevel.Warning);
                 if (!string.IsNullOrEmpty(info.ActivityId)) {
                     try {
-                        ad.Add(info.ActivityId, new Inbound());
-                        ad[info.ActivityId].Id = info.ActivityId;
-                        ad[info.ActivityId].Description = m_MessageList.Message(20400);
-                        ad[info.ActivityId].CampaignId = info.CampaignId;
-                        ad[info.ActivityId].CampaignName = "";
-                        ad[info.ActivityId].MediaType = MediaType.PhoneCall;
+                        _Inbound.Add(info.ActivityId, new Inbound());
+                        _Inbound[info.ActivityId].Id = info.ActivityId;
+                        _Inbound[info.ActivityId].Description = m_MessageList.Message(20400);
+                        _Inbound[info.ActivityId].CampaignId = info.CampaignId;
+                        _Inbound[info.ActivityId].CampaignName = "";
+                        _Inbound[info.ActivityId].MediaType = MediaType.PhoneCall;
                         MonitoringLog(m_MessageList.Message(21401));
                         OnSupervisionItemAdded(new SupervisionEventArgs(info.ActivityId, SupervisionDataClass.Inbound));
                         MonitoringLog(String.Format(RM.GetString("StateMachineMsgNewContactID"), new Object[] { info.ActivityId, info.ContactId }), MonitoringLevel.Warning);
@@ -251,16 +251,16 @@ namespace ZalriRex.Statistics
 
             // Check if we have an Activity for the contact.
             Inbound oInbound;
-            if (!ad.TryGetValue(info.ActivityId, out oInbound)) {
+            if (!_Inbound.TryGetValue(info.ActivityId, out oInbound)) {
                 this.MonitoringLog(String.Format(RM.GetString("StateMachineMsgChatActivityId"), new Object[] { info.ActivityId, info.ContactId }), MonitoringLevel.Warning);
                 if (!string.IsNullOrEmpty(info.ActivityId)) {
                     try {
-                        ad.Add(info.ActivityId, new Inbound());
-                        ad[info.ActivityId].Id = info.ActivityId;
-                        ad[info.ActivityId].Description = m_MessageList.Message(20400);
-                        ad[info.ActivityId].CampaignId = info.CampaignId;
-                        ad[info.ActivityId].CampaignName = "";
-                        ad[info.ActivityId].MediaType = MediaType.PhoneCall;
+                        _Inbound.Add(info.ActivityId, new Inbound());
+                        _Inbound[info.ActivityId].Id = info.ActivityId;
+                        _Inbound[info.ActivityId].Description = m_MessageList.Message(20400);
+                        _Inbound[info.ActivityId].CampaignId = info.CampaignId;
+                        _Inbound[info.ActivityId].CampaignName = "";
+                        _Inbound[info.ActivityId].MediaType = MediaType.PhoneCall;
                         MonitoringLog(m_MessageList.Message(21401));
                         OnSupervisionItemAdded(new SupervisionEventArgs(info.ActivityId, SupervisionDataClass.Inbound));
                         MonitoringLog(String.Format(RM.GetString("StateMachineMsgChatContactID"), new Object[] { info.ActivityId, info.ContactId }), MonitoringLevel.Warning);
@@ -287,16 +287,16 @@ namespace ZalriRex.Statistics
 
             // Check if we have an Activity for the contact.
             Inbound oInbound;
-            if (!ad.TryGetValue(info.ActivityId, out oInbound)) {
+            if (!_Inbound.TryGetValue(info.ActivityId, out oInbound)) {
                 this.MonitoringLog(String.Format(RM.GetString("StateMachineMsgEmailActivityId"), new Object[] { info.ActivityId, info.ContactId }), MonitoringLevel.Warning);
                 if (!string.IsNullOrEmpty(info.ActivityId)) {
                     try {
-                        ad.Add(info.ActivityId, new Inbound());
-                        ad[info.ActivityId].Id = info.ActivityId;
-                        ad[info.ActivityId].Description = m_MessageList.Message(20400);
-                        ad[info.ActivityId].CampaignId = info.CampaignId;
-                        ad[info.ActivityId].CampaignName = "";
-                        ad[info.ActivityId].MediaType = MediaType.Email;
+                        _Inbound.Add(info.ActivityId, new Inbound());
+                        _Inbound[info.ActivityId].Id = info.ActivityId;
+                        _Inbound[info.ActivityId].Description = m_MessageList.Message(20400);
+                        _Inbound[info.ActivityId].CampaignId = info.CampaignId;
+                        _Inbound[info.ActivityId].CampaignName = "";
+                        _Inbound[info.ActivityId].MediaType = MediaType.Email;
                         MonitoringLog(m_MessageList.Message(21401));
                         OnSupervisionItemAdded(new SupervisionEventArgs(info.ActivityId, SupervisionDataClass.Inbound));
                         MonitoringLog(String.Format(RM.GetString("StateMachineMsgEmailContactID"), new Object[] { info.ActivityId, info.ContactId }), MonitoringLevel.Warning);

@@ -26,7 +26,7 @@ namespace ZalriRex.Statistics
 			Outbound outbound = null;
 			// A missing campaign is logged but does not stop the method. Activities, agents and
 			// teams are still credited below.
-			if (this.ah.TryGetValue(contact.Parameters.CampaignId, out campaign))
+			if (this._Campaign.TryGetValue(contact.Parameters.CampaignId, out campaign))
 			{
 				if (contact.IsQualified)
 				{
@@ -96,7 +96,7 @@ namespace ZalriRex.Statistics
 			case MediaType.Voice:
 				if (contact.Parameters.ContactDirection == ContactDirection.Inbound)
 				{
-					if (this.ad.TryGetValue(contact.Parameters.ActivityId, out inbound))
+					if (this._Inbound.TryGetValue(contact.Parameters.ActivityId, out inbound))
 					{
 						if (contact.IsQualified)
 						{
@@ -144,7 +144,7 @@ namespace ZalriRex.Statistics
 						this.MonitoringLog(string.Format("G|Not found Inbound {0} in memory for Contact {1}", contact.Parameters.ActivityId, contact.Parameters.ContactId), MonitoringLevel.Error);
 					}
 				}
-				else if (this.af.TryGetValue(contact.Parameters.ActivityId, out outbound))
+				else if (this._Outbound.TryGetValue(contact.Parameters.ActivityId, out outbound))
 				{
 					if (contact.IsQualified)
 					{
@@ -239,7 +239,7 @@ namespace ZalriRex.Statistics
 							TeamDescription teamDescription;
 							// Team ids missing from the lookup are skipped silently, unlike
 							// unknown agents, which are logged.
-							if (this.ag.TryGetValue(agentDescription.Parameters.Teams[teamIndex], out teamDescription))
+							if (this._Team.TryGetValue(agentDescription.Parameters.Teams[teamIndex], out teamDescription))
 							{
 								if (contact.ContactQualification.Action == ContactActionEnum.Handled && contact.ContactQualification.SystemMapping == ContactClass.Success)
 								{
@@ -277,7 +277,7 @@ namespace ZalriRex.Statistics
 						for (int teamIndex = 0; teamIndex < agentDescription.Parameters.Teams.Count; teamIndex++)
 						{
 							TeamDescription teamDescription;
-							if (this.ag.TryGetValue(agentDescription.Parameters.Teams[teamIndex], out teamDescription))
+							if (this._Team.TryGetValue(agentDescription.Parameters.Teams[teamIndex], out teamDescription))
 							{
 								teamDescription.Production.AddOneToValue(SupProduction.NotQualifiedCount);
 								this.OnSupervisionItemChanged(new SupervisionChangeEventArgs(teamDescription.Id, SupervisionDataClass.Team, SupervisionRefreshType.Production));
@@ -351,7 +351,7 @@ namespace ZalriRex.Statistics
 							for (int teamIndex = 0; teamIndex < agentDescription.Parameters.Teams.Count; teamIndex++)
 							{
 								TeamDescription teamDescription;
-								if (this.ag.TryGetValue(agentDescription.Parameters.Teams[teamIndex], out teamDescription))
+								if (this._Team.TryGetValue(agentDescription.Parameters.Teams[teamIndex], out teamDescription))
 								{
 									teamDescription.Production.AddToValue(contactAgentActionItem.Duration, SupProduction.DialingActionTime);
 									this.OnSupervisionItemChanged(new SupervisionChangeEventArgs(teamDescription.Id, SupervisionDataClass.Team, SupervisionRefreshType.Production));
@@ -389,7 +389,7 @@ namespace ZalriRex.Statistics
 								for (int teamIndex = 0; teamIndex < agentDescription.Parameters.Teams.Count; teamIndex++)
 								{
 									TeamDescription teamDescription;
-									if (this.ag.TryGetValue(agentDescription.Parameters.Teams[teamIndex], out teamDescription))
+									if (this._Team.TryGetValue(agentDescription.Parameters.Teams[teamIndex], out teamDescription))
 									{
 										if (contact.ContactQualification.Argued)
 										{
@@ -458,7 +458,7 @@ namespace ZalriRex.Statistics
 							for (int teamIndex = 0; teamIndex < agentDescription.Parameters.Teams.Count; teamIndex++)
 							{
 								TeamDescription teamDescription;
-								if (this.ag.TryGetValue(agentDescription.Parameters.Teams[teamIndex], out teamDescription))
+								if (this._Team.TryGetValue(agentDescription.Parameters.Teams[teamIndex], out teamDescription))
 								{
 									teamDescription.Production.AddToValue(contactAgentActionItem.Duration, SupProduction.OnlineActionTime);
 									this.OnSupervisionItemChanged(new SupervisionChangeEventArgs(teamDescription.Id, SupervisionDataClass.Team, SupervisionRefreshType.Production));
@@ -493,7 +493,7 @@ namespace ZalriRex.Statistics
 								for (int teamIndex = 0; teamIndex < agentDescription.Parameters.Teams.Count; teamIndex++)
 								{
 									TeamDescription teamDescription;
-									if (this.ag.TryGetValue(agentDescription.Parameters.Teams[teamIndex], out teamDescription))
+									if (this._Team.TryGetValue(agentDescription.Parameters.Teams[teamIndex], out teamDescription))
 									{
 										if (contact.ContactQualification.Argued)
 										{
@@ -562,7 +562,7 @@ namespace ZalriRex.Statistics
 							for (int teamIndex = 0; teamIndex < agentDescription.Parameters.Teams.Count; teamIndex++)
 							{
 								TeamDescription teamDescription;
-								if (this.ag.TryGetValue(agentDescription.Parameters.Teams[teamIndex], out teamDescription))
+								if (this._Team.TryGetValue(agentDescription.Parameters.Teams[teamIndex], out teamDescription))
 								{
 									teamDescription.Production.AddToValue(contactAgentActionItem.Duration, SupProduction.OnHoldActionTime);
 									this.OnSupervisionItemChanged(new SupervisionChangeEventArgs(teamDescription.Id, SupervisionDataClass.Team, SupervisionRefreshType.Production));
@@ -597,7 +597,7 @@ namespace ZalriRex.Statistics
 								for (int teamIndex = 0; teamIndex < agentDescription.Parameters.Teams.Count; teamIndex++)
 								{
 									TeamDescription teamDescription;
-									if (this.ag.TryGetValue(agentDescription.Parameters.Teams[teamIndex], out teamDescription))
+									if (this._Team.TryGetValue(agentDescription.Parameters.Teams[teamIndex], out teamDescription))
 									{
 										if (contact.ContactQualification.Argued)
 										{
@@ -666,7 +666,7 @@ namespace ZalriRex.Statistics
 							for (int teamIndex = 0; teamIndex < agentDescription.Parameters.Teams.Count; teamIndex++)
 							{
 								TeamDescription teamDescription;
-								if (this.ag.TryGetValue(agentDescription.Parameters.Teams[teamIndex], out teamDescription))
+								if (this._Team.TryGetValue(agentDescription.Parameters.Teams[teamIndex], out teamDescription))
 								{
 									teamDescription.Production.AddToValue(contactAgentActionItem.Duration, SupProduction.WrapUpActionTime);
 									this.OnSupervisionItemChanged(new SupervisionChangeEventArgs(teamDescription.Id, SupervisionDataClass.Team, SupervisionRefreshType.Production));
@@ -701,7 +701,7 @@ namespace ZalriRex.Statistics
 								for (int teamIndex = 0; teamIndex < agentDescription.Parameters.Teams.Count; teamIndex++)
 								{
 									TeamDescription teamDescription;
-									if (this.ag.TryGetValue(agentDescription.Parameters.Teams[teamIndex], out teamDescription))
+									if (this._Team.TryGetValue(agentDescription.Parameters.Teams[teamIndex], out teamDescription))
 									{
 										if (contact.ContactQualification.Argued)
 										{

@@ -8,34 +8,18 @@ using ZalriRex.Supervision;
 namespace ZalriRex.Statistics
 {
     /// <summary>
-    /// The supervisor's collections under the names its pieces use, and what the pieces call and no
-    /// piece holds: the publishing of changed objects as dispatcher items, and the counting of queues,
-    /// activities and teams as contacts and agents move.
+    /// What the supervisor's pieces call and no piece holds: the publishing of changed objects as
+    /// dispatcher items, and the counting of queues, activities and teams as contacts and agents move.
     /// </summary>
     /// <remarks>
-    /// Every changed object is queued (ai, one pending request per item) and published when the
-    /// StateMachineDispatchSupValues event comes. The dispatcher item of an object is the Supervision
+    /// Every changed object is queued (_DispatcherPublisherArgs, one pending request per item) and
+    /// published when the StateMachineDispatchSupValues event comes. The dispatcher item of an object is the Supervision
     /// item "Kind_Id" (Agent_A1, Queue_Q1, Inbound_I1, Outbound_O1, Team_T1, Campaign_C1,
     /// Contact_C42); its parts are keys holding string arrays: "@@Parameters", "@@RealTime",
     /// "@@History" and the production key, with the values in the order of the published properties.
     /// </remarks>
     public partial class StateMachineSupervisor
     {
-        // The collections under the names the other pieces use (ST_Supervisor declares them).
-        private SortedList<string, ContactDescription> ac { get { return _Contact; } }
-        private SortedList<string, Inbound> ad { get { return _Inbound; } }
-        private SortedList<string, Queue> ae { get { return _Queue; } }
-        private SortedList<string, Outbound> af { get { return _Outbound; } }
-        private SortedList<string, TeamDescription> ag { get { return _Team; } }
-        private SortedList<string, CampaignDescription> ah { get { return _Campaign; } }
-        private SortedList<string, DispatcherPublisherArg> ai { get { return _DispatcherPublisherArgs; } }
-        private string ak { get { return _CachePath; } }
-        private string al { get { return _CacheFile; } }
-        private SortedList<string, Inbound> m_InboundList { get { return _Inbound; } }
-        private SortedList<string, Queue> m_QueueList { get { return _Queue; } }
-        private SortedList<string, Outbound> m_TeamQueueList { get { return _Outbound; } }
-        private SortedList<string, ContactDescription> m_HistoryContactList { get { return _Contact; } }
-
         /// <summary>The number of peak items sent by the last phase, and the phase (0 to 4).</summary>
         private int ap;
         private int aq;
@@ -55,10 +39,10 @@ namespace ZalriRex.Statistics
 
         private void OnSupervisionItemRemoved(SupervisionEventArgs e)
         {
-            lock (ai)
+            lock (_DispatcherPublisherArgs)
             {
                 string identifier = string.Format("{0}_{1}", e.DataClass, e.Identifier);
-                ai[identifier] = new DispatcherPublisherArg(identifier, DispatcherItemTypes.DspItemTypeStateMachine, DisptacherAction.Remove);
+                _DispatcherPublisherArgs[identifier] = new DispatcherPublisherArg(identifier, DispatcherItemTypes.DspItemTypeStateMachine, DisptacherAction.Remove);
             }
         }
 
@@ -80,10 +64,10 @@ namespace ZalriRex.Statistics
             if (keys.Count == 0)
                 return;
             string identifier = string.Format("{0}_{1}", dataClass, id);
-            lock (ai)
+            lock (_DispatcherPublisherArgs)
             {
                 DispatcherPublisherArg pending;
-                if (ai.TryGetValue(identifier, out pending) && pending.Action != DisptacherAction.Remove)
+                if (_DispatcherPublisherArgs.TryGetValue(identifier, out pending) && pending.Action != DisptacherAction.Remove)
                 {
                     if (pending.Action == DisptacherAction.Add)
                         action = DisptacherAction.Add;
@@ -96,7 +80,7 @@ namespace ZalriRex.Statistics
                         }
                     }
                 }
-                ai[identifier] = new DispatcherPublisherArg(identifier, DispatcherItemTypes.DspItemTypeStateMachine, action, keys.ToArray(), values.ToArray());
+                _DispatcherPublisherArgs[identifier] = new DispatcherPublisherArg(identifier, DispatcherItemTypes.DspItemTypeStateMachine, action, keys.ToArray(), values.ToArray());
             }
         }
 
@@ -115,33 +99,33 @@ namespace ZalriRex.Statistics
                     break;
                 case SupervisionDataClass.Inbound:
                     Inbound inbound;
-                    if (!ad.TryGetValue(id, out inbound)) return parts;
+                    if (!_Inbound.TryGetValue(id, out inbound)) return parts;
                     parameters = inbound; realTime = inbound.RealTime; history = inbound.History; production = inbound.Production;
                     break;
                 case SupervisionDataClass.Outbound:
                     Outbound outbound;
-                    if (!af.TryGetValue(id, out outbound)) return parts;
+                    if (!_Outbound.TryGetValue(id, out outbound)) return parts;
                     parameters = outbound; realTime = outbound.RealTime; history = outbound.History; production = outbound.Production;
                     break;
                 case SupervisionDataClass.Queue:
                     Queue queue;
-                    if (!ae.TryGetValue(id, out queue)) return parts;
+                    if (!_Queue.TryGetValue(id, out queue)) return parts;
                     parameters = queue; realTime = queue.RealTime; history = queue.History;
                     break;
                 case SupervisionDataClass.Team:
                     TeamDescription team;
-                    if (!ag.TryGetValue(id, out team)) return parts;
+                    if (!_Team.TryGetValue(id, out team)) return parts;
                     parameters = team; realTime = team.RealTime; production = team.Production;
                     break;
                 case SupervisionDataClass.Campaign:
                     CampaignDescription campaign;
-                    if (!ah.TryGetValue(id, out campaign)) return parts;
+                    if (!_Campaign.TryGetValue(id, out campaign)) return parts;
                     parameters = campaign; production = campaign.Production;
                     break;
                 case SupervisionDataClass.Contact:
                 case SupervisionDataClass.ContactHistory:
                     ContactDescription contact;
-                    if (!(dataClass == SupervisionDataClass.Contact ? m_ContactList : (IDictionary<string, ContactDescription>)ac).TryGetValue(id, out contact)) return parts;
+                    if (!(dataClass == SupervisionDataClass.Contact ? m_ContactList : (IDictionary<string, ContactDescription>)_Contact).TryGetValue(id, out contact)) return parts;
                     parts.Add(new KeyValuePair<string, string[]>("@@RealTime", ContactValues(contact)));
                     return parts;
             }
@@ -206,7 +190,7 @@ namespace ZalriRex.Statistics
         {
             base.ContactStateChanged(contact);
             Inbound inbound;
-            if (contact.Parameters.ContactDirection == ContactDirection.Inbound && ad.TryGetValue(contact.Parameters.ActivityId, out inbound))
+            if (contact.Parameters.ContactDirection == ContactDirection.Inbound && _Inbound.TryGetValue(contact.Parameters.ActivityId, out inbound))
             {
                 // A contact's first state is set without a change being reported, so it was never
                 // counted: its leaving is not counted either.
@@ -247,7 +231,7 @@ namespace ZalriRex.Statistics
         protected override void UpdateQueueHistory(ContactQueueInformation queueInfo, DateTime date, TimeSpan timeZone, bool abandoned, bool isToOverflow, ZalriRex.Admin.InboundActivity inact)
         {
             Queue queue;
-            if (!ae.TryGetValue(queueInfo.Id, out queue))
+            if (!_Queue.TryGetValue(queueInfo.Id, out queue))
                 return;
             queue.RealTime.Waiting -= 1;
             if (queue.RealTime.Waiting < 0)
@@ -300,9 +284,9 @@ namespace ZalriRex.Statistics
             base.ContactFinished(contact, date, timeZone);
             Inbound inbound;
             Outbound outbound;
-            if (contact.Parameters.ContactDirection == ContactDirection.Inbound && ad.TryGetValue(contact.Parameters.ActivityId, out inbound))
+            if (contact.Parameters.ContactDirection == ContactDirection.Inbound && _Inbound.TryGetValue(contact.Parameters.ActivityId, out inbound))
                 AddInboundHistory(inbound, contact);
-            else if (contact.Parameters.ContactDirection == ContactDirection.Outbound && af.TryGetValue(contact.Parameters.ActivityId, out outbound))
+            else if (contact.Parameters.ContactDirection == ContactDirection.Outbound && _Outbound.TryGetValue(contact.Parameters.ActivityId, out outbound))
                 AddOutboundHistory(outbound, contact);
             AccumulateContactProduction(contact);
         }

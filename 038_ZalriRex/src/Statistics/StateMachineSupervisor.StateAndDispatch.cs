@@ -90,11 +90,11 @@ namespace ZalriRex.Statistics
             // The pending items are copied and cleared under the lock, so anything added while
             // publishing runs lands in the next cycle instead of being lost. Publishing happens
             // outside the lock, so producers are held only for the copy.
-            lock (ai)
+            lock (_DispatcherPublisherArgs)
             {
                 /*copy the current replace queue to a temp array for safe operation on it */
-                spList = new List<DispatcherPublisherArg>(ai.Values);
-                ai.Clear();
+                spList = new List<DispatcherPublisherArg>(_DispatcherPublisherArgs.Values);
+                _DispatcherPublisherArgs.Clear();
             }
 
             //* calculate the delay between each 2 items in non-active queue*/
@@ -146,21 +146,21 @@ namespace ZalriRex.Statistics
                     OnSupervisionItemChanged(new SupervisionChangeEventArgs(agent.Parameters.AgentId, SupervisionDataClass.Agent, SupervisionRefreshType.History | SupervisionRefreshType.Production));
                 }
 
-                foreach (Inbound inb in ad.Values.Where(t => t.Id.Equals(value.Target)))
+                foreach (Inbound inb in _Inbound.Values.Where(t => t.Id.Equals(value.Target)))
                 {
                     inb.History = new InboundHistory();
                     inb.Production = new Production();
                     OnSupervisionItemChanged(new SupervisionChangeEventArgs(inb.Id, SupervisionDataClass.Inbound, SupervisionRefreshType.History | SupervisionRefreshType.Production));
                 }
 
-                foreach (Outbound otb in af.Values.Where(t => t.Id.Equals(value.Target)))
+                foreach (Outbound otb in _Outbound.Values.Where(t => t.Id.Equals(value.Target)))
                 {
                     otb.History = new OutboundHistory();
                     otb.Production = new Production();
                     OnSupervisionItemChanged(new SupervisionChangeEventArgs(otb.Id, SupervisionDataClass.Outbound, SupervisionRefreshType.History | SupervisionRefreshType.Production));
                 }
 
-                foreach (Queue que in ae.Values.Where(t => t.Id.Equals(value.Target)))
+                foreach (Queue que in _Queue.Values.Where(t => t.Id.Equals(value.Target)))
                 {
                     que.History = new QueueHistory();
                     // Every matching queue has its history cleared, but only stat-based queues
@@ -168,13 +168,13 @@ namespace ZalriRex.Statistics
                     if (que.Type == QueueType.StatBased) { OnSupervisionItemChanged(new SupervisionChangeEventArgs(que.Id, SupervisionDataClass.Queue, SupervisionRefreshType.History)); }
                 }
 
-                foreach (TeamDescription team in ag.Values.Where(t => t.Id.Equals(value.Target)))
+                foreach (TeamDescription team in _Team.Values.Where(t => t.Id.Equals(value.Target)))
                 {
                     team.Production = new Production();
                     OnSupervisionItemChanged(new SupervisionChangeEventArgs(team.Id, SupervisionDataClass.Team, SupervisionRefreshType.Production));
                 }
 
-                foreach (CampaignDescription campaign in ah.Values.Where(t => t.Id.Equals(value.Target)))
+                foreach (CampaignDescription campaign in _Campaign.Values.Where(t => t.Id.Equals(value.Target)))
                 {
                     campaign.Production = new Production();
                     OnSupervisionItemChanged(new SupervisionChangeEventArgs(campaign.Id, SupervisionDataClass.Campaign, SupervisionRefreshType.Production));
@@ -192,33 +192,33 @@ namespace ZalriRex.Statistics
                     OnSupervisionItemChanged(new SupervisionChangeEventArgs(agent.Parameters.AgentId, SupervisionDataClass.Agent, SupervisionRefreshType.History | SupervisionRefreshType.Production));
                 }
 
-                foreach (Inbound inb in ad.Values)
+                foreach (Inbound inb in _Inbound.Values)
                 {
                     inb.History = new InboundHistory();
                     inb.Production = new Production();
                     OnSupervisionItemChanged(new SupervisionChangeEventArgs(inb.Id, SupervisionDataClass.Inbound, SupervisionRefreshType.History | SupervisionRefreshType.Production));
                 }
 
-                foreach (Outbound otb in af.Values)
+                foreach (Outbound otb in _Outbound.Values)
                 {
                     otb.History = new OutboundHistory();
                     otb.Production = new Production();
                     OnSupervisionItemChanged(new SupervisionChangeEventArgs(otb.Id, SupervisionDataClass.Outbound, SupervisionRefreshType.History | SupervisionRefreshType.Production));
                 }
 
-                foreach (Queue que in ae.Values)
+                foreach (Queue que in _Queue.Values)
                 {
                     que.History = new QueueHistory();
                     if (que.Type == QueueType.StatBased) { OnSupervisionItemChanged(new SupervisionChangeEventArgs(que.Id, SupervisionDataClass.Queue, SupervisionRefreshType.History)); }
                 }
 
-                foreach (TeamDescription team in ag.Values)
+                foreach (TeamDescription team in _Team.Values)
                 {
                     team.Production = new Production();
                     OnSupervisionItemChanged(new SupervisionChangeEventArgs(team.Id, SupervisionDataClass.Team, SupervisionRefreshType.Production));
                 }
 
-                foreach (CampaignDescription campaign in ah.Values)
+                foreach (CampaignDescription campaign in _Campaign.Values)
                 {
                     campaign.Production = new Production();
                     OnSupervisionItemChanged(new SupervisionChangeEventArgs(campaign.Id, SupervisionDataClass.Campaign, SupervisionRefreshType.Production));
@@ -296,7 +296,7 @@ namespace ZalriRex.Statistics
 
             if ((value.Item | DispatcherRefreshItem.DispatcherRefreshItemInbound) == value.Item)
             {
-                foreach (Inbound inb in ad.Values)
+                foreach (Inbound inb in _Inbound.Values)
                 {
                     OnSupervisionItemChanged(new SupervisionChangeEventArgs(inb.Id, SupervisionDataClass.Inbound, rType));
                     ctr += 1;
@@ -305,7 +305,7 @@ namespace ZalriRex.Statistics
 
             if ((value.Item | DispatcherRefreshItem.DispatcherRefreshItemOutbound) == value.Item)
             {
-                foreach (Outbound otb in af.Values)
+                foreach (Outbound otb in _Outbound.Values)
                 {
                     OnSupervisionItemChanged(new SupervisionChangeEventArgs(otb.Id, SupervisionDataClass.Outbound, rType));
                     ctr += 1;
@@ -314,7 +314,7 @@ namespace ZalriRex.Statistics
 
             if ((value.Item | DispatcherRefreshItem.DispatcherRefreshItemQueue) == value.Item)
             {
-                foreach (Queue que in ae.Values)
+                foreach (Queue que in _Queue.Values)
                 {
                     if (que.Type == QueueType.StatBased)
                     {
@@ -326,7 +326,7 @@ namespace ZalriRex.Statistics
 
             if ((value.Item | DispatcherRefreshItem.DispatcherRefreshItemCampaign) == value.Item)
             {
-                foreach (CampaignDescription cam in ah.Values)
+                foreach (CampaignDescription cam in _Campaign.Values)
                 {
                     OnSupervisionItemChanged(new SupervisionChangeEventArgs(cam.Id, SupervisionDataClass.Campaign, rType));
                     ctr += 1;
@@ -365,13 +365,13 @@ namespace ZalriRex.Statistics
                 case "ContactSup.bin":
                     return m_ContactList;
                 case "ActivitySup.bin":
-                    return ac;
+                    return _Contact;
                 case "OutboundSup.bin":
-                    return af;
+                    return _Outbound;
                 case "InboundSup.bin":
-                    return ad;
+                    return _Inbound;
                 case "QueueSup.bin":
-                    return ae;
+                    return _Queue;
                 default:
                     MonitoringLog(string.Format("Serialized cache file {0} not identified.", fileName), MonitoringLevel.Informational);
                     return null;
@@ -424,8 +424,8 @@ namespace ZalriRex.Statistics
 
             try
             {
-                string pendingFileName = m_Config.File_Path + al + ak + m_Config.File_Extention;
-                string backupFileName = m_Config.File_Path + al + ak + m_Config.File_ExtentionBackup + m_Config.File_Extention;
+                string pendingFileName = m_Config.File_Path + _CacheFile + _CachePath + m_Config.File_Extention;
+                string backupFileName = m_Config.File_Path + _CacheFile + _CachePath + m_Config.File_ExtentionBackup + m_Config.File_Extention;
 
                 // The old backup is deleted first because File.Move fails when the destination
                 // exists. Only one backup generation is kept, and the file at pendingFileName
@@ -435,7 +435,7 @@ namespace ZalriRex.Statistics
             }
             catch (Exception ex)
             {
-                MonitoringLog(string.Format("Unable to serialize data on  {0}.", ak), MonitoringLevel.Error);
+                MonitoringLog(string.Format("Unable to serialize data on  {0}.", _CachePath), MonitoringLevel.Error);
                 MonitoringLog(ex.ToString(), MonitoringLevel.Error);
             }
         }
@@ -472,7 +472,7 @@ namespace ZalriRex.Statistics
                 switch (aq)
                 {
                     case 0:
-                        foreach (Queue queue in ae.Values)
+                        foreach (Queue queue in _Queue.Values)
                         {
                             if (queue.Type == QueueType.StatBased)
                             {
@@ -507,7 +507,7 @@ namespace ZalriRex.Statistics
                         break;
 
                     case 1:
-                        foreach (Inbound inb in ad.Values)
+                        foreach (Inbound inb in _Inbound.Values)
                         {
                             /* Send PEAK Values*/
                             DispatcherPublisherArg dspRealtim = new DispatcherPublisherArg();
@@ -544,7 +544,7 @@ namespace ZalriRex.Statistics
                         }
                         break;
                     case 2:
-                        foreach (Outbound otb in af.Values)
+                        foreach (Outbound otb in _Outbound.Values)
                         {
                             // Outbound entries with a null or empty id are skipped, and they are
                             // not counted in ctr.
@@ -615,7 +615,7 @@ namespace ZalriRex.Statistics
                         }
                         break;
                     case 4:
-                        foreach (CampaignDescription camp in ah.Values)
+                        foreach (CampaignDescription camp in _Campaign.Values)
                         {
                             // Campaigns with a null or empty id are skipped, as in the outbound
                             // phase.

@@ -193,24 +193,24 @@ namespace ZalriRex.Statistics
                 // An existing queue object is updated in place rather than replaced, so any
                 // reference to it, including the agent's PersonnelQueue, stays pointing at the
                 // current data. Id is only set when the queue is first created.
-                if (ae.ContainsKey(agentId))
+                if (_Queue.ContainsKey(agentId))
                 {                    
-                    ae[agentId].Description = String.Format(A.YN.A(17818), m_AgentList[agentId].Parameters.AgentAccount, m_AgentList[agentId].Parameters.AgentFirstName, m_AgentList[agentId].Parameters.AgentLastName);
-                    ae[agentId].GroupKey = A.YN.A(17891);
-                    ae[agentId].Type = QueueType.Personnel;
+                    _Queue[agentId].Description = String.Format(A.YN.A(17818), m_AgentList[agentId].Parameters.AgentAccount, m_AgentList[agentId].Parameters.AgentFirstName, m_AgentList[agentId].Parameters.AgentLastName);
+                    _Queue[agentId].GroupKey = A.YN.A(17891);
+                    _Queue[agentId].Type = QueueType.Personnel;
                 }
                 else
                 {
-                    ae.Add(agentId, new Queue());
-                    ae[agentId].Id = agentId;
-                    ae[agentId].Description = String.Format(A.YN.A(17818), m_AgentList[agentId].Parameters.AgentAccount, m_AgentList[agentId].Parameters.AgentFirstName, m_AgentList[agentId].Parameters.AgentLastName);
-                    ae[agentId].GroupKey = A.YN.A(17891);
-                    ae[agentId].Type = QueueType.Personnel;
+                    _Queue.Add(agentId, new Queue());
+                    _Queue[agentId].Id = agentId;
+                    _Queue[agentId].Description = String.Format(A.YN.A(17818), m_AgentList[agentId].Parameters.AgentAccount, m_AgentList[agentId].Parameters.AgentFirstName, m_AgentList[agentId].Parameters.AgentLastName);
+                    _Queue[agentId].GroupKey = A.YN.A(17891);
+                    _Queue[agentId].Type = QueueType.Personnel;
                 }
 
-                // The agent and the ae entry share the same Queue instance, so later changes made
+                // The agent and the _Queue entry share the same Queue instance, so later changes made
                 // through either one are seen by both.
-                m_AgentList[agentId].PersonnelQueue = ae[agentId];
+                m_AgentList[agentId].PersonnelQueue = _Queue[agentId];
             }
         }
 
@@ -247,35 +247,35 @@ namespace ZalriRex.Statistics
         {
             // ERR-COO-001
             MonitoringLog(String.Format(global::A.YN.A(17928), B.Id), MonitoringLevel.Full);
-            if (ah.ContainsKey(B.Id))
+            if (_Campaign.ContainsKey(B.Id))
             {
-                // An inactive campaign is removed from ah entirely, so it raises a removal event.
+                // An inactive campaign is removed from _Campaign entirely, so it raises a removal event.
                 // Deactivated agents raise a change event instead.
                 if (!B.Active)
                 {
                     // The ContainsKey check above ensures IndexOfKey finds the key, so RemoveAt
                     // never gets -1.
-                    ah.RemoveAt(ah.IndexOfKey(B.Id));
+                    _Campaign.RemoveAt(_Campaign.IndexOfKey(B.Id));
 
                     OnSupervisionItemRemoved(new SupervisionEventArgs(B.Id, SupervisionDataClass.Campaign));
                 }
                 else
                 {
-                    ah[B.Id].Description = B.Description;
-                    ah[B.Id].Group = B.GroupKey;
-                    ah[B.Id].SupGroup = B.SupGroupKey;
+                    _Campaign[B.Id].Description = B.Description;
+                    _Campaign[B.Id].Group = B.GroupKey;
+                    _Campaign[B.Id].SupGroup = B.SupGroupKey;
                     // Inbound and Outbound are cleared before they are refilled, so they always
                     // match the campaign's current activities. Without the clear, ids would pile
                     // up across updates.
-                    ah[B.Id].Inbound.Clear();
+                    _Campaign[B.Id].Inbound.Clear();
                     for (int i = 0; i < B.InboundActivities.Count; i++)
                     {
-                        ah[B.Id].Inbound.Add(B.InboundActivities[i].Id);
+                        _Campaign[B.Id].Inbound.Add(B.InboundActivities[i].Id);
                     }
-                    ah[B.Id].Outbound.Clear();
+                    _Campaign[B.Id].Outbound.Clear();
                     for (int i = 0; i < B.OutboundActivities.Count; i++)
                     {
-                        ah[B.Id].Outbound.Add(B.OutboundActivities[i].Id);
+                        _Campaign[B.Id].Outbound.Add(B.OutboundActivities[i].Id);
                     }
 
                     // This runs after the inbound list is rebuilt and the description is set, so
@@ -290,18 +290,18 @@ namespace ZalriRex.Statistics
                 // As with agents, an unknown campaign that arrives inactive is ignored.
                 if (B.Active)
                 {
-                    ah.Add(B.Id, new CampaignDescription());
-                    ah[B.Id].Id = B.Id;
-                    ah[B.Id].Description = B.Description;
-                    ah[B.Id].Group = B.GroupKey;
-                    ah[B.Id].SupGroup = B.SupGroupKey;
+                    _Campaign.Add(B.Id, new CampaignDescription());
+                    _Campaign[B.Id].Id = B.Id;
+                    _Campaign[B.Id].Description = B.Description;
+                    _Campaign[B.Id].Group = B.GroupKey;
+                    _Campaign[B.Id].SupGroup = B.SupGroupKey;
                     for (int i = 0; i < B.InboundActivities.Count; i++)
                     {
-                        ah[B.Id].Inbound.Add(B.InboundActivities[i].Id);
+                        _Campaign[B.Id].Inbound.Add(B.InboundActivities[i].Id);
                     }
                     for (int i = 0; i < B.OutboundActivities.Count; i++)
                     {
-                        ah[B.Id].Outbound.Add(B.OutboundActivities[i].Id);
+                        _Campaign[B.Id].Outbound.Add(B.OutboundActivities[i].Id);
                     }
 
                     UpdateCampaignName(B.Id, B.Description);
@@ -318,11 +318,11 @@ namespace ZalriRex.Statistics
         {
             // ERR-COO-001
             MonitoringLog(String.Format(global::A.YN.A(17995), A.Id), MonitoringLevel.Full);
-            if (ah.ContainsKey(A.Id))
+            if (_Campaign.ContainsKey(A.Id))
             {
                 // The ContainsKey check ensures IndexOfKey finds the key. Deleting an unknown
                 // campaign raises no event.
-                ah.RemoveAt(ah.IndexOfKey(A.Id));
+                _Campaign.RemoveAt(_Campaign.IndexOfKey(A.Id));
 
                 OnSupervisionItemRemoved(new SupervisionEventArgs(A.Id, SupervisionDataClass.Campaign));
             }
@@ -336,20 +336,20 @@ namespace ZalriRex.Statistics
             // ERR-COO-001
             MonitoringLog(String.Format(global::A.YN.A(18062), A.Id), MonitoringLevel.Full);
             // A campaign that is already known is refreshed here without checking Active.
-            if (ah.ContainsKey(A.Id))
+            if (_Campaign.ContainsKey(A.Id))
             {
-                ah[A.Id].Description = A.Description;
-                ah[A.Id].Group = A.GroupKey;
-                ah[A.Id].SupGroup = A.SupGroupKey;
-                ah[A.Id].Inbound.Clear();
+                _Campaign[A.Id].Description = A.Description;
+                _Campaign[A.Id].Group = A.GroupKey;
+                _Campaign[A.Id].SupGroup = A.SupGroupKey;
+                _Campaign[A.Id].Inbound.Clear();
                 for (int i = 0; i < A.InboundActivities.Count; i++)
                 {
-                    ah[A.Id].Inbound.Add(A.InboundActivities[i].Id);
+                    _Campaign[A.Id].Inbound.Add(A.InboundActivities[i].Id);
                 }
-                ah[A.Id].Outbound.Clear();
+                _Campaign[A.Id].Outbound.Clear();
                 for (int i = 0; i < A.OutboundActivities.Count; i++)
                 {
-                    ah[A.Id].Outbound.Add(A.OutboundActivities[i].Id);
+                    _Campaign[A.Id].Outbound.Add(A.OutboundActivities[i].Id);
                 }
 
                 UpdateCampaignName(A.Id, A.Description);
@@ -360,18 +360,18 @@ namespace ZalriRex.Statistics
             {
                 if (A.Active)
                 {
-                    ah.Add(A.Id, new CampaignDescription());
-                    ah[A.Id].Id = A.Id;
-                    ah[A.Id].Description = A.Description;
-                    ah[A.Id].Group = A.GroupKey;
-                    ah[A.Id].SupGroup = A.SupGroupKey;
+                    _Campaign.Add(A.Id, new CampaignDescription());
+                    _Campaign[A.Id].Id = A.Id;
+                    _Campaign[A.Id].Description = A.Description;
+                    _Campaign[A.Id].Group = A.GroupKey;
+                    _Campaign[A.Id].SupGroup = A.SupGroupKey;
                     for (int i = 0; i < A.InboundActivities.Count; i++)
                     {
-                        ah[A.Id].Inbound.Add(A.InboundActivities[i].Id);
+                        _Campaign[A.Id].Inbound.Add(A.InboundActivities[i].Id);
                     }
                     for (int i = 0; i < A.OutboundActivities.Count; i++)
                     {
-                        ah[A.Id].Outbound.Add(A.OutboundActivities[i].Id);
+                        _Campaign[A.Id].Outbound.Add(A.OutboundActivities[i].Id);
                     }
 
                     UpdateCampaignName(A.Id, A.Description);
@@ -421,11 +421,11 @@ namespace ZalriRex.Statistics
             MonitoringLog(String.Format(global::A.YN.A(18123), B.Id), MonitoringLevel.Full);
             
             // Teams have no Active check. Every change either updates the entry or creates it.
-            if (ag.ContainsKey(B.Id))
+            if (_Team.ContainsKey(B.Id))
             {
-                ag[B.Id].Description = B.Description;
-                ag[B.Id].Group = B.GroupKey;
-                UpdateTeam(ag[B.Id], B);
+                _Team[B.Id].Description = B.Description;
+                _Team[B.Id].Group = B.GroupKey;
+                UpdateTeam(_Team[B.Id], B);
 
                 OnSupervisionItemChanged(new SupervisionChangeEventArgs(B.Id, SupervisionDataClass.Team, SupervisionRefreshType.Parameter));
             }
@@ -433,11 +433,11 @@ namespace ZalriRex.Statistics
             {
                 // An unknown team is created here, so a change notice for a team that was never
                 // added still produces an add event.
-                ag.Add(B.Id, new TeamDescription());
-                ag[B.Id].Id = B.Id;
-                ag[B.Id].Description = B.Description;
-                ag[B.Id].Group = B.GroupKey;
-                UpdateTeam(ag[B.Id], B);
+                _Team.Add(B.Id, new TeamDescription());
+                _Team[B.Id].Id = B.Id;
+                _Team[B.Id].Description = B.Description;
+                _Team[B.Id].Group = B.GroupKey;
+                UpdateTeam(_Team[B.Id], B);
 
                 OnSupervisionItemAdded(new SupervisionEventArgs(B.Id, SupervisionDataClass.Team));
             }
@@ -451,11 +451,11 @@ namespace ZalriRex.Statistics
             // ERR-COO-001
             MonitoringLog(String.Format(global::A.YN.A(18182), A.Id), MonitoringLevel.Full);
             
-            if (ag.ContainsKey(A.Id))
+            if (_Team.ContainsKey(A.Id))
             {
                 // The ContainsKey check ensures the index is valid. Deleting an unknown team does
                 // nothing.
-                ag.RemoveAt(ag.IndexOfKey(A.Id));
+                _Team.RemoveAt(_Team.IndexOfKey(A.Id));
 
                 OnSupervisionItemRemoved(new SupervisionEventArgs(A.Id, SupervisionDataClass.Team));
             }
@@ -471,21 +471,21 @@ namespace ZalriRex.Statistics
             
             // A repeated add for a known team is handled as an update and raises a change event
             // rather than a second add event.
-            if (ag.ContainsKey(A.Id))
+            if (_Team.ContainsKey(A.Id))
             {
-                ag[A.Id].Description = A.Description;
-                ag[A.Id].Group = A.GroupKey;
-                UpdateTeam(ag[A.Id], A);
+                _Team[A.Id].Description = A.Description;
+                _Team[A.Id].Group = A.GroupKey;
+                UpdateTeam(_Team[A.Id], A);
 
                 OnSupervisionItemChanged(new SupervisionChangeEventArgs(A.Id, SupervisionDataClass.Team, SupervisionRefreshType.Parameter));
             }
             else
             {
-                ag.Add(A.Id, new TeamDescription());
-                ag[A.Id].Id = A.Id;
-                ag[A.Id].Description = A.Description;
-                ag[A.Id].Group = A.GroupKey;
-                UpdateTeam(ag[A.Id], A);
+                _Team.Add(A.Id, new TeamDescription());
+                _Team[A.Id].Id = A.Id;
+                _Team[A.Id].Description = A.Description;
+                _Team[A.Id].Group = A.GroupKey;
+                UpdateTeam(_Team[A.Id], A);
 
                 OnSupervisionItemAdded(new SupervisionEventArgs(A.Id, SupervisionDataClass.Team));
             }

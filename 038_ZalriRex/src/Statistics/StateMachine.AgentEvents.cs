@@ -31,7 +31,7 @@ namespace ZalriRex.Statistics {
                 // With no activity id, or an activity that is not inbound, iActivity stays null
                 // and the wait is counted as respecting SLA.
                 if (!string.IsNullOrEmpty(contact.Parameters.ActivityId)) {
-                    IActivity act = ab.GetActivity(contact.Parameters.ActivityId);
+                    IActivity act = m_AdminAccess.GetActivity(contact.Parameters.ActivityId);
                     if (act != null && act is InboundActivity) {
                         iActivity = (InboundActivity)act;
                     }
@@ -376,7 +376,7 @@ namespace ZalriRex.Statistics {
 
                if (!string.IsNullOrEmpty(info.PauseReasonId)) {
                     // Ids with this prefix are system pauses, described from WellknownPauseIds
-                    // rather than looked up through ab.
+                    // rather than looked up through m_AdminAccess.
                     if (info.PauseReasonId.StartsWith("ZZZZZ")) {
 
                         if (info.PauseReasonId.Equals(WellknownPauseIds.AutoReadyDelay)) {
@@ -391,7 +391,7 @@ namespace ZalriRex.Statistics {
                             agt.Parameters.CurrentPauseDescription = Strings.Unknown;
                         }
                    } else {
-                        Pause p = ab.GetPause(info.PauseReasonId);
+                        Pause p = m_AdminAccess.GetPause(info.PauseReasonId);
                         if (p != null) {
                             agt.Parameters.CurrentPauseDescription = p.Description;
                         } else {

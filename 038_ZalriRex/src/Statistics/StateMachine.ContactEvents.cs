@@ -853,7 +853,7 @@ namespace ZalriRex.Statistics
                 // The qualification is stored as a topic keyed by its qualification id, in the
                 // same list as ContactTopic entries. The topic text is the memo when
                 // UseMemoAsTopic is set and the memo is not empty, else the qualification's
-                // description. When ab returns null the text is left unset.
+                // description. When m_AdminAccess returns null the text is left unset.
                 if (m_Config.SaveQualificationInTopic)
                 {
                     if (!lContactDescription.TopicList.ContainsKey(info.ContactQualificationId))
@@ -874,7 +874,7 @@ namespace ZalriRex.Statistics
                             }
                             else
                             {
-                                Qualification lValue = ab.GetQualification(info.ContactQualificationId);
+                                Qualification lValue = m_AdminAccess.GetQualification(info.ContactQualificationId);
                                 if (lValue != null)
                                 {
                                     lTopic.Topic = lValue.Description;
@@ -883,7 +883,7 @@ namespace ZalriRex.Statistics
                         }
                         else
                         {
-                            Qualification lValue = ab.GetQualification(info.ContactQualificationId);
+                            Qualification lValue = m_AdminAccess.GetQualification(info.ContactQualificationId);
                             if (lValue != null)
                             {
                                 lTopic.Topic = lValue.Description;
@@ -913,7 +913,7 @@ namespace ZalriRex.Statistics
                                 }
                                 else
                                 {
-                                    Qualification lValue = ab.GetQualification(info.ContactQualificationId);
+                                    Qualification lValue = m_AdminAccess.GetQualification(info.ContactQualificationId);
                                     if (lValue != null)
                                     {
                                         lUpdTopic.Topic = lValue.Description;
@@ -922,7 +922,7 @@ namespace ZalriRex.Statistics
                             }
                             else
                             {
-                                Qualification lValue = ab.GetQualification(info.ContactQualificationId);
+                                Qualification lValue = m_AdminAccess.GetQualification(info.ContactQualificationId);
                                 if (lValue != null)
                                 {
                                     lUpdTopic.Topic = lValue.Description;

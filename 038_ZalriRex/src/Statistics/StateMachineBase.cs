@@ -637,7 +637,7 @@ namespace ZalriRex.Statistics
             bool statsOption = false;
             if (!string.IsNullOrEmpty(contact.Parameters.ActivityId))
             {
-                var act = ab.GetActivity(contact.Parameters.ActivityId);
+                var act = m_AdminAccess.GetActivity(contact.Parameters.ActivityId);
                 if (act != null)
                 {
                     if (act.StatsOptions != null)

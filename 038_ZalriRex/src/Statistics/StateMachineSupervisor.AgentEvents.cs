@@ -627,7 +627,7 @@ namespace ZalriRex.Statistics
                                         {
                                             try
                                             {
-                                                stateAfter.AgtCounterHelper.SetReadyState(this.ab, media, true, UpdateReadyStatus);
+                                                stateAfter.AgtCounterHelper.SetReadyState(this.m_AdminAccess, media, true, UpdateReadyStatus);
                                             }
                                             catch (Exception ex)
                                             {
@@ -781,7 +781,7 @@ namespace ZalriRex.Statistics
                                             {
                                                 try
                                                 {
-                                                    stateAfter.AgtCounterHelper.SetReadyState(this.ab, media, false, UpdateReadyStatus);
+                                                    stateAfter.AgtCounterHelper.SetReadyState(this.m_AdminAccess, media, false, UpdateReadyStatus);
                                                 }
                                                 catch (Exception ex)
                                                 {
@@ -836,7 +836,7 @@ namespace ZalriRex.Statistics
                 {
                     if (!agentOldTeams.Contains(teamId))
                     {
-                        agent.AgtCounterHelper.SetTeamState(this.ab, teamId, true, UpdateReadyStatus);
+                        agent.AgtCounterHelper.SetTeamState(this.m_AdminAccess, teamId, true, UpdateReadyStatus);
                     }
                     else
                     {
@@ -846,7 +846,7 @@ namespace ZalriRex.Statistics
 
                 foreach (string teamId in agentOldTeams)
                 {
-                    agent.AgtCounterHelper.SetTeamState(this.ab, teamId, false, UpdateReadyStatus);
+                    agent.AgtCounterHelper.SetTeamState(this.m_AdminAccess, teamId, false, UpdateReadyStatus);
                 }
             }
             // This is raised even when the agent is not found after the change.

@@ -21,8 +21,8 @@ namespace ZalriRex.Statistics
     public partial class StateMachineSupervisor
     {
         /// <summary>The number of peak items sent by the last phase, and the phase (0 to 4).</summary>
-        private int ap;
-        private int aq;
+        private int m_LastPeakItemCount;
+        private int m_PeakPhase;
         private readonly Dictionary<string, string> m_LastLog = new Dictionary<string, string>();
 
         #region Publishing

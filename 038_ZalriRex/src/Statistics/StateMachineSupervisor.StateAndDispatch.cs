@@ -449,17 +449,17 @@ namespace ZalriRex.Statistics
 
         protected override void SendPeakValuesToDispatcher()
         {
-            // When peak sending is disabled, the method returns before the phase advances, so aq
-            // and ap stay unchanged.
+            // When peak sending is disabled, the method returns before the phase advances, so
+            // m_PeakPhase and m_LastPeakItemCount stay unchanged.
             if (!m_Config.SendPeakValues) { return; }
 
             int ctr = 0;
 
-            // Peak items for this phase are paced from ap, the count sent by the previous phase.
-            // For example, ap = 50 gives 25000 / 50 = 500, and ap = 0 gives 0. Either clamp then
+            // Peak items for this phase are paced from m_LastPeakItemCount, the count sent by the previous phase.
+            // For example, m_LastPeakItemCount = 50 gives 25000 / 50 = 500, and m_LastPeakItemCount = 0 gives 0. Either clamp then
             // pins the delay to 500 ms, so every peak item gets 500 ms. itemDelay1 keeps the
             // unclamped value for the log line.
-            int itemDelay = (ap == 0) ? 0 : (50 * 500) / ap;
+            int itemDelay = (m_LastPeakItemCount == 0) ? 0 : (50 * 500) / m_LastPeakItemCount;
             int itemDelay1 = itemDelay;
             if (itemDelay < 500) { itemDelay = 500; }
             if (itemDelay > 500) { itemDelay = 500; }             // Keep this delay at 500ms / cycle
@@ -469,7 +469,7 @@ namespace ZalriRex.Statistics
 
             try
             {
-                switch (aq)
+                switch (m_PeakPhase)
                 {
                     case 0:
                         foreach (Queue queue in _Queue.Values)
@@ -640,18 +640,18 @@ namespace ZalriRex.Statistics
             {
                 // The phase is logged with the error, and the summary line below is still written
                 // with the items queued before the failure.
-                MonitoringLog(string.Format("Peak values send error in phase {0} : {1}.", aq, ex.ToString()), MonitoringLevel.Error);
+                MonitoringLog(string.Format("Peak values send error in phase {0} : {1}.", m_PeakPhase, ex.ToString()), MonitoringLevel.Error);
             }
 
-            MonitoringLog(string.Format("Got Peak Values send timer....  {0} items ({1}ms {2}ms pubQ={3}) - phase={4}", ctr.ToString(), itemDelay, itemDelay1, _DispatcherPublisher.GetQueueCount(), aq), MonitoringLevel.Informational);
+            MonitoringLog(string.Format("Got Peak Values send timer....  {0} items ({1}ms {2}ms pubQ={3}) - phase={4}", ctr.ToString(), itemDelay, itemDelay1, _DispatcherPublisher.GetQueueCount(), m_PeakPhase), MonitoringLevel.Informational);
 
             // Each call publishes only one category, then moves to the next: 0 stat-based queues,
             // 1 inbound, 2 outbound, 3 agents, 4 campaigns, then back to 0. The phase also
             // advances after a caught exception, so a failing category does not block the others.
-            aq = (aq == 4) ? 0 : (aq + 1);
+            m_PeakPhase = (m_PeakPhase == 4) ? 0 : (m_PeakPhase + 1);
             // The number of items queued in this phase becomes the divisor for the next call's
             // delay.
-            ap = ctr;
+            m_LastPeakItemCount = ctr;
         }
     }
 }

@@ -455,65 +455,65 @@ namespace ZalriRex.Statistics
             // Runs first so an override can refresh the agent's media states before
             // ContactTypeState is read below.
             CheckAgentMediaStates(agent);
-            bool flag = false;
-            bool flag2 = false;
-            bool flag3 = false;
-            bool flag4 = false;
-            bool flag5 = false;
+            bool isTalking = false;
+            bool isWaiting = false;
+            bool isProcessing = false;
+            bool hasPreview = false;
+            bool isUnreachable = false;
             if (agent.CurrentContacts.Count > 0)
             {
-                foreach (ContactDescription value in agent.CurrentContacts.Values)
+                foreach (ContactDescription contact in agent.CurrentContacts.Values)
                 {
-                    ContactAgentActionList value2;
-                    // Any PREVIEW contact in the agent's list sets this flag, even when the agent
+                    ContactAgentActionList agentActions;
+                    // Any PREVIEW contact in the agent's list sets hasPreview, even when the agent
                     // has no entry in that contact's agent list.
-                    if (value.Parameters.DialingMode == OutboundMode.PREVIEW)
+                    if (contact.Parameters.DialingMode == OutboundMode.PREVIEW)
                     {
-                        flag4 = true;
+                        hasPreview = true;
                     }
 
-                    if (value.CurrentAgentList.TryGetValue(agent.Parameters.AgentId, out value2))
+                    if (contact.CurrentAgentList.TryGetValue(agent.Parameters.AgentId, out agentActions))
                     {
-                        if (value2.Current.Value == AgentContactAction.AGENT_CONNECTED || value2.Current.Value == AgentContactAction.AGENT_DIALING)
+                        if (agentActions.Current.Value == AgentContactAction.AGENT_CONNECTED || agentActions.Current.Value == AgentContactAction.AGENT_DIALING)
                         {
-                            flag = true;
+                            isTalking = true;
                         }
 
-                        if (value2.Current.Value == AgentContactAction.VOICE_WHILE_PROCESSING || value2.Current.Value == AgentContactAction.READY)
+                        if (agentActions.Current.Value == AgentContactAction.VOICE_WHILE_PROCESSING || agentActions.Current.Value == AgentContactAction.READY)
                         {
-                            flag2 = true;
+                            isWaiting = true;
                         }
 
-                        if (value2.Current.Value == AgentContactAction.DISCONNECTED || value2.Current.Value == AgentContactAction.PROCESSING)
+                        if (agentActions.Current.Value == AgentContactAction.DISCONNECTED || agentActions.Current.Value == AgentContactAction.PROCESSING)
                         {
-                            flag3 = true;
+                            isProcessing = true;
                         }
 
-                        if (value2.Current.Value == AgentContactAction.UNREACHABLE)
+                        if (agentActions.Current.Value == AgentContactAction.UNREACHABLE)
                         {
-                            flag5 = true;
+                            isUnreachable = true;
                         }
                     }
                 }
 
                 // Precedence is PROCESSING, then TALKING, then DIALING, then WAITING. For example,
                 // an agent DISCONNECTED on one contact and CONNECTED on another is PROCESSING.
-                if (flag3)
+                if (isProcessing)
                 {
                     return AgentStates.PROCESSING;
                 }
 
-                if (flag)
+                if (isTalking)
                 {
                     return AgentStates.TALKING;
                 }
 
-                if (flag4)
+                if (hasPreview)
                 {
                     return AgentStates.DIALING;
                 }
 
-                if (flag2)
+                if (isWaiting)
                 {
                     if (m_Config.AgentSplitWaitingVoiceState)
                     {
@@ -531,7 +531,7 @@ namespace ZalriRex.Statistics
                 // If every matched action is UNREACHABLE, or the agent appears in none of its
                 // contacts' agent lists, control falls through to the role and availability checks
                 // below, as if the agent had no contacts.
-                if (!flag5)
+                if (!isUnreachable)
                 {
                     return AgentStates.PROCESSING;
                 }
@@ -564,8 +564,8 @@ namespace ZalriRex.Statistics
                 }
             }
 
-            bool flag6 = false;
-            bool flag7 = false;
+            bool isAvailable = false;
+            bool isVoiceAvailable = false;
             // With AgentSplitWaitingVoiceState on, voice availability yields WAITINGVOICE, which
             // outranks WAITING from email or social network. With it off, voice counts the same as
             // the other media.
@@ -573,30 +573,30 @@ namespace ZalriRex.Statistics
             {
                 if (agent.ContactTypeState[MediaType.VOICE].Available)
                 {
-                    flag7 = true;
+                    isVoiceAvailable = true;
                 }
             }
             else if (agent.ContactTypeState[MediaType.VOICE].Available)
             {
-                flag6 = true;
+                isAvailable = true;
             }
 
             if (agent.ContactTypeState[MediaType.EMAIL].Available)
             {
-                flag6 = true;
+                isAvailable = true;
             }
 
             if (agent.ContactTypeState[MediaType.SOCIALNETWORK].Available)
             {
-                flag6 = true;
+                isAvailable = true;
             }
 
-            if (flag7)
+            if (isVoiceAvailable)
             {
                 return AgentStates.WAITINGVOICE;
             }
 
-            if (flag6)
+            if (isAvailable)
             {
                 return AgentStates.WAITING;
             }

@@ -1693,9 +1693,9 @@ namespace ZalriRex.Statistics
 
             // KeepRecording is set only when the admin settings return a value. Otherwise the row
             // keeps its default.
-            var flag1 = m_AdminAccess.ComputeKeepRecordingFlag(baseContact.CampaignId, baseContact.ActivityId, baseContact.ContactQualificationId);
-            if (flag1.HasValue)
-              baseContact.KeepRecording = flag1.Value;
+            var keepRecording = m_AdminAccess.ComputeKeepRecordingFlag(baseContact.CampaignId, baseContact.ActivityId, baseContact.ContactQualificationId);
+            if (keepRecording.HasValue)
+              baseContact.KeepRecording = keepRecording.Value;
 
             var activity = this.m_AdminAccess.GetActivity(baseContact.ActivityId) as InboundActivity;
             baseContact.RespectingSLATime = false;

@@ -224,23 +224,23 @@ namespace ZalriRex.Supervision
                     case DisptacherAction.Add:
                         // A failed add is logged regardless of CheckResult, and SetData is still
                         // attempted.
-                        bool flag2 = AddDispatcherItem(dispatcherPublisherArg);
-                        if (!flag2)
+                        bool succeeded = AddDispatcherItem(dispatcherPublisherArg);
+                        if (!succeeded)
                         {
-                            MonitoringLogPriority(string.Format(@"AddItem operation failed with result '{0}' for item {1}", flag2, dispatcherPublisherArg.Identifier), MonitoringLevel.IsServiceDebug);
+                            MonitoringLogPriority(string.Format(@"AddItem operation failed with result '{0}' for item {1}", succeeded, dispatcherPublisherArg.Identifier), MonitoringLevel.IsServiceDebug);
                         }
-                        flag2 = SetData(dispatcherPublisherArg);
+                        succeeded = SetData(dispatcherPublisherArg);
                         break;
                     case DisptacherAction.Remove:
                         // A failed remove is logged only when CheckResult is set.
-                        flag2 = m_DispatcherClient.RemoveItem(dispatcherPublisherArg.DispatcherItemTypes, dispatcherPublisherArg.Identifier);
-                        if (dispatcherPublisherArg.CheckResult && !flag2)
+                        succeeded = m_DispatcherClient.RemoveItem(dispatcherPublisherArg.DispatcherItemTypes, dispatcherPublisherArg.Identifier);
+                        if (dispatcherPublisherArg.CheckResult && !succeeded)
                         {
-                            MonitoringLogPriority(string.Format(@"RemoveItem operation failed with result '{0}' for item {1}", flag2, dispatcherPublisherArg.Identifier), MonitoringLevel.IsServiceDebug);
+                            MonitoringLogPriority(string.Format(@"RemoveItem operation failed with result '{0}' for item {1}", succeeded, dispatcherPublisherArg.Identifier), MonitoringLevel.IsServiceDebug);
                         }
                         break;
                     case DisptacherAction.Update:
-                        flag2 = SetData(dispatcherPublisherArg);
+                        succeeded = SetData(dispatcherPublisherArg);
                         break;
                     default:
                         MonitoringLog(string.Format(@"The action '{0}' is not valid in the update procedure", dispatcherPublisherArg.Action.ToString()), MonitoringLevel.IsWarning);

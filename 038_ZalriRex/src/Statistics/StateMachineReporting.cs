@@ -942,7 +942,7 @@ namespace ZalriRex.Statistics
               var db_ContactUserData = new db_ContactUserData();
               db_ContactUserData.Id = cda.Parameters.ContactId;
               db_ContactUserData.Memo = cda.Parameters.Memo;
-              var flag1 = this.m_ReportingDatabase.AddContactUserData(db_ContactUserData);
+              this.m_ReportingDatabase.AddContactUserData(db_ContactUserData);
             }
 
             foreach (var consult in cda.HistoryConsultList) {

@@ -489,7 +489,7 @@ namespace ZalriRex.Statistics
                                 dspHistourical.Keys = new string[] { string.Format("{0}{1}", new string[] { "q", queue.RealTime.DispatcherKey.Substring(2) }) };
                                 dspHistourical.Values = new object[] { queue.RealTime.ToDispatcherPeakValueArray() };
                                 dspHistourical.ItemDelay = itemDelay;
-                                bool z = _DispatcherPublisher.AddToQueue(dspHistourical);
+                                _DispatcherPublisher.AddToQueue(dspHistourical);
                                 ctr++;
 
                                 /* Send PEAK Values*/
@@ -517,7 +517,7 @@ namespace ZalriRex.Statistics
                             dspRealtim.Keys = new string[] { string.Format("{0}{1}", new string[] { "q", inb.RealTime.DispatcherKey.Substring(2) }) };
                             dspRealtim.Values = new object[] { inb.RealTime.ToDispatcherPeakValueArray() };
                             dspRealtim.ItemDelay = itemDelay;
-                            bool z = _DispatcherPublisher.AddToQueue(dspRealtim);
+                            _DispatcherPublisher.AddToQueue(dspRealtim);
                             ctr++;
 
                             /* Send PEAK Values*/
@@ -558,7 +558,7 @@ namespace ZalriRex.Statistics
                                 dspRealtime.Keys = new string[] { string.Format("{0}{1}", new string[] { "q", otb.RealTime.DispatcherKey.Substring(2) }) };
                                 dspRealtime.Values = new object[] { otb.RealTime.ToDispatcherPeakValueArray() };
                                 dspRealtime.ItemDelay = itemDelay;
-                                bool z = _DispatcherPublisher.AddToQueue(dspRealtime);
+                                _DispatcherPublisher.AddToQueue(dspRealtime);
                                 ctr++;
 
                                 /* Send PEAK Values*/

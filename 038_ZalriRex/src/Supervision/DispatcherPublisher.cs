@@ -214,7 +214,7 @@ namespace ZalriRex.Supervision
                 {
                     try
                     {
-                        bool flag = m_DispatcherClient.TriggerItem(Dispatcher.DispatcherItemTypes.Supervised, dispatcherPublisherArg.Identifier, @"<Trigger type='Processing' />", null);
+                        m_DispatcherClient.TriggerItem(Dispatcher.DispatcherItemTypes.Supervised, dispatcherPublisherArg.Identifier, @"<Trigger type='Processing' />", null);
                     }
                     catch { }
                     return;

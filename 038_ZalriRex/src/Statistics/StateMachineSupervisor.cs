@@ -115,7 +115,7 @@ namespace ZalriRex.Statistics
                 m_AgentList[A.Id].Parameters.SupGroup = A.SupGroupKey;
                 m_AgentList[A.Id].DeleteAgent = true;
                 m_AgentList[A.Id].Parameters.Active = A.Active;
-                // QC #16754 - all teams must be deleted
+                // all teams must be deleted
                 m_AgentList[A.Id].Parameters.Teams.Clear();
 
                 // set delete flag of corresponding queue              

@@ -1094,7 +1094,7 @@ namespace ZalriRex.ApplicationServer
                             {
                                 try
                                 {
-                                    tmpValue = (string)(Enum.Parse(fields[i].ConversionHelperAttribute.Enum, tmpValue).ToString().ToUpperInvariant());
+                                    tmpValue = Enum.Parse(fields[i].ConversionHelperAttribute.Enum, tmpValue).ToString().ToUpperInvariant();
                                 }
                                 catch
                                 {

@@ -446,7 +446,7 @@ namespace ZalriRex.ApplicationServer
                 request.Response.Headers.Add("expires", date);
 
                 var sb = new StringBuilder();
-                request.Response.SendText(sb.ToString(), (string)".html");
+                request.Response.SendText(sb.ToString(), ".html");
             }
             catch (Exception ex)
             {

@@ -356,7 +356,7 @@ namespace ZalriRex.Supervision
                             }
                             // Writes to the record itself when there is no class property,
                             // otherwise to the nested object. A null nested object throws.
-                            e._fieldPropLine.SetValue((e._fieldPropClass == null) ? supervisionObject : (object)e._fieldPropClass.GetValue(supervisionObject), 
+                            e._fieldPropLine.SetValue((e._fieldPropClass == null) ? supervisionObject : e._fieldPropClass.GetValue(supervisionObject), 
                                 _delegateAsynchronous.DynamicInvoke(supervisionObject));
                         }
                     }

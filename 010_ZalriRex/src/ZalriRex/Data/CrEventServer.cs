@@ -36,7 +36,7 @@ namespace A
 
 namespace ZalriRex.Data
 {
-    public partial class CrEventServerConfig : global::A.WG
+    public partial class CrEventServerConfig : ConfigBase
     {
 		/// <exclude/>
 		HttpDomainSettings mDomainSettings;

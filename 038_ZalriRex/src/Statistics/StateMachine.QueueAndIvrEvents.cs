@@ -204,7 +204,7 @@ namespace ZalriRex.Statistics
 								{
 									ContactRemovedFromAgent(value, value.CurrentContacts[info.ContactId], info.TimezoneOffset, info.UTCDateTime);
 								}
-								bool result2 = value.CurrentContacts.Remove(info.ContactId);
+								value.CurrentContacts.Remove(info.ContactId);
 							}
 							else
 							{

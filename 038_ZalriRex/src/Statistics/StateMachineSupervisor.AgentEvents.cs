@@ -687,7 +687,7 @@ namespace ZalriRex.Statistics
             else if (refreshItem == DispatcherRefreshItem.Inbound)
             {
                 Inbound inbound = null;
-                var c1 = this._Inbound.TryGetValue(teamId, out inbound);
+                this._Inbound.TryGetValue(teamId, out inbound);
                 // quando non trova l'elemento non deve cambiare il realtime
                 if (inbound != null)
                 {

@@ -500,7 +500,7 @@ namespace ZalriRex.Statistics
                                 dspRealtim.Keys = new string[] { string.Format("{0}{1}", new string[] { "q", queue.History.DispatcherKey.Substring(2) }) };
                                 dspRealtim.Values = new object[] { queue.History.ToDispatcherPeakValueArray() };
                                 dspRealtim.ItemDelay = itemDelay;
-                                bool z1 = _DispatcherPublisher.AddToQueue(dspRealtim);
+                                _DispatcherPublisher.AddToQueue(dspRealtim);
                                 ctr++;
                             }
                         }
@@ -528,7 +528,7 @@ namespace ZalriRex.Statistics
                             dspHistorical.Keys = new string[] { string.Format("{0}{1}", new string[] { "q", inb.History.DispatcherKey.Substring(2) }) };
                             dspHistorical.Values = new object[] { inb.History.ToDispatcherPeakValueArray() };
                             dspHistorical.ItemDelay = itemDelay;
-                            bool z1 = _DispatcherPublisher.AddToQueue(dspHistorical);
+                            _DispatcherPublisher.AddToQueue(dspHistorical);
                             ctr++;
 
                             /* Send Production PEAK Values*/
@@ -539,7 +539,7 @@ namespace ZalriRex.Statistics
                             dspProduction.Keys = new string[] { string.Format("{0}{1}", new string[] { "q", inb.Production.KeyName.Substring(2) }) };
                             dspProduction.Values = new object[] { inb.Production.GetPeakValues() };
                             dspProduction.ItemDelay = itemDelay;
-                            bool z2 = _DispatcherPublisher.AddToQueue(dspProduction);
+                            _DispatcherPublisher.AddToQueue(dspProduction);
                             ctr++;
                         }
                         break;
@@ -580,7 +580,7 @@ namespace ZalriRex.Statistics
                                 dspProduction.Keys = new string[] { string.Format("{0}{1}", new string[] { "q", otb.Production.KeyName.Substring(2) }) };
                                 dspProduction.Values = new object[] { otb.Production.GetPeakValues() };
                                 dspProduction.ItemDelay = itemDelay;
-                                bool z1 = _DispatcherPublisher.AddToQueue(dspProduction);
+                                _DispatcherPublisher.AddToQueue(dspProduction);
                                 ctr++;
                             }
                         }
@@ -610,7 +610,7 @@ namespace ZalriRex.Statistics
                             dspProduction.Keys = new string[] { string.Format("{0}{1}", new string[] { "q", agent.Production.KeyName.Substring(2) }) };
                             dspProduction.Values = new object[] { agent.Production.GetPeakValues() };
                             dspProduction.ItemDelay = itemDelay;
-                            bool z1 = _DispatcherPublisher.AddToQueue(dspProduction);
+                            _DispatcherPublisher.AddToQueue(dspProduction);
                             ctr++;
                         }
                         break;

@@ -91,20 +91,20 @@ namespace ZalriRex.Statistics
 				{
 					MonitoringLog(string.Format(global::A.YN.A(9678), info.AgentId, info.ContactId), MonitoringLevel.Debug);
 				}
-				if (this.m_AgentList.TryGetValue(info.AgentId, out var value))
+				if (this.m_AgentList.TryGetValue(info.AgentId, out var agentDescription))
 				{
-					value.CurrentEventId = info.EventId;
-					if (value.CurrentContacts.ContainsKey(info.ContactId))
+					agentDescription.CurrentEventId = info.EventId;
+					if (agentDescription.CurrentContacts.ContainsKey(info.ContactId))
 					{
-						if (value.CurrentContacts[info.ContactId].GetActive(info.AgentId))
+						if (agentDescription.CurrentContacts[info.ContactId].GetActive(info.AgentId))
 						{
-							ContactRemovedFromAgent(value, value.CurrentContacts[info.ContactId], info.TimezoneOffset, info.UTCDateTime);
+							ContactRemovedFromAgent(agentDescription, agentDescription.CurrentContacts[info.ContactId], info.TimezoneOffset, info.UTCDateTime);
 						}
 					}
 					// The contact leaves the agent's list whether or not it was active, and before
 					// the agent state is re-evaluated. CheckAgentState therefore no longer sees
 					// it.
-					value.CurrentContacts.Remove(info.ContactId);
+					agentDescription.CurrentContacts.Remove(info.ContactId);
 				}
 				else
 				{
@@ -112,7 +112,7 @@ namespace ZalriRex.Statistics
 				}
 				if (this.m_AgentList.ContainsKey(info.AgentId))
 				{
-					if (this.m_AgentList[info.AgentId].AgentStateChange(this.CheckAgentState(this.m_AgentList[info.AgentId]), info.UTCDateTime, info.TimezoneOffset, value.Parameters.CurrentPauseId, value.CurrentWaitingId) && this.AgentStateChanged(this.m_AgentList[info.AgentId]))
+					if (this.m_AgentList[info.AgentId].AgentStateChange(this.CheckAgentState(this.m_AgentList[info.AgentId]), info.UTCDateTime, info.TimezoneOffset, agentDescription.Parameters.CurrentPauseId, agentDescription.CurrentWaitingId) && this.AgentStateChanged(this.m_AgentList[info.AgentId]))
 					{
 					}
 					MonitoringLog(string.Format(global::A.YN.A(9876), info.AgentId, this.m_AgentList[info.AgentId].AgentStateList.Current.Value.ToString()), MonitoringLevel.Debug);
@@ -123,10 +123,10 @@ namespace ZalriRex.Statistics
 					// related contact is unknown, only a debug entry is written.
 					if (!string.IsNullOrEmpty(info.RelatedContactId))
 					{
-						this.m_ContactList.TryGetValue(info.RelatedContactId, out var value2);
-						if (value2 != null)
+						this.m_ContactList.TryGetValue(info.RelatedContactId, out var relatedContact);
+						if (relatedContact != null)
 						{
-							value2.RelatedContactId = info.ContactId;
+							relatedContact.RelatedContactId = info.ContactId;
 							contactDescription.HasRelated = true;
 						}
 						else
@@ -197,14 +197,14 @@ namespace ZalriRex.Statistics
 							}
 							contactDescription.HistoryAgentList.Add(contactAgentActionList);
 							bool result = contactDescription.CurrentAgentList.Remove(info.AgentId);
-							if (this.m_AgentList.TryGetValue(info.AgentId, out var value))
+							if (this.m_AgentList.TryGetValue(info.AgentId, out var agentDescription))
 							{
-								value.CurrentEventId = info.EventId;
-								if (value.CurrentContacts[info.ContactId].GetActive(info.AgentId))
+								agentDescription.CurrentEventId = info.EventId;
+								if (agentDescription.CurrentContacts[info.ContactId].GetActive(info.AgentId))
 								{
-									ContactRemovedFromAgent(value, value.CurrentContacts[info.ContactId], info.TimezoneOffset, info.UTCDateTime);
+									ContactRemovedFromAgent(agentDescription, agentDescription.CurrentContacts[info.ContactId], info.TimezoneOffset, info.UTCDateTime);
 								}
-								value.CurrentContacts.Remove(info.ContactId);
+								agentDescription.CurrentContacts.Remove(info.ContactId);
 							}
 							else
 							{
@@ -252,16 +252,16 @@ namespace ZalriRex.Statistics
 		/// </summary>
 		protected virtual void Dequeue(ZalriRex.Data.Dequeue info)
 		{
-			if (this.m_ContactList.TryGetValue(info.ContactId, out var value))
+			if (this.m_ContactList.TryGetValue(info.ContactId, out var contactDescription))
 			{
-				if (value.CurrentQueueList.TryGetValue(info.QueueId, out var value2))
+				if (contactDescription.CurrentQueueList.TryGetValue(info.QueueId, out var queueInformation))
 				{
-					value2.QueueEstWaiting = info.EstimatedWaiting;
-					value2.QueuePostion = info.QueuePosition;
-					value2.BroadcastedQueueEstWaiting = info.BroadcastedEstimatedWaiting;
-					value2.BroadcastedQueuePosition = info.BroadcastedQueuePosition;
-					value2.Adjustment = info.Adjustment;
-					EndQueueContact(value, info.QueueId, info.UTCDateTime, info.TimezoneOffset, value.ContactStateList.Previous.Value == ContactState.Queued && value.ContactStateList.Current.Value == ContactState.Connected);
+					queueInformation.QueueEstWaiting = info.EstimatedWaiting;
+					queueInformation.QueuePostion = info.QueuePosition;
+					queueInformation.BroadcastedQueueEstWaiting = info.BroadcastedEstimatedWaiting;
+					queueInformation.BroadcastedQueuePosition = info.BroadcastedQueuePosition;
+					queueInformation.Adjustment = info.Adjustment;
+					EndQueueContact(contactDescription, info.QueueId, info.UTCDateTime, info.TimezoneOffset, contactDescription.ContactStateList.Previous.Value == ContactState.Queued && contactDescription.ContactStateList.Current.Value == ContactState.Connected);
 				}
 				else
 				{
@@ -277,7 +277,7 @@ namespace ZalriRex.Statistics
 		protected virtual void EMailContactOffered(ZalriRex.Data.EMailContactOffered info)
 		{
 			// A duplicate offer is logged, and the existing contact is left unchanged.
-			if (this.m_ContactList.TryGetValue(info.ContactId, out var value))
+			if (this.m_ContactList.TryGetValue(info.ContactId, out var contactDescription))
 			{
 				MonitoringLog(this.m_MessageList.Message(21001), MonitoringLevel.Error);
 				return;
@@ -327,12 +327,12 @@ namespace ZalriRex.Statistics
 				{
 					this.MonitoringLog(string.Format(global::A.YN.A(11742), info.ContactId), MonitoringLevel.Error);
 				}
-				if (contactDescription.CurrentIvrList.TryGetValue(info.IvrId, out var value))
+				if (contactDescription.CurrentIvrList.TryGetValue(info.IvrId, out var ivrInformation))
 				{
-					ContactIvrInformation contactIvrInformation = value;
-					contactIvrInformation.Duration = info.UTCDateTime.Subtract(value.StartDateTime);
-					value.AddProperty(this.Config.IvrInfoEnd, global::A.YN.A(2638), info.UTCDateTime, info.TimezoneOffset);
-					contactDescription.HistoryIvrList.Add(value);
+					ContactIvrInformation contactIvrInformation = ivrInformation;
+					contactIvrInformation.Duration = info.UTCDateTime.Subtract(ivrInformation.StartDateTime);
+					ivrInformation.AddProperty(this.Config.IvrInfoEnd, global::A.YN.A(2638), info.UTCDateTime, info.TimezoneOffset);
+					contactDescription.HistoryIvrList.Add(ivrInformation);
 				}
 				else
 				{
@@ -403,36 +403,36 @@ namespace ZalriRex.Statistics
 			{
 				CreateContact(info.UTCDateTime, info.TimezoneOffset, info.ContactId);
 			}
-			if (this.m_ContactList.TryGetValue(info.ContactId, out var value))
+			if (this.m_ContactList.TryGetValue(info.ContactId, out var contactDescription))
 			{
-				value.CurrentEventId = info.EventId;
+				contactDescription.CurrentEventId = info.EventId;
 				// Disconnected contacts ignore queue entry.
-				if (value.IsDisconnected)
+				if (contactDescription.IsDisconnected)
 				{
 					MonitoringLog(string.Format(global::A.YN.A(11916), info.ContactId), MonitoringLevel.Debug);
 					return;
 				}
-				value.IsTransferd = false;
+				contactDescription.IsTransferd = false;
 				// A second entry into the same queue is logged, and the existing entry is kept
 				// unchanged.
-				if (value.CurrentQueueList.TryGetValue(info.QueueId, out var _))
+				if (contactDescription.CurrentQueueList.TryGetValue(info.QueueId, out var _))
 				{
 					MonitoringLog(string.Format(global::A.YN.A(12068), info.ContactId, info.QueueId), MonitoringLevel.Error);
 					return;
 				}
 				// The entry reason is EndConsult while an IVR step is open, otherwise Setup.
-				if (value.CurrentIvrList.Count > 0)
+				if (contactDescription.CurrentIvrList.Count > 0)
 				{
-					value.CurrentQueueList.Add(info.QueueId, new ContactQueueInformation(info.QueueId, info.UTCDateTime, info.TimezoneOffset, default(StopWatchTimeSpan), 1, QueueReason.EndConsult, info.QueueType));
+					contactDescription.CurrentQueueList.Add(info.QueueId, new ContactQueueInformation(info.QueueId, info.UTCDateTime, info.TimezoneOffset, default(StopWatchTimeSpan), 1, QueueReason.EndConsult, info.QueueType));
 				}
 				else
 				{
-					value.CurrentQueueList.Add(info.QueueId, new ContactQueueInformation(info.QueueId, info.UTCDateTime,info.TimezoneOffset, default(StopWatchTimeSpan), 1, QueueReason.Setup, info.QueueType));
+					contactDescription.CurrentQueueList.Add(info.QueueId, new ContactQueueInformation(info.QueueId, info.UTCDateTime,info.TimezoneOffset, default(StopWatchTimeSpan), 1, QueueReason.Setup, info.QueueType));
 				}
-				value.CurrentQueueList[info.QueueId].QueueEstWaiting = info.EstimatedWaiting;
-				value.CurrentQueueList[info.QueueId].Adjustment = info.RepresentativeCountAdjustment;
-				value.CurrentQueueList[info.QueueId].QueuePostion = info.QueuePosition;
-				value.CurrentQueueList[info.QueueId].Sequence = 1;
+				contactDescription.CurrentQueueList[info.QueueId].QueueEstWaiting = info.EstimatedWaiting;
+				contactDescription.CurrentQueueList[info.QueueId].Adjustment = info.RepresentativeCountAdjustment;
+				contactDescription.CurrentQueueList[info.QueueId].QueuePostion = info.QueuePosition;
+				contactDescription.CurrentQueueList[info.QueueId].Sequence = 1;
 				if (this.m_ContactList[info.ContactId].ValueChange(CheckContactState(this.m_ContactList[info.ContactId]), info.UTCDateTime, info.TimezoneOffset))
 				{
 					ContactStateChanged(this.m_ContactList[info.ContactId]);
@@ -447,10 +447,10 @@ namespace ZalriRex.Statistics
 		protected virtual void IVRInfo(ZalriRex.Data.IVRInfo info)
 		{
 			MonitoringLog(string.Format(global::A.YN.A(12161), info.ContactId, info.Property, info.Value), MonitoringLevel.Debug);
-			if (this.m_ContactList.TryGetValue(info.ContactId, out var value))
+			if (this.m_ContactList.TryGetValue(info.ContactId, out var contactDescription))
 			{
-				value.CurrentEventId = info.EventId;
-				if (value.CurrentIvrList.TryGetValue(info.IvrId, out var value2))
+				contactDescription.CurrentEventId = info.EventId;
+				if (contactDescription.CurrentIvrList.TryGetValue(info.IvrId, out var ivrInformation))
 				{
 					// The configured positive property must hold an integer, and int.Parse throws
 					// on anything else. A value above zero marks the IVR as positive, and zero or
@@ -458,19 +458,19 @@ namespace ZalriRex.Statistics
 					// AddProperty.
 					if (info.Property == this.m_Config.IvrInfoPositive)
 					{
-						value2.EndState = int.Parse(info.Value);
-						if (value2.EndState > 0)
+						ivrInformation.EndState = int.Parse(info.Value);
+						if (ivrInformation.EndState > 0)
 						{
-							value.IsIvrPositive = true;
+							contactDescription.IsIvrPositive = true;
 						}
 						else
 						{
-							value.IsIvrPositive = false;
+							contactDescription.IsIvrPositive = false;
 						}
 					}
-					value2.AddProperty(info.Property, info.Value, info.UTCDateTime, info.TimezoneOffset);
+					ivrInformation.AddProperty(info.Property, info.Value, info.UTCDateTime, info.TimezoneOffset);
 				}
-				else if (value.CurrentIvrList.Count == 0)
+				else if (contactDescription.CurrentIvrList.Count == 0)
 				{
 					MonitoringLog(string.Format(global::A.YN.A(12315), info.ContactId, info.IvrId), MonitoringLevel.Error);
 				}
@@ -487,15 +487,15 @@ namespace ZalriRex.Statistics
 
 		protected virtual void ActivityIsClosed(ZalriRex.Data.ActivityIsClosed info)
 		{
-			if (this.m_ContactList.TryGetValue(info.ContactId, out var value))
+			if (this.m_ContactList.TryGetValue(info.ContactId, out var contactDescription))
 			{
-				value.CurrentEventId = info.EventId;
-				value.IsClosed = true;
-				value.ClosingReaction = info.Reaction;
-				value.ClosingReactionValue = info.ReactionValue;
+				contactDescription.CurrentEventId = info.EventId;
+				contactDescription.IsClosed = true;
+				contactDescription.ClosingReaction = info.Reaction;
+				contactDescription.ClosingReactionValue = info.ReactionValue;
 				// Closing the activity is also stored in OverflowList alongside the other overflow
 				// records.
-				value.OverflowList.Add(new db_Overflow(info.ContactId, info.UTCDateTime, info.TimezoneOffset, 3, value.Parameters.ActivityId, 8, string.Empty, (int)info.Reaction, info.ReactionValue));
+				contactDescription.OverflowList.Add(new db_Overflow(info.ContactId, info.UTCDateTime, info.TimezoneOffset, 3, contactDescription.Parameters.ActivityId, 8, string.Empty, (int)info.Reaction, info.ReactionValue));
 				if (this.m_ContactList[info.ContactId].ValueChange(CheckContactState(this.m_ContactList[info.ContactId]), info.UTCDateTime, info.TimezoneOffset))
 				{
 					ContactStateChanged(this.m_ContactList[info.ContactId]);
@@ -509,26 +509,26 @@ namespace ZalriRex.Statistics
 
 		protected virtual void Overflow(ZalriRex.Data.Overflow info)
 		{
-			if (this.m_ContactList.TryGetValue(info.ContactId, out var value))
+			if (this.m_ContactList.TryGetValue(info.ContactId, out var contactDescription))
 			{
 				// Overflows on a disconnected contact are dropped before CurrentEventId is
 				// updated.
-				if (value.IsDisconnected)
+				if (contactDescription.IsDisconnected)
 				{
 					MonitoringLog(string.Format(global::A.YN.A(12527), info.ContactId), MonitoringLevel.Debug);
 					return;
 				}
-				value.CurrentEventId = info.EventId;
-				value.OverflowList.Add(new db_Overflow(info.ContactId, info.UTCDateTime, info.TimezoneOffset,(int) info.OriginatorType, info.OriginatorId,(int) info.Condition, info.ConditionValue, (int)info.Reaction, info.ReactionValue));
+				contactDescription.CurrentEventId = info.EventId;
+				contactDescription.OverflowList.Add(new db_Overflow(info.ContactId, info.UTCDateTime, info.TimezoneOffset,(int) info.OriginatorType, info.OriginatorId,(int) info.Condition, info.ConditionValue, (int)info.Reaction, info.ReactionValue));
 				// A queue-originated overflow flags the queue entry only if the contact is still
 				// in that queue. Otherwise only the record is kept.
-				if (info.OriginatorType == OriginatorType.Queue && value.CurrentQueueList.TryGetValue(info.OriginatorId, out var value2))
+				if (info.OriginatorType == OriginatorType.Queue && contactDescription.CurrentQueueList.TryGetValue(info.OriginatorId, out var queueInformation))
 				{
-					value2.IsToOverflow = true;
+					queueInformation.IsToOverflow = true;
 				}
-				if (this.m_ContactList[info.ContactId].ValueChange(CheckContactState(value), info.UTCDateTime, info.TimezoneOffset))
+				if (this.m_ContactList[info.ContactId].ValueChange(CheckContactState(contactDescription), info.UTCDateTime, info.TimezoneOffset))
 				{
-					ContactStateChanged(value);
+					ContactStateChanged(contactDescription);
 				}
 			}
 			else
@@ -539,16 +539,16 @@ namespace ZalriRex.Statistics
 
 		protected virtual void PhoneContactAccepted(PhoneContactAccepted info)
 		{
-			if (this.m_ContactList.TryGetValue(info.ContactId, out var value))
+			if (this.m_ContactList.TryGetValue(info.ContactId, out var contactDescription))
 			{
-				value.IsDialingFinished = true;
+				contactDescription.IsDialingFinished = true;
 				// For voice contacts with the reconnect option off, acceptance both starts the
 				// communication time and stops the setup time at the same instant. Otherwise
 				// neither is touched here.
-				if (!m_Config.Processing_UseVoiceReconnectForSetup && value.Parameters.ContactType == MediaType.Voice)
+				if (!m_Config.Processing_UseVoiceReconnectForSetup && contactDescription.Parameters.ContactType == MediaType.Voice)
 				{
-					ComDurationStart(info.UTCDateTime, value);
-					SetupDurationStop(info.UTCDateTime, value);
+					ComDurationStart(info.UTCDateTime, contactDescription);
+					SetupDurationStop(info.UTCDateTime, contactDescription);
 				}
 			}
 			else

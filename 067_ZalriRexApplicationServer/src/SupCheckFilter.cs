@@ -55,9 +55,9 @@ namespace ZalriRex.ApplicationServer
       if (index < 0)
         return true;
 
-      var targetType = (RestrictionTargetType)0;
+      var targetType = RestrictionTargetType.Any;
       string targetId = null;
-      var informationLevel = (RestrictionInformationLevel)0;
+      var informationLevel = RestrictionInformationLevel.Off;
 
       //lookup in cache
       string key = sourceId + (information ?? "*");

@@ -329,17 +329,14 @@ namespace ZalriRex.Statistics
 				}
 				if (contactDescription.CurrentIvrList.TryGetValue(info.IvrId, out var ivrInformation))
 				{
-					ContactIvrInformation contactIvrInformation = ivrInformation;
-					contactIvrInformation.Duration = info.UTCDateTime.Subtract(ivrInformation.StartDateTime);
+					ivrInformation.Duration = info.UTCDateTime.Subtract(ivrInformation.StartDateTime);
 					ivrInformation.AddProperty(this.Config.IvrInfoEnd, global::A.YN.A(2638), info.UTCDateTime, info.TimezoneOffset);
 					contactDescription.HistoryIvrList.Add(ivrInformation);
 				}
 				else
 				{
 					this.MonitoringLog(string.Format(global::A.YN.A(11813), info.ContactId, info.IvrId), MonitoringLevel.Error);
-					ContactIvrInformation contactIvrInformation3;
-					ContactIvrInformation contactIvrInformation2 = (contactIvrInformation3 = contactDescription.CurrentIvrList.ElementAt(0).Value);
-					contactIvrInformation2.Duration = info.UTCDateTime.Subtract(contactDescription.CurrentIvrList.ElementAt(0).Value.StartDateTime);
+					contactDescription.CurrentIvrList.ElementAt(0).Value.Duration = info.UTCDateTime.Subtract(contactDescription.CurrentIvrList.ElementAt(0).Value.StartDateTime);
 					contactDescription.HistoryIvrList.Add(contactDescription.CurrentIvrList.ElementAt(0).Value);
 				}
 				contactDescription.CurrentIvrList.Clear();

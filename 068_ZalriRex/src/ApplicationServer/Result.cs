@@ -3,7 +3,7 @@ using System;
 namespace ZalriRex.ApplicationServer
 {
     // Result, PartyResult and PartyArrayResult moved here from 006's
-    // ThreadedInteractiveServiceTranslator.cs, whose other classes repeat 068's and stay out of
+    // RecordingSettingsDestinationResults.Repeat.cs, whose other classes repeat 068's and stay out of
     // the build.
     public class Result
     {

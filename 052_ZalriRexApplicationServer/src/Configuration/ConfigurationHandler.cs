@@ -28,7 +28,7 @@ namespace ZalriRex.ApplicationServer.Configuration
 
 		public static string AttributeValue(XmlNode Node, string attributeName)
 		{
-			return AttributeValue(Node, attributeName, (string)null);
+			return AttributeValue(Node, attributeName, null);
 		}
 
 		/// <summary>
@@ -237,7 +237,7 @@ namespace ZalriRex.ApplicationServer.Configuration
                                 catch { }
                                 // SortedList.Add throws on a name that is already loaded, so
                                 // reloading the same add-on section raises an exception here.
-                                m_AddOns.Add(name, new AddOnDefinition(name, type, AttributeValue(node, "settings", (string)null), settings));
+                                m_AddOns.Add(name, new AddOnDefinition(name, type, AttributeValue(node, "settings", null), settings));
                                 Monitoring.Log("Loaded addon definition for " + name, MonitoringLevel.Information);
                             }
                             else

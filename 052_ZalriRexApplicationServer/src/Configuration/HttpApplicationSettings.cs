@@ -78,7 +78,7 @@ namespace ZalriRex.ApplicationServer.Configuration
             {
                 Monitoring.Alert(string.Format("Invalid type for application {0}", m_ApplicationID), MonitoringLevel.CriticalError);
             }
-            m_DebugLevel = (int)config.Debug;
+            m_DebugLevel = config.Debug;
             m_SessionLess = config.SessionLess;
             m_RedirectOnSessionExpired = config.RedirectOnSessionExpired;
             SetPreload(config.Preload);

@@ -115,14 +115,14 @@ namespace ZalriRex.ApplicationServer.Configuration
 			m_DefaultApp = ConfigurationHandler.AttributeValue(xmlNode, "defaultapp", "");
 			m_Allow304 = ConfigurationHandler.AttributeValue(xmlNode, "allow304", true);
 			m_MaxEventsQueueLength = ConfigurationHandler.AttributeValue(xmlNode, "maxeventsqueuelength", 10000);
-			m_ConnectionString = ConfigurationHandler.AttributeValue(xmlNode, "connectionstring", (string)null);
-			m_ExtendedConnectionString = ConfigurationHandler.AttributeValue(xmlNode, "extendedconnectionstring", (string)null);
-			m_PluginHandler = ConfigurationHandler.AttributeValue(xmlNode, "pluginhandler", (string)null);
+			m_ConnectionString = ConfigurationHandler.AttributeValue(xmlNode, "connectionstring", null);
+			m_ExtendedConnectionString = ConfigurationHandler.AttributeValue(xmlNode, "extendedconnectionstring", null);
+			m_PluginHandler = ConfigurationHandler.AttributeValue(xmlNode, "pluginhandler", null);
 			// Only a missing attribute falls back to "admin"; an attribute present but empty keeps
 			// the empty string.
 			if (m_PluginHandler == null)
 				m_PluginHandler = "admin";
-			m_DbManagementAddonType = ConfigurationHandler.AttributeValue(xmlNode, "dbmanagementaddontype",(string)null);
+			m_DbManagementAddonType = ConfigurationHandler.AttributeValue(xmlNode, "dbmanagementaddontype", null);
 			if(m_DbManagementAddonType == null)
 				m_DbManagementAddonType = "ZalriRex.Data.BaseDbManagement, CrAppServerSettings";
 			m_Name = ConfigurationHandler.AttributeValue(xmlNode, "name", "");
@@ -227,12 +227,12 @@ namespace ZalriRex.ApplicationServer.Configuration
 						m_Credentials = new List<UserCredential>();
 						foreach (XmlNode credentialNode in childNode.ChildNodes)
 						{
-							var key = ConfigurationHandler.AttributeValue(credentialNode, "key", (string)null);
-							var user = ConfigurationHandler.AttributeValue(credentialNode, "credential", (string)null);
-							var roles = ConfigurationHandler.AttributeValue(credentialNode, "roles", (string)null);
+							var key = ConfigurationHandler.AttributeValue(credentialNode, "key", null);
+							var user = ConfigurationHandler.AttributeValue(credentialNode, "credential", null);
+							var roles = ConfigurationHandler.AttributeValue(credentialNode, "roles", null);
 							AutoCreateLevel autoCreateLevel;
 							// A missing or unknown autocreate value falls back to All.
-							if(!Enum.TryParse(ConfigurationHandler.AttributeValue(credentialNode, "autocreate", (string)null), out autoCreateLevel))
+							if(!Enum.TryParse(ConfigurationHandler.AttributeValue(credentialNode, "autocreate", null), out autoCreateLevel))
 								autoCreateLevel = AutoCreateLevel.All;
 							// Enum.Parse throws when roles is missing or unknown; a
 							// comma-separated list of role names combines flags.
@@ -251,8 +251,8 @@ namespace ZalriRex.ApplicationServer.Configuration
 						m_ApiKeys = new NameValueCollection(childNode.ChildNodes.Count);
 						foreach (XmlNode credentialNode in childNode.ChildNodes)
 						{
-							var key = ConfigurationHandler.AttributeValue(credentialNode, "key", (string)null);
-							var role = ConfigurationHandler.AttributeValue(credentialNode, "role", (string)null);
+							var key = ConfigurationHandler.AttributeValue(credentialNode, "key", null);
+							var role = ConfigurationHandler.AttributeValue(credentialNode, "role", null);
 							// NameValueCollection keeps duplicate keys, so a key listed twice
 							// returns its roles joined by commas.
 							m_ApiKeys.Add(key, role);

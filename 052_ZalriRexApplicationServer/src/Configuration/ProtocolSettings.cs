@@ -75,7 +75,7 @@ namespace ZalriRex.ApplicationServer.Configuration
 				OriginValidation o = (OriginValidation)m_Origins[i];
 
 				// The source must be an IPEndPoint; an origin without a cidr admits every source.
-				if (o.Range == null || o.Range.IsInRange(((IPEndPoint)(object)source).Address))
+				if (o.Range == null || o.Range.IsInRange(((IPEndPoint)source).Address))
 				{
 					originValidation = o;
 					return true;

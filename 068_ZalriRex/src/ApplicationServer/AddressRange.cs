@@ -74,8 +74,8 @@ namespace ZalriRex.ApplicationServer
                         // Example with 3 remaining bits: 2^5-1 is 31, and its complement is mask
                         // 224; data 173 gives lower 160 and upper 191.
                         byte mask = (byte)~(byte)(Math.Pow(2, 8 - bits) - 1);
-                        lower[i] = (byte)((int)data[i] & mask);
-                        higher[i] = (byte)((int)lower[i] | ~mask);
+                        lower[i] = (byte)(data[i] & mask);
+                        higher[i] = (byte)(lower[i] | ~mask);
                         bits = 0;
                     }
                 }

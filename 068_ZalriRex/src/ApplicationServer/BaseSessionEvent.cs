@@ -149,7 +149,7 @@ namespace ZalriRex.ApplicationServer
                 if (m_EventData == null)
                 {
                     // Write 255 when there is no event data
-                    destination.WriteByte((Byte)255);
+                    destination.WriteByte(255);
                 }
                 else
                 {

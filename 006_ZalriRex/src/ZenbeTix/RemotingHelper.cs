@@ -11,8 +11,7 @@ namespace ZenbeTix
         {
             // This runs inside the isolated domain, so the assembly loads there. Types that are
             // not MarshalByRefObject come back as null.
-            var result = AppDomain.CurrentDomain.CreateInstanceAndUnwrap(strAssembly, strType) as MarshalByRefObject;
-            return result;
+            return AppDomain.CurrentDomain.CreateInstanceAndUnwrap(strAssembly, strType) as MarshalByRefObject;
         }
     }
 }

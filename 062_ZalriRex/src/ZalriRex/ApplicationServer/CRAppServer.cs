@@ -601,15 +601,15 @@ namespace ZalriRex.ApplicationServer {
                         addOn = Activator.CreateInstance(plugin.Type) as IApplicationServerAddOn;
                         if(addOn == null) m_Monitoring.Log(string.Format("Addon module '{0}' not loaded", plugin.Name), "CrAppServer", Diagnostics.MonitoringLevel.Information);
                         else {
-                            // addOn2 holds the IApplicationServerAddOn3 view and is tested first.
+                            // The IApplicationServerAddOn3 view is tested first.
                             // That view and IApplicationServerAddOn2 both get
                             // plugin.ExtraSettings as their fourth argument.
-                            var addOn2 = addOn as IApplicationServerAddOn3;
-                            var addOn3 = addOn as IApplicationServerAddOn2;
-                            if (addOn2 != null)
-                                addOn2.OnLoad(this, args, plugin.Settings, plugin.ExtraSettings);
-                            else if (addOn3 != null)
+                            var addOn3 = addOn as IApplicationServerAddOn3;
+                            var addOn2 = addOn as IApplicationServerAddOn2;
+                            if (addOn3 != null)
                                 addOn3.OnLoad(this, args, plugin.Settings, plugin.ExtraSettings);
+                            else if (addOn2 != null)
+                                addOn2.OnLoad(this, args, plugin.Settings, plugin.ExtraSettings);
                             else
                             addOn.OnLoad(this, args, plugin.Settings);
                             m_Monitoring.Log(string.Format("Addon module '{0}' loaded", plugin.Name), "CrAppServer", Diagnostics.MonitoringLevel.Information);
@@ -711,9 +711,9 @@ namespace ZalriRex.ApplicationServer {
                             configFile = settingsNode.SelectSingleNode("Settings").Attributes["configFile"].Value;
                         } catch { } // Ignore if it is here or not.
                     }
-                    IApplicationServerAddOn3 addOn2 = addOn as IApplicationServerAddOn3;
-                    if (addOn2 != null)
-                        addOn2.OnLoad(this, null, configFile, settings);
+                    IApplicationServerAddOn3 addOn3 = addOn as IApplicationServerAddOn3;
+                    if (addOn3 != null)
+                        addOn3.OnLoad(this, null, configFile, settings);
                     else
                         addOn.OnLoad(this, null, configFile);
                     m_Monitoring.Log(string.Format("Addon module '{0}' loaded (*)", typeName), "CrAppServer", Diagnostics.MonitoringLevel.Information);

@@ -13,8 +13,8 @@ namespace EmbeddedResources
 			AppDomain.CurrentDomain.ResourceResolve += EmbeddedAssemblyLoader.OnResourceResolve;
 			AppDomain.CurrentDomain.AssemblyResolve += EmbeddedAssemblyLoader.OnAssemblyResolve;
 			System.Reflection.Assembly executingAssembly = System.Reflection.Assembly.GetExecutingAssembly();
-			string text = EmbeddedAssemblyLoader.GetResourceName(executingAssembly);
-			EmbeddedAssemblyLoader.s_EmbeddedAssembly = System.Reflection.Assembly.Load(text);
+			string resourceName = EmbeddedAssemblyLoader.GetResourceName(executingAssembly);
+			EmbeddedAssemblyLoader.s_EmbeddedAssembly = System.Reflection.Assembly.Load(resourceName);
 		}
 
 		public EmbeddedAssemblyLoader()
@@ -28,28 +28,28 @@ namespace EmbeddedResources
 		private static System.Reflection.Assembly OnAssemblyResolve(object sender, ResolveEventArgs args)
 		{
 			System.Reflection.Assembly executingAssembly = System.Reflection.Assembly.GetExecutingAssembly();
-			string text = EmbeddedAssemblyLoader.GetResourceName(executingAssembly);
+			string resourceName = EmbeddedAssemblyLoader.GetResourceName(executingAssembly);
 			System.Reflection.Assembly result = null;
-			bool isEmbedded = args.Name.StartsWith(text);
+			bool isEmbedded = args.Name.StartsWith(resourceName);
 			if (isEmbedded)
 			{
-				System.IO.Stream manifestResourceStream = executingAssembly.GetManifestResourceStream(text);
-				byte[] array = ResourceDecoder.Decode(97L, manifestResourceStream);
-				result = System.Reflection.Assembly.Load(array);
+				System.IO.Stream manifestResourceStream = executingAssembly.GetManifestResourceStream(resourceName);
+				byte[] assemblyBytes = ResourceDecoder.Decode(97L, manifestResourceStream);
+				result = System.Reflection.Assembly.Load(assemblyBytes);
 			}
 			return result;
 		}
 
 		private static string GetResourceName(System.Reflection.Assembly assembly)
 		{
-			string text = assembly.FullName;
-			int num = text.IndexOf(',');
-			bool hasComma = num >= 0;
+			string name = assembly.FullName;
+			int comma = name.IndexOf(',');
+			bool hasComma = comma >= 0;
 			if (hasComma)
 			{
-				text = text.Substring(0, num);
+				name = name.Substring(0, comma);
 			}
-			return text + "&";
+			return name + "&";
 		}
 
 		private static System.Reflection.Assembly OnResourceResolve(object sender, ResolveEventArgs args)

@@ -5,7 +5,7 @@ using ZalriRex.Admin;
 namespace A
 {
     /// <summary>
-    /// The context of one request of the agenda pages (CK.g): the request's commands and the
+    /// The context of one request of the agenda pages (CK.agendaManagerInfo): the request's commands and the
     /// selection it asks for, the appointments context and member shown, and the user.
     /// </summary>
     class AgendaManagerInfo

@@ -32,27 +32,27 @@ namespace A
                 // enabled stays false when the key is missing or does not parse. In that case
                 // nothing is written and J() still reports success.
                 bool enabled = false;
-                if (this.g.System.UrlCommands.ContainsKey("OGLBLIQKNZGGJFTMAJGBKUDMHOAQ"))
-                    bool.TryParse(this.g.System.UrlCommands["OGLBLIQKNZGGJFTMAJGBKUDMHOAQ"], out enabled);
+                if (this.agendaManagerInfo.System.UrlCommands.ContainsKey("OGLBLIQKNZGGJFTMAJGBKUDMHOAQ"))
+                    bool.TryParse(this.agendaManagerInfo.System.UrlCommands["OGLBLIQKNZGGJFTMAJGBKUDMHOAQ"], out enabled);
                 if (enabled == true)
                 {
                     // If any appointment id is given, the first one selects the update procedure
                     // and the rest are ignored. With none, a new record is inserted.
-                    if (this.g.System.AppointmentIds.Length != 0)
+                    if (this.agendaManagerInfo.System.AppointmentIds.Length != 0)
                     {
                         hasAppointment = true;
                     }
                     DateTime start = DateTime.MinValue;
                     try
                     {
-                        if (this.g.System.UrlCommands.ContainsKey("TKMLNJGFPXOXTAULGSCASHPCC"))
+                        if (this.agendaManagerInfo.System.UrlCommands.ContainsKey("TKMLNJGFPXOXTAULGSCASHPCC"))
                         {
                             // The value is milliseconds since 1970-01-01 and is not converted
                             // between time zones, because the epoch has no DateTimeKind. For
                             // example, "86400000" gives 1970-01-02 00:00. double.Parse uses the
                             // current culture, and a bad or out-of-range value throws into the
                             // catch below.
-                            start = epoch.AddMilliseconds(double.Parse(this.g.System.UrlCommands["TKMLNJGFPXOXTAULGSCASHPCC"]));
+                            start = epoch.AddMilliseconds(double.Parse(this.agendaManagerInfo.System.UrlCommands["TKMLNJGFPXOXTAULGSCASHPCC"]));
                             if (start == DateTime.MinValue)
                             {
                                 return E("OUTBAKYPBADZHSYNNISODMAAVSMQ", source, "");
@@ -71,9 +71,9 @@ namespace A
                     DateTime end = DateTime.MinValue;
                     try
                     {
-                        if (this.g.System.UrlCommands.ContainsKey("GKTUNODKSIIBXCB"))
+                        if (this.agendaManagerInfo.System.UrlCommands.ContainsKey("GKTUNODKSIIBXCB"))
                         {
-                            end = epoch.AddMilliseconds(double.Parse(this.g.System.UrlCommands["ODKHCRNISZINKYZZ"]));
+                            end = epoch.AddMilliseconds(double.Parse(this.agendaManagerInfo.System.UrlCommands["ODKHCRNISZINKYZZ"]));
                             if (end == DateTime.MinValue)
                             {
                                 return E("OUTBAKYPBADZHSYNNISODMAAVSMQ", source, "");
@@ -90,72 +90,72 @@ namespace A
                         return E("EMIIKZNBYFRZMBW", source, ex.ToString());
                     }
                     string description = string.Empty;
-                    if (this.g.System.UrlCommands.ContainsKey("BJOEQIUCUAMPUGNTWZMATPCA"))
+                    if (this.agendaManagerInfo.System.UrlCommands.ContainsKey("BJOEQIUCUAMPUGNTWZMATPCA"))
                     {
-                        description = description + this.g.System.UrlCommands["BJOEQIUCUAMPUGNTWZMATPCA"] + "THSVFHCSNFDWPBE";
+                        description = description + this.agendaManagerInfo.System.UrlCommands["BJOEQIUCUAMPUGNTWZMATPCA"] + "THSVFHCSNFDWPBE";
                     }
                     else
                     {
                         description += "THSVFHCSNFDWPBE";
                     }
-                    if (this.g.System.UrlCommands.ContainsKey("TTSSNVDQFMOGHGOJHXCGLYU"))
+                    if (this.agendaManagerInfo.System.UrlCommands.ContainsKey("TTSSNVDQFMOGHGOJHXCGLYU"))
                     {
-                        description = description + this.g.System.UrlCommands["TTSSNVDQFMOGHGOJHXCGLYU"] + "LOOOQHWCRSMETCX";
+                        description = description + this.agendaManagerInfo.System.UrlCommands["TTSSNVDQFMOGHGOJHXCGLYU"] + "LOOOQHWCRSMETCX";
                     }
                     else
                     {
                         description += "LOOOQHWCRSMETCX";
                     }
-                    if (this.g.System.UrlCommands.ContainsKey("KEORVOXSGPNRLKXS"))
+                    if (this.agendaManagerInfo.System.UrlCommands.ContainsKey("KEORVOXSGPNRLKXS"))
                     {
-                        description = description + this.g.System.UrlCommands["KEORVOXSGPNRLKXS"] + "LOOOQHWCRSMETCX";
+                        description = description + this.agendaManagerInfo.System.UrlCommands["KEORVOXSGPNRLKXS"] + "LOOOQHWCRSMETCX";
                     }
                     else
                     {
                         description += "LOOOQHWCRSMETCX";
                     }
-                    if (this.g.System.UrlCommands.ContainsKey("GZMFMVJWKHDMYJVT"))
+                    if (this.agendaManagerInfo.System.UrlCommands.ContainsKey("GZMFMVJWKHDMYJVT"))
                     {
-                        description = description + this.g.System.UrlCommands["GZMFMVJWKHDMYJVT"] + "LOOOQHWCRSMETCX";
+                        description = description + this.agendaManagerInfo.System.UrlCommands["GZMFMVJWKHDMYJVT"] + "LOOOQHWCRSMETCX";
                     }
                     else
                     {
                         description += "LOOOQHWCRSMETCX";
                     }
-                    if (this.g.System.UrlCommands.ContainsKey("BJOEQIUCUAMPUGNTWZMATPCA"))
+                    if (this.agendaManagerInfo.System.UrlCommands.ContainsKey("BJOEQIUCUAMPUGNTWZMATPCA"))
                     {
-                        description = description + this.g.System.UrlCommands["BJOEQIUCUAMPUGNTWZMATPCA"] + "LOOOQHWCRSMETCX";
+                        description = description + this.agendaManagerInfo.System.UrlCommands["BJOEQIUCUAMPUGNTWZMATPCA"] + "LOOOQHWCRSMETCX";
                     }
                     else
                     {
                         description += "LOOOQHWCRSMETCX";
                     }
-                    if (this.g.System.UrlCommands.ContainsKey("WAZWLGFJRMPTLXYB"))
+                    if (this.agendaManagerInfo.System.UrlCommands.ContainsKey("WAZWLGFJRMPTLXYB"))
                     {
-                        description += this.g.System.UrlCommands["WAZWLGFJRMPTLXYB"];
+                        description += this.agendaManagerInfo.System.UrlCommands["WAZWLGFJRMPTLXYB"];
                     }
                     // Context and member are checked only after both times have parsed, so a time
                     // error is reported first.
-                    if (this.g.Context == null)
+                    if (this.agendaManagerInfo.Context == null)
                     {
                         return E("QVNXKNOMXEXC", source, "");
                     }
-                    if (this.g.Member == null)
+                    if (this.agendaManagerInfo.Member == null)
                     {
                         return E("HZXQLTCZJNTZ", source, "");
                     }
                     // The connection opens without a catalog and switches database after Open.
                     // ChangeDatabase needs an open connection.
-                    connection = this.n.CreateConnectionNoInitialCatalog(this.g.Context.Id);
+                    connection = this.connectionProperties.CreateConnectionNoInitialCatalog(this.agendaManagerInfo.Context.Id);
                     connection.MonitorConnection();
                     connection.Open();
-                    connection.ChangeDatabase(this.n.GetInitialCatalog(this.g.Context.Id));
+                    connection.ChangeDatabase(this.connectionProperties.GetInitialCatalog(this.agendaManagerInfo.Context.Id));
                     SqlCommand command = connection.CreateCommand();
                     command.CommandType = CommandType.StoredProcedure;
                     if (hasAppointment)
                     {
                         command.CommandText = "WJTHFLSZJWPSVLVYSELGLKZDNSRPYZHWCBLQNZSZRGCCRGUTOQHNAELPZXGWSRL";
-                        command.Parameters.AddWithValue("WIEIJBZIBEQHBBV", this.g.System.AppointmentIds[0]);
+                        command.Parameters.AddWithValue("WIEIJBZIBEQHBBV", this.agendaManagerInfo.System.AppointmentIds[0]);
                     }
                     else
                     {
@@ -163,13 +163,13 @@ namespace A
                         // A new id of 32 hex digits without hyphens, from the "N" format.
                         command.Parameters.AddWithValue("WIEIJBZIBEQHBBV", Guid.NewGuid().ToString("N"));
                     }
-                    command.Parameters.AddWithValue("AQYUOSHKYILWKXRWKDIQSKAZWKSRFHANRLQSQACONDS", this.g.Context.Id);
-                    command.Parameters.AddWithValue("GGJATOGIKIUMVUYCVCFVEJQMXAPOLIJCB", this.g.Member.Id);
+                    command.Parameters.AddWithValue("AQYUOSHKYILWKXRWKDIQSKAZWKSRFHANRLQSQACONDS", this.agendaManagerInfo.Context.Id);
+                    command.Parameters.AddWithValue("GGJATOGIKIUMVUYCVCFVEJQMXAPOLIJCB", this.agendaManagerInfo.Member.Id);
                     command.Parameters.AddWithValue("FECRXBZCCZRCGAEMOQHXDUEEDBRPRLDEI", start);
                     command.Parameters.AddWithValue("XBUGQEWEPFMMDHXVXBMFCLRQKPSPZYOR", end);
                     // The same field used in the description is also passed on its own, as an
                     // empty string when absent.
-                    command.Parameters.AddWithValue("VLSJFGZTPVMAEETCYPMZIQEDPEARHDAN", this.g.System.UrlCommands.ContainsKey("BJOEQIUCUAMPUGNTWZMATPCA") ? this.g.System.UrlCommands["BJOEQIUCUAMPUGNTWZMATPCA"] : "");
+                    command.Parameters.AddWithValue("VLSJFGZTPVMAEETCYPMZIQEDPEARHDAN", this.agendaManagerInfo.System.UrlCommands.ContainsKey("BJOEQIUCUAMPUGNTWZMATPCA") ? this.agendaManagerInfo.System.UrlCommands["BJOEQIUCUAMPUGNTWZMATPCA"] : "");
                     command.Parameters.AddWithValue("FMNHCFUBHMRKUBIQJYJVSNLKVXFXCRNV", description);
                     command.ExecuteNonQuery();
                 }
@@ -199,34 +199,34 @@ namespace A
             try
             {
                 bool enabled = false;
-                if (this.g.System.UrlCommands.ContainsKey("OGLBLIQKNZGGJFTMAJGBKUDMHOAQ"))
-                    bool.TryParse(this.g.System.UrlCommands["OGLBLIQKNZGGJFTMAJGBKUDMHOAQ"], out enabled);
+                if (this.agendaManagerInfo.System.UrlCommands.ContainsKey("OGLBLIQKNZGGJFTMAJGBKUDMHOAQ"))
+                    bool.TryParse(this.agendaManagerInfo.System.UrlCommands["OGLBLIQKNZGGJFTMAJGBKUDMHOAQ"], out enabled);
                 if (enabled == true)
                 {
                     // Deleting needs at least one id. Context and member are checked too, although
                     // only the ids are sent.
-                    if (this.g.System.AppointmentIds.Length == 0)
+                    if (this.agendaManagerInfo.System.AppointmentIds.Length == 0)
                     {
                         return E("DEEEMFDLHWFQJKNNOHEFJK", source, "");
                     }
-                    if (this.g.Context == null)
+                    if (this.agendaManagerInfo.Context == null)
                     {
                         return E("QVNXKNOMXEXC", source, "");
                     }
-                    if (this.g.Member == null)
+                    if (this.agendaManagerInfo.Member == null)
                     {
                         return E("HZXQLTCZJNTZ", source, "");
                     }
-                    connection = this.n.CreateConnectionNoInitialCatalog(this.g.Context.Id);
+                    connection = this.connectionProperties.CreateConnectionNoInitialCatalog(this.agendaManagerInfo.Context.Id);
                     connection.MonitorConnection();
                     connection.Open();
-                    connection.ChangeDatabase(this.n.GetInitialCatalog(this.g.Context.Id));
+                    connection.ChangeDatabase(this.connectionProperties.GetInitialCatalog(this.agendaManagerInfo.Context.Id));
                     SqlCommand command = connection.CreateCommand();
                     command.CommandType = CommandType.StoredProcedure;
                     command.CommandText = "ODROWSIMDJQCOSISFXILQSDHDIKEHWSFNWWINJJPJWCFGLNFXHJWNVDXSCVXSFF";
-                    // All ids go into one parameter, joined by this.h. With a single id the value
+                    // All ids go into one parameter, joined by this.listSeparator. With a single id the value
                     // is just that id, with no separator.
-                    command.Parameters.AddWithValue("WIEIJBZIBEQHBBV", string.Join(this.h.ToString(), this.g.System.AppointmentIds));
+                    command.Parameters.AddWithValue("WIEIJBZIBEQHBBV", string.Join(this.listSeparator.ToString(), this.agendaManagerInfo.System.AppointmentIds));
                     command.ExecuteNonQuery();
                 }
                 return J();
@@ -249,8 +249,8 @@ namespace A
         }
 
         /// <summary>
-        /// Builds the failure text returned to the caller. It reads this.g.System and
-        /// this.g.User.Name unguarded, so both must be non-null or this method itself throws inside
+        /// Builds the failure text returned to the caller. It reads this.agendaManagerInfo.System and
+        /// this.agendaManagerInfo.User.Name unguarded, so both must be non-null or this method itself throws inside
         /// a catch.
         /// </summary>
         private string E(string message, string source, string detail)
@@ -268,13 +268,13 @@ namespace A
             builder.AppendLine("WZKHQRXMTLNDBPV");
             // A missing context or member is formatted as empty text, because AppendFormat renders
             // a null argument as "".
-            builder.AppendFormat("{0} {1}", this.g.Context == null ? null : (object)this.g.Context.Description, this.g.Context == null ? null : (object)this.g.Context.Id);
+            builder.AppendFormat("{0} {1}", this.agendaManagerInfo.Context == null ? null : (object)this.agendaManagerInfo.Context.Description, this.agendaManagerInfo.Context == null ? null : (object)this.agendaManagerInfo.Context.Id);
             builder.AppendLine("NXLQTWKZRMHDVBP");
-            builder.AppendFormat("{0} {1}", this.g.Member == null ? null : (object)this.g.Member.Description, this.g.Member == null ? null : (object)this.g.Member.Id);
+            builder.AppendFormat("{0} {1}", this.agendaManagerInfo.Member == null ? null : (object)this.agendaManagerInfo.Member.Description, this.agendaManagerInfo.Member == null ? null : (object)this.agendaManagerInfo.Member.Id);
             builder.AppendLine("QRMZXKTWLHNDBVJ");
-            builder.AppendFormat("{0}", this.g.System.AppointmentIds.Length == 0 ? "" : this.g.System.AppointmentIds[0]);
+            builder.AppendFormat("{0}", this.agendaManagerInfo.System.AppointmentIds.Length == 0 ? "" : this.agendaManagerInfo.System.AppointmentIds[0]);
             builder.AppendLine("LKWTQZRXMNHDPVB");
-            builder.AppendFormat("{0}", this.g.User.Name);
+            builder.AppendFormat("{0}", this.agendaManagerInfo.User.Name);
             builder.AppendLine("DVZQKRMXTWLHNBP");
             return builder.ToString();
         }
@@ -288,7 +288,7 @@ namespace A
         /// </summary>
         internal AdminAccess AdminAccess
         {
-            get { return this.o; }
+            get { return this._admin; }
         }
 
         #endregion
@@ -302,35 +302,35 @@ namespace A
             if (settings is HttpApplicationSettings)
             {
                 HttpApplicationSettings httpSettings = (HttpApplicationSettings)settings;
-                this.n = DBConnectionHelper.GetDBConnectionProperties(this.t, httpSettings, "MNLCOGMLVYQZIRTUZNUNXHFXSRP");
+                this.connectionProperties = DBConnectionHelper.GetDBConnectionProperties(this.domainSettings, httpSettings, "MNLCOGMLVYQZIRTUZNUNXHFXSRP");
                 // Falls back to a second load when the first properties give no catalog.
-                if (string.IsNullOrEmpty(this.n.GetInitialCatalog(null)))
-                    this.n.Load("KKJREOQDXIUPZIYRHSQSIEYJEQR");
+                if (string.IsNullOrEmpty(this.connectionProperties.GetInitialCatalog(null)))
+                    this.connectionProperties.Load("KKJREOQDXIUPZIYRHSQSIEYJEQR");
                 try
                 {
-                    // An invalid path is ignored, and this.r then keeps its previous value.
+                    // An invalid path is ignored, and this.filesRoot then keeps its previous value.
                     if (httpSettings.Settings["RKITUXTHNTVNVJGSEJA"] != null)
-                        this.r = Path.GetFullPath(httpSettings.Settings["RKITUXTHNTVNVJGSEJA"]);
+                        this.filesRoot = Path.GetFullPath(httpSettings.Settings["RKITUXTHNTVNVJGSEJA"]);
                 }
                 catch { ;}
-                this.s = httpSettings.Settings["BZAAZQEMGUNFYXU"];
+                this.filesPrefix = httpSettings.Settings["BZAAZQEMGUNFYXU"];
                 // When this key is present, a private AdminAccess is built from the application
                 // definition stored in Load. Otherwise the shared one is taken from the domain.
                 if (httpSettings.Settings["EUWEYSWMYOMVYLVJZPRALW"] != null)
                 {
                     Monitoring.Log("JPVDLZNYZVSKKWWDHBJGAOYHRJV", MonitoringLevel.Information);
-                    AdminAccess AdminAccess = new AdminAccess(DBConnectionHelper.GetDBConnectionProperties(this.t, this.u, "EUWEYSWMYOMVYLVJZPRALW"));
+                    AdminAccess AdminAccess = new AdminAccess(DBConnectionHelper.GetDBConnectionProperties(this.domainSettings, this.applicationDefinition, "EUWEYSWMYOMVYLVJZPRALW"));
                     AdminAccess.Start(true, false);
-                    this.o = AdminAccess;
+                    this._admin = AdminAccess;
                 }
                 else
                 {
                     Monitoring.Log("JCHVCWHRBYNZVCAYKADXUSARM", MonitoringLevel.Information);
-                    this.o = this.Domain["OIJTPHJACEJIQFNRYCBN"] as AdminAccess;
+                    this._admin = this.Domain["OIJTPHJACEJIQFNRYCBN"] as AdminAccess;
                 }
                 // The connector table stays locked for the whole reload, so readers never see it
                 // half-rebuilt.
-                lock (this.l)
+                lock (this.agendaLinks)
                 {
                     foreach (string key in httpSettings.Settings.AllKeys)
                     {
@@ -388,9 +388,9 @@ namespace A
                                 // An existing connector under the same name is replaced only once
                                 // the new one's Load succeeds. If Load fails, the old connector
                                 // stays registered.
-                                if (this.l.ContainsKey(linkName))
+                                if (this.agendaLinks.ContainsKey(linkName))
                                 {
-                                    existingLink = this.l[linkName];
+                                    existingLink = this.agendaLinks[linkName];
                                 }
                                 try
                                 {
@@ -417,7 +417,7 @@ namespace A
                                             // The old connector is already unloaded and removed at
                                             // this point. If Start fails below, this name is left
                                             // with no connector.
-                                            this.l.Remove(linkName);
+                                            this.agendaLinks.Remove(linkName);
                                         }
                                         // Handlers are attached before Start, so events raised
                                         // during Start reach them.
@@ -426,7 +426,7 @@ namespace A
                                         newLink.AgendaItemRemoved += this.OnAgendaItemRemoved;
                                         if (newLink.Start())
                                         {
-                                            this.l.Add(linkName, newLink);
+                                            this.agendaLinks.Add(linkName, newLink);
                                         }
                                     }
                                 }
@@ -442,12 +442,12 @@ namespace A
         private void OnAgendaItemRemoved(IAgendaLink link, Appointment appointment) { }
 
         /// <summary>
-        /// u is set before base.Load because OnSettingsChanged reads it; Load applies the current
+        /// applicationDefinition is set before base.Load because OnSettingsChanged reads it; Load applies the current
         /// settings once, later changes come through the handlers, attached only when the base load succeeds.
         /// </summary>
         public override bool Load(string appID, IApplicationDefinition appDefinition)
         {
-            this.u = appDefinition;
+            this.applicationDefinition = appDefinition;
             if (base.Load(appID, appDefinition))
             {
                 if (appDefinition is BaseSettings)
@@ -467,32 +467,32 @@ namespace A
         {
             if (base.Start())
             {
-                // The settings handler may already have set o. Otherwise the domain instance is
+                // The settings handler may already have set _admin. Otherwise the domain instance is
                 // used, and Start fails without one.
-                if (this.o == null)
+                if (this._admin == null)
                 {
                     Monitoring.Log("JCHVCWHRBYNZVCAYKADXUSARM", MonitoringLevel.Information);
-                    this.o = this.Domain["OIJTPHJACEJIQFNRYCBN"] as AdminAccess;
+                    this._admin = this.Domain["OIJTPHJACEJIQFNRYCBN"] as AdminAccess;
                 }
-                if (this.o == null)
+                if (this._admin == null)
                 {
                     Monitoring.Log("QYOHBPMYSQWHKSXMKAOIUIYDCZFBVOODQCZZSUOPGQDOSGIBWJLSKVKHIBYGW");
                     return false;
                 }
                 // Start fails when the connection properties from the settings look invalid.
-                if (!n.SeemsValid)
+                if (!connectionProperties.SeemsValid)
                 {
                     Monitoring.Log("BHPVSGPKHYDDUKVZSGGAKOUSXIRZQXNTOOMLZBHZMPRMBMU");
                     return false;
                 }
-                this.p = new DispatcherClient(this.Domain["KCVRRCIXEHHVJUO"] as IDispatcher, DispatcherItemTypes.NONE, DispatcherEventTypes.NONE, DispatcherDataModes.None);
+                this.dispatcherClient = new DispatcherClient(this.Domain["KCVRRCIXEHHVJUO"] as IDispatcher, DispatcherItemTypes.NONE, DispatcherEventTypes.NONE, DispatcherDataModes.None);
 
                 // Runs once now and again on every context add or update through the handlers
                 // below.
-                this.ai();
+                this.CheckAgendaDatabases();
 
-                this.o.AppointmentsContextAddedEvent += this.OnAppointmentsContextChanged;
-                this.o.AppointmentsContextUpdatedEvent += this.OnAppointmentsContextChanged;
+                this._admin.AppointmentsContextAddedEvent += this.OnAppointmentsContextChanged;
+                this._admin.AppointmentsContextUpdatedEvent += this.OnAppointmentsContextChanged;
 
                 if (this.Domain["DAGIMPWOGLCFSEPTDKRKW"] != null)
                 {
@@ -540,8 +540,8 @@ namespace A
         /// <summary>
         /// There are two overloads so that each one matches its own event's delegate signature.
         /// </summary>
-        private void OnAppointmentsContextChanged(AppointmentsContext previous, AppointmentsContext current) { this.ai(); }
-        private void OnAppointmentsContextChanged(AppointmentsContext context) { this.ai(); }
+        private void OnAppointmentsContextChanged(AppointmentsContext previous, AppointmentsContext current) { this.CheckAgendaDatabases(); }
+        private void OnAppointmentsContextChanged(AppointmentsContext context) { this.CheckAgendaDatabases(); }
 
         public override bool Unload()
         {
@@ -560,7 +560,7 @@ namespace A
         /// </summary>
         public NetworkCredential GetCredential(string userName, IHttpSession session)
         {
-            AppointmentsMember[] members = this.o.AppointmentsMembers;
+            AppointmentsMember[] members = this._admin.AppointmentsMembers;
             for (int index = 0; index < members.Length; index++)
             {
                 if (userName.Equals(members[index].MailboxId))
@@ -568,11 +568,11 @@ namespace A
                     return new NetworkCredential(userName, members[index].Password ?? string.Empty);
                 }
             }
-            for (int agentIndex = 0; agentIndex < this.o.Agents.Length; agentIndex++)
+            for (int agentIndex = 0; agentIndex < this._admin.Agents.Length; agentIndex++)
             {
-                if (userName.Equals(this.o.Agents[agentIndex].Account))
+                if (userName.Equals(this._admin.Agents[agentIndex].Account))
                 {
-                    return new NetworkCredential(userName, this.o.Agents[agentIndex].PassKey);
+                    return new NetworkCredential(userName, this._admin.Agents[agentIndex].PassKey);
                 }
             }
             return new NetworkCredential("THSIKXJHCTNZJSYGWXWX", base.Settings["FJPIYERGHUITZHUTGAGOCYTQEKXOTZ"] ?? "YNGSLIVBFNUTCMQGCNEHQM");
@@ -590,7 +590,7 @@ namespace A
             {
                 session.Add("TGWLIVPHSTFAFVQIGFPCRWZUVKABZDGF", credential.UserName);
             }
-            AppointmentsMember[] members = this.o.AppointmentsMembers;
+            AppointmentsMember[] members = this._admin.AppointmentsMembers;
             for (int index = 0; index < members.Length; index++)
             {
                 if (credential.UserName.Equals(members[index].MailboxId))

@@ -25,7 +25,7 @@ namespace A
             ZalriRex.Admin.AppointmentsArea area = null;
             if (!string.IsNullOrEmpty(areaId))
             {
-                area = o.GetAppointmentsArea(areaId);
+                area = _admin.GetAppointmentsArea(areaId);
             }
             if (!bool.TryParse(m_Settings["x_UseSubAreas"], out useSubAreas))
             {
@@ -41,11 +41,11 @@ namespace A
                 ZalriRex.Admin.AppointmentsMember[] members = null;
                 if (string.IsNullOrEmpty(areaId))
                 {
-                    members = o.GetAppointmentsMembersFromContext(context.Id);
+                    members = _admin.GetAppointmentsMembersFromContext(context.Id);
                 }
                 else
                 {
-                    members = o.GetAppointmentsMembersFromArea(areaId);
+                    members = _admin.GetAppointmentsMembersFromArea(areaId);
                 }
                 if (members == null || members.Length == 0)
                 {
@@ -67,7 +67,7 @@ namespace A
                 if (members != null && members.Length != 0)
                 {
                     StringBuilder query = new StringBuilder();
-                    ZalriRex.Admin.Planning contextPlanning = o.GetPlanning(context.PlanningId);
+                    ZalriRex.Admin.Planning contextPlanning = _admin.GetPlanning(context.PlanningId);
                     query.Append("SELECT Belnolia.Usec.Id, Belnolia.Appointments.FromTime, Belnolia.Appointments.ToTime, Belnolia.Appointments.Subject, Belnolia.Appointments.Description FROM Belnolia.Appointments INNER JOIN Belnolia.Usec ON Belnolia.Appointments.UsersecId = Belnolia.Usec.IdObj WHERE Belnolia.Usec.Id IN (");
                     for (int memberIndex = 0; memberIndex < members.Length; memberIndex++)
                     {
@@ -84,12 +84,12 @@ namespace A
                     }
                     query.Append(" AND Belnolia.Usec.AppointmentsContextId=@ContextId AND Belnolia.Appointments.FromTime<@ToDate AND Belnolia.Appointments.ToTime>@FromDate ORDER BY Id, FromTime");
 
-                    System.Data.SqlClient.SqlConnection connection = n.CreateConnectionNoInitialCatalog(context.Id);
+                    System.Data.SqlClient.SqlConnection connection = connectionProperties.CreateConnectionNoInitialCatalog(context.Id);
                     ZalriRex.Data.SqlConnectionExtension.MonitorConnection(connection);
                     connection.Open();
                     try
                     {
-                        connection.ChangeDatabase(n.GetInitialCatalog(context.Id));
+                        connection.ChangeDatabase(connectionProperties.GetInitialCatalog(context.Id));
                         System.Data.SqlClient.SqlCommand command = connection.CreateCommand();
                         command.CommandText = query.ToString();
                         command.Parameters.AddWithValue("@FromDate", weekStart);
@@ -111,7 +111,7 @@ namespace A
                                 ZalriRex.AgendaServer.PlanningMap memberPlanning;
                                 while (planningDay < weekEnd)
                                 {
-                                    memberPlanning = new ZalriRex.AgendaServer.PlanningMap(o.GetPlanning(members[userIndex].PlanningId), planningDay);
+                                    memberPlanning = new ZalriRex.AgendaServer.PlanningMap(_admin.GetPlanning(members[userIndex].PlanningId), planningDay);
                                     for (int periodIndex = 0; periodIndex < memberPlanning.Count; periodIndex++)
                                     {
                                         if (!memberPlanning[periodIndex].Working)
@@ -249,19 +249,19 @@ namespace A
         {
             try
             {
-                object[] itemData = p.GetItemData(ZalriRex.Dispatcher.DispatcherItemTypes.Dispatcher, interactionId, new string[] { "acti_CampaignId", "acti_PlanningID", "cond_AppointmentsArea" });
+                object[] itemData = dispatcherClient.GetItemData(ZalriRex.Dispatcher.DispatcherItemTypes.Dispatcher, interactionId, new string[] { "acti_CampaignId", "acti_PlanningID", "cond_AppointmentsArea" });
                 if (itemData == null || itemData.Length < 3)
                 {
                     ZalriRex.ApplicationServer.BaseApplication.Monitoring.Log(string.Format("Activity {0} hasn't any AppointmentsContext definition and/or a PlanningID", interactionId), "Agenda");
                     return "";
                 }
-                ZalriRex.Admin.IActivity activity = o.GetActivity(itemData[0] as string);
+                ZalriRex.Admin.IActivity activity = _admin.GetActivity(itemData[0] as string);
                 if (activity == null)
                 {
                     ZalriRex.ApplicationServer.BaseApplication.Monitoring.Log(string.Format("Campaign {0} related to the interaction {1} not found", itemData[0], interactionId), "Agenda");
                     return "";
                 }
-                ZalriRex.Admin.Campaign campaign = o.GetCampaign(activity.CampaignId);
+                ZalriRex.Admin.Campaign campaign = _admin.GetCampaign(activity.CampaignId);
                 string area = areaId != null ? (areaId) : (itemData[1] as string);
                 ZalriRex.Admin.AppointmentsContext context = campaign.AppointmentsContextValue;
                 if (context == null)
@@ -293,7 +293,7 @@ namespace A
             ZalriRex.Admin.AppointmentsArea area = null;
             if (!string.IsNullOrEmpty(areaId))
             {
-                area = o.GetAppointmentsArea(areaId);
+                area = _admin.GetAppointmentsArea(areaId);
             }
             if (!bool.TryParse(m_Settings["x_UseSubAreas"], out useSubAreas))
             {
@@ -304,11 +304,11 @@ namespace A
                 List<ZalriRex.Admin.AppointmentsMember> members = null;
                 if (string.IsNullOrEmpty(areaId))
                 {
-                    members = new List<ZalriRex.Admin.AppointmentsMember>(o.GetAppointmentsMembersFromContext(context.Id) ?? (new ZalriRex.Admin.AppointmentsMember[0]));
+                    members = new List<ZalriRex.Admin.AppointmentsMember>(_admin.GetAppointmentsMembersFromContext(context.Id) ?? (new ZalriRex.Admin.AppointmentsMember[0]));
                 }
                 else
                 {
-                    members = new List<ZalriRex.Admin.AppointmentsMember>(o.GetAppointmentsMembersFromArea(areaId) ?? (new ZalriRex.Admin.AppointmentsMember[0]));
+                    members = new List<ZalriRex.Admin.AppointmentsMember>(_admin.GetAppointmentsMembersFromArea(areaId) ?? (new ZalriRex.Admin.AppointmentsMember[0]));
                 }
                 if (members.Count == 0)
                 {
@@ -343,7 +343,7 @@ namespace A
                             bool removed = false;
                             while (!removed && planningDay <= fromTime.AddMinutes((double)duration).Date)
                             {
-                                ZalriRex.AgendaServer.PlanningMap memberPlanning = new ZalriRex.AgendaServer.PlanningMap(o.GetPlanning(members[memberIndex].PlanningId), planningDay);
+                                ZalriRex.AgendaServer.PlanningMap memberPlanning = new ZalriRex.AgendaServer.PlanningMap(_admin.GetPlanning(members[memberIndex].PlanningId), planningDay);
                                 int periodIndex = 0;
                                 while (periodIndex < memberPlanning.Count)
                                 {
@@ -399,12 +399,12 @@ namespace A
                     }
                     query.Append(") AND Belnolia.Usec.AppointmentsContextId=@ContextId AND Belnolia.Appointments.FromTime<@ToDate AND Belnolia.Appointments.ToTime>@FromDate ORDER BY Id, FromTime");
 
-                    System.Data.SqlClient.SqlConnection connection = n.CreateConnectionNoInitialCatalog(context.Id);
+                    System.Data.SqlClient.SqlConnection connection = connectionProperties.CreateConnectionNoInitialCatalog(context.Id);
                     ZalriRex.Data.SqlConnectionExtension.MonitorConnection(connection);
                     connection.Open();
                     try
                     {
-                        connection.ChangeDatabase(n.GetInitialCatalog(context.Id));
+                        connection.ChangeDatabase(connectionProperties.GetInitialCatalog(context.Id));
                         System.Data.SqlClient.SqlCommand command = connection.CreateCommand();
                         command.CommandText = query.ToString();
                         command.Parameters.AddWithValue("@FromDate", fromTime.Date);
@@ -563,7 +563,7 @@ namespace A
                                     result.Append(group[bestIndex].UserName);
                                     if (!string.IsNullOrEmpty(group[bestIndex].UserName))
                                     {
-                                        ZalriRex.Admin.AppointmentsMember member = o.GetAppointmentsMember(group[bestIndex].UserName);
+                                        ZalriRex.Admin.AppointmentsMember member = _admin.GetAppointmentsMember(group[bestIndex].UserName);
                                         result.Append(';');
                                         result.Append(Microsoft.JScript.GlobalObject.escape(member == null ? "" : member.Description)).Append(';');
                                         result.Append(Microsoft.JScript.GlobalObject.escape(area == null ? "" : area.Description)).Append(';');
@@ -594,9 +594,9 @@ namespace A
         {
             try
             {
-                object[] itemData = p.GetItemData(ZalriRex.Dispatcher.DispatcherItemTypes.Dispatcher, interactionId, new string[] { "acti_CampaignId", "acti_PlanningID", "cond_AppointmentsArea" });
-                ZalriRex.Admin.IActivity activity = o.GetActivity(itemData[0] as string);
-                return DeleteAppointment(o.GetCampaign(activity.CampaignId).AppointmentsContextValue, appointmentId);
+                object[] itemData = dispatcherClient.GetItemData(ZalriRex.Dispatcher.DispatcherItemTypes.Dispatcher, interactionId, new string[] { "acti_CampaignId", "acti_PlanningID", "cond_AppointmentsArea" });
+                ZalriRex.Admin.IActivity activity = _admin.GetActivity(itemData[0] as string);
+                return DeleteAppointment(_admin.GetCampaign(activity.CampaignId).AppointmentsContextValue, appointmentId);
             }
             catch (Exception ex)
             {
@@ -619,20 +619,20 @@ namespace A
                     ZalriRex.ApplicationServer.BaseApplication.Monitoring.Log("No valid interaction ID", "Agenda");
                     return "";
                 }
-                object[] itemData = p.GetItemData(ZalriRex.Dispatcher.DispatcherItemTypes.Dispatcher, interactionId, new string[] { "acti_CampaignId", "acti_PlanningID", "cond_AppointmentsArea" });
+                object[] itemData = dispatcherClient.GetItemData(ZalriRex.Dispatcher.DispatcherItemTypes.Dispatcher, interactionId, new string[] { "acti_CampaignId", "acti_PlanningID", "cond_AppointmentsArea" });
                 if (string.IsNullOrEmpty(itemData[0] as string))
                 {
                     ZalriRex.ApplicationServer.BaseApplication.Monitoring.Log("Interaction port doesn't define any CampaignId", "Agenda");
                     return "";
                 }
-                ZalriRex.Admin.IActivity activity = o.GetActivity(itemData[0] as string);
+                ZalriRex.Admin.IActivity activity = _admin.GetActivity(itemData[0] as string);
                 string area = areaId != null ? (areaId) : (itemData[1] as string);
                 if (activity == null)
                 {
                     ZalriRex.ApplicationServer.BaseApplication.Monitoring.Log("Campaign not found", "Agenda");
                     return "";
                 }
-                ZalriRex.Admin.Campaign campaign = o.GetCampaign(activity.CampaignId);
+                ZalriRex.Admin.Campaign campaign = _admin.GetCampaign(activity.CampaignId);
                 if (campaign == null)
                 {
                     ZalriRex.ApplicationServer.BaseApplication.Monitoring.Log("No related contact", "Agenda");
@@ -645,15 +645,15 @@ namespace A
                 }
                 if (!string.IsNullOrEmpty(area))
                 {
-                    o.GetAppointmentsArea(area);
+                    _admin.GetAppointmentsArea(area);
                 }
                 if (string.IsNullOrEmpty(areaId))
                 {
-                    o.GetAppointmentsMembersFromContext(campaign.AppointmentsContextValue.Id);
+                    _admin.GetAppointmentsMembersFromContext(campaign.AppointmentsContextValue.Id);
                 }
                 else
                 {
-                    o.GetAppointmentsMembersFromArea(area);
+                    _admin.GetAppointmentsMembersFromArea(area);
                 }
             }
             catch (Exception ex)
@@ -668,12 +668,12 @@ namespace A
         {
             try
             {
-                System.Data.SqlClient.SqlConnection connection = n.CreateConnectionNoInitialCatalog(context.Id);
+                System.Data.SqlClient.SqlConnection connection = connectionProperties.CreateConnectionNoInitialCatalog(context.Id);
                 ZalriRex.Data.SqlConnectionExtension.MonitorConnection(connection);
                 connection.Open();
                 try
                 {
-                    connection.ChangeDatabase(n.GetInitialCatalog(context.Id));
+                    connection.ChangeDatabase(connectionProperties.GetInitialCatalog(context.Id));
                     System.Data.SqlClient.SqlCommand command = connection.CreateCommand();
                     command.CommandText = "DELETE FROM Belnolia.Appointments WHERE Id=@Id";
                     command.Parameters.AddWithValue("@Id", appointmentId);

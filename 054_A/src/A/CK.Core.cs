@@ -20,53 +20,35 @@ namespace A
     /// </summary>
     partial class CK
     {
-        private AgendaManagerInfo g { get { return agendaManagerInfo; } set { agendaManagerInfo = value; } }
-
         /// <summary>The AdminAccess of the settings, else the domain's.</summary>
-        private AdminAccess o
+        private AdminAccess _admin
         {
             get { return adminAccess ?? Domain["AdminAccess"] as AdminAccess; }
             set { adminAccess = value; }
         }
-        private AdminAccess _access { get { return o; } }
-        private AdminAccess _admin { get { return o; } }
-        private DBConnectionProperties n { get { return connectionProperties; } set { connectionProperties = value; } }
+        private AdminAccess _access { get { return _admin; } }
         private DBConnectionProperties _agendaDb { get { return connectionProperties; } }
         private DBConnectionProperties config { get { return connectionProperties; } }
-        private DispatcherClient p { get { return dispatcherClient; } set { dispatcherClient = value; } }
         private DispatcherClient _dispatcher { get { return dispatcherClient; } }
-        private HttpDomainSettings t { get { return domainSettings; } }
         private HttpDomainSettings _applicationSettings { get { return domainSettings; } }
-        private IApplicationDefinition u { get { return applicationDefinition; } set { applicationDefinition = value; } }
-        private Dictionary<string, IAgendaLink> l { get { return agendaLinks; } }
         private Dictionary<string, IAgendaLink> _agendaLinks { get { return agendaLinks; } }
         private Dictionary<string, List<IInfoTarget>> _infoTargets { get { return infoTargets; } }
-        private string r { get { return filesRoot; } set { filesRoot = value; } }
-        private string s { get { return filesPrefix; } set { filesPrefix = value; } }
-        private char h { get { return listSeparator; } }
-        private DateTime i { get { return epoch; } }
         private static char[] splitterAmp { get { return parameterSeparators; } }
         private static char[] splitterEqual { get { return valueSeparators; } }
 
         // The pages and handlers under the names the routing of the renderings calls them by.
         private void AppointmentsMemberPage(IHttpRequest request, bool showIndex, AppointmentsMember member, SortedDictionary<string, string> parameters) { HandleRequest(request, showIndex, member, parameters); }
-        private string I() { return RetrieveInfo(); }
-        private string H() { return LoadAppointmentsHeader(); }
-        private void D(IHttpRequest request, bool showIndex, AppointmentsMember member, SortedDictionary<string, string> parameters) { SaveAppointmentsFile(request, showIndex, member, parameters); }
-        private void E(IHttpRequest request, bool showIndex, AppointmentsMember member, SortedDictionary<string, string> parameters) { GetAppointmentsFile(request, showIndex, member, parameters); }
-        private void F(IHttpRequest request, bool showIndex, AppointmentsMember member, SortedDictionary<string, string> parameters) { GetAppointmentsFileEvent(request, showIndex, member, parameters); }
-        private void ai() { CheckAgendaDatabases(); }
 
         /// <summary>A member's description (title) and mailbox (text), JavaScript-escaped when asked.</summary>
         private string A(string memberId, bool escape)
         {
-            AppointmentsMember member = o.GetAppointmentsMember(memberId);
+            AppointmentsMember member = _admin.GetAppointmentsMember(memberId);
             string text = member == null ? memberId : member.Description;
             return escape ? Microsoft.JScript.GlobalObject.escape(text) : text;
         }
         private string B(string memberId, bool escape)
         {
-            AppointmentsMember member = o.GetAppointmentsMember(memberId);
+            AppointmentsMember member = _admin.GetAppointmentsMember(memberId);
             string text = member == null ? memberId : member.MailboxId;
             return escape ? Microsoft.JScript.GlobalObject.escape(text) : text;
         }
@@ -76,7 +58,7 @@ namespace A
         /// <summary>The answer of a request action (N, O) that succeeded: the appointments it was about.</summary>
         private string J()
         {
-            return string.Join(h.ToString(), g.System.AppointmentIds);
+            return string.Join(listSeparator.ToString(), agendaManagerInfo.System.AppointmentIds);
         }
 
         /// <summary>
@@ -86,8 +68,8 @@ namespace A
         /// </summary>
         private void JoinDomain()
         {
-            if (p != null && p.Dispatcher == null)
-                p.Dispatcher = Domain["Dispatcher"] as IDispatcher;
+            if (dispatcherClient != null && dispatcherClient.Dispatcher == null)
+                dispatcherClient.Dispatcher = Domain["Dispatcher"] as IDispatcher;
             IAgentExtensionRegistrar registrar = Domain["AgentSessionManager"] as IAgentExtensionRegistrar;
             if (registrar == null)
             {
@@ -109,14 +91,14 @@ namespace A
         /// </summary>
         private void CheckAgendaDatabases()
         {
-            foreach (AppointmentsContext context in o.AppointmentsContexts)
+            foreach (AppointmentsContext context in _admin.AppointmentsContexts)
             {
                 try
                 {
-                    using (SqlConnection connection = n.CreateConnectionNoInitialCatalog(context.Id))
+                    using (SqlConnection connection = connectionProperties.CreateConnectionNoInitialCatalog(context.Id))
                     {
                         connection.Open();
-                        string database = n.GetInitialCatalog(context.Id);
+                        string database = connectionProperties.GetInitialCatalog(context.Id);
                         SqlCommand command = new SqlCommand(string.Format("if db_id(@db) is null create database [{0}]", database.Replace("]", "]]")), connection);
                         command.Parameters.AddWithValue("@db", database);
                         command.ExecuteNonQuery();
@@ -161,8 +143,8 @@ namespace A
 
         internal string ListAppointments(string activityId, DateTime start, int duration, string externalKey, string contactDescription)
         {
-            IActivity activity = o.GetActivity(activityId);
-            Campaign campaign = activity == null ? null : o.GetCampaign(activity.CampaignId);
+            IActivity activity = _admin.GetActivity(activityId);
+            Campaign campaign = activity == null ? null : _admin.GetCampaign(activity.CampaignId);
             if (campaign == null || campaign.AppointmentsContextValue == null) return "";
             return ListAppointments(campaign, activity, null, campaign.AppointmentsContextValue, start, duration, externalKey, contactDescription);
         }
@@ -175,10 +157,10 @@ namespace A
         {
             StringBuilder result = new StringBuilder();
             DateTime epochUtc = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            using (SqlConnection connection = n.CreateConnectionNoInitialCatalog(context.Id))
+            using (SqlConnection connection = connectionProperties.CreateConnectionNoInitialCatalog(context.Id))
             {
                 connection.Open();
-                connection.ChangeDatabase(n.GetInitialCatalog(context.Id));
+                connection.ChangeDatabase(connectionProperties.GetInitialCatalog(context.Id));
                 SqlCommand command = new SqlCommand("SELECT Id, UsersecId, FromTime, ToTime, Label FROM Belnolia.Appointments WHERE AppointmentsContextId = @Context AND FromTime < @To AND ToTime > @From" +
                     (campaign == null ? "" : " AND AcdactivitiesId = @Campaign") + " ORDER BY FromTime", connection);
                 command.Parameters.AddWithValue("@Context", context.Id);

@@ -32,16 +32,16 @@ namespace A
 				sbRetVal.Append("\r\n\r\nSending Parameters:");
 				sbRetVal.Append("\r\n");
 				sbRetVal.Append("\r\n----------------------------------");
-				// The two selection dates are shown as milliseconds elapsed from i.
-				sbRetVal.AppendFormat("\r\nSelectionFromDate.....: {0}", (g.System.SelectionFromDate - i).TotalMilliseconds);
-				sbRetVal.AppendFormat("\r\nSelectionToDate.......: {0}", (g.System.SelectionToDate - i).TotalMilliseconds);
-				sbRetVal.AppendFormat("\r\nContextId.............: {0}", (g.Context == null ? "" : g.Context.Id));
-				sbRetVal.AppendFormat("\r\nMemberId..............: {0}", (g.Member == null ? "" : g.Member.Id));
+				// The two selection dates are shown as milliseconds elapsed from epoch.
+				sbRetVal.AppendFormat("\r\nSelectionFromDate.....: {0}", (agendaManagerInfo.System.SelectionFromDate - epoch).TotalMilliseconds);
+				sbRetVal.AppendFormat("\r\nSelectionToDate.......: {0}", (agendaManagerInfo.System.SelectionToDate - epoch).TotalMilliseconds);
+				sbRetVal.AppendFormat("\r\nContextId.............: {0}", (agendaManagerInfo.Context == null ? "" : agendaManagerInfo.Context.Id));
+				sbRetVal.AppendFormat("\r\nMemberId..............: {0}", (agendaManagerInfo.Member == null ? "" : agendaManagerInfo.Member.Id));
 				sbRetVal.AppendFormat("\r\n ");
 				// ":" in this format is the current culture's time separator.
-				sbRetVal.AppendFormat("\r\nFilterOnDate..........: {0}", g.System.SelectionFromDate.ToString("yyyyMMdd HH:mm:ss.fff"));
+				sbRetVal.AppendFormat("\r\nFilterOnDate..........: {0}", agendaManagerInfo.System.SelectionFromDate.ToString("yyyyMMdd HH:mm:ss.fff"));
 				sbRetVal.AppendFormat("\r\n ");
-				sbRetVal.AppendFormat("\r\nSelectionToDate.......: {0}", g.System.SelectionToDate.ToString("yyyyMMdd HH:mm:ss.fff"));
+				sbRetVal.AppendFormat("\r\nSelectionToDate.......: {0}", agendaManagerInfo.System.SelectionToDate.ToString("yyyyMMdd HH:mm:ss.fff"));
 				sbRetVal.Append("\r\n");
 				sbRetVal.Append("\r\n----------------------------------\r\n");
 			}
@@ -61,41 +61,41 @@ namespace A
 
 			// Both keys are compared in lower case, so any casing of the values is accepted. An
 			// unmatched combination returns an empty string.
-			if (g.System.UrlCommands.ContainsKey("RequestType"))
+			if (agendaManagerInfo.System.UrlCommands.ContainsKey("RequestType"))
 			{
-				if (g.System.UrlCommands["RequestType"].ToLower() == "request_appointments")
+				if (agendaManagerInfo.System.UrlCommands["RequestType"].ToLower() == "request_appointments")
 				{
 					sbRetour.Append(Load_Appointments());
 				}
-				else if (g.System.UrlCommands["RequestType"].ToLower() == "get_participant")
+				else if (agendaManagerInfo.System.UrlCommands["RequestType"].ToLower() == "get_participant")
 				{
-					if (g.System.UrlCommands["Request"].ToLower() == "loadparticipant")
+					if (agendaManagerInfo.System.UrlCommands["Request"].ToLower() == "loadparticipant")
 					{
 						sbRetour.Append(LondParticipant());
 					}
-					else if (g.System.UrlCommands["Request"].ToLower() == "loadparticipantandskill")
+					else if (agendaManagerInfo.System.UrlCommands["Request"].ToLower() == "loadparticipantandskill")
 					{
 						sbRetour.Append(N());
 					}
 				}
-				else if (g.System.UrlCommands["RequestType"].ToLower() == "get_appointments")
+				else if (agendaManagerInfo.System.UrlCommands["RequestType"].ToLower() == "get_appointments")
 				{
-					if (g.System.UrlCommands["Request"].ToLower() == "loadparticipant")
+					if (agendaManagerInfo.System.UrlCommands["Request"].ToLower() == "loadparticipant")
 					{
 						sbRetour.Append(LoadAppointment());
 					}
-					else if (g.System.UrlCommands["Request"].ToLower() == "loadparticipantandskill")
+					else if (agendaManagerInfo.System.UrlCommands["Request"].ToLower() == "loadparticipantandskill")
 					{
 						sbRetour.Append(N());
 					}
 				}
-				else if (g.System.UrlCommands["RequestType"].ToLower() == "do_action")
+				else if (agendaManagerInfo.System.UrlCommands["RequestType"].ToLower() == "do_action")
 				{
-					if (g.System.UrlCommands["Request"].ToLower() == "loadparticipant")
+					if (agendaManagerInfo.System.UrlCommands["Request"].ToLower() == "loadparticipant")
 					{
 						sbRetour.Append(LoadAppointments());
 					}
-					else if (g.System.UrlCommands["Request"].ToLower() == "deleteappointment")
+					else if (agendaManagerInfo.System.UrlCommands["Request"].ToLower() == "deleteappointment")
 					{
 						// The list is loaded only after O() returns, so the response is read after
 						// that call.
@@ -140,23 +140,23 @@ namespace A
 
 				// With no member or context, only the column header is returned, without the
 				// end-of-list marker.
-				if (g.Member == null)
+				if (agendaManagerInfo.Member == null)
 				{
 					return sbRetour.ToString();
 				}
 
-				if (g.Context == null)
+				if (agendaManagerInfo.Context == null)
 				{
 					return sbRetour.ToString();
 				}
 
 				// The connection is opened with no initial catalog, and the database is switched
 				// afterwards. ChangeDatabase needs an open connection, so this order must stay.
-				cnn = n.CreateConnectionNoInitialCatalog(g.Context.Id);
+				cnn = connectionProperties.CreateConnectionNoInitialCatalog(agendaManagerInfo.Context.Id);
 				SqlConnectionExtension.MonitorConnection(cnn);
 				cnn.Open();
 
-				cnn.ChangeDatabase(n.GetInitialCatalog(g.Context.Id));
+				cnn.ChangeDatabase(connectionProperties.GetInitialCatalog(agendaManagerInfo.Context.Id));
 
 				sbRetour.Append("RequestType:[Compact_Appointments]\n");
 				sbRetour.Append("RequestType:{[u].[ArraySize]:[1]}\n");
@@ -166,14 +166,14 @@ namespace A
 				cmd.CommandType = System.Data.CommandType.StoredProcedure;
 				cmd.CommandText = "[Dsp.Appointment.Select]";
 
-				cmd.Parameters.AddWithValue("@MemberId", g.Member.Id);
+				cmd.Parameters.AddWithValue("@MemberId", agendaManagerInfo.Member.Id);
 
 				// Without the date filter, only @FromDate is sent, as today's date at server-local
 				// midnight. @ToDate is then left to the procedure.
-				if (g.System.FilterOnDate)
+				if (agendaManagerInfo.System.FilterOnDate)
 				{
-					cmd.Parameters.AddWithValue("@FromDate", g.System.SelectionFromDate);
-					cmd.Parameters.AddWithValue("@ToDate", g.System.SelectionToDate);
+					cmd.Parameters.AddWithValue("@FromDate", agendaManagerInfo.System.SelectionFromDate);
+					cmd.Parameters.AddWithValue("@ToDate", agendaManagerInfo.System.SelectionToDate);
 				}
 				else
 				{
@@ -356,14 +356,14 @@ namespace A
 
 				// Member and context are used without null checks. A missing one throws, is caught
 				// below, and the response ends early with the end marker.
-				sbRetour.AppendFormat("RequestType:[MUserId]:[{0}]\n", g.Member.Id);
-				sbRetour.AppendFormat("RequestType:[MTenant]:[{0}]\n", g.Context.Id);
+				sbRetour.AppendFormat("RequestType:[MUserId]:[{0}]\n", agendaManagerInfo.Member.Id);
+				sbRetour.AppendFormat("RequestType:[MTenant]:[{0}]\n", agendaManagerInfo.Context.Id);
 
 				sbRetour.AppendLine("RequestType:[Server_Definition]:[PritaRio]");
 				sbRetour.AppendLine("RequestType:[ValuesArraySize]:[0]");
 				sbRetour.AppendLine("RequestType:[Permissions]:[0]");
 				sbRetour.AppendLine("RequestType:{[ParticipantName]:[]}");
-				sbRetour.AppendFormat("RequestType:{{[ParticipantDescription]:[{0}]}}\n", g.Member.Description);
+				sbRetour.AppendFormat("RequestType:{{[ParticipantDescription]:[{0}]}}\n", agendaManagerInfo.Member.Description);
 
 				// Each field block is sent with an empty value. LoadAppointment sends the same
 				// blocks filled in from a stored appointment.
@@ -444,26 +444,26 @@ namespace A
 
 			try
 			{
-				if (g.System.AppointmentIds.Length == 0)
+				if (agendaManagerInfo.System.AppointmentIds.Length == 0)
 				{
 					return E("Nothing to Load", compareString, "");
 				}
 
-				if (g.Context == null)
+				if (agendaManagerInfo.Context == null)
 				{
 					return E("Nothing to Load", compareString, "");
 				}
 
-				if (g.Member == null)
+				if (agendaManagerInfo.Member == null)
 				{
 					return E("Nothing to Load", compareString, "");
 				}
 
-				cnn = n.CreateConnectionNoInitialCatalog(g.Context.Id);
+				cnn = connectionProperties.CreateConnectionNoInitialCatalog(agendaManagerInfo.Context.Id);
 				SqlConnectionExtension.MonitorConnection(cnn);
 				cnn.Open();
 
-				cnn.ChangeDatabase(n.GetInitialCatalog(g.Context.Id));
+				cnn.ChangeDatabase(connectionProperties.GetInitialCatalog(agendaManagerInfo.Context.Id));
 
 				SqlCommand cmd = cnn.CreateCommand();
 
@@ -472,7 +472,7 @@ namespace A
 
 				// Only the first id is loaded; any further ids are ignored here. If the procedure
 				// returns no row, the result is an empty string rather than the E(...) message.
-				SqlParameter paramAppointmentId = cmd.Parameters.AddWithValue("@AppointmentId", g.System.AppointmentIds[0]);
+				SqlParameter paramAppointmentId = cmd.Parameters.AddWithValue("@AppointmentId", agendaManagerInfo.System.AppointmentIds[0]);
 
 				SqlDataReader r = cmd.ExecuteReader();
 
@@ -538,9 +538,9 @@ namespace A
 					sbRetour.AppendLine("//--------------------------------------------------------------------------------------------");
 					sbRetour.AppendLine("//----Begin of Config");
 
-					sbRetour.AppendFormat("RequestType:[MUserId]:[{0}]\n", g.Member.Id);
-					sbRetour.AppendFormat("RequestType:[MTenant]:[{0}]\n", g.Context.Id);
-					sbRetour.AppendFormat("RequestType:[MAppointmentId]:[{0}]\n", g.System.AppointmentIds[0]);
+					sbRetour.AppendFormat("RequestType:[MUserId]:[{0}]\n", agendaManagerInfo.Member.Id);
+					sbRetour.AppendFormat("RequestType:[MTenant]:[{0}]\n", agendaManagerInfo.Context.Id);
+					sbRetour.AppendFormat("RequestType:[MAppointmentId]:[{0}]\n", agendaManagerInfo.System.AppointmentIds[0]);
 					// Milliseconds since 1970-01-01 with no time-zone conversion, so the stored
 					// value is taken as is. For example, 1970-01-02 00:00 gives 86400000.
 					sbRetour.AppendFormat("RequestType:[MDateCreated]:[{0}]\n", dateCreated.Subtract(baseTime).TotalMilliseconds);
@@ -548,7 +548,7 @@ namespace A
 
 					sbRetour.AppendFormat("RequestType:[Permissions]:[0]");
 					sbRetour.AppendLine("RequestType:{[ParticipantName]:[]}");
-					sbRetour.AppendFormat("RequestType:{{[ParticipantDescription]:[{0}]}}\n", g.Member.Description);
+					sbRetour.AppendFormat("RequestType:{{[ParticipantDescription]:[{0}]}}\n", agendaManagerInfo.Member.Description);
 
 					sbRetour.AppendLine("//----Begin of Field");
 					sbRetour.AppendLine("RequestType:[Field]:[MDateCreated]");
@@ -639,17 +639,17 @@ namespace A
 
 			try
 			{
-				if (g.System.AppointmentIds.Length == 0)
+				if (agendaManagerInfo.System.AppointmentIds.Length == 0)
 				{
 					return E("Nothing to Load", compareString, "");
 				}
 
-				if (g.Context == null)
+				if (agendaManagerInfo.Context == null)
 				{
 					return E("Nothing to Load", compareString, "");
 				}
 
-				if (g.Member == null)
+				if (agendaManagerInfo.Member == null)
 				{
 					return E("Nothing to Load", compareString, "");
 				}
@@ -660,14 +660,14 @@ namespace A
 
 				// The plural "s" is added only for more than one id. For 3 ids this gives
 				// "Receiving 3 Appointments".
-				sbRetour.AppendFormat("RequestType:{{[u].[ArraySizeStart]:[Receiving {0} Appointment{1}]}}\n", g.System.AppointmentIds.Length, g.System.AppointmentIds.Length > 1 ? "s" : "");
+				sbRetour.AppendFormat("RequestType:{{[u].[ArraySizeStart]:[Receiving {0} Appointment{1}]}}\n", agendaManagerInfo.System.AppointmentIds.Length, agendaManagerInfo.System.AppointmentIds.Length > 1 ? "s" : "");
 
 				sbRetour.AppendLine("//----Begin of Config");
 
-				sbRetour.AppendFormat("RequestType:[MUserId]:[{0}]\n", g.Member.Id);
-				sbRetour.AppendFormat("RequestType:[MTenant]:[{0}]\n", g.Context.Id);
+				sbRetour.AppendFormat("RequestType:[MUserId]:[{0}]\n", agendaManagerInfo.Member.Id);
+				sbRetour.AppendFormat("RequestType:[MTenant]:[{0}]\n", agendaManagerInfo.Context.Id);
 
-				sbRetour.AppendFormat("RequestType:[MAppointmentId]:[{0}]\n", string.Join(h.ToString(), g.System.AppointmentIds));
+				sbRetour.AppendFormat("RequestType:[MAppointmentId]:[{0}]\n", string.Join(listSeparator.ToString(), agendaManagerInfo.System.AppointmentIds));
 
 				sbRetour.AppendFormat("RequestType:[Permissions]:[0]");
 				sbRetour.AppendFormat("RequestType:[Permissions]:[31]\n");
@@ -688,11 +688,11 @@ namespace A
 				sbRetour.Append("\n");
 				sbRetour.Append("//----End of Parent Array");
 
-				cnn = n.CreateConnectionNoInitialCatalog(g.Context.Id);
+				cnn = connectionProperties.CreateConnectionNoInitialCatalog(agendaManagerInfo.Context.Id);
 				SqlConnectionExtension.MonitorConnection(cnn);
 				cnn.Open();
 
-				cnn.ChangeDatabase(n.GetInitialCatalog(g.Context.Id));
+				cnn.ChangeDatabase(connectionProperties.GetInitialCatalog(agendaManagerInfo.Context.Id));
 
 				sbRetour.Append("RequestType:[Appointments]\n");
 				sbRetour.Append("RequestType:{[u].[ArraySize]:[1]}\n");
@@ -702,9 +702,9 @@ namespace A
 				cmd.CommandType = System.Data.CommandType.StoredProcedure;
 				cmd.CommandText = "[Dsp.Appointment.Select.SingleItem_store]";
 
-				// All ids go to the procedure as one string joined with h. Splitting it is left to
+				// All ids go to the procedure as one string joined with listSeparator. Splitting it is left to
 				// the procedure.
-				cmd.Parameters.AddWithValue("@AppointmentId", string.Join(h.ToString(), g.System.AppointmentIds));
+				cmd.Parameters.AddWithValue("@AppointmentId", string.Join(listSeparator.ToString(), agendaManagerInfo.System.AppointmentIds));
 
 				SqlDataReader r = cmd.ExecuteReader();
 

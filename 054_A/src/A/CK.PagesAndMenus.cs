@@ -58,11 +58,11 @@ namespace A
 
                 if (D.ContainsKey("context"))
                 {
-                    asContext = o.GetAppointmentsContext(D["context"]);
+                    asContext = _admin.GetAppointmentsContext(D["context"]);
                 }
                 if (D.ContainsKey("member"))
                 {
-                    atMember = o.GetAppointmentsMember(D["member"]);
+                    atMember = _admin.GetAppointmentsMember(D["member"]);
                 }
 
                 if (asContext == null || atMember == null)
@@ -148,7 +148,7 @@ namespace A
                     {
                         if (D.ContainsKey("member"))
                         {
-                            C = o.GetAppointmentsMember(D["member"]);
+                            C = _admin.GetAppointmentsMember(D["member"]);
 
                             if (C == null)
                             {
@@ -175,7 +175,7 @@ namespace A
                 {
                     if (D.ContainsKey("context"))
                     {
-                        asContext = o.GetAppointmentsContext(D["context"]);
+                        asContext = _admin.GetAppointmentsContext(D["context"]);
                         if (asContext == null)
                         {
                             A.Reject(404, "Parameter \"Context\" is empty!");
@@ -229,13 +229,13 @@ namespace A
             #endregion
 
             // open connection
-            SqlConnection sqlcTarget = n.CreateConnectionNoInitialCatalog(asContext.Id);
+            SqlConnection sqlcTarget = connectionProperties.CreateConnectionNoInitialCatalog(asContext.Id);
             sqlcTarget.MonitorConnection();
             sqlcTarget.Open();
 
             try
             {
-                sqlcTarget.ChangeDatabase(n.GetInitialCatalog(asContext.Id));
+                sqlcTarget.ChangeDatabase(connectionProperties.GetInitialCatalog(asContext.Id));
 
                 // Build a table of requested data
                 atData.AppendLine(@"function validCoords(x, y) {{");
@@ -300,20 +300,20 @@ namespace A
             {
                 // Look for all members
                 A.Response.SendText(@"No context");
-                foreach (AppointmentsContext asContext in o.AppointmentsContexts)
+                foreach (AppointmentsContext asContext in _admin.AppointmentsContexts)
                 {
                     A.Response.SendText(" - " + asContext.Description);
                 }
                 return;
             }
 
-            SqlConnection sqlcTarget = n.CreateConnectionNoInitialCatalog(C.Context);
+            SqlConnection sqlcTarget = connectionProperties.CreateConnectionNoInitialCatalog(C.Context);
             sqlcTarget.MonitorConnection();
             sqlcTarget.Open();
 
             try
             {
-                sqlcTarget.ChangeDatabase(n.GetInitialCatalog(C.Context));
+                sqlcTarget.ChangeDatabase(connectionProperties.GetInitialCatalog(C.Context));
 
                 SqlCommand cmd = sqlcTarget.CreateCommand();
                 cmd.CommandType = System.Data.CommandType.StoredProcedure;
@@ -356,25 +356,25 @@ namespace A
 
         private void A(string A, IHttpRequest B, bool C, AppointmentsMember D, SortedDictionary<string, string> E)
         {
-            g = new AgendaManagerInfo();
+            agendaManagerInfo = new AgendaManagerInfo();
 
             try
             {
                 if (E.ContainsKey("context"))
                 {
-                    g.Context = o.GetAppointmentsContext(E["context"]);
+                    agendaManagerInfo.Context = _admin.GetAppointmentsContext(E["context"]);
                 }
 
                 if (E.ContainsKey("member"))
                 {
-                    g.Member = o.GetAppointmentsMember(E["member"]);
+                    agendaManagerInfo.Member = _admin.GetAppointmentsMember(E["member"]);
                 }
 
                 if (E.ContainsKey("appointment"))
                 {
                     try
                     {
-                        g.System.AppointmentIds = new string[] { E["appointment"] };
+                        agendaManagerInfo.System.AppointmentIds = new string[] { E["appointment"] };
                     }
                     catch { }
                 }
@@ -383,7 +383,7 @@ namespace A
                 {
                     try
                     {
-                        g.System.AppointmentIds = E["Appointments"].Split(new char[] { h });
+                        agendaManagerInfo.System.AppointmentIds = E["Appointments"].Split(new char[] { listSeparator });
                     }
                     catch { }
                 }
@@ -392,100 +392,100 @@ namespace A
 
             
 
-            g.System.UrlCommands = E;
+            agendaManagerInfo.System.UrlCommands = E;
 
-            if (g.System.UrlCommands == null) { g.System.UrlCommands = new SortedDictionary<string, string>(); }
-            if (!g.System.UrlCommands.ContainsKey("Action"))
-                g.System.UrlCommands.Add("Action", "default");
+            if (agendaManagerInfo.System.UrlCommands == null) { agendaManagerInfo.System.UrlCommands = new SortedDictionary<string, string>(); }
+            if (!agendaManagerInfo.System.UrlCommands.ContainsKey("Action"))
+                agendaManagerInfo.System.UrlCommands.Add("Action", "default");
 
-            if (g.System.UrlCommands.ContainsKey("selectionFrom"))
+            if (agendaManagerInfo.System.UrlCommands.ContainsKey("selectionFrom"))
             {
-                g.System.FilterOnDate = true;
+                agendaManagerInfo.System.FilterOnDate = true;
 
                 DateTime dtDateTime = DateTime.MinValue;
                 try
                 {
-                    dtDateTime = i.AddMilliseconds(double.Parse(g.System.UrlCommands["selectionFrom"]));
+                    dtDateTime = epoch.AddMilliseconds(double.Parse(agendaManagerInfo.System.UrlCommands["selectionFrom"]));
 
                 }
                 catch (Exception _ex) { Monitoring.Log("selectionFrom: " + _ex.ToString()); }
 
-                g.System.SelectionFromDate = dtDateTime.Date;
-                g.System.SelectionToDate = dtDateTime.Date.AddDays(1);
+                agendaManagerInfo.System.SelectionFromDate = dtDateTime.Date;
+                agendaManagerInfo.System.SelectionToDate = dtDateTime.Date.AddDays(1);
             }
 
-            if (g.System.UrlCommands.ContainsKey("selectionFromShort"))
+            if (agendaManagerInfo.System.UrlCommands.ContainsKey("selectionFromShort"))
             {
-                g.System.FilterOnDate = true;
+                agendaManagerInfo.System.FilterOnDate = true;
 
                 DateTime dtDateTime = DateTime.MinValue;
                 try
                 {
-                    dtDateTime = i.AddMilliseconds(double.Parse(g.System.UrlCommands["selectionFromShort"]));
+                    dtDateTime = epoch.AddMilliseconds(double.Parse(agendaManagerInfo.System.UrlCommands["selectionFromShort"]));
 
                 }
                 catch (Exception _ex) { Monitoring.Log("selectionFrom: " + _ex.ToString()); }
 
-                g.System.SelectionFromDate = dtDateTime.Date;
+                agendaManagerInfo.System.SelectionFromDate = dtDateTime.Date;
             }
 
-            if (g.System.UrlCommands.ContainsKey("selectionTo"))
+            if (agendaManagerInfo.System.UrlCommands.ContainsKey("selectionTo"))
             {
-                g.System.FilterOnDate = true;
+                agendaManagerInfo.System.FilterOnDate = true;
 
                 DateTime dtDateTime = DateTime.MinValue;
                 try
                 {
-                    dtDateTime = i.AddMilliseconds(double.Parse(g.System.UrlCommands["selectionTo"]));
+                    dtDateTime = epoch.AddMilliseconds(double.Parse(agendaManagerInfo.System.UrlCommands["selectionTo"]));
                 }
                 catch (Exception _ex) { Monitoring.Log("selectionTo: " + _ex.ToString()); }
 
-                g.System.SelectionToDate = dtDateTime.Date.AddDays(1);
+                agendaManagerInfo.System.SelectionToDate = dtDateTime.Date.AddDays(1);
             }
 
-            g.User.IsAdmin = C;
+            agendaManagerInfo.User.IsAdmin = C;
 
-            if (g.Context == null)
+            if (agendaManagerInfo.Context == null)
             {
-                if (!g.User.IsAdmin)
+                if (!agendaManagerInfo.User.IsAdmin)
                 {
-                    if (g.Member == null)
+                    if (agendaManagerInfo.Member == null)
                     {
-                        g.Member = D;
-                        g.Context = o.GetAppointmentsContext(D.Context);
+                        agendaManagerInfo.Member = D;
+                        agendaManagerInfo.Context = _admin.GetAppointmentsContext(D.Context);
                     }
                     else
                     {
                         // Same context as member
-                        g.Context = o.GetAppointmentsContext(D.Context);
+                        agendaManagerInfo.Context = _admin.GetAppointmentsContext(D.Context);
                     }
                 }
             }
 
             // Get current user
-            string CurrentLocation = g.System.BaseLocation;
-            if (B.Session.ContainsKey("User")) { g.User.Name = B.Session["User"].ToString(); }
+            string CurrentLocation = agendaManagerInfo.System.BaseLocation;
+            if (B.Session.ContainsKey("User")) { agendaManagerInfo.User.Name = B.Session["User"].ToString(); }
 
 
             // Create complete URL
-            if (g.Member != null)
+            if (agendaManagerInfo.Member != null)
             {
-                if (g.Member != null)
+                if (agendaManagerInfo.Member != null)
                 {
-                    CurrentLocation += "?member=" + Uri.EscapeDataString(g.Member.Id);
+                    CurrentLocation += "?member=" + Uri.EscapeDataString(agendaManagerInfo.Member.Id);
                 }
 
-                if (g.System.UrlCommands["Action"].ToLower() == "default")
+                if (agendaManagerInfo.System.UrlCommands["Action"].ToLower() == "default")
                 { CurrentLocation += "&Action=default"; }
-                else if (g.System.UrlCommands["Action"].ToLower() == "preview")
+                else if (agendaManagerInfo.System.UrlCommands["Action"].ToLower() == "preview")
                 { CurrentLocation += "&Action=Preview"; }
-                else if (g.System.UrlCommands["Action"].ToLower() == "-preview")
+                else if (agendaManagerInfo.System.UrlCommands["Action"].ToLower() == "-preview")
                 { CurrentLocation += "&Action=-Preview"; }
-                else if (g.System.UrlCommands["Action"].ToLower() == "appwizard")
+                else if (agendaManagerInfo.System.UrlCommands["Action"].ToLower() == "appwizard")
                 { CurrentLocation += "&Action=AppWizard"; }
             }
 
-            g.System.CurrentLocation = CurrentLocation;
+            agendaManagerInfo.System.CurrentLocation = CurrentLocation;
         }
 
         private void B(string A, IHttpRequest B, bool C, AppointmentsMember D, SortedDictionary<string, string> E)
@@ -521,15 +521,15 @@ namespace A
             try
             {
                 // Get user
-                sResult = sResult.Replace("<!-- |$BELNOLIA_USER_ID$| -->", g.User.Name);
-                sResult = sResult.Replace("<!-- |$BELNOLIA_LOCATION$| -->", g.System.CurrentLocation);
-                sResult = sResult.Replace("<!-- |$BELNOLIA_TITLE$| -->", g.System.Title);
+                sResult = sResult.Replace("<!-- |$BELNOLIA_USER_ID$| -->", agendaManagerInfo.User.Name);
+                sResult = sResult.Replace("<!-- |$BELNOLIA_LOCATION$| -->", agendaManagerInfo.System.CurrentLocation);
+                sResult = sResult.Replace("<!-- |$BELNOLIA_TITLE$| -->", agendaManagerInfo.System.Title);
 
                 sResult = sResult.Replace("<!-- |$OPEN_MENU$| -->", OpenedMenu());
                 sResult = sResult.Replace("<!-- |$CONFIGURATION$| -->", Configuration());
                 sResult = sResult.Replace("<!-- |$LEFT_MENUS$| -->", MemberMenu((string)null));
                 sResult = sResult.Replace("<!-- |$CONTEXT_MENUS$| -->", Menus());
-                _content = I();
+                _content = RetrieveInfo();
                 sResult = sResult.Replace("<!-- |$BELNOLIA_CONTENT$| -->", _content);
 
             }
@@ -550,8 +550,8 @@ namespace A
                 sbResult.Append("<h1 class=\"menuConfiguration\">Configuration</h1>");
                 sbResult.Append("<div class=\"menu menuItem\">");
                 sbResult.Append("<h2 class=\"menuitem opened\">Configuration<span></span></h2>");
-                sbResult.AppendFormat("<div class=\"menuitemContent\" data-context=\"{0}\"", (g.Context != null ? g.Context.Id : ""));
-                sbResult.AppendFormat(" data-member=\"{0}\">", (g.Member == null ? "" : g.Member.Id));
+                sbResult.AppendFormat("<div class=\"menuitemContent\" data-context=\"{0}\"", (agendaManagerInfo.Context != null ? agendaManagerInfo.Context.Id : ""));
+                sbResult.AppendFormat(" data-member=\"{0}\">", (agendaManagerInfo.Member == null ? "" : agendaManagerInfo.Member.Id));
                 sbResult.Append("</div>");
             }
             catch (Exception ex)
@@ -573,8 +573,8 @@ namespace A
                 sbResult.AppendFormat("<h1 id='{0}' class=\"menuMembers\">Appointments</h1>", letContext);
                 sbResult.Append("<div class=\"menu menuItem\">");
                 sbResult.AppendFormat("<h2 id='{0}' class=\"menuitem opened\"><span></span></h2>", letContext);
-                sbResult.AppendFormat("<div class=\"menuitemContent\" data-context=\"{0}\"", (g.Context == null ? "" : g.Context.Id));
-                sbResult.AppendFormat(" data-member=\"{0}\">", (g.Member == null ? "" : g.Member.Id));
+                sbResult.AppendFormat("<div class=\"menuitemContent\" data-context=\"{0}\"", (agendaManagerInfo.Context == null ? "" : agendaManagerInfo.Context.Id));
+                sbResult.AppendFormat(" data-member=\"{0}\">", (agendaManagerInfo.Member == null ? "" : agendaManagerInfo.Member.Id));
                 sbResult.AppendFormat("<div id='{0}'/></div>", letContext);
                 sbResult.Append("</div>");
             }
@@ -595,8 +595,8 @@ namespace A
                 sbResult.Append("<h1 class=\"menuContext\">Member</h1>");
                 sbResult.Append("<div class=\"menu menuItem\">");
                 sbResult.Append("<h2 class=\"menuitem opened selectMemberContext\"><span></span></h2>");
-                sbResult.AppendFormat("<div class=\"menuitemContent\" data-context=\"{0}\"", (g.Context != null ? g.Context.Id : ""));
-                sbResult.AppendFormat(" data-member=\"{0}\">", (g.Member == null ? "" : g.Member.Id));
+                sbResult.AppendFormat("<div class=\"menuitemContent\" data-context=\"{0}\"", (agendaManagerInfo.Context != null ? agendaManagerInfo.Context.Id : ""));
+                sbResult.AppendFormat(" data-member=\"{0}\">", (agendaManagerInfo.Member == null ? "" : agendaManagerInfo.Member.Id));
                 sbResult.AppendFormat("<div class=\"contextMenu\"/></div>");
                 sbResult.Append("</div>");
             }
@@ -643,8 +643,8 @@ namespace A
                     sbResult.AppendFormat("<h1 id='{0}' class=\"menuContext\">Context</h1>", letContext);
                     sbResult.Append("<div class=\"menu menuItem\">");
                     sbResult.AppendFormat("<h2 id='{0}' class=\"menuitem opened\"><span></span></h2>", letContext);
-                    sbResult.AppendFormat("<div class=\"menuitemContent\" data-context=\"{0}\"", (g.Context == null ? "" : g.Context.Id));
-                    sbResult.AppendFormat(" data-member=\"{0}\">", (g.Member == null ? "" : g.Member.Id));
+                    sbResult.AppendFormat("<div class=\"menuitemContent\" data-context=\"{0}\"", (agendaManagerInfo.Context == null ? "" : agendaManagerInfo.Context.Id));
+                    sbResult.AppendFormat(" data-member=\"{0}\">", (agendaManagerInfo.Member == null ? "" : agendaManagerInfo.Member.Id));
                     sbResult.AppendFormat("<div id='{0}'/></div>", letContext);
                     sbResult.Append("</div>");
                 }
@@ -698,8 +698,8 @@ namespace A
                     sbResult.AppendFormat("<h1 id='{0}' class=\"menuMembers\">Member</h1>", letContext);
                     sbResult.Append("<div class=\"menu menuItem\">");
                     sbResult.AppendFormat("<h2 id='{0}' class=\"menuitem opened\">Change member<span></span></h2>", letContext);
-                    sbResult.AppendFormat("<div class=\"menuitemContent\" data-context=\"{0}\"", (g.Context == null ? "" : g.Context.Id));
-                    sbResult.AppendFormat(" data-member=\"{0}\">", (g.Member == null ? "" : g.Member.Id));
+                    sbResult.AppendFormat("<div class=\"menuitemContent\" data-context=\"{0}\"", (agendaManagerInfo.Context == null ? "" : agendaManagerInfo.Context.Id));
+                    sbResult.AppendFormat(" data-member=\"{0}\">", (agendaManagerInfo.Member == null ? "" : agendaManagerInfo.Member.Id));
                     sbResult.AppendFormat("<div id='{0}'/></div>", letContext);
                     sbResult.Append("</div>");
                 }
@@ -724,14 +724,14 @@ namespace A
 
             try
             {
-                if (this.g.User.IsAdmin)
+                if (this.agendaManagerInfo.User.IsAdmin)
                 {
                     sbResult.Append(MenusOptions());
                 }
 
                 sbResult.Append(ContactHistory());
 
-                sbResult.Append(H());
+                sbResult.Append(LoadAppointmentsHeader());
             }
             catch (Exception _ex)
             {
@@ -775,14 +775,14 @@ namespace A
             StringBuilder sbResult = new StringBuilder();
 
             sbResult.AppendLine("<SELECT ID='Member:context' class='context'>");
-            foreach (AppointmentsContext asContext in this.o.AppointmentsContexts)
+            foreach (AppointmentsContext asContext in this._admin.AppointmentsContexts)
             {
-                if (this.g.Context == null)
-                    this.g.Context = asContext;
+                if (this.agendaManagerInfo.Context == null)
+                    this.agendaManagerInfo.Context = asContext;
 
                 string letSelected = "";
 
-                if (this.g.Context.Id == asContext.Id)
+                if (this.agendaManagerInfo.Context.Id == asContext.Id)
                 {
                     letSelected = "selected";
                 }
@@ -799,19 +799,19 @@ namespace A
         {
             StringBuilder sbResult = new StringBuilder();
 
-            if (this.g.Context.Members.Count > 0)
+            if (this.agendaManagerInfo.Context.Members.Count > 0)
             {
                 sbResult.AppendLine("<label for=\"selectmember\">Member</label><SELECT ID='Member:member' class='member'>");
-                foreach (AppointmentsMember amMember in this.g.Context.Members)
+                foreach (AppointmentsMember amMember in this.agendaManagerInfo.Context.Members)
                 {
                     string letSelected = "";
 
-                    if (this.g.Member == null)
-                        this.g.Member = amMember;
+                    if (this.agendaManagerInfo.Member == null)
+                        this.agendaManagerInfo.Member = amMember;
 
-                    if (this.g.Member != null)
+                    if (this.agendaManagerInfo.Member != null)
                     {
-                        if (this.g.Member.Id == amMember.Id)
+                        if (this.agendaManagerInfo.Member.Id == amMember.Id)
                         {
                             letSelected = "selected";
                         }
@@ -841,9 +841,9 @@ namespace A
                 sbResult.Append("<h2 class=\"menuitem opened\">Action</h2>");
                 sbResult.Append("<div class=\"menuitemContent\">");
                 sbResult.Append("<div>");
-                sbResult.AppendFormat("<li id='SHOW_INTERACTIONS' data-OPENING_DTM={0}", ((TimeSpan)(g.System.SelectionFromDate - i)).TotalMilliseconds);
-                sbResult.AppendFormat(" data-context='{0}'", (g.Context == null ? "" : g.Context.Id));
-                sbResult.AppendFormat(" data-member='{0}' class=\"filterProject\">Toggle Contacts</li>", (g.Member != null ? g.Member.Id : ""));
+                sbResult.AppendFormat("<li id='SHOW_INTERACTIONS' data-OPENING_DTM={0}", ((TimeSpan)(agendaManagerInfo.System.SelectionFromDate - epoch)).TotalMilliseconds);
+                sbResult.AppendFormat(" data-context='{0}'", (agendaManagerInfo.Context == null ? "" : agendaManagerInfo.Context.Id));
+                sbResult.AppendFormat(" data-member='{0}' class=\"filterProject\">Toggle Contacts</li>", (agendaManagerInfo.Member != null ? agendaManagerInfo.Member.Id : ""));
                 sbResult.Append("</div>");
                 sbResult.Append("</div></div>");
             }

@@ -180,7 +180,7 @@ namespace A
 						}
 						if (parameters["task"].Equals("members", StringComparison.OrdinalIgnoreCase))
 						{
-							this.D(request, showIndex, member, parameters);
+							this.SaveAppointmentsFile(request, showIndex, member, parameters);
 							return;
 						}
 						if (parameters["task"].Equals("criteria", StringComparison.OrdinalIgnoreCase))
@@ -195,12 +195,12 @@ namespace A
 						}
 						if (parameters["task"].Equals("groups", StringComparison.OrdinalIgnoreCase))
 						{
-							this.E(request, showIndex, member, parameters);
+							this.GetAppointmentsFile(request, showIndex, member, parameters);
 							return;
 						}
 						if (parameters["task"].Equals("query", StringComparison.OrdinalIgnoreCase))
 						{
-							this.F(request, showIndex, member, parameters);
+							this.GetAppointmentsFileEvent(request, showIndex, member, parameters);
 							return;
 						}
 						if (showIndex)

@@ -501,19 +501,19 @@ namespace A
                     // registrar interface. Each extension gets this instance.
                     if (agentExtensionRegistrar != null)
                     {
-                        EK EK = new EK(this);
-                        FK FK = new FK(this);
-                        GK GK = new GK(this);
-                        HK HK = new HK(this);
-                        IK IK = new IK(this);
-                        JK JK = new JK(this);
+                        ListTimeSlotFunction listTimeSlot = new ListTimeSlotFunction(this);
+                        GetMemberAppointmentsFunction getMemberAppointments = new GetMemberAppointmentsFunction(this);
+                        BookAppointmentFunction bookAppointment = new BookAppointmentFunction(this);
+                        CancelAppointmentFunction cancelAppointment = new CancelAppointmentFunction(this);
+                        GetAppointmentFunction getAppointment = new GetAppointmentFunction(this);
+                        FindAppointmentsMembersFunction findAppointmentsMembers = new FindAppointmentsMembersFunction(this);
 
-                        agentExtensionRegistrar.RegisterExtensionFunction(EK);
-                        agentExtensionRegistrar.RegisterExtensionFunction(FK);
-                        agentExtensionRegistrar.RegisterExtensionFunction(GK);
-                        agentExtensionRegistrar.RegisterExtensionFunction(HK);
-                        agentExtensionRegistrar.RegisterExtensionFunction(IK);
-                        agentExtensionRegistrar.RegisterExtensionFunction(JK);
+                        agentExtensionRegistrar.RegisterExtensionFunction(listTimeSlot);
+                        agentExtensionRegistrar.RegisterExtensionFunction(getMemberAppointments);
+                        agentExtensionRegistrar.RegisterExtensionFunction(bookAppointment);
+                        agentExtensionRegistrar.RegisterExtensionFunction(cancelAppointment);
+                        agentExtensionRegistrar.RegisterExtensionFunction(getAppointment);
+                        agentExtensionRegistrar.RegisterExtensionFunction(findAppointmentsMembers);
 
                         Monitoring.Log("MDDWQEQZQURXTMZCFGFIJLJUIHH" + Environment.NewLine
                                             + "EPENNGKCBMKPJUWXGGVIGDJOPD" + Environment.NewLine

@@ -76,7 +76,7 @@ namespace A
                 Monitoring.Log("No agent session manager: the agenda's agent functions are not registered", "Agenda");
                 return;
             }
-            foreach (IExtensionFunction function in new IExtensionFunction[] { new GetAppointmentsFunction(this), new EK(this), new FK(this), new GK(this), new HK(this), new IK(this), new JK(this) })
+            foreach (IExtensionFunction function in new IExtensionFunction[] { new GetAppointmentsFunction(this), new ListTimeSlotFunction(this), new GetMemberAppointmentsFunction(this), new BookAppointmentFunction(this), new CancelAppointmentFunction(this), new GetAppointmentFunction(this), new FindAppointmentsMembersFunction(this) })
             {
                 if (!registrar.IsExtensionFunctionRegistered(function))
                     registrar.RegisterExtensionFunction(function);

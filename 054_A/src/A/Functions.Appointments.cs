@@ -4,11 +4,11 @@ using Belnolia.Applications.AgentExtensions;
 namespace A
 {
     /// <summary>ListTimeSlot(queueId, from, contactDescription, overlapping): the week's slots of the queue's callback context.</summary>
-    class EK : AgendaFunction
+    class ListTimeSlotFunction : AgendaFunction
     {
         CK application;
 
-        internal EK(CK application) : base("ListTimeSlot") { this.application = application; }
+        internal ListTimeSlotFunction(CK application) : base("ListTimeSlot") { this.application = application; }
 
         public override object Invoke(ZalriRex.ApplicationServer.IHttpSession session, IAgentInfo agentInfo, object[] parameters)
         {
@@ -23,11 +23,11 @@ namespace A
     }
 
     /// <summary>GetMemberAppointments(from, memberId): the member's week.</summary>
-    class FK : AgendaFunction
+    class GetMemberAppointmentsFunction : AgendaFunction
     {
         CK application;
 
-        internal FK(CK application) : base("GetMemberAppointments") { this.application = application; }
+        internal GetMemberAppointmentsFunction(CK application) : base("GetMemberAppointments") { this.application = application; }
 
         public override object Invoke(ZalriRex.ApplicationServer.IHttpSession session, IAgentInfo agentInfo, object[] parameters)
         {
@@ -42,11 +42,11 @@ namespace A
     }
 
     /// <summary>BookAppointment(interactionId, fromTime, duration, label, areaId): id;from;member;... of the appointment booked.</summary>
-    class GK : AgendaFunction
+    class BookAppointmentFunction : AgendaFunction
     {
         CK application;
 
-        internal GK(CK application) : base("BookAppointment") { this.application = application; }
+        internal BookAppointmentFunction(CK application) : base("BookAppointment") { this.application = application; }
 
         public override object Invoke(ZalriRex.ApplicationServer.IHttpSession session, IAgentInfo agentInfo, object[] parameters)
         {
@@ -61,11 +61,11 @@ namespace A
     }
 
     /// <summary>CancelAppointment(interactionId, appointmentId): the number of appointments deleted.</summary>
-    class HK : AgendaFunction
+    class CancelAppointmentFunction : AgendaFunction
     {
         CK application;
 
-        internal HK(CK application) : base("CancelAppointment") { this.application = application; }
+        internal CancelAppointmentFunction(CK application) : base("CancelAppointment") { this.application = application; }
 
         public override object Invoke(ZalriRex.ApplicationServer.IHttpSession session, IAgentInfo agentInfo, object[] parameters)
         {
@@ -80,11 +80,11 @@ namespace A
     }
 
     /// <summary>GetAppointment(appointmentId).</summary>
-    class IK : AgendaFunction
+    class GetAppointmentFunction : AgendaFunction
     {
         CK application;
 
-        internal IK(CK application) : base("GetAppointment") { this.application = application; }
+        internal GetAppointmentFunction(CK application) : base("GetAppointment") { this.application = application; }
 
         public override object Invoke(ZalriRex.ApplicationServer.IHttpSession session, IAgentInfo agentInfo, object[] parameters)
         {
@@ -99,11 +99,11 @@ namespace A
     }
 
     /// <summary>FindAppointmentsMembers(interactionId, areaId).</summary>
-    class JK : AgendaFunction
+    class FindAppointmentsMembersFunction : AgendaFunction
     {
         CK application;
 
-        internal JK(CK application) : base("FindAppointmentsMembers") { this.application = application; }
+        internal FindAppointmentsMembersFunction(CK application) : base("FindAppointmentsMembers") { this.application = application; }
 
         public override object Invoke(ZalriRex.ApplicationServer.IHttpSession session, IAgentInfo agentInfo, object[] parameters)
         {

@@ -30,7 +30,7 @@ namespace A
             try
             {
                 // enabled stays false when the key is missing or does not parse. In that case
-                // nothing is written and J() still reports success.
+                // nothing is written and JoinedAppointmentIds() still reports success.
                 bool enabled = false;
                 if (this.agendaManagerInfo.System.UrlCommands.ContainsKey("OGLBLIQKNZGGJFTMAJGBKUDMHOAQ"))
                     bool.TryParse(this.agendaManagerInfo.System.UrlCommands["OGLBLIQKNZGGJFTMAJGBKUDMHOAQ"], out enabled);
@@ -55,18 +55,18 @@ namespace A
                             start = epoch.AddMilliseconds(double.Parse(this.agendaManagerInfo.System.UrlCommands["TKMLNJGFPXOXTAULGSCASHPCC"]));
                             if (start == DateTime.MinValue)
                             {
-                                return E("OUTBAKYPBADZHSYNNISODMAAVSMQ", source, "");
+                                return FailureText("OUTBAKYPBADZHSYNNISODMAAVSMQ", source, "");
                             }
                         }
                         else
                         {
-                            return E("IOLZMLPTMQEVZAD", source, "");
+                            return FailureText("IOLZMLPTMQEVZAD", source, "");
                         }
                     }
                     catch (Exception ex)
                     {
                         Monitoring.Log("PMRQCLYMKNKORPWAUTJVWKVMWCWQ" + ex.ToString());
-                        return E("EMIIKZNBYFRZMBW", source, ex.ToString());
+                        return FailureText("EMIIKZNBYFRZMBW", source, ex.ToString());
                     }
                     DateTime end = DateTime.MinValue;
                     try
@@ -76,18 +76,18 @@ namespace A
                             end = epoch.AddMilliseconds(double.Parse(this.agendaManagerInfo.System.UrlCommands["ODKHCRNISZINKYZZ"]));
                             if (end == DateTime.MinValue)
                             {
-                                return E("OUTBAKYPBADZHSYNNISODMAAVSMQ", source, "");
+                                return FailureText("OUTBAKYPBADZHSYNNISODMAAVSMQ", source, "");
                             }
                         }
                         else
                         {
-                            return E("TZPRSQBNNIXEBAY", source, "");
+                            return FailureText("TZPRSQBNNIXEBAY", source, "");
                         }
                     }
                     catch (Exception ex)
                     {
                         Monitoring.Log("WIUNIXFPPIIKCBWMLYAHSRWQVQYT" + ex.ToString());
-                        return E("EMIIKZNBYFRZMBW", source, ex.ToString());
+                        return FailureText("EMIIKZNBYFRZMBW", source, ex.ToString());
                     }
                     string description = string.Empty;
                     if (this.agendaManagerInfo.System.UrlCommands.ContainsKey("BJOEQIUCUAMPUGNTWZMATPCA"))
@@ -138,11 +138,11 @@ namespace A
                     // error is reported first.
                     if (this.agendaManagerInfo.Context == null)
                     {
-                        return E("QVNXKNOMXEXC", source, "");
+                        return FailureText("QVNXKNOMXEXC", source, "");
                     }
                     if (this.agendaManagerInfo.Member == null)
                     {
-                        return E("HZXQLTCZJNTZ", source, "");
+                        return FailureText("HZXQLTCZJNTZ", source, "");
                     }
                     // The connection opens without a catalog and switches database after Open.
                     // ChangeDatabase needs an open connection.
@@ -173,12 +173,12 @@ namespace A
                     command.Parameters.AddWithValue("FMNHCFUBHMRKUBIQJYJVSNLKVXFXCRNV", description);
                     command.ExecuteNonQuery();
                 }
-                return J();
+                return JoinedAppointmentIds();
             }
             catch (Exception ex)
             {
                 Monitoring.Log("MGPJPGQIKORRVVFYUMLTLUIGMOPWCC" + ex);
-                return E("JPKUGQRKEFATRTT", source, ex.ToString());
+                return FailureText("JPKUGQRKEFATRTT", source, ex.ToString());
             }
             finally
             {
@@ -207,15 +207,15 @@ namespace A
                     // only the ids are sent.
                     if (this.agendaManagerInfo.System.AppointmentIds.Length == 0)
                     {
-                        return E("DEEEMFDLHWFQJKNNOHEFJK", source, "");
+                        return FailureText("DEEEMFDLHWFQJKNNOHEFJK", source, "");
                     }
                     if (this.agendaManagerInfo.Context == null)
                     {
-                        return E("QVNXKNOMXEXC", source, "");
+                        return FailureText("QVNXKNOMXEXC", source, "");
                     }
                     if (this.agendaManagerInfo.Member == null)
                     {
-                        return E("HZXQLTCZJNTZ", source, "");
+                        return FailureText("HZXQLTCZJNTZ", source, "");
                     }
                     connection = this.connectionProperties.CreateConnectionNoInitialCatalog(this.agendaManagerInfo.Context.Id);
                     connection.MonitorConnection();
@@ -229,12 +229,12 @@ namespace A
                     command.Parameters.AddWithValue("WIEIJBZIBEQHBBV", string.Join(this.listSeparator.ToString(), this.agendaManagerInfo.System.AppointmentIds));
                     command.ExecuteNonQuery();
                 }
-                return J();
+                return JoinedAppointmentIds();
             }
             catch (Exception ex)
             {
                 Monitoring.Log("UODPZKYPGPVIIRVEBVAUIZLPSCXE" + ex);
-                return E("JPKUGQRKEFATRTT", source, ex.ToString());
+                return FailureText("JPKUGQRKEFATRTT", source, ex.ToString());
             }
             finally
             {
@@ -253,7 +253,7 @@ namespace A
         /// this.agendaManagerInfo.User.Name unguarded, so both must be non-null or this method itself throws inside
         /// a catch.
         /// </summary>
-        private string E(string message, string source, string detail)
+        private string FailureText(string message, string source, string detail)
         {
             StringBuilder builder = new StringBuilder();
             builder.AppendLine("PBXWQKCNDLRTMVZ");

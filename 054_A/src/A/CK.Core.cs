@@ -40,23 +40,23 @@ namespace A
         private void AppointmentsMemberPage(IHttpRequest request, bool showIndex, AppointmentsMember member, SortedDictionary<string, string> parameters) { HandleRequest(request, showIndex, member, parameters); }
 
         /// <summary>A member's description (title) and mailbox (text), JavaScript-escaped when asked.</summary>
-        private string A(string memberId, bool escape)
+        private string MemberDescription(string memberId, bool escape)
         {
             AppointmentsMember member = _admin.GetAppointmentsMember(memberId);
             string text = member == null ? memberId : member.Description;
             return escape ? Microsoft.JScript.GlobalObject.escape(text) : text;
         }
-        private string B(string memberId, bool escape)
+        private string MemberMailbox(string memberId, bool escape)
         {
             AppointmentsMember member = _admin.GetAppointmentsMember(memberId);
             string text = member == null ? memberId : member.MailboxId;
             return escape ? Microsoft.JScript.GlobalObject.escape(text) : text;
         }
-        private string C(string memberId) { return A(memberId, false); }
-        private string D(string memberId) { return B(memberId, false); }
+        private string MemberDescription(string memberId) { return MemberDescription(memberId, false); }
+        private string MemberMailbox(string memberId) { return MemberMailbox(memberId, false); }
 
         /// <summary>The answer of a request action (N, O) that succeeded: the appointments it was about.</summary>
-        private string J()
+        private string JoinedAppointmentIds()
         {
             return string.Join(listSeparator.ToString(), agendaManagerInfo.System.AppointmentIds);
         }

@@ -233,12 +233,12 @@ namespace A
 							if (String.IsNullOrEmpty(r["MAppointmentCategory"].ToString()))
 							{
 								sbRetour.AppendFormat("RequestType:[u].[MAppointmentCategory]:[<div class='{0}'> <div class='appt-category'>]\n", sRowClass);
-								sbRetour.AppendFormat("RequestType:[u].[MAppointmentCategory]:[<span id='{2}' title='{0}'>{1}</span>]\n", C(r["MPERSONID"].ToString()), D(r["MPERSONID"].ToString()), r["MPERSONID"].ToString());
+								sbRetour.AppendFormat("RequestType:[u].[MAppointmentCategory]:[<span id='{2}' title='{0}'>{1}</span>]\n", MemberDescription(r["MPERSONID"].ToString()), MemberMailbox(r["MPERSONID"].ToString()), r["MPERSONID"].ToString());
 							}
 							else
 							{
 								sbRetour.AppendFormat("RequestType:[u].[MAppointmentCategory]:[<div class='{0}'> <div class='appt-category'>]\n", sRowClass);
-								sbRetour.AppendFormat("RequestType:[u].[MAppointmentCategory]:[<span id='{2}' title='{0}'>{1}</span>]\n", this.A(r["MPERSONID"].ToString(), false), B(r["MPERSONID"].ToString(), false), r["MPERSONID"].ToString());
+								sbRetour.AppendFormat("RequestType:[u].[MAppointmentCategory]:[<span id='{2}' title='{0}'>{1}</span>]\n", this.MemberDescription(r["MPERSONID"].ToString(), false), MemberMailbox(r["MPERSONID"].ToString(), false), r["MPERSONID"].ToString());
 							}
 
 							string sValue = r["MCAMPAIGNNAME"].ToString();
@@ -446,17 +446,17 @@ namespace A
 			{
 				if (agendaManagerInfo.System.AppointmentIds.Length == 0)
 				{
-					return E("Nothing to Load", compareString, "");
+					return FailureText("Nothing to Load", compareString, "");
 				}
 
 				if (agendaManagerInfo.Context == null)
 				{
-					return E("Nothing to Load", compareString, "");
+					return FailureText("Nothing to Load", compareString, "");
 				}
 
 				if (agendaManagerInfo.Member == null)
 				{
-					return E("Nothing to Load", compareString, "");
+					return FailureText("Nothing to Load", compareString, "");
 				}
 
 				cnn = connectionProperties.CreateConnectionNoInitialCatalog(agendaManagerInfo.Context.Id);
@@ -471,7 +471,7 @@ namespace A
 				cmd.CommandText = "[Dsp.Appointment.Select.SingleItem_store]";
 
 				// Only the first id is loaded; any further ids are ignored here. If the procedure
-				// returns no row, the result is an empty string rather than the E(...) message.
+				// returns no row, the result is an empty string rather than the FailureText(...) message.
 				SqlParameter paramAppointmentId = cmd.Parameters.AddWithValue("@AppointmentId", agendaManagerInfo.System.AppointmentIds[0]);
 
 				SqlDataReader r = cmd.ExecuteReader();
@@ -608,7 +608,7 @@ namespace A
 			{
 				Monitoring.Log("LoadAppointment Error: " + ex);
 
-				return E("Nothing to Load", compareString, ex.ToString());
+				return FailureText("Nothing to Load", compareString, ex.ToString());
 			}
 			finally
 			{
@@ -641,21 +641,21 @@ namespace A
 			{
 				if (agendaManagerInfo.System.AppointmentIds.Length == 0)
 				{
-					return E("Nothing to Load", compareString, "");
+					return FailureText("Nothing to Load", compareString, "");
 				}
 
 				if (agendaManagerInfo.Context == null)
 				{
-					return E("Nothing to Load", compareString, "");
+					return FailureText("Nothing to Load", compareString, "");
 				}
 
 				if (agendaManagerInfo.Member == null)
 				{
-					return E("Nothing to Load", compareString, "");
+					return FailureText("Nothing to Load", compareString, "");
 				}
 
 				// These checks run before any output, so an empty or incomplete request gets only
-				// the E(...) message.
+				// the FailureText(...) message.
 				sbRetour.Append("//----Begin of LoadAppointments\n");
 
 				// The plural "s" is added only for more than one id. For 3 ids this gives
@@ -772,7 +772,7 @@ namespace A
 			{
 				Monitoring.Log("LoadAppointment Error: " + ex);
 
-				return E("Nothing to Load", compareString, ex.ToString());
+				return FailureText("Nothing to Load", compareString, ex.ToString());
 			}
 			finally
 			{

@@ -508,10 +508,10 @@ namespace A
                 "script-src 'self' 'unsafe-inline';" +
                 "style-src 'self'  'unsafe-inline';");
 
-            B.Response.SendText(this.A(A), "text/html");
+            B.Response.SendText(this.Build(A), "text/html");
         }
 
-        private string A(string A)
+        private string Build(string A)
         {
             string sResult = A;
             string _content = string.Empty;

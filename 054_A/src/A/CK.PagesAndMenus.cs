@@ -40,7 +40,7 @@ namespace A
             return sbEncoded.ToString();
         }
 
-        private void G(IHttpRequest A, bool B, AppointmentsMember C, SortedDictionary<string, string> D)
+        private void G(IHttpRequest request, bool showIndex, AppointmentsMember member, SortedDictionary<string, string> parameters)
         {
             // Build a table of requested data
             StringBuilder adData = new StringBuilder();
@@ -54,27 +54,27 @@ namespace A
 
             try
             {
-                if (D.ContainsKey("appointment")) { auId = D["appointment"]; }
+                if (parameters.ContainsKey("appointment")) { auId = parameters["appointment"]; }
 
-                if (D.ContainsKey("context"))
+                if (parameters.ContainsKey("context"))
                 {
-                    asContext = _admin.GetAppointmentsContext(D["context"]);
+                    asContext = _admin.GetAppointmentsContext(parameters["context"]);
                 }
-                if (D.ContainsKey("member"))
+                if (parameters.ContainsKey("member"))
                 {
-                    atMember = _admin.GetAppointmentsMember(D["member"]);
+                    atMember = _admin.GetAppointmentsMember(parameters["member"]);
                 }
 
                 if (asContext == null || atMember == null)
                 {
-                    A.Reject(400, "Parameters \"Context\" and \"Member\" are missing.");
+                    request.Reject(400, "Parameters \"Context\" and \"Member\" are missing.");
                     return;
                 }
             }
             catch (Exception ex)
             {
                 Monitoring.Log("Timeslot/appointmentData: Parameter initializing failed. " + ex);
-                A.Reject(500, "ERROR");
+                request.Reject(500, "ERROR");
             }
 
             #endregion
@@ -113,17 +113,17 @@ namespace A
                 adData.AppendLine(@"}}");
                 adData.AppendLine();
 
-                A.Response.SendText(adData.ToString(), "text/html");
+                request.Response.SendText(adData.ToString(), "text/html");
             }
             catch (Exception ex)
             {
                 Monitoring.Log("Action/tables: Failed. " + ex);
                 adData = adData.AppendLine("alert('No Data');");
-                A.Response.SendText(adData.ToString(), "text/html");
+                request.Response.SendText(adData.ToString(), "text/html");
             }
         }
 
-        private void H(IHttpRequest A, bool B, AppointmentsMember C, SortedDictionary<string, string> D)
+        private void H(IHttpRequest request, bool showIndex, AppointmentsMember member, SortedDictionary<string, string> parameters)
         {
             // Build a table of requested data
             StringBuilder atData = new StringBuilder();
@@ -135,36 +135,36 @@ namespace A
 
             try
             {
-                if (D == null)
+                if (parameters == null)
                 {
-                    A.Reject(404, "Parameters are empty!");
+                    request.Reject(404, "Parameters are empty!");
                 }
 
                 #region Member
 
                 try
                 {
-                    if (C == null)
+                    if (member == null)
                     {
-                        if (D.ContainsKey("member"))
+                        if (parameters.ContainsKey("member"))
                         {
-                            C = _admin.GetAppointmentsMember(D["member"]);
+                            member = _admin.GetAppointmentsMember(parameters["member"]);
 
-                            if (C == null)
+                            if (member == null)
                             {
-                                A.Reject(404, "Member not found!");
+                                request.Reject(404, "Member not found!");
                             }
                         }
                         else
                         {
-                            A.Reject(404, "Member is empty!");
+                            request.Reject(404, "Member is empty!");
                         }
                     }
                 }
                 catch (Exception ex)
                 {
                     Monitoring.Log("Action/Delete. Parameter member: " + ex);
-                    A.Reject(404, "Member is empty!");
+                    request.Reject(404, "Member is empty!");
                 }
 
                 #endregion
@@ -173,23 +173,23 @@ namespace A
 
                 try
                 {
-                    if (D.ContainsKey("context"))
+                    if (parameters.ContainsKey("context"))
                     {
-                        asContext = _admin.GetAppointmentsContext(D["context"]);
+                        asContext = _admin.GetAppointmentsContext(parameters["context"]);
                         if (asContext == null)
                         {
-                            A.Reject(404, "Parameter \"Context\" is empty!");
+                            request.Reject(404, "Parameter \"Context\" is empty!");
                         }
                     }
                     else
                     {
-                        A.Reject(404, "Parameter \"Context\" not found!");
+                        request.Reject(404, "Parameter \"Context\" not found!");
                     }
                 }
                 catch (Exception ex)
                 {
                     Monitoring.Log("Action/Delete. Context: " + ex);
-                    A.Reject(404, "Context is empty!");
+                    request.Reject(404, "Context is empty!");
                 }
 
                 #endregion
@@ -198,23 +198,23 @@ namespace A
 
                 try
                 {
-                    if (D.ContainsKey("appointment"))
+                    if (parameters.ContainsKey("appointment"))
                     {
-                        auAppointmentId = D["appointment"];
+                        auAppointmentId = parameters["appointment"];
                         if (auAppointmentId == null)
                         {
-                            A.Reject(404, "Parameter \"Context\" is empty!");
+                            request.Reject(404, "Parameter \"Context\" is empty!");
                         }
                     }
                     else
                     {
-                        A.Reject(404, "Parameter \"Appointment\" not found!");
+                        request.Reject(404, "Parameter \"Appointment\" not found!");
                     }
                 }
                 catch (Exception ex)
                 {
                     Monitoring.Log("Action/Delete. Appointment: " + ex);
-                    A.Reject(404, "Member is empty!");
+                    request.Reject(404, "Member is empty!");
                 }
 
                 #endregion
@@ -222,7 +222,7 @@ namespace A
             catch (Exception ex)
             {
                 Monitoring.Log("Action/Delete. Parameters: " + ex);
-                A.Reject(404, "Parameters are wrong.");
+                request.Reject(404, "Parameters are wrong.");
             }
 
 
@@ -261,26 +261,26 @@ namespace A
 
                 atData.AppendLine(@"   AppData.Update = true; ");
                 atData.AppendLine();
-                atData.AppendFormat(@"   setTimeout({2}location.href = '?appointment=&context={0}&member={1}';{2},150); ", asContext.Id, C.Id, '"');
+                atData.AppendFormat(@"   setTimeout({2}location.href = '?appointment=&context={0}&member={1}';{2},150); ", asContext.Id, member.Id, '"');
                 atData.AppendLine();
                 atData.AppendLine();
                 atData.AppendLine();
 
-                A.Response.SendText(atData.ToString(), "text/html");
+                request.Response.SendText(atData.ToString(), "text/html");
             }
             catch (Exception ex)
             {
                 Monitoring.Log("Action/Delete Appointment " + ex);
-                A.Reject(500, "Appointment could not be deleted.");
+                request.Reject(500, "Appointment could not be deleted.");
 
                 atData.AppendLine();
                 atData.AppendLine();
-                atData.AppendFormat(@"   setTimeout({2}location.href = '?appointment=&context={0}&member={1}';{2},150); ", asContext.Id, C.Id, '"');
+                atData.AppendFormat(@"   setTimeout({2}location.href = '?appointment=&context={0}&member={1}';{2},150); ", asContext.Id, member.Id, '"');
                 atData.AppendLine();
                 atData.AppendLine();
                 atData.AppendLine();
 
-                A.Response.SendText(atData.ToString(), "text/html");
+                request.Response.SendText(atData.ToString(), "text/html");
             }
             finally //Sluit connection
             {
@@ -289,37 +289,37 @@ namespace A
 
         }
 
-        private void I(IHttpRequest A, bool B, AppointmentsMember C, SortedDictionary<string, string> D)
+        private void I(IHttpRequest request, bool showIndex, AppointmentsMember member, SortedDictionary<string, string> parameters)
         {
             // Build a table of requested data
             StringBuilder atData = new StringBuilder();
 
             atData.AppendLine(@"<div class='c_NTCRQXEA'/>");
 
-            if (null == C && B)
+            if (null == member && showIndex)
             {
                 // Look for all members
-                A.Response.SendText(@"No context");
+                request.Response.SendText(@"No context");
                 foreach (AppointmentsContext asContext in _admin.AppointmentsContexts)
                 {
-                    A.Response.SendText(" - " + asContext.Description);
+                    request.Response.SendText(" - " + asContext.Description);
                 }
                 return;
             }
 
-            SqlConnection sqlcTarget = connectionProperties.CreateConnectionNoInitialCatalog(C.Context);
+            SqlConnection sqlcTarget = connectionProperties.CreateConnectionNoInitialCatalog(member.Context);
             sqlcTarget.MonitorConnection();
             sqlcTarget.Open();
 
             try
             {
-                sqlcTarget.ChangeDatabase(connectionProperties.GetInitialCatalog(C.Context));
+                sqlcTarget.ChangeDatabase(connectionProperties.GetInitialCatalog(member.Context));
 
                 SqlCommand cmd = sqlcTarget.CreateCommand();
                 cmd.CommandType = System.Data.CommandType.StoredProcedure;
                 cmd.CommandText = "AgendaPlanning_ListToBeFollowUps";
 
-                SqlParameter prId = cmd.Parameters.AddWithValue("@id", C.Id);
+                SqlParameter prId = cmd.Parameters.AddWithValue("@id", member.Id);
 
                 using (SqlDataReader SDr = cmd.ExecuteReader())
                 {
@@ -347,43 +347,43 @@ namespace A
 
             atData = atData.AppendLine(@"</div>");
 
-            A.Response.SendText(atData.ToString(), "text/html");
+            request.Response.SendText(atData.ToString(), "text/html");
         }
 
         #endregion
 
         #region VSA4Seat Methods and Properties
 
-        private void A(string A, IHttpRequest B, bool C, AppointmentsMember D, SortedDictionary<string, string> E)
+        private void A(string input, IHttpRequest request, bool showIndex, AppointmentsMember member, SortedDictionary<string, string> parameters)
         {
             agendaManagerInfo = new AgendaManagerInfo();
 
             try
             {
-                if (E.ContainsKey("context"))
+                if (parameters.ContainsKey("context"))
                 {
-                    agendaManagerInfo.Context = _admin.GetAppointmentsContext(E["context"]);
+                    agendaManagerInfo.Context = _admin.GetAppointmentsContext(parameters["context"]);
                 }
 
-                if (E.ContainsKey("member"))
+                if (parameters.ContainsKey("member"))
                 {
-                    agendaManagerInfo.Member = _admin.GetAppointmentsMember(E["member"]);
+                    agendaManagerInfo.Member = _admin.GetAppointmentsMember(parameters["member"]);
                 }
 
-                if (E.ContainsKey("appointment"))
+                if (parameters.ContainsKey("appointment"))
                 {
                     try
                     {
-                        agendaManagerInfo.System.AppointmentIds = new string[] { E["appointment"] };
+                        agendaManagerInfo.System.AppointmentIds = new string[] { parameters["appointment"] };
                     }
                     catch { }
                 }
 
-                if (E.ContainsKey("Appointments"))
+                if (parameters.ContainsKey("Appointments"))
                 {
                     try
                     {
-                        agendaManagerInfo.System.AppointmentIds = E["Appointments"].Split(new char[] { listSeparator });
+                        agendaManagerInfo.System.AppointmentIds = parameters["Appointments"].Split(new char[] { listSeparator });
                     }
                     catch { }
                 }
@@ -392,7 +392,7 @@ namespace A
 
             
 
-            agendaManagerInfo.System.UrlCommands = E;
+            agendaManagerInfo.System.UrlCommands = parameters;
 
             if (agendaManagerInfo.System.UrlCommands == null) { agendaManagerInfo.System.UrlCommands = new SortedDictionary<string, string>(); }
             if (!agendaManagerInfo.System.UrlCommands.ContainsKey("Action"))
@@ -443,7 +443,7 @@ namespace A
                 agendaManagerInfo.System.SelectionToDate = dtDateTime.Date.AddDays(1);
             }
 
-            agendaManagerInfo.User.IsAdmin = C;
+            agendaManagerInfo.User.IsAdmin = showIndex;
 
             if (agendaManagerInfo.Context == null)
             {
@@ -451,20 +451,20 @@ namespace A
                 {
                     if (agendaManagerInfo.Member == null)
                     {
-                        agendaManagerInfo.Member = D;
-                        agendaManagerInfo.Context = _admin.GetAppointmentsContext(D.Context);
+                        agendaManagerInfo.Member = member;
+                        agendaManagerInfo.Context = _admin.GetAppointmentsContext(member.Context);
                     }
                     else
                     {
                         // Same context as member
-                        agendaManagerInfo.Context = _admin.GetAppointmentsContext(D.Context);
+                        agendaManagerInfo.Context = _admin.GetAppointmentsContext(member.Context);
                     }
                 }
             }
 
             // Get current user
             string CurrentLocation = agendaManagerInfo.System.BaseLocation;
-            if (B.Session.ContainsKey("User")) { agendaManagerInfo.User.Name = B.Session["User"].ToString(); }
+            if (request.Session.ContainsKey("User")) { agendaManagerInfo.User.Name = request.Session["User"].ToString(); }
 
 
             // Create complete URL
@@ -488,32 +488,32 @@ namespace A
             agendaManagerInfo.System.CurrentLocation = CurrentLocation;
         }
 
-        private void B(string A, IHttpRequest B, bool C, AppointmentsMember D, SortedDictionary<string, string> E)
+        private void B(string input, IHttpRequest request, bool showIndex, AppointmentsMember member, SortedDictionary<string, string> parameters)
         {
             // Dispatch Agenda parameters to Appointment/plugin & build a context menu structure
 
-            this.A(A, B, C, D, E);
+            this.A(input, request, showIndex, member, parameters);
 
             string epoch;
 
             DateTime dtUTCNow = DateTime.UtcNow;
             epoch = dtUTCNow.ToString("r");//Sat, 29 Oct 1994 19:43:31 GMT
 
-            B.Response.Headers.Add("Date", epoch);
-            B.Response.Headers.Add("Cache-Control", "no-cache, no-store, must-revalidate");
-            B.Response.Headers.Add("Expires", epoch);
-            B.Response.Headers.Add("Content-Security-Policy",
+            request.Response.Headers.Add("Date", epoch);
+            request.Response.Headers.Add("Cache-Control", "no-cache, no-store, must-revalidate");
+            request.Response.Headers.Add("Expires", epoch);
+            request.Response.Headers.Add("Content-Security-Policy",
                 "default-src 'self';" +
                 "img-src 'self'; media-src 'self';" +
                 "script-src 'self' 'unsafe-inline';" +
                 "style-src 'self'  'unsafe-inline';");
 
-            B.Response.SendText(this.Build(A), "text/html");
+            request.Response.SendText(this.Build(input), "text/html");
         }
 
-        private string Build(string A)
+        private string Build(string input)
         {
-            string sResult = A;
+            string sResult = input;
             string _content = string.Empty;
 
             // Build dynamic content i.e. menus han list
@@ -562,13 +562,13 @@ namespace A
             return sbResult.ToString();
         }
 
-        private string MemberMenu(string A)
+        private string MemberMenu(string context)
         {
             StringBuilder sbResult = new StringBuilder();
 
             try
             {
-                string letContext = (!string.IsNullOrEmpty(A) ? A : string.Empty);
+                string letContext = (!string.IsNullOrEmpty(context) ? context : string.Empty);
 
                 sbResult.AppendFormat("<h1 id='{0}' class=\"menuMembers\">Appointments</h1>", letContext);
                 sbResult.Append("<div class=\"menu menuItem\">");
@@ -608,18 +608,18 @@ namespace A
             return sbResult.ToString();
         }
 
-        private string Tabs(string A)
+        private string Tabs(string context)
         {
-            return Tabs(A, true);
+            return Tabs(context, true);
         }
 
-        private string Tabs(string A, bool _isDefaultProperty)
+        private string Tabs(string context, bool _isDefaultProperty)
         {
             StringBuilder sbResult = new StringBuilder();
 
             try
             {
-                string letContext = (!string.IsNullOrEmpty(A) ? A : string.Empty);
+                string letContext = (!string.IsNullOrEmpty(context) ? context : string.Empty);
                 bool bDefault = _isDefaultProperty;
 
                 try
@@ -663,18 +663,18 @@ namespace A
             return sbResult.ToString();
         }
 
-        private string MemberTabs(string A)
+        private string MemberTabs(string context)
         {
-            return MemberTabs(A, true);
+            return MemberTabs(context, true);
         }
 
-        private string MemberTabs(string A, bool _isDefaultProperty)
+        private string MemberTabs(string context, bool _isDefaultProperty)
         {
             StringBuilder sbResult = new StringBuilder();
 
             try
             {
-                string letContext = (!string.IsNullOrEmpty(A) ? A : string.Empty);
+                string letContext = (!string.IsNullOrEmpty(context) ? context : string.Empty);
                 bool bDefault = _isDefaultProperty;
 
                 try

@@ -40,7 +40,7 @@ namespace A
             return sbEncoded.ToString();
         }
 
-        private void G(IHttpRequest request, bool showIndex, AppointmentsMember member, SortedDictionary<string, string> parameters)
+        private void SendAppointmentData(IHttpRequest request, bool showIndex, AppointmentsMember member, SortedDictionary<string, string> parameters)
         {
             // Build a table of requested data
             StringBuilder adData = new StringBuilder();
@@ -123,7 +123,7 @@ namespace A
             }
         }
 
-        private void H(IHttpRequest request, bool showIndex, AppointmentsMember member, SortedDictionary<string, string> parameters)
+        private void SendDeleteAppointment(IHttpRequest request, bool showIndex, AppointmentsMember member, SortedDictionary<string, string> parameters)
         {
             // Build a table of requested data
             StringBuilder atData = new StringBuilder();
@@ -289,7 +289,7 @@ namespace A
 
         }
 
-        private void I(IHttpRequest request, bool showIndex, AppointmentsMember member, SortedDictionary<string, string> parameters)
+        private void SendFollowUps(IHttpRequest request, bool showIndex, AppointmentsMember member, SortedDictionary<string, string> parameters)
         {
             // Build a table of requested data
             StringBuilder atData = new StringBuilder();
@@ -354,7 +354,7 @@ namespace A
 
         #region VSA4Seat Methods and Properties
 
-        private void A(string input, IHttpRequest request, bool showIndex, AppointmentsMember member, SortedDictionary<string, string> parameters)
+        private void ReadRequestContext(string input, IHttpRequest request, bool showIndex, AppointmentsMember member, SortedDictionary<string, string> parameters)
         {
             agendaManagerInfo = new AgendaManagerInfo();
 
@@ -488,11 +488,11 @@ namespace A
             agendaManagerInfo.System.CurrentLocation = CurrentLocation;
         }
 
-        private void B(string input, IHttpRequest request, bool showIndex, AppointmentsMember member, SortedDictionary<string, string> parameters)
+        private void SendTemplatePage(string input, IHttpRequest request, bool showIndex, AppointmentsMember member, SortedDictionary<string, string> parameters)
         {
             // Dispatch Agenda parameters to Appointment/plugin & build a context menu structure
 
-            this.A(input, request, showIndex, member, parameters);
+            this.ReadRequestContext(input, request, showIndex, member, parameters);
 
             string epoch;
 

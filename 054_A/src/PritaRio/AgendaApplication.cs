@@ -151,7 +151,7 @@ namespace A
 			if (File.Exists(filePath) && (filePath.ToLower().EndsWith(".nxp") || filePath.ToLower().EndsWith(".htm")))
 			{
 				string input = File.ReadAllText(filePath);
-				this.B(input, request, showIndex, member, parameters);
+				this.SendTemplatePage(input, request, showIndex, member, parameters);
 				return;
 			}
 			if (str.Equals("/", StringComparison.OrdinalIgnoreCase))
@@ -185,12 +185,12 @@ namespace A
 						}
 						if (parameters["task"].Equals("criteria", StringComparison.OrdinalIgnoreCase))
 						{
-							this.G(request, showIndex, member, parameters);
+							this.SendAppointmentData(request, showIndex, member, parameters);
 							return;
 						}
 						if (parameters["task"].Equals("shortcutssp", StringComparison.OrdinalIgnoreCase))
 						{
-							this.H(request, showIndex, member, parameters);
+							this.SendDeleteAppointment(request, showIndex, member, parameters);
 							return;
 						}
 						if (parameters["task"].Equals("groups", StringComparison.OrdinalIgnoreCase))
@@ -233,7 +233,7 @@ namespace A
 			{
 				if (str.Equals("/DesktopRegistration", StringComparison.OrdinalIgnoreCase))
 				{
-					this.I(request, showIndex, member, parameters);
+					this.SendFollowUps(request, showIndex, member, parameters);
 				}
 				else
 				{

@@ -16,7 +16,7 @@ namespace A
     /// The agenda server is one class in three renderings: CK (CK*.cs, obfuscated names), the
     /// request routing of ApplicationClient.cs and the pages of AgendaApplication.cs. The fields
     /// are those AgendaApplication.cs declares; the other renderings reach them under their own
-    /// names here, as they reach the same methods under other names.
+    /// names here, as they reach HandleRequest as AppointmentsMemberPage.
     /// </summary>
     partial class CK
     {

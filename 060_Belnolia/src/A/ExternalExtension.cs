@@ -57,9 +57,9 @@ namespace A
     class ConversationTrackingExtension :
             ExtensionFunctionBase
     {
-            Belnolia.Applications.ChatApp.DI owner;
+            Belnolia.Applications.ChatApp.AgentExtensionLink owner;
             private ConversationTrackingExtension() : base("ExternalExtension1") { }
-            internal ConversationTrackingExtension(Belnolia.Applications.ChatApp.DI owner)
+            internal ConversationTrackingExtension(Belnolia.Applications.ChatApp.AgentExtensionLink owner)
                 : this()
             {
                 this.owner = owner;
@@ -86,13 +86,13 @@ namespace A
                 // recording one.
                 if (conversation == null)
                 {
-                    lock (BI.A)
+                    lock (ConversationView.Views)
                     {
-                        for (int index = 0; index < BI.A.Count; ++index)
+                        for (int index = 0; index < ConversationView.Views.Count; ++index)
                         {
-                            if (BI.A[index].b == agentInfo.AgentID)
+                            if (ConversationView.Views[index].AgentId == agentInfo.AgentID)
                             {
-                                BI.A.RemoveAt(index);
+                                ConversationView.Views.RemoveAt(index);
                                 // The add path below keeps at most one entry per agent, so
                                 // stopping at the first match is enough.
                                 break;
@@ -102,13 +102,13 @@ namespace A
                     return null;
                 }
                 bool found = false;
-                lock (BI.A)
+                lock (ConversationView.Views)
                 {
-                    for (int index = 0; index < BI.A.Count; ++index)
+                    for (int index = 0; index < ConversationView.Views.Count; ++index)
                     {
-                        if (BI.A[index].b == agentInfo.AgentID)
+                        if (ConversationView.Views[index].AgentId == agentInfo.AgentID)
                         {
-                            BI.A[index].C = conversationId;
+                            ConversationView.Views[index].ConversationId = conversationId;
                             found = true;
                             break;
                         }
@@ -117,8 +117,8 @@ namespace A
                     // agent from both adding.
                     if (!found)
                     {
-                        // SessionID is set only here; later calls for the agent change only C.
-                        BI.A.Add(new BI() { b = agentInfo.AgentID, B = agentInfo.SessionID, C = conversationId });
+                        // SessionID is set only here; later calls for the agent change only ConversationId.
+                        ConversationView.Views.Add(new ConversationView() { AgentId = agentInfo.AgentID, SessionId = agentInfo.SessionID, ConversationId = conversationId });
                     }
                 }
                 return null;

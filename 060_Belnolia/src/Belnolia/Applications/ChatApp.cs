@@ -16,11 +16,11 @@ namespace Belnolia.Applications
     /// </summary>
     public class ChatApp : BaseApplication
     {
-        private readonly DI m_Info;
+        private readonly AgentExtensionLink m_Info;
 
         public ChatApp(IDomain domain, HttpDomainSettings domainSettings)
         {
-            m_Info = new DI(this);
+            m_Info = new AgentExtensionLink(this);
         }
 
         public override bool Load(string appID, IApplicationDefinition appDefinition)
@@ -56,10 +56,10 @@ namespace Belnolia.Applications
             sb.Append("waiting=").AppendLine(conversation.IsWaiting.ToString());
             foreach (var member in conversation.Members)
                 sb.Append("member=").AppendLine(member.DisplayName);
-            lock (A.BI.A)
+            lock (A.ConversationView.Views)
             {
-                foreach (var view in A.BI.A.Where(v => v.C == conversation.ConversationId))
-                    sb.Append("agent=").AppendLine(view.b);
+                foreach (var view in A.ConversationView.Views.Where(v => v.ConversationId == conversation.ConversationId))
+                    sb.Append("agent=").AppendLine(view.AgentId);
             }
             request.Response.SendText(sb.ToString());
         }
@@ -67,12 +67,12 @@ namespace Belnolia.Applications
         /// <summary>
         /// The chat server's side of the agent session manager: the extension function it registers.
         /// </summary>
-        internal class DI
+        internal class AgentExtensionLink
         {
             private readonly ChatApp m_App;
             private readonly IExtensionFunction m_Extension;
 
-            internal DI(ChatApp app)
+            internal AgentExtensionLink(ChatApp app)
             {
                 m_App = app;
                 m_Extension = new A.ConversationTrackingExtension(this);
@@ -108,15 +108,15 @@ namespace Belnolia.Applications
 namespace A
 {
     /// <summary>
-    /// The conversation an agent's client shows (ExternalExtension1): agent id (b), its session (B),
-    /// conversation id (C). A holds one entry per agent; lock it to use it.
+    /// The conversation an agent's client shows (ExternalExtension1): agent id, its session,
+    /// conversation id. Views holds one entry per agent; lock it to use it.
     /// </summary>
-    class BI
+    class ConversationView
     {
-        internal static readonly System.Collections.Generic.List<BI> A = new System.Collections.Generic.List<BI>();
+        internal static readonly System.Collections.Generic.List<ConversationView> Views = new System.Collections.Generic.List<ConversationView>();
 
-        internal string b;
-        internal string B;
-        internal string C;
+        internal string AgentId;
+        internal string SessionId;
+        internal string ConversationId;
     }
 }

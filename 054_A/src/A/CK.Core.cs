@@ -14,8 +14,8 @@ namespace A
 {
     /// <summary>
     /// The agenda server is one class in three renderings: CK (CK*.cs, obfuscated names), the
-    /// request routing of ApplicationClient.cs and the pages of AgendaApplication.cs. The fields
-    /// are those AgendaApplication.cs declares; the other renderings reach them under their own
+    /// request routing of CK.RequestRouting.cs and the pages of CK.FieldsAndPages.cs. The fields
+    /// are those CK.FieldsAndPages.cs declares; the other renderings reach them under their own
     /// names here, as they reach HandleRequest as AppointmentsMemberPage.
     /// </summary>
     partial class CK

@@ -124,7 +124,7 @@ namespace Belnolia.Applications
                     }
                     // Elapsed progress time is rounded to the nearest whole second by adding 500
                     // ms before the integer division, so 2499 ms reports 2 and 2500 ms reports 3.
-                    request.Session.AddEvent(new AgentProgressEvent(CommandCodes.Extend.ToString(), cinfo.ProgressDescription, (int)((DateTime.Now.Subtract(cinfo.ProgressStartTime).TotalMilliseconds + 500) / 1000), (int)cinfo.ProgressMaxValue, (string)cinfo.ProgressUnits));
+                    request.Session.AddEvent(new AgentProgressEvent(CommandCodes.Extend.ToString(), cinfo.ProgressDescription, (int)((DateTime.Now.Subtract(cinfo.ProgressStartTime).TotalMilliseconds + 500) / 1000), cinfo.ProgressMaxValue, cinfo.ProgressUnits));
                 }
                 else
                 {

@@ -112,8 +112,8 @@ namespace Belnolia.Applications
                             if ((agent.Roles & ClientRoles.Supervisor) != ClientRoles.Supervisor)
                             {
                                 EnableAction(identifiedSession, CommandCodes.VoiceRecord, false, false);
-                                EnableAction(identifiedSession, CommandCodes.ForbidRecording, RecordingForbiddenAllowed(cInfo, agent), (RecordingAuthorizationMode)cInfo.RecordingForbidden == RecordingAuthorizationMode.Cancelled);
-                                EnableAction(identifiedSession, CommandCodes.SuspendRecording, RecordingSuspendedAllowed(cInfo, agent), (RecordingAuthorizationMode)cInfo.RecordingForbidden == RecordingAuthorizationMode.Suspended);
+                                EnableAction(identifiedSession, CommandCodes.ForbidRecording, RecordingForbiddenAllowed(cInfo, agent), cInfo.RecordingForbidden == RecordingAuthorizationMode.Cancelled);
+                                EnableAction(identifiedSession, CommandCodes.SuspendRecording, RecordingSuspendedAllowed(cInfo, agent), cInfo.RecordingForbidden == RecordingAuthorizationMode.Suspended);
                             }
                         }
                     }
@@ -394,8 +394,8 @@ namespace Belnolia.Applications
                     {
                         cInfo.IsRecording = true;
                         EnableAction(session, CommandCodes.VoiceRecord, AgentRecordingAllowed(cInfo, agent), AgentRecordingFeedback(cInfo, agent));
-                        EnableAction(session, CommandCodes.ForbidRecording, RecordingForbiddenAllowed(cInfo, agent), (RecordingAuthorizationMode)cInfo.RecordingForbidden == RecordingAuthorizationMode.Cancelled);
-                        EnableAction(session, CommandCodes.SuspendRecording, RecordingSuspendedAllowed(cInfo, agent), (RecordingAuthorizationMode)cInfo.RecordingForbidden == RecordingAuthorizationMode.Suspended);
+                        EnableAction(session, CommandCodes.ForbidRecording, RecordingForbiddenAllowed(cInfo, agent), cInfo.RecordingForbidden == RecordingAuthorizationMode.Cancelled);
+                        EnableAction(session, CommandCodes.SuspendRecording, RecordingSuspendedAllowed(cInfo, agent), cInfo.RecordingForbidden == RecordingAuthorizationMode.Suspended);
 
                         NotifySelectingSups(agent, cInfo, SupNotificationType.VoiceRecord);
 
@@ -409,7 +409,7 @@ namespace Belnolia.Applications
                             file = parms[0];
                             int.TryParse(parms[1], out max);
                         }
-                        session.AddEvent(new ContactRecordingStateEvent(cInfo.Id, true, (RecordingAuthorizationMode)cInfo.RecordingForbidden == RecordingAuthorizationMode.Suspended, (RecordingAuthorizationMode)cInfo.RecordingForbidden == RecordingAuthorizationMode.Cancelled, file, max));
+                        session.AddEvent(new ContactRecordingStateEvent(cInfo.Id, true, cInfo.RecordingForbidden == RecordingAuthorizationMode.Suspended, cInfo.RecordingForbidden == RecordingAuthorizationMode.Cancelled, file, max));
                     }
                 }
             }
@@ -436,13 +436,13 @@ namespace Belnolia.Applications
                     {
                         cInfo.IsRecording = false;
                         EnableAction(session, CommandCodes.VoiceRecord, AgentRecordingAllowed(cInfo, agent), AgentRecordingFeedback(cInfo, agent));
-                        EnableAction(session, CommandCodes.ForbidRecording, RecordingForbiddenAllowed(cInfo, agent), (RecordingAuthorizationMode)cInfo.RecordingForbidden == RecordingAuthorizationMode.Cancelled);
-                        EnableAction(session, CommandCodes.SuspendRecording, RecordingSuspendedAllowed(cInfo, agent), (RecordingAuthorizationMode)cInfo.RecordingForbidden == RecordingAuthorizationMode.Suspended);
+                        EnableAction(session, CommandCodes.ForbidRecording, RecordingForbiddenAllowed(cInfo, agent), cInfo.RecordingForbidden == RecordingAuthorizationMode.Cancelled);
+                        EnableAction(session, CommandCodes.SuspendRecording, RecordingSuspendedAllowed(cInfo, agent), cInfo.RecordingForbidden == RecordingAuthorizationMode.Suspended);
 
                         NotifySelectingSups(agent, cInfo, SupNotificationType.VoiceRecord);
 
                         // A stop is reported with an empty file and a zero maximum.
-                        session.AddEvent(new ContactRecordingStateEvent(cInfo.Id, false, (RecordingAuthorizationMode)cInfo.RecordingForbidden == RecordingAuthorizationMode.Suspended, (RecordingAuthorizationMode)cInfo.RecordingForbidden == RecordingAuthorizationMode.Cancelled, "", 0));
+                        session.AddEvent(new ContactRecordingStateEvent(cInfo.Id, false, cInfo.RecordingForbidden == RecordingAuthorizationMode.Suspended, cInfo.RecordingForbidden == RecordingAuthorizationMode.Cancelled, "", 0));
                     }
                 }
             }
@@ -533,8 +533,8 @@ namespace Belnolia.Applications
                     // contact was found.
                     if (cInfo != null)
                     {
-                        EnableAction(identifiedSession, CommandCodes.ForbidRecording, RecordingForbiddenAllowed(cInfo, agent), (RecordingAuthorizationMode)cInfo.RecordingForbidden == RecordingAuthorizationMode.Cancelled);
-                        EnableAction(identifiedSession, CommandCodes.SuspendRecording, RecordingSuspendedAllowed(cInfo, agent), (RecordingAuthorizationMode)cInfo.RecordingForbidden == RecordingAuthorizationMode.Suspended);
+                        EnableAction(identifiedSession, CommandCodes.ForbidRecording, RecordingForbiddenAllowed(cInfo, agent), cInfo.RecordingForbidden == RecordingAuthorizationMode.Cancelled);
+                        EnableAction(identifiedSession, CommandCodes.SuspendRecording, RecordingSuspendedAllowed(cInfo, agent), cInfo.RecordingForbidden == RecordingAuthorizationMode.Suspended);
                     }
                 }
                 SetAvailableVoice(identifiedSession, agent, agent.AvailableVoice);

@@ -92,7 +92,7 @@ namespace Belnolia.Applications
                                             // Only plugins whose capability flags overlap the mask
                                             // 14 are announced to supervisors. The icon bytes are
                                             // sent as Base64 and must not be null.
-                                            if (((int)p.Capabilities & 14) != 0)
+                                            if ((p.Capabilities & 14) != 0)
                                             {
                                                 session.AddEvent(new SupervisionEvent("Plugin_" + p.Id, new string[] { p.Id, p.Description,  Convert.ToBase64String(p.Icon) }));
                                             }
@@ -387,13 +387,13 @@ namespace Belnolia.Applications
                         string[] parts = dataValue as string[];
 
                         // Destination,
-                        string encodedDestination = Microsoft.JScript.GlobalObject.escape((string)parts[0]);
+                        string encodedDestination = Microsoft.JScript.GlobalObject.escape(parts[0]);
                         // cleaned destination,
-                        string encodedCleanedDestination = Microsoft.JScript.GlobalObject.escape((string)parts[1]);
+                        string encodedCleanedDestination = Microsoft.JScript.GlobalObject.escape(parts[1]);
                         // ContactDisplayId,
-                        string encodedContactDisplayId = Microsoft.JScript.GlobalObject.escape((string)parts[2]);
+                        string encodedContactDisplayId = Microsoft.JScript.GlobalObject.escape(parts[2]);
                         // DNIS
-                        string encodedDnis = Microsoft.JScript.GlobalObject.escape((string)parts[3]);
+                        string encodedDnis = Microsoft.JScript.GlobalObject.escape(parts[3]);
 
                         session.AddEvent(new AgentDialInfoEvent(encodedDestination + "," + encodedCleanedDestination + "," + encodedContactDisplayId + "," + encodedDnis));// dest, cleaned dest, contactDisplayId, dnis
                     }

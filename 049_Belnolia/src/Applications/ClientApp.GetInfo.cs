@@ -997,7 +997,7 @@ namespace Belnolia.Applications
 								Belnolia.Agenda.ScheduleItem[] items = schedule[dayStart, dayEnd.AddMilliseconds(1.0)];
 								if (items.Length != 0)
 								{
-									stringBuilder.Append("['").Append((long)(day.ToUniversalTime().Ticks - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).Ticks) / 10000L).Append("'");
+									stringBuilder.Append("['").Append((day.ToUniversalTime().Ticks - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).Ticks) / 10000L).Append("'");
 									for (int j = 0; j < items.Length; j++)
 									{
 										int state = 0;

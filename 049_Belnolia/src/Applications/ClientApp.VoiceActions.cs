@@ -382,7 +382,7 @@ namespace Belnolia.Applications
             string agentId = agent.AgentID;
             if (!String.IsNullOrEmpty(originator))
             {
-                Agent originatorAgent = ((Agent)m_AdminAccess.GetAgentByAccount(originator));
+                Agent originatorAgent = m_AdminAccess.GetAgentByAccount(originator);
                 if (originatorAgent != null)
                 {
                     agentId = originatorAgent.Id;

@@ -527,7 +527,7 @@ namespace A
 
                 sResult = sResult.Replace("<!-- |$OPEN_MENU$| -->", OpenedMenu());
                 sResult = sResult.Replace("<!-- |$CONFIGURATION$| -->", Configuration());
-                sResult = sResult.Replace("<!-- |$LEFT_MENUS$| -->", MemberMenu((string)null));
+                sResult = sResult.Replace("<!-- |$LEFT_MENUS$| -->", MemberMenu(null));
                 sResult = sResult.Replace("<!-- |$CONTEXT_MENUS$| -->", Menus());
                 _content = RetrieveInfo();
                 sResult = sResult.Replace("<!-- |$BELNOLIA_CONTENT$| -->", _content);
@@ -841,7 +841,7 @@ namespace A
                 sbResult.Append("<h2 class=\"menuitem opened\">Action</h2>");
                 sbResult.Append("<div class=\"menuitemContent\">");
                 sbResult.Append("<div>");
-                sbResult.AppendFormat("<li id='SHOW_INTERACTIONS' data-OPENING_DTM={0}", ((TimeSpan)(agendaManagerInfo.System.SelectionFromDate - epoch)).TotalMilliseconds);
+                sbResult.AppendFormat("<li id='SHOW_INTERACTIONS' data-OPENING_DTM={0}", (agendaManagerInfo.System.SelectionFromDate - epoch).TotalMilliseconds);
                 sbResult.AppendFormat(" data-context='{0}'", (agendaManagerInfo.Context == null ? "" : agendaManagerInfo.Context.Id));
                 sbResult.AppendFormat(" data-member='{0}' class=\"filterProject\">Toggle Contacts</li>", (agendaManagerInfo.Member != null ? agendaManagerInfo.Member.Id : ""));
                 sbResult.Append("</div>");

@@ -21,7 +21,7 @@ namespace A
     {
         #region Various requests
 
-        private string N()
+        private string StoreRequestedAppointment()
         {
             SqlConnection connection = null;
             string source = "ZQTNWKHRXMLPVDB";
@@ -192,7 +192,7 @@ namespace A
             }
         }
 
-        private string O()
+        private string DeleteRequestedAppointments()
         {
             SqlConnection connection = null;
             string source = "KWRNTHQZMXDLPVB";

@@ -55,7 +55,7 @@ namespace A
         private string MemberDescription(string memberId) { return MemberDescription(memberId, false); }
         private string MemberMailbox(string memberId) { return MemberMailbox(memberId, false); }
 
-        /// <summary>The answer of a request action (N, O) that succeeded: the appointments it was about.</summary>
+        /// <summary>The answer of a request action (StoreRequestedAppointment, DeleteRequestedAppointments) that succeeded: the appointments it was about.</summary>
         private string JoinedAppointmentIds()
         {
             return string.Join(listSeparator.ToString(), agendaManagerInfo.System.AppointmentIds);

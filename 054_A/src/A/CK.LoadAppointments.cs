@@ -71,11 +71,11 @@ namespace A
 				{
 					if (agendaManagerInfo.System.UrlCommands["Request"].ToLower() == "loadparticipant")
 					{
-						sbRetour.Append(LondParticipant());
+						sbRetour.Append(LoadParticipant());
 					}
 					else if (agendaManagerInfo.System.UrlCommands["Request"].ToLower() == "loadparticipantandskill")
 					{
-						sbRetour.Append(N());
+						sbRetour.Append(StoreRequestedAppointment());
 					}
 				}
 				else if (agendaManagerInfo.System.UrlCommands["RequestType"].ToLower() == "get_appointments")
@@ -86,7 +86,7 @@ namespace A
 					}
 					else if (agendaManagerInfo.System.UrlCommands["Request"].ToLower() == "loadparticipantandskill")
 					{
-						sbRetour.Append(N());
+						sbRetour.Append(StoreRequestedAppointment());
 					}
 				}
 				else if (agendaManagerInfo.System.UrlCommands["RequestType"].ToLower() == "do_action")
@@ -97,9 +97,9 @@ namespace A
 					}
 					else if (agendaManagerInfo.System.UrlCommands["Request"].ToLower() == "deleteappointment")
 					{
-						// The list is loaded only after O() returns, so the response is read after
+						// The list is loaded only after DeleteRequestedAppointments() returns, so the response is read after
 						// that call.
-						O();
+						DeleteRequestedAppointments();
 						sbRetour.Append(Load_Appointments());
 					}
 				}
@@ -345,7 +345,7 @@ namespace A
 		/// <summary>
 		/// Returns the member's details and an empty field template for a new appointment.
 		/// </summary>
-		string LondParticipant()
+		string LoadParticipant()
 		{
 			StringBuilder sbRetour = new StringBuilder();
 

@@ -297,7 +297,7 @@ namespace Belnolia.Agenda
                     {
                         // A negative target gives 0, and a zero target gives 100. Otherwise, for
                         // example, 2 busy of 3 gives 66.7, which is Medium.
-                        rate = targetCount < 0 ? 0 : targetCount == 0 ? 100 : (conflictCount / (double)targetCount) * 100.0;
+                        rate = targetCount < 0 ? 0 : targetCount == 0 ? 100 : (conflictCount / targetCount) * 100.0;
                         if (rate == 0)
                         {
                             level = ScheduleOccupationLevel.Free;

@@ -550,11 +550,11 @@ namespace ZalriRex.Dialer
 			List<Contact> list = new List<Contact>();
 			try
 			{
-				IList<Contact> list2 = null;
+				IList<Contact> pending = null;
 				dlck.AcquireReaderLock(-1);
 				try
 				{
-					list2 = new List<Contact>(pendingDials.Values);
+					pending = new List<Contact>(pendingDials.Values);
 				}
 				catch
 				{
@@ -563,15 +563,15 @@ namespace ZalriRex.Dialer
 				{
 					dlck.ReleaseReaderLock();
 				}
-				if (list2 != null)
+				if (pending != null)
 				{
-					for (int num = 0; num < list2.Count; num++)
+					for (int num = 0; num < pending.Count; num++)
 					{
 						try
 						{
-							if (list2[num].DialGroup != null && list2[num].DialGroup == dialGroup && list2[num].LockId != null && (list2[num].State == DialingState.ProgressDetected || list2[num].State == DialingState.Dialing || list2[num].State == DialingState.Progressing))
+							if (pending[num].DialGroup != null && pending[num].DialGroup == dialGroup && pending[num].LockId != null && (pending[num].State == DialingState.ProgressDetected || pending[num].State == DialingState.Dialing || pending[num].State == DialingState.Progressing))
 							{
-								list.Add(list2[num]);
+								list.Add(pending[num]);
 							}
 						}
 						catch
@@ -641,7 +641,7 @@ namespace ZalriRex.Dialer
 		public float PredictedConnected(string dialGroup, int predictTime)
 		{
 			float num = 0f;
-			float num2 = 0f;
+			float probability = 0f;
 			IList<Contact> list = null;
 			dlck.AcquireReaderLock(-1);
 			try
@@ -684,14 +684,14 @@ namespace ZalriRex.Dialer
 						}
 						try
 						{
-							num2 = engine.DialerStats.ActGetConnectionProbability(list[i].ActivityId, list[i].Media, Act.GetContactDatasourceIndex(list[i].ContactListId), list[i].DialingStart, list[i].Type, list[i].Role, list[i].DialingDuration);
+							probability = engine.DialerStats.ActGetConnectionProbability(list[i].ActivityId, list[i].Media, Act.GetContactDatasourceIndex(list[i].ContactListId), list[i].DialingStart, list[i].Type, list[i].Role, list[i].DialingDuration);
 						}
 						catch
 						{
 						}
-						if (num2 >= 0f)
+						if (probability >= 0f)
 						{
-							num += num2;
+							num += probability;
 						}
 						else
 						{
@@ -817,27 +817,27 @@ namespace ZalriRex.Dialer
 		/// </summary>
 		public bool DialLocked(Contact ctct, string lockId, string currentDialId)
 		{
-			bool flag = false;
+			bool ghostOverride = false;
 			if (ctct.ContactInformation != null && ctct.ContactInformation.DialingModeOverride == 2)
 			{
-				flag = true;
+				ghostOverride = true;
 			}
 			bool capsConstraintActivity;
-			string text = ctct.Dial(Act.Mode == DialingMode.Progressive || ctct.SearchMode || flag, lockId, currentDialId, true, out capsConstraintActivity);
-			if (text == null)
+			string dialId = ctct.Dial(Act.Mode == DialingMode.Progressive || ctct.SearchMode || ghostOverride, lockId, currentDialId, true, out capsConstraintActivity);
+			if (dialId == null)
 			{
 				return false;
 			}
 			dlck.AcquireWriterLock(-1);
 			try
 			{
-				if (pendingDials.ContainsKey(text))
+				if (pendingDials.ContainsKey(dialId))
 				{
-					pendingDials[text] = ctct;
+					pendingDials[dialId] = ctct;
 				}
 				else
 				{
-					pendingDials.Add(text, ctct);
+					pendingDials.Add(dialId, ctct);
 				}
 			}
 			catch
@@ -849,10 +849,10 @@ namespace ZalriRex.Dialer
 			}
 			try
 			{
-				SetDialingStarted(text);
-				if (Act.Mode != DialingMode.Progressive && !ctct.SearchMode && !flag)
+				SetDialingStarted(dialId);
+				if (Act.Mode != DialingMode.Progressive && !ctct.SearchMode && !ghostOverride)
 				{
-					LinesInUseIncrement(text);
+					LinesInUseIncrement(dialId);
 					IncrementLockedContactsLocked(ctct.LockId);
 				}
 			}
@@ -890,27 +890,27 @@ namespace ZalriRex.Dialer
 					{
 						contact.DialerClient = engine.Client;
 					}
-					string text = list[0];
-					bool flag = false;
+					string lockId = list[0];
+					bool ghostOverride = false;
 					// DialingModeOverride 2 is passed to Dial the same way progressive mode is,
 					// and the line is not counted here.
 					if (contact.ContactInformation != null && contact.ContactInformation.DialingModeOverride == 2)
 					{
-						flag = true;
+						ghostOverride = true;
 					}
 					bool callCapsReached;
-					string text2 = contact.Dial(flag, text, null, false, out callCapsReached);
-					if (text2 != null)
+					string dialId = contact.Dial(ghostOverride, lockId, null, false, out callCapsReached);
+					if (dialId != null)
 					{
 						list.RemoveAt(0);
 						dlck.AcquireWriterLock(-1);
 						try
 						{
-							pendingDials.Add(text2, contact);
-							SetDialingStarted(text2);
-							if (!flag)
+							pendingDials.Add(dialId, contact);
+							SetDialingStarted(dialId);
+							if (!ghostOverride)
 							{
-								LinesInUseIncrement(text2);
+								LinesInUseIncrement(dialId);
 								IncrementLockedContactsLocked(contact.LockId);
 							}
 						}
@@ -941,26 +941,26 @@ namespace ZalriRex.Dialer
 					{
 						contact2.DialerClient = engine.Client;
 					}
-					string text3 = list[0];
-					bool flag2 = false;
+					string lockId = list[0];
+					bool ghostOverride = false;
 					if (contact2.ContactInformation != null && contact2.ContactInformation.DialingModeOverride == 2)
 					{
-						flag2 = true;
+						ghostOverride = true;
 					}
 					bool callCapsReached2;
-					string text4 = contact2.Dial((Act.Mode == DialingMode.Progressive || Act.Mode == DialingMode.Search) || flag2, text3, null, false, out callCapsReached2);
-					if (text4 != null)
+					string dialId = contact2.Dial((Act.Mode == DialingMode.Progressive || Act.Mode == DialingMode.Search) || ghostOverride, lockId, null, false, out callCapsReached2);
+					if (dialId != null)
 					{
 						list.RemoveAt(0);
 						lockedAgentsSkills.RemoveAt(0);
 						dlck.AcquireWriterLock(-1);
 						try
 						{
-							pendingDials.Add(text4, contact2);
-							SetDialingStarted(text4);
-							if (Act.Mode != DialingMode.Progressive && Act.Mode != DialingMode.Search && !flag2)
+							pendingDials.Add(dialId, contact2);
+							SetDialingStarted(dialId);
+							if (Act.Mode != DialingMode.Progressive && Act.Mode != DialingMode.Search && !ghostOverride)
 							{
-								LinesInUseIncrement(text4);
+								LinesInUseIncrement(dialId);
 								IncrementLockedContactsLocked(contact2.LockId);
 							}
 						}
@@ -987,26 +987,26 @@ namespace ZalriRex.Dialer
 					{
 						contact3.DialerClient = engine.Client;
 					}
-					string text5 = list[0];
-					bool flag3 = false;
+					string lockId = list[0];
+					bool ghostOverride = false;
 					if (contact3.ContactInformation != null && contact3.ContactInformation.DialingModeOverride == 2)
 					{
-						flag3 = true;
+						ghostOverride = true;
 					}
 					bool callCapsReached3;
-					string text6 = contact3.Dial((Act.Mode == DialingMode.Progressive || Act.Mode == DialingMode.Search) || flag3, text5, null, false, out callCapsReached3);
-					if (text6 != null)
+					string dialId = contact3.Dial((Act.Mode == DialingMode.Progressive || Act.Mode == DialingMode.Search) || ghostOverride, lockId, null, false, out callCapsReached3);
+					if (dialId != null)
 					{
 						list.RemoveAt(0);
 						dlck.AcquireWriterLock(-1);
 						try
 						{
-							pendingDials.Add(text6, contact3);
-							SetDialingStarted(text6);
-							if (Act.Mode != DialingMode.Progressive && Act.Mode != DialingMode.Search && !flag3)
+							pendingDials.Add(dialId, contact3);
+							SetDialingStarted(dialId);
+							if (Act.Mode != DialingMode.Progressive && Act.Mode != DialingMode.Search && !ghostOverride)
 							{
-								LinesInUseIncrement(text6);
-								IncrementLockedContactsLocked(text5);
+								LinesInUseIncrement(dialId);
+								IncrementLockedContactsLocked(lockId);
 							}
 						}
 						catch
@@ -1034,26 +1034,26 @@ namespace ZalriRex.Dialer
 				{
 					contact4.DialerClient = engine.Client;
 				}
-				string text7 = list[0];
-				bool flag4 = false;
+				string lockId = list[0];
+				bool ghostOverride = false;
 				if (contact4.ContactInformation != null && contact4.ContactInformation.DialingModeOverride == 2)
 				{
-					flag4 = true;
+					ghostOverride = true;
 				}
 				bool callCapsReached4;
-				string text8 = contact4.Dial((Act.Mode == DialingMode.Progressive || Act.Mode == DialingMode.Search) || flag4, text7, null, false, out callCapsReached4);
-				if (text8 != null)
+				string dialId = contact4.Dial((Act.Mode == DialingMode.Progressive || Act.Mode == DialingMode.Search) || ghostOverride, lockId, null, false, out callCapsReached4);
+				if (dialId != null)
 				{
 					list.RemoveAt(0);
 					dlck.AcquireWriterLock(-1);
 					try
 					{
-						pendingDials.Add(text8, contact4);
-						SetDialingStarted(text8);
-						if (Act.Mode != DialingMode.Progressive && Act.Mode != DialingMode.Search && !flag4)
+						pendingDials.Add(dialId, contact4);
+						SetDialingStarted(dialId);
+						if (Act.Mode != DialingMode.Progressive && Act.Mode != DialingMode.Search && !ghostOverride)
 						{
-							LinesInUseIncrement(text8);
-							IncrementLockedContactsLocked(text7);
+							LinesInUseIncrement(dialId);
+							IncrementLockedContactsLocked(lockId);
 						}
 					}
 					catch
@@ -1094,14 +1094,14 @@ namespace ZalriRex.Dialer
 				}
 				toDial--;
 				bool callCapsReached;
-				string text = contact.Dial(Act.Mode == DialingMode.Progressive || Act.Mode == DialingMode.Search, false, out callCapsReached);
+				string dialId = contact.Dial(Act.Mode == DialingMode.Progressive || Act.Mode == DialingMode.Search, false, out callCapsReached);
 				dlck.AcquireWriterLock(-1);
 				try
 				{
-					pendingDials.Add(text, contact);
+					pendingDials.Add(dialId, contact);
 					if (Act.Mode != DialingMode.Progressive && Act.Mode != DialingMode.Search)
 					{
-						LinesInUseIncrement(text);
+						LinesInUseIncrement(dialId);
 						IncrementLockedContactsLocked(contact.LockId);
 					}
 				}
@@ -1231,7 +1231,7 @@ namespace ZalriRex.Dialer
 			if (linesInUseDecrement)
 			{
 				int toDial = 0;
-				string text = null;
+				string dialHistory = null;
 				DialerRules.DialDisconnectionDestinationPair dialDisconnectionDestinationPair = rules.ContactNotReached(contact);
 				DialDisconnectionReason dialDisconnectionReason = dialDisconnectionDestinationPair.DisconectReason;
 				string originator = null;
@@ -1252,9 +1252,9 @@ namespace ZalriRex.Dialer
 						// least as many items as DestinationsDialed.
 						list.Add(contact.DialTimeStamps[i].ToString("s") + "$ " + contact.DestinationsDialed[i]);
 					}
-					text = string.Join(", ", list);
+					dialHistory = string.Join(", ", list);
 				}
-				contactsManager.SetContactDialingStatus(contact.ContactListId, contact.ContactId, contact.ActivityId, contact.DialId, dialDisconnectionReason, dialDisconnectionDestinationPair.Destination, originator, 0, 0, toDial, text);
+				contactsManager.SetContactDialingStatus(contact.ContactListId, contact.ContactId, contact.ActivityId, contact.DialId, dialDisconnectionReason, dialDisconnectionDestinationPair.Destination, originator, 0, 0, toDial, dialHistory);
 				cid = dialDisconnectionDestinationPair.ContactId;
 			}
 			else
@@ -1276,7 +1276,7 @@ namespace ZalriRex.Dialer
 		public void DialingTerminated(Contact contact, DialDisconnectionReason reason, string relatedAgent)
 		{
 			int toDial = 0;
-			string text = null;
+			string dialHistory = null;
 			Monitoring.Log(string.Format("DialingTerminated for contact {0}, reason {1}", contact.ContactId, reason), "P2");
 			if (!contact.ContactReasonIsCallback)
 			{
@@ -1287,12 +1287,12 @@ namespace ZalriRex.Dialer
 			{
 			case DialDisconnectionReason.DueToNoMoreLinesAvailable:
 			{
-				bool flag7 = false;
+				bool wasPending = false;
 				dlck.AcquireWriterLock(-1);
 				try
 				{
-					flag7 = pendingDials.Remove(contact.DialId);
-					if (flag7)
+					wasPending = pendingDials.Remove(contact.DialId);
+					if (wasPending)
 					{
 						// The line is released when progress started (ProgressStart is no longer
 						// MaxValue) or when the dial was counted at dial time, that is outside
@@ -1322,7 +1322,7 @@ namespace ZalriRex.Dialer
 				{
 					dlck.ReleaseWriterLock();
 				}
-				if (!flag7)
+				if (!wasPending)
 				{
 					Monitoring.Log(string.Format("Ignored dialid not found: {0}", contact.DialId), Id, (MonitoringLevel)4);
 				}
@@ -1350,21 +1350,21 @@ namespace ZalriRex.Dialer
 						pndlck.ReleaseWriterLock();
 					}
 				}
-				string text2 = null;
+				string lastDestination = null;
 				try
 				{
-					text2 = contact.DestinationsDialed[contact.DestinationsDialed.Length - 1];
+					lastDestination = contact.DestinationsDialed[contact.DestinationsDialed.Length - 1];
 				}
 				catch
 				{
 				}
-				if (text2 == null)
+				if (lastDestination == null)
 				{
 					contact.ResetLastDestination();
 				}
 				else
 				{
-					contact.ResetLastDestination(text2);
+					contact.ResetLastDestination(lastDestination);
 				}
 				Contact.DialRefusal dialRefusal = Contact.DialRefusal.None;
 				int triedDestinationsCount = contact.TriedDestinationsCount;
@@ -1380,17 +1380,17 @@ namespace ZalriRex.Dialer
 						contact.DialerClient = engine.Client;
 					}
 					bool callCapsReached;
-					string text4 = contact.Dial(false, contact.LockId, null, true, out callCapsReached);
-					if (text4 != null)
+					string newDialId = contact.Dial(false, contact.LockId, null, true, out callCapsReached);
+					if (newDialId != null)
 					{
 						dlck.AcquireWriterLock(-1);
 						try
 						{
-							pendingDials.Add(text4, contact);
-							SetDialingStarted(text4);
+							pendingDials.Add(newDialId, contact);
+							SetDialingStarted(newDialId);
 							if (Act.Mode != DialingMode.Progressive && !contact.SearchMode)
 							{
-								LinesInUseIncrement(text4);
+								LinesInUseIncrement(newDialId);
 								IncrementLockedContactsLocked(contact.LockId);
 							}
 						}
@@ -1419,12 +1419,12 @@ namespace ZalriRex.Dialer
 			case DialDisconnectionReason.HungUp:
 			case DialDisconnectionReason.DueToContactsManipulation:
 			{
-				bool flag5 = false;
+				bool wasPending = false;
 				dlck.AcquireWriterLock(-1);
 				try
 				{
-					flag5 = pendingDials.Remove(contact.DialId);
-					if (flag5)
+					wasPending = pendingDials.Remove(contact.DialId);
+					if (wasPending)
 					{
 						LinesInUseDecrement(contact.DialId);
 						try
@@ -1444,7 +1444,7 @@ namespace ZalriRex.Dialer
 				{
 					dlck.ReleaseWriterLock();
 				}
-				if (!flag5)
+				if (!wasPending)
 				{
 					Monitoring.Log(string.Format("Ignored dialid not found: {0}", contact.DialId), Id, (MonitoringLevel)4);
 				}
@@ -1475,22 +1475,22 @@ namespace ZalriRex.Dialer
 				DialDisconnectionReason disconectReason = dialDisconnectionDestinationPair.DisconectReason;
 				// The agent is unlocked before the status is written.
 				engine.UnlockAgent(contact.LockId, true);
-				string text2 = null;
+				string originator = null;
 				if (contact.ContactInformation != null)
 				{
-					text2 = contact.ContactInformation.Originator;
+					originator = contact.ContactInformation.Originator;
 				}
 				if (disconectReason != DialDisconnectionReason.DueToContactsManipulation)
 				{
 					toDial += contact.DialIds.Length;
-					List<string> list2 = new List<string>();
+					List<string> historyEntries = new List<string>();
 					for (int i = 0; i < contact.DestinationsDialed.Length; i++)
 					{
-						list2.Add(contact.DialTimeStamps[i].ToString("s") + "$ " + contact.DestinationsDialed[i]);
+						historyEntries.Add(contact.DialTimeStamps[i].ToString("s") + "$ " + contact.DestinationsDialed[i]);
 					}
-					text = string.Join(", ", list2);
+					dialHistory = string.Join(", ", historyEntries);
 				}
-				contactsManager.SetContactDialingStatus(contact.ContactListId, contact.ContactId, contact.ActivityId, contact.DialId, disconectReason, destinationPair.Destination, text2, 0, 0, toDial, text);
+				contactsManager.SetContactDialingStatus(contact.ContactListId, contact.ContactId, contact.ActivityId, contact.DialId, disconectReason, destinationPair.Destination, originator, 0, 0, toDial, dialHistory);
 				string[] dialIds = contact.DialIds;
 				foreach (string dialId in dialIds)
 				{
@@ -1597,12 +1597,12 @@ namespace ZalriRex.Dialer
 				// Only a wrong number passes true to UnlockAgent.
 				engine.UnlockAgent(contact.LockId, reason == DialDisconnectionReason.WrongNumber);
 				string[] array = contact.DestinationsDialed;
-				string text3 = null;
+				string lastDestination = null;
 				try
 				{
 					if (array.Length != 0)
 					{
-						text3 = array[array.Length - 1];
+						lastDestination = array[array.Length - 1];
 					}
 				}
 				catch
@@ -1617,11 +1617,11 @@ namespace ZalriRex.Dialer
 				// only for NotAProspect.
 				if (!contact.ContactReasonIsCallback)
 				{
-					contactsManager.SetContactDialingStatus(contact.ContactListId, contact.ContactId, contact.ActivityId, contact.DialId, reason, (text3 == null) ? contact.Destination : text3, originator, (reason == DialDisconnectionReason.NotAProspect) ? 1 : 0, (reason == DialDisconnectionReason.NotAProspect) ? 1 : 0, 0, null);
+					contactsManager.SetContactDialingStatus(contact.ContactListId, contact.ContactId, contact.ActivityId, contact.DialId, reason, (lastDestination == null) ? contact.Destination : lastDestination, originator, (reason == DialDisconnectionReason.NotAProspect) ? 1 : 0, (reason == DialDisconnectionReason.NotAProspect) ? 1 : 0, 0, null);
 				}
 				else
 				{
-					contactsManager.SetContactDialingStatus(contact.ContactListId, contact.ContactId, contact.ActivityId, contact.DialId, reason, (text3 == null) ? contact.Destination : text3, originator, 1, 1, 0, null);
+					contactsManager.SetContactDialingStatus(contact.ContactListId, contact.ContactId, contact.ActivityId, contact.DialId, reason, (lastDestination == null) ? contact.Destination : lastDestination, originator, 1, 1, 0, null);
 				}
 				string[] dialIds2 = contact.DialIds;
 				foreach (string dialId2 in dialIds2)
@@ -1635,12 +1635,12 @@ namespace ZalriRex.Dialer
 			}
 			default:
 			{
-				bool flag6 = false;
+				bool wasPending = false;
 				dlck.AcquireWriterLock(-1);
 				try
 				{
-					flag6 = pendingDials.Remove(contact.DialId);
-					if (flag6)
+					wasPending = pendingDials.Remove(contact.DialId);
+					if (wasPending)
 					{
 						if (contact.ProgressStart != DateTime.MaxValue || (Act.Mode != DialingMode.Progressive && !contact.SearchMode))
 						{
@@ -1666,7 +1666,7 @@ namespace ZalriRex.Dialer
 				{
 					dlck.ReleaseWriterLock();
 				}
-				if (!flag6)
+				if (!wasPending)
 				{
 					Monitoring.Log(string.Format("Ignored dialid not found: {0}", contact.DialId), Id, (MonitoringLevel)4);
 				}
@@ -1708,17 +1708,17 @@ namespace ZalriRex.Dialer
 							contact.DialerClient = engine.Client;
 						}
 						bool callCapsReached2;
-						string text5 = contact.Dial(false, contact.LockId, null, true, out callCapsReached2);
-						if (text5 != null)
+						string newDialId = contact.Dial(false, contact.LockId, null, true, out callCapsReached2);
+						if (newDialId != null)
 						{
 							dlck.AcquireWriterLock(-1);
 							try
 							{
-								pendingDials.Add(text5, contact);
-								SetDialingStarted(text5);
+								pendingDials.Add(newDialId, contact);
+								SetDialingStarted(newDialId);
 								if (Act.Mode != DialingMode.Progressive && !contact.SearchMode)
 								{
-									LinesInUseIncrement(text5);
+									LinesInUseIncrement(newDialId);
 									IncrementLockedContactsLocked(contact.LockId);
 								}
 							}

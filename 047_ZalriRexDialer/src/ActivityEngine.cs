@@ -1198,7 +1198,7 @@ namespace ZalriRex.Dialer
 			}
 			catch (Exception e)
 			{
-				Monitoring.Log(e, global::A.KQ.A(4249), (MonitoringLevel)8);
+				Monitoring.Log(e, global::A.KQ.A(4249), MonitoringLevel.Information);
 			}
 		}
 
@@ -1324,7 +1324,7 @@ namespace ZalriRex.Dialer
 				}
 				if (!wasPending)
 				{
-					Monitoring.Log(string.Format("Ignored dialid not found: {0}", contact.DialId), Id, (MonitoringLevel)4);
+					Monitoring.Log(string.Format("Ignored dialid not found: {0}", contact.DialId), Id, MonitoringLevel.Warning);
 				}
 				else
 				{
@@ -1446,7 +1446,7 @@ namespace ZalriRex.Dialer
 				}
 				if (!wasPending)
 				{
-					Monitoring.Log(string.Format("Ignored dialid not found: {0}", contact.DialId), Id, (MonitoringLevel)4);
+					Monitoring.Log(string.Format("Ignored dialid not found: {0}", contact.DialId), Id, MonitoringLevel.Warning);
 				}
 				else
 				{
@@ -1555,7 +1555,7 @@ namespace ZalriRex.Dialer
 				}
 				if (!flag)
 				{
-					Monitoring.Log(string.Format("Ignored dialid not found: {0}", contact.DialId), Id, (MonitoringLevel)4);
+					Monitoring.Log(string.Format("Ignored dialid not found: {0}", contact.DialId), Id, MonitoringLevel.Warning);
 				}
 				else
 				{
@@ -1668,7 +1668,7 @@ namespace ZalriRex.Dialer
 				}
 				if (!wasPending)
 				{
-					Monitoring.Log(string.Format("Ignored dialid not found: {0}", contact.DialId), Id, (MonitoringLevel)4);
+					Monitoring.Log(string.Format("Ignored dialid not found: {0}", contact.DialId), Id, MonitoringLevel.Warning);
 				}
 				else
 				{
@@ -1791,7 +1791,7 @@ namespace ZalriRex.Dialer
 								DialingTerminated(contact, DialDisconnectionReason.ExceededCongestionCount, null);
 								break;
 							}
-							Monitoring.Log(string.Format("cid {0} dial congestion, going for congestion delay ({1} consecutive congestions)", contact.DialId, contact.CongestionCount), "P2", (MonitoringLevel)1);
+							Monitoring.Log(string.Format("cid {0} dial congestion, going for congestion delay ({1} consecutive congestions)", contact.DialId, contact.CongestionCount), "P2", MonitoringLevel.Critical);
 							if (Settings.CongestionDelayDeviation <= 0)
 							{
 								AsyncExecutionTimer.Global.Add(null, new object[2] { contact, reason }, Settings.CongestionDelay, ActivityDialingContactActiveDelayTimerTimeout);
@@ -1843,7 +1843,7 @@ namespace ZalriRex.Dialer
 			}
 			else
 			{
-				Monitoring.Log($"Ignored dialid not found: {dialId}", "P2", (MonitoringLevel)2);
+				Monitoring.Log($"Ignored dialid not found: {dialId}", "P2", MonitoringLevel.Error);
 			}
 		}
 
@@ -1896,7 +1896,7 @@ namespace ZalriRex.Dialer
 			}
 			else
 			{
-				Monitoring.Log($"Ignored dialid not found: {dialId}", "P2", (MonitoringLevel)2);
+				Monitoring.Log($"Ignored dialid not found: {dialId}", "P2", MonitoringLevel.Error);
 			}
 		}
 

@@ -36,7 +36,7 @@ namespace ZalriRex.Dialer
                             pszQuotaField = m_filterParams.FirstOrDefault(p => p.ParameterName.Equals(strQuotParamName));
                             if (pszQuotaField == null)
                             {
-                                pszQuotaField = CreateParam(strQuotParamName, DataFieldsConfiguration.DBTypes.ftText, (string)m_UserFilter.Parts[i].FieldName);
+                                pszQuotaField = CreateParam(strQuotParamName, DataFieldsConfiguration.DBTypes.ftText, m_UserFilter.Parts[i].FieldName);
                                 m_filterParams.Add(pszQuotaField);
                             }
                             string strCalculation = null;
@@ -167,7 +167,7 @@ namespace ZalriRex.Dialer
                                             }
                                             else
                                             {
-                                                pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, (string)m_UserFilter.Parts[i].Operand);
+                                                pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, m_UserFilter.Parts[i].Operand);
                                                 m_filterParams.Add(pszFilterField);
                                                 strFilter.AppendFormat("{0} ", pszFilterField.ParameterName);
                                             }
@@ -188,7 +188,7 @@ namespace ZalriRex.Dialer
                                             }
                                             else
                                             {
-                                                pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, (string)m_UserFilter.Parts[i].Operand);
+                                                pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, m_UserFilter.Parts[i].Operand);
                                                 m_filterParams.Add(pszFilterField);
                                                 strFilter.AppendFormat("{0} ", pszFilterField.ParameterName);
                                             }
@@ -209,7 +209,7 @@ namespace ZalriRex.Dialer
                                             }
                                             else
                                             {
-                                                pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, (string)m_UserFilter.Parts[i].Operand);
+                                                pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, m_UserFilter.Parts[i].Operand);
                                                 m_filterParams.Add(pszFilterField);
                                                 strFilter.AppendFormat("{0} ", pszFilterField.ParameterName);
                                             }
@@ -230,7 +230,7 @@ namespace ZalriRex.Dialer
                                             }
                                             else
                                             {
-                                                pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, (string)m_UserFilter.Parts[i].Operand);
+                                                pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, m_UserFilter.Parts[i].Operand);
                                                 m_filterParams.Add(pszFilterField);
                                                 strFilter.AppendFormat("{0} ", pszFilterField.ParameterName);
                                             }
@@ -258,7 +258,7 @@ namespace ZalriRex.Dialer
                                         }
                                         else
                                         {
-                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, (string)m_UserFilter.Parts[i].Operand);
+                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, m_UserFilter.Parts[i].Operand);
                                             m_filterParams.Add(pszFilterField);
                                             strFilter.AppendFormat("CD.[{0}] = {1} ", m_UserFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                         }
@@ -279,7 +279,7 @@ namespace ZalriRex.Dialer
                                         }
                                         else
                                         {
-                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, (string)m_UserFilter.Parts[i].Operand);
+                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, m_UserFilter.Parts[i].Operand);
                                             m_filterParams.Add(pszFilterField);
                                             strFilter.AppendFormat("CD.[{0}] < {1} ", m_UserFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                         }
@@ -299,7 +299,7 @@ namespace ZalriRex.Dialer
                                         }
                                         else
                                         {
-                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, (string)m_UserFilter.Parts[i].Operand);
+                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, m_UserFilter.Parts[i].Operand);
                                             m_filterParams.Add(pszFilterField);
                                             strFilter.AppendFormat("CD.[{0}] <= {1} ", m_UserFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                         }
@@ -359,7 +359,7 @@ namespace ZalriRex.Dialer
                                         }
                                         else
                                         {
-                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, (string)m_UserFilter.Parts[i].Operand);
+                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, m_UserFilter.Parts[i].Operand);
                                             m_filterParams.Add(pszFilterField);
                                             strFilter.AppendFormat("CD.[{0}] like {1} ", m_UserFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                         }
@@ -379,7 +379,7 @@ namespace ZalriRex.Dialer
                                         }
                                         else
                                         {
-                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, (string)m_UserFilter.Parts[i].Operand);
+                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, m_UserFilter.Parts[i].Operand);
                                             m_filterParams.Add(pszFilterField);
                                             strFilter.AppendFormat("CD.[{0}] not like {1} ", m_UserFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                         }
@@ -399,7 +399,7 @@ namespace ZalriRex.Dialer
                                         }
                                         else
                                         {
-                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, (string)m_UserFilter.Parts[i].Operand);
+                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, m_UserFilter.Parts[i].Operand);
                                             m_filterParams.Add(pszFilterField);
                                             strFilter.AppendFormat("CD.[{0}] <> {1} ", m_UserFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                         }
@@ -420,7 +420,7 @@ namespace ZalriRex.Dialer
                                         }
                                         else
                                         {
-                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, (string)m_UserFilter.Parts[i].Operand);
+                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, m_UserFilter.Parts[i].Operand);
                                             m_filterParams.Add(pszFilterField);
                                             strFilter.AppendFormat("CD.[{0}] > {1} ", m_UserFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                         }
@@ -440,7 +440,7 @@ namespace ZalriRex.Dialer
                                         }
                                         else
                                         {
-                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, (string)m_UserFilter.Parts[i].Operand);
+                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_UserFilter.Parts[i].DBType, m_UserFilter.Parts[i].Operand);
                                             m_filterParams.Add(pszFilterField);
                                             strFilter.AppendFormat("CD.[{0}] >= {1} ", m_UserFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                         }
@@ -470,7 +470,7 @@ namespace ZalriRex.Dialer
                                         }
                                         else
                                         {
-                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, (string)m_UserFilter.Parts[i].Operand);
+                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, m_UserFilter.Parts[i].Operand);
                                             m_filterParams.Add(pszFilterField);
                                             strFilter.AppendFormat("DATEDIFF( minute, CD.[{0}], getdate()) > {1} ", m_UserFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                         }
@@ -490,7 +490,7 @@ namespace ZalriRex.Dialer
                                         }
                                         else
                                         {
-                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, (string)m_UserFilter.Parts[i].Operand);
+                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, m_UserFilter.Parts[i].Operand);
                                             m_filterParams.Add(pszFilterField);
                                             strFilter.AppendFormat("DATEDIFF( minute, getdate(), CD.[{0}]) > {1} ", m_UserFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                         }
@@ -510,7 +510,7 @@ namespace ZalriRex.Dialer
                                         }
                                         else
                                         {
-                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, (string)m_UserFilter.Parts[i].Operand);
+                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, m_UserFilter.Parts[i].Operand);
                                             m_filterParams.Add(pszFilterField);
                                             strFilter.AppendFormat("DATEDIFF( minute, CD.[{0}], getdate()) > -{1} ", m_UserFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                         }
@@ -530,7 +530,7 @@ namespace ZalriRex.Dialer
                                         }
                                         else
                                         {
-                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, (string)m_UserFilter.Parts[i].Operand);
+                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, m_UserFilter.Parts[i].Operand);
                                             m_filterParams.Add(pszFilterField);
                                             strFilter.AppendFormat("DATEDIFF( minute, getdate(), CD.[{0}]) > -{1} ", m_UserFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                         }
@@ -672,7 +672,7 @@ namespace ZalriRex.Dialer
                                 var type = m_OtherMeaningFulFields.Values[j];
                                 if (type == 28)
                                 {
-                                    pszQuotaField = CreateParam(string.Format("@quota{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftText, (string)strFieldName);
+                                    pszQuotaField = CreateParam(string.Format("@quota{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftText, strFieldName);
                                     m_filterParams.Add(pszQuotaField);
                                     string strCalculation = null;
                                     if (m_QuotasGranularity > 0)
@@ -803,7 +803,7 @@ namespace ZalriRex.Dialer
                                         }
                                         else
                                         {
-                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, (string)m_SystemFilter.Parts[i].Operand);
+                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, m_SystemFilter.Parts[i].Operand);
                                             m_filterParams.Add(pszFilterField);
                                             strFilter.AppendFormat("(SELECT COALESCE({0}(V), 100) FROM (VALUES {2}) AS B(v)) {3} {4}", bCompare ? "MAX" : "MIN", bCompare ? int.MaxValue : int.MinValue, string.Join(",", targetFieldNames), strOperator, pszFilterField.ParameterName);
                                         }
@@ -822,7 +822,7 @@ namespace ZalriRex.Dialer
                                         }
                                         else
                                         {
-                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, (string)m_SystemFilter.Parts[i].Operand);
+                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, m_SystemFilter.Parts[i].Operand);
                                             m_filterParams.Add(pszFilterField);
                                             strFilter.AppendFormat("(SELECT COALESCE({0}(V), 0) FROM (VALUES {2}) AS B(v)) {3} {4}", bCompare ? "MAX" : "MIN", bCompare ? int.MaxValue : int.MinValue, string.Join(",", targetFieldNames), strOperator, pszFilterField.ParameterName);
                                         }
@@ -844,7 +844,7 @@ namespace ZalriRex.Dialer
                                         }
                                         else
                                         {
-                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, (string)m_SystemFilter.Parts[i].Operand);
+                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, m_SystemFilter.Parts[i].Operand);
                                             m_filterParams.Add(pszFilterField);
                                             strFilter.AppendFormat("(SELECT COALESCE({0}(V), (select max(target) from Quotas)) FROM (VALUES {2}) AS B(v)) {3} {4}", bCompare ? "MAX" : "MIN", bCompare ? int.MaxValue : int.MinValue, string.Join(",", targetFieldNames), strOperator, pszFilterField.ParameterName);
                                         }
@@ -863,7 +863,7 @@ namespace ZalriRex.Dialer
                                         }
                                         else
                                         {
-                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, (string)m_SystemFilter.Parts[i].Operand);
+                                            pszFilterField = CreateParam(string.Format("@filter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, m_SystemFilter.Parts[i].Operand);
                                             m_filterParams.Add(pszFilterField);
                                             strFilter.AppendFormat("(SELECT COALESCE({0}(V), 0) FROM (VALUES {2}) AS B(v)) {3} {4}", bCompare ? "MAX" : "MIN", bCompare ? int.MaxValue : int.MinValue, string.Join(",", targetFieldNames), strOperator, pszFilterField.ParameterName);
                                         }
@@ -888,7 +888,7 @@ namespace ZalriRex.Dialer
                                                 }
                                                 else
                                                 {
-                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, (string)m_SystemFilter.Parts[i].Operand);
+                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, m_SystemFilter.Parts[i].Operand);
                                                     m_filterParams.Add(pszFilterField);
                                                     strFilter.AppendFormat("[{2}].dbo.{0}(CD.[{1}]) = {3} ", m_SystemFilter.Parts[i].FieldName, m_FieldAppointmentArea, m_AppointmentsContext, pszFilterField.ParameterName);
                                                 }
@@ -907,7 +907,7 @@ namespace ZalriRex.Dialer
                                             }
                                             else
                                             {
-                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, (string)m_SystemFilter.Parts[i].Operand);
+                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, m_SystemFilter.Parts[i].Operand);
                                                 m_filterParams.Add(pszFilterField);
                                                 strFilter.AppendFormat("SD.[{0}] = {1} ", m_SystemFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                             }
@@ -927,7 +927,7 @@ namespace ZalriRex.Dialer
                                                 }
                                                 else
                                                 {
-                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, (string)m_SystemFilter.Parts[i].Operand);
+                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, m_SystemFilter.Parts[i].Operand);
                                                     m_filterParams.Add(pszFilterField);
                                                     strFilter.AppendFormat("[{2}].dbo.{0}(CD.[{1}]) < {3} ", m_SystemFilter.Parts[i].FieldName, m_FieldAppointmentArea, m_AppointmentsContext, pszFilterField.ParameterName);
                                                 }
@@ -946,7 +946,7 @@ namespace ZalriRex.Dialer
                                             }
                                             else
                                             {
-                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, (string)m_SystemFilter.Parts[i].Operand);
+                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, m_SystemFilter.Parts[i].Operand);
                                                 m_filterParams.Add(pszFilterField);
                                                 strFilter.AppendFormat("SD.[{0}] < {1} ", m_SystemFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                             }
@@ -965,7 +965,7 @@ namespace ZalriRex.Dialer
                                                 }
                                                 else
                                                 {
-                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, (string)m_SystemFilter.Parts[i].Operand);
+                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, m_SystemFilter.Parts[i].Operand);
                                                     m_filterParams.Add(pszFilterField);
                                                     strFilter.AppendFormat("[{2}].dbo.{0}(CD.[{1}]) <= {3} ", m_SystemFilter.Parts[i].FieldName, m_FieldAppointmentArea, m_AppointmentsContext, pszFilterField.ParameterName);
                                                 }
@@ -984,7 +984,7 @@ namespace ZalriRex.Dialer
                                             }
                                             else
                                             {
-                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, (string)m_SystemFilter.Parts[i].Operand);
+                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, m_SystemFilter.Parts[i].Operand);
                                                 m_filterParams.Add(pszFilterField);
                                                 strFilter.AppendFormat("SD.[{0}] <= {1} ", m_SystemFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                             }
@@ -1163,7 +1163,7 @@ namespace ZalriRex.Dialer
                                                 }
                                                 else
                                                 {
-                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, (string)m_SystemFilter.Parts[i].Operand);
+                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, m_SystemFilter.Parts[i].Operand);
                                                     m_filterParams.Add(pszFilterField);
                                                     strFilter.AppendFormat("[{2}].dbo.{0}(CD.[{1}]) like {3} ", m_SystemFilter.Parts[i].FieldName, m_FieldAppointmentArea, m_AppointmentsContext, pszFilterField.ParameterName);
                                                 }
@@ -1182,7 +1182,7 @@ namespace ZalriRex.Dialer
                                             }
                                             else
                                             {
-                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, (string)m_SystemFilter.Parts[i].Operand);
+                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, m_SystemFilter.Parts[i].Operand);
                                                 m_filterParams.Add(pszFilterField);
                                                 strFilter.AppendFormat("SD.[{0}] like {1} ", m_SystemFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                             }
@@ -1201,7 +1201,7 @@ namespace ZalriRex.Dialer
                                                 }
                                                 else
                                                 {
-                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, (string)m_SystemFilter.Parts[i].Operand);
+                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, m_SystemFilter.Parts[i].Operand);
                                                     m_filterParams.Add(pszFilterField);
                                                     strFilter.AppendFormat("[{2}].dbo.{0}(CD.[{1}]) not like {3} ", m_SystemFilter.Parts[i].FieldName, m_FieldAppointmentArea, m_AppointmentsContext, pszFilterField.ParameterName);
                                                 }
@@ -1220,7 +1220,7 @@ namespace ZalriRex.Dialer
                                             }
                                             else
                                             {
-                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, (string)m_SystemFilter.Parts[i].Operand);
+                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, m_SystemFilter.Parts[i].Operand);
                                                 m_filterParams.Add(pszFilterField);
                                                 strFilter.AppendFormat("SD.[{0}] not like {1} ", m_SystemFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                             }
@@ -1239,7 +1239,7 @@ namespace ZalriRex.Dialer
                                                 }
                                                 else
                                                 {
-                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, (string)m_SystemFilter.Parts[i].Operand);
+                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, m_SystemFilter.Parts[i].Operand);
                                                     m_filterParams.Add(pszFilterField);
                                                     strFilter.AppendFormat("[{2}].dbo.{0}(CD.[{1}]) <> {3} ", m_SystemFilter.Parts[i].FieldName, m_FieldAppointmentArea, m_AppointmentsContext, pszFilterField.ParameterName);
                                                 }
@@ -1258,7 +1258,7 @@ namespace ZalriRex.Dialer
                                             }
                                             else
                                             {
-                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, (string)m_SystemFilter.Parts[i].Operand);
+                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, m_SystemFilter.Parts[i].Operand);
                                                 m_filterParams.Add(pszFilterField);
                                                 strFilter.AppendFormat("SD.[{0}] <> {1} ", m_SystemFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                             }
@@ -1278,7 +1278,7 @@ namespace ZalriRex.Dialer
                                                 }
                                                 else
                                                 {
-                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, (string)m_SystemFilter.Parts[i].Operand);
+                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, m_SystemFilter.Parts[i].Operand);
                                                     m_filterParams.Add(pszFilterField);
                                                     strFilter.AppendFormat("[{2}].dbo.{0}(CD.[{1}]) > {3} ", m_SystemFilter.Parts[i].FieldName, m_FieldAppointmentArea, m_AppointmentsContext, pszFilterField.ParameterName);
                                                 }
@@ -1297,7 +1297,7 @@ namespace ZalriRex.Dialer
                                             }
                                             else
                                             {
-                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, (string)m_SystemFilter.Parts[i].Operand);
+                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, m_SystemFilter.Parts[i].Operand);
                                                 m_filterParams.Add(pszFilterField);
                                                 strFilter.AppendFormat("SD.[{0}] > {1} ", m_SystemFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                             }
@@ -1316,7 +1316,7 @@ namespace ZalriRex.Dialer
                                                 }
                                                 else
                                                 {
-                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, (string)m_SystemFilter.Parts[i].Operand);
+                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, m_SystemFilter.Parts[i].Operand);
                                                     m_filterParams.Add(pszFilterField);
                                                     strFilter.AppendFormat("[{2}].dbo.{0}(CD.[{1}]) >= {3} ", m_SystemFilter.Parts[i].FieldName, m_FieldAppointmentArea, m_AppointmentsContext, pszFilterField.ParameterName);
                                                 }
@@ -1335,7 +1335,7 @@ namespace ZalriRex.Dialer
                                             }
                                             else
                                             {
-                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, (string)m_SystemFilter.Parts[i].Operand);
+                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), m_SystemFilter.Parts[i].DBType, m_SystemFilter.Parts[i].Operand);
                                                 m_filterParams.Add(pszFilterField);
                                                 strFilter.AppendFormat("SD.[{0}] >= {1} ", m_SystemFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                             }
@@ -1394,7 +1394,7 @@ namespace ZalriRex.Dialer
                                                 }
                                                 else
                                                 {
-                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, (string)m_SystemFilter.Parts[i].Operand);
+                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, m_SystemFilter.Parts[i].Operand);
                                                     m_filterParams.Add(pszFilterField);
                                                     strFilter.AppendFormat("DATEDIFF( minute, [{2}].dbo.{0}(CD.[{1}]), getdate()) > {3} ", m_SystemFilter.Parts[i].FieldName, m_FieldAppointmentArea, m_AppointmentsContext, pszFilterField.ParameterName);
                                                 }
@@ -1413,7 +1413,7 @@ namespace ZalriRex.Dialer
                                             }
                                             else
                                             {
-                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, (string)m_SystemFilter.Parts[i].Operand);
+                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, m_SystemFilter.Parts[i].Operand);
                                                 m_filterParams.Add(pszFilterField);
                                                 strFilter.AppendFormat("DATEDIFF( minute, SD.[{0}], getdate()) > {1} ", m_SystemFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                             }
@@ -1432,7 +1432,7 @@ namespace ZalriRex.Dialer
                                                 }
                                                 else
                                                 {
-                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, (string)m_SystemFilter.Parts[i].Operand);
+                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, m_SystemFilter.Parts[i].Operand);
                                                     m_filterParams.Add(pszFilterField);
                                                     strFilter.AppendFormat("DATEDIFF( minute, getdate(), [{2}].dbo.{0}(CD.[{1}])) > {3} ", m_SystemFilter.Parts[i].FieldName, m_FieldAppointmentArea, m_AppointmentsContext, pszFilterField.ParameterName);
                                                 }
@@ -1451,7 +1451,7 @@ namespace ZalriRex.Dialer
                                             }
                                             else
                                             {
-                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, (string)m_SystemFilter.Parts[i].Operand);
+                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, m_SystemFilter.Parts[i].Operand);
                                                 m_filterParams.Add(pszFilterField);
                                                 strFilter.AppendFormat("DATEDIFF( minute, getdate(), SD.[{0}]) > {1} ", m_SystemFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                             }
@@ -1470,7 +1470,7 @@ namespace ZalriRex.Dialer
                                                 }
                                                 else
                                                 {
-                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, (string)m_SystemFilter.Parts[i].Operand);
+                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, m_SystemFilter.Parts[i].Operand);
                                                     m_filterParams.Add(pszFilterField);
                                                     strFilter.AppendFormat("DATEDIFF( minute, [{2}].dbo.{0}(CD.[{1}]), getdate()) > -{3} ", m_SystemFilter.Parts[i].FieldName, m_FieldAppointmentArea, m_AppointmentsContext, pszFilterField.ParameterName);
                                                 }
@@ -1489,7 +1489,7 @@ namespace ZalriRex.Dialer
                                             }
                                             else
                                             {
-                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, (string)m_SystemFilter.Parts[i].Operand);
+                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, m_SystemFilter.Parts[i].Operand);
                                                 m_filterParams.Add(pszFilterField);
                                                 strFilter.AppendFormat("DATEDIFF( minute, SD.[{0}], getdate()) > -{1} ", m_SystemFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                             }
@@ -1508,7 +1508,7 @@ namespace ZalriRex.Dialer
                                                 }
                                                 else
                                                 {
-                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, (string)m_SystemFilter.Parts[i].Operand);
+                                                    pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, m_SystemFilter.Parts[i].Operand);
                                                     m_filterParams.Add(pszFilterField);
                                                     strFilter.AppendFormat("DATEDIFF( minute, getdate(), [{2}].dbo.{0}(CD.[{1}])) > -{3} ", m_SystemFilter.Parts[i].FieldName, m_FieldAppointmentArea, m_AppointmentsContext, pszFilterField.ParameterName);
                                                 }
@@ -1527,7 +1527,7 @@ namespace ZalriRex.Dialer
                                             }
                                             else
                                             {
-                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, (string)m_SystemFilter.Parts[i].Operand);
+                                                pszFilterField = CreateParam(string.Format("@sfilter{0}", m_filterParams.Count), DataFieldsConfiguration.DBTypes.ftInteger, m_SystemFilter.Parts[i].Operand);
                                                 m_filterParams.Add(pszFilterField);
                                                 strFilter.AppendFormat("DATEDIFF( minute, getdate(), SD.[{0}]) > -{1} ", m_SystemFilter.Parts[i].FieldName, pszFilterField.ParameterName);
                                             }

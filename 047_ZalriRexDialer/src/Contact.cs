@@ -178,10 +178,10 @@ namespace ZalriRex.Dialer
 		/// </summary>
 		private int Recalc(string str, int dialingMode)
 		{
-			DialingMode dialingMode2 = DialingMode.Call;
+			DialingMode mode = DialingMode.Call;
 			try
 			{
-				dialingMode2 = ((DialingMode)dialingMode);
+				mode = ((DialingMode)dialingMode);
 			}
 			catch
 			{
@@ -194,14 +194,14 @@ namespace ZalriRex.Dialer
 			{
 				// When the number converts to the global format, the converted form is checked and
 				// bound to the original number. Otherwise the raw string is checked.
-				string text = Check(str);
-				int num = (text != null) ? m_Activity.CheckBlackList(text, DestinationMeaning, dialingMode2, m_contactInformation.MeaningfulFields, numberInGlobalFormat: true) : m_Activity.CheckBlackList(str, DestinationMeaning, dialingMode2, m_contactInformation.MeaningfulFields);
-				if (num > 0)
+				string globalNumber = Check(str);
+				int blackListResult = (globalNumber != null) ? m_Activity.CheckBlackList(globalNumber, DestinationMeaning, mode, m_contactInformation.MeaningfulFields, numberInGlobalFormat: true) : m_Activity.CheckBlackList(str, DestinationMeaning, mode, m_contactInformation.MeaningfulFields);
+				if (blackListResult > 0)
 				{
 					m_Activity.Monitoring.Log(string.Format("El contacto {0} marcado en la sesión {1} con destino {2} ha sido rechazado por lista negra", m_contactInformation.ContactId, m_DialId, str), "Contact");
 					m_Activity.SuggestDoNotRetry(m_contactInformation.ContactListId, m_contactInformation.ContactId, null, ContactState.Excluded, null, false);
 				}
-				return num;
+				return blackListResult;
 			}
 			return 0;
 		}
@@ -214,10 +214,10 @@ namespace ZalriRex.Dialer
 				// tried list. Read it once per attempt. The EnqueueDial and Dial conditions only
 				// read it after HasDestination is true.
 				ContactDestination contactDestination = null;
-				ContactDestination contactDestination2 = null;
+				ContactDestination cheapest = null;
 				int cost = int.MaxValue;
 				string destination = null;
-				int num = -1;
+				int cheapestIndex = -1;
 				for (int i = 0; i < m_contactInformation.DestinationsCount; i++)
 				{
 					if (!m_triedDestinationIndexes.Contains(i))
@@ -230,18 +230,18 @@ namespace ZalriRex.Dialer
 						{
 							cost = contactDestination.Cost;
 							destination = contactDestination.Destination;
-							contactDestination2 = contactDestination;
-							num = i;
+							cheapest = contactDestination;
+							cheapestIndex = i;
 						}
 					}
 				}
-				m_triedDestinationIndexes.Add(num);
-				if (contactDestination2 != null)
+				m_triedDestinationIndexes.Add(cheapestIndex);
+				if (cheapest != null)
 				{
 					// Role and Type follow the last destination returned. DestinationMeaning and
 					// AddDialData depend on them.
-					m_Role = contactDestination2.Role;
-					m_Type = contactDestination2.Type;
+					m_Role = cheapest.Role;
+					m_Type = cheapest.Type;
 				}
 				return destination;
 			}
@@ -541,11 +541,11 @@ namespace ZalriRex.Dialer
 				// destination selection.
 				m_dialingStart = DateTime.Now;
 				m_DialId = Guid.NewGuid().ToString("N");
-				string text = null;
+				string destination = null;
 				bool bindToOriginalNumber = false;
 				if (m_contactInformation.TargetDestination == null)
 				{
-					if (HasDestination && !string.IsNullOrEmpty(text = Destination))
+					if (HasDestination && !string.IsNullOrEmpty(destination = Destination))
 					{
 						if (m_Activity.ContactProviderVerifiesBlackList)
 						{
@@ -555,28 +555,28 @@ namespace ZalriRex.Dialer
 						}
 						else if (m_Activity.IsAbleToCheckBlackList)
 						{
-							if (m_Activity.CheckBlackList(text, DestinationMeaning, DialingMode.Campaign, m_contactInformation.MeaningfulFields) > 0)
+							if (m_Activity.CheckBlackList(destination, DestinationMeaning, DialingMode.Campaign, m_contactInformation.MeaningfulFields) > 0)
 							{
-								m_Activity.Monitoring.Log(string.Format("El contacto {0} marcado en la sesión {1} con destino {2} ha sido rechazado por lista negra", m_contactInformation.ContactId, m_LockId, text), "Contact");
+								m_Activity.Monitoring.Log(string.Format("El contacto {0} marcado en la sesión {1} con destino {2} ha sido rechazado por lista negra", m_contactInformation.ContactId, m_LockId, destination), "Contact");
 								m_Activity.SuggestDoNotRetry(m_contactInformation.ContactListId, m_contactInformation.ContactId, null, ContactState.Excluded, null, false);
 								return null;
 							}
 							bindToOriginalNumber = true;
 						}
-						m_Activity.Monitoring.Log(string.Format("SQUEUE-DIAL>  {0}/{1}/{2}/{3}/{4}/{5}/{6}/{7}", text, m_DialId, m_contactInformation.ContactId, m_Media, m_queueId, m_contactInformation.TargetHandler, m_contactInformation.Description, m_LockId), "Contact", MonitoringLevel.Information);
+						m_Activity.Monitoring.Log(string.Format("SQUEUE-DIAL>  {0}/{1}/{2}/{3}/{4}/{5}/{6}/{7}", destination, m_DialId, m_contactInformation.ContactId, m_Media, m_queueId, m_contactInformation.TargetHandler, m_contactInformation.Description, m_LockId), "Contact", MonitoringLevel.Information);
 						m_Activity.AddDialData(m_DialId, m_contactInformation.ContactId, m_ContactListId, Role, Type);
-						AddDialedDestination(text);
+						AddDialedDestination(destination);
 						// The argument after Description is 1 without a TargetHandler and 2 with
 						// one.
-						m_dialerClient.EnqueueDial(m_DialId, m_contactInformation.CustomerId, m_contactInformation.ContactId, m_ActivityId, text, m_Media, m_queueId, m_Skills, m_Languages, m_contactInformation.TargetHandler, m_contactInformation.Description, string.IsNullOrEmpty(m_contactInformation.TargetHandler) ? 1 : 2, m_contactInformation.ImportTag, m_contactInformation.ImportSequence, m_contactInformation.UUI, m_contactInformation.Originator, m_contactInformation.CarrierId, m_contactInformation.LocationId, bindToOriginalNumber, m_DialGroup);
+						m_dialerClient.EnqueueDial(m_DialId, m_contactInformation.CustomerId, m_contactInformation.ContactId, m_ActivityId, destination, m_Media, m_queueId, m_Skills, m_Languages, m_contactInformation.TargetHandler, m_contactInformation.Description, string.IsNullOrEmpty(m_contactInformation.TargetHandler) ? 1 : 2, m_contactInformation.ImportTag, m_contactInformation.ImportSequence, m_contactInformation.UUI, m_contactInformation.Originator, m_contactInformation.CarrierId, m_contactInformation.LocationId, bindToOriginalNumber, m_DialGroup);
 					}
 					else
 					{
 						// With no usable destination the dial is still enqueued, with a null
 						// number, but null is returned and no dialed destination is recorded.
-						m_Activity.Monitoring.Log(string.Format("SQUEUE-DIAL>  {0}/{1}/{2}/{3}/{4}/{5}/{6}/{7}", text, m_DialId, m_contactInformation.ContactId, m_Media, m_queueId, m_contactInformation.TargetHandler, m_contactInformation.Description, m_LockId), "Contact", MonitoringLevel.Information);
+						m_Activity.Monitoring.Log(string.Format("SQUEUE-DIAL>  {0}/{1}/{2}/{3}/{4}/{5}/{6}/{7}", destination, m_DialId, m_contactInformation.ContactId, m_Media, m_queueId, m_contactInformation.TargetHandler, m_contactInformation.Description, m_LockId), "Contact", MonitoringLevel.Information);
 						m_Activity.AddDialData(m_DialId, m_contactInformation.ContactId, m_ContactListId, Role, Type);
-						m_dialerClient.EnqueueDial(m_DialId, m_contactInformation.CustomerId, m_contactInformation.ContactId, m_ActivityId, text, m_Media, m_queueId, m_Skills, m_Languages, m_contactInformation.TargetHandler, m_contactInformation.Description, string.IsNullOrEmpty(m_contactInformation.TargetHandler) ? 1 : 2, m_contactInformation.ImportTag, m_contactInformation.ImportSequence, m_contactInformation.UUI, m_contactInformation.Originator, m_contactInformation.CarrierId, m_contactInformation.LocationId, bindToOriginalNumber, m_DialGroup);
+						m_dialerClient.EnqueueDial(m_DialId, m_contactInformation.CustomerId, m_contactInformation.ContactId, m_ActivityId, destination, m_Media, m_queueId, m_Skills, m_Languages, m_contactInformation.TargetHandler, m_contactInformation.Description, string.IsNullOrEmpty(m_contactInformation.TargetHandler) ? 1 : 2, m_contactInformation.ImportTag, m_contactInformation.ImportSequence, m_contactInformation.UUI, m_contactInformation.Originator, m_contactInformation.CarrierId, m_contactInformation.LocationId, bindToOriginalNumber, m_DialGroup);
 						return null;
 					}
 				}
@@ -636,14 +636,14 @@ namespace ZalriRex.Dialer
 				m_DialId = (dialId ?? Guid.NewGuid().ToString("N"));
 				m_LockId = lockId;
 				bool bindToOriginalNumber = false;
-				string text = null;
+				string destination = null;
 				if (m_contactInformation.IsCallback)
 				{
 					if (m_contactInformation.TargetDestination == null)
 					{
-						// A ghost dial goes ahead even without a destination, in which case text
+						// A ghost dial goes ahead even without a destination, in which case destination
 						// stays null.
-						if ((HasDestination && !string.IsNullOrEmpty(text = Destination)) || ghost)
+						if ((HasDestination && !string.IsNullOrEmpty(destination = Destination)) || ghost)
 						{
 							if (m_Activity.ContactProviderVerifiesBlackList)
 							{
@@ -651,9 +651,9 @@ namespace ZalriRex.Dialer
 							}
 							else if (m_Activity.IsAbleToCheckBlackList)
 							{
-								if (m_Activity.CheckBlackList(text, DestinationMeaning, ghost ? DialingMode.Ghost : (string.IsNullOrEmpty(lockId) ? DialingMode.Test : DialingMode.Call), m_contactInformation.MeaningfulFields) > 0)
+								if (m_Activity.CheckBlackList(destination, DestinationMeaning, ghost ? DialingMode.Ghost : (string.IsNullOrEmpty(lockId) ? DialingMode.Test : DialingMode.Call), m_contactInformation.MeaningfulFields) > 0)
 								{
-									m_Activity.Monitoring.Log(string.Format("El contacto {0} marcado en la sesión {1} con destino {2} ha sido rechazado por lista negra", m_contactInformation.ContactId, m_LockId, text), "Contact");
+									m_Activity.Monitoring.Log(string.Format("El contacto {0} marcado en la sesión {1} con destino {2} ha sido rechazado por lista negra", m_contactInformation.ContactId, m_LockId, destination), "Contact");
 									m_Activity.SuggestDoNotRetry(m_contactInformation.ContactListId, m_contactInformation.ContactId, null, ContactState.Excluded, null, false);
 									LastRefusal = DialRefusal.BlackListed;
 									return null;
@@ -661,9 +661,9 @@ namespace ZalriRex.Dialer
 								bindToOriginalNumber = true;
 							}
 							m_Activity.AddDialData(m_DialId, m_contactInformation.ContactId, m_ContactListId, Role, Type);
-							// text and several ContactInformation fields are passed by ref, so the
+							// destination and several ContactInformation fields are passed by ref, so the
 							// dialer may rewrite the number, originator, carrier and resource ids.
-							if (!m_dialerClient.Dial(m_DialId, m_contactInformation.CustomerId, m_contactInformation.ContactId, m_LockId, m_ActivityId, ref text, m_Media, m_queueId, m_Skills, m_Languages, m_contactInformation.TargetHandler, m_contactInformation.Description, ghost, string.IsNullOrEmpty(m_contactInformation.TargetHandler) ? 1 : 2, m_contactInformation.ImportTag, m_contactInformation.ImportSequence, m_contactInformation.UUI, ref m_contactInformation.Originator, ref m_contactInformation.CarrierId, m_contactInformation.LocationId, bindToOriginalNumber, m_DialGroup, m_contactInformation.Voicemail, m_contactInformation.VoicemailResource, AbandonProximity, m_contactInformation.DialHistory, m_contactInformation.RestrictedDialStartDate, ignoreCAPS, ref m_contactInformation.ResourceId, ref m_contactInformation.ExtendedCarrierId, m_contactInformation.NumberingRuleEvaluated, out var notEnqueuedDueToCAPS, Recalc, (int)(ghost ? DialingMode.Ghost : (string.IsNullOrEmpty(lockId) ? DialingMode.Test : DialingMode.Call))))
+							if (!m_dialerClient.Dial(m_DialId, m_contactInformation.CustomerId, m_contactInformation.ContactId, m_LockId, m_ActivityId, ref destination, m_Media, m_queueId, m_Skills, m_Languages, m_contactInformation.TargetHandler, m_contactInformation.Description, ghost, string.IsNullOrEmpty(m_contactInformation.TargetHandler) ? 1 : 2, m_contactInformation.ImportTag, m_contactInformation.ImportSequence, m_contactInformation.UUI, ref m_contactInformation.Originator, ref m_contactInformation.CarrierId, m_contactInformation.LocationId, bindToOriginalNumber, m_DialGroup, m_contactInformation.Voicemail, m_contactInformation.VoicemailResource, AbandonProximity, m_contactInformation.DialHistory, m_contactInformation.RestrictedDialStartDate, ignoreCAPS, ref m_contactInformation.ResourceId, ref m_contactInformation.ExtendedCarrierId, m_contactInformation.NumberingRuleEvaluated, out var notEnqueuedDueToCAPS, Recalc, (int)(ghost ? DialingMode.Ghost : (string.IsNullOrEmpty(lockId) ? DialingMode.Test : DialingMode.Call))))
 							{
 								// With the out flag false, the dial id is cleared and the consumed
 								// destination is released for retry. Its text is replaced first
@@ -673,9 +673,9 @@ namespace ZalriRex.Dialer
 								if (!notEnqueuedDueToCAPS)
 								{
 									m_DialId = null;
-									if (m_contactInformation.NumberingRuleEvaluated.Contains(text))
+									if (m_contactInformation.NumberingRuleEvaluated.Contains(destination))
 									{
-										ResetLastDestination(text);
+										ResetLastDestination(destination);
 									}
 									else
 									{
@@ -694,21 +694,21 @@ namespace ZalriRex.Dialer
 								// true. Otherwise all agents of the dial group are notified.
 								if (!string.IsNullOrEmpty(m_contactInformation.TargetHandler))
 								{
-									m_dialerClient.DispatchAgentInfo(m_dialingStart, text, m_contactInformation.CustomerId, m_contactInformation.Description, m_ActivityId, new string[1] { m_contactInformation.TargetHandler }, true);
+									m_dialerClient.DispatchAgentInfo(m_dialingStart, destination, m_contactInformation.CustomerId, m_contactInformation.Description, m_ActivityId, new string[1] { m_contactInformation.TargetHandler }, true);
 								}
 								else
 								{
-									m_dialerClient.DispatchAgentInfo(m_dialingStart, text, m_contactInformation.CustomerId, m_contactInformation.Description, m_ActivityId, m_Activity.engine.GetAgentsInDialingGroup(m_DialGroup), false);
+									m_dialerClient.DispatchAgentInfo(m_dialingStart, destination, m_contactInformation.CustomerId, m_contactInformation.Description, m_ActivityId, m_Activity.engine.GetAgentsInDialingGroup(m_DialGroup), false);
 								}
 							}
 							catch (Exception exc)
 							{
 								m_Activity.Monitoring.Log(exc, "Contact");
 							}
-							m_Activity.Monitoring.Log(string.Format("SQUEUE-DIAL> {0}/{1}/{2}/{3}/{4}/{5}/{6}/{7}", text ?? string.Empty, m_DialId, m_contactInformation.ContactId, m_Media, m_queueId, m_contactInformation.TargetHandler, m_contactInformation.Description, m_LockId), "Contact", MonitoringLevel.Information);
+							m_Activity.Monitoring.Log(string.Format("SQUEUE-DIAL> {0}/{1}/{2}/{3}/{4}/{5}/{6}/{7}", destination ?? string.Empty, m_DialId, m_contactInformation.ContactId, m_Media, m_queueId, m_contactInformation.TargetHandler, m_contactInformation.Description, m_LockId), "Contact", MonitoringLevel.Information);
 							// History is recorded only after a successful dial, with the possibly
 							// rewritten number.
-							AddDialedDestination(text);
+							AddDialedDestination(destination);
 						}
 						else
 						{
@@ -735,17 +735,17 @@ namespace ZalriRex.Dialer
 							bindToOriginalNumber = true;
 						}
 						m_Activity.AddDialData(m_DialId, m_contactInformation.ContactId, m_ContactListId, ContactDestinationRole.preferred, ContactDestinationType.phone);
-						text = m_contactInformation.TargetDestination.Destination;
-						if (!m_dialerClient.Dial(m_DialId, m_contactInformation.CustomerId, m_contactInformation.ContactId, m_LockId, m_ActivityId, ref text, m_Media, m_queueId, m_Skills, m_Languages, m_contactInformation.TargetHandler, m_contactInformation.Description, ghost, string.IsNullOrEmpty(m_contactInformation.TargetHandler) ? 1 : 2, m_contactInformation.ImportTag, m_contactInformation.ImportSequence, m_contactInformation.UUI, ref m_contactInformation.Originator, ref m_contactInformation.CarrierId, m_contactInformation.LocationId, bindToOriginalNumber, m_DialGroup, m_contactInformation.Voicemail, m_contactInformation.VoicemailResource, AbandonProximity, m_contactInformation.DialHistory, m_contactInformation.RestrictedDialStartDate, ignoreCAPS, ref m_contactInformation.ResourceId, ref m_contactInformation.ExtendedCarrierId, m_contactInformation.NumberingRuleEvaluated, out var notEnqueuedDueToCAPS2, Recalc, (int)(ghost ? DialingMode.Ghost : (string.IsNullOrEmpty(lockId) ? DialingMode.Test : DialingMode.Call))))
+						destination = m_contactInformation.TargetDestination.Destination;
+						if (!m_dialerClient.Dial(m_DialId, m_contactInformation.CustomerId, m_contactInformation.ContactId, m_LockId, m_ActivityId, ref destination, m_Media, m_queueId, m_Skills, m_Languages, m_contactInformation.TargetHandler, m_contactInformation.Description, ghost, string.IsNullOrEmpty(m_contactInformation.TargetHandler) ? 1 : 2, m_contactInformation.ImportTag, m_contactInformation.ImportSequence, m_contactInformation.UUI, ref m_contactInformation.Originator, ref m_contactInformation.CarrierId, m_contactInformation.LocationId, bindToOriginalNumber, m_DialGroup, m_contactInformation.Voicemail, m_contactInformation.VoicemailResource, AbandonProximity, m_contactInformation.DialHistory, m_contactInformation.RestrictedDialStartDate, ignoreCAPS, ref m_contactInformation.ResourceId, ref m_contactInformation.ExtendedCarrierId, m_contactInformation.NumberingRuleEvaluated, out var notEnqueuedDueToCAPS2, Recalc, (int)(ghost ? DialingMode.Ghost : (string.IsNullOrEmpty(lockId) ? DialingMode.Test : DialingMode.Call))))
 						{
 							if (!notEnqueuedDueToCAPS2)
 							{
 								// The target destination is not in the tried list, so the
 								// rewritten number is written back onto it instead of releasing an
 								// index.
-								if (m_contactInformation.NumberingRuleEvaluated.Contains(text))
+								if (m_contactInformation.NumberingRuleEvaluated.Contains(destination))
 								{
-									m_contactInformation.TargetDestination.Destination = text;
+									m_contactInformation.TargetDestination.Destination = destination;
 								}
 								m_DialId = null;
 								notDialedDueToCAPS = true;
@@ -772,18 +772,18 @@ namespace ZalriRex.Dialer
 						AddDialedDestination(m_contactInformation.TargetDestination.Destination);
 					}
 				}
-				else if ((HasDestination && !string.IsNullOrEmpty(text = Destination)) || ghost)
+				else if ((HasDestination && !string.IsNullOrEmpty(destination = Destination)) || ghost)
 				{
 					// The blacklist is skipped when a ghost dial has no number.
-					if (!string.IsNullOrEmpty(text) && m_Activity.ContactProviderVerifiesBlackList)
+					if (!string.IsNullOrEmpty(destination) && m_Activity.ContactProviderVerifiesBlackList)
 					{
 						bindToOriginalNumber = true;
 					}
-					else if (!string.IsNullOrEmpty(text) && m_Activity.IsAbleToCheckBlackList)
+					else if (!string.IsNullOrEmpty(destination) && m_Activity.IsAbleToCheckBlackList)
 					{
-						if (m_Activity.CheckBlackList(text, DestinationMeaning, ghost ? DialingMode.Ghost : (string.IsNullOrEmpty(lockId) ? DialingMode.Test : DialingMode.Call), m_contactInformation.MeaningfulFields) > 0)
+						if (m_Activity.CheckBlackList(destination, DestinationMeaning, ghost ? DialingMode.Ghost : (string.IsNullOrEmpty(lockId) ? DialingMode.Test : DialingMode.Call), m_contactInformation.MeaningfulFields) > 0)
 						{
-							m_Activity.Monitoring.Log(string.Format("El contacto {0} marcado en la sesión {1} con destino {2} ha sido rechazado por lista negra", m_contactInformation.ContactId, m_DialId, text), "Contact");
+							m_Activity.Monitoring.Log(string.Format("El contacto {0} marcado en la sesión {1} con destino {2} ha sido rechazado por lista negra", m_contactInformation.ContactId, m_DialId, destination), "Contact");
 							m_Activity.SuggestDoNotRetry(m_contactInformation.ContactListId, m_contactInformation.ContactId, null, ContactState.Excluded, null, false);
 							LastRefusal = DialRefusal.BlackListed;
 							return null;
@@ -793,14 +793,14 @@ namespace ZalriRex.Dialer
 					m_Activity.AddDialData(m_DialId, m_contactInformation.ContactId, m_ContactListId, Role, Type);
 					// Non-callback dials pass no TargetHandler and 0 in the argument that is 1 or
 					// 2 for callbacks.
-					if (!m_dialerClient.Dial(m_DialId, m_contactInformation.CustomerId, m_contactInformation.ContactId, m_LockId, m_ActivityId, ref text, m_Media, m_queueId, m_Skills, m_Languages, null, m_contactInformation.Description, ghost, 0, m_contactInformation.ImportTag, m_contactInformation.ImportSequence, m_contactInformation.UUI, ref m_contactInformation.Originator, ref m_contactInformation.CarrierId, m_contactInformation.LocationId, bindToOriginalNumber, m_DialGroup, m_contactInformation.Voicemail, m_contactInformation.VoicemailResource, AbandonProximity, m_contactInformation.DialHistory, m_contactInformation.RestrictedDialStartDate, ignoreCAPS, ref m_contactInformation.ResourceId, ref m_contactInformation.ExtendedCarrierId, m_contactInformation.NumberingRuleEvaluated, out var notEnqueuedDueToCAPS3, Recalc, (int)(ghost ? DialingMode.Ghost : (string.IsNullOrEmpty(lockId) ? DialingMode.Test : DialingMode.Call))))
+					if (!m_dialerClient.Dial(m_DialId, m_contactInformation.CustomerId, m_contactInformation.ContactId, m_LockId, m_ActivityId, ref destination, m_Media, m_queueId, m_Skills, m_Languages, null, m_contactInformation.Description, ghost, 0, m_contactInformation.ImportTag, m_contactInformation.ImportSequence, m_contactInformation.UUI, ref m_contactInformation.Originator, ref m_contactInformation.CarrierId, m_contactInformation.LocationId, bindToOriginalNumber, m_DialGroup, m_contactInformation.Voicemail, m_contactInformation.VoicemailResource, AbandonProximity, m_contactInformation.DialHistory, m_contactInformation.RestrictedDialStartDate, ignoreCAPS, ref m_contactInformation.ResourceId, ref m_contactInformation.ExtendedCarrierId, m_contactInformation.NumberingRuleEvaluated, out var notEnqueuedDueToCAPS3, Recalc, (int)(ghost ? DialingMode.Ghost : (string.IsNullOrEmpty(lockId) ? DialingMode.Test : DialingMode.Call))))
 					{
 						if (!notEnqueuedDueToCAPS3)
 						{
 							m_DialId = null;
-							if (m_contactInformation.NumberingRuleEvaluated.Contains(text))
+							if (m_contactInformation.NumberingRuleEvaluated.Contains(destination))
 							{
-								ResetLastDestination(text);
+								ResetLastDestination(destination);
 							}
 							else
 							{
@@ -813,14 +813,14 @@ namespace ZalriRex.Dialer
 					}
 					try
 					{
-						m_dialerClient.DispatchAgentInfo(m_dialingStart, text, m_contactInformation.CustomerId, m_contactInformation.Description, m_ActivityId, m_Activity.engine.GetAgentsInDialingGroup(m_DialGroup), false);
+						m_dialerClient.DispatchAgentInfo(m_dialingStart, destination, m_contactInformation.CustomerId, m_contactInformation.Description, m_ActivityId, m_Activity.engine.GetAgentsInDialingGroup(m_DialGroup), false);
 					}
 					catch (Exception exc3)
 					{
 						m_Activity.Monitoring.Log(exc3, "Contact");
 					}
-					m_Activity.Monitoring.Log(string.Format("SQUEUE-DIAL> {0}/{1}/{2}/{3}/{4} {5}/{6}", text, m_DialId, m_contactInformation.ContactId, m_Media, m_queueId, m_contactInformation.Description, m_LockId), "Contact", MonitoringLevel.Information);
-					AddDialedDestination(text);
+					m_Activity.Monitoring.Log(string.Format("SQUEUE-DIAL> {0}/{1}/{2}/{3}/{4} {5}/{6}", destination, m_DialId, m_contactInformation.ContactId, m_Media, m_queueId, m_contactInformation.Description, m_LockId), "Contact", MonitoringLevel.Information);
+					AddDialedDestination(destination);
 				}
 				else
 				{

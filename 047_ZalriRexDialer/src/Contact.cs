@@ -36,7 +36,7 @@ namespace ZalriRex.Dialer
 
 		private string m_DialId;
 
-		private bool m_DNDDF;
+		private bool m_DoNotDispatchDialingFinished;
 
 		private string m_DialGroup;
 
@@ -132,9 +132,9 @@ namespace ZalriRex.Dialer
 		public bool DoNotDispatchDialingFinished
 		{
 			[System.Runtime.TargetedPatchingOptOut("Performance critical to inline across NGen image boundaries")]
-			get => m_DNDDF;
+			get => m_DoNotDispatchDialingFinished;
 			[System.Runtime.TargetedPatchingOptOut("Performance critical to inline across NGen image boundaries")]
-			set => m_DNDDF = value;
+			set => m_DoNotDispatchDialingFinished = value;
 		}
 
 		public string DialGroup

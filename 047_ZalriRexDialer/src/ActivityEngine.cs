@@ -935,20 +935,20 @@ namespace ZalriRex.Dialer
 				nextProgressiveContacts = ReorderUsingSkills(nextProgressiveContacts, lockedAgentsSkills);
 				for (int j = 0; j < nextProgressiveContacts.Length && list.Count > 0; j++)
 				{
-					Contact contact2 = nextProgressiveContacts[j];
-					contact2.DialGroup = dialGroup;
-					if (contact2.DialerClient == null)
+					Contact contact = nextProgressiveContacts[j];
+					contact.DialGroup = dialGroup;
+					if (contact.DialerClient == null)
 					{
-						contact2.DialerClient = engine.Client;
+						contact.DialerClient = engine.Client;
 					}
 					string lockId = list[0];
 					bool ghostOverride = false;
-					if (contact2.ContactInformation != null && contact2.ContactInformation.DialingModeOverride == 2)
+					if (contact.ContactInformation != null && contact.ContactInformation.DialingModeOverride == 2)
 					{
 						ghostOverride = true;
 					}
-					bool callCapsReached2;
-					string dialId = contact2.Dial((Act.Mode == DialingMode.Progressive || Act.Mode == DialingMode.Search) || ghostOverride, lockId, null, false, out callCapsReached2);
+					bool callCapsReached;
+					string dialId = contact.Dial((Act.Mode == DialingMode.Progressive || Act.Mode == DialingMode.Search) || ghostOverride, lockId, null, false, out callCapsReached);
 					if (dialId != null)
 					{
 						list.RemoveAt(0);
@@ -956,12 +956,12 @@ namespace ZalriRex.Dialer
 						dlck.AcquireWriterLock(-1);
 						try
 						{
-							pendingDials.Add(dialId, contact2);
+							pendingDials.Add(dialId, contact);
 							SetDialingStarted(dialId);
 							if (Act.Mode != DialingMode.Progressive && Act.Mode != DialingMode.Search && !ghostOverride)
 							{
 								LinesInUseIncrement(dialId);
-								IncrementLockedContactsLocked(contact2.LockId);
+								IncrementLockedContactsLocked(contact.LockId);
 							}
 						}
 						catch
@@ -972,7 +972,7 @@ namespace ZalriRex.Dialer
 							dlck.ReleaseWriterLock();
 						}
 					}
-					else if (callCapsReached2)
+					else if (callCapsReached)
 					{
 						notDialedDueToCAPS++;
 					}
@@ -981,27 +981,27 @@ namespace ZalriRex.Dialer
 				nextProgressiveContacts = ReorderUsingSkills(nextProgressiveContacts, lockedAgentsSkills);
 				for (int k = 0; k < nextProgressiveContacts.Length && list.Count > 0; k++)
 				{
-					Contact contact3 = nextProgressiveContacts[k];
-					contact3.DialGroup = dialGroup;
-					if (contact3.DialerClient == null)
+					Contact contact = nextProgressiveContacts[k];
+					contact.DialGroup = dialGroup;
+					if (contact.DialerClient == null)
 					{
-						contact3.DialerClient = engine.Client;
+						contact.DialerClient = engine.Client;
 					}
 					string lockId = list[0];
 					bool ghostOverride = false;
-					if (contact3.ContactInformation != null && contact3.ContactInformation.DialingModeOverride == 2)
+					if (contact.ContactInformation != null && contact.ContactInformation.DialingModeOverride == 2)
 					{
 						ghostOverride = true;
 					}
-					bool callCapsReached3;
-					string dialId = contact3.Dial((Act.Mode == DialingMode.Progressive || Act.Mode == DialingMode.Search) || ghostOverride, lockId, null, false, out callCapsReached3);
+					bool callCapsReached;
+					string dialId = contact.Dial((Act.Mode == DialingMode.Progressive || Act.Mode == DialingMode.Search) || ghostOverride, lockId, null, false, out callCapsReached);
 					if (dialId != null)
 					{
 						list.RemoveAt(0);
 						dlck.AcquireWriterLock(-1);
 						try
 						{
-							pendingDials.Add(dialId, contact3);
+							pendingDials.Add(dialId, contact);
 							SetDialingStarted(dialId);
 							if (Act.Mode != DialingMode.Progressive && Act.Mode != DialingMode.Search && !ghostOverride)
 							{
@@ -1017,7 +1017,7 @@ namespace ZalriRex.Dialer
 							dlck.ReleaseWriterLock();
 						}
 					}
-					else if (callCapsReached3)
+					else if (callCapsReached)
 					{
 						notDialedDueToCAPS++;
 					}
@@ -1028,27 +1028,27 @@ namespace ZalriRex.Dialer
 			nextProgressiveContacts2 = ReorderUsingSkills(nextProgressiveContacts2, lockedAgentsSkills);
 			for (int l = 0; l < nextProgressiveContacts2.Length && list.Count > 0; l++)
 			{
-				Contact contact4 = nextProgressiveContacts2[l];
-				contact4.DialGroup = dialGroup;
-				if (contact4.DialerClient == null)
+				Contact contact = nextProgressiveContacts2[l];
+				contact.DialGroup = dialGroup;
+				if (contact.DialerClient == null)
 				{
-					contact4.DialerClient = engine.Client;
+					contact.DialerClient = engine.Client;
 				}
 				string lockId = list[0];
 				bool ghostOverride = false;
-				if (contact4.ContactInformation != null && contact4.ContactInformation.DialingModeOverride == 2)
+				if (contact.ContactInformation != null && contact.ContactInformation.DialingModeOverride == 2)
 				{
 					ghostOverride = true;
 				}
-				bool callCapsReached4;
-				string dialId = contact4.Dial((Act.Mode == DialingMode.Progressive || Act.Mode == DialingMode.Search) || ghostOverride, lockId, null, false, out callCapsReached4);
+				bool callCapsReached;
+				string dialId = contact.Dial((Act.Mode == DialingMode.Progressive || Act.Mode == DialingMode.Search) || ghostOverride, lockId, null, false, out callCapsReached);
 				if (dialId != null)
 				{
 					list.RemoveAt(0);
 					dlck.AcquireWriterLock(-1);
 					try
 					{
-						pendingDials.Add(dialId, contact4);
+						pendingDials.Add(dialId, contact);
 						SetDialingStarted(dialId);
 						if (Act.Mode != DialingMode.Progressive && Act.Mode != DialingMode.Search && !ghostOverride)
 						{
@@ -1064,7 +1064,7 @@ namespace ZalriRex.Dialer
 						dlck.ReleaseWriterLock();
 					}
 				}
-				else if (callCapsReached4)
+				else if (callCapsReached)
 				{
 					notDialedDueToCAPS++;
 				}
@@ -1623,12 +1623,12 @@ namespace ZalriRex.Dialer
 				{
 					contactsManager.SetContactDialingStatus(contact.ContactListId, contact.ContactId, contact.ActivityId, contact.DialId, reason, (lastDestination == null) ? contact.Destination : lastDestination, originator, 1, 1, 0, null);
 				}
-				string[] dialIds2 = contact.DialIds;
-				foreach (string dialId2 in dialIds2)
+				string[] dialIds = contact.DialIds;
+				foreach (string dialId in dialIds)
 				{
 					if (!contact.DoNotDispatchDialingFinished)
 					{
-						contact.DialerClient.DispatchDialingFinished(dialId2, contact.DialId);
+						contact.DialerClient.DispatchDialingFinished(dialId, contact.DialId);
 					}
 				}
 				break;
@@ -1707,8 +1707,8 @@ namespace ZalriRex.Dialer
 						{
 							contact.DialerClient = engine.Client;
 						}
-						bool callCapsReached2;
-						string newDialId = contact.Dial(false, contact.LockId, null, true, out callCapsReached2);
+						bool callCapsReached;
+						string newDialId = contact.Dial(false, contact.LockId, null, true, out callCapsReached);
 						if (newDialId != null)
 						{
 							dlck.AcquireWriterLock(-1);

@@ -149,13 +149,11 @@ namespace ZalriRex.Dialer
             parts.Add(p);
         }
 
-        SqlConnection conn = new SqlConnection(string.Join(";", parts.ToArray()));
-        return conn;
+        return new SqlConnection(string.Join(";", parts.ToArray()));
       }
       else
       {
-        SqlConnection conn = new SqlConnection(connection);
-        return conn;
+        return new SqlConnection(connection);
       }
     }
 

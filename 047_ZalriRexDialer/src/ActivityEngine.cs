@@ -131,7 +131,7 @@ namespace ZalriRex.Dialer
 			{
 				// Ratios are sent as integers scaled by 10,000,000; a probability of 0.25 goes out
 				// as 2,500,000. A value above about 214 would overflow int.
-				engine.DispatchActivityRemarks(Act.Id, Remarks, (int)((double)10000000 * ConnectionProbability), (int)((double)10000000 * GetCongestionsPercentageMovingAverage()), AlertLevel);
+				engine.DispatchActivityRemarks(Act.Id, Remarks, (int)(10000000 * ConnectionProbability), (int)(10000000 * GetCongestionsPercentageMovingAverage()), AlertLevel);
 			}
 			catch
 			{
@@ -147,7 +147,7 @@ namespace ZalriRex.Dialer
 		public void SetWarning(string strWarning, bool notify)
 		{
 			bool flag = false;
-			if ((DateTime.Now - dialingStartForWaitingTime).TotalSeconds < (double)60)
+			if ((DateTime.Now - dialingStartForWaitingTime).TotalSeconds < 60)
 			{
 				flag = strWarning != warningSaved;
 			}
@@ -160,7 +160,7 @@ namespace ZalriRex.Dialer
 			warning = string.Format("<eb>{0}</eb> <ca>{1:hh:mm:ss}</ca>", strWarning, dialingStartForWaitingTime);
 			if (flag & notify)
 			{
-				engine.DispatchActivityRemarks(Act.Id, Remarks, (int)(10000000f * GetConnectionProbability()), (int)((double)10000000 * GetCongestionsPercentageMovingAverage()), AlertLevel);
+				engine.DispatchActivityRemarks(Act.Id, Remarks, (int)(10000000f * GetConnectionProbability()), (int)(10000000 * GetCongestionsPercentageMovingAverage()), AlertLevel);
 			}
 		}
 
@@ -184,7 +184,7 @@ namespace ZalriRex.Dialer
 		{
 			get
 			{
-				if ((DateTime.Now - dialingStartForWaitingTime).TotalSeconds < (double)60)
+				if ((DateTime.Now - dialingStartForWaitingTime).TotalSeconds < 60)
 				{
 					return warning;
 				}
@@ -209,7 +209,7 @@ namespace ZalriRex.Dialer
 				{
 					return "<ea>Activity closed</ea>";
 				}
-				if ((DateTime.Now - LastDialingGroupCheck).TotalSeconds > (double)60)
+				if ((DateTime.Now - LastDialingGroupCheck).TotalSeconds > 60)
 				{
 					return "<ea>Activity data not updated</ea> <ca>services not communicating</ca>";
 				}
@@ -310,7 +310,7 @@ namespace ZalriRex.Dialer
 			{
 				engine.DialerStats.ResetCongestionsCounter(Act.Id, Act.Media);
 				AlertLevel = 0;
-				engine.DispatchActivityRemarks(Act.Id, Remarks, (int)(10000000f * GetConnectionProbability()), (int)((double)10000000 * GetCongestionsPercentageMovingAverage()), AlertLevel);
+				engine.DispatchActivityRemarks(Act.Id, Remarks, (int)(10000000f * GetConnectionProbability()), (int)(10000000 * GetCongestionsPercentageMovingAverage()), AlertLevel);
 				return true;
 			}
 			return false;
@@ -1178,7 +1178,7 @@ namespace ZalriRex.Dialer
 			DateTime now = DateTime.Now;
 			try
 			{
-				engine.DispatchActivityRemarks(Act.Id, Remarks, (int)((double)10000000 * ConnectionProbability), (int)((double)10000000 * CongestionRatio), AlertLevel);
+				engine.DispatchActivityRemarks(Act.Id, Remarks, (int)(10000000 * ConnectionProbability), (int)(10000000 * CongestionRatio), AlertLevel);
 			}
 			catch
 			{

@@ -436,7 +436,7 @@ namespace ZalriRex.Dialer
                     }
                 }
 
-                bool b = false;
+                bool headerLogged = false;
 
                 // Holding the monitoring lock keeps the header line and the contact line together
                 // in the log.
@@ -445,7 +445,7 @@ namespace ZalriRex.Dialer
                 {
                     if (contact != null)
                     {
-                        if (!b) { Monitoring.Log("GetContact returned contact:", m_ContextTrace, MonitoringLevel.Details); b = true; }
+                        if (!headerLogged) { Monitoring.Log("GetContact returned contact:", m_ContextTrace, MonitoringLevel.Details); headerLogged = true; }
                         Monitoring.Log(string.Format("└──» {0}", contact.ContactId), m_ContextTrace, MonitoringLevel.Details);
                     }
                 }
@@ -623,7 +623,7 @@ namespace ZalriRex.Dialer
                 else if (m_ConsecutiveEndDetections < int.MaxValue)
                     m_ConsecutiveEndDetections++;
 
-                bool b = false;
+                bool headerLogged = false;
 
                 // Holding the monitoring lock keeps the header line and the id line together in
                 // the log.
@@ -634,7 +634,7 @@ namespace ZalriRex.Dialer
                     {
                         if (contacts[j] != null)
                         {
-                            if (!b) { Monitoring.Log("GetNextContacts returned contacts ids:", m_ContextTrace, MonitoringLevel.Details); b = true; }
+                            if (!headerLogged) { Monitoring.Log("GetNextContacts returned contacts ids:", m_ContextTrace, MonitoringLevel.Details); headerLogged = true; }
                             Monitoring.Log(string.Format("└──» {0}", contacts[j].ContactId), m_ContextTrace, MonitoringLevel.Details);
                             // Finding any non-null contact ends the empty streak. The break means
                             // only the first returned id is logged.

@@ -427,9 +427,9 @@ namespace ZalriRex.Dispatcher
 			if (!Boolean.Parse(response[0]) || response.Length < 2)
 				return null;
 			m_SinkId = response[1];
-			string version = String.Format("sink {0} {1} {2}\r\n",
+			string command = String.Format("sink {0} {1} {2}\r\n",
 				(int)items, (int)types, (int)dataMode);
-			result = Execute(version);
+			result = Execute(command);
 			if (result == null)
 				return null;
 			response = result.Split(new char[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
@@ -449,9 +449,9 @@ namespace ZalriRex.Dispatcher
 		
 		public bool AddItem(DispatcherItemTypes item, string itemId, string ownerSinkId)
 		{
-			string version = String.Format("add {0} {1}\r\n",
+			string command = String.Format("add {0} {1}\r\n",
 				(int)item, itemId);
-			string result = Execute(version);
+			string result = Execute(command);
 			if (result == null)
 				return false;
 			string[] response = result.Split(new char[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
@@ -460,9 +460,9 @@ namespace ZalriRex.Dispatcher
 
 		public bool RemoveItem(DispatcherItemTypes item, string itemId)
 		{
-			string version = String.Format("del {0} {1}\r\n",
+			string command = String.Format("del {0} {1}\r\n",
 				(int)item, itemId);
-			string result = Execute(version);
+			string result = Execute(command);
 			if (result == null)
 				return false;
 			string[] response = result.Split(new char[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
@@ -485,16 +485,16 @@ namespace ZalriRex.Dispatcher
 		/// </summary>
 		public bool SetItemData(DispatcherItemTypes item, string itemId, string key, object value, bool persistent)
 		{
-			string version;
+			string command;
 			if (value is string)
 			{
-				version = String.Format("set {0} {1} {2} {3}\r\n",
+				command = String.Format("set {0} {1} {2} {3}\r\n",
 					(int)item, itemId, key, (string)value);
 			}
 			else
 				return false;
 
-			string result = Execute(version);
+			string result = Execute(command);
 			if (result == null)
 				return false;
 			string[] response = result.Split(new char[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
@@ -548,10 +548,10 @@ namespace ZalriRex.Dispatcher
 						return obj;
 				}
 
-			string version = String.Format("get {0} {1} {2}\r\n",
+			string command = String.Format("get {0} {1} {2}\r\n",
 				(int)item, itemId, key);
 
-			string result = Execute(version);
+			string result = Execute(command);
 			// A missing response returns the boxed bool false, not null.
 			if (result == null)
 				return false;
@@ -592,16 +592,16 @@ namespace ZalriRex.Dispatcher
 
 		public bool TriggerItem(DispatcherItemTypes item, string itemId, string triggerId, object parameters)
 		{
-			string version;
+			string command;
 			if (parameters is string)
 			{
-				version = String.Format("trigger {0} {1} {2} {3}\r\n",
+				command = String.Format("trigger {0} {1} {2} {3}\r\n",
 					(int)item, itemId, triggerId, (string)parameters);
 			}
 			else
 				return false;
 
-			string result = Execute(version);
+			string result = Execute(command);
 			if (result == null)
 				return false;
 			string[] response = result.Split(new char[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);

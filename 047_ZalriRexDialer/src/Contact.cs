@@ -511,19 +511,19 @@ namespace ZalriRex.Dialer
 				{
 					IActivity activity = m_Activity.engine.Admin.GetActivity(m_ActivityId);
 					Campaign campaign = m_Activity.engine.Admin.GetCampaign(activity.CampaignId);
-					NumberFormat numberFormat = m_Activity.engine.Admin.GetNumberFormat(campaign.NumberFormat);
+					NumberFormat campaignFormat = m_Activity.engine.Admin.GetNumberFormat(campaign.NumberFormat);
 					Location location = m_Activity.engine.Admin.GetLocation(m_Activity.LocationId);
-					NumberFormat numberFormat2 = m_Activity.engine.Admin.GetNumberFormat(location.NumberFormat);
+					NumberFormat locationFormat = m_Activity.engine.Admin.GetNumberFormat(location.NumberFormat);
 					if (backward)
 					{
-						if (numberFormat.Engine.CanConvertTo(numberFormat2.Engine))
+						if (campaignFormat.Engine.CanConvertTo(locationFormat.Engine))
 						{
-							return numberFormat.Engine.ConvertTo(num, numberFormat2.Engine);
+							return campaignFormat.Engine.ConvertTo(num, locationFormat.Engine);
 						}
 					}
-					else if (numberFormat2.Engine.CanConvertTo(numberFormat.Engine))
+					else if (locationFormat.Engine.CanConvertTo(campaignFormat.Engine))
 					{
-						return numberFormat2.Engine.ConvertTo(num, numberFormat.Engine);
+						return locationFormat.Engine.ConvertTo(num, campaignFormat.Engine);
 					}
 				}
 				catch

@@ -146,19 +146,19 @@ namespace ZalriRex.Dialer
 		/// </summary>
 		public void SetWarning(string strWarning, bool notify)
 		{
-			bool flag = false;
+			bool dispatchNeeded = false;
 			if ((DateTime.Now - dialingStartForWaitingTime).TotalSeconds < 60)
 			{
-				flag = strWarning != warningSaved;
+				dispatchNeeded = strWarning != warningSaved;
 			}
 			else
 			{
-				flag = true;
+				dispatchNeeded = true;
 			}
 			dialingStartForWaitingTime = DateTime.Now;
 			warningSaved = strWarning;
 			warning = string.Format("<eb>{0}</eb> <ca>{1:hh:mm:ss}</ca>", strWarning, dialingStartForWaitingTime);
-			if (flag & notify)
+			if (dispatchNeeded & notify)
 			{
 				engine.DispatchActivityRemarks(Act.Id, Remarks, (int)(10000000f * GetConnectionProbability()), (int)(10000000 * GetCongestionsPercentageMovingAverage()), AlertLevel);
 			}
@@ -276,8 +276,8 @@ namespace ZalriRex.Dialer
 		{
 			if (dialIds.TryAdd(dialId, dialId))
 			{
-				int num = Interlocked.Increment(ref linesInUse);
-				Monitoring.Log(string.Format("+LinesInUse={0}  {1}  {2}", num, Id, dialId), "P3");
+				int lines = Interlocked.Increment(ref linesInUse);
+				Monitoring.Log(string.Format("+LinesInUse={0}  {1}  {2}", lines, Id, dialId), "P3");
 			}
 		}
 
@@ -288,8 +288,8 @@ namespace ZalriRex.Dialer
 		{
 			if (dialIds.TryRemove(dialId, out var _))
 			{
-				int num = Interlocked.Decrement(ref linesInUse);
-				Monitoring.Log(string.Format("-LinesInUse={0}  {1}  {2}", num, Id, dialId), "P3");
+				int lines = Interlocked.Decrement(ref linesInUse);
+				Monitoring.Log(string.Format("-LinesInUse={0}  {1}  {2}", lines, Id, dialId), "P3");
 			}
 		}
 
@@ -421,10 +421,10 @@ namespace ZalriRex.Dialer
 						INumberFormatEngine engine = this.engine.Admin.GetNumberFormat(this.engine.Admin.GetCampaign(AdminActivity.CampaignId).NumberFormat).Engine;
 						if (engine.CanConvertTo(GlobalFormatEngine.Engine))
 						{
-							string text = engine.ConvertTo(destination, GlobalFormatEngine.Engine);
-							if (!string.IsNullOrEmpty(text))
+							string globalNumber = engine.ConvertTo(destination, GlobalFormatEngine.Engine);
+							if (!string.IsNullOrEmpty(globalNumber))
 							{
-								destination = text;
+								destination = globalNumber;
 							}
 							else
 							{
@@ -565,13 +565,13 @@ namespace ZalriRex.Dialer
 				}
 				if (pending != null)
 				{
-					for (int num = 0; num < pending.Count; num++)
+					for (int i = 0; i < pending.Count; i++)
 					{
 						try
 						{
-							if (pending[num].DialGroup != null && pending[num].DialGroup == dialGroup && pending[num].LockId != null && (pending[num].State == DialingState.ProgressDetected || pending[num].State == DialingState.Dialing || pending[num].State == DialingState.Progressing))
+							if (pending[i].DialGroup != null && pending[i].DialGroup == dialGroup && pending[i].LockId != null && (pending[i].State == DialingState.ProgressDetected || pending[i].State == DialingState.Dialing || pending[i].State == DialingState.Progressing))
 							{
-								list.Add(pending[num]);
+								list.Add(pending[i]);
 							}
 						}
 						catch
@@ -593,7 +593,7 @@ namespace ZalriRex.Dialer
 		/// </summary>
 		public int LockedConnectedOrProgressing(string dialGroup)
 		{
-			int num = 0;
+			int count = 0;
 			try
 			{
 				IList<Contact> list = null;
@@ -617,7 +617,7 @@ namespace ZalriRex.Dialer
 						{
 							if (list[i].DialGroup != null && list[i].DialGroup == dialGroup && list[i].LockId != null && (list[i].State == DialingState.ProgressDetected || list[i].State == DialingState.Dialing || list[i].State == DialingState.Progressing))
 							{
-								num++;
+								count++;
 							}
 						}
 						catch
@@ -629,7 +629,7 @@ namespace ZalriRex.Dialer
 			catch
 			{
 			}
-			return num;
+			return count;
 		}
 
 		/// <summary>
@@ -640,7 +640,7 @@ namespace ZalriRex.Dialer
 		/// </summary>
 		public float PredictedConnected(string dialGroup, int predictTime)
 		{
-			float num = 0f;
+			float predicted = 0f;
 			float probability = 0f;
 			IList<Contact> list = null;
 			dlck.AcquireReaderLock(-1);
@@ -669,7 +669,7 @@ namespace ZalriRex.Dialer
 					}
 					if (list[i].State == DialingState.ProgressDetected)
 					{
-						num += 1f;
+						predicted += 1f;
 					}
 					else
 					{
@@ -679,7 +679,7 @@ namespace ZalriRex.Dialer
 						}
 						if (predictTime < 0)
 						{
-							num += 1f;
+							predicted += 1f;
 							continue;
 						}
 						try
@@ -691,11 +691,11 @@ namespace ZalriRex.Dialer
 						}
 						if (probability >= 0f)
 						{
-							num += probability;
+							predicted += probability;
 						}
 						else
 						{
-							num += 1f;
+							predicted += 1f;
 						}
 					}
 				}
@@ -703,7 +703,7 @@ namespace ZalriRex.Dialer
 				{
 				}
 			}
-			return num;
+			return predicted;
 		}
 
 		public void CancelDial(string dialGroup, int count)
@@ -728,17 +728,17 @@ namespace ZalriRex.Dialer
 			// putting cancellable dials last. Contacts of another group are skipped without
 			// stopping the walk.
 			Array.Sort(array);
-			for (int num = array.Length - 1; num >= 0 && count > 0; num--)
+			for (int i = array.Length - 1; i >= 0 && count > 0; i--)
 			{
-				if (array[num] != null)
+				if (array[i] != null)
 				{
-					if ((array[num].State != DialingState.Progressing && array[num].State != DialingState.Dialing) || array[num].DialingDuration < engine.DialerSettings.MinimumDurationBeforeCancel)
+					if ((array[i].State != DialingState.Progressing && array[i].State != DialingState.Dialing) || array[i].DialingDuration < engine.DialerSettings.MinimumDurationBeforeCancel)
 					{
 						break;
 					}
-					if (array[num].DialGroup == dialGroup)
+					if (array[i].DialGroup == dialGroup)
 					{
-						array[num].Cancel();
+						array[i].Cancel();
 						count--;
 					}
 				}
@@ -1505,7 +1505,7 @@ namespace ZalriRex.Dialer
 			case DialDisconnectionReason.WrongNumber:
 			case DialDisconnectionReason.DoNotCall:
 			{
-				bool flag = false;
+				bool wasPending = false;
 				// The dial count and the destination list are published on the dispatcher item
 				// before the dial is removed. This is skipped in progressive and search mode.
 				if (Act.Mode != DialingMode.Progressive && !contact.SearchMode)
@@ -1526,11 +1526,11 @@ namespace ZalriRex.Dialer
 				dlck.AcquireWriterLock(-1);
 				try
 				{
-					flag = pendingDials.Remove(contact.DialId);
+					wasPending = pendingDials.Remove(contact.DialId);
 					// NotAProspect is what DialingProgress uses for a connected call, so the line
 					// stays counted for HandleLinesInUseAfterAgent. WrongNumber and DoNotCall
 					// release it here. The locked/unlocked counter is released for all three.
-					if (flag && reason != DialDisconnectionReason.NotAProspect)
+					if (wasPending && reason != DialDisconnectionReason.NotAProspect)
 					{
 						LinesInUseDecrement(contact.DialId);
 						try
@@ -1541,7 +1541,7 @@ namespace ZalriRex.Dialer
 						{
 						}
 					}
-					if (flag)
+					if (wasPending)
 					{
 						DecrementLockedContactsLocked(contact.LockId);
 					}
@@ -1553,7 +1553,7 @@ namespace ZalriRex.Dialer
 				{
 					dlck.ReleaseWriterLock();
 				}
-				if (!flag)
+				if (!wasPending)
 				{
 					Monitoring.Log(string.Format("Ignored dialid not found: {0}", contact.DialId), Id, MonitoringLevel.Warning);
 				}
@@ -1801,12 +1801,12 @@ namespace ZalriRex.Dialer
 								// Random.Next excludes its upper bound: a delay of 3000 with
 								// deviation 500 gives 2500 to 3499. A deviation larger than the
 								// delay can give a negative value, which is clamped to 0.
-								int num = new Random().Next(Settings.CongestionDelay - Settings.CongestionDelayDeviation, Settings.CongestionDelay + Settings.CongestionDelayDeviation);
-								if (num < 0)
+								int delay = new Random().Next(Settings.CongestionDelay - Settings.CongestionDelayDeviation, Settings.CongestionDelay + Settings.CongestionDelayDeviation);
+								if (delay < 0)
 								{
-									num = 0;
+									delay = 0;
 								}
-								AsyncExecutionTimer.Global.Add(null, new object[2] { contact, reason }, num, ActivityDialingContactActiveDelayTimerTimeout);
+								AsyncExecutionTimer.Global.Add(null, new object[2] { contact, reason }, delay, ActivityDialingContactActiveDelayTimerTimeout);
 							}
 						}
 						else
@@ -2364,29 +2364,29 @@ namespace ZalriRex.Dialer
 			object[] array = engine.m_MainDispatcher.GetItemData(DispatcherItemTypes.Activity, dialId, "DIALID") as object[];
 			if (array != null && array.Count() > 1)
 			{
-				string text = array[0] as string;
-				if (!(text == global::A.KQ.A(5951)))
+				string triggerId = array[0] as string;
+				if (!(triggerId == global::A.KQ.A(5951)))
 				{
-					if (text == global::A.KQ.A(6000))
+					if (triggerId == global::A.KQ.A(6000))
 					{
-						engine.OnContactDoNotRetryRequested(DispatcherItemTypes.Activity, dialId, text, array.Skip(1).ToArray());
+						engine.OnContactDoNotRetryRequested(DispatcherItemTypes.Activity, dialId, triggerId, array.Skip(1).ToArray());
 					}
-					else if (text == global::A.KQ.A(6051))
+					else if (triggerId == global::A.KQ.A(6051))
 					{
-						engine.OnContactRetryAtRequested(DispatcherItemTypes.Activity, dialId, text, array.Skip(1).ToArray());
+						engine.OnContactRetryAtRequested(DispatcherItemTypes.Activity, dialId, triggerId, array.Skip(1).ToArray());
 					}
-					else if (text == global::A.KQ.A(6096))
+					else if (triggerId == global::A.KQ.A(6096))
 					{
-						engine.OnContactRetryNotBeforeRequested(DispatcherItemTypes.Activity, dialId, text, array.Skip(1).ToArray());
+						engine.OnContactRetryNotBeforeRequested(DispatcherItemTypes.Activity, dialId, triggerId, array.Skip(1).ToArray());
 					}
-					else if (text == global::A.KQ.A(6155))
+					else if (triggerId == global::A.KQ.A(6155))
 					{
-						engine.OnContactCallbackRequested(DispatcherItemTypes.Activity, dialId, text, array.Skip(1).ToArray());
+						engine.OnContactCallbackRequested(DispatcherItemTypes.Activity, dialId, triggerId, array.Skip(1).ToArray());
 					}
 				}
 				else
 				{
-					engine.OnContactBlackListRequested(DispatcherItemTypes.Activity, dialId, text, array.Skip(1).ToArray());
+					engine.OnContactBlackListRequested(DispatcherItemTypes.Activity, dialId, triggerId, array.Skip(1).ToArray());
 				}
 			}
 			if (contact != null)

@@ -1024,11 +1024,11 @@ namespace ZalriRex.Dialer
 				}
 				return list.ToArray();
 			}
-			Contact[] nextProgressiveContacts2 = contactsManager.GetNextProgressiveContacts(list.Count, skillSignature);
-			nextProgressiveContacts2 = ReorderUsingSkills(nextProgressiveContacts2, lockedAgentsSkills);
-			for (int l = 0; l < nextProgressiveContacts2.Length && list.Count > 0; l++)
+			Contact[] progressiveContacts = contactsManager.GetNextProgressiveContacts(list.Count, skillSignature);
+			progressiveContacts = ReorderUsingSkills(progressiveContacts, lockedAgentsSkills);
+			for (int l = 0; l < progressiveContacts.Length && list.Count > 0; l++)
 			{
-				Contact contact = nextProgressiveContacts2[l];
+				Contact contact = progressiveContacts[l];
 				contact.DialGroup = dialGroup;
 				if (contact.DialerClient == null)
 				{
@@ -1262,8 +1262,8 @@ namespace ZalriRex.Dialer
 				string[] dialIds = contact.DialIds;
 				cid = ((dialIds.Length == 0) ? contact.DialId : dialIds[dialIds.Length - 1]);
 			}
-			string[] dialIds2 = contact.DialIds;
-			foreach (string dialId in dialIds2)
+			string[] contactDialIds = contact.DialIds;
+			foreach (string dialId in contactDialIds)
 			{
 				if (!contact.DoNotDispatchDialingFinished)
 				{

@@ -364,14 +364,14 @@ namespace ZalriRex.Dialer
                     if (state == DialingState.Idle)
                     {
                         // We keep the timer for timeout processing in other states (for instance, we might stay in dialing for a long time.
-                        object state2 = null;
-                        try { state2 = this.timeout.Remove(dialId); } catch { }
-                        if (state2 != null)
+                        object timedRequest = null;
+                        try { timedRequest = this.timeout.Remove(dialId); } catch { }
+                        if (timedRequest != null)
                         {
-                            // If state2 is null, this is processed by DecrementCounter already
+                            // If timedRequest is null, this is processed by DecrementCounter already
 
                             // Timer removed, this corresponds to an exact request for the call, so only decrement
-                            return InternalDecrementCounter(state2);
+                            return InternalDecrementCounter(timedRequest);
                         }
                     }
                     else

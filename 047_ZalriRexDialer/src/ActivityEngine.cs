@@ -449,7 +449,7 @@ namespace ZalriRex.Dialer
 			// SetDialingStarted takes a dlck reader lock while this thread holds the writer lock.
 			// ReaderWriterLock accepts that nesting; ReaderWriterLockSlim would need recursion
 			// enabled for it.
-			dlck.AcquireWriterLock(-1);
+			dlck.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				ctct.DialId = dialid;
@@ -476,7 +476,7 @@ namespace ZalriRex.Dialer
 		public Contact GetContact(string dialId)
 		{
 			Contact @object = null;
-			dlck.AcquireReaderLock(-1);
+			dlck.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				pendingDials.TryGetValue(dialId, out @object);
@@ -494,7 +494,7 @@ namespace ZalriRex.Dialer
 		public Contact GetPreviousContact(string dialId)
 		{
 			Contact @object = null;
-			pndlck.AcquireReaderLock(-1);
+			pndlck.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				previousCounted.TryGetValue(dialId, out @object);
@@ -551,7 +551,7 @@ namespace ZalriRex.Dialer
 			try
 			{
 				IList<Contact> pending = null;
-				dlck.AcquireReaderLock(-1);
+				dlck.AcquireReaderLock(Timeout.Infinite);
 				try
 				{
 					pending = new List<Contact>(pendingDials.Values);
@@ -597,7 +597,7 @@ namespace ZalriRex.Dialer
 			try
 			{
 				IList<Contact> list = null;
-				dlck.AcquireReaderLock(-1);
+				dlck.AcquireReaderLock(Timeout.Infinite);
 				try
 				{
 					list = new List<Contact>(pendingDials.Values);
@@ -643,7 +643,7 @@ namespace ZalriRex.Dialer
 			float predicted = 0f;
 			float probability = 0f;
 			IList<Contact> list = null;
-			dlck.AcquireReaderLock(-1);
+			dlck.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				list = new List<Contact>(pendingDials.Values);
@@ -709,7 +709,7 @@ namespace ZalriRex.Dialer
 		public void CancelDial(string dialGroup, int count)
 		{
 			Contact[] array = null;
-			dlck.AcquireReaderLock(-1);
+			dlck.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				array = new Contact[pendingDials.Count];
@@ -747,7 +747,7 @@ namespace ZalriRex.Dialer
 
 		public void DialSearchMode(Contact ct)
 		{
-			dlck.AcquireWriterLock(-1);
+			dlck.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				pendingDials.Add(ct.DialId, ct);
@@ -828,7 +828,7 @@ namespace ZalriRex.Dialer
 			{
 				return false;
 			}
-			dlck.AcquireWriterLock(-1);
+			dlck.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				if (pendingDials.ContainsKey(dialId))
@@ -903,7 +903,7 @@ namespace ZalriRex.Dialer
 					if (dialId != null)
 					{
 						list.RemoveAt(0);
-						dlck.AcquireWriterLock(-1);
+						dlck.AcquireWriterLock(Timeout.Infinite);
 						try
 						{
 							pendingDials.Add(dialId, contact);
@@ -953,7 +953,7 @@ namespace ZalriRex.Dialer
 					{
 						list.RemoveAt(0);
 						lockedAgentsSkills.RemoveAt(0);
-						dlck.AcquireWriterLock(-1);
+						dlck.AcquireWriterLock(Timeout.Infinite);
 						try
 						{
 							pendingDials.Add(dialId, contact);
@@ -998,7 +998,7 @@ namespace ZalriRex.Dialer
 					if (dialId != null)
 					{
 						list.RemoveAt(0);
-						dlck.AcquireWriterLock(-1);
+						dlck.AcquireWriterLock(Timeout.Infinite);
 						try
 						{
 							pendingDials.Add(dialId, contact);
@@ -1045,7 +1045,7 @@ namespace ZalriRex.Dialer
 				if (dialId != null)
 				{
 					list.RemoveAt(0);
-					dlck.AcquireWriterLock(-1);
+					dlck.AcquireWriterLock(Timeout.Infinite);
 					try
 					{
 						pendingDials.Add(dialId, contact);
@@ -1095,7 +1095,7 @@ namespace ZalriRex.Dialer
 				toDial--;
 				bool callCapsReached;
 				string dialId = contact.Dial(Act.Mode == DialingMode.Progressive || Act.Mode == DialingMode.Search, false, out callCapsReached);
-				dlck.AcquireWriterLock(-1);
+				dlck.AcquireWriterLock(Timeout.Infinite);
 				try
 				{
 					pendingDials.Add(dialId, contact);
@@ -1152,7 +1152,7 @@ namespace ZalriRex.Dialer
 			// Drops finished contacts whose dialing started 2 hours or more ago. The scan spends
 			// at most about 500 ms per call under the writer lock; entries not reached wait for
 			// the next call.
-			pndlck.AcquireWriterLock(-1);
+			pndlck.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				now = DateTime.Now;
@@ -1288,7 +1288,7 @@ namespace ZalriRex.Dialer
 			case DialDisconnectionReason.DueToNoMoreLinesAvailable:
 			{
 				bool wasPending = false;
-				dlck.AcquireWriterLock(-1);
+				dlck.AcquireWriterLock(Timeout.Infinite);
 				try
 				{
 					wasPending = pendingDials.Remove(contact.DialId);
@@ -1330,7 +1330,7 @@ namespace ZalriRex.Dialer
 				{
 					// Finished dials move to previousCounted so that qualification, callback,
 					// retry and the post-agent line release can still find them by dial id.
-					pndlck.AcquireWriterLock(-1);
+					pndlck.AcquireWriterLock(Timeout.Infinite);
 					try
 					{
 						if (previousCounted.ContainsKey(contact.DialId))
@@ -1383,7 +1383,7 @@ namespace ZalriRex.Dialer
 					string newDialId = contact.Dial(false, contact.LockId, null, true, out callCapsReached);
 					if (newDialId != null)
 					{
-						dlck.AcquireWriterLock(-1);
+						dlck.AcquireWriterLock(Timeout.Infinite);
 						try
 						{
 							pendingDials.Add(newDialId, contact);
@@ -1420,7 +1420,7 @@ namespace ZalriRex.Dialer
 			case DialDisconnectionReason.DueToContactsManipulation:
 			{
 				bool wasPending = false;
-				dlck.AcquireWriterLock(-1);
+				dlck.AcquireWriterLock(Timeout.Infinite);
 				try
 				{
 					wasPending = pendingDials.Remove(contact.DialId);
@@ -1450,7 +1450,7 @@ namespace ZalriRex.Dialer
 				}
 				else
 				{
-					pndlck.AcquireWriterLock(-1);
+					pndlck.AcquireWriterLock(Timeout.Infinite);
 					try
 					{
 						if (previousCounted.ContainsKey(contact.DialId))
@@ -1523,7 +1523,7 @@ namespace ZalriRex.Dialer
 					{
 					}
 				}
-				dlck.AcquireWriterLock(-1);
+				dlck.AcquireWriterLock(Timeout.Infinite);
 				try
 				{
 					wasPending = pendingDials.Remove(contact.DialId);
@@ -1559,7 +1559,7 @@ namespace ZalriRex.Dialer
 				}
 				else
 				{
-					pndlck.AcquireWriterLock(-1);
+					pndlck.AcquireWriterLock(Timeout.Infinite);
 					try
 					{
 						if (previousCounted.ContainsKey(contact.DialId))
@@ -1636,7 +1636,7 @@ namespace ZalriRex.Dialer
 			default:
 			{
 				bool wasPending = false;
-				dlck.AcquireWriterLock(-1);
+				dlck.AcquireWriterLock(Timeout.Infinite);
 				try
 				{
 					wasPending = pendingDials.Remove(contact.DialId);
@@ -1672,7 +1672,7 @@ namespace ZalriRex.Dialer
 				}
 				else
 				{
-					pndlck.AcquireWriterLock(-1);
+					pndlck.AcquireWriterLock(Timeout.Infinite);
 					try
 					{
 						if (previousCounted.ContainsKey(contact.DialId))
@@ -1711,7 +1711,7 @@ namespace ZalriRex.Dialer
 						string newDialId = contact.Dial(false, contact.LockId, null, true, out callCapsReached);
 						if (newDialId != null)
 						{
-							dlck.AcquireWriterLock(-1);
+							dlck.AcquireWriterLock(Timeout.Infinite);
 							try
 							{
 								pendingDials.Add(newDialId, contact);
@@ -1748,7 +1748,7 @@ namespace ZalriRex.Dialer
 		public void DialingProgress(string dialId, DialerEngine.DialerClient client, DialingState state, DialDisconnectionReason reason, string relatedAgent)
 		{
 			Contact contact = null;
-			dlck.AcquireReaderLock(-1);
+			dlck.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				pendingDials.TryGetValue(dialId, out contact);
@@ -1855,7 +1855,7 @@ namespace ZalriRex.Dialer
 		public void HandleLinesInUseAfterAgent(string dialId, DialerEngine.DialerClient client, DialingState state, DialDisconnectionReason reason, string relatedAgent)
 		{
 			Contact contact = null;
-			pndlck.AcquireReaderLock(-1);
+			pndlck.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				previousCounted.TryGetValue(dialId, out contact);
@@ -1873,7 +1873,7 @@ namespace ZalriRex.Dialer
 				{
 					return;
 				}
-				dlck.AcquireWriterLock(-1);
+				dlck.AcquireWriterLock(Timeout.Infinite);
 				try
 				{
 					LinesInUseDecrement(contact.DialId);
@@ -1903,7 +1903,7 @@ namespace ZalriRex.Dialer
 		public void ContactQualificationGiven(string dialId, string qualifiactionId, bool argued, int positive, bool exportable)
 		{
 			Contact contact = null;
-			dlck.AcquireReaderLock(-1);
+			dlck.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				pendingDials.TryGetValue(dialId, out contact);
@@ -1917,7 +1917,7 @@ namespace ZalriRex.Dialer
 			}
 			if (contact == null)
 			{
-				pndlck.AcquireReaderLock(-1);
+				pndlck.AcquireReaderLock(Timeout.Infinite);
 				try
 				{
 					previousCounted.TryGetValue(dialId, out contact);
@@ -1939,7 +1939,7 @@ namespace ZalriRex.Dialer
 
 		public bool Handles(string dialId)
 		{
-			dlck.AcquireReaderLock(-1);
+			dlck.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				return pendingDials.ContainsKey(dialId);
@@ -1956,7 +1956,7 @@ namespace ZalriRex.Dialer
 
 		public bool WasHandling(string dialId)
 		{
-			pndlck.AcquireReaderLock(-1);
+			pndlck.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				return previousCounted.ContainsKey(dialId);
@@ -2032,7 +2032,7 @@ namespace ZalriRex.Dialer
 			{
 				// Pending dials are searched first, then finished ones in previousCounted. An
 				// unknown dial id is ignored.
-				dlck.AcquireReaderLock(-1);
+				dlck.AcquireReaderLock(Timeout.Infinite);
 				try
 				{
 					pendingDials.TryGetValue(dialId, out contact);
@@ -2046,7 +2046,7 @@ namespace ZalriRex.Dialer
 				}
 				if (contact == null)
 				{
-					pndlck.AcquireReaderLock(-1);
+					pndlck.AcquireReaderLock(Timeout.Infinite);
 					try
 					{
 						previousCounted.TryGetValue(dialId, out contact);
@@ -2086,7 +2086,7 @@ namespace ZalriRex.Dialer
 				contactsManager.SuggestRetryAt(null, internalId, dialId, state, dialStartDate, dialingModeOverride, activityChange, increaseDialed);
 				return;
 			}
-			dlck.AcquireReaderLock(-1);
+			dlck.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				pendingDials.TryGetValue(dialId, out contact);
@@ -2100,7 +2100,7 @@ namespace ZalriRex.Dialer
 			}
 			if (contact == null)
 			{
-				pndlck.AcquireReaderLock(-1);
+				pndlck.AcquireReaderLock(Timeout.Infinite);
 				try
 				{
 					previousCounted.TryGetValue(dialId, out contact);
@@ -2132,7 +2132,7 @@ namespace ZalriRex.Dialer
 				contactsManager.SuggestRetryNotBefore(null, internalId, dialId, state, dialStartDate, dialingModeOverride, activityChange, increaseDialed);
 				return;
 			}
-			dlck.AcquireReaderLock(-1);
+			dlck.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				pendingDials.TryGetValue(dialId, out contact);
@@ -2146,7 +2146,7 @@ namespace ZalriRex.Dialer
 			}
 			if (contact == null)
 			{
-				pndlck.AcquireReaderLock(-1);
+				pndlck.AcquireReaderLock(Timeout.Infinite);
 				try
 				{
 					previousCounted.TryGetValue(dialId, out contact);
@@ -2178,7 +2178,7 @@ namespace ZalriRex.Dialer
 				contactsManager.SuggestDoNotRetry(null, internalId, dialId, state, agentId, increaseDialed);
 				return;
 			}
-			dlck.AcquireReaderLock(-1);
+			dlck.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				pendingDials.TryGetValue(dialId, out contact);
@@ -2192,7 +2192,7 @@ namespace ZalriRex.Dialer
 			}
 			if (contact == null)
 			{
-				pndlck.AcquireReaderLock(-1);
+				pndlck.AcquireReaderLock(Timeout.Infinite);
 				try
 				{
 					previousCounted.TryGetValue(dialId, out contact);
@@ -2219,7 +2219,7 @@ namespace ZalriRex.Dialer
 				contactsManager.ActivityChange(null, internalId, dialId, newActivityId, state, handlerActivity, handler);
 				return;
 			}
-			dlck.AcquireReaderLock(-1);
+			dlck.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				pendingDials.TryGetValue(dialId, out contact);
@@ -2233,7 +2233,7 @@ namespace ZalriRex.Dialer
 			}
 			if (contact == null)
 			{
-				pndlck.AcquireReaderLock(-1);
+				pndlck.AcquireReaderLock(Timeout.Infinite);
 				try
 				{
 					previousCounted.TryGetValue(dialId, out contact);
@@ -2291,7 +2291,7 @@ namespace ZalriRex.Dialer
 		public void SetDialingStarted(string dialId)
 		{
 			Contact contact = null;
-			dlck.AcquireReaderLock(-1);
+			dlck.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				pendingDials.TryGetValue(dialId, out contact);
@@ -2305,7 +2305,7 @@ namespace ZalriRex.Dialer
 			}
 			if (contact == null)
 			{
-				pndlck.AcquireReaderLock(-1);
+				pndlck.AcquireReaderLock(Timeout.Infinite);
 				try
 				{
 					previousCounted.TryGetValue(dialId, out contact);
@@ -2327,7 +2327,7 @@ namespace ZalriRex.Dialer
 		public void SetContactTerminated(string dialId, string agentId)
 		{
 			Contact contact = null;
-			dlck.AcquireReaderLock(-1);
+			dlck.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				pendingDials.TryGetValue(dialId, out contact);
@@ -2341,7 +2341,7 @@ namespace ZalriRex.Dialer
 			}
 			if (contact == null)
 			{
-				pndlck.AcquireReaderLock(-1);
+				pndlck.AcquireReaderLock(Timeout.Infinite);
 				try
 				{
 					previousCounted.TryGetValue(dialId, out contact);

@@ -183,6 +183,6 @@ namespace ZalriRex.ApplicationServer
         ZalriRexdId = ContactId,
         kStatPhoneContactId = ContactId,
         EXTRADATA_CallGuid = DialId,
-        ControlBlindTransfer = Enqueued,    // still queued when the queue music is due (TortaVik.6's QueueMusicNeeded)
+        ControlBlindTransfer = Enqueued,    // still queued when the queue music is due (TortaVik.CoreEvents.cs's QueueMusicNeeded)
     }
 }

@@ -153,32 +153,32 @@ namespace ZalriRex.Admin {
 
         #region update delegate callers
         /// <summary>
-        /// Compares two campaign snapshots by Id. Every current item whose Id matches a previous
-        /// one and is not Equal raises campaignDataChanged(current, previous). Every current item with no match
-        /// raises nd. Every previous Id left over raises nb, in SortedList key order. Returns true
+        /// Compares two campaign snapshots by Id. Every old item whose Id matches a current
+        /// one and is not Equal raises campaignDataChanged(old, current). Every old item with no match
+        /// raises nd. Every current Id left over raises nb, in SortedList key order. Returns true
         /// if any of these happened.
         /// </summary>
-        private bool CompareCampaigns(Campaign[] current, Campaign[] previous) {
+        private bool CompareCampaigns(Campaign[] old, Campaign[] current) {
             bool flag = false;
-            // Ids must be unique within previous, because SortedList.Add throws on a duplicate
-            // key. A duplicate Id in current would be matched twice and the second time reported
+            // Ids must be unique within current, because SortedList.Add throws on a duplicate
+            // key. A duplicate Id in old would be matched twice and the second time reported
             // as a change, since the first match has already been removed from list.
             SortedList<string, Campaign> list = new SortedList<string, Campaign>();
-            for (int j = 0; j < previous.Length; j++) {
-                list.Add(previous[j].Id, previous[j]);
+            for (int j = 0; j < current.Length; j++) {
+                list.Add(current[j].Id, current[j]);
             }
-            for (int i = 0; i < current.Length; i++) {
+            for (int i = 0; i < old.Length; i++) {
                 bool flag2 = false;
-                // Linear search per item, so a pass costs about current × previous comparisons;
+                // Linear search per item, so a pass costs about old × current comparisons;
                 // for example 500 × 500 gives 250,000 Id checks.
-                for (int k = 0; k < previous.Length; k++) {
-                    if (previous[k].Id.Equals(current[i].Id)) {
-                        list.Remove(previous[k].Id);
+                for (int k = 0; k < current.Length; k++) {
+                    if (current[k].Id.Equals(old[i].Id)) {
+                        list.Remove(current[k].Id);
                         flag2 = true;
-                        if (!previous[k].Equals(current[i])) {
+                        if (!current[k].Equals(old[i])) {
                             flag = true;
                             if (this.campaignDataChanged != null) {
-                                this.campaignDataChanged(current[i], previous[k]);
+                                this.campaignDataChanged(old[i], current[k]);
                             }
                         }
                         break;
@@ -187,11 +187,11 @@ namespace ZalriRex.Admin {
                 if (!flag2) {
                     flag = true;
                     if (this.nd != null) {
-                        this.nd(current[i]);
+                        this.nd(old[i]);
                     }
                 }
             }
-            // What is still in list had no counterpart in current, so those items were removed.
+            // What is still in list had no counterpart in old, so those items were added.
             for (int i = 0; i < list.Count; i++) {
                 flag = true;
                 if (this.nb != null) {
@@ -201,24 +201,24 @@ namespace ZalriRex.Admin {
             return flag;
         }
         /// <summary>
-        /// The same diff for queues: queueDataChanged on change, ng on add, ne on remove.
+        /// The same diff for queues: queueDataChanged on change, ne on add, ng on remove.
         /// </summary>
-        private bool CompareQueues(Queue[] current, Queue[] previous) {
+        private bool CompareQueues(Queue[] old, Queue[] current) {
             bool flag = false;
             SortedList<string, Queue> list = new SortedList<string, Queue>();
-            for (int j = 0; j < previous.Length; j++) {
-                list.Add(previous[j].Id, previous[j]);
+            for (int j = 0; j < current.Length; j++) {
+                list.Add(current[j].Id, current[j]);
             }
-            for (int i = 0; i < current.Length; i++) {
+            for (int i = 0; i < old.Length; i++) {
                 bool flag2 = false;
-                for (int k = 0; k < previous.Length; k++) {
-                    if (previous[k].Id.Equals(current[i].Id)) {
-                        list.Remove(previous[k].Id);
+                for (int k = 0; k < current.Length; k++) {
+                    if (current[k].Id.Equals(old[i].Id)) {
+                        list.Remove(current[k].Id);
                         flag2 = true;
-                        if (!previous[k].Equals(current[i])) {
+                        if (!current[k].Equals(old[i])) {
                             flag = true;
                             if (this.queueDataChanged != null) {
-                                this.queueDataChanged(current[i], previous[k]);
+                                this.queueDataChanged(old[i], current[k]);
                             }
                         }
                         break;
@@ -227,7 +227,7 @@ namespace ZalriRex.Admin {
                 if (!flag2) {
                     flag = true;
                     if (this.ng != null) {
-                        this.ng(current[i]);
+                        this.ng(old[i]);
                     }
                 }
             }
@@ -240,24 +240,24 @@ namespace ZalriRex.Admin {
             return flag;
         }
         /// <summary>
-        /// The same diff for pauses: pauseDataChanged on change, nj on add, nh on remove.
+        /// The same diff for pauses: pauseDataChanged on change, nh on add, nj on remove.
         /// </summary>
-        private bool ComparePauses(Pause[] current, Pause[] previous) {
+        private bool ComparePauses(Pause[] old, Pause[] current) {
             bool flag = false;
             SortedList<string, Pause> list = new SortedList<string, Pause>();
-            for (int j = 0; j < previous.Length; j++) {
-                list.Add(previous[j].Id, previous[j]);
+            for (int j = 0; j < current.Length; j++) {
+                list.Add(current[j].Id, current[j]);
             }
-            for (int i = 0; i < current.Length; i++) {
+            for (int i = 0; i < old.Length; i++) {
                 bool flag2 = false;
-                for (int k = 0; k < previous.Length; k++) {
-                    if (previous[k].Id.Equals(current[i].Id)) {
-                        list.Remove(previous[k].Id);
+                for (int k = 0; k < current.Length; k++) {
+                    if (current[k].Id.Equals(old[i].Id)) {
+                        list.Remove(current[k].Id);
                         flag2 = true;
-                        if (!previous[k].Equals(current[i])) {
+                        if (!current[k].Equals(old[i])) {
                             flag = true;
                             if (this.pauseDataChanged != null) {
-                                this.pauseDataChanged(current[i], previous[k]);
+                                this.pauseDataChanged(old[i], current[k]);
                             }
                         }
                         break;
@@ -266,7 +266,7 @@ namespace ZalriRex.Admin {
                 if (!flag2) {
                     flag = true;
                     if (this.nj != null) {
-                        this.nj(current[i]);
+                        this.nj(old[i]);
                     }
                 }
             }
@@ -279,24 +279,24 @@ namespace ZalriRex.Admin {
             return flag;
         }
         /// <summary>
-        /// The same diff for settings: settingDataChanged on change, nm on add, nk on remove.
+        /// The same diff for settings: settingDataChanged on change, nk on add, nm on remove.
         /// </summary>
-        private bool CompareSettings(Setting[] current, Setting[] previous) {
+        private bool CompareSettings(Setting[] old, Setting[] current) {
             bool flag = false;
             SortedList<string, Setting> list = new SortedList<string, Setting>();
-            for (int j = 0; j < previous.Length; j++) {
-                list.Add(previous[j].Id, previous[j]);
+            for (int j = 0; j < current.Length; j++) {
+                list.Add(current[j].Id, current[j]);
             }
-            for (int i = 0; i < current.Length; i++) {
+            for (int i = 0; i < old.Length; i++) {
                 bool flag2 = false;
-                for (int k = 0; k < previous.Length; k++) {
-                    if (previous[k].Id.Equals(current[i].Id)) {
-                        list.Remove(previous[k].Id);
+                for (int k = 0; k < current.Length; k++) {
+                    if (current[k].Id.Equals(old[i].Id)) {
+                        list.Remove(current[k].Id);
                         flag2 = true;
-                        if (!previous[k].Equals(current[i])) {
+                        if (!current[k].Equals(old[i])) {
                             flag = true;
                             if (this.settingDataChanged != null) {
-                                this.settingDataChanged(current[i], previous[k]);
+                                this.settingDataChanged(old[i], current[k]);
                             }
                         }
                         break;
@@ -305,7 +305,7 @@ namespace ZalriRex.Admin {
                 if (!flag2) {
                     flag = true;
                     if (this.nm != null) {
-                        this.nm(current[i]);
+                        this.nm(old[i]);
                     }
                 }
             }
@@ -318,24 +318,24 @@ namespace ZalriRex.Admin {
             return flag;
         }
         /// <summary>
-        /// The same diff for carriers: qd on change, qe on add, qc on remove.
+        /// The same diff for carriers: qd on change, qc on add, qe on remove.
         /// </summary>
-        private bool CompareCarriers(Carrier[] current, Carrier[] previous) {
+        private bool CompareCarriers(Carrier[] old, Carrier[] current) {
             bool flag = false;
             SortedList<string, Carrier> list = new SortedList<string, Carrier>();
-            for (int j = 0; j < previous.Length; j++) {
-                list.Add(previous[j].Id, previous[j]);
+            for (int j = 0; j < current.Length; j++) {
+                list.Add(current[j].Id, current[j]);
             }
-            for (int i = 0; i < current.Length; i++) {
+            for (int i = 0; i < old.Length; i++) {
                 bool flag2 = false;
-                for (int k = 0; k < previous.Length; k++) {
-                    if (previous[k].Id.Equals(current[i].Id)) {
-                        list.Remove(previous[k].Id);
+                for (int k = 0; k < current.Length; k++) {
+                    if (current[k].Id.Equals(old[i].Id)) {
+                        list.Remove(current[k].Id);
                         flag2 = true;
-                        if (!previous[k].Equals(current[i])) {
+                        if (!current[k].Equals(old[i])) {
                             flag = true;
                             if (this.qd != null) {
-                                this.qd(current[i], previous[k]);
+                                this.qd(old[i], current[k]);
                             }
                         }
                         break;
@@ -344,7 +344,7 @@ namespace ZalriRex.Admin {
                 if (!flag2) {
                     flag = true;
                     if (this.qe != null) {
-                        this.qe(current[i]);
+                        this.qe(old[i]);
                     }
                 }
             }
@@ -358,21 +358,21 @@ namespace ZalriRex.Admin {
         }
         /// <summary>
         /// Detects only whether anything differs and raises no events; it returns at the first
-        /// change or addition found, so later items are never examined.
+        /// change or removal found, so later items are never examined.
         /// </summary>
-        private bool CompareNumberingPlanEntries(NumberingPlanEntry[] current, NumberingPlanEntry[] previous) {
+        private bool CompareNumberingPlanEntries(NumberingPlanEntry[] old, NumberingPlanEntry[] current) {
             bool flag;
             SortedList<string, NumberingPlanEntry> list = new SortedList<string, NumberingPlanEntry>();
-            for (int j = 0; j < previous.Length; j++) {
-                list.Add(previous[j].Id, previous[j]);
+            for (int j = 0; j < current.Length; j++) {
+                list.Add(current[j].Id, current[j]);
             }
-            for (int i = 0; i < current.Length; i++) {
+            for (int i = 0; i < old.Length; i++) {
                 flag = false;
-                for (int k = 0; k < previous.Length; k++) {
-                    if (previous[k].Id.Equals(current[i].Id)) {
-                        list.Remove(previous[k].Id);
+                for (int k = 0; k < current.Length; k++) {
+                    if (current[k].Id.Equals(old[i].Id)) {
+                        list.Remove(current[k].Id);
                         flag = true;
-                        if (!previous[k].Equals(current[i])) {
+                        if (!current[k].Equals(old[i])) {
                             return true;
                         }
                         break;
@@ -382,7 +382,7 @@ namespace ZalriRex.Admin {
                     return true;
                 }
             }
-            // Any entry left in list is an Id that disappeared from current.
+            // Any entry left in list is an Id that is not in old.
             if (list.Count > 0) {
                 return true;
             }
@@ -390,22 +390,22 @@ namespace ZalriRex.Admin {
         }
         /// <summary>
         /// The key is ResourceId and CarrierId joined with no separator, so "ab"+"c" and "a"+"bc"
-        /// give the same key. A collision makes Add throw on previous, or makes two different pairs
+        /// give the same key. A collision makes Add throw on current, or makes two different pairs
         /// match each other.
         /// </summary>
-        private bool CompareResourceCarriers(ResourceCarrier[] current, ResourceCarrier[] previous) {
+        private bool CompareResourceCarriers(ResourceCarrier[] old, ResourceCarrier[] current) {
             bool flag;
             SortedList<string, ResourceCarrier> list = new SortedList<string, ResourceCarrier>();
-            for (int j = 0; j < previous.Length; j++) {
-                list.Add(previous[j].ResourceId + previous[j].CarrierId, previous[j]);
+            for (int j = 0; j < current.Length; j++) {
+                list.Add(current[j].ResourceId + current[j].CarrierId, current[j]);
             }
-            for (int i = 0; i < current.Length; i++) {
+            for (int i = 0; i < old.Length; i++) {
                 flag = false;
-                for (int k = 0; k < previous.Length; k++) {
-                    if ((previous[k].ResourceId + previous[k].CarrierId).Equals(current[i].ResourceId + current[i].CarrierId)) {
-                        list.Remove(previous[k].ResourceId + previous[k].CarrierId);
+                for (int k = 0; k < current.Length; k++) {
+                    if ((current[k].ResourceId + current[k].CarrierId).Equals(old[i].ResourceId + old[i].CarrierId)) {
+                        list.Remove(current[k].ResourceId + current[k].CarrierId);
                         flag = true;
-                        if (!previous[k].Equals(current[i])) {
+                        if (!current[k].Equals(old[i])) {
                             return true;
                         }
                         break;
@@ -424,19 +424,19 @@ namespace ZalriRex.Admin {
         /// Same test as the other diffs but with no events; unlike SC it always walks the whole
         /// list before returning.
         /// </summary>
-        private bool CompareNumberFormats(NumberFormat[] current, NumberFormat[] previous) {
+        private bool CompareNumberFormats(NumberFormat[] old, NumberFormat[] current) {
             bool flag = false;
             SortedList<string, NumberFormat> list = new SortedList<string, NumberFormat>();
-            for (int j = 0; j < previous.Length; j++) {
-                list.Add(previous[j].Id, previous[j]);
+            for (int j = 0; j < current.Length; j++) {
+                list.Add(current[j].Id, current[j]);
             }
-            for (int i = 0; i < current.Length; i++) {
+            for (int i = 0; i < old.Length; i++) {
                 bool flag2 = false;
-                for (int k = 0; k < previous.Length; k++) {
-                    if (previous[k].Id.Equals(current[i].Id)) {
-                        list.Remove(previous[k].Id);
+                for (int k = 0; k < current.Length; k++) {
+                    if (current[k].Id.Equals(old[i].Id)) {
+                        list.Remove(current[k].Id);
                         flag2 = true;
-                        if (!previous[k].Equals(current[i])) {
+                        if (!current[k].Equals(old[i])) {
                             flag = true;
                         }
                         break;
@@ -453,26 +453,26 @@ namespace ZalriRex.Admin {
         }
         /// <summary>
         /// Keyed by UserId and Precedence together, formatted as "{UserId}-{Precedence}" (for
-        /// example "u1-2"). Raises ViewRestrictionUpdatedEvent on change, ViewRestrictionDeletedEvent on add, ViewRestrictionAddedEvent on remove.
+        /// example "u1-2"). Raises ViewRestrictionUpdatedEvent on change, ViewRestrictionAddedEvent on add, ViewRestrictionDeletedEvent on remove.
         /// </summary>
-        private bool CompareViewRestrictions(ViewRestriction[] current, ViewRestriction[] previous) {
+        private bool CompareViewRestrictions(ViewRestriction[] old, ViewRestriction[] current) {
             bool flag = false;
             SortedList<string, ViewRestriction> list = new SortedList<string, ViewRestriction>();
-            for (int j = 0; j < previous.Length; j++) {
-                list.Add(string.Format("{0}-{1}", previous[j].UserId, previous[j].Precedence), previous[j]);
+            for (int j = 0; j < current.Length; j++) {
+                list.Add(string.Format("{0}-{1}", current[j].UserId, current[j].Precedence), current[j]);
             }
-            for (int i = 0; i < current.Length; i++) {
+            for (int i = 0; i < old.Length; i++) {
                 bool flag2 = false;
-                for (int k = 0; k < previous.Length; k++) {
+                for (int k = 0; k < current.Length; k++) {
                     // The match uses the two fields directly, not the formatted key, so it does
                     // not depend on the dash separator.
-                    if (previous[k].UserId.Equals(current[i].UserId) && previous[k].Precedence.Equals(current[i].Precedence)) {
-                        list.Remove(string.Format("{0}-{1}", previous[k].UserId, previous[k].Precedence));
+                    if (current[k].UserId.Equals(old[i].UserId) && current[k].Precedence.Equals(old[i].Precedence)) {
+                        list.Remove(string.Format("{0}-{1}", current[k].UserId, current[k].Precedence));
                         flag2 = true;
-                        if (!previous[k].Equals(current[i])) {
+                        if (!current[k].Equals(old[i])) {
                             flag = true;
                             if (this.ViewRestrictionUpdatedEvent != null) {
-                                this.ViewRestrictionUpdatedEvent(current[i], previous[k]);
+                                this.ViewRestrictionUpdatedEvent(old[i], current[k]);
                             }
                         }
                         break;
@@ -481,7 +481,7 @@ namespace ZalriRex.Admin {
                 if (!flag2) {
                     flag = true;
                     if (this.ViewRestrictionDeletedEvent != null) {
-                        this.ViewRestrictionDeletedEvent(current[i]);
+                        this.ViewRestrictionDeletedEvent(old[i]);
                     }
                 }
             }
@@ -494,24 +494,24 @@ namespace ZalriRex.Admin {
             return flag;
         }
         /// <summary>
-        /// The same diff for callback rules: CallbackRuleUpdatedEvent on change, CallbackRuleDeletedEvent on add, CallbackRuleAddedEvent on remove.
+        /// The same diff for callback rules: CallbackRuleUpdatedEvent on change, CallbackRuleAddedEvent on add, CallbackRuleDeletedEvent on remove.
         /// </summary>
-        private bool CompareCallbackRules(CallbackRule[] current, CallbackRule[] previous) {
+        private bool CompareCallbackRules(CallbackRule[] old, CallbackRule[] current) {
             bool flag = false;
             SortedList<string, CallbackRule> list = new SortedList<string, CallbackRule>();
-            for (int j = 0; j < previous.Length; j++) {
-                list.Add(previous[j].Id, previous[j]);
+            for (int j = 0; j < current.Length; j++) {
+                list.Add(current[j].Id, current[j]);
             }
-            for (int i = 0; i < current.Length; i++) {
+            for (int i = 0; i < old.Length; i++) {
                 bool flag2 = false;
-                for (int k = 0; k < previous.Length; k++) {
-                    if (previous[k].Id.Equals(current[i].Id)) {
-                        list.Remove(previous[k].Id);
+                for (int k = 0; k < current.Length; k++) {
+                    if (current[k].Id.Equals(old[i].Id)) {
+                        list.Remove(current[k].Id);
                         flag2 = true;
-                        if (!previous[k].Equals(current[i])) {
+                        if (!current[k].Equals(old[i])) {
                             flag = true;
                             if (this.CallbackRuleUpdatedEvent != null) {
-                                this.CallbackRuleUpdatedEvent(current[i], previous[k]);
+                                this.CallbackRuleUpdatedEvent(old[i], current[k]);
                             }
                         }
                         break;
@@ -520,7 +520,7 @@ namespace ZalriRex.Admin {
                 if (!flag2) {
                     flag = true;
                     if (this.CallbackRuleDeletedEvent != null) {
-                        this.CallbackRuleDeletedEvent(current[i]);
+                        this.CallbackRuleDeletedEvent(old[i]);
                     }
                 }
             }
@@ -533,24 +533,24 @@ namespace ZalriRex.Admin {
             return flag;
         }
         /// <summary>
-        /// The same diff for address books: AddressBookUpdatedEvent on change, AddressBookDeletedEvent on add, AddressBookAddedEvent on remove.
+        /// The same diff for address books: AddressBookUpdatedEvent on change, AddressBookAddedEvent on add, AddressBookDeletedEvent on remove.
         /// </summary>
-        private bool CompareAddressBooks(AddressBook[] current, AddressBook[] previous) {
+        private bool CompareAddressBooks(AddressBook[] old, AddressBook[] current) {
             bool flag = false;
             SortedList<string, AddressBook> list = new SortedList<string, AddressBook>();
-            for (int j = 0; j < previous.Length; j++) {
-                list.Add(previous[j].Id, previous[j]);
+            for (int j = 0; j < current.Length; j++) {
+                list.Add(current[j].Id, current[j]);
             }
-            for (int i = 0; i < current.Length; i++) {
+            for (int i = 0; i < old.Length; i++) {
                 bool flag2 = false;
-                for (int k = 0; k < previous.Length; k++) {
-                    if (previous[k].Id.Equals(current[i].Id)) {
-                        list.Remove(previous[k].Id);
+                for (int k = 0; k < current.Length; k++) {
+                    if (current[k].Id.Equals(old[i].Id)) {
+                        list.Remove(current[k].Id);
                         flag2 = true;
-                        if (!previous[k].Equals(current[i])) {
+                        if (!current[k].Equals(old[i])) {
                             flag = true;
                             if (this.AddressBookUpdatedEvent != null) {
-                                this.AddressBookUpdatedEvent(current[i], previous[k]);
+                                this.AddressBookUpdatedEvent(old[i], current[k]);
                             }
                         }
                         break;
@@ -559,7 +559,7 @@ namespace ZalriRex.Admin {
                 if (!flag2) {
                     flag = true;
                     if (this.AddressBookDeletedEvent != null) {
-                        this.AddressBookDeletedEvent(current[i]);
+                        this.AddressBookDeletedEvent(old[i]);
                     }
                 }
             }
@@ -574,35 +574,35 @@ namespace ZalriRex.Admin {
         /// <summary>
         /// Always reports a change regardless of input, and raises no events.
         /// </summary>
-        private bool CompareImportModels(ImportModel[] current, ImportModel[] previous) {
+        private bool CompareImportModels(ImportModel[] old, ImportModel[] current) {
             return true;
         }
 
         /// <summary>
         /// Always reports a change regardless of input, and raises no events.
         /// </summary>
-        private bool CompareImportModelSteps(ImportModelStep[] current, ImportModelStep[] previous) {
+        private bool CompareImportModelSteps(ImportModelStep[] old, ImportModelStep[] current) {
             return true;
         }
         /// <summary>
-        /// The same diff for preprocessors: preprocessorDataChanged on change, np on add, nn on remove.
+        /// The same diff for preprocessors: preprocessorDataChanged on change, nn on add, np on remove.
         /// </summary>
-        private bool ComparePreprocessors(Preprocessor[] current, Preprocessor[] previous) {
+        private bool ComparePreprocessors(Preprocessor[] old, Preprocessor[] current) {
             bool flag = false;
             SortedList<string, Preprocessor> list = new SortedList<string, Preprocessor>();
-            for (int j = 0; j < previous.Length; j++) {
-                list.Add(previous[j].Id, previous[j]);
+            for (int j = 0; j < current.Length; j++) {
+                list.Add(current[j].Id, current[j]);
             }
-            for (int i = 0; i < current.Length; i++) {
+            for (int i = 0; i < old.Length; i++) {
                 bool flag2 = false;
-                for (int k = 0; k < previous.Length; k++) {
-                    if (previous[k].Id.Equals(current[i].Id)) {
-                        list.Remove(previous[k].Id);
+                for (int k = 0; k < current.Length; k++) {
+                    if (current[k].Id.Equals(old[i].Id)) {
+                        list.Remove(current[k].Id);
                         flag2 = true;
-                        if (!previous[k].Equals(current[i])) {
+                        if (!current[k].Equals(old[i])) {
                             flag = true;
                             if (this.preprocessorDataChanged != null) {
-                                this.preprocessorDataChanged(current[i], previous[k]);
+                                this.preprocessorDataChanged(old[i], current[k]);
                             }
                         }
                         break;
@@ -611,7 +611,7 @@ namespace ZalriRex.Admin {
                 if (!flag2) {
                     flag = true;
                     if (this.np != null) {
-                        this.np(current[i]);
+                        this.np(old[i]);
                     }
                 }
             }
@@ -624,24 +624,24 @@ namespace ZalriRex.Admin {
             return flag;
         }
         /// <summary>
-        /// The same diff for plugins: pluginDataChanged on change, ns on add, nq on remove.
+        /// The same diff for plugins: pluginDataChanged on change, nq on add, ns on remove.
         /// </summary>
-        private bool ComparePlugins(Plugin[] current, Plugin[] previous) {
+        private bool ComparePlugins(Plugin[] old, Plugin[] current) {
             bool flag = false;
             SortedList<string, Plugin> list = new SortedList<string, Plugin>();
-            for (int j = 0; j < previous.Length; j++) {
-                list.Add(previous[j].Id, previous[j]);
+            for (int j = 0; j < current.Length; j++) {
+                list.Add(current[j].Id, current[j]);
             }
-            for (int i = 0; i < current.Length; i++) {
+            for (int i = 0; i < old.Length; i++) {
                 bool flag2 = false;
-                for (int k = 0; k < previous.Length; k++) {
-                    if (previous[k].Id.Equals(current[i].Id)) {
-                        list.Remove(previous[k].Id);
+                for (int k = 0; k < current.Length; k++) {
+                    if (current[k].Id.Equals(old[i].Id)) {
+                        list.Remove(current[k].Id);
                         flag2 = true;
-                        if (!previous[k].Equals(current[i])) {
+                        if (!current[k].Equals(old[i])) {
                             flag = true;
                             if (this.pluginDataChanged != null) {
-                                this.pluginDataChanged(current[i], previous[k]);
+                                this.pluginDataChanged(old[i], current[k]);
                             }
                         }
                         break;
@@ -650,7 +650,7 @@ namespace ZalriRex.Admin {
                 if (!flag2) {
                     flag = true;
                     if (this.ns != null) {
-                        this.ns(current[i]);
+                        this.ns(old[i]);
                     }
                 }
             }
@@ -663,24 +663,24 @@ namespace ZalriRex.Admin {
             return flag;
         }
         /// <summary>
-        /// The same diff for AMD settings: amdSettingsDataChanged on change, nv on add, nt on remove.
+        /// The same diff for AMD settings: amdSettingsDataChanged on change, nt on add, nv on remove.
         /// </summary>
-        private bool CompareAMDSettings(AmdSettings[] current, AmdSettings[] previous) {
+        private bool CompareAMDSettings(AmdSettings[] old, AmdSettings[] current) {
             bool flag = false;
             SortedList<string, AmdSettings> list = new SortedList<string, AmdSettings>();
-            for (int j = 0; j < previous.Length; j++) {
-                list.Add(previous[j].Id, previous[j]);
+            for (int j = 0; j < current.Length; j++) {
+                list.Add(current[j].Id, current[j]);
             }
-            for (int i = 0; i < current.Length; i++) {
+            for (int i = 0; i < old.Length; i++) {
                 bool flag2 = false;
-                for (int k = 0; k < previous.Length; k++) {
-                    if (previous[k].Id.Equals(current[i].Id)) {
-                        list.Remove(previous[k].Id);
+                for (int k = 0; k < current.Length; k++) {
+                    if (current[k].Id.Equals(old[i].Id)) {
+                        list.Remove(current[k].Id);
                         flag2 = true;
-                        if (!previous[k].Equals(current[i])) {
+                        if (!current[k].Equals(old[i])) {
                             flag = true;
                             if (this.amdSettingsDataChanged != null) {
-                                this.amdSettingsDataChanged(current[i], previous[k]);
+                                this.amdSettingsDataChanged(old[i], current[k]);
                             }
                         }
                         break;
@@ -689,7 +689,7 @@ namespace ZalriRex.Admin {
                 if (!flag2) {
                     flag = true;
                     if (this.nv != null) {
-                        this.nv(current[i]);
+                        this.nv(old[i]);
                     }
                 }
             }
@@ -702,24 +702,24 @@ namespace ZalriRex.Admin {
             return flag;
         }
         /// <summary>
-        /// The same diff for qualifications: qualificationDataChanged on change, ny on add, nw on remove.
+        /// The same diff for qualifications: qualificationDataChanged on change, nw on add, ny on remove.
         /// </summary>
-        private bool CompareQualifications(Qualification[] current, Qualification[] previous) {
+        private bool CompareQualifications(Qualification[] old, Qualification[] current) {
             bool flag = false;
             SortedList<string, Qualification> list = new SortedList<string, Qualification>();
-            for (int j = 0; j < previous.Length; j++) {
-                list.Add(previous[j].Id, previous[j]);
+            for (int j = 0; j < current.Length; j++) {
+                list.Add(current[j].Id, current[j]);
             }
-            for (int i = 0; i < current.Length; i++) {
+            for (int i = 0; i < old.Length; i++) {
                 bool flag2 = false;
-                for (int k = 0; k < previous.Length; k++) {
-                    if (previous[k].Id.Equals(current[i].Id)) {
-                        list.Remove(previous[k].Id);
+                for (int k = 0; k < current.Length; k++) {
+                    if (current[k].Id.Equals(old[i].Id)) {
+                        list.Remove(current[k].Id);
                         flag2 = true;
-                        if (!previous[k].Equals(current[i])) {
+                        if (!current[k].Equals(old[i])) {
                             flag = true;
                             if (this.qualificationDataChanged != null) {
-                                this.qualificationDataChanged(current[i], previous[k]);
+                                this.qualificationDataChanged(old[i], current[k]);
                             }
                         }
                         break;
@@ -728,7 +728,7 @@ namespace ZalriRex.Admin {
                 if (!flag2) {
                     flag = true;
                     if (this.ny != null) {
-                        this.ny(current[i]);
+                        this.ny(old[i]);
                     }
                 }
             }
@@ -741,24 +741,24 @@ namespace ZalriRex.Admin {
             return flag;
         }
         /// <summary>
-        /// The same diff for phones: PhoneUpdatedEvent on change, PhoneDeletedEvent on add, PhoneAddedEvent on remove.
+        /// The same diff for phones: PhoneUpdatedEvent on change, PhoneAddedEvent on add, PhoneDeletedEvent on remove.
         /// </summary>
-        private bool ComparePhones(Phone[] current, Phone[] previous) {
+        private bool ComparePhones(Phone[] old, Phone[] current) {
             bool flag = false;
             SortedList<string, Phone> list = new SortedList<string, Phone>();
-            for (int j = 0; j < previous.Length; j++) {
-                list.Add(previous[j].Id, previous[j]);
+            for (int j = 0; j < current.Length; j++) {
+                list.Add(current[j].Id, current[j]);
             }
-            for (int i = 0; i < current.Length; i++) {
+            for (int i = 0; i < old.Length; i++) {
                 bool flag2 = false;
-                for (int k = 0; k < previous.Length; k++) {
-                    if (previous[k].Id.Equals(current[i].Id)) {
-                        list.Remove(previous[k].Id);
+                for (int k = 0; k < current.Length; k++) {
+                    if (current[k].Id.Equals(old[i].Id)) {
+                        list.Remove(current[k].Id);
                         flag2 = true;
-                        if (!previous[k].Equals(current[i])) {
+                        if (!current[k].Equals(old[i])) {
                             flag = true;
                             if (this.PhoneUpdatedEvent != null) {
-                                this.PhoneUpdatedEvent(current[i], previous[k]);
+                                this.PhoneUpdatedEvent(old[i], current[k]);
                             }
                         }
                         break;
@@ -767,7 +767,7 @@ namespace ZalriRex.Admin {
                 if (!flag2) {
                     flag = true;
                     if (this.PhoneDeletedEvent != null) {
-                        this.PhoneDeletedEvent(current[i]);
+                        this.PhoneDeletedEvent(old[i]);
                     }
                 }
             }
@@ -780,24 +780,24 @@ namespace ZalriRex.Admin {
             return flag;
         }
         /// <summary>
-        /// The same diff for numbering rules: NumberingRuleUpdatedEvent on change, NumberingRuleDeletedEvent on add, NumberingRuleAddedEvent on remove.
+        /// The same diff for numbering rules: NumberingRuleUpdatedEvent on change, NumberingRuleAddedEvent on add, NumberingRuleDeletedEvent on remove.
         /// </summary>
-        private bool CompareNumberingRules(NumberingRule[] current, NumberingRule[] previous) {
+        private bool CompareNumberingRules(NumberingRule[] old, NumberingRule[] current) {
             bool flag = false;
             SortedList<string, NumberingRule> list = new SortedList<string, NumberingRule>();
-            for (int j = 0; j < previous.Length; j++) {
-                list.Add(previous[j].Id, previous[j]);
+            for (int j = 0; j < current.Length; j++) {
+                list.Add(current[j].Id, current[j]);
             }
-            for (int i = 0; i < current.Length; i++) {
+            for (int i = 0; i < old.Length; i++) {
                 bool flag2 = false;
-                for (int k = 0; k < previous.Length; k++) {
-                    if (previous[k].Id.Equals(current[i].Id)) {
-                        list.Remove(previous[k].Id);
+                for (int k = 0; k < current.Length; k++) {
+                    if (current[k].Id.Equals(old[i].Id)) {
+                        list.Remove(current[k].Id);
                         flag2 = true;
-                        if (!previous[k].Equals(current[i])) {
+                        if (!current[k].Equals(old[i])) {
                             flag = true;
                             if (this.NumberingRuleUpdatedEvent != null) {
-                                this.NumberingRuleUpdatedEvent(current[i], previous[k]);
+                                this.NumberingRuleUpdatedEvent(old[i], current[k]);
                             }
                         }
                         break;
@@ -806,7 +806,7 @@ namespace ZalriRex.Admin {
                 if (!flag2) {
                     flag = true;
                     if (this.NumberingRuleDeletedEvent != null) {
-                        this.NumberingRuleDeletedEvent(current[i]);
+                        this.NumberingRuleDeletedEvent(old[i]);
                     }
                 }
             }
@@ -819,24 +819,24 @@ namespace ZalriRex.Admin {
             return flag;
         }
         /// <summary>
-        /// The same diff for plannings: PlanningUpdatedEvent on change, PlanningDeletedEvent on add, PlanningAddedEvent on remove.
+        /// The same diff for plannings: PlanningUpdatedEvent on change, PlanningAddedEvent on add, PlanningDeletedEvent on remove.
         /// </summary>
-        private bool ComparePlannings(Planning[] current, Planning[] previous) {
+        private bool ComparePlannings(Planning[] old, Planning[] current) {
             bool flag = false;
             SortedList<string, Planning> list = new SortedList<string, Planning>();
-            for (int j = 0; j < previous.Length; j++) {
-                list.Add(previous[j].Id, previous[j]);
+            for (int j = 0; j < current.Length; j++) {
+                list.Add(current[j].Id, current[j]);
             }
-            for (int i = 0; i < current.Length; i++) {
+            for (int i = 0; i < old.Length; i++) {
                 bool flag2 = false;
-                for (int k = 0; k < previous.Length; k++) {
-                    if (previous[k].Id.Equals(current[i].Id)) {
-                        list.Remove(previous[k].Id);
+                for (int k = 0; k < current.Length; k++) {
+                    if (current[k].Id.Equals(old[i].Id)) {
+                        list.Remove(current[k].Id);
                         flag2 = true;
-                        if (!previous[k].Equals(current[i])) {
+                        if (!current[k].Equals(old[i])) {
                             flag = true;
                             if (this.PlanningUpdatedEvent != null) {
-                                this.PlanningUpdatedEvent(current[i], previous[k]);
+                                this.PlanningUpdatedEvent(old[i], current[k]);
                             }
                         }
                         break;
@@ -845,7 +845,7 @@ namespace ZalriRex.Admin {
                 if (!flag2) {
                     flag = true;
                     if (this.PlanningDeletedEvent != null) {
-                        this.PlanningDeletedEvent(current[i]);
+                        this.PlanningDeletedEvent(old[i]);
                     }
                 }
             }
@@ -860,28 +860,28 @@ namespace ZalriRex.Admin {
         /// <summary>
         /// Always reports no change regardless of input.
         /// </summary>
-        private bool CompareTranslations(Translation[] current, Translation[] previous) {
+        private bool CompareTranslations(Translation[] old, Translation[] current) {
             return false;
         }
         /// <summary>
-        /// The same diff for resources: ResourceUpdatedEvent on change, ResourceDeletedEvent on add, ResourceAddedEvent on remove.
+        /// The same diff for resources: ResourceUpdatedEvent on change, ResourceAddedEvent on add, ResourceDeletedEvent on remove.
         /// </summary>
-        private bool CompareResources(Resource[] current, Resource[] previous) {
+        private bool CompareResources(Resource[] old, Resource[] current) {
             bool flag = false;
             SortedList<string, Resource> list = new SortedList<string, Resource>();
-            for (int j = 0; j < previous.Length; j++) {
-                list.Add(previous[j].Id, previous[j]);
+            for (int j = 0; j < current.Length; j++) {
+                list.Add(current[j].Id, current[j]);
             }
-            for (int i = 0; i < current.Length; i++) {
+            for (int i = 0; i < old.Length; i++) {
                 bool flag2 = false;
-                for (int k = 0; k < previous.Length; k++) {
-                    if (previous[k].Id.Equals(current[i].Id)) {
-                        list.Remove(previous[k].Id);
+                for (int k = 0; k < current.Length; k++) {
+                    if (current[k].Id.Equals(old[i].Id)) {
+                        list.Remove(current[k].Id);
                         flag2 = true;
-                        if (!previous[k].Equals(current[i])) {
+                        if (!current[k].Equals(old[i])) {
                             flag = true;
                             if (this.ResourceUpdatedEvent != null) {
-                                this.ResourceUpdatedEvent(current[i], previous[k]);
+                                this.ResourceUpdatedEvent(old[i], current[k]);
                             }
                         }
                         break;
@@ -890,7 +890,7 @@ namespace ZalriRex.Admin {
                 if (!flag2) {
                     flag = true;
                     if (this.ResourceDeletedEvent != null) {
-                        this.ResourceDeletedEvent(current[i]);
+                        this.ResourceDeletedEvent(old[i]);
                     }
                 }
             }
@@ -903,24 +903,24 @@ namespace ZalriRex.Admin {
             return flag;
         }
         /// <summary>
-        /// The same diff for locations: LocationUpdatedEvent on change, LocationDeletedEvent on add, LocationAddedEvent on remove.
+        /// The same diff for locations: LocationUpdatedEvent on change, LocationAddedEvent on add, LocationDeletedEvent on remove.
         /// </summary>
-        private bool CompareLocations(Location[] current, Location[] previous) {
+        private bool CompareLocations(Location[] old, Location[] current) {
             bool flag = false;
             SortedList<string, Location> list = new SortedList<string, Location>();
-            for (int j = 0; j < previous.Length; j++) {
-                list.Add(previous[j].Id, previous[j]);
+            for (int j = 0; j < current.Length; j++) {
+                list.Add(current[j].Id, current[j]);
             }
-            for (int i = 0; i < current.Length; i++) {
+            for (int i = 0; i < old.Length; i++) {
                 bool flag2 = false;
-                for (int k = 0; k < previous.Length; k++) {
-                    if (previous[k].Id.Equals(current[i].Id)) {
-                        list.Remove(previous[k].Id);
+                for (int k = 0; k < current.Length; k++) {
+                    if (current[k].Id.Equals(old[i].Id)) {
+                        list.Remove(current[k].Id);
                         flag2 = true;
-                        if (!previous[k].Equals(current[i])) {
+                        if (!current[k].Equals(old[i])) {
                             flag = true;
                             if (this.LocationUpdatedEvent != null) {
-                                this.LocationUpdatedEvent(current[i], previous[k]);
+                                this.LocationUpdatedEvent(old[i], current[k]);
                             }
                         }
                         break;
@@ -929,7 +929,7 @@ namespace ZalriRex.Admin {
                 if (!flag2) {
                     flag = true;
                     if (this.LocationDeletedEvent != null) {
-                        this.LocationDeletedEvent(current[i]);
+                        this.LocationDeletedEvent(old[i]);
                     }
                 }
             }
@@ -945,15 +945,15 @@ namespace ZalriRex.Admin {
         /// Matches on the source and destination pair and reports only changes through LocationCostsUpdatedEvent. Pairs
         /// present on just one side do not set the result.
         /// </summary>
-        private bool CompareLocationCosts(LocationCost[] current, LocationCost[] previous) {
+        private bool CompareLocationCosts(LocationCost[] old, LocationCost[] current) {
             bool flag = false;
-            for (int i = 0; i < current.Length; i++) {
-                for (int j = 0; j < previous.Length; j++) {
-                    if (previous[j].SourceLocation.Equals(current[i].SourceLocation) && previous[j].DestinationLocation.Equals(current[i].DestinationLocation)) {
-                        if (!previous[j].Equals(current[i])) {
+            for (int i = 0; i < old.Length; i++) {
+                for (int j = 0; j < current.Length; j++) {
+                    if (current[j].SourceLocation.Equals(old[i].SourceLocation) && current[j].DestinationLocation.Equals(old[i].DestinationLocation)) {
+                        if (!current[j].Equals(old[i])) {
                             flag = true;
                             if (this.LocationCostsUpdatedEvent != null) {
-                                this.LocationCostsUpdatedEvent(current[i], previous[j]);
+                                this.LocationCostsUpdatedEvent(old[i], current[j]);
                             }
                         }
                         break;

@@ -4,8 +4,8 @@ namespace Belnolia.Api.Configuration
     using Owin;
 
     /// <summary>
-    /// CORS configuration for the Web API
-    /// Takes the allowed origins from the caller's setting
+    /// CORS configuration for P4.API
+    /// Allows retrieving origins from Web.config
     /// </summary>
     public static class CorsConfig
     {
@@ -17,7 +17,7 @@ namespace Belnolia.Api.Configuration
         private static bool _allowAnyOrigin = false;
 
         /// <summary>
-        /// Configure CORS for the Web API from the given setting
+        /// Configure CORS for P4.API from app settings
         /// </summary>
         public static IAppBuilder UseCorsFromConfig(this IAppBuilder app, string allowedOrigins = null)
         {

@@ -240,30 +240,30 @@ namespace ZalriRex.Admin
 
 		#region Event handlers (the accessors are in AdminAccess.WarningsAndEvents.cs and AdminAccess.Lifecycle.cs)
 
-		private CampaignAddedDelegate nb;
+		private CampaignAddedDelegate campaignAdded;
 		private CampaignUpdatedDelegate campaignDataChanged;
-		private CampaignDeletedDelegate nd;
-		private QueueAddedDelegate ne;
+		private CampaignDeletedDelegate campaignDeleted;
+		private QueueAddedDelegate queueAdded;
 		private QueueUpdatedDelegate queueDataChanged;
-		private QueueDeletedDelegate ng;
-		private PauseAddedDelegate nh;
+		private QueueDeletedDelegate queueDeleted;
+		private PauseAddedDelegate pauseAdded;
 		private PauseUpdatedDelegate pauseDataChanged;
-		private PauseDeletedDelegate nj;
-		private SettingAddedDelegate nk;
+		private PauseDeletedDelegate pauseDeleted;
+		private SettingAddedDelegate settingAdded;
 		private SettingUpdatedDelegate settingDataChanged;
-		private SettingDeletedDelegate nm;
-		private PreprocessorAddedDelegate nn;
+		private SettingDeletedDelegate settingDeleted;
+		private PreprocessorAddedDelegate preprocessorAdded;
 		private PreprocessorUpdatedDelegate preprocessorDataChanged;
-		private PreprocessorDeletedDelegate np;
-		private PluginAddedDelegate nq;
+		private PreprocessorDeletedDelegate preprocessorDeleted;
+		private PluginAddedDelegate pluginAdded;
 		private PluginUpdatedDelegate pluginDataChanged;
-		private PluginDeletedDelegate ns;
-		private AmdSettingsAddedDelegate nt;
+		private PluginDeletedDelegate pluginDeleted;
+		private AmdSettingsAddedDelegate amdSettingsAdded;
 		private AmdSettingsUpdatedDelegate amdSettingsDataChanged;
-		private AmdSettingsDeletedDelegate nv;
-		private QualificationAddedDelegate nw;
+		private AmdSettingsDeletedDelegate amdSettingsDeleted;
+		private QualificationAddedDelegate qualificationAdded;
 		private QualificationUpdateDelegate qualificationDataChanged;
-		private QualificationDeletedDelegate ny;
+		private QualificationDeletedDelegate qualificationDeleted;
 		private TeamUpdatedDelegate teamDataChanged;
 		private TeamDeletedDelegate teamDeleted;
 		private SkillAddedDelegate skillAdded;
@@ -285,13 +285,13 @@ namespace ZalriRex.Admin
 		private OutboundActivityAddedDelegate outboundActivityAdded;
 		private OutboundActivityUpdatedDelegate outboundActivityDataChanged;
 		private OutboundActivityDeletedDelegate outboundActivityDeleted;
-		private InitializedDelegate qa;
-		private DialingGroupComputationNeededDelegate qb;
-		private CarrierAddedDelegate qc;
-		private CarrierUpdatedDelegate qd;
-		private CarrierDeletedDelegate qe;
-		private TraceAdminEventDelegate qj;
-		private SetupHighAvailabilityEventDelegate qk;
+		private InitializedDelegate initialized;
+		private DialingGroupComputationNeededDelegate dialingGroupComputationNeeded;
+		private CarrierAddedDelegate carrierAdded;
+		private CarrierUpdatedDelegate carrierDataChanged;
+		private CarrierDeletedDelegate carrierDeleted;
+		private TraceAdminEventDelegate traceAdminEvent;
+		private SetupHighAvailabilityEventDelegate setupHighAvailability;
 
 		#endregion
 

@@ -181,32 +181,32 @@ namespace ZalriRex.Admin
 
         public event InitializedDelegate InitializedEvent
         {
-            add { CombineHandler(ref qa, value); }
-            remove { RemoveHandlerFrom(ref qa, value); }
+            add { CombineHandler(ref initialized, value); }
+            remove { RemoveHandlerFrom(ref initialized, value); }
         }
 
         public event DialingGroupComputationNeededDelegate DialingGroupComputationNeededEvent
         {
-            add { CombineHandler(ref qb, value); }
-            remove { RemoveHandlerFrom(ref qb, value); }
+            add { CombineHandler(ref dialingGroupComputationNeeded, value); }
+            remove { RemoveHandlerFrom(ref dialingGroupComputationNeeded, value); }
         }
 
         public event CarrierAddedDelegate CarrierAddedEvent
         {
-            add { CombineHandler(ref qc, value); }
-            remove { RemoveHandlerFrom(ref qc, value); }
+            add { CombineHandler(ref carrierAdded, value); }
+            remove { RemoveHandlerFrom(ref carrierAdded, value); }
         }
 
         public event CarrierUpdatedDelegate CarrierUpdatedEvent
         {
-            add { CombineHandler(ref qd, value); }
-            remove { RemoveHandlerFrom(ref qd, value); }
+            add { CombineHandler(ref carrierDataChanged, value); }
+            remove { RemoveHandlerFrom(ref carrierDataChanged, value); }
         }
 
         public event CarrierDeletedDelegate CarrierDeletedEvent
         {
-            add { CombineHandler(ref qe, value); }
-            remove { RemoveHandlerFrom(ref qe, value); }
+            add { CombineHandler(ref carrierDeleted, value); }
+            remove { RemoveHandlerFrom(ref carrierDeleted, value); }
         }
 
         public void Start()

@@ -42,13 +42,13 @@ namespace ZalriRex.Admin
         public event OutboundActivityUpdatedDelegate OutboundActivityUpdatedEvent { add { outboundActivityDataChanged += value; } remove { outboundActivityDataChanged -= value; } }
         public event OutboundActivityDeletedDelegate OutboundActivityDeletedEvent { add { outboundActivityDeleted += value; } remove { outboundActivityDeleted -= value; } }
 
-        public event InitializedDelegate InitializedEvent { add { qa += value; } remove { qa -= value; } }
+        public event InitializedDelegate InitializedEvent { add { initialized += value; } remove { initialized -= value; } }
 
-        public event DialingGroupComputationNeededDelegate DialingGroupComputationNeededEvent { add { qb += value; } remove { qb -= value; } }
+        public event DialingGroupComputationNeededDelegate DialingGroupComputationNeededEvent { add { dialingGroupComputationNeeded += value; } remove { dialingGroupComputationNeeded -= value; } }
         
-        public event CarrierAddedDelegate CarrierAddedEvent { add { qc += value; } remove { qc -= value; } }
-        public event CarrierUpdatedDelegate CarrierUpdatedEvent { add { qd += value; } remove { qd -= value; } }
-        public event CarrierDeletedDelegate CarrierDeletedEvent { add { qe += value; } remove { qe -= value; } }
+        public event CarrierAddedDelegate CarrierAddedEvent { add { carrierAdded += value; } remove { carrierAdded -= value; } }
+        public event CarrierUpdatedDelegate CarrierUpdatedEvent { add { carrierDataChanged += value; } remove { carrierDataChanged -= value; } }
+        public event CarrierDeletedDelegate CarrierDeletedEvent { add { carrierDeleted += value; } remove { carrierDeleted -= value; } }
         //
         #endregion
         //

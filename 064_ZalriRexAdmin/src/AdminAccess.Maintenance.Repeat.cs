@@ -460,26 +460,26 @@ public partial class AdminAccess
     {
         add
         {
-            var current = this.qj;
+            var current = this.traceAdminEvent;
             TraceAdminEventDelegate previous;
             do
             {
                 previous = current;
                 var combined = (TraceAdminEventDelegate)Delegate.Combine(previous, value);
-                current = Interlocked.CompareExchange(ref this.qj, combined, previous);
+                current = Interlocked.CompareExchange(ref this.traceAdminEvent, combined, previous);
             }
             while (!ReferenceEquals(current, previous));
         }
 
         remove
         {
-            var current = this.qj;
+            var current = this.traceAdminEvent;
             TraceAdminEventDelegate previous;
             do
             {
                 previous = current;
                 var reduced = (TraceAdminEventDelegate)Delegate.Remove(previous, value);
-                current = Interlocked.CompareExchange(ref this.qj, reduced, previous);
+                current = Interlocked.CompareExchange(ref this.traceAdminEvent, reduced, previous);
             }
             while (!ReferenceEquals(current, previous));
         }
@@ -492,26 +492,26 @@ public partial class AdminAccess
     {
         add
         {
-            var current = this.qk;
+            var current = this.setupHighAvailability;
             SetupHighAvailabilityEventDelegate previous;
             do
             {
                 previous = current;
                 var combined = (SetupHighAvailabilityEventDelegate)Delegate.Combine(previous, value);
-                current = Interlocked.CompareExchange(ref this.qk, combined, previous);
+                current = Interlocked.CompareExchange(ref this.setupHighAvailability, combined, previous);
             }
             while (!ReferenceEquals(current, previous));
         }
 
         remove
         {
-            var current = this.qk;
+            var current = this.setupHighAvailability;
             SetupHighAvailabilityEventDelegate previous;
             do
             {
                 previous = current;
                 var reduced = (SetupHighAvailabilityEventDelegate)Delegate.Remove(previous, value);
-                current = Interlocked.CompareExchange(ref this.qk, reduced, previous);
+                current = Interlocked.CompareExchange(ref this.setupHighAvailability, reduced, previous);
             }
             while (!ReferenceEquals(current, previous));
         }
@@ -1188,9 +1188,9 @@ public partial class AdminAccess
     {
         try
         {
-            if (this.qj != null)
+            if (this.traceAdminEvent != null)
             {
-                this.qj(assembly, source, "Admin", level, message);
+                this.traceAdminEvent(assembly, source, "Admin", level, message);
             }
         }
         catch (Exception ex)
@@ -1209,9 +1209,9 @@ public partial class AdminAccess
 
         try
         {
-            if (this.qk != null)
+            if (this.setupHighAvailability != null)
             {
-                this.qk(connectionProperties);
+                this.setupHighAvailability(connectionProperties);
             }
         }
         catch (Exception ex)

@@ -729,9 +729,9 @@ namespace ZalriRex.Admin
 
             try
             {
-                if (qk != null)
+                if (setupHighAvailability != null)
                 {
-                    qk(sql);
+                    setupHighAvailability(sql);
                 }
             }
             catch (Exception ex)
@@ -745,13 +745,13 @@ namespace ZalriRex.Admin
 			add 
 			{
 				System.Delegate d = null;
-				TraceAdminEventDelegate l = qj;
+				TraceAdminEventDelegate l = traceAdminEvent;
 				TraceAdminEventDelegate prev;
 				do
 				{
 					prev = l;
 					d = System.Delegate.Combine(prev, value);
-					l = System.Threading.Interlocked.CompareExchange<TraceAdminEventDelegate>(ref qj, d as TraceAdminEventDelegate, prev);
+					l = System.Threading.Interlocked.CompareExchange<TraceAdminEventDelegate>(ref traceAdminEvent, d as TraceAdminEventDelegate, prev);
 				}
 				while (l != prev);
 			}
@@ -759,13 +759,13 @@ namespace ZalriRex.Admin
 			remove
 			{
 				System.Delegate d = null;
-				TraceAdminEventDelegate l = qj;
+				TraceAdminEventDelegate l = traceAdminEvent;
 				TraceAdminEventDelegate prev;
 				do
 				{
 					prev = l;
 					d = System.Delegate.Remove(prev, value);
-					l = System.Threading.Interlocked.CompareExchange(ref qj, d as TraceAdminEventDelegate, prev);
+					l = System.Threading.Interlocked.CompareExchange(ref traceAdminEvent, d as TraceAdminEventDelegate, prev);
 				}
 				while (l != prev);
 			}
@@ -776,9 +776,9 @@ namespace ZalriRex.Admin
 			// anyone has attached listeners
 			try
 			{
-				if (qj != null)
+				if (traceAdminEvent != null)
 				{
-                    qj(table, item, "Admin", status, operation);
+                    traceAdminEvent(table, item, "Admin", status, operation);
 				}
 			}
 			catch (Exception ex)
@@ -792,13 +792,13 @@ namespace ZalriRex.Admin
             add
             {
                 System.Delegate d = null;
-                SetupHighAvailabilityEventDelegate l = qk;
+                SetupHighAvailabilityEventDelegate l = setupHighAvailability;
                 SetupHighAvailabilityEventDelegate prev;
                 do
                 {
                     prev = l;
                     d = System.Delegate.Combine(prev, value);
-                    l = System.Threading.Interlocked.CompareExchange<SetupHighAvailabilityEventDelegate>(ref qk, d as SetupHighAvailabilityEventDelegate, prev);
+                    l = System.Threading.Interlocked.CompareExchange<SetupHighAvailabilityEventDelegate>(ref setupHighAvailability, d as SetupHighAvailabilityEventDelegate, prev);
                 }
                 while (l != prev);
             }
@@ -806,13 +806,13 @@ namespace ZalriRex.Admin
             remove
             {
                 System.Delegate d = null;
-                SetupHighAvailabilityEventDelegate l = qk;
+                SetupHighAvailabilityEventDelegate l = setupHighAvailability;
                 SetupHighAvailabilityEventDelegate prev;
                 do
                 {
                     prev = l;
                     d = System.Delegate.Remove(prev, value);
-                    l = System.Threading.Interlocked.CompareExchange(ref qk, d as SetupHighAvailabilityEventDelegate, prev);
+                    l = System.Threading.Interlocked.CompareExchange(ref setupHighAvailability, d as SetupHighAvailabilityEventDelegate, prev);
                 }
                 while (l != prev);
             }

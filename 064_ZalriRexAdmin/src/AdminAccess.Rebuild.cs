@@ -897,7 +897,7 @@ namespace ZalriRex.Admin
 				}
 				// Only the queue, resource, planning, team, skill, language, agent, outbound and
 				// campaign comparisons feed changed. The other handlers run for their own effects,
-				// and qb fires at most once, after all handlers have run.
+				// and dialingGroupComputationNeeded fires at most once, after all handlers have run.
 				bool changed = CompareQueues(oldQueues, mQueues);
 				CompareAMDSettings(oldAmdSettings, mAmdSettings);
 				ComparePauses(oldPauses, mPauses);
@@ -931,8 +931,8 @@ namespace ZalriRex.Admin
 				changed |= CompareOutboundActivities(oldOutboundActivities, mOutboundActivities);
 				changed |= CompareCampaigns(oldCampaigns, mCampaigns);
 				CompareTranslations(oldTranslations, mTranslations);
-				if (changed && qb != null)
-					qb();
+				if (changed && dialingGroupComputationNeeded != null)
+					dialingGroupComputationNeeded();
 				Monitoring.Log(String.Format("Admin data {0} updated", ae), "AdminAccess");
 				return;
 			}

@@ -31,7 +31,7 @@ namespace ZalriRex.Admin {
                 this.an = false;
                 bool flag = false;
                 // flag records that this pass is the first load (al still false); only that pass
-                // runs the campaign field refresh and the qa callback further down.
+                // runs the campaign field refresh and the initialized callback further down.
                 if (!this.al) {
                     flag = true;
                     this.si();
@@ -106,10 +106,10 @@ namespace ZalriRex.Admin {
                         // cursor.
                         this.campaignManager.ExecuteCommand("declare @id char(32)    \r\ndeclare @userTable nvarchar(250)\r\ndeclare @dbName nvarchar(250)\r\ndeclare @xmlval xml\r\n\r\ndeclare dblist2 cursor STATIC FORWARD_ONLY for select c.UserTable, c.DatabaseName, c.id from Campaigns c where c.Active = 0\r\n\r\n\r\nopen dblist2\r\nfetch next from dblist2 into @userTable, @dbName, @id\r\nwhile @@FETCH_STATUS = 0\r\nbegin\r\n    begin try\r\n        if DB_ID(@dbName) > 0 and @userTable is not null\r\n        begin\r\n            EXEC GenerateFieldsConfig @dbName, @userTable, @xmlval output\r\n\r\n            update Campaigns set FieldsConfig = @xmlval where id = @id\r\n\r\n        end\r\n    end try\r\n    begin catch\r\n        print ERROR_MESSAGE()\r\n    end catch\r\n    fetch next from dblist2 into @userTable, @dbName, @id\r\nend\r\n\r\nclose dblist2\r\ndeallocate dblist2");
                     }
-                    // qa is raised once, after the first completed load, and al then blocks any
+                    // initialized is raised once, after the first completed load, and al then blocks any
                     // repeat from here or from SyncUpdate.
-                    if (this.qa != null) {
-                        this.qa();
+                    if (this.initialized != null) {
+                        this.initialized();
                     }
                     this.al = true;
                 }
@@ -143,10 +143,10 @@ namespace ZalriRex.Admin {
                     Monitoring.Log(exception, "AdminAccess");
                 }
             }
-            // If SyncUpdate finishes the first load, qa fires here instead of in Initialize(). Campaign
+            // If SyncUpdate finishes the first load, initialized fires here instead of in Initialize(). Campaign
             // field configurations are not refreshed on this path.
-            if (!this.al && this.qa != null) {
-                this.qa();
+            if (!this.al && this.initialized != null) {
+                this.initialized();
                 this.al = true;
             }
         }
@@ -155,7 +155,7 @@ namespace ZalriRex.Admin {
         /// <summary>
         /// Compares two campaign snapshots by Id. Every old item whose Id matches a current
         /// one and is not Equal raises campaignDataChanged(old, current). Every old item with no match
-        /// raises nd. Every current Id left over raises nb, in SortedList key order. Returns true
+        /// raises campaignDeleted. Every current Id left over raises campaignAdded, in SortedList key order. Returns true
         /// if any of these happened.
         /// </summary>
         private bool CompareCampaigns(Campaign[] old, Campaign[] current) {
@@ -186,22 +186,22 @@ namespace ZalriRex.Admin {
                 }
                 if (!flag2) {
                     flag = true;
-                    if (this.nd != null) {
-                        this.nd(old[i]);
+                    if (this.campaignDeleted != null) {
+                        this.campaignDeleted(old[i]);
                     }
                 }
             }
             // What is still in list had no counterpart in old, so those items were added.
             for (int i = 0; i < list.Count; i++) {
                 flag = true;
-                if (this.nb != null) {
-                    this.nb(list.Values[i]);
+                if (this.campaignAdded != null) {
+                    this.campaignAdded(list.Values[i]);
                 }
             }
             return flag;
         }
         /// <summary>
-        /// The same diff for queues: queueDataChanged on change, ne on add, ng on remove.
+        /// The same diff for queues: queueDataChanged on change, queueAdded on add, queueDeleted on remove.
         /// </summary>
         private bool CompareQueues(Queue[] old, Queue[] current) {
             bool flag = false;
@@ -226,21 +226,21 @@ namespace ZalriRex.Admin {
                 }
                 if (!flag2) {
                     flag = true;
-                    if (this.ng != null) {
-                        this.ng(old[i]);
+                    if (this.queueDeleted != null) {
+                        this.queueDeleted(old[i]);
                     }
                 }
             }
             for (int i = 0; i < list.Count; i++) {
                 flag = true;
-                if (this.ne != null) {
-                    this.ne(list.Values[i]);
+                if (this.queueAdded != null) {
+                    this.queueAdded(list.Values[i]);
                 }
             }
             return flag;
         }
         /// <summary>
-        /// The same diff for pauses: pauseDataChanged on change, nh on add, nj on remove.
+        /// The same diff for pauses: pauseDataChanged on change, pauseAdded on add, pauseDeleted on remove.
         /// </summary>
         private bool ComparePauses(Pause[] old, Pause[] current) {
             bool flag = false;
@@ -265,21 +265,21 @@ namespace ZalriRex.Admin {
                 }
                 if (!flag2) {
                     flag = true;
-                    if (this.nj != null) {
-                        this.nj(old[i]);
+                    if (this.pauseDeleted != null) {
+                        this.pauseDeleted(old[i]);
                     }
                 }
             }
             for (int i = 0; i < list.Count; i++) {
                 flag = true;
-                if (this.nh != null) {
-                    this.nh(list.Values[i]);
+                if (this.pauseAdded != null) {
+                    this.pauseAdded(list.Values[i]);
                 }
             }
             return flag;
         }
         /// <summary>
-        /// The same diff for settings: settingDataChanged on change, nk on add, nm on remove.
+        /// The same diff for settings: settingDataChanged on change, settingAdded on add, settingDeleted on remove.
         /// </summary>
         private bool CompareSettings(Setting[] old, Setting[] current) {
             bool flag = false;
@@ -304,21 +304,21 @@ namespace ZalriRex.Admin {
                 }
                 if (!flag2) {
                     flag = true;
-                    if (this.nm != null) {
-                        this.nm(old[i]);
+                    if (this.settingDeleted != null) {
+                        this.settingDeleted(old[i]);
                     }
                 }
             }
             for (int i = 0; i < list.Count; i++) {
                 flag = true;
-                if (this.nk != null) {
-                    this.nk(list.Values[i]);
+                if (this.settingAdded != null) {
+                    this.settingAdded(list.Values[i]);
                 }
             }
             return flag;
         }
         /// <summary>
-        /// The same diff for carriers: qd on change, qc on add, qe on remove.
+        /// The same diff for carriers: carrierDataChanged on change, carrierAdded on add, carrierDeleted on remove.
         /// </summary>
         private bool CompareCarriers(Carrier[] old, Carrier[] current) {
             bool flag = false;
@@ -334,8 +334,8 @@ namespace ZalriRex.Admin {
                         flag2 = true;
                         if (!current[k].Equals(old[i])) {
                             flag = true;
-                            if (this.qd != null) {
-                                this.qd(old[i], current[k]);
+                            if (this.carrierDataChanged != null) {
+                                this.carrierDataChanged(old[i], current[k]);
                             }
                         }
                         break;
@@ -343,15 +343,15 @@ namespace ZalriRex.Admin {
                 }
                 if (!flag2) {
                     flag = true;
-                    if (this.qe != null) {
-                        this.qe(old[i]);
+                    if (this.carrierDeleted != null) {
+                        this.carrierDeleted(old[i]);
                     }
                 }
             }
             for (int i = 0; i < list.Count; i++) {
                 flag = true;
-                if (this.qc != null) {
-                    this.qc(list.Values[i]);
+                if (this.carrierAdded != null) {
+                    this.carrierAdded(list.Values[i]);
                 }
             }
             return flag;
@@ -585,7 +585,7 @@ namespace ZalriRex.Admin {
             return true;
         }
         /// <summary>
-        /// The same diff for preprocessors: preprocessorDataChanged on change, nn on add, np on remove.
+        /// The same diff for preprocessors: preprocessorDataChanged on change, preprocessorAdded on add, preprocessorDeleted on remove.
         /// </summary>
         private bool ComparePreprocessors(Preprocessor[] old, Preprocessor[] current) {
             bool flag = false;
@@ -610,21 +610,21 @@ namespace ZalriRex.Admin {
                 }
                 if (!flag2) {
                     flag = true;
-                    if (this.np != null) {
-                        this.np(old[i]);
+                    if (this.preprocessorDeleted != null) {
+                        this.preprocessorDeleted(old[i]);
                     }
                 }
             }
             for (int i = 0; i < list.Count; i++) {
                 flag = true;
-                if (this.nn != null) {
-                    this.nn(list.Values[i]);
+                if (this.preprocessorAdded != null) {
+                    this.preprocessorAdded(list.Values[i]);
                 }
             }
             return flag;
         }
         /// <summary>
-        /// The same diff for plugins: pluginDataChanged on change, nq on add, ns on remove.
+        /// The same diff for plugins: pluginDataChanged on change, pluginAdded on add, pluginDeleted on remove.
         /// </summary>
         private bool ComparePlugins(Plugin[] old, Plugin[] current) {
             bool flag = false;
@@ -649,21 +649,21 @@ namespace ZalriRex.Admin {
                 }
                 if (!flag2) {
                     flag = true;
-                    if (this.ns != null) {
-                        this.ns(old[i]);
+                    if (this.pluginDeleted != null) {
+                        this.pluginDeleted(old[i]);
                     }
                 }
             }
             for (int i = 0; i < list.Count; i++) {
                 flag = true;
-                if (this.nq != null) {
-                    this.nq(list.Values[i]);
+                if (this.pluginAdded != null) {
+                    this.pluginAdded(list.Values[i]);
                 }
             }
             return flag;
         }
         /// <summary>
-        /// The same diff for AMD settings: amdSettingsDataChanged on change, nt on add, nv on remove.
+        /// The same diff for AMD settings: amdSettingsDataChanged on change, amdSettingsAdded on add, amdSettingsDeleted on remove.
         /// </summary>
         private bool CompareAMDSettings(AmdSettings[] old, AmdSettings[] current) {
             bool flag = false;
@@ -688,21 +688,21 @@ namespace ZalriRex.Admin {
                 }
                 if (!flag2) {
                     flag = true;
-                    if (this.nv != null) {
-                        this.nv(old[i]);
+                    if (this.amdSettingsDeleted != null) {
+                        this.amdSettingsDeleted(old[i]);
                     }
                 }
             }
             for (int i = 0; i < list.Count; i++) {
                 flag = true;
-                if (this.nt != null) {
-                    this.nt(list.Values[i]);
+                if (this.amdSettingsAdded != null) {
+                    this.amdSettingsAdded(list.Values[i]);
                 }
             }
             return flag;
         }
         /// <summary>
-        /// The same diff for qualifications: qualificationDataChanged on change, nw on add, ny on remove.
+        /// The same diff for qualifications: qualificationDataChanged on change, qualificationAdded on add, qualificationDeleted on remove.
         /// </summary>
         private bool CompareQualifications(Qualification[] old, Qualification[] current) {
             bool flag = false;
@@ -727,15 +727,15 @@ namespace ZalriRex.Admin {
                 }
                 if (!flag2) {
                     flag = true;
-                    if (this.ny != null) {
-                        this.ny(old[i]);
+                    if (this.qualificationDeleted != null) {
+                        this.qualificationDeleted(old[i]);
                     }
                 }
             }
             for (int i = 0; i < list.Count; i++) {
                 flag = true;
-                if (this.nw != null) {
-                    this.nw(list.Values[i]);
+                if (this.qualificationAdded != null) {
+                    this.qualificationAdded(list.Values[i]);
                 }
             }
             return flag;

@@ -277,8 +277,8 @@ namespace ZalriRex.Admin
       /// </summary>
       public event CampaignAddedDelegate CampaignAddedEvent
       {
-         add { CombineHandler(ref nb, value); }
-         remove { RemoveHandler(ref nb, value); }
+         add { CombineHandler(ref campaignAdded, value); }
+         remove { RemoveHandler(ref campaignAdded, value); }
       }
       public event CampaignUpdatedDelegate CampaignUpdatedEvent
       {
@@ -287,8 +287,8 @@ namespace ZalriRex.Admin
       }
       public event CampaignDeletedDelegate CampaignDeletedEvent
       {
-         add { CombineHandler(ref nd, value); }
-         remove { RemoveHandler(ref nd, value); }
+         add { CombineHandler(ref campaignDeleted, value); }
+         remove { RemoveHandler(ref campaignDeleted, value); }
       }
 
       #endregion
@@ -297,8 +297,8 @@ namespace ZalriRex.Admin
 
       public event QueueAddedDelegate QueueAddedEvent
       {
-         add { CombineHandler(ref ne, value); }
-         remove { RemoveHandler(ref ne, value); }
+         add { CombineHandler(ref queueAdded, value); }
+         remove { RemoveHandler(ref queueAdded, value); }
       }
       public event QueueUpdatedDelegate QueueUpdatedEvent
       {
@@ -307,8 +307,8 @@ namespace ZalriRex.Admin
       }
       public event QueueDeletedDelegate QueueDeletedEvent
       {
-         add { CombineHandler(ref ng, value); }
-         remove { RemoveHandler(ref ng, value); }
+         add { CombineHandler(ref queueDeleted, value); }
+         remove { RemoveHandler(ref queueDeleted, value); }
       }
 
       #endregion
@@ -317,8 +317,8 @@ namespace ZalriRex.Admin
 
       public event PauseAddedDelegate PauseAddedEvent
       {
-         add { CombineHandler(ref nh, value); }
-         remove { RemoveHandler(ref nh, value); }
+         add { CombineHandler(ref pauseAdded, value); }
+         remove { RemoveHandler(ref pauseAdded, value); }
       }
       public event PauseUpdatedDelegate PauseUpdatedEvent
       {
@@ -327,8 +327,8 @@ namespace ZalriRex.Admin
       }
       public event PauseDeletedDelegate PauseDeletedEvent
       {
-         add { CombineHandler(ref nj, value); }
-         remove { RemoveHandler(ref nj, value); }
+         add { CombineHandler(ref pauseDeleted, value); }
+         remove { RemoveHandler(ref pauseDeleted, value); }
       }
 
       #endregion
@@ -337,8 +337,8 @@ namespace ZalriRex.Admin
 
       public event SettingAddedDelegate SettingAddedEvent
       {
-         add { CombineHandler(ref nk, value); }
-         remove { RemoveHandler(ref nk, value); }
+         add { CombineHandler(ref settingAdded, value); }
+         remove { RemoveHandler(ref settingAdded, value); }
       }
       public event SettingUpdatedDelegate SettingUpdatedEvent
       {
@@ -347,8 +347,8 @@ namespace ZalriRex.Admin
       }
       public event SettingDeletedDelegate SettingDeletedEvent
       {
-         add { CombineHandler(ref nm, value); }
-         remove { RemoveHandler(ref nm, value); }
+         add { CombineHandler(ref settingDeleted, value); }
+         remove { RemoveHandler(ref settingDeleted, value); }
       }
 
       #endregion
@@ -357,8 +357,8 @@ namespace ZalriRex.Admin
 
       public event PreprocessorAddedDelegate PreprocessorAddedEvent
       {
-         add { CombineHandler(ref nn, value); }
-         remove { RemoveHandler(ref nn, value); }
+         add { CombineHandler(ref preprocessorAdded, value); }
+         remove { RemoveHandler(ref preprocessorAdded, value); }
       }
       public event PreprocessorUpdatedDelegate PreprocessorUpdatedEvent
       {
@@ -367,8 +367,8 @@ namespace ZalriRex.Admin
       }
       public event PreprocessorDeletedDelegate PreprocessorDeletedEvent
       {
-         add { CombineHandler(ref np, value); }
-         remove { RemoveHandler(ref np, value); }
+         add { CombineHandler(ref preprocessorDeleted, value); }
+         remove { RemoveHandler(ref preprocessorDeleted, value); }
       }
 
       #endregion
@@ -377,8 +377,8 @@ namespace ZalriRex.Admin
 
       public event PluginAddedDelegate PluginAddedEvent
       {
-         add { CombineHandler(ref nq, value); }
-         remove { RemoveHandler(ref nq, value); }
+         add { CombineHandler(ref pluginAdded, value); }
+         remove { RemoveHandler(ref pluginAdded, value); }
       }
       public event PluginUpdatedDelegate PluginUpdatedEvent
       {
@@ -387,8 +387,8 @@ namespace ZalriRex.Admin
       }
       public event PluginDeletedDelegate PluginDeletedEvent
       {
-         add { CombineHandler(ref ns, value); }
-         remove { RemoveHandler(ref ns, value); }
+         add { CombineHandler(ref pluginDeleted, value); }
+         remove { RemoveHandler(ref pluginDeleted, value); }
       }
 
       #endregion
@@ -397,8 +397,8 @@ namespace ZalriRex.Admin
 
       public event AmdSettingsAddedDelegate AmdSettingsAddedEvent
       {
-         add { CombineHandler(ref nt, value); }
-         remove { RemoveHandler(ref nt, value); }
+         add { CombineHandler(ref amdSettingsAdded, value); }
+         remove { RemoveHandler(ref amdSettingsAdded, value); }
       }
       public event AmdSettingsUpdatedDelegate AmdSettingsUpdatedEvent
       {
@@ -407,8 +407,8 @@ namespace ZalriRex.Admin
       }
       public event AmdSettingsDeletedDelegate AmdSettingsDeletedEvent
       {
-         add { CombineHandler(ref nv, value); }
-         remove { RemoveHandler(ref nv, value); }
+         add { CombineHandler(ref amdSettingsDeleted, value); }
+         remove { RemoveHandler(ref amdSettingsDeleted, value); }
       }
 
       #endregion
@@ -417,8 +417,8 @@ namespace ZalriRex.Admin
 
       public event QualificationAddedDelegate QualificationAddedEvent
       {
-         add { CombineHandler(ref nw, value); }
-         remove { RemoveHandler(ref nw, value); }
+         add { CombineHandler(ref qualificationAdded, value); }
+         remove { RemoveHandler(ref qualificationAdded, value); }
       }
       public event QualificationUpdateDelegate QualificationUpdatedEvent
       {
@@ -427,8 +427,8 @@ namespace ZalriRex.Admin
       }
       public event QualificationDeletedDelegate QualificationDeletedEvent
       {
-         add { CombineHandler(ref ny, value); }
-         remove { RemoveHandler(ref ny, value); }
+         add { CombineHandler(ref qualificationDeleted, value); }
+         remove { RemoveHandler(ref qualificationDeleted, value); }
       }
 
       #endregion

@@ -229,8 +229,8 @@ namespace ZalriRex.Admin {
         /// subscribing and unsubscribing from different threads needs no lock.
         /// </summary>
         public event CampaignAddedDelegate CampaignAddedEvent {
-            add { CombineHandler(ref this.nb, value); }
-            remove { RemoveHandler(ref this.nb, value); }
+            add { CombineHandler(ref this.campaignAdded, value); }
+            remove { RemoveHandler(ref this.campaignAdded, value); }
         }
 
         public event CampaignUpdatedDelegate CampaignUpdatedEvent {
@@ -239,13 +239,13 @@ namespace ZalriRex.Admin {
         }
 
         public event CampaignDeletedDelegate CampaignDeletedEvent {
-            add { CombineHandler(ref this.nd, value); }
-            remove { RemoveHandler(ref this.nd, value); }
+            add { CombineHandler(ref this.campaignDeleted, value); }
+            remove { RemoveHandler(ref this.campaignDeleted, value); }
         }
 
         public event QueueAddedDelegate QueueAddedEvent {
-            add { CombineHandler(ref this.ne, value); }
-            remove { RemoveHandler(ref this.ne, value); }
+            add { CombineHandler(ref this.queueAdded, value); }
+            remove { RemoveHandler(ref this.queueAdded, value); }
         }
 
         public event QueueUpdatedDelegate QueueUpdatedEvent {
@@ -254,13 +254,13 @@ namespace ZalriRex.Admin {
         }
 
         public event QueueDeletedDelegate QueueDeletedEvent {
-            add { CombineHandler(ref this.ng, value); }
-            remove { RemoveHandler(ref this.ng, value); }
+            add { CombineHandler(ref this.queueDeleted, value); }
+            remove { RemoveHandler(ref this.queueDeleted, value); }
         }
 
         public event PauseAddedDelegate PauseAddedEvent {
-            add { CombineHandler(ref this.nh, value); }
-            remove { RemoveHandler(ref this.nh, value); }
+            add { CombineHandler(ref this.pauseAdded, value); }
+            remove { RemoveHandler(ref this.pauseAdded, value); }
         }
 
         public event PauseUpdatedDelegate PauseUpdatedEvent {
@@ -269,13 +269,13 @@ namespace ZalriRex.Admin {
         }
 
         public event PauseDeletedDelegate PauseDeletedEvent {
-            add { CombineHandler(ref this.nj, value); }
-            remove { RemoveHandler(ref this.nj, value); }
+            add { CombineHandler(ref this.pauseDeleted, value); }
+            remove { RemoveHandler(ref this.pauseDeleted, value); }
         }
 
         public event SettingAddedDelegate SettingAddedEvent {
-            add { CombineHandler(ref this.nk, value); }
-            remove { RemoveHandler(ref this.nk, value); }
+            add { CombineHandler(ref this.settingAdded, value); }
+            remove { RemoveHandler(ref this.settingAdded, value); }
         }
 
         public event SettingUpdatedDelegate SettingUpdatedEvent {
@@ -284,13 +284,13 @@ namespace ZalriRex.Admin {
         }
 
         public event SettingDeletedDelegate SettingDeletedEvent {
-            add { CombineHandler(ref this.nm, value); }
-            remove { RemoveHandler(ref this.nm, value); }
+            add { CombineHandler(ref this.settingDeleted, value); }
+            remove { RemoveHandler(ref this.settingDeleted, value); }
         }
 
         public event PreprocessorAddedDelegate PreprocessorAddedEvent {
-            add { CombineHandler(ref this.nn, value); }
-            remove { RemoveHandler(ref this.nn, value); }
+            add { CombineHandler(ref this.preprocessorAdded, value); }
+            remove { RemoveHandler(ref this.preprocessorAdded, value); }
         }
 
         public event PreprocessorUpdatedDelegate PreprocessorUpdatedEvent {
@@ -299,13 +299,13 @@ namespace ZalriRex.Admin {
         }
 
         public event PreprocessorDeletedDelegate PreprocessorDeletedEvent {
-            add { CombineHandler(ref this.np, value); }
-            remove { RemoveHandler(ref this.np, value); }
+            add { CombineHandler(ref this.preprocessorDeleted, value); }
+            remove { RemoveHandler(ref this.preprocessorDeleted, value); }
         }
 
         public event PluginAddedDelegate PluginAddedEvent {
-            add { CombineHandler(ref this.nq, value); }
-            remove { RemoveHandler(ref this.nq, value); }
+            add { CombineHandler(ref this.pluginAdded, value); }
+            remove { RemoveHandler(ref this.pluginAdded, value); }
         }
 
         public event PluginUpdatedDelegate PluginUpdatedEvent {
@@ -314,13 +314,13 @@ namespace ZalriRex.Admin {
         }
 
         public event PluginDeletedDelegate PluginDeletedEvent {
-            add { CombineHandler(ref this.ns, value); }
-            remove { RemoveHandler(ref this.ns, value); }
+            add { CombineHandler(ref this.pluginDeleted, value); }
+            remove { RemoveHandler(ref this.pluginDeleted, value); }
         }
 
         public event AmdSettingsAddedDelegate AmdSettingsAddedEvent {
-            add { CombineHandler(ref this.nt, value); }
-            remove { RemoveHandler(ref this.nt, value); }
+            add { CombineHandler(ref this.amdSettingsAdded, value); }
+            remove { RemoveHandler(ref this.amdSettingsAdded, value); }
         }
 
         public event AmdSettingsUpdatedDelegate AmdSettingsUpdatedEvent {
@@ -329,13 +329,13 @@ namespace ZalriRex.Admin {
         }
 
         public event AmdSettingsDeletedDelegate AmdSettingsDeletedEvent {
-            add { CombineHandler(ref this.nv, value); }
-            remove { RemoveHandler(ref this.nv, value); }
+            add { CombineHandler(ref this.amdSettingsDeleted, value); }
+            remove { RemoveHandler(ref this.amdSettingsDeleted, value); }
         }
 
         public event QualificationAddedDelegate QualificationAddedEvent {
-            add { CombineHandler(ref this.nw, value); }
-            remove { RemoveHandler(ref this.nw, value); }
+            add { CombineHandler(ref this.qualificationAdded, value); }
+            remove { RemoveHandler(ref this.qualificationAdded, value); }
         }
 
         public event QualificationUpdateDelegate QualificationUpdatedEvent {
@@ -344,8 +344,8 @@ namespace ZalriRex.Admin {
         }
 
         public event QualificationDeletedDelegate QualificationDeletedEvent {
-            add { CombineHandler(ref this.ny, value); }
-            remove { RemoveHandler(ref this.ny, value); }
+            add { CombineHandler(ref this.qualificationDeleted, value); }
+            remove { RemoveHandler(ref this.qualificationDeleted, value); }
         }
     }
 }

@@ -235,6 +235,8 @@ namespace ZalriRex.Admin
 		private AppointmentsMemberLanguage[] mAppointmentsMemberLanguages = new AppointmentsMemberLanguage[0];
 		private string[] mGroupKeys = new string[0];
 		private SortedList<string, List<string>> mTypedGroupKeys;
+		/// <summary>Whether the group keys have been collected (the typed group keys are set by sh).</summary>
+		private bool mGroupsLoaded { get { return mTypedGroupKeys != null; } }
 
 		#endregion
 

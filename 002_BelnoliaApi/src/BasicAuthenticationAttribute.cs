@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Filters;
 using System.Web.Http.Results;
+using ZalriRex.Admin;
 
 namespace Belnolia.Api
 {
@@ -32,7 +33,7 @@ namespace Belnolia.Api
                 string clientId = cred[0];
                 string secret = cred[1];
 
-                if (ValidCredentials(clientId, secret))
+                if (ValidCredentials(request, clientId, secret))
                 {
                     ClaimsIdentity identity = new ClaimsIdentity(
                         new List<Claim> { new Claim(ClaimTypes.Name, clientId) }, "Basic");
@@ -76,12 +77,13 @@ namespace Belnolia.Api
                 return new string[] { string.Empty, null };
         }
 
-        private bool ValidCredentials(string clientId, string secret)
+        private bool ValidCredentials(HttpRequestMessage request, string clientId, string secret)
         {
-            if (clientId == secret)
-                return true;
-            else
-                return false;
+            // The credentials are an agent's account and password, checked by the AdminAccess of
+            // the API application that serves the request's host.
+            AdminAccess adminAccess = ApiApplication.GetApplicationByHost(request.RequestUri.Host)?.AdminAccess;
+            Agent agent = adminAccess?.GetAgentByAccount(clientId);
+            return agent != null && adminAccess.VerifyAgentPassword(agent, adminAccess.EncryptPassword(secret));
         }
 
         public Task ChallengeAsync(System.Web.Http.Filters.HttpAuthenticationChallengeContext context, CancellationToken cancellationToken)

@@ -1,6 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Threading;
+using System.Web.Http.Controllers;
+using System.Web.Http.Filters;
 using Belnolia.Api;
 using Belnolia.Api.Admin;
 using Belnolia.Api.Admin.Models;
@@ -39,6 +45,21 @@ namespace Api.Tests
 
             var written = JObject.Parse(JsonConvert.SerializeObject(new ContactIvrData { Queue = "Q" }, converter));
             Assert.Equal("Q", (string)written["Queue"]);
+        }
+
+        /// <summary>
+        /// Basic credentials are an agent's account and password: a user name given again as its
+        /// password, with no agent of that account, is not signed in.
+        /// </summary>
+        [Fact]
+        public void BasicCredentialsAreCheckedAgainstTheAgents()
+        {
+            var request = new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1/api/core/account");
+            request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("jane:jane")));
+            var context = new HttpAuthenticationContext(new HttpActionContext { ControllerContext = new HttpControllerContext { Request = request } }, null);
+            new BasicAuthenticationAttribute().AuthenticateAsync(context, CancellationToken.None).Wait();
+            Assert.Null(context.Principal);
+            Assert.NotNull(context.ErrorResult);
         }
 
         /// <summary>

@@ -67,6 +67,28 @@ namespace Supervision.Tests
         }
 
         /// <summary>
+        /// An agent's "@@Production" as the session server publishes it (counts scaled by 100000,
+        /// times in ms): the completed contacts are stored as a count, 3 for 300000.
+        /// </summary>
+        [Fact]
+        public void ProductionCompletedContactsIsACount()
+        {
+            string id = NewId();
+            string[] production = Enumerable.Repeat("0", 53).ToArray();
+            production[23] = "300000";
+            production[24] = "90000";
+            using (LineClient line = m_Server.Connect())
+            {
+                Assert.StartsWith("res True", line.Ask("add Supervision Agent_" + id));
+                SupervisionServer.Publish(line, "Agent_" + id, "@@Production", production);
+                var row = m_Server.WaitForRows("Supervision", r => r.Count == 1, "SELECT CompletedContacts, CompletedContactsTime FROM AgentsProduction WHERE Id = @p0", id).Single();
+                Assert.Equal(3, row["CompletedContacts"]);
+                Assert.Equal(90, row["CompletedContactsTime"]);
+                line.Ask("del Supervision Agent_" + id);
+            }
+        }
+
+        /// <summary>
         /// A restart finds the supervision database: its tables are checked against the model and
         /// emptied, and the items of the new run become rows again.
         /// </summary>

@@ -398,7 +398,8 @@ namespace Belnolia.Api.Supervision.Models
         [DataMember(Order = 22)]
         public TimeSpan WrapUpActionArgTime { get; set; }
         [DataMember(Order = 23)]
-        public TimeSpan CompletedContacts { get; set; }
+        [ConversionHelper(Denominator = 100000)]
+        public int CompletedContacts { get; set; }
         [DataMember(Order = 24)]
         public TimeSpan CompletedContactsTime { get; set; }
         [DataMember(Order = 25)]

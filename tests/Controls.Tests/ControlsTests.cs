@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using Belnolia.Controls.Wizard;
 using AppServer.Tests;
 using Xunit;
 
@@ -51,6 +54,49 @@ namespace Controls.Tests
             Assert.Contains("label: Success: 4", output);
             Assert.Contains("label: Failed: 1", output);
             Assert.Contains("progress: 4/4", output);
+        }
+
+        /// <summary>
+        /// Finish double-clicked: the second click waits in the queue while the first one runs, and
+        /// finds the buttons off, so the wizard stays on its finish panel.
+        /// </summary>
+        [Fact]
+        public void FinishDoubleClickedLandsOnceOnTheFinishPanel()
+        {
+            Exception failure = null;
+            int index = -1, started = 0;
+            var thread = new Thread(() =>
+            {
+                Application.ThreadException += (s, e) => failure = e.Exception;
+                try
+                {
+                    using (Form form = new Form())
+                    {
+                        Panel host = new Panel();
+                        Button previous = new Button(), next = new Button(), finish = new Button();
+                        form.Controls.AddRange(new Control[] { host, previous, next, finish });
+                        WizardClass wizard = new WizardClass(next, previous, finish) { ParentControl = host };
+                        wizard.AddPanel(new Panel());
+                        wizard.AddFinishPanel(new Panel());
+                        wizard.StartProcessEvent += () => started++;
+                        form.Show();
+                        wizard.Start();
+                        form.BeginInvoke(new Action(finish.PerformClick));
+                        finish.PerformClick();
+                        index = wizard.CurrentPanelIndex;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    failure = ex;
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(60000), "the wizard did not return");
+            Assert.Null(failure);
+            Assert.Equal(1, index);
+            Assert.Equal(1, started);
         }
 
         public void Dispose()

@@ -297,12 +297,12 @@ namespace Belnolia.Controls.Wizard
 
             m_ParentControl.Controls.Add(this.PanelList[m_CurrentPanelIndex]);
             m_PanelList[m_CurrentPanelIndex].Dock = DockStyle.Fill;
-            // Pumps pending messages so the finish panel is drawn before the start handlers run on
-            // the same thread.
-            Application.DoEvents();
             // Buttons stay off while the start handlers run, so clicks made meanwhile cannot move
             // the wizard.
             DisableButtons();
+            // Pumps pending messages so the finish panel is drawn before the start handlers run on
+            // the same thread.
+            Application.DoEvents();
 
             OnShowPanel(m_CurrentPanelIndex);
             OnStartProcess();

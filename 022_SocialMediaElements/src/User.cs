@@ -42,7 +42,7 @@ namespace SocialMediaElements
             Id = setId;
             UserName = setUserName;
             Name = setName;
-            // Password is a DataMember, so it is written out whenever a User is serialized.
+            // Password is no DataMember, so it is never written out when a User is serialized.
             Password = setPassword;
             PictureUrl = setPictureUrl;
             SocialMediaType = setSocialMediaType;
@@ -105,7 +105,6 @@ namespace SocialMediaElements
         /// <summary>
         /// The password of this user
         /// </summary>
-        [DataMember]
         public string Password
         {
             get { return _password; }

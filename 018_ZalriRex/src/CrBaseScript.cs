@@ -356,6 +356,8 @@ namespace ZalriRex
    string secondPageId = null;
    string connection = null;
    string connectionType = null;
+   string contactInfoQuery = null;
+   string httpCallAddress = null;
    bool nohistory = false;
 
    string connection4history = null;
@@ -487,6 +489,14 @@ namespace ZalriRex
         {
          connectionType = strPairArray[1];
         }
+        else if (strPairArray[0].Equals("ContactInfoQuery"))
+        {
+         contactInfoQuery = Uri.UnescapeDataString(strPairArray[1]);
+        }
+        else if (strPairArray[0].Equals("HttpCallAddress"))
+        {
+         httpCallAddress = strPairArray[1];
+        }
         else if (strPairArray[0].Equals("OneResultPage"))
         {
          secondPageId = strPairArray[1];
@@ -562,7 +572,7 @@ namespace ZalriRex
       }
      }
  
-     if(queryValue != null)
+     if(queryValue != null && contactInfoQuery != null)
      {
       IDbConnection conn = null;
       IDbCommand icmd = null;
@@ -592,7 +602,11 @@ namespace ZalriRex
        conn.Open();
 
        icmd = conn.CreateCommand();
-       icmd.CommandText = queryValue;
+       icmd.CommandText = contactInfoQuery;
+       IDbDataParameter queryParameter = icmd.CreateParameter();
+       queryParameter.ParameterName = (connectionType.Contains("oracle") ? "" : "@") + "ContactInfoQuery";
+       queryParameter.Value = queryValue;
+       icmd.Parameters.Add(queryParameter);
        
        Monitoring.Log(String.Format("Executing: {0}", icmd.CommandText), "CrBaseScript", MonitoringLevel.Debug);
        dataReader = icmd.ExecuteReader();
@@ -923,6 +937,11 @@ namespace ZalriRex
      string responseFromServer = null;
      try
      {  
+      // Calls go only to the scheme, host and port of the page's own HttpCallAddress
+      if(httpCallAddress == null || Uri.Compare(new Uri(nestedCall), new Uri(httpCallAddress), UriComponents.SchemeAndServer, UriFormat.UriEscaped, StringComparison.OrdinalIgnoreCase) != 0)
+      {
+       throw new InvalidOperationException(String.Format("{0} is not on the page's HttpCallAddress", nestedCall));
+      }
       HttpWebRequest req = (HttpWebRequest)WebRequest.Create(nestedCall);
       req.KeepAlive = false;
       req.Method="GET";

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using Client.Tests;
 using ContextData.Tests;
 using Xunit;
 
@@ -69,23 +71,40 @@ namespace Scripts.Tests
             Assert.Contains("Parameters: ?AcId=" + CampaignServer.Activity + "&amp;PgId=welcome&amp;x=%3Cb%3E", page);
             Assert.Contains("Customer:  (), city ", page);                                            // no contact yet
 
-            // The page's query finds one contact: the session keeps it and the page goes on to its result page.
+            // The query of the page's header finds one contact by the number posted: the session keeps it and the
+            // page goes on to its result page.
             int status;
-            string select = "ContactInfoQuery=SELECT Internal__Id__ AS Id, Name AS LastName, City FROM [" + m_Server.CampaignDatabase + "]..Data WHERE Phone = '0612345678'\n";
-            m_Server.Send("/script/page.nsp?AcId=" + CampaignServer.Activity, select, out status);
+            string header = File.ReadAllText(Path.Combine(m_Server.Folder, "www/script/page.nsp"));
+            File.WriteAllText(Path.Combine(m_Server.Folder, "www/script/find.nsp"), header.Replace(" %>", " ContactInfoQuery=SELECT%20Internal__Id__%20AS%20Id,%20Name%20AS%20LastName,%20City%20FROM%20[" +
+                m_Server.CampaignDatabase + "]..Data%20WHERE%20Phone%20LIKE%20@ContactInfoQuery%20ORDER%20BY%20Name %>"));
+            m_Server.Send("/script/find.nsp?AcId=" + CampaignServer.Activity, "ContactInfoQuery=0612345678\n", out status);
             Assert.Equal(302, status);
             page = m_Server.Get("/script/page.nsp?AcId=" + CampaignServer.Activity + "&PgId=offer");
             Assert.Contains("<h1>Our offer</h1>", page);
             Assert.Contains("Customer: Ada &lt;Lovelace&gt; (" + CampaignServer.Ada + "), city London", page);
 
             // Several contacts: the list page lets the agent choose one.
-            m_Server.Send("/script/page.nsp?AcId=" + CampaignServer.Activity, select.Replace("WHERE Phone = '0612345678'", "ORDER BY Name"), out status);
+            m_Server.Send("/script/find.nsp?AcId=" + CampaignServer.Activity, "ContactInfoQuery=06%\n", out status);
             Assert.Equal(302, status);
             page = m_Server.Get("/script/list.nsp");
             Assert.Contains("<TD><A href=\"?Selected=1\">" + CampaignServer.Blaise + "</A></TD><TD>Blaise Pascal</TD><TD>Paris</TD>", page);
             m_Server.Send("/script/list.nsp?Selected=1", null, out status);
             Assert.Equal(302, status);
             Assert.Contains("Customer: Blaise Pascal (" + CampaignServer.Blaise + "), city Paris", m_Server.Get("/script/page.nsp?AcId=" + CampaignServer.Activity));
+        }
+
+        [Fact]
+        public void RequireHttpCallCallsOnlyTheAddressOfThePagesHeader()
+        {
+            using (var crm = new Listener(r => Tuple.Create(200, "ok")))
+            using (var other = new Listener(r => Tuple.Create(200, "ok")))
+            {
+                File.WriteAllText(Path.Combine(m_Server.Folder, "www/script/notify.nsp"), "<%@ HttpCallAddress=http://127.0.0.1:" + crm.Port + " %>Noted");
+                m_Server.Get("/script/notify.nsp?RequireHttpCall=" + Uri.EscapeDataString(crm.Uri("/sold?n=1").ToString()));
+                m_Server.Get("/script/notify.nsp?RequireHttpCall=" + Uri.EscapeDataString(other.Uri("/sold?n=2").ToString()));
+                Assert.Equal("/sold?n=1", Assert.Single(crm.Requests).Url);
+                Assert.Empty(other.Requests);
+            }
         }
     }
 }

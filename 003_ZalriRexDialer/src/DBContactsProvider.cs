@@ -16,17 +16,17 @@ namespace ZalriRex.Dialer {
     public class DBContactsProvider : IContactsProvider, IDisposable {
 
         /// <summary>
-        /// Disposes the raw sources first, then the cached wrappers, so each wrapper unlocks its
-        /// cached contacts through a source that has already been disposed.
+        /// Disposes the cached wrappers first, so each unlocks its cached contacts through its raw
+        /// source, then the raw sources.
         /// </summary>
         public void Dispose() {
 
-            for (int i = 0; i < m_Sources.Count; i++) {
-                m_Sources.Values[i].Dispose();
-            }
-
             for (int i = 0; i < m_CachedSources.Count; i++) {
                 m_CachedSources.Values[i].Dispose();
+            }
+
+            for (int i = 0; i < m_Sources.Count; i++) {
+                m_Sources.Values[i].Dispose();
             }
 
         }

@@ -51,10 +51,9 @@ namespace ZalriRex.ContextData
         /// <returns><c>true</c> if the specified request is authorized; otherwise, <c>false</c>.</returns>
         public override bool IsAuthorized(IHttpRequest request, IUserCredentials user)
         {
-            if (!base.IsAuthorized(request, user)) return false;
-            // Any non-empty "authorize" setting rejects every request that passed the base check;
-            // only an unset or empty value lets requests through.
-            if (!string.IsNullOrEmpty(Settings["authorize"])) return false;
+            // A non-empty "authorize" setting lets in only the requests that pass the base check
+            // (credentials); an unset or empty value lets every request through.
+            if (!string.IsNullOrEmpty(Settings["authorize"]) && !base.IsAuthorized(request, user)) return false;
 
 
             return true;

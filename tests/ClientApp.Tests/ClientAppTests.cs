@@ -210,6 +210,22 @@ namespace ClientApp.Tests
         }
 
         /// <summary>
+        /// The period production that the server derives from an agent's production reaches only the
+        /// supervisors who may supervise that agent, as the production itself does.
+        /// </summary>
+        [Fact]
+        public void PeriodProductionReachesOnlyThoseWhoMaySupervise()
+        {
+            AgentClient supervisor = m_Server.Client();
+            supervisor.Login("sam", roles: "Agent,Supervisor");
+            string[] production = Enumerable.Repeat("0", 53).ToArray();
+            m_Server.SetData("Supervision", "Agent_" + Id("boss"), "@@Production", production);
+            m_Server.SetData("Supervision", "Agent_" + Id("eve"), "@@Production", production);
+            supervisor.Expect("14,Agent_" + Id("eve") + ",@@PeriodProduction,");
+            Assert.DoesNotContain(supervisor.TakeEvents(), e => e.Contains("Agent_" + Id("boss")));
+        }
+
+        /// <summary>
         /// The address book history a desktop saves through ~getinfo SaveABHistory (the history in the
         /// second parameter, one entry a line) is what LoadABHistory gives back.
         /// </summary>

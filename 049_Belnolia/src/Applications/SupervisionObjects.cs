@@ -318,8 +318,8 @@ namespace Belnolia.Applications
                 return true;
             }
 
-            RestrictionTargetType targetType;
-            string targetId;
+            RestrictionTargetType targetType = RestrictionTargetType.Any;
+            string targetId = null;
             RestrictionInformationLevel informationLevel = RestrictionInformationLevel.Off;
 
             string allowedViewsId = sourceId + (information ?? "*");
@@ -368,7 +368,6 @@ namespace Belnolia.Applications
                     {
                         trace.Log(ex.Message, "AllowedView", MonitoringLevel.Debug);
                     }
-                    return true;
                 }
                 bool isAllowed = IsAllowed(adminAccess, state.AgentID, targetType, targetId);
                 if (trace != null)

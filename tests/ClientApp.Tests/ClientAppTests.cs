@@ -210,6 +210,18 @@ namespace ClientApp.Tests
         }
 
         /// <summary>
+        /// A value of the query filling in a page is written as the page's text: a name with an
+        /// apostrophe reads the same in the page and stays inside its attribute.
+        /// </summary>
+        [Fact]
+        public void QueryValuesAreWrittenAsPageText()
+        {
+            string page = m_Server.Client().Get("/agent/salesforce/agent.htm?sessionid=O'Neil").Body;
+            Assert.Contains("<p>Session O&#39;Neil</p>", page);
+            Assert.Contains("href=\"/~O&#39;Neil/agent/?action=Ready\"", page);
+        }
+
+        /// <summary>
         /// The period production that the server derives from an agent's production reaches only the
         /// supervisors who may supervise that agent, as the production itself does.
         /// </summary>

@@ -175,6 +175,7 @@ namespace ZalriRex.ApplicationServer.Applications {
 		public void ProcessRequest(IHttpRequest request, NameValueCollection settings, string forceFileName) {
 			HttpSession session  = request.Session as HttpSession;			
 			SortedDictionary<string, string> queryData = new SortedDictionary<string, string>(); 
+			HashSet<string> forcedKeys = new HashSet<string>();
 			string localFile = m_LocalPath;
 			DateTime internalIssueTime = DateTime.UtcNow;
 			
@@ -212,6 +213,7 @@ namespace ZalriRex.ApplicationServer.Applications {
 					foreach (string querystringSegment in forceFileName.Substring(queryStart + 1).Split(QuerySeparator, StringSplitOptions.RemoveEmptyEntries)) {
 						string[] querystringValues = querystringSegment.Split(ValueSeparator, 2);
 						queryData[querystringValues[0].ToLowerInvariant()] = querystringValues.Length > 1 ? querystringValues[1] : string.Empty;
+						forcedKeys.Add(querystringValues[0].ToLowerInvariant());
 					}
 					forceFileName = forceFileName.Substring(0, queryStart);
 				}
@@ -265,8 +267,10 @@ namespace ZalriRex.ApplicationServer.Applications {
 					content = content.Remove(startPos, (endPos + 3) - startPos);
 
 					if (queryData.ContainsKey(key)) {
-						content = content.Insert(startPos, queryData[key]);
-						startPos += queryData[key].Length;
+						// A value of the request's query is written as script text; a forced name's as given.
+						string value = forcedKeys.Contains(key) ? queryData[key] : System.Web.HttpUtility.JavaScriptStringEncode(queryData[key]);
+						content = content.Insert(startPos, value);
+						startPos += value.Length;
 					} else if (m_ReplaceValues[key] != null) {
 						content = content.Insert(startPos, m_ReplaceValues[key]);
 						startPos += m_ReplaceValues[key].Length;
@@ -280,8 +284,10 @@ namespace ZalriRex.ApplicationServer.Applications {
 					content = content.Remove(startPos, (endPos + 4) - startPos);
 
 					if (queryData.ContainsKey(key)) {
-						content = content.Insert(startPos, queryData[key]);
-						startPos += queryData[key].Length;
+						// A value of the request's query is written as markup text; a forced name's as given.
+						string value = forcedKeys.Contains(key) ? queryData[key] : System.Web.HttpUtility.HtmlEncode(queryData[key]);
+						content = content.Insert(startPos, value);
+						startPos += value.Length;
 					} else if (m_ReplaceValues[key] != null) {
 						content = content.Insert(startPos, m_ReplaceValues[key]);
 						startPos += m_ReplaceValues[key].Length;

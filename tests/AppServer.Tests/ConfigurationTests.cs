@@ -173,6 +173,40 @@ namespace AppServer.Tests
             container.Dispose();
         }
 
+        /// <summary>
+        /// Binding a category's counters with resetValue zeroes each of them, as a counter that holds
+        /// a value from before (here from its making) would otherwise keep it.
+        /// </summary>
+        [Fact]
+        public void BindingWithResetZeroesEveryCounterOfTheCategory()
+        {
+            var registration = new ZalriRex.Tools.Diagnostics.CounterRegistration("Counted", "Counted", false, new[] {
+                new ZalriRex.Tools.Diagnostics.GlobalCounterInfo("Calls", "Calls", "Calls", System.Diagnostics.PerformanceCounterType.NumberOfItems64),
+                new ZalriRex.Tools.Diagnostics.GlobalCounterInfo("Errors", "Errors", "Errors", System.Diagnostics.PerformanceCounterType.NumberOfItems64) });
+            ZalriRex.Tools.Diagnostics.CounterRegistration.InternalCountersType = typeof(HeldCounter);
+            try
+            {
+                var owner = new CountedOwner();
+                registration.Bind(owner, null, true);
+                Assert.Equal(0, owner.Calls.RawValue);
+                Assert.Equal(0, owner.Errors.RawValue);
+            }
+            finally
+            {
+                ZalriRex.Tools.Diagnostics.CounterRegistration.InternalCountersType = null;
+            }
+        }
+
+        public class HeldCounter : ZalriRex.Tools.Diagnostics.PerformanceCounter
+        {
+            public HeldCounter() { RawValue = 7; }
+        }
+
+        private class CountedOwner
+        {
+            public ZalriRex.Tools.Diagnostics.PerformanceCounter Calls, Errors;
+        }
+
         public class CountedHandler : BaseApplication
         {
             public int Unloads;

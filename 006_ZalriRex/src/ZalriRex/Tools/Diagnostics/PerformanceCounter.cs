@@ -408,15 +408,15 @@ namespace ZalriRex.Tools.Diagnostics
                         }
                     }
                 }
-            }
 
-			try
-			{
-				if ((pcBind != null && resetValue) && !pcBind.ReadOnly) pcBind.RawValue = 0;
-			}
-            catch
-            {
-                if (fThrowExceptions) throw;
+				try
+				{
+					if ((pcBind != null && resetValue) && !pcBind.ReadOnly) pcBind.RawValue = 0;
+				}
+                catch
+                {
+                    if (fThrowExceptions) throw;
+                }
             }
         }
 
@@ -518,15 +518,15 @@ namespace ZalriRex.Tools.Diagnostics
                 {
                     if (fThrowExceptions) throw;
                 }
-            }
 
-			try
-			{
-				if ((pcBind != null && resetValue) && !pcBind.ReadOnly) pcBind.RawValue = 0;
-			}
-            catch
-            {
-                if (fThrowExceptions) throw;
+				try
+				{
+					if ((pcBind != null && resetValue) && !pcBind.ReadOnly) pcBind.RawValue = 0;
+				}
+                catch
+                {
+                    if (fThrowExceptions) throw;
+                }
             }
         }
 

@@ -667,7 +667,7 @@ namespace Belnolia.Plugins.Messaging
                 {
                     if (activity is ZalriRex.Admin.InboundActivity chatActivity)
                     {
-                        if (chatActivity.ProviderConfigSettings != null && chatActivity.ProviderConfigSettings.SelectSingleNode("/Root/Config/Endpoint[@id='" + request.endpoint + "']") != null)
+                        if (chatActivity.ProviderConfigSettings != null && chatActivity.ProviderConfigSettings.SelectNodes("/Root/Config/Endpoint").OfType<System.Xml.XmlElement>().Any(e => e.GetAttributeNode("id")?.Value == request.endpoint))
                         {
                             convActivity = chatActivity;
                         }
@@ -1486,7 +1486,7 @@ namespace Belnolia.Plugins.Messaging
 
                             if (sendRedirect)
                             {
-                                if (query.ContainsKey("page"))
+                                if (query.ContainsKey("page") && new Uri(ApplyForwardedHeaders(request), query["page"]).Authority == ApplyForwardedHeaders(request).Authority)
                                 {
                                     request.Redirect(new Uri(ApplyForwardedHeaders(request), query["page"].ToString() + "?conversationId=" + conv.ConversationId).ToString() + "&nickName=" + nickName);
                                 }
@@ -1725,7 +1725,7 @@ namespace Belnolia.Plugins.Messaging
                 catch (Exception ex)
                 {
                     Log(ex.ToString());
-                    request.Reject(404, "<html><body>" + ex.ToString() + "</body></html>");
+                    request.Reject(404);
                 }
             }
         }

@@ -1120,7 +1120,7 @@ namespace Belnolia.Plugins.WebChat
 								conv.IsWaiting = false;
 								if (redirect)
 								{
-									if (query.ContainsKey("page"))
+									if (query.ContainsKey("page") && new Uri(ApplyForwardedHeaders(request), query["page"]).Authority == ApplyForwardedHeaders(request).Authority)
 									{
 										request.Redirect(new Uri(ApplyForwardedHeaders(request), query["page"] + "?conversationId=" + conv.ConversationId).ToString() + "&nickName=" + nickName);
 									}
@@ -1283,7 +1283,7 @@ namespace Belnolia.Plugins.WebChat
 				catch (Exception ex)
 				{
 					Log(ex.ToString());
-					request.Reject(404, "<html><body>" + System.Net.WebUtility.HtmlEncode(ex.ToString()) + "</body></html>");
+					request.Reject(404);
 				}
 			}
 		}

@@ -174,6 +174,15 @@ namespace Channels.Tests
             get { lock (m_HookBodies) return string.Join("\n", m_HookBodies); }
         }
 
+        /// <summary>Where a GET of the address redirects to (its Location header).</summary>
+        public static string Location(string uri)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(uri);
+            request.AllowAutoRedirect = false;
+            using (var response = (HttpWebResponse)request.GetResponse())
+                return response.Headers["Location"];
+        }
+
         public static void Assert200(AgentClient.Answer answer)
         {
             if (answer.Status != 200)
@@ -216,7 +225,7 @@ namespace Channels.Tests
                 "insert into Queues (Id, Description, ShortCode) values ('" + Id("influxq") + "', 'Influx, queue', '81')",
                 "insert into Activities (Id, Description, QueueId, MediaType, Active, PluginId) values ('" + WebChatActivity + "', 'Web chat', '" + Queue + "', 2, 1, 'webchat')",
                 "insert into InboundActivities (Id) values ('" + WebChatActivity + "')",
-                "insert into Activities (Id, Description, QueueId, MediaType, Active, PluginId, ProviderConfigSettings) values ('" + Id("messaging-in") + "', 'Messaging', '" + Queue + "', 2, 1, 'messaging', '<Root><Config><Endpoint id=''ep1''/></Config></Root>')",
+                "insert into Activities (Id, Description, QueueId, MediaType, Active, PluginId, ProviderConfigSettings) values ('" + Id("messaging-in") + "', 'Messaging', '" + Queue + "', 2, 1, 'messaging', '<Root><Config><Endpoint id=''ep1''/><Endpoint id=\"Joe''s shop\"/></Config></Root>')",
                 "insert into InboundActivities (Id) values ('" + Id("messaging-in") + "')",
                 // Every contact gets the dynamic parameter "lang" (the global default "fr").
                 "insert into DynamicParameterDefinitions (Id, Description, Type, ShortCode) values ('" + Id("dplang") + "', 'Language', 3, 'lang')",

@@ -57,6 +57,27 @@ namespace Channels.Tests
         }
 
         [Fact]
+        public void EndpointWithAnApostropheOpensAConversation()
+        {
+            Assert.Equal(HttpStatusCode.OK, m_Server.Api("channels/messaging/conversations", new { endpoint = "Joe's shop", notificationUri = m_Server.HookUri("shop") }).StatusCode);
+        }
+
+        /// <summary>A request that fails answers 404 without the error; a join's page outside the server is not followed.</summary>
+        [Fact]
+        public void BrowserRequestsStayOnTheServer()
+        {
+            AgentClient customer = m_Server.Client();
+            ChannelsServer.Assert200(customer.Get("/messaging/?activity=" + ChannelsServer.Id("messaging-in")));
+            AgentClient.Answer failed = customer.Get("/messaging/?action=begin&redirect=false");
+            Assert.Equal(404, failed.Status);
+            Assert.DoesNotContain("Exception", failed.Body);
+            string id = customer.Get("/messaging/?action=begin&nickname=Joe&redirect=false").Body.Trim();
+            string join = "/messaging/?action=join&conversationid=" + id + "&nickname=Sam&page=";
+            Assert.Equal(m_Server.Base + "/messaging/login.htm?conversationId=" + id + "&nickName=Sam", ChannelsServer.Location(m_Server.Base + join + "login.htm"));
+            Assert.Equal(m_Server.Base + "/messaging/?conversationId=" + id + "&nickName=Sam", ChannelsServer.Location(m_Server.Base + join + m_Server.HookUri("login.htm")));
+        }
+
+        [Fact]
         public void EndpointsAndContextsComeFromTheMessagingService()
         {
             string service = "http://127.0.0.1:" + m_Server.MessagingPort;

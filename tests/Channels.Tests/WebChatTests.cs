@@ -59,6 +59,21 @@ namespace Channels.Tests
             Assert.Contains(",1,,Joe,", transcript);
         }
 
+        /// <summary>A join's page outside the server is not followed; a request that fails answers 404 without the error.</summary>
+        [Fact]
+        public void BrowserRequestsStayOnTheServer()
+        {
+            AgentClient customer = m_Server.Client();
+            ChannelsServer.Assert200(customer.Get("/webchat/?activity=" + ChannelsServer.WebChatActivity));
+            string id = customer.Get("/webchat/?action=begin&nickname=Joe&redirect=false").Body.Trim();
+            string join = "/webchat/?action=join&conversationid=" + id + "&nickname=Sam&page=";
+            Assert.Equal(m_Server.Base + "/webchat/login.htm?conversationId=" + id + "&nickName=Sam", ChannelsServer.Location(m_Server.Base + join + "login.htm"));
+            Assert.Equal(m_Server.Base + "/webchat/?conversationId=" + id + "&nickName=Sam", ChannelsServer.Location(m_Server.Base + join + m_Server.HookUri("login.htm")));
+            AgentClient.Answer failed = customer.Get("/webchat/?action=begin&redirect=false");
+            Assert.Equal(404, failed.Status);
+            Assert.DoesNotContain("Exception", failed.Body);
+        }
+
         [Fact]
         public void SimpleChatApiReachesTheWebChat()
         {

@@ -1057,8 +1057,9 @@ namespace ZalriRex.Dispatcher
                                                 // The first three arguments are the event
                                                 // descriptor, the name and the value, so every event
                                                 // carrying a parameter list needs at least three
-                                                // entries.
-                                                DispatchEvent(new DispatcherEventInfo((string)args[0]), (string)args[1], args[2]);
+                                                // entries; one without a list has nothing to deliver.
+                                                if (args != null)
+                                                    DispatchEvent(new DispatcherEventInfo((string)args[0]), (string)args[1], args[2]);
                                             }
                                         }
                                     }

@@ -62,7 +62,7 @@ namespace Dispatcher.Tests
             return new IPEndPoint(IPAddress.Parse(text.Substring(0, colon)), int.Parse(text.Substring(colon + 1)));
         }
 
-        static int FreePort()
+        internal static int FreePort()
         {
             while (true)
             {

@@ -2,9 +2,12 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Xunit;
+using ZalriRex.ApplicationServer.Formatting;
 using ZalriRex.Dispatcher;
 
 namespace Dispatcher.Tests
@@ -307,6 +310,78 @@ namespace Dispatcher.Tests
                 }
                 Assert.Equal("res True", client.Ask("del Contact " + item));
             }
+        }
+
+        /// <summary>
+        /// DispatcherHttpLink's long poll: an event without an argument array (parameter count 255,
+        /// as BaseSessionEvent writes an event with no data) is passed over, and the next event of
+        /// the same reply reaches the sink, so the next poll acknowledges both. The stand-in keeps
+        /// events until acknowledged, as the server's session does.
+        /// </summary>
+        [Fact]
+        public void HttpLinkPassesOverAnEventWithoutArguments()
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + DispatcherHost.FreePort() + "/dispatcher/");
+            listener.Start();
+            var polls = new BlockingCollection<string>();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var context = listener.GetContext();
+                        string seq = context.Request.QueryString["seq"];
+                        byte[] body = Encoding.UTF8.GetBytes("sink1\r\n");
+                        if (seq == null)
+                            context.Response.AppendHeader("Set-Cookie", "zalrirexhttpserversessionid=s1; path=/");
+                        else
+                        {
+                            polls.Add(seq);
+                            body = EventReply(ulong.Parse(seq));
+                            if (body.Length == 0)
+                                Thread.Sleep(200);
+                        }
+                        context.Response.ContentLength64 = body.Length;
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+
+            var events = new BlockingCollection<string>();
+            using (var link = new DispatcherHttpLink(listener.Prefixes.Single()))
+            {
+                link.RegisterEventSink(DispatcherItemTypes.Contact, DispatcherEventTypes.All, DispatcherDataModes.Data, null,
+                    (s, e, k, v) => { events.Add(e.SourceId + " " + k + " " + v); return null; });
+                Assert.Equal("c1 k v1", WaitFor(events, e => e.StartsWith("c1 ")));
+                Assert.Equal("0", Wait(polls));
+                Assert.Equal("2", Wait(polls));
+            }
+            listener.Close();
+        }
+
+        /// <summary>The events after sequence number after, in the server's binary event format: event 1 has no data, event 2 sets c1's k to v1.</summary>
+        static byte[] EventReply(ulong after)
+        {
+            var events = new[] { null, new object[] { new DispatcherEventInfo("sink1", DispatcherEventTypes.ChangeData, DispatcherItemTypes.Contact, "c1").ToString(), "k", "v1" } };
+            if (after >= (ulong)events.Length)
+                return new byte[0];
+            var writer = new DataFormatter();
+            writer.WriteByte(0);
+            writer.WriteByte((byte)(events.Length - (int)after));
+            for (ulong sequence = after + 1; sequence <= (ulong)events.Length; ++sequence)
+            {
+                for (int i = 0; i < 8; ++i)
+                    writer.WriteByte((byte)(sequence >> (8 * i)));
+                object[] args = events[sequence - 1];
+                writer.WriteByte(args == null ? (byte)255 : (byte)args.Length);
+                foreach (object arg in args ?? new object[0])
+                    writer.Serialize(arg);
+            }
+            return writer.ToArray();
         }
     }
 }

@@ -1486,9 +1486,10 @@ namespace Belnolia.Plugins.Messaging
 
                             if (sendRedirect)
                             {
-                                if (query.ContainsKey("page") && new Uri(ApplyForwardedHeaders(request), query["page"]).Authority == ApplyForwardedHeaders(request).Authority)
+                                Uri requestUrl = ApplyForwardedHeaders(request);
+                                if (query.ContainsKey("page") && new Uri(requestUrl, query["page"]).Authority == requestUrl.Authority)
                                 {
-                                    request.Redirect(new Uri(ApplyForwardedHeaders(request), query["page"].ToString() + "?conversationId=" + conv.ConversationId).ToString() + "&nickName=" + nickName);
+                                    request.Redirect(new Uri(requestUrl, query["page"].ToString() + "?conversationId=" + conv.ConversationId).ToString() + "&nickName=" + nickName);
                                 }
                                 else
                                 {

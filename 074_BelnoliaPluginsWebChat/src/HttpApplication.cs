@@ -1120,9 +1120,10 @@ namespace Belnolia.Plugins.WebChat
 								conv.IsWaiting = false;
 								if (redirect)
 								{
-									if (query.ContainsKey("page") && new Uri(ApplyForwardedHeaders(request), query["page"]).Authority == ApplyForwardedHeaders(request).Authority)
+									Uri requestUrl = ApplyForwardedHeaders(request);
+									if (query.ContainsKey("page") && new Uri(requestUrl, query["page"]).Authority == requestUrl.Authority)
 									{
-										request.Redirect(new Uri(ApplyForwardedHeaders(request), query["page"] + "?conversationId=" + conv.ConversationId).ToString() + "&nickName=" + nickName);
+										request.Redirect(new Uri(requestUrl, query["page"] + "?conversationId=" + conv.ConversationId).ToString() + "&nickName=" + nickName);
 									}
 									else
 									{

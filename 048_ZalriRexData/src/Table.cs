@@ -511,8 +511,8 @@ namespace ZalriRex.Data
                 return;
             }
 
-            // On reuse, obj must be null in the same fields as the object used to initialise. A
-            // field that was null then has no parameter, and a lookup for it throws.
+            // On reuse, a field that is null in obj but was not in the object used to initialise
+            // (or the other way round) needs the other condition, so the command is rebuilt.
             for( int idx = 0; idx < m_Fields.Length; idx++ )
             {
                 bool ignore = false;
@@ -526,6 +526,11 @@ namespace ZalriRex.Data
                     continue;
 
                 var val = m_Fields[idx].PropertyInfo.GetValue( obj, null );
+                if( ( val != null ) != command.Parameters.Contains( "@" + m_Fields[idx].Name ) )
+                {
+                    PrepareDeleteCommand( command, obj, ignoreList, true );
+                    return;
+                }
                 if( val != null )
                 {
                     var parm = "@" + m_Fields[idx].Name;

@@ -258,7 +258,8 @@ namespace ZalriRex.Data
         }
         /// <summary>
         /// Returns the transaction's hash code as a nonzero marker when a transaction existed, else
-        /// 0. The entry is removed either way, so the next Get call starts a new transaction.
+        /// 0. The entry is removed, so the next Get call starts a new transaction; a failed commit
+        /// throws and leaves the entry to RollbackTransactedOpenedDesignConnection.
         /// </summary>
         public int CommitTransactedOpenedDesignConnection()
         {
@@ -413,9 +414,10 @@ namespace ZalriRex.Data
                 }
                 catch (Exception ex)
                 {
-                    // Commit errors are traced and not rethrown, and the connection is still
-                    // closed and disposed below, so the instance is unusable after this call.
+                    // Commit errors are traced and rethrown, so the caller does not take the data
+                    // as committed; its rollback then closes and disposes the connection.
                     Trace.WriteLine(ex.ToString(), "DBConnectionProperties");
+                    throw;
                 }
             }
             if (m_Connection != null)

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Reflection;
 using System.Xml;
 using Xunit;
 using ZalriRex.Data;
@@ -203,6 +204,50 @@ namespace Data.Tests
             add.AddField("Id", Id(1));
             Assert.Equal(-1, add.Execute());
             Assert.True(v2.ErrorHasOccured);
+        }
+
+        /// <summary>
+        /// A delete command made for one object and reused for another whose field is null then
+        /// matches the rows where that field is null, not the first object's value.
+        /// </summary>
+        [Fact]
+        public void ReusedDeleteCommandMatchesANowNullField()
+        {
+            var db = TestDatabase.Create("Delete");
+            var manager = new DataManager(DatabasePurpose.Configuration, null, db, typeof(EvolvingV1));
+            Assert.True(manager.VerifyAndUpdateStructure());
+            var add = manager.CreateAddManager();
+            add.AddAllFields();
+            foreach (var row in new[] { new EvolvingV1 { Id = Id(1), Name = "kept" }, new EvolvingV1 { Id = Id(2) } })
+            {
+                add.SetObject(row);
+                Assert.Equal(1, add.Execute());
+            }
+
+            var table = typeof(DataManager).GetField("m_Table", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+            var prepare = table.GetType().GetMethod("PrepareDeleteCommand", BindingFlags.NonPublic | BindingFlags.Instance);
+            var ignore = new[] { "Id" };
+            using (var connection = TestDatabase.Open(db))
+            using (var command = connection.CreateCommand())
+            {
+                prepare.Invoke(table, new object[] { command, new EvolvingV1 { Name = "kept" }, ignore, true });
+                prepare.Invoke(table, new object[] { command, new EvolvingV1(), ignore, false });
+                Assert.Equal(1, command.ExecuteNonQuery());
+            }
+            Assert.Equal(new[] { Id(1) }, manager.CreateRetrieveManager().Execute().Cast<EvolvingV1>().Select(r => r.Id));
+        }
+
+        /// <summary>
+        /// A failed commit of the shared design transaction (here its connection was lost) throws,
+        /// and the rollback then ends the transaction.
+        /// </summary>
+        [Fact]
+        public void FailedDesignCommitThrows()
+        {
+            var db = TestDatabase.Create("Commit");
+            db.GetTransactedOpenedDesignConnectionNoInitialCatalog().Connection.Close();
+            Assert.ThrowsAny<InvalidOperationException>(() => db.CommitTransactedOpenedDesignConnection());
+            Assert.NotEqual(0, db.RollbackTransactedOpenedDesignConnection());
         }
     }
 }

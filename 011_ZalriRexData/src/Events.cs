@@ -14,13 +14,10 @@ namespace ZalriRex.Data
     public abstract class Events : BaseEvent
     {
         /// <summary>
-        /// Not serialized: after deserialization the constructor does not run, so this reads as
-        /// DateTime.MinValue and the offset as TimeSpan.Zero unless set again.
+        /// Serialized with the event, as deserialization does not run the constructor.
         /// </summary>
-        [NonSerialized]
         DateTime m_UTCDateTime;
 
-        [NonSerialized]
         TimeSpan m_TimezoneOffset;
         string m_SiteId;
         string m_ServerId;

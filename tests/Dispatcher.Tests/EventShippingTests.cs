@@ -37,6 +37,12 @@ namespace Dispatcher.Tests
             Assert.Same(ready, Wait(supervisor));
             Assert.Equal(7, ready.EventId);
             Assert.Equal(time, ready.UTCDateTime);
+            // A copy made by serializing the event (as when it is persisted or remoted) keeps its time.
+            var stream = new System.IO.MemoryStream();
+            new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(stream, ready);
+            stream.Position = 0;
+            var copy = (AgentReady)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(stream);
+            Assert.Equal(new object[] { time, TimeSpan.FromHours(2) }, new object[] { copy.UTCDateTime, copy.TimezoneOffset });
             Assert.Equal("agent1", ready.AgentId);
             Assert.Equal("team1", ready.TeamId);
 

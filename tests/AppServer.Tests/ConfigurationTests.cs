@@ -54,6 +54,7 @@ namespace AppServer.Tests
             Assert.Equal(typeof(int), netstat.RequestHandlerType);
             Assert.Equal(typeof(string), netstat.ResponseHandlerType);
             Assert.Null(tools.GetProtocolSettings("HTTP/1.1", new IPEndPoint(IPAddress.Loopback, 1), out origin));
+            ProtocolSettings natcheck = tools.GetProtocolSettings("NATCHECK/1.0", new IPEndPoint(IPAddress.Loopback, 1), out origin);
 
             // Changed on disk: the checking thread reloads it; the channel turns TCP, a new one appears.
             File.WriteAllText(file, Channels.Replace("Connection=\"UDP\"", "Connection=\"tcp\"").Replace("</Channels>",
@@ -61,6 +62,8 @@ namespace AppServer.Tests
             File.SetLastWriteTime(file, DateTime.Now.AddSeconds(5));
             Assert.True(ServerProcess.WaitFor(() => added == 2, 30000), "not reloaded");
             Assert.False(tools.Udp);
+            // A protocol whose key has capitals is found again, not unloaded and made anew.
+            Assert.Same(natcheck, tools.GetProtocolSettings("NATCHECK/1.0", new IPEndPoint(IPAddress.Loopback, 1), out origin));
             Assert.Equal(IPAddress.Any, container.GetChannelByKey("web").PrivateAddress);
 
             // A channel that leaves the file is removed and reported, so the server stops listening on it.

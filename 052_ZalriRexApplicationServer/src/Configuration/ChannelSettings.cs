@@ -471,9 +471,8 @@ namespace ZalriRex.ApplicationServer.Configuration
                     string protocolKey = ConfigurationHandler.AttributeValue(node, "key", String.Empty);
                     if (protocolKey.Length > 0)
                     {
-                        // This search uses the key as written while entries are stored
-                        // lower-cased, so a key with capitals misses and adds a new entry.
-                        int index = m_Protocols.BinarySearch(protocolKey);
+                        // Entries are stored lower-cased, so the search uses the lower-cased key.
+                        int index = m_Protocols.BinarySearch(protocolKey.ToLower());
                         ProtocolSettings settings = null;
                         if (index >= 0)
                         {

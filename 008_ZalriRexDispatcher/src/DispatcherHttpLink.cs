@@ -817,7 +817,7 @@ namespace ZalriRex.Dispatcher
             }
 
             // Each successful connect starts a fresh event thread; the one from an earlier session
-            // was stopped in Disconnect.
+            // was stopped in Disconnect, or ends by itself when it reconnected after a Forbidden poll.
             m_EventThread = new ControlledThread(new ControlledThreadStart(HttpEventLoop), "Belnolia Dispatcher HttpLink") ;
             m_EventThread.Start() ;
 
@@ -1003,6 +1003,16 @@ namespace ZalriRex.Dispatcher
                             {
                                 break;
                             }
+                            // Forbidden means the server session is gone: reconnect, then register
+                            // the sink again; Connect starts a fresh loop with the new cookie, and
+                            // this one ends without stopping itself or clearing that loop's thread.
+                            if (eventSocket.StatusCode == 403/*HttpStatusCode.Forbidden*/)
+                            {
+                                m_EventThread = null;
+                                Connect();
+                                RegisterEventSink(m_SinkItems, m_SinkTypes, m_SinkDataMode, m_SinkId, m_Sink);
+                                return;
+                            }
                             // 204 and empty bodies mean the poll window passed without events, so
                             // the loop polls again at once.
                             if (eventSocket.StatusCode != 204/*HttpStatusCode.NoContent*/ && eventSocket.ContentLength > 0)
@@ -1080,13 +1090,16 @@ namespace ZalriRex.Dispatcher
                     catch (WebException x)
                     {
                         // Forbidden means the server session is gone: reconnect, then register the
-                        // sink again with the stored settings, and restart the sequence from 0.
+                        // sink again with the stored settings; the fresh loop restarts the sequence
+                        // from 0, and this one ends as above.
                         if ((x.Status == WebExceptionStatus.ProtocolError) &&
                             ((HttpWebResponse)x.Response).StatusCode == HttpStatusCode.Forbidden)
                         {
                             sequence = 0;
+                            m_EventThread = null;
                             Connect();
                             RegisterEventSink(m_SinkItems, m_SinkTypes, m_SinkDataMode, m_SinkId, m_Sink);
+                            return;
                         }
                         else if (x.Status != WebExceptionStatus.Timeout)
                         {

@@ -363,6 +363,51 @@ namespace Dispatcher.Tests
             listener.Close();
         }
 
+        /// <summary>
+        /// DispatcherHttpLink's long poll answered Forbidden (the server session s1 expired): the link
+        /// says hello again, gets session s2, and its events poll carries the new cookie and gets the events.
+        /// </summary>
+        [Fact]
+        public void HttpLinkReconnectsWhenItsEventPollIsForbidden()
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + DispatcherHost.FreePort() + "/dispatcher/");
+            listener.Start();
+            int hellos = 0;
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var context = listener.GetContext();
+                        string seq = context.Request.QueryString["seq"];
+                        Cookie cookie = context.Request.Cookies["zalrirexhttpserversessionid"];
+                        byte[] body = Encoding.UTF8.GetBytes("sink1\r\n");
+                        if (seq == null && (cookie == null || (cookie.Value == "s1" && hellos == 1)))
+                            context.Response.AppendHeader("Set-Cookie", "zalrirexhttpserversessionid=s" + Interlocked.Increment(ref hellos) + "; path=/");
+                        else if (seq != null && cookie.Value == "s1")
+                            context.Response.StatusCode = 403;
+                        else if (seq != null)
+                            body = EventReply(ulong.Parse(seq));
+                        context.Response.ContentLength64 = body.Length;
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+
+            var events = new BlockingCollection<string>();
+            using (var link = new DispatcherHttpLink(listener.Prefixes.Single()))
+            {
+                link.RegisterEventSink(DispatcherItemTypes.Contact, DispatcherEventTypes.All, DispatcherDataModes.Data, null,
+                    (s, e, k, v) => { events.Add(e.SourceId + " " + k + " " + v); return null; });
+                Assert.Equal("c1 k v1", WaitFor(events, e => e.StartsWith("c1 ")));
+            }
+            listener.Close();
+        }
+
         /// <summary>The events after sequence number after, in the server's binary event format: event 1 has no data, event 2 sets c1's k to v1.</summary>
         static byte[] EventReply(ulong after)
         {

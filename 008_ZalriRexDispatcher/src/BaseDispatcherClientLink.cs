@@ -839,7 +839,8 @@ namespace ZalriRex.Dispatcher
 			{
 				if ((AppDomain.CurrentDomain.GetData("PerfCountersEnabled") as bool?).GetValueOrDefault())
 				{
-					var itemsCounter = MapPerf[(int)itemType];
+					// A private or combined item type has no slot of its own, and so no counter.
+					var itemsCounter = (int)itemType < MapPerf.Length ? MapPerf[(int)itemType] : null;
 					if (itemsCounter != null)
 					{
 						try { itemsCounter.Increment(); }
@@ -851,7 +852,8 @@ namespace ZalriRex.Dispatcher
 			{
 				if ((AppDomain.CurrentDomain.GetData("PerfCountersEnabled") as bool?).GetValueOrDefault())
 				{
-					var itemsCounter = MapPerf[(int)itemType];
+					// A private or combined item type has no slot of its own, and so no counter.
+					var itemsCounter = (int)itemType < MapPerf.Length ? MapPerf[(int)itemType] : null;
 					if (itemsCounter != null)
 					{
 						try { itemsCounter.Decrement(); }

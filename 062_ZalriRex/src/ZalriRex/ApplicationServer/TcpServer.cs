@@ -283,6 +283,8 @@ namespace ZalriRex.ApplicationServer
                 if (sr == null)
                 {
                     Monitoring.Log(CRAppServer.GetString("NoClientChannelType"));
+                    // Drop the reservation, since no service serves this key.
+                    RemoveClient(clientKey);
                 }
                 else
                 {

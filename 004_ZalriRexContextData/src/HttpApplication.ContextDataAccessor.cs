@@ -127,7 +127,7 @@ namespace ZalriRex.ContextData
                 doc.AppendChild(doc.CreateElement(ElementDataNodeName.RootNode));
                 while (!r.EOF) doc.DocumentElement.AppendChild(doc.ReadNode(r));
                 r.Close();
-                XmlNodeList elements = doc.SelectNodes(ElementDataNodeName.ElementNode);
+                XmlNodeList elements = doc.DocumentElement.SelectNodes(ElementDataNodeName.ElementNode);
                 if (elements != null)
                 {
                     foreach (XmlNode element in elements)
@@ -567,30 +567,30 @@ namespace ZalriRex.ContextData
             bool forceNonNull = false;
             bool skipCommands = false;
 
-            if (commands.ContainsKey("skip"))
-            {
-                skipCommands = true;
-                skip = int.Parse(commands["skip"]);
-            }
-            if (commands.ContainsKey("timeout"))
-            {
-                int.Parse(commands["timeout"]);
-            }
-            if (commands.ContainsKey("schema"))
-            {
-                schema = bool.Parse(commands["schema"]);
-            }
-            if (commands.ContainsKey("encoding"))
-            {
-                cpe = Encoding.GetEncoding(commands["encoding"]);
-            }
-            if (commands.ContainsKey("nonull"))
-            {
-                forceNonNull = bool.Parse(commands["nonull"]);
-            }
-
             try
             {
+                if (commands.ContainsKey("skip"))
+                {
+                    skipCommands = true;
+                    skip = int.Parse(commands["skip"]);
+                }
+                if (commands.ContainsKey("timeout"))
+                {
+                    int.Parse(commands["timeout"]);
+                }
+                if (commands.ContainsKey("schema"))
+                {
+                    schema = bool.Parse(commands["schema"]);
+                }
+                if (commands.ContainsKey("encoding"))
+                {
+                    cpe = Encoding.GetEncoding(commands["encoding"]);
+                }
+                if (commands.ContainsKey("nonull"))
+                {
+                    forceNonNull = bool.Parse(commands["nonull"]);
+                }
+
                 string ns = "NewDataSet";
                 string tablens = "Table{0}";
                 if (commands.ContainsKey("xmlds"))

@@ -20,10 +20,10 @@ namespace ZalriRex.ContextData
             SortedDictionary<string, string> commands = (SortedDictionary<string, string>)((object[])state)[1];
             SqlCommand cmd = (SqlCommand)((object[])state)[2];
             SqlConnection cn = cmd.Connection;
-            int skip = commands.ContainsKey("skip") ? int.Parse(commands["skip"]) : 0;
-            Encoding cpe = commands.ContainsKey("encoding") ? Encoding.GetEncoding(commands["encoding"]) : new UTF8Encoding(false);
             try
             {
+                int skip = commands.ContainsKey("skip") ? int.Parse(commands["skip"]) : 0;
+                Encoding cpe = commands.ContainsKey("encoding") ? Encoding.GetEncoding(commands["encoding"]) : new UTF8Encoding(false);
                 SqlDataReader r;
                 try
                 {

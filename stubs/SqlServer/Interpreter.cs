@@ -585,7 +585,8 @@ sealed partial class Interpreter
 
     void ForXml(Select q, Translated tr)
     {
-        // FOR XML PATH('row')[, ROOT('r')][, ELEMENTS [XSINIL]] / RAW / AUTO: one nvarchar(max) column of XML
+        // FOR XML PATH('row')[, ROOT('r')][, ELEMENTS [XSINIL]] / RAW / AUTO: one nvarchar(max) column of XML;
+        // in PATH mode a column named "@name" is an attribute of the row
         var m = Regex.Match(q.ForXml, @"(path|raw|auto)\s*(?:\(\s*(\S*?)\s*\))?", RegexOptions.IgnoreCase);
         string mode = m.Groups[1].Value.ToLowerInvariant();
         string rowName = m.Groups[2].Success ? m.Groups[2].Value.Trim('\'') : "row";
@@ -604,6 +605,7 @@ sealed partial class Interpreter
             {
                 string name = tr.Names != null && i < tr.Names.Count ? tr.Names[i] : r.GetName(i);
                 object v = r.IsDBNull(i) ? null : r.GetValue(i);
+                if (mode == "path" && name.StartsWith('@')) { if (v != null) sb.Append(' ').Append(name, 1, name.Length - 1).Append("=\"").Append(System.Security.SecurityElement.Escape(Values.ToText(v))).Append('"'); continue; }
                 if (!elements) { if (v != null) sb.Append(' ').Append(name).Append("=\"").Append(System.Security.SecurityElement.Escape(Values.ToText(v))).Append('"'); continue; }
                 if (v == null) { if (xsinil) inner.Append('<').Append(name).Append(" xsi:nil=\"true\"/>"); continue; }
                 string text = Values.ToText(v);

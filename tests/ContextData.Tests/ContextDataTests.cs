@@ -47,6 +47,8 @@ namespace ContextData.Tests
             XmlDocument ada = Xml(m_Server.Get("/contextdata/?action=getcontextdata&context=" + Campaign + "&id=" + Escaped(CampaignServer.Ada) + "&systemdata=true"));
             Assert.Equal("Ada <Lovelace>", ada.SelectSingleNode("contextdata/campaigndata/Name").InnerText);
             Assert.Equal(CampaignServer.Activity, ada.SelectSingleNode("contextdata/systemdata/CurrentActivity").InnerText);
+            XmlDocument listed = Xml(m_Server.Get("/contextdata/?action=listmatchingdata&context=" + Campaign + "&__Name=Ada%20%3CLovelace%3E"));
+            Assert.Equal("0612345678", listed.SelectSingleNode("ResultSet/Element[@internalId='" + CampaignServer.Ada + "']/_CustomerPhone").InnerText);
 
             XmlDocument updated = Xml(m_Server.Post("/contextdata/?action=updatecontextdata&context=" + Campaign + "&id=" + Escaped(CampaignServer.Blaise),
                 "<contextdata><campaigndata><City>Clermont</City><Visits>2</Visits></campaigndata></contextdata>"));

@@ -137,6 +137,29 @@ namespace Dialer.Tests
         }
 
         [Fact]
+        public void Columns_ASourceWithADescriptionAndNoOtherContactColumns_GivesItsContacts_WithOrWithoutACustomerId()
+        {
+            CampaignData data = m_Campaign.Data;
+            foreach (bool customerId in new[] { false, true })
+            {
+                string activity = m_Campaign.AddActivity();
+                string gail = data.AddContact(activity, "Gail", "0471600000");
+                // No destinations: the description (and the customer id) are the only contact columns.
+                using (DBContactsProvider provider = m_Campaign.Sources(activity, sources =>
+                {
+                    XmlNode source = sources.DocumentElement.FirstChild;
+                    source.RemoveChild(source.SelectSingleNode("destinations"));
+                    if (customerId)
+                        source.AppendChild(sources.CreateElement("customerId")).InnerText = "Phone";
+                }))
+                {
+                    ContactInformation contact = ((IContactsDataSource11)provider.DataSources.Single()).GetNextContacts(20, MediaType.Voice, activity, null).Single(c => c != null);
+                    Assert.Equal(new[] { gail, "Gail", customerId ? "0471600000" : null }, new[] { contact.ContactId, contact.Description, contact.CustomerId });
+                }
+            }
+        }
+
+        [Fact]
         public void Cache_SourcesRankByTheProfitOfTheirLastFiveContacts()
         {
             SqlContactsProvider list = new SqlContactsProvider();

@@ -31,6 +31,14 @@ namespace ZalriRex.Admin
 							}
 						}
 
+						for(  int i = 0;i < mAttachments.Length;i++  )
+						{
+							if( !mAttachments[ i ].EqualsTimeStamp( (object)attachments[ i ] ) )
+							{
+								return true;
+							}
+						}
+
 						for(  int i = 0;i < mPredefinedTexts.Length;i++  )
 						{
 							if( !mPredefinedTexts[ i ].EqualsTimeStamp( (object)predefinedTexts[ i ] ) )
@@ -222,6 +230,15 @@ namespace ZalriRex.Admin
 						for(  int i = 0;i < ev.Length;i++  )
 						{
 							if( !ev[ i ].EqualsTimeStamp( (object)ci[ i ] ) )
+							{
+								return true;
+							}
+						}
+
+						for(  int i = 0;i < mReportsSettings.Length;i++  )
+						{
+							// ReportSettings carries no timestamp, so its two columns are compared.
+							if( mReportsSettings[ i ].Id != cj[ i ].Id || mReportsSettings[ i ].ReportPath != cj[ i ].ReportPath )
 							{
 								return true;
 							}

@@ -179,6 +179,23 @@ namespace Admin.Tests
 		}
 
 		/// <summary>
+		/// An attachment or a report path edited in place (their counts unchanged) is taken on the next refresh.
+		/// </summary>
+		[Fact]
+		public void EditedAttachmentsAndReportPathsAreTakenOnTheNextRefresh()
+		{
+			m_Db.Execute("insert into Attachments (Id, Description, CampaignId, CompatibleMedias) values ('" + Id("price-list") + "', 'Prices', '" + Id("sales") + "', 1)");
+			m_Db.Execute("insert into ReportsSettings (Id, ReportPath) values ('calls', '/reports/calls')");
+			m_Db.Admin.SyncUpdate();
+			m_Db.Execute("update Attachments set Description = 'Prices 2027' where Id = '" + Id("price-list") + "'");
+			m_Db.Admin.SyncUpdate();
+			Assert.Equal("Prices 2027", m_Db.Admin.GetAttachment(Id("price-list")).Description);
+			m_Db.Execute("update ReportsSettings set ReportPath = '/reports/calls-2027' where Id = 'calls'");
+			m_Db.Admin.SyncUpdate();
+			Assert.Equal("/reports/calls-2027", m_Db.Admin.GetReportPath("calls"));
+		}
+
+		/// <summary>
 		/// A campaign's qualification tree is its own copy of the qualification and keeps its settings.
 		/// </summary>
 		[Fact]

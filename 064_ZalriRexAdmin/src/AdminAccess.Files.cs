@@ -174,18 +174,18 @@ namespace ZalriRex.Admin
                                                 }
                                                 strName = strTry;
                                                 aNamesOut.Add(strName);
-                                                if (aTypes[i].Equals("int", StringComparison.OrdinalIgnoreCase) ||
+                                                if (aTypes[i].Equals("int", StringComparison.OrdinalIgnoreCase))
+                                                {
+                                                    strName = String.Format("[{0}] INT", strName);
+                                                }
+                                                else if (aTypes[i].Equals("double", StringComparison.OrdinalIgnoreCase) ||
+                                                    aTypes[i].Equals("float", StringComparison.OrdinalIgnoreCase) ||
                                                     aTypes[i].Equals("long", StringComparison.OrdinalIgnoreCase) ||
                                                     aTypes[i].Equals("uint", StringComparison.OrdinalIgnoreCase) ||
                                                     aTypes[i].Equals("ulong", StringComparison.OrdinalIgnoreCase))
                                                 {
-                                                    // long, uint and ulong share the INT column and the
-                                                    // Int32 parameter with int.
-                                                    strName = String.Format("[{0}] INT", strName);
-                                                }
-                                                else if (aTypes[i].Equals("double", StringComparison.OrdinalIgnoreCase) ||
-                                                    aTypes[i].Equals("float", StringComparison.OrdinalIgnoreCase))
-                                                {
+                                                    // long, uint and ulong values pass the 32-bit INT, so
+                                                    // they take the NUMBER column and the Double parameter.
                                                     strName = String.Format("[{0}] NUMBER", strName);
                                                 }
                                                 else if (aTypes[i].Equals("string", StringComparison.OrdinalIgnoreCase) ||
@@ -239,15 +239,15 @@ namespace ZalriRex.Admin
                                                 aParms[i] = String.Format("@Prm{0}", i);
                                                 OleDbParameter cParm = cCommand.CreateParameter();
                                                 cParm.ParameterName = aParms[i];
-                                                if (aTypes[i].Equals("int", StringComparison.OrdinalIgnoreCase) ||
-                                                    aTypes[i].Equals("long", StringComparison.OrdinalIgnoreCase) ||
-                                                    aTypes[i].Equals("uint", StringComparison.OrdinalIgnoreCase) ||
-                                                    aTypes[i].Equals("ulong", StringComparison.OrdinalIgnoreCase))
+                                                if (aTypes[i].Equals("int", StringComparison.OrdinalIgnoreCase))
                                                 {
                                                     cParm.DbType = DbType.Int32;
                                                 }
                                                 else if (aTypes[i].Equals("double", StringComparison.OrdinalIgnoreCase) ||
-                                                    aTypes[i].Equals("float", StringComparison.OrdinalIgnoreCase))
+                                                    aTypes[i].Equals("float", StringComparison.OrdinalIgnoreCase) ||
+                                                    aTypes[i].Equals("long", StringComparison.OrdinalIgnoreCase) ||
+                                                    aTypes[i].Equals("uint", StringComparison.OrdinalIgnoreCase) ||
+                                                    aTypes[i].Equals("ulong", StringComparison.OrdinalIgnoreCase))
                                                 {
                                                     cParm.DbType = DbType.Double;
                                                 }

@@ -337,7 +337,7 @@ namespace ZalriRex.Dialer
 
             lock (this.manualQueue)
             {
-                this.manualQueue.Enqueue(new ManualRequest(client, destination, media, targetQueueId, skills, targetWorkerId, description, activityId, customerId, contactListId, location, preview, _destination.Originator, _destination.CarrierId));
+                this.manualQueue.Enqueue(new ManualRequest(client, _destination.GetDestination(0).Destination, _destination.GetDestination(0).Media, targetQueueId, skills, _destination.TargetHandler, _destination.Description, activityId, _destination.CustomerId, contactListId, _destination.LocationId, preview, _destination.Originator, _destination.CarrierId));
             }
         }
 

@@ -259,12 +259,12 @@ namespace ZalriRex.SipServer
       UACore.Lock(this, "C5A8C098-4988-4480-8617-95F1740D0D8B", "ZalriRex.SipServer.SipServerInviteTransaction");
       try
       {
-        if(!m_RingingSignaled)
+        if(!isSessionProgress && !m_RingingSignaled)
         {
           m_Core.ServerTransactionRinging(dialog, isSessionProgress);
           m_RingingSignaled = true;
         }
-        if(!m_ProgressingSignaled)
+        if(isSessionProgress && !m_ProgressingSignaled)
         {
           m_Core.ServerTransactionRinging(dialog, isSessionProgress);
           m_ProgressingSignaled = true; 

@@ -122,13 +122,14 @@ namespace ZalriRex.SipServer
             return false;
         }
         // call is the call we are searching with, device is the device we want to remove/add for that call
+        // a device that already has a party keeps it, and the call stays on its own device
         public void ChangeDevice(SipCall indexCall, Device device)
         {
             m_SyncObject.LockWrite("5DB32F8B-8F5F-4631-A2EB-ZB53E4D9654F" /* DO NOT DELETE OR MODIFY THIS TAG: UA-Core.MRI */, "ZalriRex.SipServer.SipParties");
 
             try
             {
-                if (indexCall != null && m_CtiParties.ContainsKey(indexCall.Device))
+                if (indexCall != null && m_CtiParties.ContainsKey(indexCall.Device) && !m_CtiParties.ContainsKey(device))
                 {
                     SipParty party = m_CtiParties[indexCall.Device];
                     // The entry must be removed while the old device is still the key. Once

@@ -45,6 +45,17 @@ namespace ClientApp.Tests
             Assert.Matches("session=[0-9a-f]{32}", connect.Body);
 
             Assert.Equal(404, agent.Login("ann", password: "wrong").Status);
+            // The login page's form with wrong credentials: one redirect to the page, nothing after it.
+            using (var tcp = new System.Net.Sockets.TcpClient("127.0.0.1", m_Server.Port))
+            using (var stream = tcp.GetStream())
+            {
+                byte[] post = System.Text.Encoding.ASCII.GetBytes("POST /agent/login.htm HTTP/1.1\r\nHost: 127.0.0.1:" + m_Server.Port + "\r\nConnection: close\r\nContent-Length: 31\r\n\r\nuseraccount=ann&password=wrong1");
+                stream.Write(post, 0, post.Length);
+                string reply = new System.IO.StreamReader(stream).ReadToEnd();
+                Assert.StartsWith("HTTP/1.1 302", reply);
+                Assert.Equal(1, reply.Split(new[] { "HTTP/1.1 " }, StringSplitOptions.None).Length - 1);
+                Assert.DoesNotContain("<html>", reply);
+            }
             AgentClient.Answer login = agent.Login("ann");
             Assert.Equal(200, login.Status);
             Assert.Contains("account=ann", login.Body);

@@ -326,6 +326,7 @@ namespace Belnolia.Applications
                     {
                         Uri start = new Uri(request.Url, m_Settings["loginFile"]);
                         request.Redirect(start.ToString() + "?status=404");  // Means not found.
+                        return;
                     }
                 }
 

@@ -25,6 +25,7 @@ namespace ClientApp.Tests
         public const string Password = "secret";
         public const string Team = "team1+++++++++++++++++++++++++++";
         /// <summary>The general settings: a 1.5 s wrap-up ending in termination, auto-ready 1 s after it.</summary>
+        public const string CallbacksActivity = "cbactivity0000000000000000000000";
         public const int WrapupTime = 1500, AutoReadyDelay = 1000;
 
         private readonly ServerCopy m_Server;
@@ -134,13 +135,21 @@ namespace ClientApp.Tests
                 "insert into RoleMembers (AgentId, RoleId) values ('" + Id("sam") + "', '" + Id("suprole") + "')",
             };
             // Agents (account = name): "boss" is of the supervisors' administration level.
-            foreach (string name in new[] { "ann", "bob", "cat", "dan", "eve", "sam", "boss" })
+            foreach (string name in new[] { "ann", "bob", "cat", "dan", "eve", "fay", "sam", "boss" })
             {
                 sql.Add("insert into Agents (Id, Account, FirstName, LastName, Description, Active, PassKey, PhoneId, AdministrationLevel) values ('"
                     + Id(name) + "', '" + name + "', '" + name + "', 'Agent', '" + name + " Agent', 1, '" + passKey + "', '" + Id("phone1") + "', " + (name == "boss" ? 1000 : 0) + ")");
                 sql.Add("insert into AgentsTeams (AgentId, TeamId, BaseLevel) values ('" + Id(name) + "', '" + Team + "', 1)");
             }
+            // A campaign and its activity whose callbacks procedure lists one callback, 10:00 to 10:30.
+            sql.Add("insert into Campaigns (Id, Description, DatabaseName, SystemTable, UserTable, QuotasTable) values ('" + Id("cbcampaign") + "', 'Callbacks', '" + m_AdminDatabase + "Cb', 'SystemData', 'Contacts', 'Quotas')");
+            sql.Add("insert into Activities (Id, CampaignId, Description, MediaType, Active) values ('" + CallbacksActivity + "', '" + Id("cbcampaign") + "', 'Callbacks', 1, 1)");
+            sql.Add("insert into OutboundActivities (Id) values ('" + CallbacksActivity + "')");
             AdminDatabases.Create(m_AdminDatabase, sql.ToArray());
+            SqlServerStandIn.Execute(null, "create database " + m_AdminDatabase + "Cb");
+            SqlServerStandIn.Execute(m_AdminDatabase + "Cb", "create procedure GetTargetedCallbacksEx" + CallbacksActivity
+                + " @start datetime, @end datetime, @includeAllActivities bit, @agent char(32) as select 'cb1' as SDInternal__id__, '' as SDTargetHandler,"
+                + " cast('2030-01-07 10:00:00' as datetime) as SDDialStartDate, cast('2030-01-07 10:30:00' as datetime) as SDDialEndDate");
         }
 
         public void Dispose()

@@ -302,6 +302,19 @@ namespace ClientApp.Tests
         }
 
         /// <summary>A team activation an agent may not make is answered, as the others are.</summary>
+        /// <summary>The callbacks agenda of an activity counts its callbacks: their slots are busy (level 4).</summary>
+        [Fact]
+        public void CallbacksAgendaCountsTheCallbacks()
+        {
+            AgentClient agent = m_Server.Client();
+            agent.Login("fay");
+            string agenda = agent.Action("~getinfo", "CallbacksAgenda", ClientAppServer.CallbacksActivity, "", "2030-01-07T00:00:00", "2030-01-08T00:00:00").Body;
+            Assert.Contains("'09:45,0,", agenda);
+            Assert.Contains("'10:00,4,", agenda);
+            Assert.Contains("'10:15,4,", agenda);
+            Assert.Contains("'10:30,0,", agenda);
+        }
+
         [Fact]
         public void TeamsActivationIsAnswered()
         {

@@ -8,6 +8,10 @@ namespace Belnolia.Applications
     {
         public Callback(string id, string agentId, DateTime startTime, DateTime endTime)
         {
+            Id = id;
+            MemberId = agentId;
+            StartTime = startTime;
+            EndTime = endTime;
         }
 
         public string Id { get; private set; }
@@ -16,10 +20,7 @@ namespace Belnolia.Applications
         public string Description { get; set; }
         public bool Dummy { get { return false; } }
         public DateTime StartTime { get; set; }
-        /// <summary>
-        /// Both accessors throw NotSupportedException, so callers must use StartTime only.
-        /// </summary>
-        public DateTime EndTime { get { throw new NotSupportedException(); } set { throw new NotSupportedException(); } }
+        public DateTime EndTime { get; set; }
     }
 
     /// <summary>

@@ -1003,7 +1003,12 @@ ShowAdvanced={8}
                             {
                                 Monitoring.Log(ex.ToString());
                             }
-                            Belnolia.Agenda.Schedule sched = new Belnolia.Agenda.Schedule(15, new Belnolia.Agenda.User(string.Empty));
+                            Belnolia.Agenda.User callbacksUser = new Belnolia.Agenda.User(string.Empty);
+                            foreach (Callback callback in callbacks)
+                            {
+                                callbacksUser.Calendar.Add(new Belnolia.Agenda.Appointment(callback.MemberId, callback.StartTime, callback.EndTime, null, null, null));
+                            }
+                            Belnolia.Agenda.Schedule sched = new Belnolia.Agenda.Schedule(15, callbacksUser);
                             int[] onTarget = new int[3];
                             for (DateTime d = rangeStart.Date; d < rangeEnd.Date; d = d.AddDays(1))
                             {

@@ -989,7 +989,12 @@ namespace Belnolia.Applications
 							{
 								BaseApplication.Monitoring.Log(ex.ToString());
 							}
-							Belnolia.Agenda.Schedule schedule = new Belnolia.Agenda.Schedule(15, new Belnolia.Agenda.User(string.Empty), 0, 0, false);
+							Belnolia.Agenda.User callbacksUser = new Belnolia.Agenda.User(string.Empty);
+							foreach (Callback callback in callbacks)
+							{
+								callbacksUser.Calendar.Add(new Belnolia.Agenda.Appointment(callback.MemberId, callback.StartTime, callback.EndTime, null, null, null));
+							}
+							Belnolia.Agenda.Schedule schedule = new Belnolia.Agenda.Schedule(15, callbacksUser, 0, 0, false);
 							for (DateTime day = start.Date; day < end.Date; day = day.AddDays(1.0))
 							{
 								DateTime dayStart = day.Add(new TimeSpan(0, 0, 0));

@@ -79,7 +79,7 @@ namespace Belnolia.Links.Mail
 			}
 		}
 
-		private IMailAddressCollection m_To;
+		protected IMailAddressCollection m_To;
 		public IMailAddressCollection To
 		{
 			get
@@ -91,7 +91,7 @@ namespace Belnolia.Links.Mail
 			}
 		}
 
-		private IMailAddressCollection m_Cc;
+		protected IMailAddressCollection m_Cc;
 		public IMailAddressCollection Cc
 		{
 			get
@@ -103,7 +103,7 @@ namespace Belnolia.Links.Mail
 			}
 		}
 
-		private IMailAttachmentCollection m_Attachments;
+		protected IMailAttachmentCollection m_Attachments;
 		public IMailAttachmentCollection Attachments
 		{
 			get
@@ -155,7 +155,7 @@ namespace Belnolia.Links.Mail
 			}
 		}
 
-		private string m_ConversationId;
+		protected string m_ConversationId;
 		public string ConversationId
 		{
 			get

@@ -22,8 +22,13 @@ namespace Belnolia.Links.Mail
 			set
 			{
 				m_EmlLink = value;
-				// A new file path makes the already parsed contents stale.
+				// A new file path makes the already parsed contents stale: the next parse fills the
+				// lists and the conversation id afresh.
 				m_Parsed = false;
+				m_To = null;
+				m_Cc = null;
+				m_Attachments = null;
+				m_ConversationId = null;
 			}
 		}
 		public System.IO.Stream Eml

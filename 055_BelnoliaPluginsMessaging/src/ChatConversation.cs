@@ -268,7 +268,7 @@ namespace Belnolia.Plugins.Messaging
                   // Flags are reset before each target because one event object is shared by all
                   // targets; bit 2 marks an event that comes from an agent member.
                   joinEvent.Flags = 0;
-                  if (!string.IsNullOrEmpty(target.AgentId))
+                  if (!string.IsNullOrEmpty(member_info.AgentId))
                      joinEvent.Flags |= 2;
 
                   try

@@ -38,7 +38,7 @@ namespace Channels.Tests
                 conversation.Say(joe, 0, new MessagingMessage.MessagingTextContentPayload("one"));
                 conversation.Say(joe, 0, new MessagingMessage.MessagingTextContentPayload("one again"));
                 conversation.Say(joe, -1, new MessagingMessage.MessagingTextContentPayload("two"));
-                Assert.Equal(new[] { "Activate:Please wait:0", "Say:Hello, I am Ann:0", "Say:one:0", "Say:two:0" }, seen);
+                Assert.Equal(new[] { "Activate:Please wait:0", "Say:Hello, I am Ann:2", "Say:one:0", "Say:two:0" }, seen);
 
                 // The history as each member reads it: 1 its own, 2 from an agent.
                 ChatEvent[] forJoe = conversation.GetMyHistory("s1", 0);

@@ -301,7 +301,6 @@ namespace ClientApp.Tests
             }
         }
 
-        /// <summary>A team activation an agent may not make is answered, as the others are.</summary>
         /// <summary>The callbacks agenda of an activity counts its callbacks: their slots are busy (level 4).</summary>
         [Fact]
         public void CallbacksAgendaCountsTheCallbacks()
@@ -315,6 +314,7 @@ namespace ClientApp.Tests
             Assert.Contains("'10:30,0,", agenda);
         }
 
+        /// <summary>A team activation an agent may not make is answered, as the others are.</summary>
         [Fact]
         public void TeamsActivationIsAnswered()
         {

@@ -136,12 +136,15 @@ namespace ZalriRex.Dispatcher
 							itemType |= (DispatcherItemTypes)Enum.Parse(typeof(DispatcherItemTypes) , type, true);
 						}
 
-						if (dispatcher.ListItems(itemType) != null)
+						IDispatcherItem[] items = dispatcher.ListItems(itemType);
+						string list = string.Empty;
+						if (items != null)
 						{
 							result = true;
+							list = string.Join(" ", Array.ConvertAll(items, item => item.ItemId));
 						}
 
-						this.WriteLine(string.Format("res {0}", result.ToString()));
+						this.WriteLine(string.Format("res {0} {1}", result.ToString(), list));
 					} 
 					catch (Exception ex)
 					{

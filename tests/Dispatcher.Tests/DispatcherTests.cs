@@ -276,6 +276,19 @@ namespace Dispatcher.Tests
         }
 
         /// <summary>
+        /// lst answers the ids of the items of its type after the result.
+        /// </summary>
+        [Fact]
+        public void LineClientListsItems()
+        {
+            using (var client = new LineClient(ProtocolType.Tcp, DispatcherHost.EndPoint("tcp")))
+            {
+                Assert.Equal("res True", client.Ask("add Supervision lst-1"));
+                Assert.Equal("res True lst-1", client.Ask("lst Supervision"));
+            }
+        }
+
+        /// <summary>
         /// The binary form of set and trigger ("+length", then that many bytes of a serialized
         /// value), over TCP and UDP: a chunk whose bytes come in later packets than its line is
         /// waited for, and the lines after it are read as lines again; lines may end in LF alone.

@@ -43,16 +43,15 @@ namespace ZalriRex.Dispatcher
 
             public override bool Execute()
             {
-                bool success = true ;
+                bool success ;
                 // The shared socket carries one request at a time; every use of it locks on the
                 // socket object.
                 lock (m_Link.m_ClientSocket)
                 {
-                    m_Link.m_ClientSocket.Post(m_Link.m_BaseUri.PathAndQuery, Formatter.UnderlyingBuffer, 0, (int)Formatter.Length) ;
+                    success = m_Link.m_ClientSocket.Post(m_Link.m_BaseUri.PathAndQuery, Formatter.UnderlyingBuffer, 0, (int)Formatter.Length) && m_Link.m_ClientSocket.StatusCode == 200 ;
                 }                 
                 base.Execute();
-                // The result does not reflect the post, which is made without checking its
-                // outcome.
+                // False when no reply came or the server refused the commands (409).
                 return success;
             }
         }

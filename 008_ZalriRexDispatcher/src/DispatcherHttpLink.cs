@@ -165,8 +165,8 @@ namespace ZalriRex.Dispatcher
                 
         /// <summary>
         /// Async mode takes a pooled formatter that queues requests and starts the thread that
-        /// sends them; leaving it releases the formatter and waits up to 15 s for the thread to
-        /// stop.
+        /// sends them; leaving it waits up to 15 s for the thread to stop, then releases the
+        /// formatter.
         /// </summary>
         protected override void SetAsyncMode(bool asyncMode)
         {
@@ -183,15 +183,15 @@ namespace ZalriRex.Dispatcher
             }
             else
             {
-                if (m_RequestFormatter != null)
-                {
-                    FormatterTool.ReleaseToPool(m_RequestFormatter);
-                    m_RequestFormatter = null ;
-                }
                 if (m_RequestThread != null)
                 {
                     m_RequestThread.Stop(15000)  ;
                     m_RequestThread = null ;
+                }
+                if (m_RequestFormatter != null)
+                {
+                    FormatterTool.ReleaseToPool(m_RequestFormatter);
+                    m_RequestFormatter = null ;
                 }
             }
         }

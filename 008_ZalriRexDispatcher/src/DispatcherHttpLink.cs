@@ -957,12 +957,13 @@ namespace ZalriRex.Dispatcher
                     request.ContentType = "application/octet-stream";
                     request.ContentLength = bufferSize;
                     request.Method = "POST";
-                    Stream stream = request.GetRequestStream();
-                    stream.Write(buffer, 0, bufferSize);
-                    stream.Close();
                     try
                     {
+                        Stream stream = request.GetRequestStream();
+                        stream.Write(buffer, 0, bufferSize);
+                        stream.Close();
                         response = request.GetResponse() as HttpWebResponse;
+                        response.Close();
                     }
                     catch
                     {

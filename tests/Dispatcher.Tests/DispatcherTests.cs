@@ -421,6 +421,102 @@ namespace Dispatcher.Tests
             listener.Close();
         }
 
+        /// <summary>
+        /// A stand-in of the dispatcher's HTTP application for DispatcherHttpLink: hello opens session
+        /// s1, a binary command post is refused (409), and each async batch post is answered 200 and
+        /// its text added to batches.
+        /// </summary>
+        static HttpListener BatchStandIn(BlockingCollection<string> batches, string prefix = null)
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add(prefix ?? "http://127.0.0.1:" + DispatcherHost.FreePort() + "/dispatcher/");
+            listener.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    try
+                    {
+                        var context = listener.GetContext();
+                        byte[] body = Encoding.UTF8.GetBytes("sink1\r\n");
+                        if (context.Request.QueryString["seq"] != null)
+                        {
+                            body = new byte[0];
+                            Thread.Sleep(200);
+                        }
+                        else if (context.Request.QueryString["action"] == "batch")
+                        {
+                            batches.Add(new System.IO.StreamReader(context.Request.InputStream).ReadToEnd());
+                            body = new byte[0];
+                        }
+                        else if (context.Request.HttpMethod == "POST")
+                        {
+                            context.Request.InputStream.CopyTo(System.IO.Stream.Null);
+                            context.Response.StatusCode = 409;
+                            body = new byte[0];
+                        }
+                        else
+                            context.Response.AppendHeader("Set-Cookie", "zalrirexhttpserversessionid=s1; path=/");
+                        context.Response.ContentLength64 = body.Length;
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                    catch (Exception) { return; }
+                }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        /// <summary>Queues a request of DispatcherHttpLink's async mode ("?lst 2 id", "-").</summary>
+        static void Queue(DispatcherHttpLink link, string id)
+        {
+            typeof(DispatcherHttpLink).GetMethod("InitiateRequest", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null,
+                new[] { typeof(bool), typeof(string), typeof(DispatcherItemTypes), typeof(string) }, null).Invoke(link, new object[] { true, "lst", DispatcherItemTypes.Contact, id });
+        }
+
+        /// <summary>
+        /// DispatcherHttpLink's batch fails when the server refuses its commands.
+        /// </summary>
+        [Fact]
+        public void HttpLinkBatchRefusedByTheServerFails()
+        {
+            using (var listener = BatchStandIn(new BlockingCollection<string>()))
+            using (var link = new DispatcherHttpLink(listener.Prefixes.Single()))
+            {
+                var batch = link.BeginBatch();
+                batch.RemoveItem(DispatcherItemTypes.Contact, "missing");
+                Assert.False(batch.Execute());
+            }
+        }
+
+        /// <summary>
+        /// DispatcherHttpLink's async mode posts each queued batch in turn, more than the connections
+        /// of one server, and a batch queued while the server is away once it is back.
+        /// </summary>
+        [Fact]
+        public void HttpLinkPostsEveryQueuedBatch()
+        {
+            var batches = new BlockingCollection<string>();
+            var listener = BatchStandIn(batches);
+            string prefix = listener.Prefixes.Single();
+            using (var link = new DispatcherHttpLink(prefix))
+            {
+                link.AsyncMode = true;
+                for (int i = 0; i < 4; i++)
+                {
+                    Queue(link, "q" + i);
+                    Assert.Equal("?lst 2 q" + i + "\r\n-\r\n", Wait(batches));
+                }
+                listener.Close();
+                Queue(link, "away");
+                Thread.Sleep(1000);
+                listener = BatchStandIn(batches, prefix);
+                Assert.Equal("?lst 2 away\r\n-\r\n", Wait(batches));
+                link.AsyncMode = false;
+            }
+            listener.Close();
+        }
+
         /// <summary>The events after sequence number after, in the server's binary event format: event 1 has no data, event 2 sets c1's k to v1.</summary>
         static byte[] EventReply(ulong after)
         {

@@ -315,6 +315,8 @@ namespace ZalriRex.ApplicationServer
             {
                 m_CapsDelayHelper.ThreadCount = m_Admin.Carriers.Length;
             }
+            // Without a dispatcher there is nothing to publish the carriers to.
+            if (m_DispatcherClient == null) return;
             // Every carrier is registered again, not just the added one, and the max queue length
             // is republished for each.
             foreach (var c in m_Admin.Carriers)
@@ -330,7 +332,8 @@ namespace ZalriRex.ApplicationServer
         private void M_Admin_CarrierUpdatedEvent(Admin.Carrier oldValue, Admin.Carrier newValue)
         {
             // The old and new values are ignored. All carriers are refreshed, so a changed dialing
-            // delay updates the published limit.
+            // delay updates the published limit. Without a dispatcher there is nothing to publish to.
+            if (m_DispatcherClient == null) return;
             foreach (var c in m_Admin.Carriers)
             {
                 m_DispatcherClient.AddItem(DispatcherItemTypes.DeviceType, c.Id);

@@ -114,5 +114,23 @@ namespace TortaVik.Tests
             Assert.Equal(true, m_F.Data(DispatcherItemTypes.Action, dialId, "@@Manual"));
             Assert.Equal(false, m_F.Data(DispatcherItemTypes.Action, dialId, "@@DialFromSearch"));
         }
+
+        /// <summary>
+        /// A controller whose domain has no dispatcher lets the admin configuration add a carrier: the
+        /// carrier handlers attached after its own still see the carrier.
+        /// </summary>
+        [Fact]
+        public void CarrierAdded_WithoutDispatcher_IsHandled()
+        {
+            var domain = ZalriRex.ApplicationServer.Domains.GetDomain(m_F.Database + "-nodispatcher", true);
+            domain.Add("AdminAccess", m_F.Admin);
+            var controller = new ZalriRex.ApplicationServer.TortaVik(new ControllerSettings { ServerId = "tv2", SiteId = "site", Domain = domain });
+            var added = new System.Collections.Generic.List<string>();
+            m_F.Admin.CarrierAddedEvent += c => added.Add(c.Id);
+            m_F.Execute("insert into Carriers (Id, Description, Code) values ('" + Id("other") + "', 'Other carrier', 'other')");
+            m_F.Admin.SyncUpdate();
+            controller.Stop();
+            Assert.Equal(new[] { Id("other") }, added);
+        }
     }
 }

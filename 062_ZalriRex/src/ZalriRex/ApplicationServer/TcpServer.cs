@@ -288,9 +288,10 @@ namespace ZalriRex.ApplicationServer
                 }
                 else
                 {
+                    Socket s = null;
                     try
                     {
-                        Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                        s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
                         s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                         // Bind to the listening service's local address with port 0, so the
@@ -363,6 +364,15 @@ namespace ZalriRex.ApplicationServer
                     catch (Exception ex3)
                     {
                         Monitoring.Log(ex3);
+                        // Close the socket and drop the reservation, as when no channel could be
+                        // created.
+                        try
+                        {
+                            if (s != null) s.Close();
+                        }
+                        catch { }
+                        cli = null;
+                        RemoveClient(clientKey);
                     }
                 }
             }

@@ -98,6 +98,7 @@ namespace Agenda.Tests
         {
             Book(m_Monday.AddHours(9), 60, "Taken");
             string week = TimeSlots(m_Monday);
+            Assert.Contains("new Array('09:00,4,1,Taken'),new Array('09:30,4,1,Taken'),", week); // the booking's label, each slot a string
             Assert.Equal("08:30,0,2", Slot(week, m_Monday, "08:30"));       // before opening: closed
             Assert.Equal("09:00,4,1", Slot(week, m_Monday, "09:00"));       // booked, Eve is the only member
             Assert.Equal("09:30,4,1", Slot(week, m_Monday, "09:30"));
@@ -111,6 +112,15 @@ namespace Agenda.Tests
             Assert.Equal("", Book(m_Monday.AddHours(8.5), 60, "Overlap").Trim());
             Assert.StartsWith(CampaignServer.Eve, Book(m_Monday.AddHours(10), 60, "Next").Split(';')[2]);
             Assert.Equal(2, Appointments(m_Monday).Trim().Split('\n').Length);
+        }
+
+        /// <summary>An interaction that carries its planning id books in the context when no area is given.</summary>
+        [Fact]
+        public void BookingWithoutAreaTakesTheInteractionsAppointmentsArea()
+        {
+            using (var line = m_Server.Dispatcher())
+                line.Ask("set Contact " + m_Interaction + " acti_PlanningID " + CampaignServer.Planning);
+            Assert.Contains(";" + CampaignServer.Eve + ";", Book(m_Monday.AddHours(9), 60, "Planned"));
         }
     }
 }

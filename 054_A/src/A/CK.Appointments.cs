@@ -220,7 +220,7 @@ namespace A
                                             state = 1;
                                         }
                                     }
-                                    result.Append("new Array('").Append(slots[slotIndex].TimeName).Append(',').Append((int)slots[slotIndex].OccupationLevel).Append(',').Append(state).Append(',').Append(string.IsNullOrEmpty(slots[slotIndex].Label) ? "''" : Microsoft.JScript.GlobalObject.escape(slots[slotIndex].Label)).Append("),");
+                                    result.Append("new Array('").Append(slots[slotIndex].TimeName).Append(',').Append((int)slots[slotIndex].OccupationLevel).Append(',').Append(state).Append(',').Append(string.IsNullOrEmpty(slots[slotIndex].Label) ? "" : Microsoft.JScript.GlobalObject.escape(slots[slotIndex].Label)).Append("'),");
                                 }
                                 result.AppendLine("null)");
                             }
@@ -262,7 +262,7 @@ namespace A
                     return "";
                 }
                 ZalriRex.Admin.Campaign campaign = _admin.GetCampaign(activity.CampaignId);
-                string area = areaId != null ? (areaId) : (itemData[1] as string);
+                string area = areaId != null ? (areaId) : (itemData[2] as string);
                 ZalriRex.Admin.AppointmentsContext context = campaign.AppointmentsContextValue;
                 if (context == null)
                 {
@@ -273,7 +273,7 @@ namespace A
                 {
                     duration = context.DefaultAppointmentDuration;
                 }
-                return CreateAppointment(campaign, activity, itemData[2] as string, context, fromTime, duration, label, area);
+                return CreateAppointment(campaign, activity, label, context, fromTime, duration, label, area);
             }
             catch (Exception ex)
             {
@@ -626,7 +626,7 @@ namespace A
                     return "";
                 }
                 ZalriRex.Admin.IActivity activity = _admin.GetActivity(itemData[0] as string);
-                string area = areaId != null ? (areaId) : (itemData[1] as string);
+                string area = areaId != null ? (areaId) : (itemData[2] as string);
                 if (activity == null)
                 {
                     ZalriRex.ApplicationServer.BaseApplication.Monitoring.Log("Campaign not found", "Agenda");

@@ -25,14 +25,14 @@ namespace A
             AppointmentsContext context = null;
             string appointmentId;
             DateTime scheduledDate = DateTime.MinValue;
-            DateTime duration = DateTime.MinValue;
+            int duration = int.MinValue;
             string comments = null;
             string customParameters = null;
 
             System.Guid uuid = System.Guid.NewGuid();
             appointmentId = uuid.ToString(@"N");
             scheduledDate = DateTime.MinValue;
-            duration = DateTime.MinValue;
+            duration = int.MinValue;
             comments = null;
             customParameters = null;
 
@@ -123,8 +123,8 @@ namespace A
                 {
                     if (parameters.ContainsKey(@"durationMinutes"))
                     {
-                        duration = epoch.AddMilliseconds(double.Parse(parameters[@"durationMinutes"]));
-                        if (duration == DateTime.MinValue)
+                        duration = int.Parse(parameters[@"durationMinutes"]);
+                        if (duration == int.MinValue)
                         {
                             request.Reject(404, @"Duration can not be empty");
                         }
@@ -497,14 +497,14 @@ namespace A
             AppointmentsContext context = null;
             string appointmentId;
             DateTime scheduleDate;
-            DateTime durationMinutes;
+            int durationMinutes;
             string comments;
             string customParameters;
 
             System.Guid uuid = System.Guid.NewGuid();
             appointmentId = uuid.ToString(@"N");
             scheduleDate = DateTime.MinValue;
-            durationMinutes = DateTime.MinValue;
+            durationMinutes = int.MinValue;
             comments = null;
             customParameters = null;
 
@@ -594,8 +594,8 @@ namespace A
                 {
                     if (parameters.ContainsKey(@"durationMinutes"))
                     {
-                        durationMinutes = epoch.AddMilliseconds(double.Parse(parameters[@"durationMinutes"]));
-                        if (durationMinutes == DateTime.MinValue)
+                        durationMinutes = int.Parse(parameters[@"durationMinutes"]);
+                        if (durationMinutes == int.MinValue)
                         {
                             request.Reject(404, @"Duration can not be empty");
                         }

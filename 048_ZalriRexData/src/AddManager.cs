@@ -9,7 +9,7 @@ namespace ZalriRex.Data
 {
 	/// <summary>
 	/// Builds an INSERT from the chosen fields. When CheckPKBeforeInsert is set and the table has a
-	/// key, the insert is guarded by an existence test on that key.
+	/// key among the chosen fields, the insert is guarded by an existence test on that key.
 	/// </summary>
 	public class AddManager : AccessManager
 	{
@@ -38,8 +38,8 @@ namespace ZalriRex.Data
 				string[] strFields = new string[m_FieldsPart.Count];
 				string[] strValues = new string[m_FieldsPart.Count];
 
-				// Without the pk test or without existing pk.
-				if (CheckPKBeforeInsert == false || m_Table.m_PrimaryKey == null || m_Table.m_PrimaryKey.Fields == null || m_Table.m_PrimaryKey.Fields.Length == 0) {
+				// Without the pk test, without existing pk, or with a pk not among the fields (an identity).
+				if (CheckPKBeforeInsert == false || m_Table.m_PrimaryKey == null || m_Table.m_PrimaryKey.Fields == null || m_Table.m_PrimaryKey.Fields.Length == 0 || !Array.TrueForAll(m_Table.m_PrimaryKey.Fields, m_FieldsPart.ContainsKey)) {
 					m_FieldsPart.Values.CopyTo(strFields, 0);
 					m_ValuesPart.Values.CopyTo(strValues, 0);
 					m_Command.CommandText = string.Format("INSERT INTO {0} ({1}) VALUES ({2})", m_Table.Name, string.Join(",", strFields), string.Join(",", strValues));

@@ -69,6 +69,16 @@ namespace Data.Tests
         public int Level { get; set; }
     }
 
+    [DBSerializable(TableName = "Numbered")]
+    public class Numbered
+    {
+        [DBPrimaryKeyField, DBSerializableField(Nullable = false), DBIdentityField]
+        public int Number { get; set; }
+
+        [DBSerializableField(Length = 20)]
+        public string Name { get; set; }
+    }
+
     public class DataManagerRuleTests
     {
         static string Id(int n)
@@ -248,6 +258,24 @@ namespace Data.Tests
             db.GetTransactedOpenedDesignConnectionNoInitialCatalog().Connection.Close();
             Assert.ThrowsAny<InvalidOperationException>(() => db.CommitTransactedOpenedDesignConnection());
             Assert.NotEqual(0, db.RollbackTransactedOpenedDesignConnection());
+        }
+
+        /// <summary>
+        /// With CheckPKBeforeInsert on a table whose key is an identity, AddAllFields leaves the key
+        /// out and the row is inserted with the key the table gives it.
+        /// </summary>
+        [Fact]
+        public void KeyCheckedInsertOfAnIdentityKey()
+        {
+            var db = TestDatabase.Create("IdentityKey");
+            var manager = new DataManager(DatabasePurpose.Configuration, null, db, typeof(Numbered));
+            Assert.True(manager.VerifyAndUpdateStructure());
+            var add = manager.CreateAddManager();
+            add.CheckPKBeforeInsert = true;
+            add.AddAllFields();
+            add.SetObject(new Numbered { Name = "first" });
+            Assert.Equal(1, add.Execute());
+            Assert.Equal(new[] { "first" }, manager.CreateRetrieveManager().Execute().Cast<Numbered>().Select(r => r.Name));
         }
     }
 }

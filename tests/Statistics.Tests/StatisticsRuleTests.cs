@@ -306,6 +306,15 @@ namespace Statistics.Tests
             }
         }
 
+        /// <summary>The outgoing action time is a duration as the other times: added to, it is published in ms.</summary>
+        [Fact]
+        public void OutgoingActionTimeIsADuration()
+        {
+            var production = new Production();
+            production.AddToValue(TimeSpan.FromSeconds(2), SupProduction.OutgoingActionTime);
+            Assert.Equal("2000", production.GetDispatcherValues()[(int)SupProduction.OutgoingActionTime]);
+        }
+
         /// <summary>Keeps the lines logged with a context.</summary>
         private sealed class RecordingMonitoring : NullMonitoring, IMonitoring
         {

@@ -74,8 +74,7 @@ namespace ZalriRex.Statistics
 			_Values[(int)SupProduction.FollowUpActionArgTime] = new TimeSpan();
 			_Values[(int)SupProduction.FollowUpActionNegTime] = new TimeSpan();
 			_Values[(int)SupProduction.FollowUpActionPosTime] = new TimeSpan();
-			// This slot starts as a double, so it is published with the ×100000 scaling.
-			_Values[(int)SupProduction.OutgoingActionTime] = 0d;
+			_Values[(int)SupProduction.OutgoingActionTime] = new TimeSpan();
 			_Values[(int)SupProduction.IncomingActionArgTime] = new TimeSpan();
             _Values[(int)SupProduction.OnlineActionArgTime] = new TimeSpan();
             _Values[(int)SupProduction.OnlinePreviewActionArgTime] = new TimeSpan();

@@ -315,6 +315,20 @@ namespace Statistics.Tests
             Assert.Equal("2000", production.GetDispatcherValues()[(int)SupProduction.OutgoingActionTime]);
         }
 
+        /// <summary>
+        /// A ready agent moves to a team the supervisor does not know yet: the team's item is made
+        /// with its id, and the agent is a member of it.
+        /// </summary>
+        [Fact]
+        public void AgentMovedToAnUnknownTeamIsItsMember()
+        {
+            string teamId = Guid.NewGuid().ToString("N");
+            Process(new AgentTeamChange { AgentId = m_Admin.AgentId, TeamId = teamId });
+            TeamDescription team = m_Supervisor.Teams[teamId];
+            Assert.Equal(teamId, team.Id);
+            Assert.Contains(m_Admin.AgentId, team.Agents);
+        }
+
         /// <summary>Keeps the lines logged with a context.</summary>
         private sealed class RecordingMonitoring : NullMonitoring, IMonitoring
         {

@@ -128,11 +128,13 @@ namespace ZalriRex.Statistics
                 }
                 else
                 {
-                    // A team not yet known is created with a placeholder description. The agent is
-                    // not added to it in this pass and no notice is raised.
+                    // A team not yet known is created with its id, a placeholder description and
+                    // the agent as member. No notice is raised.
                     _Team.Add(s, new TeamDescription());
                     team = _Team[s];
+                    team.Id = s;
                     team.Description = "Team: " + s;
+                    team.Agents.Add(item.Parameters.AgentId);
                 }
             }
         }

@@ -670,8 +670,9 @@ namespace Belnolia.Plugins.Messaging
             {
                // The flags are computed per reader: bit 1 means sent by the reader, 2 sent by an
                // agent, 4 addressed to the reader, 8 addressed to an agent, and 16 or 32 sent by
-               // the bot or the assistant. Array.CopyTo copies references, so these flags are
-               // written onto the stored events themselves.
+               // the bot or the assistant. Array.CopyTo copies references, so each event is copied
+               // first and these flags stay off the stored events.
+               copy[i] = new ChatEvent(copy[i]);
                copy[i].Flags = 0;
 
                // A qui appartient le message ?

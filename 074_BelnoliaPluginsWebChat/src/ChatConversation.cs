@@ -244,7 +244,7 @@ namespace Belnolia.Plugins.WebChat
                     fromIndex = 0;
                 if (fromIndex >= m_History.Count)
                     return null;
-                ChatEvent[] copy = m_History.GetRange(fromIndex, m_History.Count - fromIndex).ToArray();
+                ChatEvent[] copy = m_History.GetRange(fromIndex, m_History.Count - fromIndex).ConvertAll(e => new ChatEvent(e)).ToArray();
                 foreach (ChatEvent e in copy)
                 {
                     e.Flags = 0;

@@ -46,6 +46,7 @@ namespace Channels.Tests
                 Assert.Equal(Enumerable.Range(1, 6), forJoe.Select(e => e.EventIndex));
                 Assert.Equal(new[] { 2, 1, 1 }, forJoe.Skip(3).Select(e => e.Flags));
                 Assert.Equal(new[] { 3, 0, 0 }, conversation.GetMyHistory("s2", 3).Select(e => e.Flags));
+                Assert.Equal(new[] { 2, 1, 1 }, forJoe.Skip(3).Select(e => e.Flags));
                 Assert.Null(conversation.GetMyHistory("s1", 6));
                 Assert.Null(conversation.GetMyHistory("stranger", 0));
 

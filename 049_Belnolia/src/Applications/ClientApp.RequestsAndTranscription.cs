@@ -508,6 +508,11 @@ namespace Belnolia.Applications
                                             object record = ((Array)res).GetValue(recordIdx);
                                             if(record.GetType().IsArray)
                                             {
+                                                if(recordIdx > 0)
+                                                {
+                                                    multiResponse.AppendLine();
+                                                }
+
                                                 for(int fieldIdx = 0; fieldIdx < ((Array)record).Length; fieldIdx++)
                                                 {
                                                     object field = ((Array)record).GetValue(fieldIdx);

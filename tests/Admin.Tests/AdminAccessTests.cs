@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
 using System.Threading;
 using Xunit;
 using ZalriRex.Admin;
@@ -208,6 +210,30 @@ namespace Admin.Tests
 			Qualification copy = m_Db.Admin.GetCampaign(Id("survey")).QualificationValue;
 			Assert.NotSame(m_Db.Admin.GetQualification(Id("q-root")), copy);
 			Assert.Equal(new object[] { 3, true, true, Id("book"), 2, "rules" }, new object[] { copy.SystemMapping, copy.Exportable, copy.TriggerHangup, copy.AddressBookId, copy.KeepRecording, copy.TranscriptionRuleSet });
+		}
+
+		/// <summary>
+		/// A campaign added with a system table of its own name gets its database; the procedure
+		/// that moves a contact to a new activity adds the contact it does not know to that table.
+		/// </summary>
+		[Fact]
+		public void ACampaignsNewActivityProcedureAddsTheContactToItsSystemTable()
+		{
+			string campaign = m_Db.Admin.AddCampaign(new Campaign { Description = "Calls", SystemTable = "Calls", UserTable = "Contacts", QuotasTable = "CallQuotas" });
+			string database = m_Db.Admin.GetCampaign(campaign).ConnectionProperties.GetInitialCatalog();
+			using (var connection = new SqlConnection(m_Db.Server + ";Initial Catalog=" + database))
+			{
+				connection.Open();
+				var command = new SqlCommand("InternalSetNewActivity" + database, connection) { CommandType = CommandType.StoredProcedure };
+				command.Parameters.AddWithValue("@id", "contact1");
+				command.Parameters.AddWithValue("@state", 0);
+				command.Parameters.AddWithValue("@currentActivity", Id("sales-out"));
+				command.Parameters.AddWithValue("@now", DateTime.Now);
+				command.Parameters.AddWithValue("@agent", Id("ann"));
+				command.Parameters.AddWithValue("@lastHandlerActivity", Id("sales-out"));
+				command.ExecuteNonQuery();
+				Assert.Equal(Id("ann"), new SqlCommand("select LastHandler from Calls where Internal__Id__ = 'contact1'", connection).ExecuteScalar());
+			}
 		}
 	}
 }

@@ -483,9 +483,8 @@ namespace ZalriRex.Admin
 
                 request.KeepAlive = false;
                 // LIST returns a Unix-style long listing. Directories are recognised by a leading
-                // "d" in the permission field, and the name is taken as the last
-                // whitespace-separated token, so names containing spaces are cut to their last
-                // word.
+                // "d" in the permission field, and the name is the rest of the line after its
+                // eight first fields, spaces included.
                 request.Method = "LIST";
                 request.Credentials = new NetworkCredential(user, password);
                 response =
@@ -500,7 +499,7 @@ namespace ZalriRex.Admin
                 for(int i = 0; i < results.Length; i++) {
                     if(results[i].StartsWith("d")) {
                         string[] directoryResult = 
-                            results[i].Split(new string[] { " ", "\t" }, StringSplitOptions.RemoveEmptyEntries);
+                            results[i].Split(new string[] { " ", "\t" }, 9, StringSplitOptions.RemoveEmptyEntries);
                         filteredResult.Add(directoryResult[directoryResult.Length-1]);
                     }
                 }

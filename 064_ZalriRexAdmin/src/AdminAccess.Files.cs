@@ -487,8 +487,8 @@ namespace ZalriRex.Admin
                 {
                     if (aContents[i].StartsWith("d"))
                     {
-                        String[] aDetails = aContents[i].Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                        // The last whitespace-separated field of a long listing line is the name.
+                        String[] aDetails = aContents[i].Split(new char[] { ' ', '\t' }, 9, StringSplitOptions.RemoveEmptyEntries);
+                        // The name is the rest of a long listing line after its eight first fields, spaces included.
                         aDirs.Add(aDetails[aDetails.Length -1]);
                     }
                 }

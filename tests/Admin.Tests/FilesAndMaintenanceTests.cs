@@ -135,7 +135,8 @@ namespace Admin.Tests
 
 		/// <summary>
 		/// E3: files uploaded through AdminAccess (text, bytes, a local file, an attachment) are
-		/// listed, read back equal and deleted on the FTP server; a missing file reads as null and
+		/// listed (a folder by its whole name, spaces included), read back equal and deleted on the
+		/// FTP server; a missing file reads as null and
 		/// does not download. (CopyFile and DuplicateFolder keep a download and an upload open at
 		/// once in active mode, which Mono's FtpWebRequest does not finish: see the README.)
 		/// </summary>
@@ -161,7 +162,9 @@ namespace Admin.Tests
 
 			Assert.Equal(new[] { "busy", "hello" }, admin.ListDirectoryContents(url, "prompts", user, password, ".WAV", true));
 			Assert.Equal(new[] { "busy.wav", "fr", "hello.wav", "welcome.txt" }, admin.ListDirectoryContents(url, "prompts", user, password, (string[])null, false));
-			Assert.Equal(new[] { "fr" }, admin.ListSubDirectories(url, "prompts", user, password));
+			Directory.CreateDirectory(Path.Combine(m_Ftp.Root, "prompts", "en gb"));
+			Assert.Equal(new[] { "en gb", "fr" }, admin.ListSubDirectories(url, "prompts", user, password).OrderBy(n => n));
+			Directory.Delete(Path.Combine(m_Ftp.Root, "prompts", "en gb"));
 			Assert.Equal(new[] { "bonjour" }, admin.ListDirectoryContents(url, "prompts/fr", user, password, ".wav", true));
 			Assert.Equal("Welcome, caller", admin.OpenFile(url + "/prompts/welcome.txt", user, password));
 			Assert.Equal(hello, admin.OpenBinaryFile(url + "/attachments/contract.pdf", user, password));

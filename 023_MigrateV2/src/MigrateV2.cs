@@ -266,8 +266,8 @@ namespace MigrateV2
                 AddProgress("Discovering default objects");
 
                 // Reset before each kind of default object. It stays false when no object exists,
-                // or when the user cancels the choice dialog (ChooseIn returns null); the default
-                // is then created with its fixed id.
+                // when the user cancels the choice dialog (ChooseIn returns null) or picks an IVR
+                // already promoted; the default is then created with its fixed id.
                 bool objectAlreadyExists = false;
 
                 // First identify default user, if not existing let the user choose one
@@ -414,9 +414,8 @@ namespace MigrateV2
 
                 // Then, identify the default callback IVR
                 objectAlreadyExists = false;
-                // Reuses defaultPrepr. The preprocessor promoted as standard IVR is offered again,
-                // and choosing it twice would add a second key to newObjectsIdMapping, which
-                // throws on a duplicate key.
+                // Reuses defaultPrepr. The preprocessor promoted as standard IVR is offered again;
+                // chosen again, it keeps its first role and this default is created.
                 defaultPrepr = m_AdminAccess.GetPreprocessor(DefaultCallbackIvrId);
                 if (defaultPrepr != null)
                 {
@@ -433,7 +432,7 @@ namespace MigrateV2
                             break;
                         }
                     defaultPrepr = ChooseIn(m_AdminAccess.Preprocessors, "preprocessor", "default callback ivr", recommandedChoice) as Preprocessor;
-                    if (defaultPrepr != null)
+                    if (defaultPrepr != null && !newObjectsIdMapping.ContainsKey(defaultPrepr.Id))
                     {
                         AddProgress(string.Format("---- Preprocessor '{0}' will be promoted to default callback IVR", defaultPrepr.Description));
                         newObjectsIdMapping.Add(defaultPrepr.Id, DefaultCallbackIvrId);
@@ -464,7 +463,7 @@ namespace MigrateV2
                             break;
                         }
                     defaultPrepr = ChooseIn(m_AdminAccess.Preprocessors, "preprocessor", "default monitoring ivr", recommandedChoice) as Preprocessor;
-                    if (defaultPrepr != null)
+                    if (defaultPrepr != null && !newObjectsIdMapping.ContainsKey(defaultPrepr.Id))
                     {
                         AddProgress(string.Format("---- Preprocessor '{0}' will be promoted to default monitoring IVR", defaultPrepr.Description));
                         newObjectsIdMapping.Add(defaultPrepr.Id, DefaultMonauthIvrId);
@@ -2623,7 +2622,7 @@ namespace MigrateV2
                 {
                     if (!split[n].StartsWith("d"))
                     {
-                        string[] itmsplit = split[n].Split(new string[] { " ", "\t" }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] itmsplit = split[n].Split(new string[] { " ", "\t" }, 9, StringSplitOptions.RemoveEmptyEntries);
                         files.Add(itmsplit[itmsplit.Length - 1]);
                     }
                 }
@@ -2679,7 +2678,7 @@ namespace MigrateV2
                 {
                     if (split[n].StartsWith("d"))
                     {
-                        string[] itmsplit = split[n].Split(new string[] { " ", "\t" }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] itmsplit = split[n].Split(new string[] { " ", "\t" }, 9, StringSplitOptions.RemoveEmptyEntries);
                         files.Add(itmsplit[itmsplit.Length - 1]);
                     }
                 }

@@ -156,8 +156,8 @@ namespace MigrateV2.Tests
     /// <summary>
     /// The user at the window of bin/MigrateV2.exe, in an application domain of its own based in
     /// bin/ whose configuration file is MigrateV2.exe.config: fills the fields, clicks Migrate,
-    /// answers the choice dialogs (the V1 agent, resource and IVR become the defaults, the other
-    /// defaults are created anew) and waits for the end. Returns the progress text, the steps' states and the dialogs' questions.
+    /// answers the choice dialogs (the V1 agent, resource and IVR become the defaults, the IVR is
+    /// chosen again as callback IVR, and the other defaults are created anew) and waits for the end. Returns the progress text, the steps' states and the dialogs' questions.
     /// </summary>
     public class Window : MarshalByRefObject
     {
@@ -198,6 +198,12 @@ namespace MigrateV2.Tests
                             string text = dialog.lblDescription.Text;
                             choices.Add(text.Substring(0, text.IndexOf('.')));
                             bool promote = text.Contains("default user") || text.Contains("default resource") || text.Contains("default standard ivr");
+                            if (text.Contains("default callback ivr"))
+                            {
+                                // The V1 IVR, already chosen as standard IVR, chosen again.
+                                dialog.listItems.SelectedIndex = 0;
+                                promote = true;
+                            }
                             (promote ? dialog.button1 : dialog.button2).PerformClick();
                         }));
                     return (bool)form.Invoke((Func<bool>)(() => migrate.Enabled));

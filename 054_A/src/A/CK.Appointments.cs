@@ -273,7 +273,7 @@ namespace A
                 {
                     duration = context.DefaultAppointmentDuration;
                 }
-                return CreateAppointment(campaign, activity, itemData[1] as string, context, fromTime, duration, label, area);
+                return CreateAppointment(campaign, activity, label, context, fromTime, duration, label, area);
             }
             catch (Exception ex)
             {

@@ -326,6 +326,33 @@ namespace Dispatcher.Tests
         }
 
         /// <summary>
+        /// An HTTP stand-in of the dispatcher's application on prefix (a free port when null): each
+        /// request is answered with the body that answer gives, until the listener is closed.
+        /// </summary>
+        static HttpListener StandIn(Func<HttpListenerContext, byte[]> answer, string prefix = null)
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add(prefix ?? "http://127.0.0.1:" + DispatcherHost.FreePort() + "/dispatcher/");
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var context = listener.GetContext();
+                        byte[] body = answer(context);
+                        context.Response.ContentLength64 = body.Length;
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        /// <summary>
         /// DispatcherHttpLink's long poll: an event without an argument array (parameter count 255,
         /// as BaseSessionEvent writes an event with no data) is passed over, and the next event of
         /// the same reply reaches the sink, so the next poll acknowledges both. The stand-in keeps
@@ -334,35 +361,22 @@ namespace Dispatcher.Tests
         [Fact]
         public void HttpLinkPassesOverAnEventWithoutArguments()
         {
-            var listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + DispatcherHost.FreePort() + "/dispatcher/");
-            listener.Start();
             var polls = new BlockingCollection<string>();
-            new Thread(() =>
+            var listener = StandIn(context =>
             {
-                try
+                string seq = context.Request.QueryString["seq"];
+                byte[] body = Encoding.UTF8.GetBytes("sink1\r\n");
+                if (seq == null)
+                    context.Response.AppendHeader("Set-Cookie", "zalrirexhttpserversessionid=s1; path=/");
+                else
                 {
-                    while (true)
-                    {
-                        var context = listener.GetContext();
-                        string seq = context.Request.QueryString["seq"];
-                        byte[] body = Encoding.UTF8.GetBytes("sink1\r\n");
-                        if (seq == null)
-                            context.Response.AppendHeader("Set-Cookie", "zalrirexhttpserversessionid=s1; path=/");
-                        else
-                        {
-                            polls.Add(seq);
-                            body = EventReply(ulong.Parse(seq));
-                            if (body.Length == 0)
-                                Thread.Sleep(200);
-                        }
-                        context.Response.ContentLength64 = body.Length;
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                        context.Response.Close();
-                    }
+                    polls.Add(seq);
+                    body = EventReply(ulong.Parse(seq));
+                    if (body.Length == 0)
+                        Thread.Sleep(200);
                 }
-                catch (Exception) { }
-            }) { IsBackground = true }.Start();
+                return body;
+            });
 
             var events = new BlockingCollection<string>();
             using (var link = new DispatcherHttpLink(listener.Prefixes.Single()))
@@ -383,33 +397,20 @@ namespace Dispatcher.Tests
         [Fact]
         public void HttpLinkReconnectsWhenItsEventPollIsForbidden()
         {
-            var listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + DispatcherHost.FreePort() + "/dispatcher/");
-            listener.Start();
             int hellos = 0;
-            new Thread(() =>
+            var listener = StandIn(context =>
             {
-                try
-                {
-                    while (true)
-                    {
-                        var context = listener.GetContext();
-                        string seq = context.Request.QueryString["seq"];
-                        Cookie cookie = context.Request.Cookies["zalrirexhttpserversessionid"];
-                        byte[] body = Encoding.UTF8.GetBytes("sink1\r\n");
-                        if (seq == null && (cookie == null || (cookie.Value == "s1" && hellos == 1)))
-                            context.Response.AppendHeader("Set-Cookie", "zalrirexhttpserversessionid=s" + Interlocked.Increment(ref hellos) + "; path=/");
-                        else if (seq != null && cookie.Value == "s1")
-                            context.Response.StatusCode = 403;
-                        else if (seq != null)
-                            body = EventReply(ulong.Parse(seq));
-                        context.Response.ContentLength64 = body.Length;
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                        context.Response.Close();
-                    }
-                }
-                catch (Exception) { }
-            }) { IsBackground = true }.Start();
+                string seq = context.Request.QueryString["seq"];
+                Cookie cookie = context.Request.Cookies["zalrirexhttpserversessionid"];
+                byte[] body = Encoding.UTF8.GetBytes("sink1\r\n");
+                if (seq == null && (cookie == null || (cookie.Value == "s1" && hellos == 1)))
+                    context.Response.AppendHeader("Set-Cookie", "zalrirexhttpserversessionid=s" + Interlocked.Increment(ref hellos) + "; path=/");
+                else if (seq != null && cookie.Value == "s1")
+                    context.Response.StatusCode = 403;
+                else if (seq != null)
+                    body = EventReply(ulong.Parse(seq));
+                return body;
+            });
 
             var events = new BlockingCollection<string>();
             using (var link = new DispatcherHttpLink(listener.Prefixes.Single()))
@@ -428,43 +429,29 @@ namespace Dispatcher.Tests
         /// </summary>
         static HttpListener BatchStandIn(BlockingCollection<string> batches, string prefix = null)
         {
-            var listener = new HttpListener();
-            listener.Prefixes.Add(prefix ?? "http://127.0.0.1:" + DispatcherHost.FreePort() + "/dispatcher/");
-            listener.Start();
-            new Thread(() =>
+            return StandIn(context =>
             {
-                while (true)
+                byte[] body = Encoding.UTF8.GetBytes("sink1\r\n");
+                if (context.Request.QueryString["seq"] != null)
                 {
-                    try
-                    {
-                        var context = listener.GetContext();
-                        byte[] body = Encoding.UTF8.GetBytes("sink1\r\n");
-                        if (context.Request.QueryString["seq"] != null)
-                        {
-                            body = new byte[0];
-                            Thread.Sleep(200);
-                        }
-                        else if (context.Request.QueryString["action"] == "batch")
-                        {
-                            batches.Add(new System.IO.StreamReader(context.Request.InputStream).ReadToEnd());
-                            body = new byte[0];
-                        }
-                        else if (context.Request.HttpMethod == "POST")
-                        {
-                            context.Request.InputStream.CopyTo(System.IO.Stream.Null);
-                            context.Response.StatusCode = 409;
-                            body = new byte[0];
-                        }
-                        else
-                            context.Response.AppendHeader("Set-Cookie", "zalrirexhttpserversessionid=s1; path=/");
-                        context.Response.ContentLength64 = body.Length;
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                        context.Response.Close();
-                    }
-                    catch (Exception) { return; }
+                    body = new byte[0];
+                    Thread.Sleep(200);
                 }
-            }) { IsBackground = true }.Start();
-            return listener;
+                else if (context.Request.QueryString["action"] == "batch")
+                {
+                    batches.Add(new System.IO.StreamReader(context.Request.InputStream).ReadToEnd());
+                    body = new byte[0];
+                }
+                else if (context.Request.HttpMethod == "POST")
+                {
+                    context.Request.InputStream.CopyTo(System.IO.Stream.Null);
+                    context.Response.StatusCode = 409;
+                    body = new byte[0];
+                }
+                else
+                    context.Response.AppendHeader("Set-Cookie", "zalrirexhttpserversessionid=s1; path=/");
+                return body;
+            }, prefix);
         }
 
         /// <summary>Queues a request of DispatcherHttpLink's async mode ("?lst 2 id", "-").</summary>

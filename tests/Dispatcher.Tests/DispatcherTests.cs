@@ -383,7 +383,7 @@ namespace Dispatcher.Tests
             {
                 link.RegisterEventSink(DispatcherItemTypes.Contact, DispatcherEventTypes.All, DispatcherDataModes.Data, null,
                     (s, e, k, v) => { events.Add(e.SourceId + " " + k + " " + v); return null; });
-                Assert.Equal("c1 k v1", WaitFor(events, e => e.StartsWith("c1 ")));
+                Assert.Equal("c1 k v1", WaitFor(events, e => e.StartsWith("c1 k ")));
                 Assert.Equal("0", Wait(polls));
                 Assert.Equal("2", Wait(polls));
             }
@@ -417,7 +417,7 @@ namespace Dispatcher.Tests
             {
                 link.RegisterEventSink(DispatcherItemTypes.Contact, DispatcherEventTypes.All, DispatcherDataModes.Data, null,
                     (s, e, k, v) => { events.Add(e.SourceId + " " + k + " " + v); return null; });
-                Assert.Equal("c1 k v1", WaitFor(events, e => e.StartsWith("c1 ")));
+                Assert.Equal("c1 k v1", WaitFor(events, e => e.StartsWith("c1 k ")));
             }
             listener.Close();
         }

@@ -4,6 +4,7 @@ using System.Xml;
 
 namespace ZalriRex.Admin
 {
+#if false // Repeats DataSortOrder.cs's class; kept out of the build.
     /// <summary>
     /// Defines the outbound list sort order.
     /// </summary>
@@ -168,4 +169,5 @@ namespace ZalriRex.Admin
             return (doc);
         }
     }
+#endif
 }

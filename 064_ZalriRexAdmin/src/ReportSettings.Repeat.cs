@@ -3,6 +3,7 @@ using System.Data;
 
 namespace ZalriRex.Admin
 {
+#if false // Repeats ReportSettings.cs's class; kept out of the build.
     /// <summary>
     /// Defines the administeativ report settings.
     /// </summary>
@@ -46,4 +47,5 @@ namespace ZalriRex.Admin
         }
         #endregion
     }
+#endif
 }

@@ -2,6 +2,7 @@ using System;
 
 namespace ZalriRex.Admin
 {
+#if false // Repeats the StaticContactStates of StaticOtherEnums.cs; kept out of the build.
     /// <summary>
     /// Static definition table. Defines contact states.
     /// </summary>
@@ -56,4 +57,5 @@ namespace ZalriRex.Admin
 
         #endregion
     }
+#endif
 }

@@ -3,6 +3,7 @@ using System.Data;
 
 namespace ZalriRex.Admin
 {
+#if false // Repeats StaticLanguage.cs's class; kept out of the build.
     /// <summary>
     /// Static definition table. Defines language identifiers.
     /// </summary>
@@ -74,4 +75,5 @@ namespace ZalriRex.Admin
 
         #endregion
     }
+#endif
 }

@@ -3,6 +3,7 @@ using ZalriRex.Data;
 
 namespace ZalriRex.Admin
 {
+#if false // Repeats StaticMediaTypes.cs's class; kept out of the build.
 	/// <summary>
 	/// This class is a container used to mask the meta data attributes required to allow
 	/// serialization operation in a backward compatible manner on static table.
@@ -67,4 +68,5 @@ namespace ZalriRex.Admin
 			}
 		}
 	}
+#endif
 }

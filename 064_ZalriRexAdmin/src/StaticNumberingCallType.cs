@@ -2,6 +2,7 @@ using System;
 
 namespace ZalriRex.Admin
 {
+#if false // Repeats the StaticNumberingCallType of StaticOtherEnums.cs; kept out of the build.
     /// <summary>
     /// Static definition table. Defines numbering call type.
     /// </summary>
@@ -55,4 +56,5 @@ namespace ZalriRex.Admin
 
         #endregion
     }
+#endif
 }

@@ -1,5 +1,6 @@
 namespace Belnolia.Applications
 {
+#if false // Repeats ChatAppInstaller.cs's class; kept out of the build.
 	using System.Configuration.Install;
  	using System.ComponentModel;
 
@@ -14,4 +15,5 @@ namespace Belnolia.Applications
 			Installers.Add(BelnoliaChatServer.InstancesCounters.Installer);
 		}
 	}
+#endif
 }

@@ -6,6 +6,7 @@ using System.Xml.Serialization;
 
 namespace Belnolia.Applications
 {
+#if false // Repeats the ChatAppTypeFactory of BelnoliaChatServer.cs; kept out of the build.
     public class ChatAppTypeFactory : ZalriRex.ApplicationServer.IApplicationServerTypeFactory3
     {
         public ChatAppTypeFactory()
@@ -43,4 +44,5 @@ namespace Belnolia.Applications
             get { return false; }
         }
     }
+#endif
 }
